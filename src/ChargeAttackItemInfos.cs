@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[AddComponentMenu("GameObjects/MonkeyGadgets/ChargeAttackItemInfos")]
+public class ChargeAttackItemInfos : MonoBehaviour
+{
+  public ChargeAttackItemData ChargeAttackData;
+
+}

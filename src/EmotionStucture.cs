@@ -1,0 +1,9 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class EmotionStucture
+{
+    public AnimationClip Anim;
+    public string SoundPrefabName;
+}

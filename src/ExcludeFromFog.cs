@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("PrefabInfos/ExcludeFromFog")]
+public class ExcludeFromFog: MonoBehaviour{
+	public ExcludeFromFog(){}
+}

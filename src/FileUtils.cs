@@ -1,0 +1,6 @@
+using UnityEngine;
+
+internal class FileUtils {
+    public FileUtils() {
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using System.Text;
+using System.Globalization;
+
+/// <summary>
+/// Names the attack, aware and unaware behaviours and the health regeneration settings, stored as
+/// six ';'-separated fields.
+/// </summary>
+public class GenericScriptProperties : AiProperties 
+{
+    public string genericScript_AttackBehavior;
+    public string genericScript_AwareBehavior;
+    public string genericScript_UnawareBehavior;
+    public float genericScript_AwareBehaviorDuration;
+    public int genericScript_HealthRegenerationAmount;
+    public int genericScript_HealthRegenerationFrequency;
+
+    public GenericScriptProperties( string genericScript_AttackBehavior, string genericScript_AwareBehavior, string genericScript_UnawareBehavior, float genericScript_AwareBehaviorDuration, int genericScript_HealthRegenerationAmount,
+        int genericScript_HealthRegenerationFrequency )
+    {
+        this.genericScript_AttackBehavior = genericScript_AttackBehavior;
+        
+        this.genericScript_AwareBehavior = genericScript_AwareBehavior;
+        
+        this.genericScript_UnawareBehavior = genericScript_UnawareBehavior;
+
+        this.genericScript_AwareBehaviorDuration = genericScript_AwareBehaviorDuration;
+        
+        this.genericScript_HealthRegenerationAmount = genericScript_HealthRegenerationAmount;
+
+        this.genericScript_HealthRegenerationFrequency = genericScript_HealthRegenerationFrequency;
+    }
+
+    /// <summary>
+    /// Fields are read in the same order ToString writes them. Missing fields throw
+    /// IndexOutOfRangeException, and bad numbers throw FormatException.
+    /// </summary>
+    public GenericScriptProperties( string str )
+    {
+        string[] array = str.Split( ';' );
+
+        int i = 0;
+
+        genericScript_AttackBehavior = array[i++];
+
+        genericScript_AwareBehavior = array[i++];
+
+        genericScript_UnawareBehavior = array[i++];
+
+        // Invariant culture expects '.' as the decimal separator, for example "1.5".
+        genericScript_AwareBehaviorDuration = float.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        genericScript_HealthRegenerationAmount = int.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        genericScript_HealthRegenerationFrequency = int.Parse( array[i++], CultureInfo.InvariantCulture );
+    }
+
+    public override string ToString()
+    {
+        // The numbers are appended with the current culture, so under a culture using ',' decimals
+        // the float comes out as "1,5" and float.Parse with invariant culture will not read it
+        // back as 1.5. The trailing ';' adds an empty last field, which the parser ignores.
+        return new StringBuilder().Append( genericScript_AttackBehavior ).Append( ';' ).Append( genericScript_AwareBehavior ).Append( ';' ).Append( genericScript_UnawareBehavior ).Append( ';' )
+            .Append( genericScript_AwareBehaviorDuration ).Append( ';' ).Append( genericScript_HealthRegenerationAmount ).Append( ';' ).Append( genericScript_HealthRegenerationFrequency ).Append( ';' )
+            .ToString();
+    }
+}

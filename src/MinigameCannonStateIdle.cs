@@ -1,0 +1,17 @@
+using UnityEngine;
+
+public class MinigameCannonStateIdle : MonoBehaviour 
+{
+
+	// Use this for initialization
+    void Start()
+    { 
+	
+	}
+	
+	// Update is called once per frame
+    void Update()
+    { 
+	
+	}
+}

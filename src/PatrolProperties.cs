@@ -1,0 +1,61 @@
+using System;
+using System.Text;
+using System.Globalization;
+
+/// <summary>
+/// Patrol settings, stored as seven ';'-separated fields. patrol_SmoothMove is stored as 0/1.
+/// </summary>
+public class PatrolProperties : AiProperties 
+{
+    public float patrol_MoveSpeed;
+    public bool patrol_SmoothMove;
+    public float patrol_EndPathWaitTime;
+    public float patrolDistanceX;
+    public float patrolDistanceY;
+    public int patrolForceDirectionX;
+    public float patrolInitialProgressRatio;
+
+    public PatrolProperties( float patrol_MoveSpeed, bool patrol_SmoothMove, float patrol_EndPathWaitTime, float patrolDistanceX, float patrolDistanceY, int patrolForceDirectionX, float patrolInitialProgressRatio )
+    {
+        this.patrol_MoveSpeed = patrol_MoveSpeed;
+        this.patrol_SmoothMove = patrol_SmoothMove;
+        this.patrol_EndPathWaitTime = patrol_EndPathWaitTime;
+        this.patrolDistanceX = patrolDistanceX;
+        this.patrolDistanceY = patrolDistanceY;
+        this.patrolForceDirectionX = patrolForceDirectionX;
+        this.patrolInitialProgressRatio = patrolInitialProgressRatio;
+    }
+
+    /// <summary>
+    /// Read in ToString order. A missing field throws IndexOutOfRangeException.
+    /// </summary>
+    public PatrolProperties( string str )
+    {
+        string[] array = str.Split( ';' );
+
+        int i = 0;
+
+        patrol_MoveSpeed = float.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        // Only 1 means true.
+        patrol_SmoothMove = int.Parse( array[i++], CultureInfo.InvariantCulture ) == 1;
+
+        patrol_EndPathWaitTime = float.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        patrolDistanceX = float.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        patrolDistanceY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        patrolForceDirectionX = int.Parse( array[i++], CultureInfo.InvariantCulture );
+
+        patrolInitialProgressRatio = float.Parse( array[i++], CultureInfo.InvariantCulture );
+    }
+
+    public override string ToString()
+    {
+        // Floats are written with the current culture, so the text round-trips only where '.' is
+        // the decimal separator.
+        return new StringBuilder().Append( patrol_MoveSpeed ).Append( ';' ).Append( patrol_SmoothMove ? 1 : 0 ).Append( ';' ).Append( patrol_EndPathWaitTime ).Append( ';' ).Append( patrolDistanceX ).Append( ';' )
+            .Append( patrolDistanceY ).Append( ';' ).Append( patrolForceDirectionX ).Append( ';' ).Append( patrolInitialProgressRatio ).Append( ';' ).ToString();
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class PetBattlePetAICoroutineMonobehavior : MonoBehaviour
+{
+    void Start()
+    {
+
+    }
+
+    void Update()
+    {
+
+    }
+}

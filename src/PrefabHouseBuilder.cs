@@ -1,0 +1,22 @@
+using UnityEngine;
+
+[AddComponentMenu("PrefabInfos/PrefabHouseBuilder")]
+public class PrefabHouseBuilder : MonoBehaviour
+{
+	public Texture2D TextureLevelEditorMap;
+	public BuilderType Type;
+	
+	/// <summary>
+	/// Instances come from Unity, through AddComponent or prefab instantiation.
+	/// </summary>
+	private PrefabHouseBuilder()
+	{
+	}
+	
+	public enum BuilderType
+	{
+		Building,
+		HouseObject,
+		DrawingTile
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+[AddComponentMenu("GameObjects/Platforms/RectangularPlatform")]
+public class RectangularPlatform : PlatformController {
+   
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[AddComponentMenu("GameObjects/ShimmyLines/ShimmyLineController")]
+public class ShimmyLineController : MonoBehaviour {
+}

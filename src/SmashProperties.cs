@@ -1,0 +1,7 @@
+	
+/// <summary>
+/// Smash attack with no settings of its own.
+/// </summary>
+public class SmashProperties : AiProperties {
+	public SmashProperties(){}
+}

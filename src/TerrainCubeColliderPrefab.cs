@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class TerrainCubeColliderPrefab : MonoBehaviour
+{
+
+    // Use this for initialization
+    public void Start()
+    {
+        GameFlow.SceneBuilder.RegisterPlaneColliders(this.gameObject);
+    }
+}

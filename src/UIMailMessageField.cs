@@ -1,0 +1,16 @@
+using UnityEngine;
+
+[AddComponentMenu("UI/HUD/Windows/SubWindow/Mail/UIMailMessageField")]
+public class UIMailMessageField : UITextField
+{
+	protected override void OnTextChange(string oldText)
+	{
+		GUIContent content = new GUIContent(Text);
+		float num = Style.CalcHeight(content, RenderWindow.WindowParams.width);
+		if (num > RenderWindow.WindowParams.height)
+		{
+			// Restoring the old text undoes the keystroke that overflowed.
+			Text = oldText;
+		}
+	}
+}

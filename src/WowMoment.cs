@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker type with no behaviour of its own.
+/// </summary>
+public class WowMoment : LocalTriggerController
+{
+}
