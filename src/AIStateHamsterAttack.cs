@@ -1,4 +1,3 @@
-using mTools;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using BriverioCore;
-using Briverio.Server.ExtLevelEditor;
+using A2mCore;
+using static A2m.Server.ExtLevelEditor;
 
 // AI State Machine, handles individual AI states.
 

@@ -1,4 +1,3 @@
-using mTools;
 using UnityEngine;
 
 class AIStateSpikerAttack : AIState

@@ -34,7 +34,7 @@ public class AIStateTrollArmorBreak : AIState
 			new AIDataEvent(this.RoarTime - 1.2f, "RoarFX"),
 			new AIDataEvent(0.6f, "RoarFXDone")
 		}, false);
-		this._state.Observers += this;
+		((AI_State)this._state).Observers += this;
 		// Needs a child with exactly this name or the lookup fails during Start.
 		this._armorRenderer = base.transform.FindChild("Spite_IceTroll_Boss_REF:Armor01").GetComponent<SkinnedMeshRenderer>();
 		this._iceTrollArmorController = base.GetComponent<IceTrollArmorController>();

@@ -30,7 +30,7 @@ public class AIStateTrollBreath : AIState
 			new AIDataEvent(this.Duration, "Breath"),
 			new AIDataEvent(this.CooldownTime, "Cooldown")
 		}, false);
-		this._state.Observers += this;
+		((AI_State)this._state).Observers += this;
 		this._animationController.AddAnim(this.AnimIn, "BreathIn", WrapMode.ClampForever);
 		// Only the loop clip repeats; the in and out clips hold their last frame until the next
 		// crossfade.

@@ -17,7 +17,7 @@ public class AIStateTrollDeactivated : AIState
 		{
 			new AIDataEvent(1f, "Deactivated")
 		}, true);
-		this._state.Observers += this;
+		((AI_State)this._state).Observers += this;
 
         // The collider sits on the armour child and is disabled on entering this state and enabled
         // on leaving it.

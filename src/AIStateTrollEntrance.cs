@@ -36,7 +36,7 @@ public class AIStateTrollEntrance : AIState
 			new AIDataEvent(this.IntroDuration - this.EntranceDuration - this.DelayBeforeEntranceDuration, "Talk"),
 			new AIDataEvent(1f, "Transition")
 		}, false);
-		this._state.Observers += this;
+		((AI_State)this._state).Observers += this;
 		this._renderer = base.gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
 		this._animationController.AddAnim(this.AnimEntrance, "Entrance", WrapMode.Loop);
 		this._animationController.AddAnim(this.AnimTalk, "Talk", WrapMode.Loop);

@@ -17,7 +17,7 @@ public class AIStateTrollIdle : AIState
 		{
 			new AIDataEvent(this.Duration, "Done")
 		}, false);
-		this._state.Observers += this;
+		((AI_State)this._state).Observers += this;
 		this._animationController.AddAnim(this.AnimIdle, "Idle", WrapMode.Loop);
 	}
 

@@ -15,7 +15,7 @@ public class AIStateTrollPhaseTrans : AIState
 		{
 			new AIDataEvent(this.TransTime, "Transition")
 		}, false);
-		this._state.Observers += this;
+		((AI_State)this._state).Observers += this;
 		this._animationController.AddAnim(this.AnimTrans, "Transition", WrapMode.ClampForever);
 	}
 

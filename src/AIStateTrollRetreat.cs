@@ -34,7 +34,7 @@ public class AIStateTrollRetreat : AIState {
 			new AIDataEvent(ShakeDelay, "Shake")
 		};
 		_state = new AI_State(data);
-		_state.Observers += this;
+		((AI_State)_state).Observers += this;
 
 		// Passing true also collects colliders on inactive children, so Die resizes those too.
 		_boxCollider = GetComponentsInChildren<BoxCollider>(true);

@@ -36,7 +36,7 @@ public class AIStateTrollSmash : AIState {
 			new AIDataEvent(CooldownDuration, "Cooldown")
 		};
 		_state = new AI_State(data);
-		_state.Observers += this;
+		((AI_State)_state).Observers += this;
 
 		_animationController.AddAnim(AnimIn, "SmashIn", WrapMode.Loop);
 		_animationController.AddAnim(AnimOut, "SmashOut", WrapMode.ClampForever);

@@ -17,7 +17,7 @@ public class AIStateTrollTaunt : AIState {
 			new AIDataEvent(Duration, "Done")
 		};
 		_state = new AI_State(data);
-		_state.Observers += this;
+		((AI_State)_state).Observers += this;
 
 		_animationController.AddAnim(AnimTaunt, "Taunt", WrapMode.Loop);
 	}

@@ -29,7 +29,7 @@ public class AIStateTrollVacuum : AIState {
 			new AIDataEvent(CooldownTime, "Cooldown"),
 		};
 		_state = new AI_State(data);
-		_state.Observers += this;
+		((AI_State)_state).Observers += this;
 
 		_animationController.AddAnim(AnimIn, "VacuumIn", WrapMode.ClampForever);
 		_animationController.AddAnim(AnimLoop, "VacuumLoop", WrapMode.Loop);

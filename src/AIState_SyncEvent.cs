@@ -1,4 +1,4 @@
-using A2m.Server.ExtLevelEditor;
+using static A2m.Server.ExtLevelEditor;
 
 public class AIState_SyncEvent : SyncEvent
 {

@@ -17,7 +17,7 @@ public class AI_State : IState
 	private float _totalTime;
 	private bool _loop;
 
-	public AI_State(AIDataEvent[] events, bool loop)
+	public AI_State(AIDataEvent[] events, bool loop = false)
 	{
 		_loop = loop;
 		if (events!=null)

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Briverio.Smartfox;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// In activity hubs, every 300 seconds this suggests and auto-accepts the first available activity

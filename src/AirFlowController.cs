@@ -1,5 +1,4 @@
 using UnityEngine;
-using MivoNo;
 
 [AddComponentMenu("GameObjects/Hazards/AirFlowController")]
 public class AirFlowController : EventController

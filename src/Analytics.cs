@@ -1,13 +1,8 @@
 using System.Collections.Generic;
-using Briverio.Common;
-using Briverio.Server;
-using GameEvents;
+using A2m.Common;
+using A2m.Server;
 using LitJson;
-using MQ.MiniGame.PerfectPathRacing;
-using UI.Achievement;
-using UI.Advisor;
 using UnityEngine;
-using UserActionNamespace;
 
 /// <summary>
 /// Static entry point that groups game events by area. Every event goes through the single shared

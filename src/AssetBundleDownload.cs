@@ -6,7 +6,6 @@ using System.IO;
 using System.Net;
 
 using UnityEngine;
-using TCGlobal = TinyCrisp.Player.Helpers.Global;
 
 
 /// <summary>

@@ -4,18 +4,6 @@ using System.Globalization;
 using UnityEngine;
 using System.Collections.Generic;
 
-public interface IComponentAttribute
-{
-    object Data {get; set;}
-    System.Type AttributeType {get; set;}
-    DataComponentAccessor DataComponentAccessor {get; set;}
-    bool IsEditable();
-    void SetEditable(bool val);
-    XmlNode ToXmlNode(XmlDocument doc, XmlNode parent);
-    // FromXml
-    void FromXmlNode(XmlNode node);
-}
-
 /// <summary>
 /// Holds one named editable value of type T and writes it to and from an XML item element.
 /// </summary>

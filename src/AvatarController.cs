@@ -334,7 +334,7 @@ public class AvatarController : DataComponentAccessor
 
         // A PlayersAvatar effect that is ending is handed to the manager for updating, and the
         // method returns false so the caller does not apply it.
-        if (!startEffect && syncEvent.EffectType == Briverio.Server.ItemEffectType.PlayersAvatar)
+        if (!startEffect && syncEvent.EffectType == A2m.Server.ItemEffectType.PlayersAvatar)
         {
             _statusEffectsManager.UpdateStatusEffect(syncEvent);
             return false;

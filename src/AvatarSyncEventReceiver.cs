@@ -1,6 +1,5 @@
 using System;
 using A2m.Server;
-using com.ootii.Messages;
 using UnityEngine;
 
 /// <summary>

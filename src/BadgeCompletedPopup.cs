@@ -1,8 +1,7 @@
 using System ;
 using UnityEngine ;
 using System.Collections.Generic ;
-using Briverio.Server ;
-using Briverio.UI ;
+using A2m.Server ;
 
 public partial class BadgeCompletedPopup : MonoBehaviour {
     

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Maps each tribe to its badge numbers and the localized title for each badge.

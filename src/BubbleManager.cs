@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Moves chat bubbles apart so their screen rects do not overlap. Entries flagged as avatars (the

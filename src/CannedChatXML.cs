@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 using System.Xml;
 using System.Collections.Generic;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 public class CustomizationGUI : MonoBehaviour 
 {

@@ -3,7 +3,7 @@ using System;
 using System.IO;
 using System.Collections;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 public class CustomizationTestManager : MonoBehaviour
 {

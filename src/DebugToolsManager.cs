@@ -1,13 +1,7 @@
-using Briverio.Server;
-using Briverio.Statistics;
+using A2m.Server;
+using A2m.Statistics;
 using LitJson;
-using JALDERA.TPF.GUI;
-using JALDERA.TPF.Util;
-using JALDERAManager;
 using JALDERAManager.Debug;
-using JALDERAManager.DlcInstance;
-using JALDERAManager.Exceptions.General;
-using JALDERAManager.V2API.Objects;
 using System;
 using System.Collections;
 using System.Collections.Generic;

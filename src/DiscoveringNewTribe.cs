@@ -1,7 +1,6 @@
 using System.Collections.Generic ;
-using Briverio ;
-using Briverio.UI ;
-using Briverio.Server ;
+using A2m ;
+using A2m.Server ;
 using UnityEngine ;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameFlow;
 
 public class DownloaderGUI : MonoBehaviour
 {

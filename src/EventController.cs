@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using DebugManagement;
 
 /// <summary>
 /// Base for networked objects. Incoming events are kept sorted by TriggerTime and run once

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using MivoNo;
 
 public class FreezingCloudController : DataComponentAccessor
 {

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
-using FTUE.Achievements;
 
 using A2m.Common.CDN;
-using ProfileROS;
 
 public static class GameFlow
 {

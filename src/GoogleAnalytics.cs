@@ -1,4 +1,4 @@
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 using System.Text;
 /// <summary>

@@ -1,6 +1,5 @@
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
-using AssetBundlesManager;
 
 
 /// <summary>

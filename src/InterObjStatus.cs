@@ -1,5 +1,5 @@
 using System;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>

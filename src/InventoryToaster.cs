@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Builds and queues the pop-up that offers to open an item whose delayed-use timer has run out.

@@ -7,6 +7,12 @@ public class KontagentLauncherTracking : AbstractKontagentTracking
     {
     }
 
+    // The launcher sets baseUrl, apiKey and sessionId itself at login.
+    protected override bool Setup()
+    {
+        return !string.IsNullOrEmpty(baseUrl) && !string.IsNullOrEmpty(apiKey);
+    }
+
     public void TrackLogin(bool firstTimeToday, string dob, string gender)
     {
     }

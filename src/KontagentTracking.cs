@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Briverio.Server;
+using A2m.Server;
 
 public class KontagentTracking : AbstractKontagentTracking
 {

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using LitJson;
 using System;
-using Briverio.Server;
+using A2m.Server;
 
 public class LeaderBoardTopScoresParser : LeaderBoardAbstractParser
 {

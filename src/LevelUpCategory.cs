@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Per-category bonus display state. The lists are meant to be read by matching index, so entries

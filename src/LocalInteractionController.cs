@@ -108,7 +108,7 @@ public class LocalInteractionController : DataComponentAccessor
     {
         return (QuestInProgressIdRequired == -1 || (QuestInProgressIdRequired != -1 && questInfos != null && 
                 GameFlow.QuestManager.ActiveQuestID == QuestInProgressIdRequired &&
-                (!questInfos.CanBeSetAsCompleted() || GameFlow.QuestManager.QuestsList[GameFlow.QuestManager.ActiveQuestID].Status != Briverio.Server.QuestStatus.QuestState.Completed)));
+                (!questInfos.CanBeSetAsCompleted() || GameFlow.QuestManager.QuestsList[GameFlow.QuestManager.ActiveQuestID].Status != A2m.Server.QuestStatus.QuestState.Completed)));
     }
 
     /// <summary>

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Keeps counters and the last pet selection in PlayerPrefs. Each key is built by filling a format

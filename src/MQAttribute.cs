@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// Base marker for properties exposed as editable attributes. It may be applied once per property.
+/// Base marker for fields exposed as editable attributes. It may be applied once per field.
 /// </summary>
-[System.AttributeUsage(System.AttributeTargets.Property, AllowMultiple = false)]
+[System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = false)]
 public class MQAttribute : System.Attribute
 {
   public MQAttribute() {

@@ -1,9 +1,9 @@
 using System;
 
 /// <summary>
-/// Marks a property as one of the prefab download attributes.
+/// Marks a field as one of the prefab download attributes.
 /// </summary>
-[System.AttributeUsage(System.AttributeTargets.Property, AllowMultiple = false)]
+[System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = false)]
 public class MQAttributePrefabDownload : MQAttribute
 {
   public MQAttributePrefabDownload()

@@ -5,7 +5,7 @@ using System;
 /// and will be serialized in the level.
 /// Additional property of the attribute (like if Unity has a limitation on MaterialColor attribute)
 /// </summary>  
-[System.AttributeUsage(System.AttributeTargets.Property, AllowMultiple = false)]
+[System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = false)]
 public class MQAttributeSerializePrefabValue : MQAttribute
 {
   /// <summary>

@@ -1,7 +1,7 @@
 /// <summary>
-/// Marks an editable property whose value stays constant.
+/// Marks an editable field whose value stays constant.
 /// </summary>
-[System.AttributeUsage(System.AttributeTargets.Property, AllowMultiple = false)]
+[System.AttributeUsage(System.AttributeTargets.Field, AllowMultiple = false)]
 public class MQConstant : MQAttribute
 {
   public MQConstant()

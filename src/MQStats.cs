@@ -5,9 +5,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
-using Analytics;
+using static Analytics;
 
 /// <summary>
 /// MQ abstraction around Omniture

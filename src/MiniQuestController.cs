@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 [AddComponentMenu( "GameObjects/Quest/MiniQuestController" )]
 public class MiniQuestController : DataComponentAccessor

@@ -1,6 +1,4 @@
 using UnityEngine;
-using SelnoDex.GameConstants;
-using SelnoDex.GameData;
 
 public class MonkeyBlastInitUI : MonoBehaviour
 {

@@ -1,9 +1,7 @@
 using System;
-using Briverio;
-using Briverio.WorldComponents;
+using A2m;
 using UnityEngine;
-using Briverio.Server;
-using Analytics;
+using A2m.Server;
 
 /// <summary>
 /// Scene singleton for the minigame: FX setup, audio switching, state machine ticking, tracking

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 [AddComponentMenu("GameObjects/MonkeyGadgets/MysticCharmTarget")]
 public class MysticCharmTarget : InteractionKeyTrigger

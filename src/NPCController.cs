@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
-using Briverio.Server;
+using A2m.Server;
 
 [RequireComponent (typeof(AnimationController))]
 public class NPCController : EventController

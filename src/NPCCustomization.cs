@@ -1,6 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 /*----------------------------------------------------------------*/

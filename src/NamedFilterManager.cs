@@ -89,7 +89,7 @@ public class NamedFilterManager<T>
 	{
 		foreach (var filterPair in _filters)
 		{
-			if (!(filterPair.Value)(entry))
+			if (!filterPair.Value(entry))
 				return false;
 		}
 		return true;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 using System;
 
 public class NewCashShopItemMenu : ItemToSellInCashShop {

@@ -3,9 +3,7 @@ using System.Collections;
 using System.Text;
 
 using A2m.Server;
-using A2s;
 
-using GameFlow;
 
 using UnityEngine;
 
@@ -42,7 +40,7 @@ public class Omniture : MonoBehaviour
     public void Awake()
     {
         transform.parent = RoomManager.GetPermanentManagerFolder().transform;
-        GameFlow.GameFlow.Log("Omniture.Awake()");
+        GameFlow.Log("Omniture.Awake()");
         // The page calls back OnInitializationSuccess only if MQStats.applicationStarted exists as
         // a function. Any script error is swallowed, so Active stays false without the tracking
         // scripts. SendMessage targets the object named "Omniture", so this GameObject must keep
@@ -61,7 +59,7 @@ public class Omniture : MonoBehaviour
     /// </summary>
     private void OnInitializationSuccess()
     {
-        GameFlow.GameFlow.Log("Omniture initialized: javascript is accessible");
+        GameFlow.Log("Omniture initialized: javascript is accessible");
         _active = true;
         ApplicationStarted();
     }
@@ -92,7 +90,7 @@ public class Omniture : MonoBehaviour
                 Application.ExternalCall("setFramerate", 0);
                 Application.ExternalCall("setAvgPingTime", 0);
                 Application.ExternalCall("setQuality",
-                                         "QS_" + GameFlow.GameFlow.GetQualityLevel(QualitySettings.GetQualityLevel()));
+                                         "QS_" + GameFlow.GetQualityLevel(QualitySettings.GetQualityLevel()));
             }
 
             LogOmniture("MQStats.applicationStarted", Configuration.LoginHost);
@@ -113,7 +111,7 @@ public class Omniture : MonoBehaviour
     {
         // Rounded to whole seconds.
         double loadTime = Math.Round(Time.time - _levelLoadStartTime);
-        GameFlow.GameFlow.Log("Omniture.OnLevelLoaded(" + loadTime + ")");
+        GameFlow.Log("Omniture.OnLevelLoaded(" + loadTime + ")");
 
         if (Active)
         {
@@ -122,9 +120,9 @@ public class Omniture : MonoBehaviour
                 Application.ExternalCall("setLevelLoadTime", loadTime);
             }
             // Spaces are removed from the level name, so "Foo Bar" is sent as "FooBar".
-            LogOmniture("MQStats.enterLocation", GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeId], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserId], GameFlow.GameFlow.InfoLevel.Tribe.ToString(), GameFlow.GameFlow.DisplayLevelName.Replace(" ", string.Empty));
+            LogOmniture("MQStats.enterLocation", GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeId], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserId], GameFlow.InfoLevel.Tribe.ToString(), GameFlow.DisplayLevelName.Replace(" ", string.Empty));
 
-            LogOmniture("mq.user.setGameZoneInfo", GameFlow.GameFlow.InfoLevel.Tribe.ToString(), GameFlow.GameFlow.DisplayLevelName.Replace(" ", string.Empty));
+            LogOmniture("mq.user.setGameZoneInfo", GameFlow.InfoLevel.Tribe.ToString(), GameFlow.DisplayLevelName.Replace(" ", string.Empty));
         }
     }
 
@@ -136,7 +134,7 @@ public class Omniture : MonoBehaviour
 
         var errorCode = string.Format("{0}", errorData.ToString());
 
-        LogOmniture("MQStats.applicationError", GameGlobals.LoginHostPort, GameFlow.GameFlow.DisplayLevelName, errorCode, errorData.Text);
+        LogOmniture("MQStats.applicationError", GameGlobals.LoginHostPort, GameFlow.DisplayLevelName, errorCode, errorData.Text);
 
         SendDebugLog(errorCode);
 
@@ -155,14 +153,14 @@ public class Omniture : MonoBehaviour
     public static void SendDebugLog(string errorCode)
     {
         Debug.Log("Sending debug log");
-        GameFlow.GameFlow.DebugToolsManager.StartCoroutine(
-            GameFlow.GameFlow.DebugToolsManager.LogError(errorCode, GameFlow.GameFlow.DebugToolsManager.GetLogs()));
+        GameFlow.DebugToolsManager.StartCoroutine(
+            GameFlow.DebugToolsManager.LogError(errorCode, GameFlow.DebugToolsManager.GetLogs()));
     }
 
     public static void SendFatalError()
     {
         Debug.Log("Sending fatal error tracking log");
-        GameFlow.GameFlow.DebugToolsManager.StartCoroutine(GameFlow.GameFlow.DebugToolsManager.LogFatalError());
+        GameFlow.DebugToolsManager.StartCoroutine(GameFlow.DebugToolsManager.LogFatalError());
     }
 
     // Statistics Events
@@ -195,9 +193,9 @@ public class Omniture : MonoBehaviour
         }
 
         // Average frame rate
-        if (GameFlow.GameFlow.DebugToolsManager.FrameRateMean > 0f)
+        if (GameFlow.DebugToolsManager.FrameRateMean > 0f)
         {
-            var fO = Math.Round(GameFlow.GameFlow.DebugToolsManager.FrameRateMean);
+            var fO = Math.Round(GameFlow.DebugToolsManager.FrameRateMean);
             mqStats.SetFPS(fO);
             CallOmniture(isLogged, "setFramerate", fO);
         }
@@ -236,7 +234,7 @@ public class Omniture : MonoBehaviour
         if (_bananaEarnedCount >= 50)
         {
             _bananaEarnedCount = 0;
-            LogOmniture("MQStats.bananasEarned", GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeId], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserId], GameFlow.GameFlow.InfoLevel.Tribe.ToString(), GameFlow.GameFlow.DisplayLevelName.Replace(" ", string.Empty));
+            LogOmniture("MQStats.bananasEarned", GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.TribeId], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserName], GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserId], GameFlow.InfoLevel.Tribe.ToString(), GameFlow.DisplayLevelName.Replace(" ", string.Empty));
         }
     }
 

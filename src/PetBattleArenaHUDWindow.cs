@@ -1,4 +1,4 @@
-using Briverio.Server;
+using A2m.Server;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

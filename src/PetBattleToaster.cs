@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
-using Briverio.Server;
+using A2m.Server;
 
 public class PetBattleToaster {
 

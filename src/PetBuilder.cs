@@ -250,7 +250,7 @@ public class PetBuilder
         foreach (PetAnimationBankInfo bankInfo in petAnimationBank.BankList)
         {
             // NONE entries apply to every personality.
-            if (bankInfo.PersonalityType == PetPersonality.PersonalityType.NONE ||
+            if (bankInfo.PersonalityType == PetAnimationBankInfo.PetPersonality.NONE ||
                 bankInfo.PersonalityType == _petInformation.PersonalityType)
             {
                 foreach (PetAnimInfo animInfo in bankInfo.Animations)

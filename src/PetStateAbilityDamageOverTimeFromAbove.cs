@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Pet hovers above an enemy found by scene name, loops an ability animation until the duration

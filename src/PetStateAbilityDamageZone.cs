@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Zone damage centred one unit above the owner, timed by the ability duration, ending in idle.

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Shield on the owner whose effect follows the owner each frame and blinks during its last

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Barrier whose effect steps through three stages as the status effect ticks, following the owner

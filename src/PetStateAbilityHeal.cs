@@ -1,6 +1,6 @@
 using UnityEngine;
 using System;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Heal plays its in animation once on the owner and goes straight back to idle.

@@ -1,17 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-public struct PoolObjectInfos{
-	public int nbOwners;
-	public string prefabName;
-	public List<PoolObject> poolObjects;
-}
-
-public struct BoundPoolObjectInstance{
-	public Transform ownerTransform;
-	public Transform poolObjTransform;
-}
-
 public class PoolManager : MonoBehaviour {
 	
 	

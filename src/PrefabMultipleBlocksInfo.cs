@@ -32,7 +32,7 @@ public class PrefabMultipleBlocksInfo : MonoBehaviour
 
         // check if all grouped elements exist
         MultipleBlocksGroupingTypes MultBlocksTypes = new MultipleBlocksGroupingTypes();
-        string[] blockcodes = MultBlocksTypes.GetBlockCodes(this.GroupingType);
+        string[] blockcodes = MultBlocksTypes.GetBlockCodes(this.GroupingType).ToArray();
         foreach (string blockcode in blockcodes)
         {
             // Children are expected to be named root name plus block code.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.Xml;
-using Briverio.Server;
+using A2m.Server;
 
 /*
  * NOTE: This file should not be modified after generation.  If changes are required, please update the schema and regenerate.
@@ -211,7 +211,7 @@ using Briverio.Server;
 							{
 								return GetPrefabByTarget(TARGET_REVIVE, null);
 							}
-			public string GetTrailPrefab(Briverio.Server.PortalInfos portal)
+			public string GetTrailPrefab(A2m.Server.PortalInfos portal)
 							{
 								return GetPrefabByTarget(TARGET_TRAIL, portal);
 							}

@@ -238,8 +238,8 @@ public class ProfilerManager : MonoBehaviour
 									
 								// Public level types get the large crowd of clones; every other
 								// type gets the small one.
-								if ((levelInfo.Type == Briverio.Server.LevelType.LT_PUBLIC_T1M) || 
-									(levelInfo.Type == Briverio.Server.LevelType.LT_PUBLIC)) 
+								if ((levelInfo.Type == A2m.Server.LevelType.LT_PUBLIC_T1M) || 
+									(levelInfo.Type == A2m.Server.LevelType.LT_PUBLIC)) 
 								{
 									CreateClones(CLONE_CITY_COUNT);
 								}
@@ -870,7 +870,7 @@ public class ProfilerManager : MonoBehaviour
 	
 	private void CreateClones(int nClone)
 	{
-		Briverio.Server.CharacterLightData characterData = new Briverio.Server.CharacterLightData();
+		A2m.Server.CharacterLightData characterData = new A2m.Server.CharacterLightData();
 		// Every clone is customized with the local player's own character data.
 		GameFlow.RoomManager.Players.TryGetValue(GameGlobals.CharacterInfos.PlayerInfos.User.GetId(), out characterData);
 	

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>
@@ -219,7 +219,7 @@ public static class ProgressionScalingHandler
         List<ItemEffect> itemEffects = new List<ItemEffect>();
 
         // Get gear element from tribe
-        Briverio.Server.Elemental elmtGear = StatusEffects.GetTribeAssociatedElement(itemDescription.Tribe);
+        A2m.Server.Elemental elmtGear = StatusEffects.GetTribeAssociatedElement(itemDescription.Tribe);
 
         // Get gear Category and Subcategory
         if (itemDescription.CategoryId == ItemCategory.GEAR) 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Drives a quest turn-in as a state machine: Greeting dialog, Victory emote, fireworks, the Hands

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DebugManagement;
 using System;
 
 /// <summary>

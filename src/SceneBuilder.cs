@@ -4,7 +4,7 @@ using System;
 
 using UnityEngine;
 
-using Briverio.Server;
+using A2m.Server;
 public class SceneBuilder : MonoBehaviour
 {
 

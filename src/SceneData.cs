@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Collections;
-using Briverio.Server;
+using A2m.Server;
 
 public class SceneData : MonoBehaviour
 {

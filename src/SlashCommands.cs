@@ -5,17 +5,12 @@ using System.Collections.Generic;
 using System.Globalization;
 
 using UnityEngine;
-using NetLibrary;
-using NGGManager;
-using Battlehub.SplineEditor;
 using Crisp.AutoSuggest;
 using Crisp.AutoSuggest.Interfaces;
 
-using Briverio;
-using Briverio.UI;
-using Briverio.Common;
-using Briverio.Server;
-using Briverio.GameDefines;
+using A2m;
+using A2m.Common;
+using A2m.Server;
 
 
 
@@ -2192,7 +2187,7 @@ public class SlashCommands : MonoBehaviour
 		if (GameFlow.ServerManager != null)
 		{
 			LogFacade.debug(LogFacade.Context.SlashCommands, "Slash Command - MakeMeLoadFast trigger");
-			GameFlow.ServerManager.ChangeAssetCleanUpStrategy(AssetCleanUpStrategy.Keep);
+			GameFlow.ServerManager.ChangeAssetCleanUpStrategy((int)ServerManager.AssetCleanUpStrategy.ONE_DEPT_LOADING);
 		}
 	}
 
@@ -2201,7 +2196,7 @@ public class SlashCommands : MonoBehaviour
 		if (GameFlow.ServerManager != null)
 		{
 			LogFacade.debug(LogFacade.Context.SlashCommands, "Slash Command - MakeMeLoadSlow trigger");
-			GameFlow.ServerManager.ChangeAssetCleanUpStrategy(AssetCleanUpStrategy.Destroy);
+			GameFlow.ServerManager.ChangeAssetCleanUpStrategy((int)ServerManager.AssetCleanUpStrategy.CLEAN_SLATE);
 		}
 	}
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
  
-using GameFlow;
-using Briverio.Server;
+using A2m.Server;
  
 /// <summary>
 /// Post-fight cutscene driven by a timer in Update: fade, line up the party, boss line, companion

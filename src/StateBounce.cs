@@ -1,4 +1,4 @@
-using BriverioCore;
+using A2mCore;
 using UnityEngine;
 
 [AddComponentMenu("Characters/States/Core/Bounce")]

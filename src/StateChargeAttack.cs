@@ -387,7 +387,7 @@ public class StateChargeAttack : State
 		bool res = false;
 		if (GameFlow.PlayerStatus.IsHotkeyPressed(false) && fromJump && GameFlow.PlayerStatus.IsUsingAValidChargeAttackItem())
 		{
-			Briverio.Server.ItemDescription itemInfo = GameFlow.PlayerStatus.GetItemInfoFromInventory();
+			A2m.Server.ItemDescription itemInfo = GameFlow.PlayerStatus.GetItemInfoFromInventory();
 			GameObject prefab = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(itemInfo.PrefabName);
 			ChargeAttackItemInfos chargeAttackItemInfos = prefab.GetComponent<ChargeAttackItemInfos>();
 			if (SetChargeAttack(chargeAttackItemInfos.ChargeAttackData, itemInfo.ItemId, false, -1))

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using ChickUtils.Delegates;
 
 using A2m.Server;
 

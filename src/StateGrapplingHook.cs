@@ -1,5 +1,4 @@
 using FollowCamDefines;
-using HUD.Windows;
 using UnityEngine;
 
 //

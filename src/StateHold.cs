@@ -1,7 +1,5 @@
 using UnityEngine;
 using FollowCamDefines;
-using HUD.Windows;
-using HUD.Dialogs;
 
 //
 // Represents the state where the player is hanging to a bar.

@@ -11,12 +11,12 @@ public class StateHurt : State
 	private PlayerController _playerController = null;
 
 	// Calculated properties
-	private Briverio.Server.ItemEffectType _pendingHurtType = Briverio.Server.ItemEffectType.NONE;
+	private A2m.Server.ItemEffectType _pendingHurtType = A2m.Server.ItemEffectType.NONE;
 	/// <summary>
 	/// Copied from the pending value in In() and reset to NONE in Out(), so it is only meaningful
 	/// while this state is active.
 	/// </summary>
-	private Briverio.Server.ItemEffectType _currentHurtType = Briverio.Server.ItemEffectType.NONE;
+	private A2m.Server.ItemEffectType _currentHurtType = A2m.Server.ItemEffectType.NONE;
 	private string _prefabFrom = string.Empty;
 	private string _pendingPrefabFrom = string.Empty;
 	private bool _stayInHurt = false;
@@ -46,7 +46,7 @@ public class StateHurt : State
 		set { _stayInHurt = value; }
 	}
 
-	public Briverio.Server.ItemEffectType CurrentHurtType
+	public A2m.Server.ItemEffectType CurrentHurtType
 	{
 		get { return _currentHurtType; }
 	}
@@ -75,7 +75,7 @@ public class StateHurt : State
 		_currentHurtType = _pendingHurtType;
 
 		_prefabFrom = _pendingPrefabFrom;
-		_pendingHurtType = Briverio.Server.ItemEffectType.NONE;
+		_pendingHurtType = A2m.Server.ItemEffectType.NONE;
 		_pendingPrefabFrom = string.Empty;
 
 		_stomperMovement = null;
@@ -86,7 +86,7 @@ public class StateHurt : State
 			// The STOMP type takes the stomper path even if the source object has no
 			// StomperController. In that case a null is passed and a fake stomper movement is
 			// used.
-			if (_currentHurtType == Briverio.Server.ItemEffectType.STOMP || go.GetComponent<StomperController>() != null)
+			if (_currentHurtType == A2m.Server.ItemEffectType.STOMP || go.GetComponent<StomperController>() != null)
 			{
 				StomperDamage(go.GetComponent<StomperController>());
 			}
@@ -136,7 +136,7 @@ public class StateHurt : State
 		_toKnockBack = false;
 		_stayInHurt = false;
 		_lastHitTime = -1f;
-		_currentHurtType = Briverio.Server.ItemEffectType.NONE;
+		_currentHurtType = A2m.Server.ItemEffectType.NONE;
 		// Restores the collision that StomperDamage disables, on every exit path.
 		_playerController.Enable2DPhysicCollision = true;
 	}
@@ -245,7 +245,7 @@ public class StateHurt : State
 		return (!_avatarStatus.Dead() && !_stayInHurt && (Time.time - _lastHitTime) < 0.3f && _lastHitTime > 0f);			
 	}
 	
-	public void GoToHurt(string prefabFrom, Briverio.Server.ItemEffectType effectType)
+	public void GoToHurt(string prefabFrom, A2m.Server.ItemEffectType effectType)
 	{
 		_lastHitTime = Time.time;
 		_pendingHurtType = effectType;
@@ -281,14 +281,14 @@ public class StateHurt : State
 	
 	private void StaticHazardDamage()
 	{
-		if (_currentHurtType == Briverio.Server.ItemEffectType.FIRE || _currentHurtType == Briverio.Server.ItemEffectType.BOULDER)
+		if (_currentHurtType == A2m.Server.ItemEffectType.FIRE || _currentHurtType == A2m.Server.ItemEffectType.BOULDER)
 		{
 			_toKnockBack = true;
 			// FIRE and BOULDER both go to knockback with the fire hurt animation. Only FIRE spawns
 			// the fire FX.
 			GameFlow.PlayerController.StateKnockBack.OnKnockBack("fireHurt", 1.25f);
 		
-			if (_currentHurtType == Briverio.Server.ItemEffectType.FIRE)
+			if (_currentHurtType == A2m.Server.ItemEffectType.FIRE)
 			{
 				_avatarSyncEventGenerator.GenerateFXEvent("FX_OnFire", transform.position.x, transform.position.y, true);
 			}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Analytics;
 
 /// <summary>
 /// Flight state after launch: steers the body along its velocity, switches gravity by direction,

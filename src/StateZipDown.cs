@@ -258,7 +258,7 @@ public class StateZipDown : State {
 		if(_interp >= 1.0f && IsOutOfCurrentZipLineBounds())
 		{
 			_isOutOfBound = true;
-			ZipLineController[] neighbors = _currentZipLine.GetNeighbors();
+			ZipLineController[] neighbors = _currentZipLine.GetNeighbors().ToArray();
 			foreach(ZipLineController zipLine in neighbors)
 			{
 				if(zipLine.IsNearLineBounds(transform.position))

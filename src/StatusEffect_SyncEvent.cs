@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Indices 0 and 4 are always sent as 0. The effect type travels as an int and is cast to

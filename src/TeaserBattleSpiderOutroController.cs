@@ -1,4 +1,3 @@
-using A2m.Server.ExtLevelEditor;
 using System;
 using UnityEngine;
 /// <summary>

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Briverio.Server;
-using Briverio.Tools;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>

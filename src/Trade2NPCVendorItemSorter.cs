@@ -7,7 +7,7 @@ using A2m.Server;
 /// tribe and difficulty, all others by level; ties fall back to item name.
 /// </summary>
 public class Trade2NPCVendorItemSorter : IComparer<ItemDescription> {
-	public int Compare(ItemDescription a, ItemDescription b) {
+	public virtual int Compare(ItemDescription a, ItemDescription b) {
 		int num = 0;
 
 		// Handle delay use duration comparison

@@ -1,4 +1,4 @@
-using Briverio.Server;
+using A2m.Server;
 using LitJson;
 
 public class Trade2NPCVendorItemSorterOld : Trade2NPCVendorItemSorter

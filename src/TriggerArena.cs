@@ -380,7 +380,7 @@ public class TriggerArena : TriggerStatue
             return;
 		}
 		
-        Briverio.Server.CharacterData playerData = GameGlobals.CharacterInfos.PlayerInfos.Character;
+        A2m.Server.CharacterData playerData = GameGlobals.CharacterInfos.PlayerInfos.Character;
         ObjectUniqueId oid = GetComponent<ObjectUniqueId>();
 
         if (activate)
@@ -394,10 +394,10 @@ public class TriggerArena : TriggerStatue
             Omniture.LogOmniture(
                 "MQStats.enterArena", 
                 new object[] { 
-                    GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.AccountID], 
-                    GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.Name], 
-                    GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.MagicAge], 
-                    GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.Sex], 
+                    GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.AccountID], 
+                    GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.Name], 
+                    GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.MagicAge], 
+                    GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.Sex], 
                     GameFlow.InfoLevel.Tribe.ToString(), 
                     GameFlow.DisplayLevelName.Replace(" ",string.Empty), 
                     oid.ObjectId,
@@ -408,10 +408,10 @@ public class TriggerArena : TriggerStatue
             Omniture.LogOmniture(
                 "MQStats.exitArena",
                 new object[] {
-                   GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.AccountID], 
-                    GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.Name], 
-                   GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.MagicAge], 
-                   GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.Sex], 
+                   GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.AccountID], 
+                    GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.Name], 
+                   GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.MagicAge], 
+                   GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.Sex], 
                    GameFlow.InfoLevel.Tribe.ToString(), 
                    GameFlow.DisplayLevelName.Replace(" ",string.Empty), 
                    oid.ObjectId,

@@ -445,7 +445,7 @@ public class TriggerProtectionArena : TriggerStatue
             return;
         }
 
-        Briverio.Server.CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
+        A2m.Server.CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
         ObjectUniqueId thisID = GetComponent<ObjectUniqueId>();
         if (activate)
         {
@@ -458,10 +458,10 @@ public class TriggerProtectionArena : TriggerStatue
 
             Omniture.LogOmniture("MQStats.enterArena", new object[] 
             { 
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.AccountID],
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.AvatarID],
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.UserClassID],
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.GroupID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.AccountID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.AvatarID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.UserClassID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.GroupID],
                 GameFlow.InfoLevel.Tribe.ToString(),
                 GameFlow.DisplayLevelName.Replace(" ", string.Empty),
                 thisID.ObjectId,
@@ -472,10 +472,10 @@ public class TriggerProtectionArena : TriggerStatue
         {
             Omniture.LogOmniture("MQStats.exitArena", new object[] 
             { 
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.AccountID],
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.AvatarID],
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.UserClassID],
-                GameGlobals.SSOInfo[Briverio.Server.CharacterInfoHandler.ExternalProperties.GroupID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.AccountID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.AvatarID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.UserClassID],
+                GameGlobals.SSOInfo[A2m.Server.CharacterInfoHandler.ExternalProperties.GroupID],
                 GameFlow.InfoLevel.Tribe.ToString(),
                 GameFlow.DisplayLevelName.Replace(" ", string.Empty),
                 thisID.ObjectId,

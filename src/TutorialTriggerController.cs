@@ -1,6 +1,5 @@
 #region HEADERS
 
-using Com.Fenlaria.Instances;
 using System.Collections.Generic;
 using UnityEngine;
 

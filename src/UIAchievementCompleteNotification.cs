@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using UnityEngine;
-using UnityGUITool;
 
 /// <summary>
 /// The class which handles the achievement complete notifications

@@ -20,7 +20,7 @@ public class UIAddItemInventory : MonoBehaviour
 
     private UIContainer _container;
 
-    private List<Briverio.Server.Item> _items = new List<Briverio.Server.Item>();
+    private List<A2m.Server.Item> _items = new List<A2m.Server.Item>();
 
     private Rect _initialPositionImage;
     private Rect _initialPositionContainer;
@@ -62,11 +62,11 @@ public class UIAddItemInventory : MonoBehaviour
     /// Skips duplicates and items with a count of zero or less; nothing shows when no item
     /// qualifies.
     /// </summary>
-    public void Init(List<Briverio.Server.Item> itemsAdded)
+    public void Init(List<A2m.Server.Item> itemsAdded)
     {
-        foreach (Briverio.Server.Item t in itemsAdded)
+        foreach (A2m.Server.Item t in itemsAdded)
         {
-            Briverio.Server.Item tempItem = t;
+            A2m.Server.Item tempItem = t;
 
             // Verify if we already have this item queued or the queue count is 0, then we don't want to show it
             if (!_items.Contains(tempItem) && tempItem.Count > 0)

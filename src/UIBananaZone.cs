@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using GameManagement;
-using Briverio.UI;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UIBananaZone")]
 public class UIBananaZone : MonoBehaviour {

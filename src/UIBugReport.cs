@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using UI;
 
 /** Button component
 
@@ -111,7 +110,7 @@ public class UIButton : UIBaseComponent
 
     public virtual void SetText(string text)
     {
-        UI.UIUtilities.RemoveTextStyles(ref text);
+        UIUtilities.RemoveTextStyles(ref text);
         Content.text = text;
     }
 

@@ -1,8 +1,7 @@
 using System.Collections.Generic ;
 using UnityEngine ;
-using Briverio ;
-using Briverio.UI ;
-using Briverio.Server ;
+using A2m ;
+using A2m.Server ;
 
 public class UIChangeAllegianceMenu : MonoBehaviour
 {

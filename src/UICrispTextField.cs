@@ -1,5 +1,4 @@
 using UnityEngine;
-using A2Interface;
 
 [AddComponentMenu("UI/Components/TextFields/UICrispTextField")]
 public class UICrispTextField : UITextField {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>

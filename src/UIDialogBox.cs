@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UIDialogBox")]

@@ -118,7 +118,7 @@ public class UIGuestPassTimer : MonoBehaviour
     private void StartTimer(long expirationTime){
         System.DateTime serverTime = Clock.RoomTimeToDateTime(Clock.time);
         
-        long javaDate = Briverio.Server.SyncClock.ConvertDotNetDateToJavaDate(serverTime);
+        long javaDate = A2m.Server.SyncClock.ConvertDotNetDateToJavaDate(serverTime);
         
         float remainTime = (expirationTime - javaDate)/1000f;
         if(remainTime >0)

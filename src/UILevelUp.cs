@@ -1,6 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
-using Briverio.Server.MsgData;
+using A2m.Server;
 
 /// <summary>
 /// State machine for the level-up celebration and the ZenveLin reward. It blocks input and requests
@@ -31,7 +30,7 @@ public class UILevelUp : MonoBehaviour
     private bool _isPlayingLevelUp;
     private float _unblockTime;
     private float _waitingTime;
-    private Briverio.Server.LevelUpData _levelUpData;
+    private A2m.Server.LevelUpData _levelUpData;
     private UIAnimation _levelUpButtonAnimation;
 
     private UIContainer _mainContainer;
@@ -54,7 +53,7 @@ public class UILevelUp : MonoBehaviour
         get { return _zenveLinGift; }
     }
 
-    public Briverio.Server.LevelUpData LevelUpData
+    public A2m.Server.LevelUpData LevelUpData
     {
         get { return _levelUpData; }
     }
@@ -101,7 +100,7 @@ public class UILevelUp : MonoBehaviour
     /// <summary>
     /// Only the local player's level-up is queued; Update plays it later, once input is free.
     /// </summary>
-    private void LevelUpUpdated(bool mainPlayer, Briverio.Server.LevelUpData levelUpData)
+    private void LevelUpUpdated(bool mainPlayer, A2m.Server.LevelUpData levelUpData)
     {
         if (mainPlayer)
         {

@@ -1,7 +1,6 @@
 using A2m.Server;
 using System;
 using System.Collections.Generic;
-using TextHelper;
 using UnityEngine;
 using System.Linq;
 

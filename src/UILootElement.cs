@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UILootElement")]
 public class UILootElement : MonoBehaviour
@@ -62,7 +62,7 @@ public class UILootElement : MonoBehaviour
 	private bool 						_timerStarted;
 	private bool						_resultTimerStarted;
 	private int 						_pendingLootId;
-	private Briverio.Server.ItemDescription 	_itemDescription;
+	private A2m.Server.ItemDescription 	_itemDescription;
 	private int 						_count;
 	private Dictionary<int, int>		_resultWinners = null;
 	private int							_indexWinner = -1;

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using LootDefines;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UILootZone")]
 public class UILootZone : MonoBehaviour

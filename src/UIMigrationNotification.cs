@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 public class UIMigrationNotification : UIAbstractCategoricalNotification<MigrationResult> {
     private const string CATEGORY_TRAIL_KEY = "TrailKey";

@@ -1,6 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
-using Assets.Core.Common;
+using A2m.Server;
 
 [AddComponentMenu("UI/Utilities/MouseEvents")]
 public class UIMouseEventsHandler: UIBase
@@ -49,7 +48,7 @@ public class UIMouseEventsHandler: UIBase
     private Vector2 _oldRotationOffset = Vector2.zero;
     private Vector2 _deltaRotationOffset = Vector2.zero;
     private UIBaseComponent _associatedUIComponent = null;
-    private Briverio.Server.ItemDescription _itemDescriptionOfDraggedItem = null;
+    private A2m.Server.ItemDescription _itemDescriptionOfDraggedItem = null;
     private Vector2 _realToRelativeDelta = Vector2.zero;
     private bool _draggingSelectionGrid = false;
     private UISelectionGrid _selectionGrid = null;

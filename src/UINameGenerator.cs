@@ -1,11 +1,9 @@
 using UnityEngine;
 using A2m.Analytics;
-using Analytics;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using A2m.Server;
-using NGG;
 
 public class UINameGenerator : MonoBehaviour {
 	public const int SYLLABLE_COUNT = 8;

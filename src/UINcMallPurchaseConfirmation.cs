@@ -1,6 +1,6 @@
-using Briverio.Analytics;
+using static Analytics;
 using LitJson;
-using Briverio.Server;
+using A2m.Server;
 using System.Collections.Generic;
 using UnityEngine;
 

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using BriverioCore;
-using Briverio.Server;
-using Briverio.Server.Messages;
-using Briverio.Server.MessageCenter.Proto;
+using A2mCore;
+using A2m.Server;
+using A2m.Server.Messages;
+using A2m.Server.MessageCenter.Proto;
 using LitJson;
-using ATrack;
 
 
 class UINotificationManager : MonoBehaviour
@@ -592,7 +591,7 @@ class UINotificationManager : MonoBehaviour
         if(notificationType.Equals(NotificationType.LevelUp))
         {
             KeyValuePair<Message, Notification> result_pair = (KeyValuePair<Message, Notification>)notificationData;
-            Briverio.Server.Messages.LevelUpNotification notif = result_pair.Value as LevelUpNotification;
+            A2m.Server.Messages.LevelUpNotification notif = result_pair.Value as LevelUpNotification;
             LevelUpData levelData = new LevelUpData(notif.lu);
             
             // Both zero means the level-up carries no reward to claim.
@@ -780,8 +779,8 @@ class UINotificationManager : MonoBehaviour
                 break;
 			case NotificationType.SpecialItem:
                 KeyValuePair<Message, Notification> kvp = (KeyValuePair<Message, Notification>)_notificationsIcons[index].NotificationData;
-                Briverio.Server.MessageCenter.Proto.Message msg = kvp.Key;
-                Briverio.Server.Messages.SpecialItem si = ((SpecialItemNotification) kvp.Value).si;
+                A2m.Server.MessageCenter.Proto.Message msg = kvp.Key;
+                A2m.Server.Messages.SpecialItem si = ((SpecialItemNotification) kvp.Value).si;
                 // The message is deleted only in the display callback, so it survives until the
                 // special item has been shown.
                 GameFlow.HUDWindow.DisplaySpecialItem(si.ItemId, si.SpecialItemPrefab, delegate

@@ -73,7 +73,7 @@ public class UIPaperDoll : TutorialElement
 	private bool[] _deblockedStats = new bool[12];
 	private int[] _oldStats = new int[12];
 
-    private Briverio.Server.CharacterData _characterInfos = null;
+    private A2m.Server.CharacterData _characterInfos = null;
 	
 	void Start()
 	{
@@ -94,26 +94,26 @@ public class UIPaperDoll : TutorialElement
 		GameObject model3dObject = GameObject.Find("5_Model3d");
 		_model3D = model3dObject.GetComponent<UIContainer>();
 		
-		_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Head]] = Head_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Head]].BodyPartType = Briverio.Server.ItemSubCategory.Head;
-		_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.LowerBody]] = Legs_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.LowerBody]].BodyPartType = Briverio.Server.ItemSubCategory.LowerBody;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.UpperBody]] = Torso_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.UpperBody]].BodyPartType = Briverio.Server.ItemSubCategory.UpperBody;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.UpperFace]] = UpperFace_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.UpperFace]].BodyPartType = Briverio.Server.ItemSubCategory.UpperFace;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.LowerFace]] = LowerFace_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.LowerFace]].BodyPartType = Briverio.Server.ItemSubCategory.LowerFace;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Ears]] = Ears_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Ears]].BodyPartType = Briverio.Server.ItemSubCategory.Ears;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Wrist]] = Wrist_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Wrist]].BodyPartType = Briverio.Server.ItemSubCategory.Wrist;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Backpack]] = Backpack_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Backpack]].BodyPartType = Briverio.Server.ItemSubCategory.Backpack;
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Tail]] = Tail_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Tail]].BodyPartType = Briverio.Server.ItemSubCategory.Tail;
-		_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Scalp]] = Scalp_EquipObj.GetComponent<UIWardRobe>();
-        _uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Scalp]].BodyPartType = Briverio.Server.ItemSubCategory.Scalp;
+		_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Head]] = Head_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Head]].BodyPartType = A2m.Server.ItemSubCategory.Head;
+		_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.LowerBody]] = Legs_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.LowerBody]].BodyPartType = A2m.Server.ItemSubCategory.LowerBody;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.UpperBody]] = Torso_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.UpperBody]].BodyPartType = A2m.Server.ItemSubCategory.UpperBody;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.UpperFace]] = UpperFace_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.UpperFace]].BodyPartType = A2m.Server.ItemSubCategory.UpperFace;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.LowerFace]] = LowerFace_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.LowerFace]].BodyPartType = A2m.Server.ItemSubCategory.LowerFace;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Ears]] = Ears_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Ears]].BodyPartType = A2m.Server.ItemSubCategory.Ears;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Wrist]] = Wrist_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Wrist]].BodyPartType = A2m.Server.ItemSubCategory.Wrist;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Backpack]] = Backpack_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Backpack]].BodyPartType = A2m.Server.ItemSubCategory.Backpack;
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Tail]] = Tail_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Tail]].BodyPartType = A2m.Server.ItemSubCategory.Tail;
+		_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Scalp]] = Scalp_EquipObj.GetComponent<UIWardRobe>();
+        _uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Scalp]].BodyPartType = A2m.Server.ItemSubCategory.Scalp;
 
 		_monkeyLabel = transform.parent.FindChild("MonkeyBackground").GetComponent<UILabel>();
 		_monkeyBackground = transform.parent.FindChild("MonkeyLabel").GetComponent<UILabel>();
@@ -477,7 +477,7 @@ public class UIPaperDoll : TutorialElement
 	  return _uiWardRobes;
 	}
 	
-	public void HighlightSlot(Briverio.Server.ItemDescription item)
+	public void HighlightSlot(A2m.Server.ItemDescription item)
 	{
         // Items whose subcategory has no slot are ignored.
         if (GameGlobals.SubCategoryToSlotId.ContainsKey(item.SubCategoryId))
@@ -488,14 +488,14 @@ public class UIPaperDoll : TutorialElement
         }
 	}
 	
-	public Briverio.Server.ItemDescription GetEquipedSlotItem(int subCategoryId)
+	public A2m.Server.ItemDescription GetEquipedSlotItem(int subCategoryId)
 	{
-		Briverio.Server.ItemDescription item = null;
+		A2m.Server.ItemDescription item = null;
 		
         // Returns null for subcategories without a slot.
-        if (GameGlobals.SubCategoryToSlotId.ContainsKey((Briverio.Server.ItemSubCategory)subCategoryId))
+        if (GameGlobals.SubCategoryToSlotId.ContainsKey((A2m.Server.ItemSubCategory)subCategoryId))
 		{
-			item = _uiWardRobes[GameGlobals.SubCategoryToSlotId[(Briverio.Server.ItemSubCategory)subCategoryId]].GetGameItem();
+			item = _uiWardRobes[GameGlobals.SubCategoryToSlotId[(A2m.Server.ItemSubCategory)subCategoryId]].GetGameItem();
 		}
 		
 		return item;
@@ -588,9 +588,9 @@ public class UIPaperDoll : TutorialElement
 
 	public void Equip(string prefabName)
 	{
-        Briverio.Server.ItemDescription item = _inventory.GetItemInfoFromInventory(prefabName);
+        A2m.Server.ItemDescription item = _inventory.GetItemInfoFromInventory(prefabName);
 
-		bool itemCanBeEquiped = item != null && GameGlobals.CharacterInfos.HasLevelNeeded(item) && item.CategoryId == Briverio.Server.ItemCategory.Expandable;
+		bool itemCanBeEquiped = item != null && GameGlobals.CharacterInfos.HasLevelNeeded(item) && item.CategoryId == A2m.Server.ItemCategory.Expandable;
 
 
 		// If the item is a fullface, it remove the upper mask
@@ -600,30 +600,30 @@ public class UIPaperDoll : TutorialElement
 			string newItemName = prefabName.ToLower();
 
 			string headEquipedPrefabName =	
-				_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Head]].GetEquipedItemPrefabName();
+				_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Head]].GetEquipedItemPrefabName();
 
 			if (headEquipedPrefabName != null)
 				headEquipedPrefabName = headEquipedPrefabName.ToLower();
 
 			// A full-face head item takes over lower face, upper face, ears and scalp. Those slots
 			// are emptied before the new item is placed.
-			if (item.SubCategoryId == Briverio.Server.ItemSubCategory.Head && newItemName.Contains("_fullface"))
+			if (item.SubCategoryId == A2m.Server.ItemSubCategory.Head && newItemName.Contains("_fullface"))
 			{
-				_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.LowerFace]].Unequip(false);
-				_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.UpperFace]].Unequip(false);
-				_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Ears]].Unequip(false);
-				_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Scalp]].Unequip(false);
+				_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.LowerFace]].Unequip(false);
+				_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.UpperFace]].Unequip(false);
+				_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Ears]].Unequip(false);
+				_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Scalp]].Unequip(false);
 			}
 
 			// The reverse rule: putting on one of these face pieces removes a full-face head item.
-			if (item.SubCategoryId == Briverio.Server.ItemSubCategory.LowerFace
-			    || item.SubCategoryId == Briverio.Server.ItemSubCategory.UpperFace
-			    || item.SubCategoryId == Briverio.Server.ItemSubCategory.Ears)
+			if (item.SubCategoryId == A2m.Server.ItemSubCategory.LowerFace
+			    || item.SubCategoryId == A2m.Server.ItemSubCategory.UpperFace
+			    || item.SubCategoryId == A2m.Server.ItemSubCategory.Ears)
 			{
-				if (_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Head]].IsEquipped()
+				if (_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Head]].IsEquipped()
 					&& headEquipedPrefabName.Contains("_fullface"))
 				{
-					_uiWardRobes[GameGlobals.SubCategoryToSlotId[Briverio.Server.ItemSubCategory.Head]].Unequip(false);
+					_uiWardRobes[GameGlobals.SubCategoryToSlotId[A2m.Server.ItemSubCategory.Head]].Unequip(false);
 				}
 			}
 
@@ -669,9 +669,9 @@ public class UIPaperDoll : TutorialElement
 		// full, untrimmed message is what goes to the inventory in the else branch.
 		string name = msg.Remove(msg.Length - 3, 3);
 		
-        Briverio.Server.ItemDescription item = _inventory.GetItemInfoFromInventory(name);
+        A2m.Server.ItemDescription item = _inventory.GetItemInfoFromInventory(name);
 		
-		if (item != null && item.CategoryId == Briverio.Server.ItemCategory.Expandable)
+		if (item != null && item.CategoryId == A2m.Server.ItemCategory.Expandable)
 		  Equip(name);
 		else
 		{
@@ -713,29 +713,29 @@ public class UIPaperDoll : TutorialElement
 		AvatarController _avatarController = GameFlow.Slave.GetComponent<AvatarController>();
 		int[] stats = new int[PaperDollProperties.PaperDollStats.Length];
 
-        List<Briverio.Server.ItemDescription> items = _avatarController.StatusEffectsManager.GetEquipementFromWardRobe(_uiWardRobes);
+        List<A2m.Server.ItemDescription> items = _avatarController.StatusEffectsManager.GetEquipementFromWardRobe(_uiWardRobes);
 
 		// The defence base is the HealAp total minus the elemental defence gain from the wardrobe
 		// and the buff boost.
-		int healingBase = _avatarController.StatusEffectsManager.ComputeTotalEffectValue(Briverio.Server.ItemEffectType.HealAp, null, items) 
+		int healingBase = _avatarController.StatusEffectsManager.ComputeTotalEffectValue(A2m.Server.ItemEffectType.HealAp, null, items) 
             - _avatarController.StatusEffectsManager.ComputeElementalDefenceGain(_uiWardRobes) - _avatarController.StatusEffectsManager.ComputeElementalDefenceBuffBoost();
 
-        int attackBase = _avatarController.StatusEffectsManager.ComputeTotalEffectValue(Briverio.Server.ItemEffectType.BaseAttack, null, items);
+        int attackBase = _avatarController.StatusEffectsManager.ComputeTotalEffectValue(A2m.Server.ItemEffectType.BaseAttack, null, items);
 
 		for (int i = 0 ; i < PaperDollProperties.PaperDollStats.Length ; i++)
 		{
 			EffectDefines.EffectInfos infos = StatusEffects.GetEffectInfos(PaperDollProperties.PaperDollStats[i]);
 			
-            if (infos.ItemEffectCategory != Briverio.Server.ItemEffectCategory.DefenseBase && infos.ItemEffectCategory != Briverio.Server.ItemEffectCategory.AttackBase)
+            if (infos.ItemEffectCategory != A2m.Server.ItemEffectCategory.DefenseBase && infos.ItemEffectCategory != A2m.Server.ItemEffectCategory.AttackBase)
             {
 				stats[i] = _avatarController.StatusEffectsManager.ComputeTotalEffectValue(PaperDollProperties.PaperDollStats[i], null, items);
 			}
 			else
 			{
 				int curStatValueFromItems = _avatarController.StatusEffectsManager.ComputeTotalEffectValue(PaperDollProperties.PaperDollStats[i], _avatarController.StatusEffectsManager.GetHotkeyAbilityHighestBoostItem(PaperDollProperties.PaperDollStats[i]), items);
-                int statBase = infos.ItemEffectCategory == Briverio.Server.ItemEffectCategory.DefenseBase ? healingBase : attackBase;
+                int statBase = infos.ItemEffectCategory == A2m.Server.ItemEffectCategory.DefenseBase ? healingBase : attackBase;
 
-                if (PaperDollProperties.PaperDollStats[i] == Briverio.Server.ItemEffectType.HealAp || PaperDollProperties.PaperDollStats[i] == Briverio.Server.ItemEffectType.BaseAttack)
+                if (PaperDollProperties.PaperDollStats[i] == A2m.Server.ItemEffectType.HealAp || PaperDollProperties.PaperDollStats[i] == A2m.Server.ItemEffectType.BaseAttack)
                 {
                     stats[i] = curStatValueFromItems;
                 }
@@ -864,7 +864,7 @@ public class UIPaperDoll : TutorialElement
 		return text;
 	}
 	
-	public void SetPlayer(Briverio.Server.CharacterData playerInfos)
+	public void SetPlayer(A2m.Server.CharacterData playerInfos)
 	{
 		_characterInfos = playerInfos;
 	}
@@ -873,7 +873,7 @@ public class UIPaperDoll : TutorialElement
 	/// Hotbar changes can change the highest boost item used in the stat calculation, so the stats
 	/// are recomputed.
 	/// </summary>
-	private void OnHotbarUpdate(Briverio.Server.HotbarController hotbar) {
+	private void OnHotbarUpdate(A2m.Server.HotbarController hotbar) {
 	    StatsInternUpdate(false);
 	}
 	

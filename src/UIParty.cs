@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// HUD panel for the local player's party of up to four slots. Slot 0 always holds the local

@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Set of functions needed to update the live party members who are

@@ -2,8 +2,8 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Briverio;
-using Briverio.Server;
+using A2m;
+using A2m.Server;
 
 /// <summary>
 /// Paginated grid of the player's battle pet cards, with a big detail card, evolution and an

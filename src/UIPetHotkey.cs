@@ -1,6 +1,6 @@
 using System;
-using Briverio.Common;
-using Briverio.Server;
+using A2m.Common;
+using A2m.Server;
 using UnityEngine;
 
 /// <summary>

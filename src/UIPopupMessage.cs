@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 [AddComponentMenu("UI/Components/Labels/Others/PopupMessage")]
 public class UIPopupMessage : MonoBehaviour

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 public class UIPortrait : UIContainer
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using A2m.Server;
 
 public partial class UIPowerJewelMenu : TutorialElement,
-								InspectorDefines.IInspectable
+								IInspectable
 {
 	// Handle Power Jewel background images swaps
 	public Texture2D[] PowerJewelTextures;	// PJ textures array (0 = unacquired, 1 = PJ type 1, 2 = PJ type 2...)
@@ -74,7 +74,7 @@ public partial class UIPowerJewelMenu : TutorialElement,
 	
 	
 	// Inspector information
-	void InspectorDefines.IInspectable.PreProcessInspectorContent(ref InspectorDefines.InspectedObjectInfos inspectorInfos)
+	void IInspectable.PreProcessInspectorContent(ref InspectorDefines.InspectedObjectInfos inspectorInfos)
 	{
 		if(inspectorInfos.InspectedObject != null)
 		{
@@ -135,11 +135,11 @@ public partial class UIPowerJewelMenu : TutorialElement,
 		}
 	}
 	
-	void InspectorDefines.IInspectable.UpdateInspectorContent(ref InspectorDefines.InspectedObjectInfos inspectorInfos)
+	void IInspectable.UpdateInspectorContent(ref InspectorDefines.InspectedObjectInfos inspectorInfos)
 	{
 	}
 	
-	void InspectorDefines.IInspectable.PostProcessInspectorContent(ref InspectorDefines.InspectedObjectInfos inspectorInfos)
+	void IInspectable.PostProcessInspectorContent(ref InspectorDefines.InspectedObjectInfos inspectorInfos)
 	{
 	}
 

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Common;
+using A2m.Common;
 
 /// <summary>
 /// Handling of the UI window the player uses to select the amount of an item he wants to do something with

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
-using Briverio.Server;
+using A2m.Server;
 
 public class UIQuestDescription : MonoBehaviour, IInspectable
 {

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Briverio.Server;
-using Briverio;
+using A2m.Server;
+using A2m;
 
 public class QuestObjective
 {

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 public class UIReadyDelayedItemNotification : UIAbstractCategoricalNotification<ItemDescription> {
     private const string CATEGORY_PET_EGG = "PetEgg";

@@ -1,5 +1,5 @@
-using Briverio.Analytics;
-using Briverio.Server;
+using static Analytics;
+using A2m.Server;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -174,9 +174,9 @@ public class UISell2NPC : UIBaseInventory
     /// </summary>
     protected override List<ItemDescription> GetItemsToShow(ItemFilterCategory category)
     {
-        List<Briverio.Server.ItemDescription> items = new List<Briverio.Server.ItemDescription>();
+        List<A2m.Server.ItemDescription> items = new List<A2m.Server.ItemDescription>();
 
-        foreach (KeyValuePair<string, Briverio.Server.ItemDescription> keyValue in _itemInventory)
+        foreach (KeyValuePair<string, A2m.Server.ItemDescription> keyValue in _itemInventory)
         {
             if (keyValue.Value.InventoryCategoryID == category)
             {

@@ -130,8 +130,8 @@ public class UISocialContextualMenu : MonoBehaviour {
 		_currentSlaveController = clickedSlaveController;
 		_currentMonkeySelected = _currentSlaveController.CharacterName;
 		if (GameGlobals.CharacterInfos.AvatarsInfos.ContainsKey(_currentMonkeySelected)) {
-			Briverio.Server.CharacterLightData remotePlayerCharacterLightData = GameGlobals.CharacterInfos.AvatarsInfos[_currentMonkeySelected];
-			Briverio.Server.CharacterData playerCharacterData = GameGlobals.CharacterInfos.PlayerInfos.Character;
+			A2m.Server.CharacterLightData remotePlayerCharacterLightData = GameGlobals.CharacterInfos.AvatarsInfos[_currentMonkeySelected];
+			A2m.Server.CharacterData playerCharacterData = GameGlobals.CharacterInfos.PlayerInfos.Character;
 			bool remotePlayerInGroup = IsRemotePlayerInGroup(playerCharacterData, remotePlayerCharacterLightData);
 			// Online is always passed as true because only avatars present in the scene can be
 			// clicked.
@@ -301,11 +301,11 @@ public class UISocialContextualMenu : MonoBehaviour {
 	/// <summary>
 	/// Matches on character name; returns false when the player has no group.
 	/// </summary>
-	private bool IsRemotePlayerInGroup(Briverio.Server.CharacterData characterData, Briverio.Server.CharacterLightData remotePlayerCharacterLightData) {
-		Briverio.Server.Group playerGroup = characterData.Group;
+	private bool IsRemotePlayerInGroup(A2m.Server.CharacterData characterData, A2m.Server.CharacterLightData remotePlayerCharacterLightData) {
+		A2m.Server.Group playerGroup = characterData.Group;
 		bool inOurGroup = false;
 		if (playerGroup != null) {
-			foreach (Briverio.Server.GroupMember groupMember in playerGroup.GetGroupMembers().Values) {
+			foreach (A2m.Server.GroupMember groupMember in playerGroup.GetGroupMembers().Values) {
 				if (remotePlayerCharacterLightData.Name == groupMember.CharacterName) {
 					inOurGroup = true;
 				}

@@ -200,8 +200,8 @@ public class UISocialContextualMenuVersion2 : MonoBehaviour {
 
 		if(GameGlobals.CharacterInfos.AvatarsInfos.ContainsKey(_currentMonkeySelected)) {
 
-			Briverio.Server.CharacterLightData remotePlayerCharacterLightData	= GameGlobals.CharacterInfos.AvatarsInfos[_currentMonkeySelected];
-			Briverio.Server.CharacterData playerCharacterData					= GameGlobals.CharacterInfos.PlayerInfos.Character;
+			A2m.Server.CharacterLightData remotePlayerCharacterLightData	= GameGlobals.CharacterInfos.AvatarsInfos[_currentMonkeySelected];
+			A2m.Server.CharacterData playerCharacterData					= GameGlobals.CharacterInfos.PlayerInfos.Character;
 
 			bool remotePlayerInGroup = IsRemotePlayerInGroup(playerCharacterData, remotePlayerCharacterLightData);
 
@@ -387,15 +387,15 @@ public class UISocialContextualMenuVersion2 : MonoBehaviour {
 		playerIconHighight.RenderWindow.WindowParams.x	= _playerIconHighlightPos[dndOffset];
 	}
 
-	private bool IsRemotePlayerInGroup(Briverio.Server.CharacterData characterData, Briverio.Server.CharacterLightData remotePlayerCharacterLightData) {
+	private bool IsRemotePlayerInGroup(A2m.Server.CharacterData characterData, A2m.Server.CharacterLightData remotePlayerCharacterLightData) {
 
-		Briverio.Server.Group playerGroup = characterData.Group;
+		A2m.Server.Group playerGroup = characterData.Group;
 
 		bool inOurGroup = false;
 
 		if(playerGroup != null) {
 
-			foreach(Briverio.Server.GroupMember groupMember in playerGroup.GetGroupMembers().Values) {
+			foreach(A2m.Server.GroupMember groupMember in playerGroup.GetGroupMembers().Values) {
 
 				if(remotePlayerCharacterLightData.Name == groupMember.CharacterName) {
 

@@ -1,5 +1,5 @@
-using Briverio.Server;
-using Briverio;
+using A2m.Server;
+using A2m;
 using UnityEngine;
 
 /// <summary>

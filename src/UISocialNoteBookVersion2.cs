@@ -2,9 +2,8 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using Briverio.Server;
+using A2m.Server;
 
-using Prometheus;
 
 
 /// <summary>

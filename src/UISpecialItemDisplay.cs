@@ -22,7 +22,7 @@ public class UISpecialItemDisplay : MonoBehaviour
 
 	private float _waitingTime;
 
-	private Briverio.Server.ItemDescription _itemToDisplay;
+	private A2m.Server.ItemDescription _itemToDisplay;
 
 	/// <summary>
 	/// Starting in GiveItemToPlayer with no prefab makes an idle instance only re-add a null item,
@@ -55,7 +55,7 @@ public class UISpecialItemDisplay : MonoBehaviour
 	/// Without both an icon and a known prefab asset, the item is added immediately and no sequence
 	/// runs.
 	/// </summary>
-	public void Init(Briverio.Server.ItemDescription itemDescription, string prefabToDownload, Action close)
+	public void Init(A2m.Server.ItemDescription itemDescription, string prefabToDownload, Action close)
 	{
 		// Must run after Start, since ResetParams uses the cached container and glow label.
 		this.ResetParams();
@@ -146,12 +146,12 @@ public class UISpecialItemDisplay : MonoBehaviour
 		}
 	}
 
-	private void AddItemToInventory(Briverio.Server.ItemDescription itemDescription)
+	private void AddItemToInventory(A2m.Server.ItemDescription itemDescription)
 	{
 		if (itemDescription != null)
 		{
-			System.Collections.Generic.List<Briverio.Server.Item> list = new System.Collections.Generic.List<Briverio.Server.Item>();
-			list.Add(new Briverio.Server.Item(itemDescription.ItemId, 1, 1, itemDescription));
+			System.Collections.Generic.List<A2m.Server.Item> list = new System.Collections.Generic.List<A2m.Server.Item>();
+			list.Add(new A2m.Server.Item(itemDescription.ItemId, 1, 1, itemDescription));
 			GameFlow.HUDWindow.NewItemInventory(list, false);
 		}
 	}

@@ -1,5 +1,5 @@
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 using System.Collections.Generic;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UITallyScreen")]

@@ -1,8 +1,7 @@
 using System;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 using System.Collections.Generic;
-using GameGlobals = GameFlow.Globals;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Reflection;
@@ -260,7 +259,7 @@ public partial class UIText : UILabel
 					string newLine  = text.Substring(lineStartIndex, completeStringWithHTagsLength);
 					// The player's name that PreProcessText put in is turned back into the tag, so
 					// the page shows the current name when it is drawn.
-					newLine = newLine.Replace(GameFlow.Globals.CharacterInfos.PlayerInfos.Character.Name, "<PlayerName>");
+					newLine = newLine.Replace(GameGlobals.CharacterInfos.PlayerInfos.Character.Name, "<PlayerName>");
 					texts.Add( newLine.Replace(CompanionEventsXML.END_CONVERSATION_LINE, string.Empty));
 					lineStartIndex += completeStringWithHTagsLength;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using CommonEvents;
 
 /// <summary>
 /// Shows queued pop-ups one at a time and reports the player's answer to ToasterEventsProxy.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using A2m;
 using A2m.Server;
 using InspectorDefines;
-using Analytics;
 using LitJson;
 
 /// <summary>

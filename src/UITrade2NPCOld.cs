@@ -2,7 +2,7 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 using LitJson;
 
 public class UITrade2NPCOld : TutorialElement, IInspectable

@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Security.Cryptography;
 using Random = System.Random; // there are more than one Random
 
-using Cyrovel.BlackJackGame ;
 
 
 [AddComponentMenu("UI/Utilities/Transition")]

@@ -4,7 +4,6 @@ using UnityEngine;
 using Random = System.Random;
 using System.Collections.Generic ;
 using System.Security.Cryptography ;
-using Cyrovel.BlackJackGame ;
 
 
 public static class UIUtilities

@@ -1,4 +1,4 @@
-using Briverio.Server;
+using A2m.Server;
 using UnityEngine;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UIWardRobe")]
@@ -17,7 +17,7 @@ public class UIWardRobe : MonoBehaviour
 	private bool _equiped = false;
     private bool _isLocked;
 
-    private Briverio.Server.ItemDescription _gameItem;
+    private A2m.Server.ItemDescription _gameItem;
     private string _itemDescriptionPrefabName;
 
     #endregion
@@ -233,7 +233,7 @@ public class UIWardRobe : MonoBehaviour
         return _itemDescriptionPrefabName;
     }
 
-    public Briverio.Server.ItemDescription GetGameItem()
+    public A2m.Server.ItemDescription GetGameItem()
     {
         return _gameItem;
     }
@@ -241,7 +241,7 @@ public class UIWardRobe : MonoBehaviour
     /// <summary>
     /// Replaces the tracked item without touching the slot icon or the equipped flag.
     /// </summary>
-    public void SetGameItem(Briverio.Server.ItemDescription item)
+    public void SetGameItem(A2m.Server.ItemDescription item)
     {
         _gameItem = item;
         GetComponent<UIItemInspector>().SetItem(_gameItem);

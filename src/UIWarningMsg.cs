@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
-using Briverio.Diagnostics;
+using A2m.Diagnostics;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UIWarningMsg")]
 public class UIWarningMsg : MonoBehaviour
@@ -133,7 +133,7 @@ public class UIWarningMsg : MonoBehaviour
         // It may be that the state of UI elements isn't up to date at the time, so a log trace is left here.
         // Client logs User Message & Code later, as is server side. So no need to log those here.
 
-        Briverio.Diagnostics.Debug.Log("DisplayWarningPopup " + errorData.WindowSkin + " " + errorMsg + " " + errorData.Reset);
+        A2m.Diagnostics.Debug.Log("DisplayWarningPopup " + errorData.WindowSkin + " " + errorMsg + " " + errorData.Reset);
 
         _warningText.SetText(errorMsg);
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using TextHelper;
 using A2m.Server;
 
 [AddComponentMenu("UI/HUD/Windows/Others/UIZenveLin")]

@@ -1,4 +1,4 @@
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Greeting dialog, then the trade menu, then a leaving dialog. A dialog closing in any state but

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 /// <summary>
 /// Shows one wheel for a queued loot element; the state runs Spinning, Flashing, Fading, None, and

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Briverio.Server;
+using A2m.Server;
 
 public class WheelOfLootManager : MonoBehaviour {
     

@@ -1,11 +1,9 @@
 using System ;
 
-using Briverio.Server ;
-using Briverio.UI ;
+using A2m.Server ;
 
 using UnityEngine ;
 
-using CustomStatusBar;
 /// <summary>
 /// World map portal point: wires its image and portal buttons to mirror hover on each other, loads
 /// destination details once, and requests fast travel on click when unlocked.

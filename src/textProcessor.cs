@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Reflection;
-using Briverio.Server;
+using A2m.Server;
 
 public class TextProcessor : MonoBehaviour
 { 
@@ -591,7 +591,7 @@ public class TextProcessor : MonoBehaviour
                         pieceOfText = text.Substring(firstIndex, secondIndex - firstIndex + firstTag.Length);
 
                         string idolLeftTextToDisplay = string.Empty;
-                        if (idolLevelInfo.Type == Briverio.Server.LevelType.MAP_MINIGAME)
+                        if (idolLevelInfo.Type == A2m.Server.LevelType.MAP_MINIGAME)
                         {
                             idolLeftTextToDisplay = pieceOfText
                             .Replace(firstTag, string.Empty)
@@ -985,10 +985,10 @@ public class TextProcessor : MonoBehaviour
                         }
                         break;
                     case "<TOKEN_ITEM_SLOT_NAME>":
-                        Briverio.Server.EquipmentSlots target = GameFlow.HUDWindow.ConvertSubCategoryToEquipmentSlot(inspectedObject.ItemDescription.SubCategoryId);
+                        A2m.Server.EquipmentSlots target = GameFlow.HUDWindow.ConvertSubCategoryToEquipmentSlot(inspectedObject.ItemDescription.SubCategoryId);
                         // Items with no equipment slot lose the whole section. For the slot icon
                         // below, the token is left as it is.
-                        if (target != Briverio.Server.EquipmentSlots.None)
+                        if (target != A2m.Server.EquipmentSlots.None)
                         {
                             string equipmentSlotName = GameFlow.HUDWindow.EquipementSlotName[(int)target];
                             text = text.Replace(specialCommand, equipmentSlotName);
@@ -1001,7 +1001,7 @@ public class TextProcessor : MonoBehaviour
                         break;
                     case "<TOKEN_ITEM_SLOT_ICON>":
                         target = GameFlow.HUDWindow.ConvertSubCategoryToEquipmentSlot(inspectedObject.ItemDescription.SubCategoryId);
-                        if (target != Briverio.Server.EquipmentSlots.None)
+                        if (target != A2m.Server.EquipmentSlots.None)
                         {
                             Texture tmpTex = GameFlow.HUDWindow.EquipementSlotIcon[(int)target];
                             int iconIndex = GameFlow.HUDWindow.Inspector.AddIconToDescription(tmpTex);
@@ -1123,7 +1123,7 @@ public class TextProcessor : MonoBehaviour
                         // text holds the <TOKEN_ITEM_CRAFT_NAME> placeholder.
                         string tokenText = text.Substring(firstTextTag, secondTextTag - firstTextTag + endTextTag.Length);
 
-                        Briverio.Server.ItemDescription parentItem = GameGlobals.ItemHandler.GetItemFromId(itemInspector.GameItem.RecipeParentItemID);
+                        A2m.Server.ItemDescription parentItem = GameGlobals.ItemHandler.GetItemFromId(itemInspector.GameItem.RecipeParentItemID);
 
                         if (parentItem != null)
                         {
@@ -1191,7 +1191,7 @@ public class TextProcessor : MonoBehaviour
 							else
 							{
 								int totalAmount = ItemProcessor.ComputeItemBoost(parentItem);
-								Briverio.Server.Elemental elem = StatusEffects.GetTribeAssociatedElement(parentItem.Tribe);
+								A2m.Server.Elemental elem = StatusEffects.GetTribeAssociatedElement(parentItem.Tribe);
 	                            int effectIconIndex = GameFlow.HUDWindow.ConvertEffectTypeToIconIndex(GameFlow.StatusEffects.GetEffect(elem, ItemEffectCategory.Damage)) - 1;
 	                            int index = -1;
 	                            if (totalAmount > 0 && effectIconIndex < GameFlow.HUDWindow.EffectIconList.Count && effectIconIndex >= 0)
@@ -1218,7 +1218,7 @@ public class TextProcessor : MonoBehaviour
                         tokenText = text.Substring(firstTextTag, secondTextTag - firstTextTag + endTextTag.Length);
 
 
-                        Briverio.Server.ItemDescription parentItem1 = GameGlobals.ItemHandler.GetItemFromId(itemInspector1.GameItem.RecipeParentItemID);
+                        A2m.Server.ItemDescription parentItem1 = GameGlobals.ItemHandler.GetItemFromId(itemInspector1.GameItem.RecipeParentItemID);
 
                         if (parentItem1 != null)
                         {
@@ -1227,7 +1227,7 @@ public class TextProcessor : MonoBehaviour
                             // Linear search of the learned recipes by the parent item's id.
                             for (int i = 0; i < player.RecipeList.List.Count; i++)
                             {
-                                Briverio.Server.Recipe aRecipe = player.RecipeList.List[i];
+                                A2m.Server.Recipe aRecipe = player.RecipeList.List[i];
                                 if (aRecipe.ItemDescription.ItemId == parentItem1.ItemId)
                                 {
                                     found = true;
@@ -1295,7 +1295,7 @@ public class TextProcessor : MonoBehaviour
                         Dictionary<int, int> itemsIdInPack = GameFlow.VendorCatalogsXML.GetSuperPacksItemQuantityMap(inspectedObject.ItemDescription.ItemId);
                         foreach (KeyValuePair<int, int> item in itemsIdInPack)
                         {
-                            Briverio.Server.ItemDescription itemDesc = GameGlobals.ItemHandler.GetItemFromId(item.Key);
+                            A2m.Server.ItemDescription itemDesc = GameGlobals.ItemHandler.GetItemFromId(item.Key);
                             if (itemDesc != null && !outfitToIgnore.Contains(itemDesc.ItemId))
                             {
                                 string itemName = itemDesc.ItemName;
@@ -1350,7 +1350,7 @@ public class TextProcessor : MonoBehaviour
 
                         foreach (int itemId in outfitId)
                         {
-                            Briverio.Server.ItemDescription itemNameDesc = GameGlobals.ItemHandler.GetItemFromId(itemId);
+                            A2m.Server.ItemDescription itemNameDesc = GameGlobals.ItemHandler.GetItemFromId(itemId);
                             if (itemNameDesc != null)
                             {
                                 packCostumeSingleItemDescriptor = packCostumeSingleItemDescriptor + "<br>" + itemNameDesc.ItemName;
@@ -1371,7 +1371,7 @@ public class TextProcessor : MonoBehaviour
                         List<int> itemsId = GameFlow.VendorCatalogsXML.GetSuperPacksItemsID(inspectedObject.ItemDescription.ItemId);
                         foreach (int itemId in itemsId)
                         {
-                            Briverio.Server.ItemDescription itemLevel = GameGlobals.ItemHandler.GetItemFromId(itemId);
+                            A2m.Server.ItemDescription itemLevel = GameGlobals.ItemHandler.GetItemFromId(itemId);
                             // Uses the highest level requirement among the pack's items. A result
                             // of 0 removes the token's line.
                             if (itemLevel != null && itemLevel.LevelRequired > levelRequirement)
@@ -1395,7 +1395,7 @@ public class TextProcessor : MonoBehaviour
                         List<int> itemsIdInPackTrail = GameFlow.VendorCatalogsXML.GetSuperPacksItemsID(inspectedObject.ItemDescription.ItemId);
                         foreach (int itemId in itemsIdInPackTrail)
                         {
-                            Briverio.Server.ItemDescription itemDesc = GameGlobals.ItemHandler.GetItemFromId(itemId);
+                            A2m.Server.ItemDescription itemDesc = GameGlobals.ItemHandler.GetItemFromId(itemId);
                             if (itemDesc != null)
                             {
                                 string prefabNameTrail = NamingConventionManager.GetItemNameFrom(NamingConventionManager.NameFrom.Key, itemDesc.PrefabName);

@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 
 namespace InspectorDefines
 {

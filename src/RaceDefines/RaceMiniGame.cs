@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using Briverio.Server;
+using A2m.Server;
 using System.Collections.Generic;
 using Random = UnityEngine.Random;
 

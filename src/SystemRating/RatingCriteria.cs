@@ -1,17 +1,5 @@
 namespace SystemRating
 {
-    //The rating that the device gets
-    public enum Rating
-    {
-        /// <summary>
-        /// Values start at 1 so each field in the rating id is a nonzero digit.
-        /// </summary>
-        BELOW_MIN = 1,
-        MAYBE_MIN = 2,
-        MEETS_MIN = 3,
-        RECOMMENDED = 4
-    }
-
     public static class RatingCriteria
     {
         //Interpreted in MB

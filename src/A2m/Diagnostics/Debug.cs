@@ -1,0 +1,8 @@
+using System;
+
+namespace A2m.Diagnostics
+{
+	public static class Debug
+	{
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace A2m.Server
+{
+	public class GroupHandler : Handler
+	{
+		public GroupHandler(GameClient client) : base(client) { }
+	}
+}

@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace A2m.Server.Jabber
+{
+	public class JabberHandler
+	{
+	}
+}

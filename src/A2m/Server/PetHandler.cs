@@ -1,0 +1,11 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace A2m.Server
+{
+	public class PetHandler : Handler
+	{
+		public PetHandler(GameClient client) : base(client) { }
+	}
+}

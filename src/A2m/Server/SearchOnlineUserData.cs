@@ -1,0 +1,10 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace A2m.Server
+{
+	public class SearchOnlineUserData
+	{
+	}
+}
