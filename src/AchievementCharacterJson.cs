@@ -37,7 +37,7 @@ public class AchievementCharacterJson : BundledXML
 	public void GetPreviousSessionCharacterAchievementData()
 	{
 		CharacterLightData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
-		Fetch(GameGlobals.CharacterInfos.PlayerInfos.User.GetId().ToString(), character.CharacterId, true);
+		Fetch(character.UserUuid, character.CharacterId, true);
 	}
 
 	public void GetPreviousSessionCharacterAchievementData(string uuid, int characterId)

@@ -1,7 +1,7 @@
 using A2m.Server;
 using A2m.Statistics;
 using LitJson;
-using JALDERAManager.Debug;
+using NGGManager.Debug;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -102,7 +102,7 @@ public class DebugToolsManager : MonoBehaviour {
     transform.parent = RoomManager.GetPermanentManagerFolder().transform;
     GameFlow.DebugToolsManager = this;
     _logEntries = new Queue<LogEntry>();
-    GameFlow.JALDERADebugManager = new JALDERADebugManager();
+    GameFlow.NGGDebugManager = new NGGDebugManager();
   }
 
   void OnEnable() {
@@ -1176,7 +1176,7 @@ public class DebugToolsManager : MonoBehaviour {
     }
 
     // The local table and the debug manager's table are both updated, so they stay in step.
-    GameFlow.JALDERADebugManager.SetFilter(filter, setting);
+    GameFlow.NGGDebugManager.SetFilter(filter, setting);
   }
 
   public bool DevTesting(String filter) {
@@ -1251,7 +1251,7 @@ public class DebugToolsManager : MonoBehaviour {
         // A separator line goes out whenever the filter differs from the previous call's filter;
         // it ends with the previous filter's name.
         if (!filter.Equals(_lastFilter)) {
-          GameFlow.JALDERADebugManager.Log(filter, "==============================================================" + _lastFilter);
+          GameFlow.NGGDebugManager.Log(filter, "==============================================================" + _lastFilter);
           _lastFilter = filter;
         }
 
@@ -1264,7 +1264,7 @@ public class DebugToolsManager : MonoBehaviour {
           Debug.Log("DevLog:" + filter + ":" + stimestamp + log);
         }
         else {
-          GameFlow.JALDERADebugManager.Log(filter, stimestamp + log);
+          GameFlow.NGGDebugManager.Log(filter, stimestamp + log);
         }
       }
     }

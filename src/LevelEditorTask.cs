@@ -168,7 +168,7 @@ public class GetObjectsDestroyAfterMeshCombine : ISelectedObjectWalker
             // Collects objects whose prefab is mesh-combined and whose destroy flag matches the
             // requested value, true by default.
             if (    prefab != null
-               && prefab.MeshCombineType != ObjectInfo.MeshCombineType.NONE
+               && prefab.MeshCombineType != MeshCombinePrefab.MeshcombineType.None
                && prefab.DestroyGameObjectAfterMeshCombine == _destroyGameObjectAfterMeshCombineValue)
             {
                 DestroyableObjects.Add(sobj);
@@ -213,7 +213,7 @@ public class GetObjectsToMeshCombine : ISelectedObjectWalker
         if (obj.Prefab.PrefabType == PrefabInfo.TypePrefab.MultipleBlocks)
             return false;
 
-        if (obj.Prefab.MeshCombineType != ObjectInfo.MeshCombineType.NONE)
+        if (obj.Prefab.MeshCombineType != MeshCombinePrefab.MeshcombineType.None)
         {
             if (!ObjectsFoundByPrefabName.ContainsKey(obj.Prefab.Name))
                 ObjectsFoundByPrefabName[obj.Prefab.Name] = new List<SelectedObject>();

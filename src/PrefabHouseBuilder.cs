@@ -15,6 +15,7 @@ public class PrefabHouseBuilder : MonoBehaviour
 	
 	public enum BuilderType
 	{
+		None,
 		Building,
 		HouseObject,
 		DrawingTile

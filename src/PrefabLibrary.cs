@@ -602,7 +602,7 @@ public class PrefabLibrary
 			// A level-editor list must hold audio, prefabs and levels, and a virtual-goods list
 			// needs prefabs; otherwise a configuration error is published even though the assets
 			// were registered.
-			if( ( ( assetSource == AssetInfo.SourceAsset.LevelEditor) &&
+			if( ( ( assetSource == AssetInfo.SourceAsset.DraraRexGame) &&
 			     ( (numAudio == 0) || (numPrefabs == 0) || (numLevels == 0) ) )
 			   ||
 			   ( (assetSource == AssetInfo.SourceAsset.VirtualGoods) && (numPrefabs == 0)))

@@ -140,7 +140,7 @@ public class ObjectiveDescription
             // When the objective targets a game object (GoId is not 0), the level comes from that
             // object's level. Otherwise it comes from level_name.
             int levelId = (GoId != 0) ? _goLevelId : _levelId;
-            LevelInfo levelInfo = GameFlow.WorldGraph.GetInfoLevel(levelId);
+            WorldGraphDefines.LevelInfo levelInfo = GameFlow.WorldGraph.GetInfoLevel(levelId);
 
             return levelInfo.Name;
         }

@@ -50,7 +50,9 @@ public struct ScenePosition : IEquatable<ScenePosition>
 		return pos.X >= min.X && pos.X < max.X && pos.Y >= min.Y && pos.Y < max.Y;
 	}
 
-	public bool Equals(ScenePosition other) { return X == other.X && Y == other.Y; }
+	public static bool operator ==(ScenePosition a, ScenePosition b) { return a.X == b.X && a.Y == b.Y; }
+	public static bool operator !=(ScenePosition a, ScenePosition b) { return !(a == b); }
+	public bool Equals(ScenePosition other) { return this == other; }
 	public override bool Equals(object obj) { return obj is ScenePosition && Equals((ScenePosition)obj); }
 	public override int GetHashCode() { return X * 7919 + Y; }
 	public override string ToString() { return "(" + X + "," + Y + ")"; }

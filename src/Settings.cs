@@ -49,7 +49,7 @@ public class Settings : MonoBehaviour {
 
 		public Patcher.Environment env {
 			get {
-				return !string.IsNullOrEmpty(environment) ? (Patcher.Environment) Enum.Parse(typeof(Patcher.Environment), environment) : Patcher.Environment.Live;
+				return !string.IsNullOrEmpty(environment) ? (Patcher.Environment) Enum.Parse(typeof(Patcher.Environment), environment) : Patcher.Environment.live;
 			}
 		}
 	}

@@ -7,7 +7,7 @@ namespace WorldGraphDefines
 	{
 		public string Name = string.Empty;
 		public string InGameName = string.Empty;
-		public string InGameDescription = string.Empty;
+		public string LevelDescription = string.Empty;
 		public int LevelId = -1;
 		public int Difficulty;
 		public int UseconditionID = -1;
@@ -16,11 +16,11 @@ namespace WorldGraphDefines
 
 		public LevelInfo() { }
 
-		public LevelInfo(string name, string inGameName, string inGameDescription, int levelId, int difficulty, int useConditionId, LevelType type, TribeType tribe)
+		public LevelInfo(string name, string inGameName, string levelDescription, int levelId, int difficulty, int useConditionId, LevelType type, TribeType tribe)
 		{
 			Name = name;
 			InGameName = inGameName;
-			InGameDescription = inGameDescription;
+			LevelDescription = levelDescription;
 			LevelId = levelId;
 			Difficulty = difficulty;
 			UseconditionID = useConditionId;

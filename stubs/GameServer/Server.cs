@@ -63,7 +63,8 @@ namespace GameServer
 		public readonly int UserId;
 		public JsonObject Account;
 		public JsonObject Character;
-		public string Level;
+		public string Level;        // the level whose room the session is in
+		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
 		private readonly World _world;
 		private readonly TcpClient _tcp;
 		private readonly StreamWriter _writer;
@@ -161,6 +162,7 @@ namespace GameServer
 				}
 			Account = account;
 			LoginAnswer(true, null);
+			Handlers.ExternalParams(_world, this);
 			Handlers.CharacterList(_world, this);
 		}
 

@@ -119,14 +119,15 @@ namespace GameServer
 			lock (Lock) _paid[(int)FindAccount(accountName)["id"]] = new PaidState { Member = member, Premium = premium, GuestPass = guestPass };
 		}
 
-		public string RandomName()
+		/// <summary>A free character name, as its syllables.</summary>
+		public string[] RandomName()
 		{
 			string[] a = { "Bo", "Ki", "Za", "Lu", "Mo", "Pi", "Ra", "Te" }, b = { "bo", "ko", "nana", "mi", "ru", "zo", "li" };
 			JsonObject ignored;
 			for (int i = 0; ; i++)
 			{
-				string n = a[_random.Next(a.Length)] + b[_random.Next(b.Length)] + (i > 20 ? _random.Next(1000).ToString() : "");
-				if (FindCharacter(n, out ignored) == null) return n;
+				string[] n = { a[_random.Next(a.Length)], b[_random.Next(b.Length)], i > 20 ? _random.Next(1000).ToString() : "" };
+				if (FindCharacter(string.Concat(n), out ignored) == null) return n[2] == "" ? new[] { n[0], n[1] } : n;
 			}
 		}
 

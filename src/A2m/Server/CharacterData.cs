@@ -5,7 +5,7 @@ using System.Collections.Generic;
 namespace A2m.Server
 {
 	// The played character's full data, as only its owner receives it.
-	public class CharacterData : CharacterLightData
+	public partial class CharacterData : CharacterLightData
 	{
 		public int Cash;
 		public int ZenveLin;

@@ -5,7 +5,7 @@ namespace A2m.Server
 	// arrives in onExtensionResponse as a Hashtable whose "_cmd" is one of these names. Field types:
 	// s=string, i=int, l=long, b=bool, f=float, [..]=ArrayList, {..}=Hashtable.
 	// Common answer fields: "error" (s, empty/missing on success).
-	public static class Commands
+	public static partial class Commands
 	{
 		// ---- login / characters ----
 		// push after onLogin and answer to request: {} -> {characters:[CharacterLight], proto:s}

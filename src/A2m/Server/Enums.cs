@@ -589,21 +589,23 @@ namespace A2m.Server
 		COUNT = 13
 	}
 
+	// Values 0-5 index the chat logs (six slots) and the chat window's room buttons (value - 1):
+	// Map is button 1, Party 2, the whisper tab 3. The upper-case names are the same channels.
 	public enum CannedChatChannel
 	{
-		Auction = 0,
-		CLUB_PRIVATE = 1,
-		Client = 2,
-		Emote = 3,
+		Client = 0,
+		Map = 1,
+		PUBLIC = 1,
+		Party = 2,
+		CLUB_PRIVATE = 2,
+		MonkeyToMonkeyWhisper = 3,
+		Whisper = 3,
+		WHISPER = 3,
+		PRIVATE = 3,
+		PRIVATE_MESSAGING = 3,
 		Guild = 4,
-		Map = 5,
-		MonkeyToMonkeyWhisper = 6,
-		PRIVATE = 7,
-		PRIVATE_MESSAGING = 8,
-		PUBLIC = 9,
-		Party = 10,
-		WHISPER = 11,
-		Whisper = 12
+		Auction = 5,
+		Emote = 6
 	}
 
 	public enum PetAbilityType

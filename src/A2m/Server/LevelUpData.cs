@@ -18,5 +18,14 @@ namespace A2m.Server
 			ItemId = Fields.Int(d, "itemId");
 			ZenveLin = Fields.Int(d, "zenveLin");
 		}
+
+		// The level-up of a message-center notification.
+		public LevelUpData(Messages.LevelUp lu)
+		{
+			Level = lu.Level;
+			MaxLife = lu.MaxLife;
+			ItemId = lu.ItemId;
+			ZenveLin = lu.ZenveLin;
+		}
 	}
 }
