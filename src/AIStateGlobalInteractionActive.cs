@@ -24,7 +24,7 @@ public class AIStateGlobalInteractionActive : AIState
 		BroadcastMessage("CurrentSocialEventStateReciever", _globalInteractionEventState, SendMessageOptions.DontRequireReceiver);
 
         // Analytics fire once per entry into the phase, not on Execute or Out.
-        Omniture.LogOmniture( "MQStats.trackActivePeriodStart", new object[] { new fb<string>(gameObject.name) });
+        Omniture.LogOmniture( "MQStats.trackActivePeriodStart", new object[] { gameObject.name });
         Analytics.Party.OnPartyStart();
 	}
 	

@@ -21,7 +21,7 @@ public class AIStateGlobalInteractionDone : AIState
 		BroadcastMessage("CurrentSocialEventStateReciever", _globalInteractionEventState, SendMessageOptions.DontRequireReceiver);
 
         // Logged once per entry into Done, not on Execute or Out.
-        Omniture.LogOmniture( "MQStats.trackPartyStart", new object[] { new fb<string>(gameObject.name) });
+        Omniture.LogOmniture( "MQStats.trackPartyStart", new object[] { gameObject.name });
         Analytics.Party.OnPartyEnd();
 	}
 	

@@ -5,7 +5,7 @@ using UnityEngine;
 // through the coroutines of a MonoBehaviour (del); with debug set, each request and its answer are logged.
 public abstract class AbstractAnalytics<T>
 {
-	protected T sessionId;
+	public T sessionId;
 	protected MonoBehaviour del;
 	public bool debug;
 

@@ -292,7 +292,7 @@ public abstract class AbstractKontagentTracking : AbstractAnalytics<ulong>
 		string dataJson = LitJson.JsonMapper.ToJson(data);
 
 		// base64 encoding
-		PutProp(ref p, JSON_DATA, System.Convert.ToBase64String(GetBytes(dataJson)), false);
+		PutProp(ref p, JSON_DATA, System.Convert.ToBase64String(Encoding.UTF8.GetBytes(dataJson)), false);
 	}
 
 	protected static void PutPageName(ref Dictionary<string, object> p, string pageName)
@@ -313,7 +313,7 @@ public abstract class AbstractKontagentTracking : AbstractAnalytics<ulong>
 		DateTime currentTime = DateTime.UtcNow;
 
 		// ts (timestamp) = UTC unix timestamp (number of seconds since 1970-01-01T00:00:00Z)
-		long unixTimestamp = (long)DateTimeToUnixTimestamp(currentTime);
+		long unixTimestamp = (long)Variables.DateTimeToUnixTimestamp(currentTime);
         
 		// Unescaped, so the long is written through its ToString, as whole seconds.
 		PutProp(ref p, "ts", unixTimestamp, false);

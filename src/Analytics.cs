@@ -134,7 +134,7 @@ public class Analytics
             // throws partway and the later events are never sent. Each attribute is its own event
             // because an event carries a single value. playStart is sent last, after the six
             // attribute events.
-            Kontagent.TrackCustomEvent(gender == (int)MaleFemale.MALE ? "Boy" : "Girl", ANALYTICS_LABEL_1, "Gender");
+            Kontagent.TrackCustomEvent(gender == UICustomization.MALE ? "Boy" : "Girl", ANALYTICS_LABEL_1, "Gender");
             Kontagent.TrackCustomEvent(tribe.ToString(),          ANALYTICS_LABEL_1, "Tribe");
             Kontagent.TrackCustomEvent("Hair" + customizations[(int)CharacterData.CustomizeIndexes.HAIR],     ANALYTICS_LABEL_1, "Hair");
             Kontagent.TrackCustomEvent("Face" + customizations[(int)CharacterData.CustomizeIndexes.FACE],     ANALYTICS_LABEL_1, "Face");

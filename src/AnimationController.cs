@@ -381,7 +381,7 @@ public class AnimationController : MonoBehaviour
 		return false;
 	}
 
-	public bool AddAnim(AnimationClip animClip, string animName, WrapMode wrapMode)
+	public bool AddAnim(AnimationClip animClip, string animName, WrapMode wrapMode = WrapMode.Default)
 	{
 		if (animClip != null && !string.IsNullOrEmpty(animName))
 		{
@@ -690,7 +690,7 @@ public class AnimationController : MonoBehaviour
 		return true;
 	}
 
-	public void CrossFade(string name, float fadeLength)
+	public void CrossFade(string name, float fadeLength = 0.3f)
 	{
 		string playName = name;
 

@@ -808,7 +808,7 @@ public class AssetBundleDownloadManager : MonoBehaviour
 		return ret;
 	}
 	
-	public void StartDownloadOfTheseBundles(OnPrefabReadyToInstantiateDelegate prefabReadyCallback, object data, List<string> bundleNames,bool persistent)
+	public void StartDownloadOfTheseBundles(OnPrefabReadyToInstantiateDelegate prefabReadyCallback, object data, List<string> bundleNames,bool persistent = false)
 	{
 		
 		List<string> validBundleNames = FilterDownloadsAskedAndHandleDelegates(null,prefabReadyCallback,data,bundleNames,persistent);
@@ -819,7 +819,7 @@ public class AssetBundleDownloadManager : MonoBehaviour
 			GameFlow.LogWarning("Not downloading any of:" + StringListToString(bundleNames));
 	}
 		
-	public void StartDownloadOfThisBundle(OnPrefabReadyToInstantiateDelegate prefabReadyCallback, object data, string bundleName,bool persistent)
+	public void StartDownloadOfThisBundle(OnPrefabReadyToInstantiateDelegate prefabReadyCallback, object data, string bundleName,bool persistent = false)
 	{		
 		List<string> bundleNames = new List<string>();
 		bundleNames.Add(bundleName);

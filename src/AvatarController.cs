@@ -709,7 +709,7 @@ public class AvatarController : DataComponentAccessor
     #endregion
 
     #region Raycast Collision TOP
-    public bool IsTopClear(int dir, float offsetY,  float addHeight)
+    public bool IsTopClear(int dir = 1, float offsetY = 0,  float addHeight = 0)
     {
         RaycastHit hit;
 

@@ -300,7 +300,7 @@ public class AvatarInterpolator : MonoBehaviour {
   /// Called when "interaction id" event is received (character is on hand surf or swing)
   /// </summary>
   public void GetInteractionIDSyncEvent(InteractionID_SyncEvent syncEvent) {
-    if (syncEvent.InteractionObjectType == InteractionID_SyncEvent.InteractionType.SWING) {
+    if (syncEvent.InteractionObjectType == ObjectSynchronization.InteractionObjectType.SwingingVine) {
       // On swing
 
       _swingController = null;

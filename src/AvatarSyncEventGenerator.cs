@@ -7,6 +7,14 @@ public class AvatarSyncEventGenerator : EventController
     private const float MAX_DELAY_BEFORE_SYNC_EVENTS = 2.0f;
     private const float MAX_DELAY_BEFORE_PHYSIC_SYNC_EVENTS = 3.0f;
 
+    // The use context of a thrown weapon: its value is the index into WeaponController.ProjectilePrefab.
+    public enum eExtraContext
+    {
+        Default,
+        MeleeWeaponAlt,
+        MeleeWeaponAir
+    }
+
     private AnimationController _animationController;
     private AvatarController _avatarController;
     private string _currentAnimName;
@@ -150,7 +158,7 @@ public class AvatarSyncEventGenerator : EventController
             prefabName,
             instantiatePositionX,
             instantiatePositionY,
-            create ? FX_SyncEvent.FXState.FX_STATE_CREATE : FX_SyncEvent.FXState.FX_STATE_DESTROY);
+            create ? FX_SyncEvent.FXState.Play : FX_SyncEvent.FXState.Stop);
 
         AddSyncEvent(syncEvent);
     }
@@ -207,7 +215,7 @@ public class AvatarSyncEventGenerator : EventController
         // GenerateGrapplingHookPositionEvent.
         if((grapplingHook.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_DEPLOY ||
             grapplingHook.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_SWING) &&
-            (_lastGrapplingHookStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_NONE ||
+            (_lastGrapplingHookStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE ||
             _lastGrapplingHookStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_RETRACT ||
             _lastGrapplingHookStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_DEPLOY_PENDING) || _forceEvents)
         {

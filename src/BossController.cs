@@ -91,7 +91,7 @@ public class BossController : EnemyController
        base.Update();
 		
 	   if (_healthSlave  && _uiHealth) {
-           _uiHealth.UpdateHealth(_healthSlave.Health, _healthSlave.MaxHealth);
+           _uiHealth.UpdateHealth(_healthSlave.Health, _healthSlave.MaxHealth, false);
 	   }      
 
        UpdateMaterialFlashing();

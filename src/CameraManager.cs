@@ -231,7 +231,7 @@ public class CameraManager : MonoBehaviour
 	/// Fades are reference-counted by requester: the screen goes black on the first request and
 	/// clears only when the last one is withdrawn; duplicate adds or unknown removes are ignored.
 	/// </summary>
-	public void PlayCamFade(bool fadeIn, object requester, float lenght)
+	public void PlayCamFade(bool fadeIn, object requester, float lenght = 0.5f)
 	{
 		// FadeIn
 		if (fadeIn && !_fadeRequest.Contains(requester))

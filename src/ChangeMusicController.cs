@@ -10,7 +10,7 @@ public class ChangeMusicController : DataComponentAccessor
     [MQ]
     public int MusicControllerGoId;
 
-    MusicDefines.MusicChannelType channel = MusicDefines.MusicChannelType.NormalMusic;
+    MusicDefines.MusicChannelType channel = MusicDefines.MusicChannelType.Background;
     string previousMusic;
     AudioClip previousAudioClip = null;
     MusicController cachedController = null;

@@ -173,6 +173,19 @@ public partial class CharacterStatsManager
   }
 
   /// <summary>
+  /// Badge boost for this effect: each tribe's completed badges (5 points each) raise the effects of its element
+  /// </summary>
+  public int GetBadgeBonus(ItemEffectType effect) {
+    int bonus                   = 0;
+    CharacterData character     = GetCharacterData();
+    if (character != null && character.getTribeProgression() != null)
+      foreach (KeyValuePair<TribeType, TribeData> tribe in character.getTribeProgression())
+        if (StatusEffects.GetTribeAssociatedElement(tribe.Key) == StatusEffects.GetEffectInfos(effect).Elemental)
+          bonus                 += GameFlow.StatisticData.GetValue(effect, WorldStatisticsGroup.WorldBadgeEffects, tribe.Value.BadgePoints / 5);
+    return bonus;
+  }
+
+  /// <summary>
   /// Displays current character's item + equipment boost for this type of item in the item description tooltip.
   /// </summary>
   /// <param name="item"></param>

@@ -26,7 +26,7 @@ public class ConfirmationManager : MonoBehaviour
     private bool _quitAsOpened = false;
     private ConfirmationDefines.ConfirmationButton _removeButton = ConfirmationDefines.ConfirmationButton.Nothing;
 
-    public void OpenConfirmationWindow(ConfirmationDefines.ConfirmationTypes type, GameObject target, string title, List<Texture> icons, object data)
+    public void OpenConfirmationWindow(ConfirmationDefines.ConfirmationTypes type, GameObject target, string title, IEnumerable<Texture> icons = null, object data = null)
     {
         if (_confirmationRequest == null)
         {
@@ -55,8 +55,8 @@ public class ConfirmationManager : MonoBehaviour
         }
     }
 
-    public void OpenConfirmationWindow(ConfirmationDefines.ConfirmationTypes type, GameObject target, string title, List<Texture> icons
-        , ConfirmationDefines.ConfirmationButton removeButton, object data)
+    public void OpenConfirmationWindow(ConfirmationDefines.ConfirmationTypes type, GameObject target, string title, IEnumerable<Texture> icons
+        , ConfirmationDefines.ConfirmationButton removeButton, object data = null)
     {
         // The button choice is stored before the request, so it also applies when the request is
         // refused.

@@ -56,7 +56,7 @@ public class ContextualPopup
         Analytics.ContextualUpsell.OnImpression("InstantRevive", prefabName);
     }
 
-    public void OpenItem(ItemDescription item, bool isFromInventory)
+    public void OpenItem(ItemDescription item, bool isFromInventory = false)
     {
         string prefabName = GameFlow.PrefabSelectorsXML.GetDefaultPrefab();
         _showingHudWindowPopup = true;

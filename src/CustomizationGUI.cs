@@ -329,7 +329,7 @@ public class CustomizationGUI : MonoBehaviour
 		CharacterLightData newCharac = new CharacterLightData();
 		
 		newCharac.Name = "bot" + GameGlobals.Connection.myUserName +"_"+ index;
-		newCharac.Gender = (uint)Gender.FEMALE;
+		newCharac.Gender = UICustomization.FEMALE;
 		CharacterCustomData.Color skin = new CharacterCustomData.Color(0.58f,0.301f,0.149f);
 		CharacterCustomData.Color eyebrow = new CharacterCustomData.Color(0.0f,0.0f,0.0f);
 		CharacterCustomData.Color fur = new CharacterCustomData.Color(0.96f,0.819f,0.59f);

@@ -51,6 +51,7 @@ public class DraraRexMapGUI : MonoBehaviour
 	readonly Dictionary<string, int> _drawingTextureIndex = new Dictionary<string, int>();
 	readonly MQLevelEditorGUIMouseStatus _mouse = new MQLevelEditorGUIMouseStatus();
 	bool _pressOnMap;
+	EditTool _pressTool;
 	ScenePosition _pressTile = new ScenePosition(-1, -1);
 	ScenePosition _lastTile = new ScenePosition(-1, -1);
 	bool _movingSelection;
@@ -191,10 +192,15 @@ public class DraraRexMapGUI : MonoBehaviour
 		return tile.X >= Data.MinX && tile.X < Data.MinX + LevelTilesX && tile.Y >= Data.MinY && tile.Y < Data.MinY + LevelTilesY;
 	}
 
-	// GUI coordinates (top-left origin) of a block of tiles whose lower-left tile is (x, y)
+	// a block of tiles whose lower-left tile is (x, y), in the map's GUI group (top-left origin)
 	Rect TileRect(float x, float y, float width, float height)
 	{
-		return new Rect(MapArea.x + (x - View.GridOffset.X) * Tile, MapArea.yMax - (y - View.GridOffset.Y + height) * Tile, width * Tile, height * Tile);
+		return new Rect((x - View.GridOffset.X) * Tile, MapArea.height - (y - View.GridOffset.Y + height) * Tile, width * Tile, height * Tile);
+	}
+
+	bool InView(Rect rect)
+	{
+		return rect.Overlaps(new Rect(0, 0, MapArea.width, MapArea.height));
 	}
 
 	ScenePosition TileAtScreen(Vector2 guiPoint)
@@ -229,10 +235,12 @@ public class DraraRexMapGUI : MonoBehaviour
 			if (onMap)
 				OnMapPressed(tile);
 		}
-		else if (_pressOnMap && _mouse.MouseButton0Down && onMap && !tile.Equals(_lastTile))
+		else if (_pressOnMap && _mouse.MouseButton0Down && onMap && tile != _lastTile)
 		{
 			OnMapDragged(tile);
 		}
+		if (onMap)
+			_lastTile = tile;
 		if (_pressOnMap && _tool == EditTool.Brush && _brushIsLinearPlatform)
 		{
 			_platformSteps.UpdateWithMouseStatus(_mouse);
@@ -248,14 +256,12 @@ public class DraraRexMapGUI : MonoBehaviour
 			_pressOnMap = false;
 			OnMapReleased();
 		}
-		if (onMap)
-			_lastTile = tile;
 	}
 
 	void OnMapPressed(ScenePosition tile)
 	{
 		_pressTile = tile;
-		_lastTile = tile;
+		_pressTool = _tool;
 		switch (_tool)
 		{
 			case EditTool.Brush:
@@ -295,7 +301,7 @@ public class DraraRexMapGUI : MonoBehaviour
 
 	void OnMapReleased()
 	{
-		if (_tool != EditTool.Select)
+		if (_pressTool != EditTool.Select)
 			return;
 		if (_movingSelection)
 		{
@@ -640,8 +646,10 @@ public class DraraRexMapGUI : MonoBehaviour
 		DrawToolbar();
 		GUI.Label(new Rect(MapArea.x, ToolbarHeight + 2, MapArea.width, MapArea.y - ToolbarHeight - 4), StatusLine());
 		GUI.Box(MapArea, string.Empty);
+		GUI.BeginGroup(MapArea);
 		DrawGrid();
 		DrawObjects();
+		GUI.EndGroup();
 	}
 
 	string StatusLine()
@@ -698,7 +706,7 @@ public class DraraRexMapGUI : MonoBehaviour
 			line.width = 1;
 		else
 			line.height = 1;
-		if (line.Overlaps(MapArea))
+		if (InView(line))
 			GUI.DrawTexture(line, GridLineTexture);
 	}
 
@@ -733,7 +741,7 @@ public class DraraRexMapGUI : MonoBehaviour
 	{
 		Vector3 size = prefab.ObjectSize;
 		Rect rect = TileRect(gridPosition.x, gridPosition.y, Mathf.Max(1, Mathf.RoundToInt(size.x)), Mathf.Max(1, Mathf.RoundToInt(size.y)));
-		if (!rect.Overlaps(MapArea))
+		if (!InView(rect))
 			return;
 		int index;
 		Texture2D texture = _drawingTextureIndex.TryGetValue(prefab.Name, out index) ? _drawingTextures[index] : null;
@@ -752,7 +760,7 @@ public class DraraRexMapGUI : MonoBehaviour
 		foreach (Vector3 body in obj.GetObjectBodyPositions(prefab.ObjectBodyPositions))
 		{
 			Rect rect = TileRect(Mathf.Round(grid.x + body.x), Mathf.Round(grid.y + body.y), 1, 1);
-			if (rect.Overlaps(MapArea))
+			if (InView(rect))
 				GUI.DrawTexture(rect, texture);
 		}
 	}

@@ -180,7 +180,7 @@ public class FollowCam : MonoBehaviour
             new FollowCamSettings( 15f, 8f, DefaultWidthtOffset, 10f, DefaultYawAngle, DefaultMaxOffsetX, DefaultMaxOffsetY);
 
         // toggle full screen effects
-        bool effects = (GameFlow.CurrentGameQualitySettings > GameFlow.GameQualitySettings.LOW);
+        bool effects = (GameFlow.CurrentGameQualitySettings > GameFlow.GameQualitySettings.Low);
 
         // turn off gaussian blur if settings are low
         GlowEffect glowEffect = GetComponent<GlowEffect>();

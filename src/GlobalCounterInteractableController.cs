@@ -119,7 +119,7 @@ public class GlobalCounterInteractableController : CollectibleController
 	//Use only when HudCountdownIcon != null
 	private void CurrentSocialEventStateReciever(GlobalInteractionEventState globalInteractionEventState)
 	{
-		if (HudCountdownIcon != null && globalInteractionEventState.CurrentInteractionStatus == GlobalInteractionEventState.Status.INACTIVE)
+		if (HudCountdownIcon != null && globalInteractionEventState.CurrentState == GlobalInteractionEvents.GlobalInteractionStateMachineState.InActive)
 		{
 			GetPartyStartAndEndTime();
 		}

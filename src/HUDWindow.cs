@@ -15,6 +15,9 @@ public partial class HUDWindow : MonoBehaviour
 
 	public enum PrefabLoadMode { Equipped, SetEquipped, Inventory }
 
+	// How item prefabs are loaded (GlobalSettings.PrefabModes; a debug setting, 0 = full).
+	[NonSerialized] public int PrefabMode = GlobalSettings.PrefabModes.full;
+
 	public event MenuInstantiateEventHandler MenuInstantiateDone;
 	public event MenuInstantiateEventHandler MenuDestroyedDone;
 	public event CollectIdolEventHandler CollectIdol;
@@ -43,7 +46,8 @@ public partial class HUDWindow : MonoBehaviour
 	public InputController InputController;
 	public ConfirmationManager ConfirmationManager;
 	public UIInteractionKey InteractionKey;
-	public UIInspector Inspector;
+	// The inspector window (the tooltip of the inspected object).
+	public UIScreenObjectInfos Inspector;
 	public UIObjectiveTrackingZone ObjectiveTracker;
 	public UIQuestTracker QuestTracker;
 	public UIParty GroupParty;
@@ -88,7 +92,6 @@ public partial class HUDWindow : MonoBehaviour
 	[NonSerialized] public CharacterLightData TraderCharacter;
 	[NonSerialized] public int HotKeySwapKeyIndex = -1, QuickSlotClickedIndex = -1;
 	[NonSerialized] public ItemDescription HotKeySwapKeyItem;
-	[NonSerialized] public PrefabLoadMode PrefabMode = PrefabLoadMode.Inventory;
 
 	private readonly List<UIMenu> _openMenus = new List<UIMenu>();
 	private readonly List<UIMenu> _sceneMenus = new List<UIMenu>();
@@ -151,9 +154,9 @@ public partial class HUDWindow : MonoBehaviour
 		return GetMenu(menuName) != null;
 	}
 
-	public void OpenMenu(string menuName)
+	public bool OpenMenu(string menuName)
 	{
-		OpenMenu(GetMenu(menuName), null);
+		return OpenMenu(GetMenu(menuName), null);
 	}
 
 	public bool OpenMenu(UIMenu menu)
@@ -247,8 +250,11 @@ public partial class HUDWindow : MonoBehaviour
 		RaiseMenuInstantiated(menu, data);
 	}
 
+	// The data given to OpenMenu is the menu's container Data for the menu's own scripts.
 	private void RaiseMenuInstantiated(UIMenu menu, object data)
 	{
+		if (menu.MenuContainer != null)
+			menu.MenuContainer.Data = data;
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
 	}

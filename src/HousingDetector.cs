@@ -36,7 +36,7 @@ public class HousingDetector : DataComponentAccessor, IHousingAssignable
         if ( _housingNode == null)
             _housingNode = gameObject.AddComponent<HousingNodeBridge>();
         
-        _housingNode.HousingAssignable = this;
+        (_housingNode as HousingNodeBridge).HousingAssignable = this;
     }
     
     public BoxCollider GetBox() 

@@ -68,6 +68,20 @@ public class HousingManager : MonoBehaviour
         Cursor_Bottom
     }
 
+    // The room piece a key selects: its value is the index into BasicComponents.
+    public enum CubeFaceDirection
+    {
+        Front,
+        Back,
+        Left,
+        Right,
+        Top,
+        Bottom,
+        Lower_Left,
+        Lower_Right,
+        Rear_Lower_Right
+    }
+
     #endregion
 
     public Vector3 roomSize = new Vector3(DEFAULT_ROOM_SIZE_X, DEFAULT_ROOM_SIZE_Y, DEFAULT_ROOM_SIZE_Z);

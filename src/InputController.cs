@@ -324,8 +324,8 @@ public abstract class InputController : MonoBehaviour
         // selected, a nonzero input also marks the housing manager as moving.
         if (HousingManager.Instance != null)
         {
-            if (HousingManager.Instance.HousingMode != HousingManager.HousingEditModes.Mode_Off
-                    && HousingManager.Instance.CubeSelectionMode == HousingManager.CubeSelectionModes.ButtonMode_PCMouse)
+            if (HousingManager.Instance.HousingMode != HousingManager.HousingEditModes.Mode_Play
+                    && HousingManager.Instance.CubeSelectionMode == HousingManager.CubeSelectionModes.Keyboard_Mouse)
             {
                 return new Vector2(0.0f, 0.0f);
             }

@@ -277,11 +277,11 @@ public class InteractionKeyTrigger : DataComponentAccessor
                         tmpNPCController = tmpLevelObject.GetComponent<NPCController>();
                     }
 
-                    // An NPC busy in a non-idle status blocks new interaction while trade is
+                    // A vendor NPC (a status above Dialog) blocks new interaction while trade is
                     // unavailable; the event below is still sent.
                     if (!GameFlow.HUDWindow.GetTradeAvailable &&
                         tmpNPCController != null &&
-                        tmpNPCController.NpcStatus > NPCController.Status.Idle)
+                        tmpNPCController.NpcStatus > NPCController.NPCStatus.Dialog)
                     {
                         GameGlobals.Notifier.Notify(GameError.Code.ADMIN_LIVETOOLS_CLOSETRADE);
                     }
@@ -359,7 +359,7 @@ public class InteractionKeyTrigger : DataComponentAccessor
     protected virtual bool CanInteract()
     {
         // Admins above Regular may use portals even when this prompt is not shown.
-        return GameFlow.HUDWindow.InteractionKey.RequestedKeyDisplayed(this) || (_portalController != null && GameFlow.AccessRights > GameFlow.AccessLevel.Regular);
+        return GameFlow.HUDWindow.InteractionKey.RequestedKeyDisplayed(this) || (_portalController != null && GameFlow.AccessRights > 0);
     }
 
     /////////////////////////////////////////////////////////

@@ -27,7 +27,7 @@ public class JabberManager : MonoBehaviour
 		GameFlow.JabberManager = this;
 
 		//Initialize Jabber handler.
-		jabber = new JabberHandler(Security.PrefetchSocketPolicy);
+		jabber = new JabberHandler(GameGlobals.PrefetchSocketPolicy);
 		jabber.OnConnectionFall += OnConnectionFall;
 
 		jabber.OnConnectionSuccess += OnConnectionSuccess;

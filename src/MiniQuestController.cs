@@ -349,7 +349,7 @@ public class MiniQuestController : DataComponentAccessor
 		if(TimeDelay!=0)
 			//Timed
 		{
-			_failableQuestLabel.ChangeNormalBackground( GameFlow.HUDWindow.ObjectiveTracker.failableTextureList[0] );
+			_failableQuestLabel.ChangeNormalBackground( (Texture2D)GameFlow.HUDWindow.ObjectiveTracker.failableTextureList[0] );
 			
 		}else if(MaxHit!=0)
 			//Dodge	
@@ -361,7 +361,7 @@ public class MiniQuestController : DataComponentAccessor
 			for(var i=1;i<MaxHit;i++){
 				max+=(i+1);
 			}
-			_failableQuestLabel.ChangeNormalBackground( GameFlow.HUDWindow.ObjectiveTracker.failableTextureList[_hitCount+max+1] );
+			_failableQuestLabel.ChangeNormalBackground( (Texture2D)GameFlow.HUDWindow.ObjectiveTracker.failableTextureList[_hitCount+max+1] );
 		}
 		
 		//window

@@ -171,9 +171,9 @@ public class MusicController : MonoBehaviour
 	
 	private void UpdateMusic()
 	{
-		// A WaitForFinish track that has ended on its own, not by pausing, is stopped so lower
+		// A Once track that has ended on its own, not by pausing, is stopped so lower
 		// channels resume.
-		if (_musics[_currentPlayingChannel].PlayMode == MusicDefines.MusicPlayMode.WaitForFinish && !audio.isPlaying && !_musics[_currentPlayingChannel].Pause)
+		if (_musics[_currentPlayingChannel].PlayMode == MusicDefines.MusicPlayMode.Once && !audio.isPlaying && !_musics[_currentPlayingChannel].Pause)
 		{
 			StopMusic((MusicDefines.MusicChannelType)(_currentPlayingChannel));
 		}

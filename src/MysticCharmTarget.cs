@@ -108,7 +108,7 @@ public class MysticCharmTarget : InteractionKeyTrigger
     	if (hit.gameObject.tag == "Player" && _playerIn && _charmSent)
    		{
     		// Tells the server the charm is released, with the local clock time.
-    		Trigger_SyncEvent 	syncEvent = new Trigger_SyncEvent(_objectId.ToString(), Clock.time, false);
+    		Trigger_SyncEvent 	syncEvent = new Trigger_SyncEvent(_objectId.ToString(), Clock.time, false, string.Empty, false);
 
             GameFlow.RoomManager.PushEventInServerQueue(syncEvent);
 

@@ -608,7 +608,7 @@ public class ParticlesController : MonoBehaviour, IPrefabDependencies
 		}
     }
 
-	public void StopParticles(string fxName, Transform parentTransform, int animationID)
+	public void StopParticles(string fxName, Transform parentTransform, int animationID = -1)
 	{
 		StopParticles(fxName);
 	}

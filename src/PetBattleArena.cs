@@ -2858,7 +2858,7 @@ public class PetBattleArena
         SendAnalyticEvent(pageName, string.Empty, detail);
     }
     
-    public void SendAnalyticEvent(string eventName, string detail1, int detail2)
+    public void SendAnalyticEvent(string eventName, string detail1, int detail2 = 0)
     {
         string pageName = "PetMasters";
         string subType1 = "MGPlay";

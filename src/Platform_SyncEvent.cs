@@ -33,9 +33,9 @@ public class Platform_SyncEvent : SyncEvent
 	{
 		get
 		{
-			// A value at or above COUNT falls back to Dynamic, so a type outside the known range
+			// A value at or above Count falls back to Basic, so a type outside the known range
 			// never reaches callers. Negative values are not checked.
-			return (int)_eventDataList[3] < (int)MovingPlatformDefines.PlatformTypes.COUNT ? (MovingPlatformDefines.PlatformTypes)_eventDataList[3] : MovingPlatformDefines.PlatformTypes.Dynamic;
+			return (int)_eventDataList[3] < (int)MovingPlatformDefines.PlatformTypes.Count ? (MovingPlatformDefines.PlatformTypes)_eventDataList[3] : MovingPlatformDefines.PlatformTypes.Basic;
 		}
 	}
 }

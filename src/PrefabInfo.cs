@@ -33,7 +33,10 @@ public class PrefabInfo : IDisposable
         Font,
         House,
         Texture,            //This prefabs are created in TextureMesher.  It has PrefabTexture component attached.
-        Unknown
+        Unknown,
+        Background,
+        LeverChain,
+        Dynamic
     }
 
     

@@ -11,7 +11,8 @@ public static class RFC1766Locales
     {
         en_us = 1 << 0,
         fr_ca = 1 << 2,
-        es_es = 1 << 4
+        es_es = 1 << 4,
+        none = 0
     }
 
     /// <summary>

@@ -1070,7 +1070,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
                     if (character.Group != null && character.Group.GetGroupMemberByCharName(component.CharacterName) != null)
                     {
                         UIPartyMember uIPartyMember = null;
-                        for (int i = 0; i < GameFlow.HUDWindow.GroupParty.PartyMembers.Count; i++)
+                        for (int i = 0; i < GameFlow.HUDWindow.GroupParty.PartyMembers.Length; i++)
                         {
                             UIPartyMember uIPartyMember2 = GameFlow.HUDWindow.GroupParty.PartyMembers[i];
                             if (uIPartyMember2.Name == component.CharacterName)
@@ -1178,7 +1178,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
                 if (character.Group != null && character.Group.GetGroupMemberByCharName(component.CharacterName) != null)
                 {
                     UIPartyMember uIPartyMember = null;
-                    for (int i = 0; i < GameFlow.HUDWindow.GroupParty.PartyMembers.Count; i++)
+                    for (int i = 0; i < GameFlow.HUDWindow.GroupParty.PartyMembers.Length; i++)
                     {
                         UIPartyMember uIPartyMember2 = GameFlow.HUDWindow.GroupParty.PartyMembers[i];
                         if (uIPartyMember2.Name == component.CharacterName)

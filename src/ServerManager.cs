@@ -34,6 +34,16 @@ public class ServerManager : MonoBehaviour
     }
 
     private AssetCleanUpStrategy _assetCleanUpStategy = AssetCleanUpStrategy.ONE_DEPT_LOADING;
+
+    // "/sfslog <Debug|Info|Warning|Error>": the lowest severity the client API logs.
+    public void SetLogLevel(string[] args)
+    {
+        SmartFoxClientAPI.SmartFoxClient.Severity level;
+        if (args.Length > 1 && Enum.TryParse(args[1], true, out level))
+        {
+            _client.LogSeverityLevel = level;
+        }
+    }
     public void ChangeAssetCleanUpStrategy(int newValue)
     {
         // The cast is not range-checked. An int outside 0..1 matches neither case of the switch in

@@ -788,7 +788,7 @@ public class SlashCommands : MonoBehaviour
 
 	void ExecuteLockHudIcons()
 	{
-	        SideMenuBar menu = GameFlow.HUDWindow.GetSideMenuBar();
+	        UIMenuBar menu = GameFlow.HUDWindow.GetSideMenuBar();
 	        
 	        menu.SetNewbZoneDisplay();
 	}

@@ -170,7 +170,7 @@ public class SlaveController : AvatarController, IFlashableObject
 
     #region IFlashableObject implementation
 
-    public void StartFlashing(int cycleNeeded, Color colorA, Color colorB, float speed, bool keepEndColor)
+    public void StartFlashing(int cycleNeeded, Color colorA, Color colorB, float speed, bool keepEndColor = false)
     {
         _flashableObject.Start(cycleNeeded, colorA, colorB, speed, this, keepEndColor);
     }
@@ -582,7 +582,7 @@ public class SlaveController : AvatarController, IFlashableObject
         _grapplingHookObj.transform.position = _customAvatarController.LeftHandJoint.position;
         _grapplingHookObj.transform.localRotation = _customAvatarController.LeftHandJoint.rotation;
 
-        if (_grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_UNDEPLOYED)
+        if (_grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE)
         {
             _grapplingHookUtility.Update(0.0f, 0.0f);
         }
@@ -631,7 +631,7 @@ public class SlaveController : AvatarController, IFlashableObject
         }
         else
         {
-            if (_grapplingHookUtility.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_UNDEPLOYED)
+            if (_grapplingHookUtility.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE)
             {
                 _soundController.StopSoundByName("PF_FX_Hook_Loop");
             }
@@ -931,7 +931,7 @@ public class SlaveController : AvatarController, IFlashableObject
     {
         switch (syncEvent.InteractionObjectType)
         {
-            case AvatarSyncEventGenerator.eInteractionType.SWING:
+            case ObjectSynchronization.InteractionObjectType.SwingingVine:
                 _swingController = null;
                 if (syncEvent.InteractionObjectID != "null")
                 {
@@ -1447,7 +1447,7 @@ public class SlaveController : AvatarController, IFlashableObject
     {
         Transform jointToSnap = null;
 
-        if (snapOnTransform == GadgetDefines.SnapOnTransformType.Avatar_Transform)
+        if (snapOnTransform == GadgetDefines.SnapOnTransformType.Root_Transform)
         {
             jointToSnap = transform;
         }

@@ -290,7 +290,7 @@ public class SoundController : MonoBehaviour, IPrefabDependencies
     /// <param name="parentToTransform">Do we want the object to move with the parent or not</param>
     /// <param name="pitchModifier"></param>
     /// <returns>The sound script of the object that will play the sound</returns>
-    public SoundScript PlaySound(string soundName, Transform parentTransform, int animationID, bool parentToTransform, float pitchModifier)
+    public SoundScript PlaySound(string soundName, Transform parentTransform = null, int animationID = -1, bool parentToTransform = true, float pitchModifier = 1f)
     {
         // This overload always applies the camera field-of-view check.
         return PlaySoundBySoundName(soundName, parentTransform, animationID, null != parentTransform, pitchModifier, true, -1);

@@ -86,7 +86,7 @@ public class StateActEmote : State
 	/// An emote missing from AnimationArray takes Low priority, as does the playing one when it
 	/// isn't listed.
 	/// </summary>
-	public void SetEmoteChosen(string emoteToPlay, float timeOut)
+	public void SetEmoteChosen(string emoteToPlay, float timeOut = -1.0f)
 	{
 		EmotePriority curPriority = EmotePriority.Low;
 		EmotePriority newPriority = EmotePriority.Low;

@@ -231,7 +231,7 @@ public class StateFall : State
 	{
 		if (GameFlow.PlayerStatus != null)
 		{
-			if ((GameFlow.PlayerStatus.IsHotkeyPressed() || GameFlow.PlayerStatus.IsItemUsedNotByHotkey()) 
+			if ((GameFlow.PlayerStatus.IsHotkeyPressed(false) || GameFlow.PlayerStatus.IsItemUsedNotByHotkey()) 
 				&& (GameFlow.PlayerStatus.IsUsingAValidThrowableItem() || GameFlow.PlayerStatus.IsUsingAValidDamageZoneItem()))
 			{			
 				EnableGlide(false);

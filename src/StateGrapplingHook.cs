@@ -276,7 +276,7 @@ public class StateGrapplingHook : State
 			_avatarController.AvatarPhys.IsGravityEnabled = false;
 		}
 
-		if (_grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_OFF)
+		if (_grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE)
 		{
 			Vector3 oldPos = transform.position;
 			float dPadX = _inputController.GetDPad().x;
@@ -306,7 +306,7 @@ public class StateGrapplingHook : State
 
 		// Once a deployed hook is fully off, the gadget is hidden and the unequip event is sent to
 		// other clients.
-		if (GrapplingHookEnabled == true && _fired == true && _grapplingHookUtility.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_OFF)
+		if (GrapplingHookEnabled == true && _fired == true && _grapplingHookUtility.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE)
 		{
 			EnableGrapplingHook(false);
 		}
@@ -341,7 +341,7 @@ public class StateGrapplingHook : State
 
         // Retract is only started from an active status, so leaving during a retract does not
         // start it again.
-        if (_grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_OFF
+        if (_grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE
                 && _grapplingHookUtility.CurrentStatus != GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_RETRACT)
             _grapplingHookUtility.Retract();
 
@@ -357,7 +357,7 @@ public class StateGrapplingHook : State
 	{
         Vector3 playerBody = transform.position;
         playerBody.y += 0.9f;
-        if (_grapplingHookUtility.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_OFF && _hook != null && _hook.CanHookOn(playerBody, false) == true)
+        if (_grapplingHookUtility.CurrentStatus == GrapplingHook.GrapplingHookStatus.GRAPPLING_STATUS_INACTIVE && _hook != null && _hook.CanHookOn(playerBody, false) == true)
 		{
 			return true;
 		}

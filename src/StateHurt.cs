@@ -309,7 +309,7 @@ public class StateHurt : State
 		{
 			// With invalid stomper parameters, only the animation plays, and no hold or collision
 			// change is applied.
-			if(stomperController.Movement.ValidParameters)
+			if(((Stomper_Movement)stomperController.Movement).ValidParameters)
 			{
 				_stomperMovement = (Stomper_Movement)stomperController.Movement;
 				_stayInHurt = true;

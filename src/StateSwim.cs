@@ -83,7 +83,7 @@ using UnityEngine;
             newVX = _leftRightInputGoalToReach;
         }
         
-        UnderwaterLayerController underWaterlayer = _avatarController.GetUnderwaterLayer();
+        UnderwaterDetector underWaterlayer = _avatarController.GetUnderwaterLayer();
 
         // Outside any underwater layer, velocity is left unchanged.
         if(underWaterlayer!=null)

@@ -466,13 +466,13 @@ public class StateUse : State
 				clip = null;				
 				if(GameFlow.Pet != null)
 				{
-					HashedFSMTable table = GameFlow.Pet.StateMachine.GetCurrentState() as HashedFSMTable;
+					State table = GameFlow.Pet.StateMachine.GetCurrentState();
 					
 					// Pet calls pick a vine or ground clip from the avatar's last state, and a
 					// come or stay clip from the pet's co-op state.
 					if(table.GetType() == typeof(PetStateCoopSwitch) || table.GetType() == typeof(PetStateCoopJump))
 					{
-						if((GetSM().GetLastState() as HashedFSMTable).GetType() == typeof(StateClimb)) 
+						if(GetSM().GetLastState().GetType() == typeof(StateClimb)) 
 						{
 							clip = GetClipWithName("USE_PetComeVine01");
 							_playerController.AvatarPhys.IsGravityEnabled = false;
@@ -483,7 +483,7 @@ public class StateUse : State
 							clip = GetClipWithName("USE_PetComeGround01");							
 						}
 					}
-					else if((GetSM().GetLastState() as HashedFSMTable).GetType() == typeof(StateClimb)) 
+					else if(GetSM().GetLastState().GetType() == typeof(StateClimb)) 
 					{				
 						clip = GetClipWithName("USE_PetStayVine01");
 						_playerController.AvatarPhys.IsGravityEnabled = false;	

@@ -854,21 +854,42 @@ public class StatusEffectsManager : CharacterStatsManager
         {
             //Switch The Item Effect
             A2m.Server.ItemEffectType ItemEffectBoost = GameFlow.StatusEffects.GetEffect(item.Elemental, item.ItemEffectCategory);
-            totalItemValue += ComputeBuffBoost(ItemEffectBoost);
+            totalItemValue += GetEffectValue(ItemEffectBoost);
         }
         else
         {
-            totalItemValue += ComputeBuffBoost(effect);
+            totalItemValue += GetEffectValue(effect);
         }
 
         return totalItemValue;
+    }
+
+    // The elemental defences, which the paper doll keeps out of its defence base.
+    private static readonly ItemEffectType[] ElementalDefences =
+        { ItemEffectType.EarthDefence, ItemEffectType.FireDefence, ItemEffectType.AirDefence, ItemEffectType.IceDefence, ItemEffectType.ResistLightning };
+
+    public int ComputeElementalDefenceGain(UIWardRobe[] uiWardRobes)
+    {
+        List<ItemDescription> items = GetEquipementFromWardRobe(uiWardRobes);
+        int gain = 0;
+        foreach (ItemEffectType effect in ElementalDefences)
+            gain += ComputeEquimentBoost(effect, items);
+        return gain;
+    }
+
+    public int ComputeElementalDefenceBuffBoost()
+    {
+        int boost = 0;
+        foreach (ItemEffectType effect in ElementalDefences)
+            boost += GetEffectValue(effect);
+        return boost;
     }
 
     public override int GetInstantEquipmentBonus(UIWardRobe[] uiWardRobes, A2m.Server.ItemEffectType effect)
     {
         int result = base.GetInstantEquipmentBonus(uiWardRobes, effect);
 
-        result += ComputeBuffBoost(effect);
+        result += GetEffectValue(effect);
 
         return result;
     }

@@ -176,7 +176,7 @@ public class TeaserBattleSpiderIntroController : MonoBehaviour
             {
                 avatarZonePosition = startPos.transform.position;
             }
-            avatarSync.TeleportToPosition(avatarZonePosition.x, avatarZonePosition.y, transform.position.z > 10);
+            avatarSync.TeleportToPosition(avatarZonePosition.x, avatarZonePosition.y, transform.position.z > 10, false);
 
             GameFlow.PlayerController.ForceDirectionX = 1;
             GameFlow.CameraManager.PlayCamFade(false, this);
@@ -211,7 +211,7 @@ public class TeaserBattleSpiderIntroController : MonoBehaviour
         _currentStep = DialogSteps.BossDialog;
 
         GameFlow.CameraManager.GetFollowCam().SetCustomZoneCamSettings(FollowCamDefines.FollowCamPriority.Highest, gameObject.transform, BossCamInfo, BossCamTransitionTime, this);
-        GetComponent<TriggerReceiver>().Activate(true);
+        GetComponent<TriggerReceiver>().Activate(true, 0f);
 
 
         // PlayVO's return value sets the step length; a zero or negative value, as when no

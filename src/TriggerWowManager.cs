@@ -193,11 +193,11 @@ public class TriggerWowManager : DataComponentAccessor
         npcController.CameraMode = FollowCamDefines.FollowCamModes.Default;
 
         Trigger_SyncEvent e = new Trigger_SyncEvent(
-            triggerObjectid: objectId,
-            timestamp: Clock.time,
-            isActivated: false,
-            debugDescription: "",
-            isNPC: true
+            targetID: objectId,
+            triggerTime: Clock.time,
+            success: false,
+            triggeredBy: "",
+            activate: true
         );
         GameFlow.RoomManager.PushEventInServerQueue(e);
         

@@ -157,7 +157,7 @@ public abstract class UIBaseComponent : UIBase, IFlashableObject, IScaleableObje
     
     // ---- Scaleable Object ----
     private ScaleableObject _scaleableObject = new ScaleableObject();
-    public void StartScaling(int cycleNeeded, float scaleA, float scaleB, float speed, ScaleableObject.ScaleFromLocation scaleFromLocation, bool keepEndScale, bool smoothScaling)
+    public void StartScaling(int cycleNeeded, float scaleA, float scaleB, float speed, ScaleableObject.ScaleFromLocation scaleFromLocation = ScaleableObject.ScaleFromLocation.Center, bool keepEndScale = false, bool smoothScaling = false)
     {
         _scaleableObject.Start(cycleNeeded, scaleA, scaleB, speed, this, scaleFromLocation, keepEndScale, smoothScaling);
     }
@@ -174,7 +174,7 @@ public abstract class UIBaseComponent : UIBase, IFlashableObject, IScaleableObje
     public bool IsFlashing { get { return _flashableObject.IsFlashing;} }
     public bool IsShaking { get { return _shakeableObject.IsShaking;} }
 	
-    public void StartFlashing(int cycleNeeded, Color colorA, Color colorB, float speed, bool keepEndColor, bool smoothFPSTransition, FlashableObject.OnFlashableDone onFlashableDone)
+    public void StartFlashing(int cycleNeeded, Color colorA, Color colorB, float speed, bool keepEndColor = false, bool smoothFPSTransition = false, FlashableObject.OnFlashableDone onFlashableDone = null)
     {
         _flashableObject.Start(cycleNeeded, colorA, colorB, speed, this, keepEndColor, smoothFPSTransition, onFlashableDone);
     }

@@ -13,6 +13,34 @@ public class UIContainer : UIBaseComponent
 
 	public List<UIBaseComponent> UIChilds { get { return _uiChilds; } }
 
+	// Set by whoever opens the container: the data its menu script reads.
+	public object Data;
+
+	// The container plays its transition in (UITransitionHandler) when it starts, unless this is off.
+	public bool TransitionAtStart = true;
+
+	private bool _hardScale;
+	private float _scaleFactor;
+	private Vector2 _scalePivot;
+
+	public List<UIBaseComponent> GetChilds()
+	{
+		return _uiChilds;
+	}
+
+	public int GetChildCount()
+	{
+		return _uiChilds.Count;
+	}
+
+	// From now on the container and its widgets are drawn scaled by scaleFactor around pivot.
+	public void HardScaleAroundPivot(Vector2 pivot, float scaleFactor)
+	{
+		_scaleFactor = scaleFactor;
+		_scalePivot = pivot;
+		_hardScale = true;
+	}
+
 	public bool IsMaster
 	{
 		get { return transform.parent == null || transform.parent.GetComponentInParent<UIContainer>() == null; }
@@ -24,6 +52,9 @@ public class UIContainer : UIBaseComponent
 		UpdateChilds();
 		if (IsMaster)
 			GameFlow.AddUIWindow(this);
+		UITransitionHandler transition = GetComponent<UITransitionHandler>();
+		if (TransitionAtStart && transition != null)
+			transition.SetTransition(true);
 	}
 
 	// Gathers the widgets of the direct children, and lets child containers gather theirs.
@@ -119,6 +150,9 @@ public class UIContainer : UIBaseComponent
 		if (!base.Draw())
 			return false;
 
+		Matrix4x4 matrix = GUI.matrix;
+		if (_hardScale)
+			GUIUtility.ScaleAroundPivot(new Vector2(_scaleFactor, _scaleFactor), _scalePivot);
 		if (Style.normal.background != null)
 			GUI.Box(RenderWindow.WindowParams, GUIContent.none, Style);
 		if (Event.current.type == EventType.Repaint)
@@ -127,6 +161,7 @@ public class UIContainer : UIBaseComponent
 		GUI.BeginGroup(RenderWindow.WindowParams);
 		DrawChilds();
 		GUI.EndGroup();
+		GUI.matrix = matrix;
 		return true;
 	}
 

@@ -230,7 +230,7 @@ public class UIDialogBox : MonoBehaviour
 		InitializeDialogBox(speakerObj, name, sb.ToString(), sendCallbackOnLastBubble, VOContext, VOId);
 	}
 
-	public void InitializeDialogBox(GameObject speakerObj, string name, string message, bool sendCallbackOnLastBubble, VoiceOverController.VOContext VOContext, int VOId)
+	public void InitializeDialogBox(GameObject speakerObj, string name, string message, bool sendCallbackOnLastBubble, VoiceOverController.VOContext VOContext, int VOId = 0)
 	{
 		InitializeDialogBox(speakerObj, name, message, sendCallbackOnLastBubble, false, VOContext, VOId);
 	}

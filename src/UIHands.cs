@@ -9,6 +9,12 @@ public class UIHands :  MonoBehaviour
     private bool _isFinished = false;
     private int _stepLeft = 0;
     private GameObject _openedByObj;
+
+    // Indexes of Textures named for callers (talking to an NPC passes 0, a trade 2).
+    public enum HandsCursorType
+    {
+        Grab = 1
+    }
     
     public bool isFinished {
         get {

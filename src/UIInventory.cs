@@ -125,6 +125,14 @@ public class UIInventory : UIBaseInventory, IInspectable
         _menuOpenedFromQuickSlotIndex = quickSlotIndex;
     }
 
+    // Without a quick slot given, the window picks for the quick slot the HUD recorded as clicked
+    // (-1: none, the window is the plain inventory).
+    private void UpdateQuickSlotSelected()
+    {
+        if (_menuOpenedFromQuickSlotIndex == -1)
+            _menuOpenedFromQuickSlotIndex = GameFlow.HUDWindow.QuickSlotClickedIndex;
+    }
+
     protected override void Start()
     {
         // Must be set before base.Start and FetchHandles, which size the slot arrays and find the

@@ -1606,11 +1606,11 @@ public class UIObjectiveTrackingZone : MonoBehaviour, IInspectable
                 (_trackingObjectsInScene[WantedObject].Infos != null) &&
                 (_trackingObjectsInScene[WantedObject].Infos.CanBeSetAsCompleted()))
             {
-                _currentObjectiveCheckbox.ChangeNormalBackground(GameFlow.HUDWindow.QuestTracker.CheckBoxChecked);
+                _currentObjectiveCheckbox.ChangeNormalBackground((Texture2D)GameFlow.HUDWindow.QuestTracker.CheckBoxChecked);
             }
             else
             {
-                _currentObjectiveCheckbox.ChangeNormalBackground(GameFlow.HUDWindow.QuestTracker.CheckBox);
+                _currentObjectiveCheckbox.ChangeNormalBackground((Texture2D)GameFlow.HUDWindow.QuestTracker.CheckBox);
             }
         }
     }
@@ -1749,7 +1749,7 @@ public class UIObjectiveTrackingZone : MonoBehaviour, IInspectable
                 _objectiveInspector.InspectIcon = INSPECT_OBJECTIVE_DONE;
             }
 
-            _currentObjectiveCheckbox.ChangeNormalBackground(GameFlow.HUDWindow.QuestTracker.CheckBox);
+            _currentObjectiveCheckbox.ChangeNormalBackground((Texture2D)GameFlow.HUDWindow.QuestTracker.CheckBox);
         }
         else
         {
@@ -1807,11 +1807,11 @@ public class UIObjectiveTrackingZone : MonoBehaviour, IInspectable
                     _currentObjectiveLabel.SetText(objective.QuestTrackerText);
                     if (objective.Status.Completed && objective.Infos.CanBeSetAsCompleted())
                     {
-                        _currentObjectiveCheckbox.ChangeNormalBackground(GameFlow.HUDWindow.QuestTracker.CheckBoxChecked);
+                        _currentObjectiveCheckbox.ChangeNormalBackground((Texture2D)GameFlow.HUDWindow.QuestTracker.CheckBoxChecked);
                     }
                     else
                     {
-                        _currentObjectiveCheckbox.ChangeNormalBackground(GameFlow.HUDWindow.QuestTracker.CheckBox);
+                        _currentObjectiveCheckbox.ChangeNormalBackground((Texture2D)GameFlow.HUDWindow.QuestTracker.CheckBox);
                     }
                     break;
                 }

@@ -99,7 +99,7 @@ public class UIOverheadStats : MonoBehaviour
 		
 		_uiLabel.Style.normal.textColor = label_color;
 		
-		if ( GameFlow.GameMode == GameFlow.GameModes.Game || GameFlow.GameMode == GameFlow.GameModes.DebugError )
+		if ( GameFlow.GameMode == GameFlow.GameModes.Normal || GameFlow.GameMode == GameFlow.GameModes.DebugError )
 		{
 			if ( GameFlow.SceneCamera != null && GameFlow.CameraManager != null )
 			{

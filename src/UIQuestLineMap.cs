@@ -907,11 +907,11 @@ public class UIQuestLineMap : TutorialElement
             Vector2 moveVector = Vector2.zero;
             // A drag only starts from a press inside the menu. A zero _lastMousePosition means no
             // drag is in progress.
-            if (Input.GetMouseButtonDown((int) UIConstMouse.MouseButtons.LEFT) && _mainContainer.MouseInsideUI)
+            if (Input.GetMouseButtonDown((int) UIMouseEventsHandler.MouseButtons.Left) && _mainContainer.MouseInsideUI)
             {
                 _lastMousePosition = mousePosition;
             }
-            else if (!_lastMousePosition.Equals(Vector2.zero) && Input.GetMouseButton((int) UIConstMouse.MouseButtons.LEFT))
+            else if (!_lastMousePosition.Equals(Vector2.zero) && Input.GetMouseButton((int) UIMouseEventsHandler.MouseButtons.Left))
             {
                 moveVector = mousePosition - _lastMousePosition;
                 _lastMousePosition = mousePosition;
@@ -963,7 +963,7 @@ public class UIQuestLineMap : TutorialElement
                 }
             }
 
-            if (_draggingOnMap && !Input.GetMouseButton((int) UIConstMouse.MouseButtons.LEFT))
+            if (_draggingOnMap && !Input.GetMouseButton((int) UIMouseEventsHandler.MouseButtons.Left))
             {
                 _draggingOnMap = false;
 

@@ -29,7 +29,7 @@ public class UIReadyDelayedItemNotification : UIAbstractCategoricalNotification<
 
         // The item is used only after its delay timer has run out.
         if (item.IsDelayUseTimerExpired(GameGlobals.Now)) {
-            GameFlow.InventoryManager.UseItem(item, informPet: false);
+            GameFlow.InventoryManager.UseItem(item);
         } else {
             Debug.LogWarning(item.ItemName + " has already been opened.  Deleting the notification but not starting a new timer.");
         }

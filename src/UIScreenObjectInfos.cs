@@ -705,9 +705,9 @@ public class UIScreenObjectInfos : MonoBehaviour
                 }
                 else
                 {
-                    // Regular uses bottom texture 0, anything else 1; 2 and 3 are kept for
+                    // Normal uses bottom texture 0, anything else 1; 2 and 3 are kept for
                     // limited-time and sale.
-                    textureNumber = (newType == InspectorDefines.InspectorFrameType.Regular) ? 0 : 1;
+                    textureNumber = (newType == InspectorDefines.InspectorFrameType.Normal) ? 0 : 1;
                     texture = BottomTextTexture[textureNumber];
                 }
                 

@@ -1009,7 +1009,7 @@ public class UISelectionPlayer : MonoBehaviour
     
     bool IsSelectedCharacterMale()
     {
-        return _characters[_selectedCharacter].Gender == GenderType.MALE;
+        return _characters[_selectedCharacter].Gender == UICustomization.MALE;
     }
 
 	#endregion

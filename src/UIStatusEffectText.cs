@@ -8,7 +8,7 @@ public class UIStatusEffectText : MonoBehaviour
 	private void Start()
 	{
 		this._uiText = base.GetComponent<UIText>();
-		this._uiText.IconTextures = GameFlow.HUDWindow.EffectIconList;
+		this._uiText.IconTextures = new System.Collections.Generic.List<Texture>(GameFlow.HUDWindow.EffectIconList);
 	}
 
 	private void RefreshStatusEffectText()

@@ -419,6 +419,19 @@ public partial class UIText : UILabel
 		newFont = font != null ? font : defaultFont;
 	}
 
+	// The value of a colour tag "<color=RRGGBBAA>": eight hex digits from index on; anything else
+	// gives the label's own colour.
+	private void NewColor(string text, int index, out Color newColor)
+	{
+		uint rgba;
+		if (index + 8 > text.Length || !uint.TryParse(text.Substring(index, 8), NumberStyles.HexNumber, CultureInfo.InvariantCulture, out rgba))
+		{
+			newColor = this._originalColor;
+			return;
+		}
+		newColor = new Color((rgba >> 24) / 255f, ((rgba >> 16) & 0xff) / 255f, ((rgba >> 8) & 0xff) / 255f, (rgba & 0xff) / 255f);
+	}
+
 	private void FancyLabel(Rect areaRect, string text, Font normalFont, Font boldFont, Font italicFont, TextAlignment alignment )
 	{
 		this._currentLineHeight = this.LineHeight;

@@ -882,13 +882,13 @@ public class UITrade2NPC : TutorialElement, IUIDropdownMenu, IInspectable
     }
 
     /// <summary>
-    /// Snap types that are not listed fall back to the right hand. None attaches to this UI
+    /// Snap types that are not listed fall back to the right hand. Root_Transform attaches to this UI
     /// object's own transform.
     /// </summary>
     private Transform GetGadgetJoint(GadgetDefines.SnapOnTransformType snapOnTransform, CustomAvatarController customAvatarController)
     {
         Transform joint = null;
-        if (snapOnTransform == GadgetDefines.SnapOnTransformType.None)
+        if (snapOnTransform == GadgetDefines.SnapOnTransformType.Root_Transform)
         {
             joint = transform;
         }
@@ -1792,7 +1792,7 @@ public class UITrade2NPC : TutorialElement, IUIDropdownMenu, IInspectable
 			break;
 		}
 		
-		if(result != (int)InteractionResults.Success)
+		if(result != 0) // CInteractionResult.OK
 		{
 			GameFlow.HUDWindow.PlayUISound("OnBuyError");
 		}

@@ -804,7 +804,7 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
         {
             GameFlow.HUDWindow.MenuInstantiateDone -= OpenMenuHands;
             UIHands UIHands = GameFlow.HUDWindow.Hands.Menu.GetComponent<UIHands>();
-            UIHands.Initialize(null);
+            UIHands.Initialize(null, 2);
         }
     }
     
@@ -1419,9 +1419,9 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
             if (indexToOpenAt != 0 && itemDescription.ItemId == indexToOpenAt)
             {
                 _flashingLabel = vendorItem.GetPreviewIconLabel();
-                _flashingLabel.StartFlashing(12, UnityEngine.Color.white, (new UnityEngine.Color(1f, 1f, 1f, 0.25f)) as UnityEngine.Color?, 0.25f, false, false, null);
+                _flashingLabel.StartFlashing(12, UnityEngine.Color.white, new UnityEngine.Color(1f, 1f, 1f, 0.25f), 0.25f, false, false, null);
             }
-            vendorItem.SetItemPreviewIcon(GameFlow.IconBankManager.GetItemIcon(itemDescription.PrefabName), itemDescription.RarityId, itemDescription.LevelRequired, itemDescription.Tribe, itemDescription.ItemId.ToString());
+            vendorItem.SetItemPreviewIcon(GameFlow.IconBankManager.GetItemIcon(itemDescription.PrefabName), itemDescription.RarityId, itemDescription.LevelRequired, itemDescription.Tribe, itemDescription.ItemId.ToString(), -1);
             if (backgroundIndex == (int)BackgroundItemTexture.NonMemberGiftNotAvailable || backgroundIndex == (int)BackgroundItemTexture.NonMemberDisabled)
             {
                 vendorItem.GetPreviewIconLabel().SetColor(Color.gray);
@@ -2155,7 +2155,7 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
 
                 _serverResponse = _serverResponse.Replace("<Banana icon>", GetIconString(iconIndex));
             }
-            confirmation.SetStats(gameObject, type, _serverResponse);
+            confirmation.SetStats(gameObject, type, _serverResponse, null);
         }
     }
     #endregion processResult
@@ -2224,7 +2224,7 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
 
         _vendorName = transform.parent.FindChild("1_VendorName").GetComponent<UITitle>();
         
-        if (npcStatus != NPCController.NPCStatus.Normal &&
+        if (npcStatus != NPCController.NPCStatus.Unknown &&
             GameFlow.TextProcessor.NPCIcon.Length > (int)npcStatus &&
             _currentVendor != null)
         {

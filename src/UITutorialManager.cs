@@ -109,6 +109,24 @@ public class UITutorialManager : MonoBehaviour
 		}
 	}
 
+	// Runs a companion event's exit task, named like "TutorialBank/PetTutorialCmpEventDone01": the
+	// class of that name ('/' read as '_') does the work and calls done when it is finished. With no
+	// task, or an unknown one, done is called at once.
+	public void ExcuteExitTask(string exitTask, CompanionTriggerController.ExitTaskDoneDelegate done)
+	{
+		System.Type type = string.IsNullOrEmpty(exitTask) ? null : System.Type.GetType(exitTask.Replace('/', '_'));
+		System.Reflection.MethodInfo getInstance = type == null ? null : type.GetMethod("GetInstance");
+		System.Reflection.MethodInfo execute = type == null ? null : type.GetMethod("ExcuteExitTask");
+		if (getInstance == null || execute == null)
+		{
+			if (!string.IsNullOrEmpty(exitTask))
+				Debug.LogWarning("Unknown exit task: " + exitTask);
+			done();
+			return;
+		}
+		execute.Invoke(getInstance.Invoke(null, null), new object[] { done });
+	}
+
 	public void AbortTutorial(string reason)
 	{
 		Debug.LogWarning("Tutorial aborted: " + reason);

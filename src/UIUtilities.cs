@@ -130,7 +130,7 @@ public static class UIUtilities
         uiLabel.SetAlpha(alpha);
     }
 
-    public static Rect CalculateRect(string text, GUIStyle style, float width, float distBetweenLine)
+    public static Rect CalculateRect(string text, GUIStyle style, float width, float distBetweenLine = 0)
     {
         GUIContent content = new GUIContent(text);
 

@@ -336,7 +336,7 @@ public class UIVendorItem : UIContainer {
 	/// Call before SetGreyedOut: it records the regular and grey backgrounds that SetGreyedOut
 	/// switches between.
 	/// </summary>
-	public void SetItemPrice(CurrencyType currencyType, int itemPrice, Texture2D texture, Texture2D clickTexture,  Texture2D hoverTexture, Texture2D greyOutTexture) {
+	public void SetItemPrice(CurrencyType currencyType, int itemPrice, Texture2D texture, Texture2D clickTexture = null,  Texture2D hoverTexture = null, Texture2D greyOutTexture = null) {
 		LocaliseText();
 
 		_background.ChangeNormalBackground(texture);

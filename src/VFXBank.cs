@@ -36,6 +36,7 @@ public class VFXInfo
 		ArenaABIL01_OP,
 		ArenaABIL02_OP,
 		ArenaABIL03_OP,
+		HitEnemy,
 	}
 
 	public VFXType 						Type;

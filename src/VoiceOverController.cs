@@ -89,7 +89,7 @@ public class VoiceOverController : MonoBehaviour
     
 	#region public methods
 
-    public void DownloadVO(VOContext context, int VOId, AssetBundleDownloadManager.OnPrefabReadyToInstantiateDelegate voDownloadedCB, object data)
+    public void DownloadVO(VOContext context, int VOId, AssetBundleDownloadManager.OnPrefabReadyToInstantiateDelegate voDownloadedCB, object data = null)
     {
         if (!GameFlow.VOOff)
         {         

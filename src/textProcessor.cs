@@ -2130,7 +2130,7 @@ public class TextProcessor : MonoBehaviour
                         if (userId5 != -1)
                         {
                             AvatarController avatar = GameFlow.RoomManager.Avatars[userId5].GetComponent<AvatarController>();
-                            int boost = avatar.StatusEffectsManager.ComputeBuffBoost(effectType5);
+                            int boost = avatar.StatusEffectsManager.GetEffectValue(effectType5);
                             if (boost > 0)
                                 AddColorText(ref boostBonus, "+" + boost, ColorTypeEnum.Positive);
                             else if (boost < 0)
@@ -2164,7 +2164,7 @@ public class TextProcessor : MonoBehaviour
                                 totalValueItem = null;
                             }
 
-                            totalValue = avatar.StatusEffectsManager.ComputeTotalEffectValue(effectTypetotalValue, totalValueItem);
+                            totalValue = avatar.StatusEffectsManager.ComputeTotalEffectValue(effectTypetotalValue, totalValueItem, null);
                         }
 
                         text = text.Replace(specialCommand, totalValue.ToString());
@@ -2525,7 +2525,7 @@ public class TextProcessor : MonoBehaviour
             }
         }
             // query the GO if needed...
-        else if (inspectedObject.Type == InspectorDefines.InspectedObjectType.GameObject && inspectedObject.InspectedObject != null)
+        else if (inspectedObject.Type == InspectorDefines.InspectedObjectType.InGameObject && inspectedObject.InspectedObject != null)
         {
             // if it's an enemy then...
             if (inspectedObject.InspectedObject.GetComponent<EnemyController>() != null)

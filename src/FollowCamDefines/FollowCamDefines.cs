@@ -29,8 +29,19 @@ namespace FollowCamDefines {
 		Idle,
 		CrossBridgeClose,
 		Benchmark,
+		JumpUp,
+		JumpDown,
+		BalanceBalk,
+		Sloping,
+		Metamorphosis,
+		Flying,
+		Flying2,
+		Flying3,
+		Key,
+		CannonBall,
+		CutSceneCam,
 		/// <summary>
-		/// Count must stay last so it equals the number of modes, 14 here.
+		/// Count must stay last so it equals the number of modes, 25 here.
 		/// </summary>
 		Count
 	}

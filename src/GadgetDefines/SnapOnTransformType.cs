@@ -11,6 +11,7 @@ namespace GadgetDefines {
         RightHand_Transform,
         RightThumb_Transform,
         LeftThumb_Transform,
-        LeftCapitate_Transform
+        LeftCapitate_Transform,
+        ATTACH_TARGET
 	}
 }

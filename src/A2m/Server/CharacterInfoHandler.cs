@@ -7,7 +7,7 @@ using Hashtable = SmartFoxClientAPI.Data.Hashtable;
 namespace A2m.Server
 {
 	// Characters of the account: list, create, select, delete, names, and the played character's data.
-	public class CharacterInfoHandler : Handler
+	public partial class CharacterInfoHandler : Handler
 	{
 		public enum ExternalProperties
 		{
@@ -63,7 +63,9 @@ namespace A2m.Server
 			World = 49,
 			WorldId = 50,
 			Zone = 51,
-			languageText = 52
+			languageText = 52,
+			Admin = 53,
+			SubscriptionStatus = 54
 		}
 		public delegate void OnCharacterListDelegate(string proto, List<CharacterLightData> list);
 		public delegate void OnCharacterDataDelegate(int userId, SyncedPlayer player, CharacterLightData characterLightData, string levelName);
@@ -77,6 +79,15 @@ namespace A2m.Server
 		public delegate void OnUpdateCashDelegate(int cashAmount, int zenveLinAmount);
 		public delegate void OnExternalParamsReceivedDelegate(Dictionary<ExternalProperties, string> externalProperties);
 		public delegate void OnRegistrationUpdateDelegate(bool registered);
+		public delegate void OnEwSubscriptionStatusChangeDelegate(bool subscriptionStatus);
+		public delegate void OnGuestPassExpireDelegate(long expirationTime);
+		public delegate void OnCraftDoneDelegate(int recipeId, int result);
+		public delegate void OnEventCompletedDelegate(List<int> completedEvents);
+		public delegate void OntRecipeListUpdateDelegate(Recipe newRecipe);
+		public delegate void OnUpdateReputationDelegate(CharacterData character);
+		public delegate void OnAssignBadgePointsDelegate(CharacterData characterData, bool auto);
+		public delegate void OnChangeInvincibilityDelegate(bool invincibilityStatus);
+		public delegate void OnLevelRewardUpgradeDelegate(int zenveLin);
 
 		public event OnCharacterListDelegate OnCharacterList;
 		public event OnCharacterDataDelegate OnCharacterData;
@@ -90,6 +101,15 @@ namespace A2m.Server
 		public event OnUpdateCashDelegate OnUpdateCash;
 		public event OnExternalParamsReceivedDelegate OnExternalParamsReceived;
 		public event OnRegistrationUpdateDelegate OnRegistrationUpdate;
+		public event OnEwSubscriptionStatusChangeDelegate OnEwSubscriptionStatusChange;
+		public event OnGuestPassExpireDelegate OnGuestPassExpire;
+		public event OnCraftDoneDelegate OnCraftDone;
+		public event OnEventCompletedDelegate OnEventCompleted;
+		public event OntRecipeListUpdateDelegate OnRecipeListUpdate;
+		public event OnUpdateReputationDelegate OnUpdateReputation;
+		public event OnAssignBadgePointsDelegate OnAssignBadgePoints;
+		public event OnChangeInvincibilityDelegate OnChangeInvincibility;
+		public event OnLevelRewardUpgradeDelegate OnLevelRewardUpgrade;
 
 		private readonly LocalizationHandler _localization;
 		private readonly ItemHandler _items;
@@ -108,7 +128,26 @@ namespace A2m.Server
 			On(Commands.CharacterAllegiance, OnAllegianceAnswer);
 			On(Commands.CharacterCash, OnCashAnswer);
 			On(Commands.CharacterExternalParams, OnExternalParamsAnswer);
-			On(Commands.CharacterRegistration, data => { if (OnRegistrationUpdate != null) OnRegistrationUpdate(Fields.Bool(data, "registered")); });
+			On(Commands.CharacterRegistration, OnRegistrationAnswer);
+			On(Commands.CharacterSubscription, data => { if (OnEwSubscriptionStatusChange != null) OnEwSubscriptionStatusChange(Fields.Bool(data, "subscribed")); });
+			On(Commands.CharacterGuestPass, data => { if (OnGuestPassExpire != null) OnGuestPassExpire(Fields.Long(data, "expire")); });
+			On(Commands.CharacterCraft, OnCraftAnswer);
+			On(Commands.CharacterRecipeAdd, OnRecipeAddAnswer);
+			On(Commands.CharacterEvents, data => { if (OnEventCompleted != null) OnEventCompleted(Fields.Ints(data, "events")); });
+			On(Commands.CharacterReputation, OnReputationAnswer);
+			On(Commands.CharacterTribes, OnTribesAnswer);
+			On(Commands.CharacterInvincible, data => { if (OnChangeInvincibility != null) OnChangeInvincibility(Fields.Bool(data, "on")); });
+			On(Commands.CharacterLevelReward, data => { if (OnLevelRewardUpgrade != null) OnLevelRewardUpgrade(Fields.Int(data, "zenveLin")); });
+		}
+
+		// Item side of the character (equipment, inventory, hotbar, recipes) and a recipe from its
+		// data: written by the item side of the library.
+		partial void ReadItems(CharacterLightData character, IDictionary d);
+		partial void ReadRecipe(IDictionary d, ref Recipe recipe);
+
+		private CharacterData Player
+		{
+			get { return _client.ClientState.Player != null ? _client.ClientState.Player.Character : null; }
 		}
 
 		public void RequestCharacterList()
@@ -124,7 +163,8 @@ namespace A2m.Server
 				name = character.Name;
 			}
 			Send(Commands.CharacterCreate, "name", name, "avatar", character != null ? character.Avatar : string.Empty,
-				"tribe", (int)tribe, "sex", character != null ? character.Gender : 0);
+				"tribe", (int)tribe, "sex", character != null ? character.Gender : 0,
+				"custom", character != null ? character.Customization.ToData() : new Hashtable());
 		}
 
 		public void ChooseCharacter(string name, TribeType tribe)
@@ -137,9 +177,9 @@ namespace A2m.Server
 			Send(Commands.CharacterDelete, "name", name);
 		}
 
-		public void ReserveCharacterName(int gender, string name)
+		public void ReserveCharacterName(int gender, string[] nameParts)
 		{
-			Send(Commands.CharacterReserveName, "sex", gender, "name", name);
+			Send(Commands.CharacterReserveName, "sex", gender, "name", string.Concat(nameParts));
 		}
 
 		public void GetRandomCharacterName(int gender)
@@ -152,12 +192,148 @@ namespace A2m.Server
 			Send(Commands.CharacterAllegiance, "tribe", (int)tribe);
 		}
 
+		public void RefreshNcBalance()
+		{
+			Send(Commands.CharacterCash);
+		}
+
+		public void ChangeInvincibility(bool invincible)
+		{
+			Send(Commands.CharacterInvincible, "on", invincible);
+		}
+
+		public void GuestPassExpirePopupAnswer(bool becomeMember, bool guestPassEnding)
+		{
+			Send(Commands.CharacterGuestPassAnswer, "member", becomeMember, "ending", guestPassEnding);
+		}
+
+		public void CraftRecipe(int recipeId, int quantity)
+		{
+			Send(Commands.CharacterCraft, "recipeId", recipeId, "quantity", quantity);
+		}
+
+		public void SaveEvent(List<int> completedEvents)
+		{
+			Send(Commands.CharacterEvents, "events", new ArrayList(completedEvents));
+		}
+
+		public void RemoveFreezingEffect()
+		{
+			Send(Commands.CharacterRemoveEffect, "effect", "freeze");
+		}
+
+		public void RemoveSpiderWebEffect()
+		{
+			Send(Commands.CharacterRemoveEffect, "effect", "spiderWeb");
+		}
+
+		// Rewards already granted by the server, shown at once on the client.
+		public void ClientReputationUpdate(int reputation, int reputationForNextLevel)
+		{
+			CharacterData player = Player;
+			if (player == null) return;
+			player.Reputation = reputation;
+			player.ReputationForNextLevel = reputationForNextLevel;
+			if (OnUpdateReputation != null) OnUpdateReputation(player);
+		}
+
+		public void ClientCashUpdate(int cash)
+		{
+			CharacterData player = Player;
+			if (player == null) return;
+			player.Cash += cash;
+			if (OnUpdateCash != null) OnUpdateCash(player.Cash, player.ZenveLin);
+		}
+
+		public void DiscoverLeader(TribeType tribe)
+		{
+			Send(Commands.CharacterDiscoverLeader, "tribe", (int)tribe);
+		}
+
+		public void DiscoverStat(int stat)
+		{
+			CharacterData player = Player;
+			if (player != null && !player.DiscoveredStats.Contains(stat)) player.DiscoveredStats.Add(stat);
+			Send(Commands.CharacterDiscoverStat, "stat", stat);
+		}
+
+		public void SendAcknowledgeTribeDiscovered(TribeType tribe)
+		{
+			CharacterData player = Player;
+			if (player != null && player.TribesDiscovered.ContainsKey(tribe)) player.TribesDiscovered[tribe] = false;
+			Send(Commands.CharacterAcknowledgeTribe, "tribe", (int)tribe);
+		}
+
+		public void SendAssignBadges(Dictionary<TribeType, TribeData> badges)
+		{
+			ArrayList list = new ArrayList();
+			foreach (KeyValuePair<TribeType, TribeData> b in badges)
+			{
+				Hashtable entry = new Hashtable();
+				entry["tribe"] = (int)b.Key;
+				entry["badges"] = b.Value.BadgePoints;
+				list.Add(entry);
+			}
+			Send(Commands.CharacterAssignBadges, "badges", list);
+		}
+
+		public void ShowPopupWarning(string setting, bool show)
+		{
+			Send(Commands.CharacterSetting, "key", setting, "value", show);
+		}
+
+		public void UpdateLastAutoPopupClick(int eventId)
+		{
+			Send(Commands.CharacterAutoPopupClick, "event", eventId);
+		}
+
+		private void OnRegistrationAnswer(Hashtable data)
+		{
+			bool registered = Fields.Bool(data, "registered");
+			if (Player != null) Player.Registered = registered;
+			if (OnRegistrationUpdate != null) OnRegistrationUpdate(registered);
+		}
+
+		private void OnCraftAnswer(Hashtable data)
+		{
+			if (OnCraftDone != null) OnCraftDone(Fields.Int(data, "recipeId", -1), Fields.Int(data, "result"));
+		}
+
+		private void OnRecipeAddAnswer(Hashtable data)
+		{
+			Recipe recipe = null;
+			ReadRecipe(Fields.Obj(data, "recipe"), ref recipe);
+			if (recipe == null) return;
+			if (Player != null) Player.RecipeList.List.Add(recipe);
+			if (OnRecipeListUpdate != null) OnRecipeListUpdate(recipe);
+		}
+
+		private void OnReputationAnswer(Hashtable data)
+		{
+			CharacterData player = Player;
+			if (player == null) return;
+			player.Reputation = Fields.Int(data, "xp", player.Reputation);
+			player.ReputationForCurrentLevel = Fields.Int(data, "xpLevel", player.ReputationForCurrentLevel);
+			player.ReputationForNextLevel = Fields.Int(data, "xpNext", player.ReputationForNextLevel);
+			if (OnUpdateReputation != null) OnUpdateReputation(player);
+		}
+
+		private void OnTribesAnswer(Hashtable data)
+		{
+			CharacterData player = Player;
+			if (player == null) return;
+			player.ReadTribes(data);
+			if (OnAssignBadgePoints != null) OnAssignBadgePoints(player, Fields.Bool(data, "auto"));
+		}
+
 		private void OnCharacterListAnswer(Hashtable data)
 		{
 			List<CharacterLightData> list = new List<CharacterLightData>();
 			foreach (IDictionary d in Fields.Objs(data, "characters"))
 			{
-				list.Add(new CharacterLightData(d));
+				CharacterLightData light = new CharacterLightData(d);
+				ReadItems(light, d);
+				list.Add(light);
 			}
 			if (OnCharacterList != null)
 			{
@@ -182,6 +358,7 @@ namespace A2m.Server
 			{
 				light = new CharacterLightData(d);
 			}
+			ReadItems(light, d);
 			if (OnCharacterData != null)
 			{
 				OnCharacterData(userId, player, light, Fields.Str(data, "level"));

@@ -30,7 +30,10 @@ namespace A2m.Server
 			PREMIUM_ACTIVE = 18,
 			PremiumDisplay = 19,
 			STATUS_BUSY = 20,
-			TYPE_INTERACTION_00 = 21
+			TYPE_INTERACTION_00 = 21,
+			OnTrading = 22,
+			Trading = 22,
+			TAKING_AVATAR_TEST = 23
 		}
 		public string Name = string.Empty;
 		public int CharacterId;
@@ -44,10 +47,35 @@ namespace A2m.Server
 		public int PetItemId = -1;
 		public bool ForceTribeSelection;
 		public string Avatar = string.Empty;
+		public bool Registered;
+		// Worn items (filled by the item side of the library) and the looks chosen at creation.
+		public Equipment Equipment = new Equipment();
+		public CharacterCustomData Customization = new CharacterCustomData();
 		private int _interactionStatus;
 
 		public CharacterLightData()
 		{
+		}
+
+		// A copy that can be changed without touching the original (its looks are copied too).
+		public CharacterLightData(CharacterLightData other)
+		{
+			Name = other.Name;
+			CharacterId = other.CharacterId;
+			UserUuid = other.UserUuid;
+			GoId = other.GoId;
+			GlobalLevel = other.GlobalLevel;
+			Allegiance = other.Allegiance;
+			Gender = other.Gender;
+			CurrentLife = other.CurrentLife;
+			MaxLife = other.MaxLife;
+			PetItemId = other.PetItemId;
+			ForceTribeSelection = other.ForceTribeSelection;
+			Avatar = other.Avatar;
+			Registered = other.Registered;
+			Equipment = other.Equipment;
+			Customization = new CharacterCustomData(other.Customization);
+			_interactionStatus = other._interactionStatus;
 		}
 
 		internal CharacterLightData(IDictionary d)
@@ -69,6 +97,8 @@ namespace A2m.Server
 			PetItemId = Fields.Int(d, "pet", -1);
 			ForceTribeSelection = Fields.Bool(d, "forceTribe");
 			Avatar = Fields.Str(d, "avatar");
+			Registered = Fields.Bool(d, "registered");
+			Customization = new CharacterCustomData(Fields.Obj(d, "custom"));
 			_interactionStatus = Fields.Int(d, "status");
 		}
 

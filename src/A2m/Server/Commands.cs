@@ -9,9 +9,10 @@ namespace A2m.Server
 	{
 		// ---- login / characters ----
 		// push after onLogin and answer to request: {} -> {characters:[CharacterLight], proto:s}
-		// CharacterLight = {id:i, name:s, uuid:s, goId:s, level:i, tribe:i, sex:i, avatar:s, hp:i, maxHp:i, pet:i, status:i (InteractionStatus bits), forceTribe:b}
+		// CharacterLight = {id:i, name:s, uuid:s, goId:s, level:i, tribe:i, sex:i, avatar:s, hp:i, maxHp:i, pet:i, status:i (InteractionStatus bits), forceTribe:b, registered:b,
+		//   custom:{props:{<CustomDataProperties number>:i}, colors:{<number>:[f,f,f]}}} (+ the item side's fields: Commands.Items)
 		public const string CharacterList = "character.list";
-		// {name:s, avatar:s, tribe:i, sex:i} -> {characters:[CharacterLight], proto:s} or {error:s}
+		// {name:s, avatar:s, tribe:i, sex:i, custom:{..as in CharacterLight}} -> {characters:[CharacterLight], proto:s} or {error:s}
 		public const string CharacterCreate = "character.create";
 		// {name:s, tribe:i} -> CharacterData push for the own user, then LevelChangeHost or LevelStart
 		public const string CharacterSelect = "character.select";
@@ -21,13 +22,17 @@ namespace A2m.Server
 		public const string CharacterReserveName = "character.reserveName";
 		// {sex:i} -> {name:s, parts:[s] (the name's syllables)}
 		public const string CharacterRandomName = "character.randomName";
-		// push: {user:i, level:s, character:CharacterFull}; CharacterFull = CharacterLight + {xp:i, cash:i, nc:i, chatLevel:i, registered:b, petAuto:b, activeQuest:i, x:f, y:f, backPlane:b, discoveredStats:[i]}
+		// push: {user:i, level:s, character:CharacterFull}; CharacterFull = CharacterLight + {xp:i, cash:i, nc:i, chatLevel:i, registered:b, petAuto:b, activeQuest:i, x:f, y:f, backPlane:b, discoveredStats:[i],
+		//   xpLevel:i, xpNext:i (reputation where the level starts / the next starts), abilityPower:i, resist:i, guestPassExpire:b,
+		//   badgePoints:i (unassigned), tribes:[TribeProgress], idols:[{level:i, count:i}], quests:[QuestStatus], completedQuests:[i]}
+		// TribeProgress = {tribe:i, badges:i, unlocked:b, discovered:b, fresh:b (discovery not acknowledged)}
+		// QuestStatus = {id:i, status:i (QuestState), objectives:[{id:i, left:i, done:b}]}
 		public const string CharacterData = "character.data";
 		// push to all in the room: {user:i, level:i, maxHp:i, itemId:i, zenveLin:i}
 		public const string CharacterLevelUp = "character.levelUp";
 		// {tribe:i} -> push to all in the room: {user:i, tribe:i}
 		public const string CharacterAllegiance = "character.allegiance";
-		// push: {cash:i, nc:i}
+		// {} -> {cash:i, nc:i}; also pushed when either changes
 		public const string CharacterCash = "character.cash";
 		// push after login: {params:{<ExternalProperties name>:s}} (Admin = UserAccessRight as number)
 		public const string CharacterExternalParams = "character.externalParams";
@@ -42,9 +47,9 @@ namespace A2m.Server
 		public const string LevelChangeHost = "level.changeHost";
 		// {} -> {error:s, roomId:i, room:s}; the server also sends the SmartFox joinRoom
 		public const string LevelPlay = "level.play";
-		// {level:s, data:s (level XML)} -> {error:s}
+		// {level:s, data:s (the serialized level data, base64)} -> {error:s}
 		public const string LevelPlayUser = "level.playUser";
-		// {} -> {objects:[{id:s, components:{<component>:s}}]}
+		// {} -> {objects:[{id:s, components:{<component>:[s] (its settings)}}]}
 		public const string LevelState = "level.state";
 		// push: {roomId:i, plane:i, prefab:s, id:s, x:f, y:f, z:f}
 		public const string RoomCreateObject = "room.createObject";

@@ -501,7 +501,8 @@ namespace A2m.Server
 		WIZARD = 50,
 		Wild = 51,
 		Wintertree = 52,
-		YOKAI_WIZARD = 53
+		YOKAI_WIZARD = 53,
+		Count = 54
 	}
 
 	public enum ItemCategory
@@ -626,7 +627,8 @@ namespace A2m.Server
 		FinalQuest = 1,
 		Main = 2,
 		OneTime = 3,
-		QuestMain = 4
+		QuestMain = 4,
+		Count = 5
 	}
 
 	public enum ObjectiveEnum
@@ -635,7 +637,10 @@ namespace A2m.Server
 		IDOL = 1,
 		MULTISCORE = 2,
 		SCORE = 3,
-		SET_SCOPE = 4
+		SET_SCOPE = 4,
+		TalkToNPC = 5,
+		VisitArea = 6,
+		Count = 7
 	}
 
 	public enum MinigameType
@@ -673,6 +678,7 @@ namespace A2m.Server
 
 	public enum UserAccessRight
 	{
-		CSR = 0
+		CSR = 1,
+		ALL = 2
 	}
 }
