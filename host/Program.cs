@@ -12,7 +12,7 @@ using System.Threading;
 using UnityEngine;
 using UnityEngine.StandIn;
 
-static class Host
+static partial class Host
 {
 	// An object of a scene: "UI/Labels/Files" makes the parents too. A component is its type name and
 	// inspector values as name/value pairs: "@Path" names an object of the scene (or a component of
@@ -39,96 +39,14 @@ static class Host
 		["launcher"] = new[] { "Launcher" },
 	};
 
-	static Obj GameManagers(string flow) { return O("GameManagers", C("GameFlowManager", "UsedGameflow", flow)); }
+	static readonly Dictionary<string, Obj[]> Scenes = new Dictionary<string, Obj[]>();
 
-	// The managers that the client's first scene holds: they move under the kept "__Managers" folder.
-	static readonly Obj[] Managers =
+	static Host()
 	{
-		O("ServerManager", C("ServerManager"), C("Login")),
-		O("SceneData", C("SceneData", "DownloadManager", "@DownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
-			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("RoomManager"), C("SyncManager")),
-		O("DownloadManager", C("AssetBundleDownloadManager")),
-		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
-		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
-		O("XMLBundleManager", C("XMLBundleManager")),
-		O("LoadingScreen", UI("UIContainer", 0, 0, 800, 600), C("UILoading")),
-		O("DebugTools", UI("UIContainer", 0, 0, 200, 20), C("DebugToolsManager", "DebugToolPrefab", O("DebugTool", UI("UIButton", 0, 0, 200, 20)))),
-		O("DebugTools/DebugError", UI("UIContainer", 0, 20, 400, 40, "Display", false)),
-		O("DebugTools/DebugError/DebugErrorLabel", UI("UILabel", 0, 0, 400, 40)),
-	};
-
-	// The login screen (LoginGUI): user name and server, the login button sends OnLoginClick to it.
-	static readonly Obj[] LoginScreen =
-	{
-		O("LoginScreen", UI("UIContainer", 200, 150, 400, 300), C("LoginGUI")),
-		O("LoginScreen/1_SelectionScreen", UI("UIContainer", 0, 0, 400, 240)),
-		O("LoginScreen/1_SelectionScreen/4_HostTextArea", UI("UITextField", 20, 40, 360, 30)),
-		O("LoginScreen/1_SelectionScreen/5_ErrorMessageArea", UI("UILabel", 20, 180, 360, 50)),
-		O("LoginScreen/1_SelectionScreen/6_UserNameTextArea", UI("UITextField", 20, 100, 360, 30)),
-		O("LoginScreen/2_LoginButton", UI("UIButton", 150, 250, 100, 40, "MessageOnClick", "OnLoginClick", "Content", new GUIContent("Login"))),
-		O("LoginScreen/3_LoginIcon", UI("UILabel", 260, 250, 40, 40)),
-	};
-
-	// The avatar editor: the selection and creation screens come in its bundles (AvatarSelectionScene, PlayerSelection, Customization).
-	static readonly Obj[] AvatarEditor =
-	{
-		O("CustomizationGUI", UI("UIContainer", 0, 0, 800, 600), C("CustomizationGUI", "OnSelect", Sound("OnSelect"), "OnAccept", Sound("OnAccept"),
-			"OnPlay", Sound("OnPlay"), "OnError", Sound("OnError"), "OnOpenWindow", Sound("OnOpenWindow"), "OnCreate", Sound("OnCreate"), "OnRandom", Sound("OnRandom"))),
-		Tagged("ViewPortCam", "MainCamera", C("Camera")),
-		O("PaperDollCam", C("Camera")),
-	};
-
-	static readonly Dictionary<string, Obj[]> Scenes = new Dictionary<string, Obj[]>
-	{
-		// game
-		["ServerLoadWebConfig"] = new[] { GameManagers("ServerPlusLoginScreen"), O("WebConfigurationLoader", C("WebConfigurationLoader", "LevelToLoadWhenDone", "ServerInit")) },
-		["ServerInit"] = Managers,
-		["MQGameLogin"] = LoginScreen,
-		["MQGameAvatarEditor"] = AvatarEditor,
-		// editor
-		["LEInit"] = new[] { GameManagers("LevelEditor") }.Concat(Managers).ToArray(),
-		// downloader
-		["Downloader"] = new[]
-		{
-			GameManagers("Downloader"),
-			O("DownloaderMain", C("SceneData", "DownloadManager", "@AssetBundleDownloadManager", "BackgroundDownloadManager", "@AssetBundleDownloadManager",
-				"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("DownloaderGUI"),
-				C("DownloaderMain", "MyAssetBundleDownloadManager", "@AssetBundleDownloadManager", "MyDownloadFailureHandler", "@DownloadFailureHandler")),
-			O("AssetBundleDownloadManager", C("AssetBundleDownloadManager")),
-			O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@AssetBundleDownloadManager")),
-			O("UI/Labels/_Title", C("GUIText")), O("UI/Labels/Files", C("GUIText")), O("UI/Labels/Bytes", C("GUIText")),
-			O("UI/Labels/Status", C("GUIText")), O("UI/Labels/Warning", C("GUIText")),
-			O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
-			O("UI/Progress Bars/Bytes Progress", C("GUITexture", "pixelInset", new Rect(340, 320, 105, 10))),
-			O("UI/ConfirmationMsg", UI("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
-		}.Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
-		// launcher: the screen's forms draw themselves (UiComponent) at their dimensions
-		["Launcher"] = new[]
-		{
-			O("Launcher", C("Launcher", "patcher", "@Patcher", "uiController", "@UI", "settings", "@Settings", "version", "1.0.0", "baseUrl", Web)),
-			O("Patcher", C("Patcher", "launcher", "@Launcher", "settings", "@Settings", "patchBaseUrl", Web + "/Game/dlc")),
-			O("Settings", C("Settings", "winSettingsPath", "/run/settings.txt", "osxSettingsPath", "/run/settings.txt")),
-			O("UI", C("UiController", "launcher", "@Launcher", "progressBar", "@UI/ProgressBar", "debugFooter", "@UI/DebugFooter", "playButton", "@UI/PlayButton",
-				"loggedIn", "@UI/LoggedIn", "loginForm", "@UI/LoginForm", "settingsButton", "@UI/SettingsButton", "settingsMenu", "@UI/SettingsMenu")),
-			O("UI/LoginForm", C("LoginForm", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260), "fieldDimensions", new Rect(0, 0, 240, 30),
-				"usernameOffset", new Rect(20, 20, 0, 0), "passwordOffset", new Rect(20, 70, 0, 0), "rememberUsernameDimensions", new Rect(20, 110, 20, 20),
-				"rememberPasswordDimensions", new Rect(140, 110, 20, 20), "loginButtonOffset", new Rect(20, 140, 240, 40), "forgotTextDimensions", new Rect(20, 190, 120, 20),
-				"forgotUsernameDimensions", new Rect(70, 190, 70, 20), "forgotPasswordDimensions", new Rect(160, 190, 70, 20), "createAccountDimensions", new Rect(20, 220, 240, 20))),
-			O("UI/LoggedIn", C("LoggedIn", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260))),
-			O("UI/PlayButton", C("PlayButton", "uiController", "@UI", "dimensions", new Rect(560, 480, 160, 60))),
-			O("UI/SettingsButton", C("SettingsButton", "uiController", "@UI", "dimensions", new Rect(740, 20, 40, 40))),
-			O("UI/SettingsMenu", C("SettingsMenu", "uiController", "@UI", "dimensions", new Rect(200, 100, 400, 400))),
-			O("UI/ProgressBar", C("ProgressBar", "uiController", "@UI", "dimensions", new Rect(20, 550, 520, 30)), C("Flasher")),
-			O("UI/DebugFooter", C("DebugFooter", "uiController", "@UI", "dimensions", new Rect(0, 585, 800, 15))),
-		},
-		// the launcher's own updater (a program of its own: it starts the launcher when that is up to date)
-		["LauncherPatcher"] = new[]
-		{
-			O("LauncherPatcher", C("Settings", "winSettingsPath", "/run/settings.txt", "osxSettingsPath", "/run/settings.txt"),
-				C("LauncherPatcherUi", "progressBarDimensions", new Rect(0, 0, 400, 20), "progressBarInnerDimenions", new Rect(0, 0, 400, 20), "messageDimensions", new Rect(0, 0, 400, 20)),
-				C("LauncherPatcher", "settings", "@LauncherPatcher", "ui", "@LauncherPatcher", "baseUrl", Web)),
-		},
-	};
+		AddGameScenes(Scenes);
+		AddDownloaderScenes(Scenes);
+		AddLauncherScenes(Scenes);
+	}
 
 	static Assembly s_game;
 

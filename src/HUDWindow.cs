@@ -71,7 +71,8 @@ public partial class HUDWindow : MonoBehaviour
 	public SoundController UISoundController;
 
 	// ---- Textures, colours and names the windows share ----
-	public Texture2D[] TargetCrosshairs, ItemRarityBackground, InspRarityBackground, TribeIcon, NPCIconList, WorldMapTexture, WorldPathTexture;
+	public GameObject[] NPCIconList;
+	public Texture2D[] TargetCrosshairs, ItemRarityBackground, InspRarityBackground, TribeIcon, WorldMapTexture, WorldPathTexture;
 	public Texture[] EquipementSlotIcon;
 	public string[] EquipementSlotName;
 	public List<Texture2D> EffectIconList = new List<Texture2D>();

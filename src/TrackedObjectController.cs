@@ -66,10 +66,10 @@ public class TrackedObjectController : DataComponentAccessor
 
         // Reads SSOInfo slots 1, 2, 4 and 5; the array must hold at least six entries.
         Omniture.LogOmniture("MQStats.trackedObjectReached",
-            GameGlobals.SSOInfo[2],
-            GameGlobals.SSOInfo[1],
-            GameGlobals.SSOInfo[4],
-            GameGlobals.SSOInfo[5],
+            GameGlobals.SSOInfo[(A2m.Server.CharacterInfoHandler.ExternalProperties)2],
+            GameGlobals.SSOInfo[(A2m.Server.CharacterInfoHandler.ExternalProperties)1],
+            GameGlobals.SSOInfo[(A2m.Server.CharacterInfoHandler.ExternalProperties)4],
+            GameGlobals.SSOInfo[(A2m.Server.CharacterInfoHandler.ExternalProperties)5],
             subSection,
             0, GameFlow.InfoLevel.Tribe);
 

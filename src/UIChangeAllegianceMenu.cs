@@ -13,6 +13,20 @@ public class UIChangeAllegianceMenu : MonoBehaviour
     private Dictionary<TribeType, string> _localizedTribeName = new Dictionary<TribeType, string>();
 
     /// <summary>
+    /// Localizes the confirmation format and the names of the four tribes offered.
+    /// </summary>
+    private void Start()
+    {
+        GameGlobals.LocalizationHandler.GetUIText(_changeTribeConfirm, out _changeTribeConfirm);
+        foreach (TribeType tribeType in new TribeType[] { TribeType.Bone, TribeType.Shadow, TribeType.Outlaw, TribeType.Wild })
+        {
+            string tribeName;
+            GameGlobals.LocalizationHandler.GetUIText(tribeType + "_TRIBE_NAME_SINGULAR", out tribeName);
+            _localizedTribeName[tribeType] = tribeName;
+        }
+    }
+
+    /// <summary>
     /// Names that match no tribe are ignored.
     /// </summary>
     private void AllegianceSelected( string tribeType )

@@ -125,6 +125,18 @@ namespace A2m.Server
 			return all;
 		}
 
+		// The text of each key, in the keys' order (an unknown key stays as it is); true when every key was known.
+		public bool GetUIText(List<string> keys, out string[] texts)
+		{
+			bool all = true;
+			texts = new string[keys.Count];
+			for (int i = 0; i < keys.Count; i++)
+			{
+				all &= GetUIText(keys[i], out texts[i]);
+			}
+			return all;
+		}
+
 		// Answers from the texts already read (later, once they are ready).
 		public void RequestText(LocalRequest.UiLocalizationRequest request)
 		{

@@ -10,18 +10,18 @@ namespace A2m.Server
 		public string LevelName;
 		public int HostId;
 		public string RoomName;
-		public int TotalPopulation;
-		public int CountFriends;
-		public int CountGroup;
+		public string TotalPopulation;
+		public string CountFriends;
+		public string CountGroup;
 
 		internal RoomInstanceInfo(IDictionary d)
 		{
 			LevelName = Fields.Str(d, "level");
 			HostId = Fields.Int(d, "hostId");
 			RoomName = Fields.Str(d, "room");
-			TotalPopulation = Fields.Int(d, "population");
-			CountFriends = Fields.Int(d, "friends");
-			CountGroup = Fields.Int(d, "group");
+			TotalPopulation = Fields.Str(d, "population");
+			CountFriends = Fields.Str(d, "friends");
+			CountGroup = Fields.Str(d, "group");
 		}
 	}
 }

@@ -4,17 +4,17 @@ using System.Collections.Generic;
 
 namespace A2m.Server
 {
-	// The instances of the player's level, RoomInstanceInfo by room name.
+	// The instances (shards) of a level the player may join, by instance key.
+	// Data: {instances:[{key:s (defaults to room)} + RoomInstanceInfo]}
 	public class RoomInstanceList
 	{
-		public Hashtable roomInstanceList = new Hashtable();
+		public System.Collections.Hashtable roomInstanceList = new System.Collections.Hashtable();
 
 		internal RoomInstanceList(IDictionary d)
 		{
-			foreach (IDictionary i in Fields.Objs(d, "instances"))
+			foreach (IDictionary instance in Fields.Objs(d, "instances"))
 			{
-				RoomInstanceInfo info = new RoomInstanceInfo(i);
-				roomInstanceList[info.RoomName] = info;
+				roomInstanceList[Fields.Str(instance, "key", Fields.Str(instance, "room"))] = new RoomInstanceInfo(instance);
 			}
 		}
 	}

@@ -44,6 +44,7 @@ namespace UnityEngine
 		public void Set(float newX, float newY) { x = newX; y = newY; }
 		public float magnitude { get { return Mathf.Sqrt(x * x + y * y); } }
 		public float sqrMagnitude { get { return x * x + y * y; } }
+		public float SqrMagnitude() { return sqrMagnitude; }
 		public Vector2 normalized
 		{
 			get

@@ -1,0 +1,29 @@
+// The start: the scene of the asset downloader (the objects it holds, with their inspector values).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+static partial class Host
+{
+	static void AddDownloaderScenes(Dictionary<string, Obj[]> scenes)
+	{
+		foreach (var scene in new Dictionary<string, Obj[]>
+		{
+		// downloader
+			["Downloader"] = new[]
+			{
+				GameManagers("Downloader"),
+				O("DownloaderMain", C("SceneData", "DownloadManager", "@AssetBundleDownloadManager", "BackgroundDownloadManager", "@AssetBundleDownloadManager",
+					"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("DownloaderGUI"),
+					C("DownloaderMain", "MyAssetBundleDownloadManager", "@AssetBundleDownloadManager", "MyDownloadFailureHandler", "@DownloadFailureHandler")),
+				O("AssetBundleDownloadManager", C("AssetBundleDownloadManager")),
+				O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@AssetBundleDownloadManager")),
+				O("UI/Labels/_Title", C("GUIText")), O("UI/Labels/Files", C("GUIText")), O("UI/Labels/Bytes", C("GUIText")),
+				O("UI/Labels/Status", C("GUIText")), O("UI/Labels/Warning", C("GUIText")),
+				O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
+				O("UI/Progress Bars/Bytes Progress", C("GUITexture", "pixelInset", new Rect(340, 320, 105, 10))),
+				O("UI/ConfirmationMsg", UI("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
+			}.Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
+		}) scenes.Add(scene.Key, scene.Value);
+	}
+}
