@@ -46,6 +46,7 @@ static partial class Host
 		AddGameScenes(Scenes);
 		AddDownloaderScenes(Scenes);
 		AddLauncherScenes(Scenes);
+		AddEditorScenes(Scenes);
 	}
 
 	static Assembly s_game;
@@ -161,7 +162,7 @@ static partial class Host
 		string[] levels;
 		if (args.Length < 1 || !Programs.TryGetValue(args[0], out levels))
 		{
-			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, click X Y, type TEXT, wait N, controls, quit)");
+			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
 			return 2;
 		}
 		s_game = Assembly.Load("Game");
@@ -186,11 +187,18 @@ static partial class Host
 						string[] xy = arg.Split(' ');
 						GUIDriver.QueueClick(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture));
 						break;
+					case "down": case "up": case "move":
+						string[] at = arg.Split(' ');
+						float ax = float.Parse(at[0], CultureInfo.InvariantCulture), ay = float.Parse(at[1], CultureInfo.InvariantCulture);
+						if (w[0] == "down") GUIDriver.QueueMouseDown(ax, ay); else if (w[0] == "up") GUIDriver.QueueMouseUp(ax, ay); else GUIDriver.QueueMove(ax, ay);
+						break;
+					case "keydown": GUIDriver.QueueKeyDown((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
+					case "keyup": GUIDriver.QueueKeyUp((KeyCode)Enum.Parse(typeof(KeyCode), arg, true)); break;
 					case "type": GUIDriver.QueueText(arg); break;
 					case "wait": for (int n = int.Parse(arg); n > 0 && !Player.QuitRequested; n--) Frame(); break;
 					case "controls": Console.WriteLine(GUIDriver.DumpControls()); break;
 					case "quit": Player.Quit(); break;
-					default: Console.WriteLine("Host: unknown command " + w[0] + " (key, click, type, wait, controls, quit)"); break;
+					default: Console.WriteLine("Host: unknown command " + w[0] + " (key, keydown, keyup, click, down, up, move, type, wait, controls, quit)"); break;
 				}
 			}
 			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("Host: " + line + ": " + e.Message); }
