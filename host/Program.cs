@@ -89,7 +89,40 @@ static partial class Host
 	{
 		Type t = TypeOf(c.Type);
 		if (t == null) { Console.WriteLine("Host: " + where + ": " + c.Type + " is not in the build yet"); return null; }
-		return go.GetComponent(t) ?? go.AddComponent(t);
+		Component existing = go.GetComponent(t);
+		if (existing != null) return existing;
+		Component added = go.AddComponent(t);
+		Deserialize(added, 0);
+		return added;
+	}
+
+	// A scene's objects come out of the engine's deserializer: their serialized fields (public or
+	// [SerializeField]) of array, List<T> and [Serializable] class types are never null.
+	static void Deserialize(object o, int depth)
+	{
+		for (Type t = o.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+			foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null || !Serializable(f.FieldType)) continue;
+				Type ft = f.FieldType;
+				object value = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft);
+				f.SetValue(o, value);
+				if (depth < 4 && !ft.IsArray && !ft.IsGenericType) Deserialize(value, depth + 1);
+			}
+	}
+
+	static bool Serializable(Type t)
+	{
+		if (t.IsArray) return t.GetArrayRank() == 1 && Element(t.GetElementType());
+		if (t.IsGenericType) return t.GetGenericTypeDefinition() == typeof(List<>) && Element(t.GetGenericArguments()[0]);
+		return t.IsClass && t.Assembly != typeof(object).Assembly && !typeof(UnityEngine.Object).IsAssignableFrom(t) && !typeof(Delegate).IsAssignableFrom(t)
+			&& t.IsSerializable && !t.IsAbstract && t.GetConstructor(Type.EmptyTypes) != null;
+	}
+
+	static bool Element(Type t)
+	{
+		return t.IsPrimitive || t.IsEnum || t == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(t)
+			|| (t.IsSerializable && t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t) && !t.IsArray && !t.IsGenericType);
 	}
 
 	static void Set(object target, object[] pairs, Dictionary<string, GameObject> made)

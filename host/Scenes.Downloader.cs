@@ -13,7 +13,8 @@ static partial class Host
 			["Downloader"] = new[]
 			{
 				GameManagers("Downloader"),
-				O("DownloaderMain", C("SceneData", "DownloadManager", "@AssetBundleDownloadManager", "BackgroundDownloadManager", "@AssetBundleDownloadManager",
+				O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
+				O("DownloaderMain", C("SceneData", "DownloadManager", "@AssetBundleDownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
 					"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("DownloaderGUI"),
 					C("DownloaderMain", "MyAssetBundleDownloadManager", "@AssetBundleDownloadManager", "MyDownloadFailureHandler", "@DownloadFailureHandler")),
 				O("AssetBundleDownloadManager", C("AssetBundleDownloadManager")),
@@ -22,8 +23,14 @@ static partial class Host
 				O("UI/Labels/Status", C("GUIText")), O("UI/Labels/Warning", C("GUIText")),
 				O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
 				O("UI/Progress Bars/Bytes Progress", C("GUITexture", "pixelInset", new Rect(340, 320, 105, 10))),
-				O("UI/ConfirmationMsg", UI("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
-			}.Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
+				O("UI/ConfirmationMsg", W("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
+				O("UI/ConfirmationMsg/Background", W("UILabel", 0, 0, 300, 150)),
+				O("UI/ConfirmationMsg/Title", W("UIText", 10, 10, 280, 80, "Content", new GUIContent(""))),
+				O("UI/ConfirmationMsg/Yes", W("UIButton", 40, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "true")),
+				O("UI/ConfirmationMsg/No", W("UIButton", 160, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "false")),
+			}
+			// the client's managers (log-in, XML bundles, loading screen, tools, warnings), not its SceneData and download managers: the downloader holds its own
+			.Concat(Managers.Where(o => !new[] { "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path))).Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
 		}) scenes.Add(scene.Key, scene.Value);
 	}
 }

@@ -1,23 +1,59 @@
-// The start: the level editor's map screen scene, LEMap (the objects it holds, with their inspector values).
+// The start: the level editor's map screen scene, LEMap (the objects it holds, with their inspector values),
+// and the prefabs of the editor's placeholder library, which the bundle files of the server stand-in's
+// www/Bundles name by these resource paths.
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.StandIn;
 
 static partial class Host
 {
 	static void AddEditorScenes(Dictionary<string, Obj[]> scenes)
 	{
+		AddEditorLibrary();
 		scenes.Add("LEMap", new[]
 		{
-			O("MapGUI", C("DraraRexMapGUI", "LevelSelectGUI", "@MapGUI/LevelSelect"), C("LevelEditorGUIBuilder", "MapGUI", "@MapGUI")),
-			O("MapGUI/Palette", UI("UIContainer", 0, 50, 190, 550)),
-			O("MapGUI/Palette/Terrain", UI("UILevelEditorSelectionGrid", 0, 0, 190, 150, "XCount", 1, "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "Terrain")),
-			O("MapGUI/Palette/Gameplay", UI("UILevelEditorSelectionGrid", 0, 160, 190, 300, "XCount", 1, "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "BasicGamePlay")),
-			O("MapGUI/Palette/Themes", UI("UILevelEditorSelectionGrid", 0, 470, 190, 80, "XCount", 1, "MessageOnClick", "OnSelectTheme"), C("BrushTabInfo", "ToolTab", "Themes")),
-			O("MapGUI/LevelSelect", UI("UIContainer", 250, 150, 300, 300), C("MQLevelSelectGUI")),
-			O("MapGUI/LevelSelect/Name", UI("UITextField", 10, 10, 280, 30)),
-			O("MapGUI/LevelSelect/Levels", UI("UILevelEditorSelectionGrid", 10, 50, 280, 190, "XCount", 1, "MessageOnClick", "OnClickLevelInList")),
-			O("MapGUI/LevelSelect/OK", UI("UIButton", 10, 250, 130, 40, "MessageOnClick", "OnSelectUGCLevel", "MessageDataOnClick", "OK", "Content", new GUIContent("OK"))),
-			O("MapGUI/LevelSelect/Cancel", UI("UIButton", 160, 250, 130, 40, "MessageOnClick", "OnSelectUGCLevel", "MessageDataOnClick", "Cancel", "Content", new GUIContent("Cancel"))),
+			O("MapGUI", C("DraraRexMapGUI", "LevelSelectGUI", "@MapGUI/LevelSelect", "GUIBuilder", "@MapGUI"), C("LevelEditorGUIBuilder", "MapGUI", "@MapGUI")),
+			O("MapGUI/Palette", W("UIContainer", 0, 50, 190, 550)),
+			O("MapGUI/Palette/Terrain", W("UILevelEditorSelectionGrid", 0, 0, 190, 150, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "Terrain")),
+			O("MapGUI/Palette/Gameplay", W("UILevelEditorSelectionGrid", 0, 160, 190, 300, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "BasicGamePlay")),
+			O("MapGUI/Palette/Themes", W("UILevelEditorSelectionGrid", 0, 470, 190, 80, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectTheme"), C("BrushTabInfo", "ToolTab", "Themes")),
+			O("MapGUI/LevelSelect", W("UIContainer", 250, 150, 300, 300), C("MQLevelSelectGUI")),
+			O("MapGUI/LevelSelect/Name", W("UITextField", 10, 10, 280, 30)),
+			O("MapGUI/LevelSelect/Levels", W("UILevelEditorSelectionGrid", 10, 50, 280, 190, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnClickLevelInList")),
+			O("MapGUI/LevelSelect/OK", W("UIButton", 10, 250, 130, 40, "MessageOnClick", "OnSelectUGCLevel", "MessageDataOnClick", "OK", "Content", new GUIContent("OK"))),
+			O("MapGUI/LevelSelect/Cancel", W("UIButton", 160, 250, 130, 40, "MessageOnClick", "OnSelectUGCLevel", "MessageDataOnClick", "Cancel", "Content", new GUIContent("Cancel"))),
 		});
+	}
+
+	// The theme library (one default theme, no sound themes), a spawn point and one solid terrain block.
+	static void AddEditorLibrary()
+	{
+		GameObject theme = Player.CreatePrefab("THM_BG_Default", go =>
+		{
+			PrefabThemeDefinition t = go.AddComponent<PrefabThemeDefinition>();
+			t.ThemeName = "Default";
+			t.TerrainCubeNames = new[] { "TerrainCubeGrass" };
+		});
+		Player.AddResource("LevelEditor/ThemeLibrary", Player.CreatePrefab("ThemeLibrary", go =>
+		{
+			ThemeLibrary lib = go.AddComponent<ThemeLibrary>();
+			lib.GameObjectList = new List<GameObject> { theme };
+			lib.SoundThemes = new List<SoundThemeData>();
+		}));
+		Player.AddResource("LevelEditor/Spawn point", Player.CreatePrefab("Spawn point", go =>
+		{
+			go.AddComponent<SpawnPoint>();
+			PrefabLevelEditorInfo info = go.AddComponent<PrefabLevelEditorInfo>();
+			info.Name = "Spawn point";
+			info.Tribe = TribeFilters.TribeType.General;
+		}));
+		Player.AddResource("LevelEditor/TerrainCubeGrass", Player.CreatePrefab("TerrainCubeGrass", go =>
+		{
+			go.AddComponent<PrefabMultipleBlocksInfo>();
+			PrefabLevelEditorInfo info = go.AddComponent<PrefabLevelEditorInfo>();
+			info.Name = "Grass";
+			info.ToolTab = BrushTabInfo.LevelEditorToolTab.Terrain;
+			info.Tribe = TribeFilters.TribeType.General;
+		}));
 	}
 }

@@ -12,20 +12,24 @@ static partial class Host
 		// launcher: the screen's forms draw themselves (UiComponent) at their dimensions
 			["Launcher"] = new[]
 			{
-				O("Launcher", C("Launcher", "patcher", "@Patcher", "uiController", "@UI", "settings", "@Settings", "version", "1.0.0", "baseUrl", Web)),
+				// Play starts the installed game (the patch's game/Drararex.exe, a shell script here) through sh, as osxExe "open" does on a Mac
+				O("Launcher", C("Launcher", "patcher", "@Patcher", "uiController", "@UI", "settings", "@Settings", "version", "1.0.0", "baseUrl", Web,
+					"arguments", "+autologin +sid=%sid% +host=%host%", "winExe", "/bin/sh", "winArguments", "%gamePath%/Drararex.exe %args%")),
 				O("Patcher", C("Patcher", "launcher", "@Launcher", "settings", "@Settings", "patchBaseUrl", Web + "/Game/dlc")),
 				O("Settings", C("Settings", "winSettingsPath", "/run/settings.txt", "osxSettingsPath", "/run/settings.txt")),
 				O("UI", C("UiController", "launcher", "@Launcher", "progressBar", "@UI/ProgressBar", "debugFooter", "@UI/DebugFooter", "playButton", "@UI/PlayButton",
-					"loggedIn", "@UI/LoggedIn", "loginForm", "@UI/LoginForm", "settingsButton", "@UI/SettingsButton", "settingsMenu", "@UI/SettingsMenu")),
+					"loggedIn", "@UI/LoggedIn", "loginForm", "@UI/LoginForm", "settingsButton", "@UI/SettingsButton", "settingsMenu", "@UI/SettingsMenu", "errorFlasher", "@UI/ProgressBar")),
 				O("UI/LoginForm", C("LoginForm", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260), "fieldDimensions", new Rect(0, 0, 240, 30),
 					"usernameOffset", new Rect(20, 20, 0, 0), "passwordOffset", new Rect(20, 70, 0, 0), "rememberUsernameDimensions", new Rect(20, 110, 20, 20),
 					"rememberPasswordDimensions", new Rect(140, 110, 20, 20), "loginButtonOffset", new Rect(20, 140, 240, 40), "forgotTextDimensions", new Rect(20, 190, 120, 20),
 					"forgotUsernameDimensions", new Rect(70, 190, 70, 20), "forgotPasswordDimensions", new Rect(160, 190, 70, 20), "createAccountDimensions", new Rect(20, 220, 240, 20))),
-				O("UI/LoggedIn", C("LoggedIn", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260))),
-				O("UI/PlayButton", C("PlayButton", "uiController", "@UI", "dimensions", new Rect(560, 480, 160, 60))),
-				O("UI/SettingsButton", C("SettingsButton", "uiController", "@UI", "dimensions", new Rect(740, 20, 40, 40))),
+				O("UI/LoggedIn", C("LoggedIn", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260), "welcomeDimensions", new Rect(20, 20, 240, 30),
+					"newsDimensions", new Rect(20, 60, 240, 120), "logoutDimensions", new Rect(20, 200, 100, 20))),
+				O("UI/PlayButton", C("PlayButton", "uiController", "@UI", "dimensions", new Rect(560, 480, 160, 60), "playButtonOffset", new Rect(0, 0, 160, 60))),
+				O("UI/SettingsButton", C("SettingsButton", "uiController", "@UI", "dimensions", new Rect(740, 20, 40, 40), "settingsButtonDimensions", new Rect(0, 0, 40, 40))),
 				O("UI/SettingsMenu", C("SettingsMenu", "uiController", "@UI", "dimensions", new Rect(200, 100, 400, 400))),
-				O("UI/ProgressBar", C("ProgressBar", "uiController", "@UI", "dimensions", new Rect(20, 550, 520, 30)), C("Flasher")),
+				O("UI/ProgressBar", C("ProgressBar", "uiController", "@UI", "dimensions", new Rect(20, 550, 520, 30), "messageDimensions", new Rect(0, 0, 520, 15),
+					"progressBarInnerDimensions", new Rect(0, 18, 520, 12)), C("Flasher")),
 				O("UI/DebugFooter", C("DebugFooter", "uiController", "@UI", "dimensions", new Rect(0, 585, 800, 15))),
 			},
 			// the launcher's own updater (a program of its own: it starts the launcher when that is up to date)

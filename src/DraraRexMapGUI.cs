@@ -174,12 +174,31 @@ public class DraraRexMapGUI : MonoBehaviour
 		{
 			GUIBuilder.BuildGUI();
 			_paletteBuilt = true;
+			DownloadPalettePrefabs();
 		}
 		if (_levelSelectOpen)
 			return;
 		HandleKeys();
 		ReadMouse();
 		HandleMouse();
+	}
+
+	// the palette lists loaded prefabs only: the library's prefabs are fetched, and the palette is built again as each arrives
+	void DownloadPalettePrefabs()
+	{
+		List<string> names = new List<string>();
+		foreach (KeyValuePair<string, AssetInfo> asset in Data.PrefabLibs.AssetObjects)
+		{
+			if (asset.Value.AssetType == AssetInfo.TypeAsset.Prefab && !Scene.AssetBundleDownloadManager.IsLoaded(asset.Key))
+				names.Add(asset.Key);
+		}
+		if (names.Count > 0)
+			Scene.AssetBundleDownloadManager.StartDownloadOfTheseBundles(OnPalettePrefabLoaded, null, names);
+	}
+
+	void OnPalettePrefabLoaded(string prefabName, object data)
+	{
+		GUIBuilder.BuildGUI();
 	}
 
 	#region grid and mouse

@@ -1361,7 +1361,7 @@ public static class GameFlow
     {
         // This is a trace for the first loading sequence only, stopping once the loading screen
         // reports the init sequence done.
-        if (TraceInitialLoading && !LoadingScreen.InitSequenceDone)
+        if (TraceInitialLoading && (_loadingScreen == null || !_loadingScreen.InitSequenceDone))
         {
             string debugString = "LOAD_ELS: " + enable + " | " + applyToHUD + " /// " + _loadingScreenOn;
 

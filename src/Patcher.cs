@@ -17,7 +17,7 @@ public class Patcher : MonoBehaviour {
 	 * from where the launcher would find it after it has been patched
 	 */
 	public string osxGamePath = "/../../../Drararex.app";
-	public string winGamePath = "../game";
+	public string winGamePath = "/../game";
 	public string launcherPath = "/.";
 
 	/*

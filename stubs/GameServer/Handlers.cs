@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the extension requests of the client library, by command name
-// (the names and fields of src/A2m/Server/Commands.cs). Each handler runs under World.Lock.
+// (the names and fields of src/A2m/Server/Commands*.cs). Each handler runs under World.Lock.
+// This part: dispatch, helpers, characters, levels and synchronization.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -7,61 +8,87 @@ using System.Text.Json.Nodes;
 
 namespace GameServer
 {
-	public static class Handlers
+	public static partial class Handlers
 	{
 		private const int MaxCharacters = 6;
+		private static readonly Dictionary<string, Action<World, Session, JsonObject>> _handlers = new Dictionary<string, Action<World, Session, JsonObject>>();
 
-		private static readonly Dictionary<string, Action<World, Session, JsonObject>> _handlers = new Dictionary<string, Action<World, Session, JsonObject>>
+		static Handlers()
 		{
-			{ "character.list", (w, s, p) => CharacterList(w, s) },
-			{ "character.create", CharacterCreate },
-			{ "character.select", CharacterSelect },
-			{ "character.delete", CharacterDelete },
-			{ "character.reserveName", CharacterReserveName },
-			{ "character.randomName", CharacterRandomName },
-			{ "character.allegiance", CharacterAllegiance },
-			{ "level.startPlay", LevelStartPlay },
-			{ "level.play", LevelPlay },
-			{ "level.playUser", LevelPlayUser },
-			{ "level.state", LevelState },
-			{ "sync.clock", (w, s, p) => s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }) },
-			{ "sync.state", SyncState },
-		};
+			Add("character.list", (w, s, p) => CharacterList(w, s));
+			Add("character.create", CharacterCreate);
+			Add("character.select", CharacterSelect);
+			Add("character.delete", CharacterDelete);
+			Add("character.reserveName", CharacterReserveName);
+			Add("character.randomName", CharacterRandomName);
+			Add("character.allegiance", CharacterAllegiance);
+			Add("character.cash", (w, s, p) => SendCash(w, s));
+			Add("level.startPlay", (w, s, p) => StartLevel(w, s, Str(p, "level") is string l && l != "" ? l : (string)s.Character["lastLevel"] ?? w.StartLevel));
+			Add("level.play", LevelPlay);
+			Add("level.playUser", LevelPlayUser);
+			Add("level.state", LevelState);
+			Add("sync.clock", (w, s, p) => s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }));
+			Add("sync.state", (w, s, p) => Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }));
+			AddItems();
+			AddSocial();
+			AddGame();
+		}
+
+		private static void Add(string cmd, Action<World, Session, JsonObject> h) { _handlers.Add(cmd, h); }
 
 		public static void Handle(World w, Session s, string cmd, JsonObject p)
 		{
 			Action<World, Session, JsonObject> h;
-			if (!_handlers.TryGetValue(cmd ?? "", out h)) { s.SendXt(cmd, new JsonObject { ["error"] = "unknown command" }); return; }
-			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "level.playUser") { s.SendXt(cmd, Error("no character selected")); return; }
+			if (!_handlers.TryGetValue(cmd ?? "", out h)) { s.SendXt(cmd ?? "", Error("unknown command")); return; }
+			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "ping") { s.SendXt(cmd, Error("no character selected")); return; }
 			h(w, s, p);
 		}
 
+		// ---- helpers ----
 		private static JsonObject Error(string e) { return new JsonObject { ["error"] = e }; }
+		private static string Str(JsonObject p, string key) { JsonNode n = p?[key]; return n == null ? null : n.ToString(); }
+		private static int Int(JsonObject p, string key, int def = 0) { JsonNode n = p?[key]; int v; return n != null && int.TryParse(n.ToString(), out v) ? v : def; }
+		private static bool Bool(JsonObject p, string key) { JsonNode n = p?[key]; return n != null && (n.ToString() == "true" || n.ToString() == "True" || n.ToString() == "1"); }
+		private static JsonArray Arr(JsonObject o, string key) { if (!(o[key] is JsonArray)) o[key] = new JsonArray(); return o[key].AsArray(); }
+		private static JsonObject Obj(JsonObject o, string key) { if (!(o[key] is JsonObject)) o[key] = new JsonObject(); return o[key].AsObject(); }
+		private static JsonArray Array<T>(IEnumerable<T> items) { return new JsonArray(items.Select(i => i is JsonNode n ? n : JsonValue.Create(i)).ToArray()); }
+		private static List<int> Ints(JsonObject o, string key) { return o?[key] is JsonArray a ? a.Select(n => int.Parse(n.ToString())).ToList() : new List<int>(); }
+		private static void Push(IEnumerable<Session> to, string cmd, JsonObject p) { foreach (Session o in to.ToArray()) o.SendXt(cmd, (JsonObject)p.DeepClone()); }
+		private static IEnumerable<Session> Others(World w, Session s) { return w.InRoom(s.Level).Where(o => o != s); }
+		private static IEnumerable<Session> Room(World w, Session s) { return w.InRoom(s.Level).Append(s).Distinct(); }
+		private static string Name(JsonObject c) { return (string)c["name"]; }
 
-		private static string Str(JsonObject p, string key) { JsonNode n = p[key]; return n == null ? null : n.ToString(); }
-		private static int Int(JsonObject p, string key) { JsonNode n = p[key]; int v; return n != null && int.TryParse(n.ToString(), out v) ? v : 0; }
-
-		private static readonly string[] LightFields = { "id", "name", "level", "tribe", "sex", "avatar", "hp", "maxHp", "status" };
-		private static readonly string[] FullFields = { "xp", "cash", "chatLevel", "registered", "petAuto", "activeQuest", "x", "y", "backPlane", "discoveredStats" };
+		private static readonly string[] LightFields = { "id", "name", "level", "tribe", "sex", "avatar", "hp", "maxHp", "status", "registered", "custom" };
+		private static readonly string[] FullFields = { "xp", "cash", "chatLevel", "petAuto", "activeQuest", "x", "y", "backPlane", "discoveredStats", "abilityPower", "resist",
+			"badgePoints", "tribes", "idols", "quests", "completedQuests", "recipes" };
 
 		/// <summary>CharacterLight: what every player may see of a character.</summary>
 		private static JsonObject Light(JsonObject account, JsonObject c)
 		{
 			JsonObject l = new JsonObject();
-			foreach (string k in LightFields) l[k] = c[k]?.DeepClone();
+			foreach (string k in LightFields) if (c[k] != null) l[k] = c[k].DeepClone();
 			l["uuid"] = account["id"].ToString();
-			l["goId"] = (string)c["name"];
+			l["goId"] = Name(c);
 			l["pet"] = c["pet"]?.DeepClone() ?? -1;
 			l["forceTribe"] = c["forceTribe"]?.DeepClone() ?? false;
+			l["equipment"] = Arr(c, "equipment").DeepClone();
 			return l;
 		}
 
-		/// <summary>CharacterFull: the own character (premium balance from billing).</summary>
+		private static int XpFor(int level) { return 100 * (level - 1) * (level - 1); }
+
+		/// <summary>CharacterFull: the own character; the premium balance and the guest pass come from billing.</summary>
 		private static JsonObject Full(World w, Session s)
 		{
-			JsonObject f = Light(s.Account, s.Character);
-			foreach (string k in FullFields) if (s.Character[k] != null) f[k] = s.Character[k].DeepClone();
+			JsonObject c = s.Character, f = Light(s.Account, c);
+			foreach (string k in FullFields) if (c[k] != null) f[k] = c[k].DeepClone();
+			int level = (int?)c["level"] ?? 1;
+			f["xpLevel"] = XpFor(level);
+			f["xpNext"] = XpFor(level + 1);
 			f["nc"] = w.Paid(s.Account).Premium;
+			f["guestPassExpire"] = false;
+			f["inventory"] = Arr(c, "inventory").DeepClone();
+			f["hotbar"] = Hotbar(c);
 			return f;
 		}
 
@@ -71,20 +98,29 @@ namespace GameServer
 			to.SendXt("character.data", new JsonObject { ["user"] = of.UserId, ["level"] = of.Level ?? (string)of.Character["lastLevel"], ["character"] = to == of ? Full(w, of) : Light(of.Account, of.Character) });
 		}
 
-		public static void ExternalParams(World w, Session s)
+		private static void SendCash(World w, Session s)
+		{
+			s.SendXt("character.cash", new JsonObject { ["cash"] = (int?)s.Character["cash"] ?? 0, ["nc"] = w.Paid(s.Account).Premium });
+		}
+
+		/// <summary>The pushes after a login: external parameters (billing: not subscribed), shop news, the character list.</summary>
+		public static void AfterLogin(World w, Session s)
 		{
 			World.PaidState paid = w.Paid(s.Account);
 			s.SendXt("character.externalParams", new JsonObject { ["params"] = new JsonObject
 			{
-				["Admin"] = (s.Account["admin"]?.ToString() ?? "0"), ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
-				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["GuestPass"] = paid.GuestPass ? "1" : "0"
+				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
+				["SubscriptionStatus"] = paid.Member ? "1" : "0"
 			} });
+			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
+			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
+			CharacterList(w, s);
 		}
 
+		// ---- characters ----
 		private static JsonObject ListAnswer(Session s)
 		{
-			JsonArray list = new JsonArray(World.Characters(s.Account).Select(c => (JsonNode)Light(s.Account, c.AsObject())).ToArray());
-			return new JsonObject { ["characters"] = list, ["proto"] = s.Account["lastCharacter"]?.ToString() ?? "" };
+			return new JsonObject { ["characters"] = Array(World.Characters(s.Account).Select(c => Light(s.Account, c.AsObject()))), ["proto"] = s.Account["lastCharacter"]?.ToString() ?? "" };
 		}
 
 		public static void CharacterList(World w, Session s) { s.SendXt("character.list", ListAnswer(s)); }
@@ -99,33 +135,37 @@ namespace GameServer
 
 		private static JsonObject OwnCharacter(Session s, string name)
 		{
-			return World.Characters(s.Account).Select(c => c.AsObject()).FirstOrDefault(c => string.Equals((string)c["name"], name, StringComparison.OrdinalIgnoreCase));
+			return World.Characters(s.Account).Select(c => c.AsObject()).FirstOrDefault(c => string.Equals(Name(c), name, StringComparison.OrdinalIgnoreCase));
 		}
 
+		/// <summary>The new character is answered with the list and played at once (as character.select); a refused name also gets character.reserveName with suggestions.</summary>
 		private static void CharacterCreate(World w, Session s, JsonObject p)
 		{
 			string name = Str(p, "name"), err = CheckName(w, name);
+			if (err != null) CharacterReserveName(w, s, p);
 			if (err == null && World.Characters(s.Account).Count >= MaxCharacters) err = "too many characters";
 			if (err != null) { s.SendXt("character.create", Error(err)); return; }
 			World.Characters(s.Account).Add(new JsonObject
 			{
 				["id"] = w.NextId(), ["name"] = name, ["level"] = 1, ["tribe"] = p["tribe"]?.DeepClone() ?? 0, ["sex"] = Int(p, "sex"), ["avatar"] = Str(p, "avatar") ?? "",
-				["hp"] = 100, ["maxHp"] = 100, ["status"] = 0, ["xp"] = 0, ["cash"] = (int?)w.Data["startCash"] ?? 0, ["chatLevel"] = 0, ["registered"] = true,
-				["lastLevel"] = w.StartLevel, ["items"] = new JsonArray()
+				["custom"] = p["custom"]?.DeepClone() ?? new JsonObject(), ["hp"] = 100, ["maxHp"] = 100, ["status"] = 0, ["xp"] = 0, ["cash"] = (int?)w.Data["startCash"] ?? 0,
+				["chatLevel"] = 1, ["registered"] = true, ["lastLevel"] = w.StartLevel
 			});
 			s.SendXt("character.create", ListAnswer(s));
+			CharacterSelect(w, s, new JsonObject { ["name"] = name });
 		}
 
-		/// <summary>{name, tribe}: character.data to the owner, then level.start of its last level.</summary>
+		/// <summary>{name, tribe}: character.data and the lists to the owner, friends.online to its friends, then level.start of its last level.</summary>
 		private static void CharacterSelect(World w, Session s, JsonObject p)
 		{
 			JsonObject c = OwnCharacter(s, Str(p, "name"));
-			if (c == null) { s.SendXt("character.select", Error("no such character")); return; }
-			Leave(w, s);
+			if (c == null || w.Online(Name(c)) != null) { s.SendXt("character.select", Error(c == null ? "no such character" : "character in use")); return; }
+			LeaveCharacter(w, s);
 			if (c["forceTribe"] != null && (bool)c["forceTribe"] && p["tribe"] != null) { c["tribe"] = p["tribe"].DeepClone(); c["forceTribe"] = false; }
 			s.Character = c;
-			s.Account["lastCharacter"] = (string)c["name"];
+			s.Account["lastCharacter"] = Name(c);
 			SendCharacterData(w, s, s);
+			AfterCharacterData(w, s);
 			StartLevel(w, s, (string)c["lastLevel"] ?? w.StartLevel);
 		}
 
@@ -134,31 +174,29 @@ namespace GameServer
 			JsonObject c = OwnCharacter(s, Str(p, "name"));
 			if (c == null || c == s.Character) { s.SendXt("character.delete", Error(c == null ? "no such character" : "character in use")); return; }
 			World.Characters(s.Account).Remove(c);
-			s.SendXt("character.delete", new JsonObject { ["name"] = (string)c["name"] });
+			s.SendXt("character.delete", new JsonObject { ["name"] = Name(c) });
 		}
 
 		private static void CharacterReserveName(World w, Session s, JsonObject p)
 		{
 			string name = Str(p, "name"), err = CheckName(w, name);
 			if (err == null) { s.SendXt("character.reserveName", new JsonObject { ["name"] = name }); return; }
-			JsonArray suggestions = new JsonArray();
-			for (int i = 0; i < 3; i++) suggestions.Add(new JsonArray(w.RandomName().Select(x => (JsonNode)x).ToArray()));
-			s.SendXt("character.reserveName", new JsonObject { ["error"] = err, ["suggestions"] = suggestions });
+			s.SendXt("character.reserveName", new JsonObject { ["error"] = err, ["suggestions"] = Array(Enumerable.Range(0, 3).Select(i => Array(w.RandomName()))) });
 		}
 
 		private static void CharacterRandomName(World w, Session s, JsonObject p)
 		{
 			string[] parts = w.RandomName();
-			s.SendXt("character.randomName", new JsonObject { ["name"] = string.Concat(parts), ["parts"] = new JsonArray(parts.Select(x => (JsonNode)x).ToArray()) });
+			s.SendXt("character.randomName", new JsonObject { ["name"] = string.Concat(parts), ["parts"] = Array(parts) });
 		}
 
 		private static void CharacterAllegiance(World w, Session s, JsonObject p)
 		{
 			s.Character["tribe"] = p["tribe"]?.DeepClone() ?? 0;
-			foreach (Session o in w.InRoom(s.Level).Append(s).Distinct().ToArray())
-				o.SendXt("character.allegiance", new JsonObject { ["user"] = s.UserId, ["tribe"] = s.Character["tribe"].DeepClone() });
+			Push(Room(w, s), "character.allegiance", new JsonObject { ["user"] = s.UserId, ["tribe"] = s.Character["tribe"].DeepClone() });
 		}
 
+		// ---- levels ----
 		/// <summary>level.start of a level (one host: never level.changeHost); the room is joined on level.play.</summary>
 		private static void StartLevel(World w, Session s, string level)
 		{
@@ -166,13 +204,7 @@ namespace GameServer
 			s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "", ["surrounding"] = new JsonArray() });
 		}
 
-		private static void LevelStartPlay(World w, Session s, JsonObject p)
-		{
-			string level = Str(p, "level");
-			StartLevel(w, s, string.IsNullOrEmpty(level) ? (string)s.Character["lastLevel"] ?? w.StartLevel : level);
-		}
-
-		/// <summary>The level is loaded: join its room; the players in it and the newcomer get each other's character.data.</summary>
+		/// <summary>The level is loaded: join its room; the players in it and the newcomer get each other's character.data and equipment.</summary>
 		private static void LevelPlay(World w, Session s, JsonObject p)
 		{
 			string level = s.PendingLevel ?? (string)s.Character["lastLevel"] ?? w.StartLevel;
@@ -183,18 +215,19 @@ namespace GameServer
 			int roomId = w.RoomId(level);
 			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = level });
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
-			foreach (Session o in w.InRoom(level).Where(o => o != s).ToArray())
+			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);
 				SendCharacterData(w, s, o);
 			}
+			GroupChanged(w, s);
 		}
 
 		/// <summary>{level, data}: a user level (level editor) to play; it starts like any other level.</summary>
 		private static void LevelPlayUser(World w, Session s, JsonObject p)
 		{
 			string level = Str(p, "level");
-			if (string.IsNullOrEmpty(level)) { s.SendXt("level.playUser", Error("no level")); return; }
+			if (string.IsNullOrEmpty(level) || s.Character == null) { s.SendXt("level.playUser", Error(s.Character == null ? "no character selected" : "no level")); return; }
 			s.SendXt("level.playUser", new JsonObject { ["error"] = "" });
 			StartLevel(w, s, level);
 		}
@@ -205,20 +238,24 @@ namespace GameServer
 			s.SendXt("level.state", new JsonObject { ["objects"] = objects != null ? objects.DeepClone() : new JsonArray() });
 		}
 
-		private static void SyncState(World w, Session s, JsonObject p)
-		{
-			foreach (Session o in w.InRoom(s.Level).Where(o => o != s).ToArray())
-				o.SendXt("sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
-		}
-
-		/// <summary>The session leaves its room (level change, logout, disconnect).</summary>
+		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>
 		public static void Leave(World w, Session s)
 		{
 			if (s.Level == null) return;
 			string level = s.Level;
 			s.Level = null;
-			foreach (Session o in w.InRoom(level).ToArray())
-				o.SendXt("sync.playerLeave", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name });
+			Push(w.InRoom(level), "sync.playerLeave", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name });
+		}
+
+		/// <summary>The session's character goes offline (logout, disconnect, another character chosen).</summary>
+		public static void LeaveCharacter(World w, Session s)
+		{
+			Leave(w, s);
+			if (s.Character == null) return;
+			CancelTrade(w, s);
+			if (GroupOf(w, s.Name) != null) LeaveGroup(w, s, null);
+			Online(w, s, false);
+			s.Character = null;
 		}
 	}
 }

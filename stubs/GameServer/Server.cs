@@ -3,6 +3,7 @@
 // server->client: {"t":"login","ok","name","id","error"} {"t":"logout"} {"t":"xt","p":{"_cmd",...}}
 //                 {"t":"joinRoom","id","name"} {"t":"joinRoomError","error"} {"t":"admin","msg"} {"t":"mod","msg","from","fromId"}
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -65,6 +66,13 @@ namespace GameServer
 		public JsonObject Character;
 		public string Level;        // the level whose room the session is in
 		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
+		public readonly HashSet<string> FriendInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // inviters
+		public readonly HashSet<string> TradeInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase);  // inviters
+		public string GroupInvite;     // the leader who invited
+		public Session TradeWith;      // the trade partner
+		public JsonObject TradeOffer;  // {items:[{id,count}], bananas}
+		public bool TradeDealt;
+		public bool Invincible;
 		private readonly World _world;
 		private readonly TcpClient _tcp;
 		private readonly StreamWriter _writer;
@@ -99,7 +107,7 @@ namespace GameServer
 			catch (ObjectDisposedException) { }
 			lock (_world.Lock)
 			{
-				Handlers.Leave(_world, this);
+				Handlers.LeaveCharacter(_world, this);
 				_world.Sessions.Remove(this);
 			}
 			_tcp.Close();
@@ -127,9 +135,8 @@ namespace GameServer
 			{
 				case "login": Login((string)msg["zone"], (string)msg["name"], (string)msg["pass"]); break;
 				case "logout":
-					Handlers.Leave(_world, this);
+					Handlers.LeaveCharacter(_world, this);
 					Account = null;
-					Character = null;
 					Send(new JsonObject { ["t"] = "logout" });
 					break;
 				case "xt":
@@ -162,8 +169,7 @@ namespace GameServer
 				}
 			Account = account;
 			LoginAnswer(true, null);
-			Handlers.ExternalParams(_world, this);
-			Handlers.CharacterList(_world, this);
+			Handlers.AfterLogin(_world, this);
 		}
 
 		private void LoginAnswer(bool ok, string error)

@@ -13,16 +13,19 @@ namespace GameServer
 	public class World
 	{
 		public class PaidState { public bool Member; public int Premium; public bool GuestPass; }
+		public class Group { public string Leader; public readonly List<string> Members = new List<string>(); }
 
 		public readonly object Lock = new object();
 		public readonly JsonObject Data;
 		public readonly List<Session> Sessions = new List<Session>();
+		public readonly Dictionary<int, Dictionary<int, bool>> Loot = new Dictionary<int, Dictionary<int, bool>>(); // lootId -> user -> rolled
+		public readonly List<Group> Groups = new List<Group>();
 		private readonly Dictionary<string, JsonObject> _sids = new Dictionary<string, JsonObject>();
 		private readonly Dictionary<string, JsonObject> _tokens = new Dictionary<string, JsonObject>();
 		private readonly Dictionary<int, PaidState> _paid = new Dictionary<int, PaidState>();
 		private readonly Dictionary<string, int> _rooms = new Dictionary<string, int>();
 		private int _nextId;
-		private readonly Random _random = new Random();
+		private static Random _random { get { return Random.Shared; } }
 
 		public World(JsonObject data)
 		{

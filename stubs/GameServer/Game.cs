@@ -1,0 +1,199 @@
+// Stand-in for the game's server: the character extras, quests, minigames, travel, pets, pet
+// battles, descriptions, zone and slash commands of the protocol.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+
+namespace GameServer
+{
+	public static partial class Handlers
+	{
+		private const int DailyTokens = 3;
+
+		private static void AddGame()
+		{
+			// character extras: kept on the character, most without an answer
+			Add("character.guestPassAnswer", (w, s, p) => { });
+			Add("character.events", (w, s, p) => { JsonArray e = Arr(s.Character, "events"); foreach (int i in Ints(p, "events")) if (!e.Any(n => (int)n == i)) e.Add(i); s.SendXt("character.events", new JsonObject { ["events"] = e.DeepClone() }); });
+			Add("character.discoverLeader", (w, s, p) => { JsonObject t = Tribe(s, Int(p, "tribe")); t["unlocked"] = true; if (!((bool?)t["discovered"] ?? false)) { t["discovered"] = true; t["fresh"] = true; } SendTribes(s, false); });
+			Add("character.assignBadges", AssignBadges);
+			Add("character.ackTribe", (w, s, p) => Tribe(s, Int(p, "tribe"))["fresh"] = false);
+			Add("character.discoverStat", (w, s, p) => { JsonArray d = Arr(s.Character, "discoveredStats"); if (!d.Any(n => (int)n == Int(p, "stat"))) d.Add(Int(p, "stat")); });
+			Add("character.invincible", (w, s, p) => { s.Invincible = Bool(p, "on"); s.SendXt("character.invincible", new JsonObject { ["on"] = s.Invincible }); });
+			Add("character.removeEffect", (w, s, p) => { });
+			Add("character.setting", (w, s, p) => Obj(s.Character, "settings")[Str(p, "key") ?? ""] = Bool(p, "value"));
+			Add("character.autoPopupClick", (w, s, p) => s.Character["lastAutoPopup"] = Int(p, "event"));
+			// pets
+			Add("pet.mode", (w, s, p) => { s.Character["petAuto"] = !((bool?)s.Character["petAuto"] ?? false); Push(Room(w, s), "pet.mode", new JsonObject { ["user"] = s.UserId, ["auto"] = (bool)s.Character["petAuto"] }); });
+			Add("pet.dailyBoost", (w, s, p) => { });
+			Add("petBattle.invite", (w, s, p) => { Session o = w.Online(Str(p, "to")); if (o != null && !Blocks(o.Character, s.Name)) o.SendXt("petBattle.invite", new JsonObject { ["from"] = s.Name }); else s.SendXt("petBattle.invite", Error("not online")); });
+			Add("petBattle.inviteResponse", (w, s, p) => w.Online(Str(p, "to"))?.SendXt("petBattle.inviteResponse", new JsonObject { ["from"] = Str(p, "to"), ["to"] = s.Name, ["accept"] = false, ["status"] = Bool(p, "accept") ? 1 : Int(p, "status", 1) }));
+			Add("petBattle.requestPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
+			Add("petBattle.cancelPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
+			foreach (string cmd in new[] { "petBattle.requestAi", "petBattle.start", "petBattle.selectPets", "petBattle.preAttack", "petBattle.attack", "petBattle.skipTurn", "petBattle.quit", "petBattle.resultsComplete", "petBattle.evolve" })
+				Add(cmd, (w, s, p) => s.SendXt(cmd, Error("pet battles are not run by this server")));
+			// NPCs and quests
+			Add("npc.dialogDone", (w, s, p) => { });
+			Add("quest.accept", QuestAccept);
+			Add("quest.setActive", (w, s, p) => s.Character["activeQuest"] = Int(p, "questId"));
+			Add("quest.chooseReward", QuestChooseReward);
+			// minigames
+			Add("minigame.waypoint", (w, s, p) => Push(Room(w, s), "minigame.waypoint", new JsonObject { ["goId"] = Str(p, "goId"), ["waypoint"] = Str(p, "waypoint"), ["characterId"] = (int)s.Character["id"] }));
+			Add("minigame.finished", MinigameFinished);
+			Add("minigame.cutsceneDone", (w, s, p) => { });
+			Add("minigame.bestForLevel", (w, s, p) => s.SendXt("minigame.bestForLevel", new JsonObject { ["time"] = Best(s.Character, Str(p, "level")) }));
+			Add("minigame.bestForGroup", (w, s, p) => s.SendXt("minigame.bestForGroup", new JsonObject { ["results"] = Array(GroupSessions(w, s).Select(o => new JsonObject { ["name"] = o.Name, ["time"] = Best(o.Character, s.Level) })) }));
+			Add("minigame.hoops", (w, s, p) => { });
+			Add("minigame.blastDistance", (w, s, p) => { if (p["distance"] != null) s.Character["blastDistance"] = Math.Max((long?)s.Character["blastDistance"] ?? 0, (long)p["distance"]); else s.SendXt("minigame.blastDistance", new JsonObject { ["distance"] = (long?)s.Character["blastDistance"] ?? 0 }); });
+			Add("minigame.blastComplete", (w, s, p) => s.Character["blastScore"] = Math.Max((int?)s.Character["blastScore"] ?? 0, Int(p, "score")));
+			Add("minigame.loadTestLeaderboards", (w, s, p) => { });
+			Add("minigame.tokens", MinigameTokens);
+			// travel
+			Add("level.list", (w, s, p) => s.SendXt("level.list", new JsonObject { ["levels"] = Array(Arr(w.Data, "levels").Select(l => (string)l["name"])) }));
+			Add("level.goToEvent", (w, s, p) => s.SendXt("level.goToEvent", new JsonObject { ["changeLevel"] = false, ["snap"] = false, ["levelId"] = -1 }));
+			Add("level.travel", LevelTravel);
+			Add("level.delayedChange", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
+			Add("level.leaveQueue", (w, s, p) => { });
+			Add("level.instances", (w, s, p) => s.SendXt("level.instances", new JsonObject { ["instances"] = new JsonArray(new JsonObject
+			{
+				["level"] = s.Level, ["hostId"] = 1, ["room"] = s.Level, ["population"] = w.InRoom(s.Level).Count(),
+				["friends"] = w.InRoom(s.Level).Count(o => Has(Arr(s.Character, "friends"), o.Name)), ["group"] = GroupSessions(w, s).Count(o => o != s && o.Level == s.Level)
+			}) }));
+			Add("level.selectInstance", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
+			// descriptions, zone, slash commands
+			Add("description.gameObject", (w, s, p) => s.SendXt("description.gameObject", (JsonObject)(w.Data["gameObjects"]?[Str(p, "goId") ?? ""]?.DeepClone() ?? new JsonObject { ["goId"] = Str(p, "goId"), ["nameId"] = -1, ["textId"] = -1, ["itemId"] = 0 })));
+			Add("description.portal", (w, s, p) => s.SendXt("description.portal", new JsonObject
+			{
+				["goId"] = Str(p, "goId"), ["levelId"] = Int(p, "levelId"), ["destination"] = LevelName(w, Int(p, "levelId")) ?? "", ["locked"] = false, ["memberOnly"] = false, ["premium"] = false,
+				["idols"] = 0, ["hasItem"] = true, ["questDone"] = true, ["conditions"] = new JsonArray()
+			}));
+			Add("zone.publishVersion", (w, s, p) => s.SendXt("zone.publishVersion", new JsonObject { ["version"] = Obj(w.Data, "publishVersion").DeepClone() }));
+			Add("command.slash", Slash);
+		}
+
+		// ---- tribes and badges ----
+		private static JsonObject Tribe(Session s, int tribe)
+		{
+			JsonArray tribes = Arr(s.Character, "tribes");
+			JsonObject t = tribes.FirstOrDefault(x => (int)x["tribe"] == tribe) as JsonObject;
+			if (t == null) tribes.Add(t = new JsonObject { ["tribe"] = tribe, ["badges"] = 0, ["unlocked"] = false, ["discovered"] = false, ["fresh"] = false });
+			return t;
+		}
+
+		private static void SendTribes(Session s, bool auto)
+		{
+			s.SendXt("character.tribes", new JsonObject { ["tribes"] = Arr(s.Character, "tribes").DeepClone(), ["badgePoints"] = (int?)s.Character["badgePoints"] ?? 0, ["auto"] = auto });
+		}
+
+		private static void AssignBadges(World w, Session s, JsonObject p)
+		{
+			List<JsonObject> badges = ((p["badges"] as JsonArray) ?? new JsonArray()).Select(b => b.AsObject()).ToList();
+			int total = badges.Sum(b => Math.Max(0, Int(b, "badges"))), points = (int?)s.Character["badgePoints"] ?? 0;
+			if (total > points) { s.SendXt("character.tribes", Error("not enough badge points")); return; }
+			foreach (JsonObject b in badges) { JsonObject t = Tribe(s, Int(b, "tribe")); t["badges"] = (int)t["badges"] + Math.Max(0, Int(b, "badges")); }
+			s.Character["badgePoints"] = points - total;
+			SendTribes(s, false);
+		}
+
+		// ---- quests ----
+		private static void QuestAccept(World w, Session s, JsonObject p)
+		{
+			int id = Int(p, "questId");
+			if (Arr(s.Character, "quests").Any(q => (int)q["id"] == id) || Ints(s.Character, "completedQuests").Contains(id)) { s.SendXt("quest.accept", Error("quest already taken")); return; }
+			JsonObject quest = new JsonObject { ["id"] = id, ["status"] = 0, ["objectives"] = new JsonArray() };
+			Arr(s.Character, "quests").Add(quest.DeepClone());
+			s.Character["activeQuest"] = id;
+			s.SendXt("quest.accept", new JsonObject { ["quest"] = quest, ["active"] = true });
+		}
+
+		private static void QuestChooseReward(World w, Session s, JsonObject p)
+		{
+			int id = Int(p, "questId");
+			JsonNode q = Arr(s.Character, "quests").FirstOrDefault(x => (int)x["id"] == id);
+			if (q == null) { s.SendXt("quest.complete", Error("quest not taken")); return; }
+			Arr(s.Character, "quests").Remove(q);
+			Arr(s.Character, "completedQuests").Add(id);
+			if ((int?)s.Character["activeQuest"] == id) s.Character["activeQuest"] = -1;
+			s.SendXt("quest.complete", new JsonObject { ["questId"] = id });
+		}
+
+		// ---- minigames ----
+		private static double Best(JsonObject c, string level) { return (double?)c["bestTimes"]?[level ?? ""] ?? 0; }
+
+		/// <summary>{goId, time}: the time goes to the racers in the room and is kept when it is the character's best for the level; then the podium.</summary>
+		private static void MinigameFinished(World w, Session s, JsonObject p)
+		{
+			double time = (double?)p["time"] ?? 0, best = Best(s.Character, s.Level);
+			Push(Room(w, s), "minigame.time", new JsonObject { ["goId"] = Str(p, "goId"), ["characterId"] = (int)s.Character["id"], ["time"] = time });
+			if (time > 0 && (best == 0 || time < best)) { Obj(s.Character, "bestTimes")[s.Level] = time; s.SendXt("minigame.highScore", new JsonObject { ["level"] = s.Level }); }
+			s.SendXt("minigame.podium", new JsonObject { ["goId"] = Str(p, "goId"), ["reward"] = "" });
+		}
+
+		/// <summary>{game, source (0 get, 1 increment up to max, 2 use one)}: daily plays, refilled at midnight UTC.</summary>
+		private static void MinigameTokens(World w, Session s, JsonObject p)
+		{
+			string game = Str(p, "game") ?? "";
+			int source = Int(p, "source");
+			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(), resetOn = new DateTimeOffset(DateTime.UtcNow.Date.AddDays(1)).ToUnixTimeMilliseconds();
+			JsonObject t = Obj(Obj(s.Character, "tokens"), game);
+			if (((long?)t["resetOn"] ?? 0) <= now) { t["tokens"] = DailyTokens; t["resetOn"] = resetOn; }
+			int tokens = (int)t["tokens"];
+			string error = "";
+			if (source == 1) t["tokens"] = Math.Min(tokens + 1, Math.Max(tokens, Int(p, "max", DailyTokens)));
+			else if (source == 2) { if (tokens > 0) t["tokens"] = tokens - 1; else error = "no plays left"; }
+			s.SendXt("minigame.tokens", new JsonObject { ["game"] = game, ["tokens"] = (int)t["tokens"], ["resetOn"] = (long)t["resetOn"], ["source"] = source, ["error"] = error });
+		}
+
+		// ---- travel ----
+		private static string LevelName(World w, int id) { return (string)Arr(w.Data, "levels").FirstOrDefault(l => (int)l["id"] == id)?["name"]; }
+
+		/// <summary>To a level id (portal, minigame), a friend's level, the group leader's level; a path of the level graph is not known to this server.</summary>
+		private static void LevelTravel(World w, Session s, JsonObject p)
+		{
+			string level = null;
+			if (p["friend"] != null) level = w.Online(Str(p, "friend")) is Session f && Has(Arr(s.Character, "friends"), f.Name) ? f.Level : null;
+			else if (p["group"] != null) { World.Group g = GroupOf(w, s.Name); level = g != null ? w.Online(g.Leader)?.Level : null; }
+			else if (p["levelId"] != null) level = LevelName(w, Int(p, "levelId"));
+			if (level == null) { s.SendXt("level.travelError", new JsonObject { ["code"] = 1 }); return; }
+			StartLevel(w, s, level);
+		}
+
+		// ---- slash commands (admins) ----
+		/// <summary>/who, /where, /goto level, /givecash n, /giveitem id [n], /xp n (admin accounts only).</summary>
+		private static void Slash(World w, Session s, JsonObject p)
+		{
+			string[] a = (Str(p, "text") ?? "").Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			int n = 0;
+			if (!Admin(s)) { s.SendXt("command.slash", Error("not allowed")); return; }
+			switch (a.Length > 0 ? a[0].ToLowerInvariant() : "")
+			{
+				case "/who": s.SendXt("command.slash", new JsonObject { ["result"] = string.Join(", ", w.Sessions.Where(o => o.Character != null).Select(o => o.Name + " (" + o.Level + ")")) }); return;
+				case "/where": s.SendXt("command.slash", new JsonObject { ["result"] = s.Level ?? "" }); return;
+				case "/goto" when a.Length > 1: s.SendXt("command.slash", new JsonObject { ["result"] = "going to " + a[1] }); StartLevel(w, s, a[1]); return;
+				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): Change(w, s, "command.slash", new Dictionary<int, int>(), n); break;
+				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n): SendInventory(s, new[] { ChangeItem(s.Character, n, a.Length > 2 && int.TryParse(a[2], out int c) ? c : 1) }); break;
+				case "/xp" when a.Length > 1 && int.TryParse(a[1], out n): AddXp(w, s, n); break;
+				default: s.SendXt("command.slash", Error("unknown command")); return;
+			}
+			s.SendXt("command.slash", new JsonObject { ["result"] = "ok" });
+		}
+
+		/// <summary>Reputation: character.reputation, and character.levelUp to the room at each level reached.</summary>
+		private static void AddXp(World w, Session s, int xp)
+		{
+			JsonObject c = s.Character;
+			c["xp"] = Math.Max(0, ((int?)c["xp"] ?? 0) + xp);
+			while ((int)c["xp"] >= XpFor(((int?)c["level"] ?? 1) + 1))
+			{
+				c["level"] = ((int?)c["level"] ?? 1) + 1;
+				c["maxHp"] = ((int?)c["maxHp"] ?? 100) + 10;
+				c["hp"] = c["maxHp"].DeepClone();
+				c["badgePoints"] = ((int?)c["badgePoints"] ?? 0) + 1;
+				Push(Room(w, s), "character.levelUp", new JsonObject { ["user"] = s.UserId, ["level"] = (int)c["level"], ["maxHp"] = (int)c["maxHp"], ["itemId"] = -1, ["zenveLin"] = 0 });
+			}
+			int level = (int)c["level"];
+			s.SendXt("character.reputation", new JsonObject { ["xp"] = (int)c["xp"], ["xpLevel"] = XpFor(level), ["xpNext"] = XpFor(level + 1) });
+		}
+	}
+}

@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using System.Threading;
+using A2m.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Chat and shops against the server stand-in, through the handlers that GameGlobals wires up.
+    [Collection("Engine")]
+    public class ChatAndShopTests
+    {
+        [Fact]
+        public void FreeChatComesBackToTheSender()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                server.LoginAndChoose("Zanana");
+                string line = null;
+                var heard = new ManualResetEventSlim();
+                ChatHandler.OnMessageFreeDelegate onFree = (channel, from, text, valid) => { line = channel + " " + text + " " + valid; heard.Set(); };
+                GameGlobals.ChatHandler.OnMessageFree += onFree;
+                try
+                {
+                    GameGlobals.ChatHandler.SendFreeMessage(CannedChatChannel.PUBLIC, "hello", string.Empty);  // as ChatManager sends it
+                    Assert.True(heard.Wait(ServerFixture.Wait));
+                    Assert.Equal("Map Zanana: hello True", line);
+                }
+                finally
+                {
+                    GameGlobals.ChatHandler.OnMessageFree -= onFree;
+                }
+            }
+        }
+
+        [Fact]
+        public void VendorPurchaseInBananasLowersTheBalance()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var player = server.LoginAndChoose("Zanana");
+                var paid = new ManualResetEventSlim();
+                int cash = -1;
+                CharacterInfoHandler.OnUpdateCashDelegate onCash = (c, nc) => { cash = c; paid.Set(); };
+                GameGlobals.CharacterHandler.OnUpdateCash += onCash;
+                try
+                {
+                    Assert.Equal(500, player.Character.Cash);
+                    GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 304422821, 2 } }, "vendor01");  // 50 bananas each
+                    Assert.True(paid.Wait(ServerFixture.Wait));
+                    Assert.Equal(400, cash);
+                    Assert.Equal(400, player.Character.Cash);
+                }
+                finally
+                {
+                    GameGlobals.CharacterHandler.OnUpdateCash -= onCash;
+                }
+            }
+        }
+
+        [Fact]
+        public void PremiumPurchaseIsRefusedWhileUnpaid()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                server.LoginAndChoose("Zanana");
+                var refused = new ManualResetEventSlim();
+                int code = 0;
+                CashShopHandler.OnEwalletErrorDelegate onError = e => { code = e; refused.Set(); };
+                GameGlobals.CashShopHandler.OnEwalletError += onError;
+                try
+                {
+                    GameGlobals.CashShopHandler.BuyItems(Cashshop.Nc, new Dictionary<int, int> { { 1024029072, 1 } });
+                    Assert.True(refused.Wait(ServerFixture.Wait));
+                    Assert.Equal(402, code);
+                }
+                finally
+                {
+                    GameGlobals.CashShopHandler.OnEwalletError -= onError;
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,143 @@
+using System.Collections.Generic;
+using System.Threading;
+using A2m.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Login and character selection against the server stand-in, through the game's Login component
+    // and the client library that GameGlobals wires up.
+    [Collection("Engine")]
+    public class LoginTests
+    {
+        [Fact]
+        public void LoginWithThePasswordLogsIn()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Assert.Null(server.LoginAsTheGameDoes(true));
+                Assert.Equal("tester", GameGlobals.Connection.myUserName);
+            }
+        }
+
+        [Fact]
+        public void LoginWithAWrongPasswordIsRefused()
+        {
+            using (var server = new ServerFixture("tester", "wrong"))
+            {
+                Assert.Equal("invalid user name or password", server.LoginAsTheGameDoes(false));
+                Assert.Equal(-1, GameGlobals.Connection.myUserId);
+            }
+        }
+
+        // The launcher starts the game with the name "." and a one-use login key (login.sid).
+        [Fact]
+        public void LoginWithALauncherKeyLogsIn()
+        {
+            using (var server = new ServerFixture(".", null))
+            {
+                Configuration.ApplyConfigurationLoginSID(server.World.IssueSid(server.World.FindAccount("tester")));
+                Assert.Null(server.LoginAsTheGameDoes(true));
+                Assert.Equal("tester", GameGlobals.Connection.myUserName);
+            }
+        }
+
+        [Fact]
+        public void NoServerOnThePortIsReported()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                probe.Start();
+                int freePort = ((System.Net.IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Configuration.ApplyConfigurationLoginHost("127.0.0.1:" + freePort);
+                Assert.False(string.IsNullOrEmpty(server.LoginAsTheGameDoes(false)));
+            }
+        }
+
+        [Fact]
+        public void CharacterListArrivesAfterLoginAndAListedCharacterIsChosen()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var handler = GameGlobals.CharacterHandler;
+                List<CharacterLightData> list = null;
+                string proto = null;
+                var listed = new ManualResetEventSlim();
+                CharacterInfoHandler.OnCharacterListDelegate onList = (p, l) => { proto = p; list = l; listed.Set(); };
+                handler.OnCharacterList += onList;
+                try
+                {
+                    var player = server.LoginAndChoose("Zanana");
+                    Assert.True(listed.Wait(ServerFixture.Wait));
+                    Assert.Equal("Zanana", proto);  // the last played character is proposed
+                    Assert.Equal(new[] { "Zanana" }, list.ConvertAll(c => c.Name));
+                    Assert.Equal("Zanana", player.Character.Name);
+                }
+                finally
+                {
+                    handler.OnCharacterList -= onList;
+                }
+            }
+        }
+
+        // The name generator (UINameGenerator, CustomizationGUI) waits for the new character's
+        // character.data after CreateCharacter, then starts play with it.
+        [Fact]
+        public void CreatedCharacterIsPlayedAtOnce()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                server.LoginAsTheGameDoes(true);
+                SyncedPlayer created = null;
+                var data = new ManualResetEventSlim();
+                CharacterInfoHandler.OnCharacterDataDelegate onData = (id, player, light, level) => { created = player; data.Set(); };
+                GameGlobals.CharacterHandler.OnCharacterData += onData;
+                try
+                {
+                    GameGlobals.CharacterHandler.CreateCharacter("Mo", "ri", "", new CharacterLightData(), TribeType.Bone);
+                    Assert.True(data.Wait(ServerFixture.Wait), "no character.data for the created character");
+                    Assert.Equal("Mori", created.Character.Name);
+                }
+                finally
+                {
+                    GameGlobals.CharacterHandler.OnCharacterData -= onData;
+                }
+            }
+        }
+
+        // The name generator reserves the chosen name first (NameChosen); a taken name brings the
+        // server's suggestions instead.
+        [Theory]
+        [InlineData("Mori", true)]
+        [InlineData("Kibo", false)]
+        public void ReservingANameSucceedsOnlyForAFreeName(string name, bool free)
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                server.LoginAsTheGameDoes(true);
+                var handler = GameGlobals.CharacterHandler;
+                List<string[]> suggestions = null;
+                bool reserved = false;
+                var answered = new ManualResetEventSlim();
+                CharacterInfoHandler.OnCharacterNameReservedDelegate onReserved = () => { reserved = true; answered.Set(); };
+                CharacterInfoHandler.OnNameReservationFailedDelegate onFailed = (reason, names) => { suggestions = names; answered.Set(); };
+                handler.OnCharacterNameReserved += onReserved;
+                handler.OnNameReservationFailed += onFailed;
+                try
+                {
+                    handler.ReserveCharacterName(0, new[] { name.Substring(0, 2), name.Substring(2), "" });
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                    Assert.Equal(free, reserved);
+                    if (!free) Assert.NotEmpty(suggestions);
+                }
+                finally
+                {
+                    handler.OnCharacterNameReserved -= onReserved;
+                    handler.OnNameReservationFailed -= onFailed;
+                }
+            }
+        }
+    }
+}

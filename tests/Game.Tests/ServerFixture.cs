@@ -1,0 +1,79 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using A2m.Server;
+using UnityEngine;
+
+namespace Game.Tests
+{
+    // The server stand-in in-process on a free loopback port, with a fresh world from its data file;
+    // the game's login settings point at it. Disposing logs the shared connection out and stops the server.
+    public sealed class ServerFixture : IDisposable
+    {
+        public static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
+        public readonly GameServer.World World;
+        private readonly GameServer.Server _server;
+
+        public ServerFixture(string user, string password)
+        {
+            World = GameServer.World.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
+            _server = new GameServer.Server(World, 0);
+            _server.Start();
+            GameGlobals.ConnectionManager.Logout();  // creates the client and its handlers, as the game's first read does
+            Configuration.UpdateProperties(false, new SortedDictionary<string, string>
+            {
+                { "login.host", "127.0.0.1:" + _server.Port }, { "login.user", user }, { "login.sid", password }, { "login.auto", "true" }
+            });
+        }
+
+        // Logs in the way the game's auto-login does (ServerManager: Login.StartLogin); returns the reported error.
+        public string LoginAsTheGameDoes(bool expectSuccess)
+        {
+            var loggedIn = new ManualResetEventSlim();
+            var failed = new ManualResetEventSlim();
+            string error = null;
+            ConnectionManager.OnLoginDelegate onLogin = () => loggedIn.Set();
+            GameGlobals.ConnectionManager.OnLogin += onLogin;
+            var login = new GameObject("Login").AddComponent<Login>();
+            login.OnErrorDelegate += e => { if (!string.IsNullOrEmpty(e)) { error = e; failed.Set(); } };
+            try
+            {
+                login.StartLogin();
+                WaitHandle.WaitAny(new[] { loggedIn.WaitHandle, failed.WaitHandle }, Wait);
+                if (expectSuccess && !loggedIn.IsSet) throw new TimeoutException("no login: " + error);
+                return error;
+            }
+            finally
+            {
+                GameGlobals.ConnectionManager.OnLogin -= onLogin;
+                UnityEngine.Object.DestroyImmediate(login.gameObject);
+            }
+        }
+
+        // Logs in and plays the named character (character.select answers with its character.data).
+        public SyncedPlayer LoginAndChoose(string character)
+        {
+            var chosen = new ManualResetEventSlim();
+            CharacterInfoHandler.OnCharacterDataDelegate onData = (id, player, light, level) => { if (player != null) chosen.Set(); };
+            GameGlobals.CharacterHandler.OnCharacterData += onData;
+            try
+            {
+                LoginAsTheGameDoes(true);
+                GameGlobals.CharacterHandler.ChooseCharacter(character, TribeType.None);
+                if (!chosen.Wait(Wait)) throw new TimeoutException("no character.data for " + character);
+                return GameGlobals.Connection.ClientState.Player;
+            }
+            finally
+            {
+                GameGlobals.CharacterHandler.OnCharacterData -= onData;
+            }
+        }
+
+        public void Dispose()
+        {
+            GameGlobals.ConnectionManager.Logout();
+            _server.Dispose();
+        }
+    }
+}

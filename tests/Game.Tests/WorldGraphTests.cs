@@ -1,0 +1,36 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // World map: routes between levels over the portals of the world graph.
+    [Collection("Engine")]
+    public class WorldGraphTests
+    {
+        private const string Xml =
+            "<levels>" +
+            "<level id='1' name='Town'><portal tolevel_id='2' goid='10'/><portal tolevel_id='4' goid='30'/></level>" +
+            "<level id='2' name='Forest'><portal tolevel_id='3' goid='20'/></level>" +
+            "<level id='3' name='Cave'/>" +
+            "<level id='4' name='Beach'><portal tolevel_id='5' goid='40'/><portal tolevel_id='3'/></level>" +
+            "<level id='5' name='Reef'><portal tolevel_id='3' goid='50'/></level>" +
+            "</levels>";
+
+        [Theory]
+        [InlineData(1, 3, "3:20 2:10 1:-1")]  // shortest route, destination first, start node last
+        [InlineData(2, 2, "2:-1")]            // already there
+        [InlineData(3, 1, null)]              // no way back: no route
+        [InlineData(4, 3, "3:50 5:40 4:-1")]  // a portal without goid is not in the graph
+        public void SearchFindsTheShortestRoute(int from, int to, string expected)
+        {
+            var graph = new GameObject("WorldGraph").AddComponent<WorldGraphXML>();
+            graph.ReadDescriptionXml(Xml);
+
+            var route = graph.Search(from, to);
+
+            Assert.Equal(expected, route == null ? null : string.Join(" ", route.Select(n => n.ToLevelID + ":" + n.PortalID)));
+            Object.DestroyImmediate(graph.gameObject);
+        }
+    }
+}
