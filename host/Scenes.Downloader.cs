@@ -24,7 +24,7 @@ static partial class Host
 				O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
 				O("UI/Progress Bars/Bytes Progress", C("GUITexture", "pixelInset", new Rect(340, 320, 105, 10))),
 				O("UI/ConfirmationMsg", W("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
-				O("UI/ConfirmationMsg/Background", W("UILabel", 0, 0, 300, 150)),
+				O("UI/ConfirmationMsg/Background", W("UILabel", 0, 0, 300, 150, "Content", new GUIContent(""))),
 				O("UI/ConfirmationMsg/Title", W("UIText", 10, 10, 280, 80, "Content", new GUIContent(""))),
 				O("UI/ConfirmationMsg/Yes", W("UIButton", 40, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "true")),
 				O("UI/ConfirmationMsg/No", W("UIButton", 160, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "false")),

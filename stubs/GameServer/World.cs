@@ -44,7 +44,7 @@ namespace GameServer
 		public JsonArray Catalog { get { return Data["items"].AsArray(); } }
 		public string StartLevel { get { return (string)Data["startLevel"]; } }
 
-		public static JsonArray Characters(JsonObject account) { return account["characters"].AsArray(); }
+		public static JsonArray Characters(JsonObject account) { if (!(account["characters"] is JsonArray)) account["characters"] = new JsonArray(); return account["characters"].AsArray(); }
 
 		public int NextId() { return ++_nextId; }
 
