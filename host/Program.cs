@@ -47,6 +47,7 @@ static partial class Host
 		AddDownloaderScenes(Scenes);
 		AddLauncherScenes(Scenes);
 		AddEditorScenes(Scenes);
+		AddPlayScenes(Scenes);
 	}
 
 	static Assembly s_game;

@@ -17,7 +17,9 @@ static partial class Host
 	{
 		O("ServerManager", C("ServerManager"), C("Login")),
 		O("SceneData", C("SceneData", "DownloadManager", "@DownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
-			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("SyncManager")),
+			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler")),
+		// the sync manager moves its object into the level folder (dropped at each level change): an object of its own
+		O("SyncManager", C("SyncManager")),
 		O("DownloadManager", C("AssetBundleDownloadManager")),
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),

@@ -1000,10 +1000,9 @@ public class SceneData : MonoBehaviour
         {
             var timeWait = System.DateTime.Now - timeBeforeWaitPublishVersion;
 
-            // TimeSpan.Seconds is only the seconds part of the span (0-59), not the total. A 70 s
-            // wait reads as 10, so a wait past one minute can slip under the 30 s timeout. Once it
-            // passes, the loop keeps waiting and sends the notification again every frame.
-            if (timeWait.Seconds > GET_PUBLISH_VERSION_TIMEOUT)
+            // Once the timeout passes, the loop keeps waiting and sends the notification again
+            // every frame.
+            if (timeWait.TotalSeconds > GET_PUBLISH_VERSION_TIMEOUT)
             {
                 GameGlobals.Notifier.Notify(Notifier.PUBLISH_CONFIGURATION_ERROR);
             }

@@ -40,7 +40,7 @@ namespace GameServer
 		{
 			Action<World, Session, JsonObject> h;
 			if (!_handlers.TryGetValue(cmd ?? "", out h)) { s.SendXt(cmd ?? "", Error("unknown command")); return; }
-			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "ping") { s.SendXt(cmd, Error("no character selected")); return; }
+			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
 			h(w, s, p);
 		}
 
@@ -110,7 +110,7 @@ namespace GameServer
 			s.SendXt("character.externalParams", new JsonObject { ["params"] = new JsonObject
 			{
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
-				["SubscriptionStatus"] = paid.Member ? "1" : "0"
+				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = ""
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
