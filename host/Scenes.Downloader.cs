@@ -18,7 +18,8 @@ static partial class Host
 					"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("DownloaderGUI"),
 					C("DownloaderMain", "MyAssetBundleDownloadManager", "@AssetBundleDownloadManager", "MyDownloadFailureHandler", "@DownloadFailureHandler")),
 				O("AssetBundleDownloadManager", C("AssetBundleDownloadManager")),
-				O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@AssetBundleDownloadManager")),
+				// retries go through the background manager, so the foreground manager's counts stay those of the downloader's list
+				O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@BackgroundDownloadManager")),
 				O("UI/Labels/_Title", C("GUIText")), O("UI/Labels/Files", C("GUIText")), O("UI/Labels/Bytes", C("GUIText")),
 				O("UI/Labels/Status", C("GUIText")), O("UI/Labels/Warning", C("GUIText")),
 				O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
@@ -30,7 +31,21 @@ static partial class Host
 				O("UI/ConfirmationMsg/No", W("UIButton", 160, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "false")),
 			}
 			// the client's managers (log-in, XML bundles, loading screen, tools, warnings), not its SceneData and download managers: the downloader holds its own
-			.Concat(Managers.Where(o => !new[] { "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path))).Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
+			.Concat(Managers.Where(o => !new[] { "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path)))
+			.Concat(LoadingScreenTemplate()).Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
 		}) scenes.Add(scene.Key, scene.Value);
+	}
+
+	// The loading screen's default prefab (UILoading.LoadingScreenDefault: InstantiateLoadingScreen finds these children by name)
+	// as a hidden scene object that Instantiate copies; without it every finished download stops at UILoading.SetDownloadInfos.
+	static IEnumerable<Obj> LoadingScreenTemplate()
+	{
+		var labels = new[] { "5_HintContainer/0_Title", "5_HintContainer/1_Text", "12_LevelTitle", "11_LevelTitleHighlight", "ControlHintDisplay", "GameIntroText",
+			"0_Background", "3_GreenBackground", "4_ProgressBarContainer/ProgressBar", "4_ProgressBarContainer/ProgressBarText", "9_LoginError" };
+		yield return O("LoadingScreenDefault", W("UIContainer", 0, 0, 800, 600, "Display", false));
+		foreach (var c in new[] { "8_EventMSGContainer", "5_HintContainer", "4_ProgressBarContainer" }) yield return O("LoadingScreenDefault/" + c, W("UIContainer", 0, 0, 800, 600));
+		foreach (var l in labels) yield return O("LoadingScreenDefault/" + l, W("UILabel", 0, 0, 100, 20, "Content", new GUIContent("")));
+		foreach (var f in new[] { "1_LeftFoliage", "2_RightFoliage" }) yield return O("LoadingScreenDefault/" + f, W("UILabel", 0, 0, 100, 20, "Content", new GUIContent("")), C("UITransitionHandler"));
+		yield return O("LoadingScreen", C("UILoading", "LoadingScreenDefault", "@LoadingScreenDefault"));
 	}
 }

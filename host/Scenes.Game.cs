@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.StandIn;
 
 static partial class Host
 {
@@ -11,6 +12,39 @@ static partial class Host
 	{
 		return UI(type, x, y, w, h, new object[] { "RenderWindow.WindowOptions.ScreenWidth", false }.Concat(values).ToArray());
 	}
+
+	// A prefab with children (each part's path starts with the root's name), built when the table is read.
+	static GameObject Tree(string root, params Obj[] parts)
+	{
+		s_game = s_game ?? typeof(UILoading).Assembly;   // the tables are read before Main names the game's assembly
+		return Player.CreatePrefab(root, go =>
+		{
+			var made = new Dictionary<string, GameObject> { [root] = go };
+			foreach (Obj o in parts) Make(o.Path, made, null);
+			foreach (Obj o in parts)
+				foreach (Comp c in o.Comps) { Component added = Add(made[o.Path], c, "prefab " + o.Path); if (added != null) Set(added, c.Values, made); }
+		});
+	}
+
+	// The loading screen that UILoading puts over its default one: the parts it finds by name.
+	static readonly GameObject LoadingScreenPrefab = Tree("LoadingScreenDefault",
+		O("LoadingScreenDefault", W("UIContainer", 0, 0, 800, 600)),
+		O("LoadingScreenDefault/0_Background", W("UILabel", 0, 0, 800, 600)),
+		O("LoadingScreenDefault/1_LeftFoliage", W("UILabel", 0, 0, 300, 600), C("UITransitionHandler")),
+		O("LoadingScreenDefault/2_RightFoliage", W("UILabel", 500, 0, 300, 600), C("UITransitionHandler")),
+		O("LoadingScreenDefault/3_GreenBackground", W("UILabel", 0, 0, 800, 600)),
+		O("LoadingScreenDefault/4_ProgressBarContainer", W("UIContainer", 150, 520, 500, 40)),
+		O("LoadingScreenDefault/4_ProgressBarContainer/ProgressBar", W("UILabel", 0, 0, 500, 20)),
+		O("LoadingScreenDefault/4_ProgressBarContainer/ProgressBarText", W("UILabel", 0, 20, 500, 20)),
+		O("LoadingScreenDefault/5_HintContainer", W("UIContainer", 150, 400, 500, 100)),
+		O("LoadingScreenDefault/5_HintContainer/0_Title", W("UILabel", 0, 0, 500, 30)),
+		O("LoadingScreenDefault/5_HintContainer/1_Text", W("UILabel", 0, 30, 500, 70)),
+		O("LoadingScreenDefault/8_EventMSGContainer", W("UIContainer", 250, 450, 300, 100, "Display", false)),
+		O("LoadingScreenDefault/9_LoginError", W("UILabel", 150, 300, 500, 40)),
+		O("LoadingScreenDefault/11_LevelTitleHighlight", W("UILabel", 150, 100, 500, 40)),
+		O("LoadingScreenDefault/12_LevelTitle", W("UILabel", 150, 100, 500, 40)),
+		O("LoadingScreenDefault/ControlHintDisplay", W("UILabel", 150, 400, 500, 100)),
+		O("LoadingScreenDefault/GameIntroText", W("UILabel", 150, 400, 500, 100)));
 
 	// The managers that the client's init scene holds: they move under the kept "__Managers" folder.
 	static readonly Obj[] Managers =
@@ -24,7 +58,7 @@ static partial class Host
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
 		O("XMLBundleManager", C("XMLBundleManager")),
-		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault")),
+		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault", "LoadingScreenDefault", LoadingScreenPrefab)),
 		O("LoadingScreen/LoadingDefault", W("UIContainer", 0, 0, 800, 600)),
 		O("PerformanceTools", C("PerformanceToolsManager")),
 		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container)

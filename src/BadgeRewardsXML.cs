@@ -20,6 +20,11 @@ public class BadgeRewardsXML : BundledXML {
 
 	public BadgeRewardsXML(){}
 	
+	protected override void Awake(){
+		_rootXmlName = "BadgeRewards";
+		base.Awake();
+	}
+	
 	void OnEnable(){
 		GameFlow.BadgeRewardsXML = this;		
 	}

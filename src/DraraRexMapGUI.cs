@@ -662,6 +662,8 @@ public class DraraRexMapGUI : MonoBehaviour
 	{
 		if (Data == null || !Scene.SceneDataReady)
 			return;
+		// in front of the flow manager's GUI, which uses up every event it is given
+		GUI.depth = -1;
 		DrawToolbar();
 		GUI.Label(new Rect(MapArea.x, ToolbarHeight + 2, MapArea.width, MapArea.y - ToolbarHeight - 4), StatusLine());
 		GUI.Box(MapArea, string.Empty);

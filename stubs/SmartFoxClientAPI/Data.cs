@@ -5,7 +5,6 @@ namespace SmartFoxClientAPI.Data
 	public class Hashtable : System.Collections.Hashtable
 	{
 		public Hashtable() { }
-		public Hashtable(System.Collections.IDictionary d) : base(d) { }
 	}
 
 	public class User
@@ -19,10 +18,8 @@ namespace SmartFoxClientAPI.Data
 
 	public class Room
 	{
-		private readonly int _id;
 		private readonly string _name;
-		public Room(int id, string name) { _id = id; _name = name; }
-		public int GetId() { return _id; }
+		public Room(string name) { _name = name; }
 		public string GetName() { return _name; }
 	}
 }

@@ -23,24 +23,20 @@ namespace SmartFoxClientAPI
 		public delegate void OnConnectionDelegate(bool success, string error);
 		public delegate void OnConnectionLostDelegate();
 		public delegate void OnLoginDelegate(bool success, string name, string error);
-		public delegate void OnLogoutDelegate();
 		public delegate void OnExtensionResponseDelegate(object dataObj, string type);
 		public delegate void OnJoinRoomDelegate(Room room);
 		public delegate void OnJoinRoomErrorDelegate(string error);
 		public delegate void OnAdminMessageDelegate(string message);
 		public delegate void OnModeratorMessageDelegate(string message, User sender);
-		public delegate void OnDebugMessageDelegate(string message);
 
 		public OnConnectionDelegate onConnection;
 		public OnConnectionLostDelegate onConnectionLost;
 		public OnLoginDelegate onLogin;
-		public OnLogoutDelegate onLogout;
 		public OnExtensionResponseDelegate onExtensionResponse;
 		public OnJoinRoomDelegate onJoinRoom;
 		public OnJoinRoomErrorDelegate onJoinRoomError;
 		public OnAdminMessageDelegate onAdminMessage;
 		public OnModeratorMessageDelegate onModeratorMessage;
-		public OnDebugMessageDelegate onDebugMessage;
 
 		/// <summary>When true, events wait in a queue until ProcessEventQueue; otherwise they fire on the reader thread.</summary>
 		public bool runInQueueMode;
@@ -48,8 +44,6 @@ namespace SmartFoxClientAPI
 		public Severity LogSeverityLevel = Severity.Info;
 		public int myUserId = -1;
 		public string myUserName = string.Empty;
-		public int playerId = -1;
-		public int activeRoomId = -1;
 
 		private readonly object _lock = new object();
 		private readonly Queue<Action> _events = new Queue<Action>();
@@ -179,7 +173,6 @@ namespace SmartFoxClientAPI
 			_connected = false;
 			myUserId = -1;
 			_room = null;
-			activeRoomId = -1;
 			Dispatch(() => { var h = onConnectionLost; if (h != null) h(); });
 		}
 
@@ -200,15 +193,14 @@ namespace SmartFoxClientAPI
 					break;
 				case "logout":
 					myUserId = -1;
-					Dispatch(() => { var h = onLogout; if (h != null) h(); });
 					break;
 				case "xt":
 					object p = msg["p"];
 					Dispatch(() => { var h = onExtensionResponse; if (h != null) h(p, "json"); });
 					break;
 				case "joinRoom":
-					Room room = new Room(Convert.ToInt32(msg["id"]), msg["name"] as string);
-					Dispatch(() => { _room = room; activeRoomId = room.GetId(); var h = onJoinRoom; if (h != null) h(room); });
+					Room room = new Room(msg["name"] as string);
+					Dispatch(() => { _room = room; var h = onJoinRoom; if (h != null) h(room); });
 					break;
 				case "joinRoomError":
 					string jerr = msg["error"] as string;
@@ -232,7 +224,7 @@ namespace SmartFoxClientAPI
 		private void Log(Severity level, string text)
 		{
 			if (!debug || level < LogSeverityLevel) return;
-			Dispatch(() => { var h = onDebugMessage; if (h != null) h(text); else Console.WriteLine("[SmartFoxClient] " + text); });
+			Dispatch(() => Console.WriteLine("[SmartFoxClient] " + text));
 		}
 	}
 }

@@ -103,9 +103,23 @@ namespace UnityEngine.StandIn
 			}
 		}
 
+		// Each script's GUI.depth, as its last OnGUI left it: the lowest depth is drawn last (on top)
+		// and gets the input events first.
+		static readonly Dictionary<Behaviour, int> s_guiDepth = new Dictionary<Behaviour, int>();
+
 		static void CallAllOnGUI()
 		{
-			foreach (var b in Behaviours()) if (b.m_live && b.m_started && Messages.Has(b.GetType(), "OnGUI")) Messages.Call(b, "OnGUI");
+			var scripts = Behaviours().Where(b => b.m_live && b.m_started && Messages.Has(b.GetType(), "OnGUI")).ToList();
+			Func<Behaviour, int> depth = b => { int d; return s_guiDepth.TryGetValue(b, out d) ? d : 0; };
+			bool drawing = Event.current == null || Event.current.type == EventType.Repaint || Event.current.type == EventType.Layout;
+			foreach (var b in drawing ? scripts.OrderByDescending(depth) : scripts.OrderBy(depth))
+			{
+				if (!b.m_live) continue;
+				GUI.depth = 0;
+				Messages.Call(b, "OnGUI");
+				s_guiDepth[b] = GUI.depth;
+			}
+			s_guiDepth.Keys.Where(b => !b.m_live).ToList().ForEach(b => s_guiDepth.Remove(b));
 		}
 
 		public static void RunFrames(int n) { for (int i = 0; i < n; i++) Step(); }
