@@ -7,10 +7,11 @@ using UnityEngine.StandIn;
 static partial class Host
 {
 	static Obj GameManagers(string flow) { return O("GameManagers", C("GameFlowManager", "UsedGameflow", flow)); }
-	// A UI widget as the scene holds it: the engine fills a serialized class field (the window options) even when left at its defaults.
+	// A UI widget as the scene holds it: the engine fills a serialized class field (the window options, a label's content) even when left at its defaults.
 	static Comp W(string type, float x, float y, float w, float h, params object[] values)
 	{
-		return UI(type, x, y, w, h, new object[] { "RenderWindow.WindowOptions.ScreenWidth", false }.Concat(values).ToArray());
+		object[] content = type == "UILabel" || type == "UIText" || type == "UIBox" ? new object[] { "Content", new GUIContent() } : new object[0];
+		return UI(type, x, y, w, h, new object[] { "RenderWindow.WindowOptions.ScreenWidth", false }.Concat(content).Concat(values).ToArray());
 	}
 
 	// A prefab with children (each part's path starts with the root's name), built when the table is read.
@@ -70,7 +71,7 @@ static partial class Host
 		O("WarningMsg/OrangeBG", W("UILabel", 0, 0, 400, 200)),
 		O("WarningMsg/Title", W("UILabel", 20, 20, 360, 120)),
 		O("WarningMsg/Quit", W("UIButton", 150, 150, 100, 30, "Content", new GUIContent("OK"))),
-		O("DebugTools", W("UIContainer", 0, 0, 200, 20), C("DebugToolsManager", "DebugToolPrefab", O("DebugTool", W("UIButton", 0, 0, 200, 20)))),
+		O("DebugTools", W("UIContainer", 0, 0, 200, 20, "Display", false), C("DebugToolsManager", "DebugToolPrefab", O("DebugTool", W("UIButton", 0, 0, 200, 20)))),
 		O("DebugTools/DebugError", W("UIContainer", 0, 20, 400, 40, "Display", false)),
 		O("DebugTools/DebugError/DebugErrorLabel", W("UILabel", 0, 0, 400, 40)),
 	};
@@ -87,6 +88,58 @@ static partial class Host
 		O("LoginScreen/3_LoginIcon", W("UILabel", 260, 250, 40, 40)),
 	};
 
+	// A character slot of the selection screen (UISelectionPlayer): its buttons send their message to it, with the slot's name as data.
+	static Obj[] Slot(int n)
+	{
+		string p = "PlayerSelection/Player" + n;
+		float x = 40 + 250 * (n - 1);
+		return new[]
+		{
+			O(p, W("UIContainer", x, 300, 220, 200)),
+			O(p + "/Name", W("UILabel", 0, 0, 220, 30)),
+			O(p + "/Level", W("UILabel", 0, 30, 220, 30)),
+			O(p + "/SelectedLabel", W("UILabel", 0, 60, 220, 30, "Content", new GUIContent("Selected"))),
+			O(p + "/MembershipLock", W("UILabel", 0, 60, 220, 30, "Content", new GUIContent("Members only"))),
+			O(p + "/SelectButton", W("UIButton", 0, 100, 220, 30, "MessageOnClick", "SelectionPlayer", "Content", new GUIContent("Select"))),
+			O(p + "/PlayButton", W("UIButton", 0, 100, 220, 30, "MessageOnClick", "Play", "Content", new GUIContent("Play"))),
+			O(p + "/CreateButton", W("UIButton", 0, 100, 220, 30, "MessageOnClick", "Create", "MessageDataOnClick", n.ToString(), "Content", new GUIContent("Create"))),
+			O(p + "/DeleteButton", W("UIButton", 0, 140, 220, 30, "MessageOnClick", "Delete", "Content", new GUIContent("Delete"))),
+		};
+	}
+
+	// The selection screen's bundle (PlayerSelection): the parts UISelectionPlayer finds by name; its monkeys are placeholders (no model, still poses).
+	static GameObject PlayerSelectionPrefab()
+	{
+		AnimationClip pose = new AnimationClip();
+		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
+		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript"))).GetComponent<ParticleScript>();
+		Obj[] parts =
+		{
+			O("PlayerSelection", W("UIContainer", 0, 0, 800, 600), C("UISelectionPlayer", "VisualMonkey", monkey, "FxCreation", O("FxCreation"), "PaperDollMonkey", O("PaperDollMonkey"),
+				"CheerSound", Sound("CheerSound"), "CrySound", Sound("CrySound"), "PickMeSound", Sound("PickMeSound"), "SelectedVfx", selected,
+				"MonkeyNormalAnim", pose, "PickMeAnim", pose, "LookAnim", pose, "MonkeySelectedAnim", pose, "MonkeyUnselectedAnim", pose)),
+			O("PlayerSelection/DeleteConfirmation", W("UIContainer", 200, 150, 400, 300, "Display", false)),
+			O("PlayerSelection/DeleteConfirmation/MonkeyName", W("UILabel", 20, 20, 360, 60)),
+			O("PlayerSelection/DeleteConfirmation/TextField", W("UITextField", 20, 100, 360, 30)),
+			O("PlayerSelection/DeleteConfirmation/OkButton", W("UIButton", 150, 240, 100, 40, "MessageOnClick", "DeleteAvatar", "Content", new GUIContent("OK"))),
+			O("PlayerSelection/ErrorMsg", W("UIContainer", 200, 200, 400, 200)),
+			O("PlayerSelection/ErrorMsg/Title", W("UIText", 20, 20, 360, 120)),
+			O("PlayerSelection/ErrorMsg/Yes", W("UIButton", 150, 150, 100, 30, "Content", new GUIContent("OK"))),
+			O("PlayerSelection/ExitGameConfirmation", W("UIContainer", 200, 200, 400, 200)),
+			O("PlayerSelection/ExitGameConfirmation/Yes", W("UIButton", 80, 150, 100, 30, "Content", new GUIContent("Yes"))),
+			O("PlayerSelection/ExitGameConfirmation/No", W("UIButton", 220, 150, 100, 30, "Content", new GUIContent("No"))),
+			O("PlayerSelection/PopupMsg", W("UIContainer", 200, 20, 400, 60)),
+			O("PlayerSelection/PopupMsg/0_Title", W("UILabel", 0, 0, 400, 60), C("UIPopupMessage")),
+			O("PlayerSelection/ContextualPopupMenu"),
+			O("PlayerSelection/TribeSelection", W("UIContainer", 200, 150, 400, 300, "Display", false)),
+			O("PlayerSelection/TribeSelection/ConfirmationButton", W("UIButton", 150, 240, 100, 40, "Content", new GUIContent("OK"))),
+			O("PlayerSelection/TribeSelectionConfirmation", W("UIContainer", 200, 150, 400, 300, "Display", false)),
+			O("PlayerSelection/LoadingTimer", W("UIContainer", 300, 250, 200, 100, "Display", false)),
+			O("PlayerSelection/LoadingTimer/Background", W("UILabel", 0, 0, 200, 100)),
+		};
+		return Tree("PlayerSelection", parts.Concat(Slot(1)).Concat(Slot(2)).Concat(Slot(3)).ToArray());
+	}
+
 	// The avatar editor: the selection and creation screens come in its bundles (AvatarSelectionScene, PlayerSelection, Customization).
 	static readonly Obj[] AvatarEditor =
 	{
@@ -98,6 +151,9 @@ static partial class Host
 
 	static void AddGameScenes(Dictionary<string, Obj[]> scenes)
 	{
+		// the avatar editor's bundles (www/Bundles/<name>.1.unity3d name these resources)
+		Player.AddResource("AvatarEditor/AvatarSelectionScene", Tree("AvatarSelectionScene"));
+		Player.AddResource("AvatarEditor/PlayerSelection", PlayerSelectionPrefab());
 		foreach (var scene in new Dictionary<string, Obj[]>
 		{
 		// game

@@ -1,10 +1,85 @@
-// The start: the scene of level play, ServerPlay (the objects it holds, with their inspector values).
+// The start: the scene of level play, ServerPlay (the objects it holds, with their inspector values),
+// the in-game HUD that the init scene keeps for every level, and the prefabs that the level bundles of
+// the server stand-in's www/Bundles name by resource path (the level's XML, its enemy).
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
+using UnityEngine.StandIn;
 
 static partial class Host
 {
+	// The avatar parts shared by the local player's avatar and the others' (slave) avatars.
+	static readonly Comp[] AvatarParts = { C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
+
+	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type.
+	static Obj MasterAvatar()
+	{
+		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
+			"StateActEmote", "StateGrapplingHook", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
+			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
+		return O("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"),
+			C("CustomAvatarController"), C("PlayerController") }).ToArray());
+	}
+
+	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
+	static Obj SlaveAvatar() { return O("SlaveAvatar", AvatarParts.Concat(new[] { C("CustomAvatarController"), C("SlaveController") }).ToArray()); }
+
+	// The HUD that RoomManager, ServerManager and the avatar states reach through GameFlow.HUDWindow (kept across levels: GlobalHud moves to the kept UI folder).
+	static readonly Obj[] Hud = new[]
+	{
+		O("GlobalHud", C("GlobalHud")),
+		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
+		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("HUDWindow", "GroupParty", "@GlobalHud/HUD/GroupParty",
+			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1")),
+		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
+		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
+		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
+		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false)),
+	}.Concat(Enumerable.Range(1, 4).SelectMany(PartyMember)).ToArray();
+
+	// One zone of the party panel (UIParty finds PlayerZone_1..4; UIPartyMember finds its parts by name, its number is the name's last digit).
+	static IEnumerable<Obj> PartyMember(int i)
+	{
+		string zone = "GlobalHud/HUD/GroupParty/PlayerZone_" + i + "/";
+		yield return O(zone.TrimEnd('/'), W("UIContainer", 0, 50 * (i - 1), 200, 50), C("UIPartyMember", "PartyMemberStatusTextures", new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) }));
+		yield return O(zone + "1_FaceEdgeIcon" + i, W("UIButton", 0, 0, 40, 40));
+		foreach (string label in new[] { "0_Bucket", "2_StatusIcon", "3_PlayerName", "4_HealthPoints" }) yield return O(zone + label, W("UILabel", 40, 0, 160, 20));
+		yield return O(zone + "5_HealthMeterOff", W("UILabel", 40, 20, 160, 10), C("UITransitionHandler"));
+		foreach (string texture in new[] { "6_PlayerIconSnapShot", "8_PlayerStatus" }) yield return O(zone + texture, W("UITexture", 0, 0, 40, 40));
+		yield return O(zone + "7_StatusEffectZone", W("UIContainer", 40, 30, 160, 20), C("UIStatusEffectZone"));
+	}
+
 	static void AddPlayScenes(Dictionary<string, Obj[]> scenes)
 	{
+		AddPlayLibrary();
+		// the HUD is there before the first level loads (ServerManager.LoadPlayLevel reaches it before ServerPlay), once the
+		// connection's handlers exist (HUDWindow's toasters subscribe to them as it is made): it comes with the avatar editor
+		scenes["MQGameAvatarEditor"] = scenes["MQGameAvatarEditor"].Concat(Hud).ToArray();
+		scenes.Add("ServerPlay", new[]
+		{
+			// RoomManager joins the level's room, spawns the avatars from character.data and queues the sync events; SceneBuilder builds the level data
+			O("RoomManager", C("RoomManager", "monkeyAvatarPrefab", MasterAvatar(), "slaveAvatarPrefab", SlaveAvatar())),
+			O("SceneBuilder", C("SceneBuilder")),
+		});
+	}
+
+	// The level bundle's main asset (a LevelXMLBundle holding the level's XML) and the one enemy it places.
+	static void AddPlayLibrary()
+	{
+		Player.AddResource("Levels/LV_CRS_townsquare01", Player.CreatePrefab("LV_CRS_townsquare01", go =>
+		{
+			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
+			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster" };
+		}));
+		// an enemy whose AIState components the server's AIState sync events enter and leave
+		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>
+		{
+			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController"), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("HamsterController") }))
+				Add(go, c, "prefab ENM_Hamster");
+			PrefabLevelEditorInfo info = go.AddComponent<PrefabLevelEditorInfo>();
+			info.Name = "Hamster";
+			info.Tribe = TribeFilters.TribeType.General;
+		}));
 	}
 }

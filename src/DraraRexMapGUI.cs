@@ -175,6 +175,8 @@ public class DraraRexMapGUI : MonoBehaviour
 			GUIBuilder.BuildGUI();
 			_paletteBuilt = true;
 			DownloadPalettePrefabs();
+			// the map is ready: down goes the loading screen that the level change put up
+			GameFlow.EnableLoadingScreen(false, false);
 		}
 		if (_levelSelectOpen)
 			return;
@@ -196,9 +198,13 @@ public class DraraRexMapGUI : MonoBehaviour
 			Scene.AssetBundleDownloadManager.StartDownloadOfTheseBundles(OnPalettePrefabLoaded, null, names);
 	}
 
+	// bundles of other assets (the XML texts) are let go again: the palette's builder reads every loaded bundle as a prefab
 	void OnPalettePrefabLoaded(string prefabName, object data)
 	{
-		GUIBuilder.BuildGUI();
+		if (!(Scene.AssetBundleDownloadManager.GetMainAsset(prefabName) is GameObject))
+			Scene.UnloadBundle(prefabName);
+		else
+			GUIBuilder.BuildGUI();
 	}
 
 	#region grid and mouse

@@ -334,7 +334,7 @@ public partial class HUDWindow
 	{
 		if (GameFlow.Subscribe)
 			return false;
-		CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
+		CharacterData character = GameGlobals.CharacterInfos.PlayerInfos != null ? GameGlobals.CharacterInfos.PlayerInfos.Character : null;
 		bool passEnded = character != null && character.ShouldExpireGuestPass;
 		WorldGraphDefines.LevelInfo level = GameFlow.WorldGraph.GetInfoLevel(GameFlow.LevelName);
 		if (!passEnded && (GameFlow.HasGuestPass || level == null || level.Tribe == TribeType.None))

@@ -85,6 +85,12 @@ public class PlayerController : AvatarController
 		return _sm;
 	}
 
+	// The local player's avatar is the game's player object from the moment it is made.
+	protected override void Construct()
+	{
+		GameFlow.Player = gameObject;
+	}
+
 	protected override void Init()
 	{
 		_characterController = GetComponent<CharacterController>();

@@ -27,7 +27,12 @@ namespace GameServer
 			Add("level.play", LevelPlay);
 			Add("level.playUser", LevelPlayUser);
 			Add("level.state", LevelState);
-			Add("sync.clock", (w, s, p) => s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() }));
+			Add("sync.clock", (w, s, p) =>
+			{
+				long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+				if (s.ClockStart == 0) s.ClockStart = now;
+				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
+			});
 			Add("sync.state", (w, s, p) => Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }));
 			AddItems();
 			AddSocial();
@@ -110,7 +115,8 @@ namespace GameServer
 			s.SendXt("character.externalParams", new JsonObject { ["params"] = new JsonObject
 			{
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
-				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = ""
+				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
+				["EmailAddress"] = "", ["PlayerName"] = (string)s.Account["name"], ["A2MName"] = (string)s.Account["name"]
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
@@ -201,6 +207,7 @@ namespace GameServer
 		private static void StartLevel(World w, Session s, string level)
 		{
 			s.PendingLevel = level;
+			s.ClockStart = 0;
 			s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "", ["surrounding"] = new JsonArray() });
 		}
 
@@ -221,6 +228,7 @@ namespace GameServer
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
+			StartEnemies(w);
 		}
 
 		/// <summary>{level, data}: a user level (level editor) to play; it starts like any other level.</summary>

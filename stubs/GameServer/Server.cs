@@ -66,6 +66,7 @@ namespace GameServer
 		public JsonObject Character;
 		public string Level;        // the level whose room the session is in
 		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
+		public long ClockStart;     // server time (ms) of the first sync.clock in the level: the client's room clock counts from it
 		public readonly HashSet<string> FriendInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // inviters
 		public readonly HashSet<string> TradeInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase);  // inviters
 		public string GroupInvite;     // the leader who invited
@@ -169,6 +170,7 @@ namespace GameServer
 				}
 			Account = account;
 			LoginAnswer(true, null);
+			Send(new JsonObject { ["t"] = "joinRoom", ["id"] = 0, ["name"] = "lobby" });   // the zone's lobby: the client's login completes when it is joined
 			Handlers.AfterLogin(_world, this);
 		}
 

@@ -24,13 +24,13 @@ namespace Game.Tests
                 ConnectionManager.OnJoinRoomDelegate onJoin = () => joined.Set();
                 levels.OnStartLevel += onStart;
                 levels.OnPlayLevel += onPlay;
-                GameGlobals.ConnectionManager.OnJoinRoom += onJoin;
                 try
                 {
                     server.LoginAndChoose("Zanana");
                     Assert.True(start.Wait(ServerFixture.Wait));
                     Assert.Equal("|LV_CRS_townsquare01", started);
 
+                    GameGlobals.ConnectionManager.OnJoinRoom += onJoin;   // after the login's lobby join
                     levels.StartPlayLevel();
                     Assert.True(play.Wait(ServerFixture.Wait));
                     Assert.Equal("|LV_CRS_townsquare01|True", room);

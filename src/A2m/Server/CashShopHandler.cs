@@ -36,15 +36,7 @@ namespace A2m.Server
 		// items: item id -> quantity
 		public void BuyItems(Cashshop shop, Dictionary<int, int> items)
 		{
-			ArrayList list = new ArrayList();
-			foreach (KeyValuePair<int, int> item in items)
-			{
-				Hashtable entry = new Hashtable();
-				entry["itemId"] = item.Key;
-				entry["count"] = item.Value;
-				list.Add(entry);
-			}
-			Send(Commands.CashShopBuy, "shop", (int)shop, "items", list);
+			Send(Commands.CashShopBuy, "shop", (int)shop, "items", ItemCounts(items));
 		}
 
 		public void GiftItem(Cashshop shop, string recipient, string message, int itemId, int cardType, int wrappingType)

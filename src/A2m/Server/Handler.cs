@@ -24,5 +24,19 @@ namespace A2m.Server
 		{
 			_client.Send(cmd, keysAndValues);
 		}
+
+		// items: item id -> count, as the list of {itemId, count} that buying and selling send
+		protected static ArrayList ItemCounts(Dictionary<int, int> items)
+		{
+			ArrayList list = new ArrayList();
+			foreach (KeyValuePair<int, int> item in items)
+			{
+				Hashtable entry = new Hashtable();
+				entry["itemId"] = item.Key;
+				entry["count"] = item.Value;
+				list.Add(entry);
+			}
+			return list;
+		}
 	}
 }

@@ -87,19 +87,6 @@ namespace A2m.Server
 			Send(Commands.NpcGift, "vendorId", vendorId, "to", recipient, "message", message, "itemId", itemId, "card", cardType, "wrapping", wrappingType);
 		}
 
-		private static ArrayList ItemCounts(Dictionary<int, int> items)
-		{
-			ArrayList list = new ArrayList();
-			foreach (KeyValuePair<int, int> item in items)
-			{
-				Hashtable entry = new Hashtable();
-				entry["itemId"] = item.Key;
-				entry["count"] = item.Value;
-				list.Add(entry);
-			}
-			return list;
-		}
-
 		private void OnVendorAnswer(Hashtable d)
 		{
 			Vendor vendor = null;

@@ -29,15 +29,12 @@ namespace UnityEngine
 		public static SystemLanguage systemLanguage { get { return SystemLanguage.English; } }
 		public static string unityVersion { get { return "4.6.9f1"; } }
 		public static int targetFrameRate = -1;
-		public static bool runInBackground;
 		public static string dataPath { get { return Folder("Data"); } }
 		public static string persistentDataPath { get { return Folder("Persistent"); } }
-		public static string temporaryCachePath { get { return Folder("Cache"); } }
 		public static string absoluteURL { get { return new Uri(Path.Combine(dataPath, srcValue)).AbsoluteUri; } }
 		public static string srcValue { get { return "game.unity3d"; } }
 		static string Folder(string name) { var p = Path.Combine(StandIn.Player.RunFolder, name); Directory.CreateDirectory(p); return p.Replace('\\', '/'); }
 
-		public static int loadedLevel { get { return s_loadedLevel; } }
 		public static string loadedLevelName { get { return s_loadedLevelName; } }
 		public static bool isLoadingLevel { get { return StandIn.Player.LevelPending; } }
 		public static void LoadLevel(string name) { StandIn.Player.RequestLevel(name, false); }

@@ -14,8 +14,7 @@ namespace UnityEngine
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed partial class AddComponentMenu : Attribute
 	{
-		public string componentMenu;
-		public AddComponentMenu(string menuName) { componentMenu = menuName; }
+		public AddComponentMenu(string menuName) { }
 	}
 	[AttributeUsage(AttributeTargets.Field)] public sealed partial class SerializeField : Attribute { }
 	[AttributeUsage(AttributeTargets.Field)] public sealed partial class HideInInspector : Attribute { }

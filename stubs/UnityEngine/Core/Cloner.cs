@@ -42,7 +42,7 @@ namespace UnityEngine
 		static GameObject CloneTree(GameObject src, Dictionary<object, object> map)
 		{
 			var go = new GameObject(src.name);
-			go.tag = src.tag; go.layer = src.layer; go.isStatic = src.isStatic; go.hideFlags = src.hideFlags;
+			go.tag = src.tag; go.layer = src.layer; go.hideFlags = src.hideFlags;
 			if (!src.activeSelf) go.SetActive(false);
 			map[src] = go;
 			map[src.transform] = go.transform;

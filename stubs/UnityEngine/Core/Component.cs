@@ -70,7 +70,6 @@ namespace UnityEngine
 		bool m_enabled = true;
 		internal bool m_live;
 		public bool enabled { get { return m_enabled; } set { if (m_enabled == value) return; m_enabled = value; RefreshLive(); } }
-		public bool isActiveAndEnabled { get { return m_live; } }
 		internal override void RefreshLive()
 		{
 			if (m_destroyed || m_gameObject == null) return;
@@ -84,7 +83,6 @@ namespace UnityEngine
 	public partial class MonoBehaviour : Behaviour
 	{
 		internal bool m_started;
-		public bool useGUILayout = true;
 
 		public static void print(object message) { Debug.Log(message); }
 
@@ -95,7 +93,6 @@ namespace UnityEngine
 			var r = Messages.Invoke(this, methodName, value, value != null, false) as IEnumerator;
 			return r == null ? null : StandIn.Scheduler.Start(this, r, methodName);
 		}
-		public Coroutine StartCoroutine_Auto(IEnumerator routine) { return StartCoroutine(routine); }
 		public void StopCoroutine(string methodName) { StandIn.Scheduler.Stop(this, methodName, null); }
 		public void StopCoroutine(IEnumerator routine) { StandIn.Scheduler.Stop(this, null, routine); }
 		public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }

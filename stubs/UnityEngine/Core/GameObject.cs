@@ -14,7 +14,6 @@ namespace UnityEngine
 		internal bool m_dontDestroy;
 		internal bool m_isAsset;
 		public int layer;
-		public bool isStatic;
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name, params Type[] components)
@@ -201,8 +200,6 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public static GameObject FindWithTag(string tag) { return FindGameObjectWithTag(tag); }
-		public static GameObject FindGameObjectWithTag(string tag) { return StandIn.Player.SceneObjects().FirstOrDefault(g => g.m_tag == tag && g.activeInHierarchy); }
 		public static GameObject[] FindGameObjectsWithTag(string tag) { return StandIn.Player.SceneObjects().Where(g => g.m_tag == tag && g.activeInHierarchy).ToArray(); }
 
 		public static GameObject CreatePrimitive(PrimitiveType type)

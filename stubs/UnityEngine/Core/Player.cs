@@ -74,7 +74,6 @@ namespace UnityEngine.StandIn
 				foreach (var go in SceneObjects().Where(g => g.transform.parent == null && !g.m_dontDestroy && (g.hideFlags & HideFlags.DontSave) == 0)) go.DestroyNow();
 				Application.s_loadedLevelName = name;
 				Application.s_loadedLevel = Levels.IndexOf(name);
-				Time.s_levelLoadTime = Time.time;
 			}
 			if (SceneBuilder != null) SceneBuilder(name);
 			if (!additive)
@@ -121,8 +120,6 @@ namespace UnityEngine.StandIn
 			}
 			s_guiDepth.Keys.Where(b => !b.m_live).ToList().ForEach(b => s_guiDepth.Remove(b));
 		}
-
-		public static void RunFrames(int n) { for (int i = 0; i < n; i++) Step(); }
 
 		public static void Step()
 		{

@@ -32,7 +32,6 @@ namespace UnityEngine
 		byte[] m_bytes = new byte[0];
 		string m_error;
 		AssetBundle m_bundle;
-		public Dictionary<string, string> responseHeaders = new Dictionary<string, string>();
 		public ThreadPriority threadPriority = ThreadPriority.Normal;
 		public string url { get; private set; }
 
@@ -65,12 +64,7 @@ namespace UnityEngine
 				if (postData != null) { req.Content = new ByteArrayContent(postData); req.Content.Headers.TryAddWithoutValidation("Content-Type", contentType); }
 				using (var resp = await s_http.SendAsync(req, m_cancel.Token).ConfigureAwait(false))
 				{
-					var headers = new Dictionary<string, string>();
-					foreach (var h in resp.Headers) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-					foreach (var h in resp.Content.Headers) headers[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-					headers["STATUS"] = "HTTP/1.1 " + (int)resp.StatusCode + " " + resp.ReasonPhrase;
 					m_bytes = await resp.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-					responseHeaders = headers;
 					if (!resp.IsSuccessStatusCode) m_error = (int)resp.StatusCode + " " + resp.ReasonPhrase;
 				}
 			}
@@ -96,7 +90,7 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_bundle == null && m_done && m_error == null && StandIn.Player.AssetBundleLoader != null) m_bundle = StandIn.Player.AssetBundleLoader(url, m_bytes);
+				if (m_bundle == null && m_done && m_error == null) m_bundle = StandIn.AssetBundles.FromBytes(url, m_bytes);
 				return m_bundle;
 			}
 		}
@@ -104,15 +98,5 @@ namespace UnityEngine
 
 		public static WWW LoadFromCacheOrDownload(string url, int version) { return new WWW(url); }
 		public static string EscapeURL(string s) { return s == null ? null : WebUtility.UrlEncode(s); }
-		public static string UnEscapeURL(string s) { return s == null ? null : WebUtility.UrlDecode(s); }
-	}
-}
-
-namespace UnityEngine.StandIn
-{
-	public static partial class Player
-	{
-		// Makes the AssetBundle that a finished WWW holds (url, downloaded bytes); by default the asset bundle stand-in's plain list format.
-		public static Func<string, byte[], AssetBundle> AssetBundleLoader = AssetBundles.FromBytes;
 	}
 }

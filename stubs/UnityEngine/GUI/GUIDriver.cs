@@ -58,12 +58,21 @@ namespace UnityEngine.StandIn
 			s_steps.Enqueue(() => { foreach (char c in text) { Press(KeyFor(c), false); Add(EventType.KeyUp, KeyFor(c), '\0', 0); } });
 		}
 
-		// an input-settings button or axis: negative and positive keys
-		public static void MapInput(string name, KeyCode[] negative, KeyCode[] positive) { Input.axes[name] = new[] { negative ?? new KeyCode[0], positive ?? new KeyCode[0] }; }
-
 		// one line per control drawn in the last Repaint pass: kind x,y,w,h (screen, top-left origin) "text" [image=...] [flags]
-		public static List<string> LastControls() { return new List<string>(s_last); }
-		public static string DumpControls() { return string.Join("\n", s_last); }
+		// the controls of the last Repaint pass, then the GUIText and GUITexture elements on screen
+		public static string DumpControls()
+		{
+			var lines = new List<string>(s_last);
+			foreach (GUIElement e in Object.FindObjectsOfType(typeof(GUIElement)))
+			{
+				if (!e.enabled || !e.gameObject.activeInHierarchy) continue;
+				GUIText t = e as GUIText;
+				GUITexture tex = e as GUITexture;
+				if (t != null) lines.Add("GUIText " + e.name + " \"" + t.text + "\"");
+				else if (tex != null) lines.Add("GUITexture " + e.name + " " + tex.pixelInset.x + "," + tex.pixelInset.y + "," + tex.pixelInset.width + "," + tex.pixelInset.height);
+			}
+			return string.Join("\n", lines);
+		}
 
 		static void Press(KeyCode k, bool down)
 		{

@@ -35,7 +35,7 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		internal static Vector2 guiMouse; // top-left origin
-		// Button and axis names of the input settings: name -> negative keys, positive keys (StandIn.GUIDriver.MapInput adds more)
+		// Button and axis names of the input settings: name -> negative keys, positive keys
 		internal static readonly Dictionary<string, KeyCode[][]> axes = new Dictionary<string, KeyCode[][]>(StringComparer.OrdinalIgnoreCase)
 		{
 			{ "Horizontal", new[] { new[] { KeyCode.LeftArrow, KeyCode.A }, new[] { KeyCode.RightArrow, KeyCode.D } } },

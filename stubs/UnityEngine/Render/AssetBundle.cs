@@ -52,7 +52,7 @@ namespace UnityEngine.StandIn
 			return b;
 		}
 		// A bundle file is a plain list: one Resources path a line, the first line the main asset.
-		// Fits Player.AssetBundleLoader.
+		// WWW.assetBundle makes its bundle with this.
 		public static AssetBundle FromBytes(string url, byte[] bytes)
 		{
 			var found = new List<Object>();

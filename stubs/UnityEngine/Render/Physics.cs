@@ -16,7 +16,6 @@ namespace UnityEngine
 		public Rigidbody attachedRigidbody { get { return GetComponentInParent<Rigidbody>(); } }
 		internal virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.one); } }
 		public Bounds bounds { get { return Geometry.WorldBounds(transform, LocalBounds); } }
-		public Vector3 ClosestPointOnBounds(Vector3 position) { return bounds.ClosestPoint(position); }
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{
 			hitInfo = new RaycastHit();
@@ -102,11 +101,6 @@ namespace UnityEngine
 			velocity = Time.deltaTime > 0f ? (t.position - start) / Time.deltaTime : Vector3.zero;
 			return flags;
 		}
-		public bool SimpleMove(Vector3 speed)
-		{
-			Move(new Vector3(speed.x, 0f, speed.z) * Time.deltaTime + Physics.gravity * Time.deltaTime * Time.deltaTime);
-			return isGrounded;
-		}
 	}
 
 	public partial class ControllerColliderHit
@@ -161,7 +155,6 @@ namespace UnityEngine
 	public partial class Collision
 	{
 		public Collider collider;
-		public Vector3 relativeVelocity;
 		public Vector3 impactForceSum;
 		public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
 		public Transform transform { get { return collider != null ? collider.transform : null; } }

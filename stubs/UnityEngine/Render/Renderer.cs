@@ -50,7 +50,6 @@ namespace UnityEngine
 	public partial class SkinnedMeshRenderer : Renderer
 	{
 		public Transform[] bones = new Transform[0];
-		public Transform rootBone;
 		public Mesh sharedMesh;
 		public bool updateWhenOffscreen;
 		internal override Bounds LocalBounds { get { return sharedMesh != null ? sharedMesh.bounds : new Bounds(Vector3.zero, Vector3.zero); } }
