@@ -203,6 +203,12 @@ static partial class Host
 		Player.RunFolder = Path.Combine(AppContext.BaseDirectory, "run");
 		Player.Levels.AddRange(levels);
 		Player.SceneBuilder = Build;
+		// The project's layer names (its settings): housing objects are on 20, the layer HousingEditor casts
+		// its rays on; the other named layers take layers that no code uses by number.
+		LayerMask.SetLayerName(20, "HousingObjects");
+		LayerMask.SetLayerName(12, "Slave");
+		LayerMask.SetLayerName(13, "NPC");
+		LayerMask.SetLayerName(14, "Interactive");
 		GUIDriver.Install();
 		Application.LoadLevel(levels[0]);
 		Frame();

@@ -13,10 +13,10 @@ static partial class Host
 		scenes.Add("LEMap", new[]
 		{
 			O("MapGUI", C("DraraRexMapGUI", "LevelSelectGUI", "@MapGUI/LevelSelect", "GUIBuilder", "@MapGUI"), C("LevelEditorGUIBuilder", "MapGUI", "@MapGUI")),
-			O("MapGUI/Palette", W("UIContainer", 0, 50, 190, 550)),
-			O("MapGUI/Palette/Terrain", W("UILevelEditorSelectionGrid", 0, 0, 190, 150, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "Terrain")),
-			O("MapGUI/Palette/Gameplay", W("UILevelEditorSelectionGrid", 0, 160, 190, 300, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "BasicGamePlay")),
-			O("MapGUI/Palette/Themes", W("UILevelEditorSelectionGrid", 0, 470, 190, 80, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectTheme"), C("BrushTabInfo", "ToolTab", "Themes")),
+			O("MapGUI/Palette", W("UIContainer", 0, 50, 150, 550)),
+			O("MapGUI/Palette/Terrain", W("UILevelEditorSelectionGrid", 0, 0, 150, 150, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "Terrain")),
+			O("MapGUI/Palette/Gameplay", W("UILevelEditorSelectionGrid", 0, 160, 150, 300, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "BasicGamePlay")),
+			O("MapGUI/Palette/Themes", W("UILevelEditorSelectionGrid", 0, 470, 150, 80, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectTheme"), C("BrushTabInfo", "ToolTab", "Themes")),
 			O("MapGUI/LevelSelect", W("UIContainer", 250, 150, 300, 300), C("MQLevelSelectGUI")),
 			O("MapGUI/LevelSelect/Name", W("UITextField", 10, 10, 280, 30)),
 			O("MapGUI/LevelSelect/Levels", W("UILevelEditorSelectionGrid", 10, 50, 280, 190, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnClickLevelInList")),

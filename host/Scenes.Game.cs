@@ -107,16 +107,24 @@ static partial class Host
 		};
 	}
 
+	// A sound of the selection screen: one silent clip of a second, as a placeholder of the art.
+	static Obj Voice(string name)
+	{
+		return O(name, C("AudioSource"), C("SoundScript", "AudioClips", new[] { new RandomAudioClip { Sound = AudioClip.Create(name, 22050, 1, 22050, false, false) } }));
+	}
+
 	// The selection screen's bundle (PlayerSelection): the parts UISelectionPlayer finds by name; its monkeys are placeholders (no model, still poses).
 	static GameObject PlayerSelectionPrefab()
 	{
 		AnimationClip pose = new AnimationClip();
 		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
 		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript"))).GetComponent<ParticleScript>();
+		Player.AddResource("AvatarEditor/FX_Selected", selected.gameObject);
+		Player.AddResource("AvatarEditor/BodyPart", Tree("BodyPart", O("BodyPart", C("BodyPart"))));
 		Obj[] parts =
 		{
 			O("PlayerSelection", W("UIContainer", 0, 0, 800, 600), C("UISelectionPlayer", "VisualMonkey", monkey, "FxCreation", O("FxCreation"), "PaperDollMonkey", O("PaperDollMonkey"),
-				"CheerSound", Sound("CheerSound"), "CrySound", Sound("CrySound"), "PickMeSound", Sound("PickMeSound"), "SelectedVfx", selected,
+				"CheerSound", Voice("CheerSound"), "CrySound", Voice("CrySound"), "PickMeSound", Voice("PickMeSound"), "SelectedVfx", selected,
 				"MonkeyNormalAnim", pose, "PickMeAnim", pose, "LookAnim", pose, "MonkeySelectedAnim", pose, "MonkeyUnselectedAnim", pose)),
 			O("PlayerSelection/DeleteConfirmation", W("UIContainer", 200, 150, 400, 300, "Display", false)),
 			O("PlayerSelection/DeleteConfirmation/MonkeyName", W("UILabel", 20, 20, 360, 60)),
