@@ -54,7 +54,7 @@ static partial class Host
 
 	static Type TypeOf(string name)
 	{
-		return s_game.GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name);
+		return (s_game ?? (s_game = Assembly.Load("Game"))).GetType(name) ?? typeof(GameObject).Assembly.GetType("UnityEngine." + name);
 	}
 
 	static void Build(string scene)
@@ -199,7 +199,6 @@ static partial class Host
 			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
 			return 2;
 		}
-		s_game = Assembly.Load("Game");
 		Player.RunFolder = Path.Combine(AppContext.BaseDirectory, "run");
 		Player.Levels.AddRange(levels);
 		Player.SceneBuilder = Build;

@@ -17,7 +17,6 @@ static partial class Host
 	// A prefab with children (each part's path starts with the root's name), built when the table is read.
 	static GameObject Tree(string root, params Obj[] parts)
 	{
-		s_game = s_game ?? typeof(UILoading).Assembly;   // the tables are read before Main names the game's assembly
 		return Player.CreatePrefab(root, go =>
 		{
 			var made = new Dictionary<string, GameObject> { [root] = go };
@@ -151,8 +150,8 @@ static partial class Host
 	// The avatar editor: the selection and creation screens come in its bundles (AvatarSelectionScene, PlayerSelection, Customization).
 	static readonly Obj[] AvatarEditor =
 	{
-		O("CustomizationGUI", W("UIContainer", 0, 0, 800, 600), C("CustomizationGUI", "OnSelect", Sound("OnSelect"), "OnAccept", Sound("OnAccept"),
-			"OnPlay", Sound("OnPlay"), "OnError", Sound("OnError"), "OnOpenWindow", Sound("OnOpenWindow"), "OnCreate", Sound("OnCreate"), "OnRandom", Sound("OnRandom"))),
+		O("CustomizationGUI", W("UIContainer", 0, 0, 800, 600), C("CustomizationGUI", "OnSelect", Voice("OnSelect"), "OnAccept", Voice("OnAccept"),
+			"OnPlay", Voice("OnPlay"), "OnError", Voice("OnError"), "OnOpenWindow", Voice("OnOpenWindow"), "OnCreate", Voice("OnCreate"), "OnRandom", Voice("OnRandom"))),
 		Tagged("ViewPortCam", "MainCamera", C("Camera")),
 		O("PaperDollCam", C("Camera")),
 	};
