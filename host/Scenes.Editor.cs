@@ -13,7 +13,7 @@ static partial class Host
 		scenes.Add("LEMap", new[]
 		{
 			O("MapGUI", C("DraraRexMapGUI", "LevelSelectGUI", "@MapGUI/LevelSelect", "GUIBuilder", "@MapGUI"), C("LevelEditorGUIBuilder", "MapGUI", "@MapGUI")),
-			// the palette is drawn on the UI's 800 by 600 screen, scaled to the real one (1024 by 768): 150 wide keeps it left of the map
+			// the palette (x 0 to 150 of the 800 by 600 screen) stays left of the map (DraraRexMapGUI.MapArea from x 160)
 			O("MapGUI/Palette", W("UIContainer", 0, 50, 150, 550)),
 			O("MapGUI/Palette/Terrain", W("UILevelEditorSelectionGrid", 0, 0, 150, 150, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "Terrain")),
 			O("MapGUI/Palette/Gameplay", W("UILevelEditorSelectionGrid", 0, 160, 150, 300, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "BasicGamePlay")),

@@ -30,11 +30,15 @@ static partial class Host
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
 		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("HUDWindow", "GroupParty", "@GlobalHud/HUD/GroupParty",
-			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1")),
+			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
 		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
 		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false)),
+		// the notifications button and its count (NotificationProxy finds both by name; the button blinks with its UIAnimation)
+		O("GlobalHud/HUD/NotificationProxy", C("NotificationProxy")),
+		O("GlobalHud/HUD/NotificationProxy/NewNotificationLabel", W("UILabel", 760, 10, 30, 20)),
+		O("GlobalHud/HUD/NotificationProxy/NotificationButton", W("UIButton", 720, 10, 40, 40), C("UIAnimation")),
 	}.Concat(Enumerable.Range(1, 4).SelectMany(PartyMember)).ToArray();
 
 	// One zone of the party panel (UIParty finds PlayerZone_1..4; UIPartyMember finds its parts by name, its number is the name's last digit).

@@ -28,9 +28,9 @@ public class DraraRexMapGUI : MonoBehaviour
 		Paste
 	}
 
-	public Rect MapArea = new Rect(200, 50, 816, 710);
+	public Rect MapArea = new Rect(160, 50, 640, 550);
 	public float TileSize = 16f;
-	public float ToolbarButtonWidth = 64f;
+	public float ToolbarButtonWidth = 53f;
 	public float ToolbarHeight = 24f;
 	public string BackgroundBrushName = "Background";
 	public Texture2D GridLineTexture;

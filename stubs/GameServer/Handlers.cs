@@ -108,7 +108,7 @@ namespace GameServer
 			s.SendXt("character.cash", new JsonObject { ["cash"] = (int?)s.Character["cash"] ?? 0, ["nc"] = w.Paid(s.Account).Premium });
 		}
 
-		/// <summary>The pushes after a login: external parameters (billing: not subscribed), shop news, the character list.</summary>
+		/// <summary>The pushes after a login: external parameters (billing: not subscribed), the character list.</summary>
 		public static void AfterLogin(World w, Session s)
 		{
 			World.PaidState paid = w.Paid(s.Account);
@@ -119,7 +119,6 @@ namespace GameServer
 				["EmailAddress"] = "", ["PlayerName"] = (string)s.Account["name"], ["A2MName"] = (string)s.Account["name"]
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
-			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
 			CharacterList(w, s);
 		}
 
@@ -161,7 +160,7 @@ namespace GameServer
 			CharacterSelect(w, s, new JsonObject { ["name"] = name });
 		}
 
-		/// <summary>{name, tribe}: character.data and the lists to the owner, friends.online to its friends, then level.start of its last level.</summary>
+		/// <summary>{name, tribe}: character.data and the lists to the owner, friends.online to its friends, the shop news, then level.start of its last level.</summary>
 		private static void CharacterSelect(World w, Session s, JsonObject p)
 		{
 			JsonObject c = OwnCharacter(s, Str(p, "name"));
@@ -172,6 +171,8 @@ namespace GameServer
 			s.Account["lastCharacter"] = Name(c);
 			SendCharacterData(w, s, s);
 			AfterCharacterData(w, s);
+			// the shop news: the client shows them as the next level's loading screen closes, reading the level's room clock
+			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
 			StartLevel(w, s, (string)c["lastLevel"] ?? w.StartLevel);
 		}
 

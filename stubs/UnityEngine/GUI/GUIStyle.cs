@@ -13,6 +13,7 @@ namespace UnityEngine
 		public Material material { get; set; }
 	}
 
+	[Serializable]
 	public partial class GUIContent
 	{
 		public string text;
@@ -27,12 +28,14 @@ namespace UnityEngine
 		public GUIContent(string text, Texture image, string tooltip) { this.text = text; this.image = image; this.tooltip = tooltip; }
 	}
 
+	[Serializable]
 	public partial class GUIStyleState
 	{
 		public Texture2D background;
 		public Color textColor = Color.black;
 	}
 
+	[Serializable]
 	public partial class GUIStyle
 	{
 		public string name = "";
