@@ -48,6 +48,7 @@ static partial class Host
 		AddLauncherScenes(Scenes);
 		AddEditorScenes(Scenes);
 		AddPlayScenes(Scenes);
+		AddMenus(Scenes);
 	}
 
 	static Assembly s_game;

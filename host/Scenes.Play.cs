@@ -30,7 +30,7 @@ static partial class Host
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
 		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("HUDWindow", "GroupParty", "@GlobalHud/HUD/GroupParty",
-			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy")),
+			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
 		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
@@ -39,7 +39,11 @@ static partial class Host
 		O("GlobalHud/HUD/NotificationProxy", C("NotificationProxy")),
 		O("GlobalHud/HUD/NotificationProxy/NewNotificationLabel", W("UILabel", 760, 10, 30, 20)),
 		O("GlobalHud/HUD/NotificationProxy/NotificationButton", W("UIButton", 720, 10, 40, 40), C("UIAnimation")),
+		// the window/full-screen switch: its icons by state (0 windowed, 1 full screen)
+		O("GlobalHud/HUD/FullScreenButton", W("FullScreenButton", 680, 10, 30, 30, "NormalTexture", Icons(), "OnClickTexture", Icons(), "OnHoverTexture", Icons(), "InspectTexture", Icons())),
 	}.Concat(Enumerable.Range(1, 4).SelectMany(PartyMember)).ToArray();
+
+	static Texture2D[] Icons() { return new[] { new Texture2D(1, 1), new Texture2D(1, 1) }; }
 
 	// One zone of the party panel (UIParty finds PlayerZone_1..4; UIPartyMember finds its parts by name, its number is the name's last digit).
 	static IEnumerable<Obj> PartyMember(int i)
@@ -70,6 +74,9 @@ static partial class Host
 	// The level bundle's main asset (a LevelXMLBundle holding the level's XML) and the one enemy it places.
 	static void AddPlayLibrary()
 	{
+		// the animation banks that SceneData has the AnimationBankManager load (placeholders: no clips; play waits for _Main and _Use)
+		foreach (string bank in new[] { "AnimationBank_Main", "AnimationBank_Use", "AnimationBank_EmoteBase", "AnimationBank_Emote1", "AnimationBank_Emote_Chicken01" })
+			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>()));
 		Player.AddResource("Levels/LV_CRS_townsquare01", Player.CreatePrefab("LV_CRS_townsquare01", go =>
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();

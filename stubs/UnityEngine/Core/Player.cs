@@ -105,6 +105,10 @@ namespace UnityEngine.StandIn
 		// Each script's GUI.depth, as its last OnGUI left it: the lowest depth is drawn last (on top)
 		// and gets the input events first.
 		static readonly Dictionary<Behaviour, int> s_guiDepth = new Dictionary<Behaviour, int>();
+		// Each script numbers its GUI controls in a range of its own, so that a control keeps its id
+		// whatever order the scripts run in (drawing and input passes run them in opposite orders).
+		static readonly Dictionary<Behaviour, int> s_guiIds = new Dictionary<Behaviour, int>();
+		static int s_nextGuiIds;
 
 		static void CallAllOnGUI()
 		{
@@ -115,10 +119,13 @@ namespace UnityEngine.StandIn
 			{
 				if (!b.m_live) continue;
 				GUI.depth = 0;
+				int ids;
+				if (!s_guiIds.TryGetValue(b, out ids)) s_guiIds[b] = ids = (++s_nextGuiIds) * 100000;
+				GUIUtility.lastId = ids;
 				Messages.Call(b, "OnGUI");
 				s_guiDepth[b] = GUI.depth;
 			}
-			s_guiDepth.Keys.Where(b => !b.m_live).ToList().ForEach(b => s_guiDepth.Remove(b));
+			s_guiDepth.Keys.Where(b => !b.m_live).ToList().ForEach(b => { s_guiDepth.Remove(b); s_guiIds.Remove(b); });
 		}
 
 		public static void Step()
