@@ -99,14 +99,16 @@ static partial class Host
 	}
 
 	// A scene's objects come out of the engine's deserializer: their serialized fields (public or
-	// [SerializeField]) of array, List<T> and [Serializable] class types are never null.
+	// [SerializeField]) of string, array, List<T> and [Serializable] class types are never null.
 	static void Deserialize(object o, int depth)
 	{
 		for (Type t = o.GetType(); t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(Members | BindingFlags.DeclaredOnly))
 			{
-				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null || !Serializable(f.FieldType)) continue;
+				if (f.IsInitOnly || f.IsNotSerialized || (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
 				Type ft = f.FieldType;
+				if (ft == typeof(string)) { f.SetValue(o, ""); continue; }
+				if (!Serializable(ft)) continue;
 				object value = ft.IsArray ? Array.CreateInstance(ft.GetElementType(), 0) : Activator.CreateInstance(ft);
 				f.SetValue(o, value);
 				if (depth < 4 && !ft.IsArray && !ft.IsGenericType) Deserialize(value, depth + 1);

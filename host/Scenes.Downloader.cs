@@ -2,11 +2,15 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.StandIn;
 
 static partial class Host
 {
 	static void AddDownloaderScenes(Dictionary<string, Obj[]> scenes)
 	{
+		// main assets of the placeholder bundles www/Audio/MUS_Default and www/Bundles.vgmt/chickenZapper1 (a silent clip, an empty item prefab)
+		Player.AddResource("Audio/MUS_Default", AudioClip.Create("MUS_Default", 0, 1, 44100, false, false));
+		Player.AddResource("VirtualGoods/chickenZapper1", Player.CreatePrefab("chickenZapper1", go => { }));
 		foreach (var scene in new Dictionary<string, Obj[]>
 		{
 		// downloader
@@ -14,12 +18,13 @@ static partial class Host
 			{
 				GameManagers("Downloader"),
 				O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
+				// the downloader's list goes through a manager of its own (SceneData's second one, so it hears of every bundle): the XML loaders and
+				// the failure handler's retries ask single bundles of SceneData's first manager, and each request resets a manager's counts
 				O("DownloaderMain", C("SceneData", "DownloadManager", "@AssetBundleDownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
 					"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("DownloaderGUI"),
-					C("DownloaderMain", "MyAssetBundleDownloadManager", "@AssetBundleDownloadManager", "MyDownloadFailureHandler", "@DownloadFailureHandler")),
+					C("DownloaderMain", "MyAssetBundleDownloadManager", "@BackgroundDownloadManager", "MyDownloadFailureHandler", "@DownloadFailureHandler")),
 				O("AssetBundleDownloadManager", C("AssetBundleDownloadManager")),
-				// retries go through the background manager, so the foreground manager's counts stay those of the downloader's list
-				O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@BackgroundDownloadManager")),
+				O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@AssetBundleDownloadManager")),
 				O("UI/Labels/_Title", C("GUIText")), O("UI/Labels/Files", C("GUIText")), O("UI/Labels/Bytes", C("GUIText")),
 				O("UI/Labels/Status", C("GUIText")), O("UI/Labels/Warning", C("GUIText")),
 				O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
@@ -27,11 +32,12 @@ static partial class Host
 				O("UI/ConfirmationMsg", W("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
 				O("UI/ConfirmationMsg/Background", W("UILabel", 0, 0, 300, 150, "Content", new GUIContent(""))),
 				O("UI/ConfirmationMsg/Title", W("UIText", 10, 10, 280, 80, "Content", new GUIContent(""))),
-				O("UI/ConfirmationMsg/Yes", W("UIButton", 40, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "true")),
-				O("UI/ConfirmationMsg/No", W("UIButton", 160, 100, 100, 30, "ObjectToMessage", "@UI/ConfirmationMsg", "MessageOnClick", "Confirmation", "MessageDataOnClick", "false")),
+				O("UI/ConfirmationMsg/Yes", W("UIButton", 40, 100, 100, 30, "MessageOnClick", "Confirmation", "MessageDataOnClick", "true")),
+				O("UI/ConfirmationMsg/No", W("UIButton", 160, 100, 100, 30, "MessageOnClick", "Confirmation", "MessageDataOnClick", "false")),
 			}
-			// the client's managers (log-in, XML bundles, loading screen, tools, warnings), not its SceneData and download managers: the downloader holds its own
-			.Concat(Managers.Where(o => !new[] { "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path)))
+			// the client's managers (log-in, XML bundles, loading screen, tools), not its SceneData and download managers (the downloader holds its own)
+			// nor its warning popup: DownloadFailureHandler tells of a lost bundle only where one exists (its reset quits), the downloader shows its own warning
+			.Concat(Managers.Where(o => !new[] { "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path) && !o.Path.StartsWith("WarningMsg")))
 			.Concat(LoadingScreenTemplate()).Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
 		}) scenes.Add(scene.Key, scene.Value);
 	}

@@ -34,12 +34,13 @@ static partial class Host
 			PrefabThemeDefinition t = go.AddComponent<PrefabThemeDefinition>();
 			t.ThemeName = "Default";
 			t.TerrainCubeNames = new[] { "TerrainCubeGrass" };
+			t.SkyBoxName = t.Lighting = "";   // no parallax background, no light theme
 		});
 		Player.AddResource("LevelEditor/ThemeLibrary", Player.CreatePrefab("ThemeLibrary", go =>
 		{
 			ThemeLibrary lib = go.AddComponent<ThemeLibrary>();
 			lib.GameObjectList = new List<GameObject> { theme };
-			lib.SoundThemes = new List<SoundThemeData>();
+			lib.SoundThemes = new List<SoundThemeData> { new SoundThemeData { ThemeName = "Default", MusicAmbient = new string[0] } };   // a level's sound theme: silent
 		}));
 		Player.AddResource("LevelEditor/Spawn point", Player.CreatePrefab("Spawn point", go =>
 		{

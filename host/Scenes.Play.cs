@@ -22,7 +22,7 @@ static partial class Host
 	}
 
 	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
-	static Obj SlaveAvatar() { return O("SlaveAvatar", AvatarParts.Concat(new[] { C("CustomAvatarController"), C("SlaveController") }).ToArray()); }
+	static Obj SlaveAvatar() { return O("SlaveAvatar", AvatarParts.Concat(new[] { C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("CustomAvatarController"), C("SlaveController") }).ToArray()); }
 
 	// The HUD that RoomManager, ServerManager and the avatar states reach through GameFlow.HUDWindow (kept across levels: GlobalHud moves to the kept UI folder).
 	static readonly Obj[] Hud = new[]
@@ -32,6 +32,7 @@ static partial class Host
 		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("HUDWindow", "GroupParty", "@GlobalHud/HUD/GroupParty",
 			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
+		O("GlobalHud/HUD/ChatManager", C("ChatManager")),   // the chat log: the avatar's spawn starts its zone
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
 		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
 		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false)),
@@ -83,11 +84,19 @@ static partial class Host
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
 			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster" };
 		}));
+		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
+		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
+			Player.AddResource("Level/" + name, Player.CreatePrefab(name, go => { }));
+		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets" })
+			Player.AddResource("Icons/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<IconBank>().Name = bank));
 		// an enemy whose AIState components the server's AIState sync events enter and leave
 		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>
 		{
-			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController"), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("HamsterController") }))
-				Add(go, c, "prefab ENM_Hamster");
+			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController", "onBounceDamageSound", ""), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("HamsterController") }))
+			{
+				Component added = Add(go, c, "prefab ENM_Hamster");
+				if (added != null) Set(added, c.Values, null);
+			}
 			PrefabLevelEditorInfo info = go.AddComponent<PrefabLevelEditorInfo>();
 			info.Name = "Hamster";
 			info.Tribe = TribeFilters.TribeType.General;

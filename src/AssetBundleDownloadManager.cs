@@ -989,7 +989,9 @@ public class AssetBundleDownloadManager : MonoBehaviour
 							}								
 						}
 					}
-					else if(AssetBundleDownloads[bundleName].IsLoading || IsBundleRequestedByAssetBundleDownloadManager(bundleName))
+					// A bundle that the other manager is loading is queued here too (the download coroutine does not start it twice),
+					// so it enters this manager's requested list and its completion reaches this manager's requesters and counts.
+					else if(IsBundleRequestedByAssetBundleDownloadManager(bundleName))
 					{
 						loadingType = 1;//LOADING 
 						

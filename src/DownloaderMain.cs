@@ -47,6 +47,8 @@ public class DownloaderMain : MonoBehaviour, IPrefabDownloader
 			m_ABDM.StartDownloadOfTheseBundles((IPrefabDownloader)this, t_Prefabs, false);
 		}
 		
+		// Login's loading screen gives way to the downloader's own progress display and its YES/NO.
+		GameFlow.EnableLoadingScreen(false, false);
 		// Set after the download starts so the GUI begins polling progress only once totals exist.
 		_downloadInitialized = true;
 		string t_Message = string.Empty;

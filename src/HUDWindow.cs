@@ -95,7 +95,6 @@ public partial class HUDWindow : MonoBehaviour
 	[NonSerialized] public ItemDescription HotKeySwapKeyItem;
 
 	private readonly List<UIMenu> _openMenus = new List<UIMenu>();
-	private readonly List<UIMenu> _sceneMenus = new List<UIMenu>();
 	private readonly Dictionary<UIMenu, object> _loadingMenus = new Dictionary<UIMenu, object>();
 	private readonly List<KeyValuePair<UIMenu, object>> _menuQueue = new List<KeyValuePair<UIMenu, object>>();
 	private readonly List<object> _hudBlockers = new List<object>();
@@ -189,10 +188,7 @@ public partial class HUDWindow : MonoBehaviour
 			if (child == null && MainWindow != null)
 				child = MainWindow.transform.FindChild(menu.MenuName);
 			if (child != null)
-			{
-				_sceneMenus.Add(menu);
-				menu.Menu = child.gameObject;
-			}
+				menu.Menu = (GameObject)Instantiate(child.gameObject);
 		}
 		if (menu.Menu != null)
 		{
@@ -308,21 +304,11 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, false);
 		if (menu.Menu != null)
 		{
-			if (_sceneMenus.Contains(menu))
-			{
-				if (menu.MenuContainer != null)
-					menu.MenuContainer.SetDisplay(false);
-				else
-					menu.Menu.SetActive(false);
-			}
-			else
-			{
-				if (MainWindow != null && menu.MenuContainer != null)
-					MainWindow.RemoveChild(menu.MenuContainer);
-				Destroy(menu.Menu);
-				menu.Menu = null;
-				menu.MenuContainer = null;
-			}
+			if (MainWindow != null && menu.MenuContainer != null)
+				MainWindow.RemoveChild(menu.MenuContainer);
+			Destroy(menu.Menu);
+			menu.Menu = null;
+			menu.MenuContainer = null;
 		}
 		if (MenuDestroyedDone != null)
 			MenuDestroyedDone(menu.MenuName, null);

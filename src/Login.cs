@@ -543,6 +543,9 @@ public class Login : MonoBehaviour
 	
 	protected virtual void OnJoinRoom()
 	{
+		// Only the lobby join that ends a login completes it; the level rooms joined later are the RoomManager's.
+		if (!_processingLogin)
+			return;
 		_processingLogin = false;
 		GameFlow.Log( "Joined room as: " + _monkeyName );
 

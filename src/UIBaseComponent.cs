@@ -503,7 +503,7 @@ public abstract class UIBaseComponent : UIBase, IFlashableObject, IScaleableObje
 		bool mouseOverUI = false;
 
 		// Only bother if we need to see it
-		if(!GameFlow.IsLoadingScreenEnable() || GameFlow.WarningMsg.IsWarningMsgOnScreen())
+		if(!GameFlow.IsLoadingScreenEnable() || (GameFlow.WarningMsg && GameFlow.WarningMsg.IsWarningMsgOnScreen()))
 		{
 			if(GetDisplay() || TriggerTooltipOnNotDisplay)
 			{

@@ -205,8 +205,8 @@ public class UIOptionsWindow : MonoBehaviour, IInspectable
 		InitOption(ref _localizedVOSymbols, ref _VOSettings, "VOSettings", ref _VOSettingsLabel, _currentVO, ref uiNameOfVOSettings, ref namesFromUiNameOfVOSettings, ref descriptionFromUiNameOfVOSettings);
 		
 		// Greys out and blocks the bug report button for players in the newbie zone or on
-		// unregistered characters.
-		if (GameFlow.HUDWindow.PlayerInNewbZone ||
+		// unregistered characters (or before a character is chosen).
+		if (GameFlow.HUDWindow.PlayerInNewbZone || GameGlobals.CharacterInfos.PlayerInfos == null ||
 			!GameGlobals.CharacterInfos.PlayerInfos.Character.Registered)
 		{
 			Transform reportBtn = this.transform.FindChild("Background/ReportBugButton");

@@ -212,7 +212,7 @@ namespace GameServer
 			s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "", ["surrounding"] = new JsonArray() });
 		}
 
-		/// <summary>The level is loaded: join its room; the players in it and the newcomer get each other's character.data and equipment.</summary>
+		/// <summary>The level is loaded: join its room; the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelPlay(World w, Session s, JsonObject p)
 		{
 			string level = s.PendingLevel ?? (string)s.Character["lastLevel"] ?? w.StartLevel;
@@ -223,6 +223,7 @@ namespace GameServer
 			int roomId = w.RoomId(level);
 			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = level });
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
+			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
 			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);
