@@ -69,7 +69,7 @@ static partial class Host
 		O("SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
 		O("SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
 		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button
-		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg")),
+		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg", "OrangeButtonTexture", Textures(2), "YellowButtonTexture", Textures(2))),
 		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200)),
 		O("WarningMsg/OrangeBG", W("UILabel", 0, 0, 400, 200)),
 		O("WarningMsg/Title", W("UILabel", 20, 20, 360, 120)),
@@ -78,6 +78,8 @@ static partial class Host
 		O("DebugTools/DebugError", W("UIContainer", 0, 20, 400, 40, "Display", false)),
 		O("DebugTools/DebugError/DebugErrorLabel", W("UILabel", 0, 0, 400, 40)),
 	};
+
+	static List<Texture2D> Textures(int n) { return Enumerable.Range(0, n).Select(i => new Texture2D(1, 1)).ToList(); }
 
 	// The login screen (LoginGUI): user name and server, the login button sends OnLoginClick to it.
 	static readonly Obj[] LoginScreen =
@@ -123,7 +125,9 @@ static partial class Host
 		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
 		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript"))).GetComponent<ParticleScript>();
 		Player.AddResource("AvatarEditor/FX_Selected", selected.gameObject);
-		Player.AddResource("AvatarEditor/BodyPart", Tree("BodyPart", O("BodyPart", C("BodyPart"))));
+		// the body part list: one blank head shape and hair of each gender (an empty name is no part to download)
+		string[] none = { "" };
+		Player.AddResource("AvatarEditor/BodyPart", Tree("BodyPart", O("BodyPart", C("BodyPart", "HairMale", none, "HairFemale", none, "HeadShapeMale", none, "HeadShapeFemale", none))));
 		Obj[] parts =
 		{
 			O("PlayerSelection", W("UIContainer", 0, 0, 800, 600), C("UISelectionPlayer", "VisualMonkey", monkey, "FxCreation", O("FxCreation"), "PaperDollMonkey", O("PaperDollMonkey"),

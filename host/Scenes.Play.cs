@@ -12,24 +12,33 @@ static partial class Host
 	static readonly Comp[] AvatarParts = { C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
 
 	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type.
-	static Obj MasterAvatar()
+	static GameObject MasterAvatar()
 	{
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
-			"StateActEmote", "StateGrapplingHook", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
+			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		return O("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"),
-			C("CustomAvatarController"), C("PlayerController") }).ToArray());
+		return Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+			C("BoxCollider"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+	}
+
+	// An avatar prefab: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
+	static GameObject Avatar(string name, IEnumerable<Comp> comps)
+	{
+		string rig = name + "/Monkey_REF:Monkey1", pelvis = rig + "/Monkey_REF:joint_Char/Monkey_REF:joint_Pelvis";
+		string[] joints = { "ProjectileHandJoint", "LeftHandJoint", "RightHandJoint", "RightThumbJoint", "LeftThumbJoint", "CollectionJoint", "ChatBubbleJoint" };
+		Comp custom = C("CustomAvatarController", joints.SelectMany(j => new object[] { j, "@" + pelvis + "/" + j }).ToArray());
+		return Tree(name, new[] { O(name, AvatarParts.Concat(comps).Concat(new[] { custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
 	}
 
 	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
-	static Obj SlaveAvatar() { return O("SlaveAvatar", AvatarParts.Concat(new[] { C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("CustomAvatarController"), C("SlaveController") }).ToArray()); }
+	static GameObject SlaveAvatar() { return Avatar("SlaveAvatar", new[] { C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController") }); }
 
 	// The HUD that RoomManager, ServerManager and the avatar states reach through GameFlow.HUDWindow (kept across levels: GlobalHud moves to the kept UI folder).
 	static readonly Obj[] Hud = new[]
 	{
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
-		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("HUDWindow", "GroupParty", "@GlobalHud/HUD/GroupParty",
+		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
 			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/ChatManager", C("ChatManager")),   // the chat log: the avatar's spawn starts its zone
@@ -89,6 +98,10 @@ static partial class Host
 			Player.AddResource("Level/" + name, Player.CreatePrefab(name, go => { }));
 		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets" })
 			Player.AddResource("Icons/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<IconBank>().Name = bank));
+		// the sounds that a slave avatar's sound bank names (silent placeholders) and the zone title menu that the HUD opens by name
+		foreach (string sound in new[] { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" })
+			Player.AddResource("Sounds/" + sound, Tree(sound, Voice(sound)));
+		Player.AddResource("HUD/ZoneTitle", Tree("ZoneTitle", O("ZoneTitle", W("UIContainer", 0, 0, 800, 600)), O("ZoneTitle/Title", W("UITitle", 0, 40, 800, 60, "Content", new GUIContent()), C("UITransitionHandler"))));
 		// an enemy whose AIState components the server's AIState sync events enter and leave
 		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>
 		{

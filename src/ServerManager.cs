@@ -794,7 +794,9 @@ public class ServerManager : MonoBehaviour
             LevelXMLBundle lxmlb = go.GetComponent<LevelXMLBundle>();
 
             GameFlow.SceneData.LevelData.Load(lxmlb.XML.bytes);
-            GameFlow.LoadLevel(GameFlow.LevelType.Play);
+            // In the level editor's flow the level chosen from the avatar editor opens in the map screen, the scene that follows it.
+            bool toMap = GameFlow.Manager.UsedGameflow == GameFlow.GameFlowType.LevelEditor && GameFlow.Manager.CurrentLevel == GameFlow.LevelType.AvatarEditor;
+            GameFlow.LoadLevel(toMap ? GameFlow.GetNextLevel(GameFlow.LevelType.AvatarEditor) : GameFlow.LevelType.Play);
         }
         else
         {

@@ -50,6 +50,7 @@ namespace GameServer
 			}
 			catch (SocketException) { }
 			catch (ObjectDisposedException) { }
+			catch (InvalidOperationException) { }   // stopped between two accepts
 		}
 
 		public void Dispose()

@@ -32,8 +32,8 @@ namespace Game.Tests
                 Player.Step();                       // Start: SceneData waits for the login
                 server.LoginAsTheGameDoes(true);     // OnLogin: the prefab library, LEData and the undo history
                 // the map screen's downloads count on the loading screen, whose start-up count is over by then (CustomizationGUI)
-                managers.Add(new GameObject("LoadingScreen"));
-                UILoading loading = managers[managers.Count - 1].AddComponent<UILoading>();
+                UILoading loading = new GameObject("LoadingScreen").AddComponent<UILoading>();
+                managers.Add(loading.gameObject);
                 loading.enabled = false;
                 loading.InitSequenceDone = true;
                 StepUntil(() => scene.SceneDataReady);
