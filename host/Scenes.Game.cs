@@ -51,7 +51,7 @@ static partial class Host
 	{
 		O("ServerManager", C("ServerManager"), C("Login")),
 		O("SceneData", C("SceneData", "DownloadManager", "@DownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
-			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler")),
+			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("CoroutineManagerFactory")),   // kept with SceneData: the avatars' mesh combines run on it
 		// the sync manager moves its object into the level folder (dropped at each level change): an object of its own
 		O("SyncManager", C("SyncManager")),
 		O("DownloadManager", C("AssetBundleDownloadManager")),
@@ -122,12 +122,14 @@ static partial class Host
 	static GameObject PlayerSelectionPrefab()
 	{
 		AnimationClip pose = new AnimationClip();
-		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
+		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("SkinnedMeshCombiner"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
 		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript"))).GetComponent<ParticleScript>();
 		Player.AddResource("AvatarEditor/FX_Selected", selected.gameObject);
-		// the body part list: one blank head shape and hair of each gender (an empty name is no part to download)
+		// the body part list: blank default legs and torso (www/Bundles/AV_*), no head shape or hair of either gender (an empty name is no part to download)
 		string[] none = { "" };
-		Player.AddResource("AvatarEditor/BodyPart", Tree("BodyPart", O("BodyPart", C("BodyPart", "HairMale", none, "HairFemale", none, "HeadShapeMale", none, "HeadShapeFemale", none))));
+		Player.AddResource("AvatarEditor/BodyPart", Tree("BodyPart", O("BodyPart", C("BodyPart", "LegsDefault", "AV_LegsDefault", "TorsoDefault", "AV_TorsoDefault",
+			"HairMale", none, "HairFemale", none, "HeadShapeMale", none, "HeadShapeFemale", none))));
+		foreach (string part in new[] { "AV_LegsDefault", "AV_TorsoDefault" }) Player.AddResource("AvatarEditor/" + part, Tree(part, O(part, C("SkinnedMeshRenderer"))));
 		Obj[] parts =
 		{
 			O("PlayerSelection", W("UIContainer", 0, 0, 800, 600), C("UISelectionPlayer", "VisualMonkey", monkey, "FxCreation", O("FxCreation"), "PaperDollMonkey", O("PaperDollMonkey"),

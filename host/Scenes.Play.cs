@@ -9,7 +9,7 @@ using UnityEngine.StandIn;
 static partial class Host
 {
 	// The avatar parts shared by the local player's avatar and the others' (slave) avatars.
-	static readonly Comp[] AvatarParts = { C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
+	static readonly Comp[] AvatarParts = { C("Animation"), C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
 
 	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type.
 	static GameObject MasterAvatar()
@@ -27,7 +27,7 @@ static partial class Host
 		string rig = name + "/Monkey_REF:Monkey1", pelvis = rig + "/Monkey_REF:joint_Char/Monkey_REF:joint_Pelvis";
 		string[] joints = { "ProjectileHandJoint", "LeftHandJoint", "RightHandJoint", "RightThumbJoint", "LeftThumbJoint", "CollectionJoint", "ChatBubbleJoint" };
 		Comp custom = C("CustomAvatarController", joints.SelectMany(j => new object[] { j, "@" + pelvis + "/" + j }).ToArray());
-		return Tree(name, new[] { O(name, AvatarParts.Concat(comps).Concat(new[] { custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
+		return Tree(name, new[] { O(name, AvatarParts.Concat(comps).Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
 	}
 
 	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
