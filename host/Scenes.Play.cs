@@ -31,14 +31,20 @@ static partial class Host
 	}
 
 	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
-	static GameObject SlaveAvatar() { return Avatar("SlaveAvatar", new[] { C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController") }); }
+	// Its sounds and particles (those SlaveController plays) are the dependencies that the level waits for before it closes the loading screen.
+	static GameObject SlaveAvatar()
+	{
+		return Avatar("SlaveAvatar", new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
+			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController") });
+	}
+	static readonly string[] SlaveSounds = { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" };
 
 	// The HUD that RoomManager, ServerManager and the avatar states reach through GameFlow.HUDWindow (kept across levels: GlobalHud moves to the kept UI folder).
 	static readonly Obj[] Hud = new[]
 	{
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
-		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
+		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600, "Depth", 2), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
 			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/ChatManager", C("ChatManager")),   // the chat log: the avatar's spawn starts its zone
@@ -78,6 +84,8 @@ static partial class Host
 			// RoomManager joins the level's room, spawns the avatars from character.data and queues the sync events; SceneBuilder builds the level data
 			O("RoomManager", C("RoomManager", "monkeyAvatarPrefab", MasterAvatar(), "slaveAvatarPrefab", SlaveAvatar())),
 			O("SceneBuilder", C("SceneBuilder")),
+			// the sync manager hands the queued sync events to their objects; it lives in the level folder, so each level brings its own
+			O("SyncManager", C("SyncManager")),
 		});
 	}
 
@@ -98,9 +106,9 @@ static partial class Host
 			Player.AddResource("Level/" + name, Player.CreatePrefab(name, go => { }));
 		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets" })
 			Player.AddResource("Icons/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<IconBank>().Name = bank));
-		// the sounds that a slave avatar's sound bank names (silent placeholders) and the zone title menu that the HUD opens by name
-		foreach (string sound in new[] { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" })
-			Player.AddResource("Sounds/" + sound, Tree(sound, Voice(sound)));
+		// the sounds and particles that a slave avatar plays (silent, blank placeholders) and the zone title menu that the HUD opens by name
+		foreach (string sound in SlaveSounds) Player.AddResource("Sounds/" + sound, Tree(sound, Voice(sound)));
+		Player.AddResource("Particles/FX_SwimBubble", Tree("FX_SwimBubble", O("FX_SwimBubble", C("ParticleScript"))));
 		Player.AddResource("HUD/ZoneTitle", Tree("ZoneTitle", O("ZoneTitle", W("UIContainer", 0, 0, 800, 600)), O("ZoneTitle/Title", W("UITitle", 0, 40, 800, 60, "Content", new GUIContent()), C("UITransitionHandler"))));
 		// an enemy whose AIState components the server's AIState sync events enter and leave
 		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>

@@ -90,7 +90,6 @@ public class AIStateMachine : DataComponentAccessor {
 		}
 
 		AIState activeState = GetActiveState();
-string play3 = activeState!=null ? activeState.GetType().ToString() : "null"; if (play3 != DebugCurrentState) Debug.Log("PLAY3DEBUG " + name + " AI state " + DebugCurrentState + " -> " + play3); //PLAY3DEBUG
 		DebugCurrentState = activeState!=null ? activeState.GetType().ToString() : "null";
 	}
 

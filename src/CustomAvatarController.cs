@@ -164,7 +164,6 @@ public class CustomAvatarController : MonoBehaviour
 
     }
 
-string _p3; //PLAY3DEBUG
     private void Update()
     {
         // A morph request skips fetching and combining and only runs the finishing steps.
@@ -190,7 +189,6 @@ string _p3; //PLAY3DEBUG
 
             // Combine only when every expected part has arrived, at least one exists and all ten
             // equipment slots are done.
-string p3 = name + " " + _bodyParts.Count + "/" + _bodyPartNeeded + " eq " + _nbSetEquipments; if (p3 != _p3) Debug.Log("PLAY3DEBUG " + (_p3 = p3)); //PLAY3DEBUG
             if (_bodyParts.Count == _bodyPartNeeded && _bodyParts.Count > 0 && _nbSetEquipments >= 10)
             {
                 _nbSetEquipments = 0;

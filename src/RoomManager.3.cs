@@ -591,7 +591,6 @@ public class RoomManager : UnityEngine.MonoBehaviour
 
     public void OnSceneBuilt()
     {
-UnityEngine.Debug.Log("PLAY3DEBUG OnSceneBuilt"); //PLAY3DEBUG
         base.StartCoroutine(this.WaitForRoomInstance());
     }
 
@@ -605,7 +604,6 @@ UnityEngine.Debug.Log("PLAY3DEBUG OnSceneBuilt"); //PLAY3DEBUG
         {
             yield return null;
         }
-UnityEngine.Debug.Log("PLAY3DEBUG room instance " + this._roomInstance); //PLAY3DEBUG
         GameFlow.SceneBuilt();
         this._userID = GameGlobals.Connection.myUserId;
         GameGlobals.ExtLevelEditor.RequestLevelState();

@@ -51,7 +51,6 @@ public class StateMachine : MonoBehaviour
 				_nextState = null;
 
 				_currentState.In();
-Debug.Log("PLAY3DEBUG " + name + " state " + (_lastState != null ? _lastState.GetType().Name : "-") + " -> " + _currentState.GetType().Name); //PLAY3DEBUG
 
 				if (OnStateChange != null)
 					OnStateChange(_lastState, _currentState);
