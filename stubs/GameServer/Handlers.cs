@@ -212,7 +212,7 @@ namespace GameServer
 			s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "", ["surrounding"] = new JsonArray() });
 		}
 
-		/// <summary>The level is loaded: join its room; the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
+		/// <summary>The level is loading: join its room, entering at the level's spawn point (character.data follows level.state).</summary>
 		private static void LevelPlay(World w, Session s, JsonObject p)
 		{
 			string level = s.PendingLevel ?? (string)s.Character["lastLevel"] ?? w.StartLevel;
@@ -220,17 +220,10 @@ namespace GameServer
 			s.PendingLevel = null;
 			s.Level = level;
 			s.Character["lastLevel"] = level;
+			if (w.Data["levelSpawns"]?[level] is JsonObject spawn) { s.Character["x"] = spawn["x"].DeepClone(); s.Character["y"] = spawn["y"].DeepClone(); }   // a level is entered at its spawn point
 			int roomId = w.RoomId(level);
 			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = level });
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
-			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
-			foreach (Session o in Others(w, s).ToArray())
-			{
-				SendCharacterData(w, o, s);
-				SendCharacterData(w, s, o);
-			}
-			GroupChanged(w, s);
-			StartEnemies(w);
 		}
 
 		/// <summary>{level, data}: a user level (level editor) to play; it starts like any other level.</summary>
@@ -242,10 +235,20 @@ namespace GameServer
 			StartLevel(w, s, level);
 		}
 
+		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
 			JsonNode objects = s.Level != null ? w.Data["levelObjects"]?[s.Level] : null;
 			s.SendXt("level.state", new JsonObject { ["objects"] = objects != null ? objects.DeepClone() : new JsonArray() });
+			if (s.Level == null) return;
+			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
+			foreach (Session o in Others(w, s).ToArray())
+			{
+				SendCharacterData(w, o, s);
+				SendCharacterData(w, s, o);
+			}
+			GroupChanged(w, s);
+			StartEnemies(w);
 		}
 
 		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>
