@@ -43,6 +43,7 @@ static partial class Host
 
 	static Host()
 	{
+		Player.RunFolder = Path.Combine(AppContext.BaseDirectory, "run");   // the tables read resources from it
 		AddGameScenes(Scenes);
 		AddDownloaderScenes(Scenes);
 		AddLauncherScenes(Scenes);
@@ -202,7 +203,6 @@ static partial class Host
 			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
 			return 2;
 		}
-		Player.RunFolder = Path.Combine(AppContext.BaseDirectory, "run");
 		Player.Levels.AddRange(levels);
 		Player.SceneBuilder = Build;
 		// The project's layer names (its settings): housing objects are on 20, the layer HousingEditor casts
