@@ -204,6 +204,9 @@ static partial class Host
 			return 2;
 		}
 		Player.Levels.AddRange(levels);
+		// Started without the launcher's arguments, the game and the editor run as the engine editor's
+		// play mode: not a standalone player, so the login screen comes up instead of the auto-login.
+		Player.IsEditor = args.Length == 1 && (args[0] == "game" || args[0] == "editor");
 		Player.SceneBuilder = Build;
 		// The project's layer names (its settings): housing objects are on 20, the layer HousingEditor casts
 		// its rays on; the other named layers take layers that no code uses by number.

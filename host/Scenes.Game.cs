@@ -58,6 +58,8 @@ static partial class Host
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
 		O("XMLBundleManager", C("XMLBundleManager")),
+		// the error texts: the notifier reads them from the login on, before XMLBundleManager's own copy is made (BundledXML waits for the first level)
+		O("ErrorMessages", C("ErrorMessagesXML")),
 		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager")), O("SoundBank", C("SoundBank")),
 		O("InventoryManager", C("InventoryManager")),
 		O("PoolManager", C("PoolManager", "AvatarSoundParent", "@PoolManager/AvatarSounds", "MainSoundParent", "@PoolManager/MainSounds", "AvatarFXParent", "@PoolManager/AvatarFX", "MainFXParent", "@PoolManager/MainFX")),
@@ -68,12 +70,12 @@ static partial class Host
 		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container)
 		O("SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
 		O("SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
-		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button
+		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button (its click sends QuitMenu to the popup)
 		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg", "OrangeButtonTexture", Textures(2), "YellowButtonTexture", Textures(2))),
-		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200)),
-		O("WarningMsg/OrangeBG", W("UILabel", 0, 0, 400, 200)),
+		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200, "Display", false)),
+		O("WarningMsg/OrangeBG", W("UILabel", 0, 0, 400, 200, "Display", false)),
 		O("WarningMsg/Title", W("UILabel", 20, 20, 360, 120)),
-		O("WarningMsg/Quit", W("UIButton", 150, 150, 100, 30, "Content", new GUIContent("OK"))),
+		O("WarningMsg/Quit", W("UIButton", 150, 150, 100, 30, "ObjectToMessage", "@WarningMsg", "MessageOnClick", "QuitMenu", "Content", new GUIContent("OK"))),
 		O("DebugTools", W("UIContainer", 0, 0, 200, 20, "Display", false), C("DebugToolsManager", "DebugToolPrefab", O("DebugTool", W("UIButton", 0, 0, 200, 20)))),
 		O("DebugTools/DebugError", W("UIContainer", 0, 20, 400, 40, "Display", false)),
 		O("DebugTools/DebugError/DebugErrorLabel", W("UILabel", 0, 0, 400, 40)),

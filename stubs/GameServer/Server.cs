@@ -151,7 +151,8 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>Name and password of an account, or name "." with a login key (from a host change or ".key").</summary>
+		/// <summary>Name and password of an account, or name "." with a login key (from a host change or ".key").
+		/// The game's own login screen sends a name with no password (development login): it is admitted.</summary>
 		private void Login(string zone, string name, string pass)
 		{
 			JsonObject account = null;
@@ -160,7 +161,7 @@ namespace GameServer
 			else
 			{
 				JsonObject a = _world.FindAccount(name);
-				if (a != null && pass != null && (string)a["password"] == pass) account = a;
+				if (a != null && (string.IsNullOrEmpty(pass) || (string)a["password"] == pass)) account = a;
 			}
 			if (string.IsNullOrEmpty(zone) || account == null) { LoginAnswer(false, "invalid user name or password"); return; }
 			foreach (Session other in _world.Sessions.ToArray())

@@ -22,7 +22,7 @@ namespace UnityEngine
 		internal static string s_loadedLevelName = "";
 		internal static int s_loadedLevel;
 
-		public static bool isEditor { get { return false; } }
+		public static bool isEditor { get { return StandIn.Player.IsEditor; } }
 		public static bool isWebPlayer { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.WindowsPlayer; } }

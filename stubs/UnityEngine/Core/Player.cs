@@ -14,6 +14,8 @@ namespace UnityEngine.StandIn
 		public static Action<Action> GUIHook;
 		public static float FrameTime = 1f / 30f;
 		public static bool QuitRequested;
+		// True when the player runs as the editor's play mode (Application.isEditor).
+		public static bool IsEditor;
 		// While true, new GameObjects are assets (prefabs): not in the scene, not awoken.
 		public static bool BuildingPrefab;
 
