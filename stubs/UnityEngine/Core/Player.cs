@@ -140,7 +140,7 @@ namespace UnityEngine.StandIn
 			{
 				Time.s_fixedTime += Time.fixedDeltaTime;
 				Time.s_inFixed = true;
-				try { Each("FixedUpdate"); Scheduler.RunPhase(Scheduler.Wait.Fixed); }
+				try { Each("FixedUpdate"); Physics.Simulate(); Scheduler.RunPhase(Scheduler.Wait.Fixed); }
 				finally { Time.s_inFixed = false; }
 			}
 			RunStarts();

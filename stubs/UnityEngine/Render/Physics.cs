@@ -79,17 +79,18 @@ namespace UnityEngine
 			get { return new Bounds(center, new Vector3(2f * radius, Mathf.Max(height, 2f * radius), 2f * radius)); }
 		}
 
-		// Moves the transform; a downward move stops on the top of the first solid collider below.
+		// Moves the transform; a downward move stops on the top of the first solid collider below,
+		// and the controller's scripts get OnControllerColliderHit for it during the move.
 		public CollisionFlags Move(Vector3 motion)
 		{
 			var t = transform;
 			Vector3 start = t.position;
 			CollisionFlags flags = CollisionFlags.None;
+			RaycastHit hit = new RaycastHit();
 			if (motion.y < 0f)
 			{
 				var b = bounds;
 				var foot = new Vector3(b.center.x + motion.x, b.min.y + 0.01f, b.center.z + motion.z);
-				RaycastHit hit;
 				if (Physics.Cast(new Ray(foot, Vector3.down), -motion.y + 0.01f, Physics.DefaultRaycastLayers, this, out hit))
 				{
 					motion.y = -(hit.distance - 0.01f);
@@ -99,6 +100,8 @@ namespace UnityEngine
 			t.position = start + motion;
 			collisionFlags = flags;
 			velocity = Time.deltaTime > 0f ? (t.position - start) / Time.deltaTime : Vector3.zero;
+			if (hit.collider != null)
+				gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = hit.collider, normal = hit.normal }, SendMessageOptions.DontRequireReceiver);
 			return flags;
 		}
 	}
@@ -214,6 +217,51 @@ namespace UnityEngine
 
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo) { return Cast(ray, Mathf.Infinity, DefaultRaycastLayers, null, out hitInfo); }
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float distance, int layerMask) { return Cast(ray, distance, layerMask, null, out hitInfo); }
+
+		// The contacts of the physics step, which the player runs after FixedUpdate: from the overlap of
+		// world bounds, OnTriggerEnter/Stay/Exit between a trigger and a body (a character controller, or
+		// a collider of a Rigidbody), OnCollisionEnter/Stay/Exit between two solid colliders of which one
+		// has a non-kinematic Rigidbody. Colliders of one object or one Rigidbody never touch. A pair whose
+		// collider is destroyed, disabled or deactivated is dropped without an exit, as the engine does.
+		static readonly HashSet<(Collider A, Collider B, bool Trigger)> s_contacts = new HashSet<(Collider A, Collider B, bool Trigger)>();
+
+		internal static void Simulate()
+		{
+			var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (c.attachedRigidbody == null || c.attachedRigidbody.detectCollisions)).ToArray();
+			var bounds = colliders.ToDictionary(c => c, c => c.bounds);
+			var touching = new HashSet<(Collider A, Collider B, bool Trigger)>();
+			foreach (var a in colliders.Where(c => c is CharacterController || c.attachedRigidbody != null))
+				foreach (var b in colliders)
+				{
+					if (a == b || a.gameObject == b.gameObject || (a.attachedRigidbody != null && a.attachedRigidbody == b.attachedRigidbody)) continue;
+					bool trigger = a.isTrigger || b.isTrigger;
+					if (!trigger && !Dynamic(a) && !Dynamic(b)) continue;
+					if (!bounds[a].Intersects(bounds[b])) continue;
+					touching.Add(a.GetInstanceID() < b.GetInstanceID() ? (a, b, trigger) : (b, a, trigger));
+				}
+			foreach (var c in s_contacts.Where(c => !touching.Contains(c)).ToArray())
+			{
+				s_contacts.Remove(c);
+				if (c.A && c.B && c.A.enabled && c.B.enabled && c.A.gameObject.activeInHierarchy && c.B.gameObject.activeInHierarchy) Send(c, "Exit");
+			}
+			foreach (var c in touching) Send(c, s_contacts.Add(c) ? "Enter" : "Stay");
+		}
+		static bool Dynamic(Collider c) { return c.attachedRigidbody != null && !c.attachedRigidbody.isKinematic; }
+
+		// Each side's scripts get the other collider (a trigger message) or a Collision naming it: on the
+		// collider's object, or on its Rigidbody's object, and on both for a trigger of a child of a Rigidbody.
+		static void Send((Collider A, Collider B, bool Trigger) c, string phase)
+		{
+			foreach (var side in new[] { new[] { c.A, c.B }, new[] { c.B, c.A } })
+			{
+				Collider self = side[0], other = side[1];
+				object arg = c.Trigger ? (object)other : new Collision { collider = other };
+				string message = (c.Trigger ? "OnTrigger" : "OnCollision") + phase;
+				Rigidbody body = self.attachedRigidbody;
+				if (body == null || (c.Trigger && self.isTrigger && body.gameObject != self.gameObject)) self.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+				if (body != null) body.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);
+			}
+		}
 
 		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
 		{
