@@ -17,8 +17,10 @@ static partial class Host
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		return Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+		GameObject avatar = Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
 			C("BoxCollider"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+		avatar.tag = "Player";   // the trigger zones know the local player by its tag
+		return avatar;
 	}
 
 	// An avatar prefab: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
@@ -99,7 +101,7 @@ static partial class Host
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster" };
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene" };
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
@@ -122,5 +124,6 @@ static partial class Host
 			info.Name = "Hamster";
 			info.Tribe = TribeFilters.TribeType.General;
 		}));
+		AddTriggerPrefabs();
 	}
 }
