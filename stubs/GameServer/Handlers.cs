@@ -108,7 +108,7 @@ namespace GameServer
 			s.SendXt("character.cash", new JsonObject { ["cash"] = (int?)s.Character["cash"] ?? 0, ["nc"] = w.Paid(s.Account).Premium });
 		}
 
-		/// <summary>The pushes after a login: external parameters (billing: not subscribed), the character list.</summary>
+		/// <summary>The pushes after a login: external parameters (billing: not subscribed; the last played character, the zone as the world), the character list.</summary>
 		public static void AfterLogin(World w, Session s)
 		{
 			World.PaidState paid = w.Paid(s.Account);
@@ -116,7 +116,8 @@ namespace GameServer
 			{
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
 				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
-				["EmailAddress"] = "", ["PlayerName"] = (string)s.Account["name"], ["A2MName"] = (string)s.Account["name"]
+				["EmailAddress"] = "", ["PlayerName"] = (string)s.Account["name"], ["A2MName"] = (string)s.Account["name"],
+				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = ""
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);

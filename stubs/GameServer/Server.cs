@@ -64,6 +64,7 @@ namespace GameServer
 	{
 		public readonly int UserId;
 		public JsonObject Account;
+		public string Zone;         // the zone (world) the session logged in to
 		public JsonObject Character;
 		public string Level;        // the level whose room the session is in
 		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
@@ -171,6 +172,7 @@ namespace GameServer
 					other.Close();
 				}
 			Account = account;
+			Zone = zone;
 			LoginAnswer(true, null);
 			Send(new JsonObject { ["t"] = "joinRoom", ["id"] = 0, ["name"] = "lobby" });   // the zone's lobby: the client's login completes when it is joined
 			Handlers.AfterLogin(_world, this);

@@ -435,7 +435,7 @@ namespace A2m.Server
 				foreach (DictionaryEntry e in p)
 				{
 					ExternalProperties key;
-					if (Enum.TryParse(Convert.ToString(e.Key), true, out key)) properties[key] = Convert.ToString(e.Value);
+					if (Enum.TryParse(Convert.ToString(e.Key), out key)) properties[key] = Convert.ToString(e.Value);
 				}
 			}
 			if (OnExternalParamsReceived != null) OnExternalParamsReceived(properties);
