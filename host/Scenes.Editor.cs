@@ -40,7 +40,10 @@ static partial class Host
 		{
 			ThemeLibrary lib = go.AddComponent<ThemeLibrary>();
 			lib.GameObjectList = new List<GameObject> { theme };
-			lib.SoundThemes = new List<SoundThemeData> { new SoundThemeData { ThemeName = "Default", MusicAmbient = new string[0] } };   // a level's sound theme: silent
+			// a level's sound theme: each of its sounds is the silent placeholder clip www/Audio/MUS_Default
+			SoundThemeData sound = new SoundThemeData { ThemeName = "Default", MusicAmbient = new string[0] };
+			sound.AmbientSound = sound.UnderwaterAmbientSound = sound.MusicTheme = sound.MusicBattle = sound.MusicBattleEndVictory = sound.MusicBattleEndLose = "MUS_Default";
+			lib.SoundThemes = new List<SoundThemeData> { sound };
 		}));
 		Player.AddResource("LevelEditor/Spawn point", Player.CreatePrefab("Spawn point", go =>
 		{

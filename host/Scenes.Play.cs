@@ -17,25 +17,26 @@ static partial class Host
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		return Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+		return Avatar("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
 			C("BoxCollider"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
 	}
 
-	// An avatar prefab: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
+	// An avatar prefab or visual: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
 	static GameObject Avatar(string name, IEnumerable<Comp> comps)
 	{
 		string rig = name + "/Monkey_REF:Monkey1", pelvis = rig + "/Monkey_REF:joint_Char/Monkey_REF:joint_Pelvis";
 		string[] joints = { "ProjectileHandJoint", "LeftHandJoint", "RightHandJoint", "RightThumbJoint", "LeftThumbJoint", "CollectionJoint", "ChatBubbleJoint" };
 		Comp custom = C("CustomAvatarController", joints.SelectMany(j => new object[] { j, "@" + pelvis + "/" + j }).ToArray());
-		return Tree(name, new[] { O(name, AvatarParts.Concat(comps).Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
+		return Tree(name, new[] { O(name, comps.Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
 	}
 
-	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
+	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events; its visual
+	// (rig and joints) is a prefab of its own, which the controller instantiates and destroys with it.
 	// Its sounds and particles (those SlaveController plays) are the dependencies that the level waits for before it closes the loading screen.
 	static GameObject SlaveAvatar()
 	{
-		return Avatar("SlaveAvatar", new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
-			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController") });
+		return Tree("SlaveAvatar", O("SlaveAvatar", AvatarParts.Concat(new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
+			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController", "AvatarVisualPrefab", Avatar("SlaveAvatarVisual", new[] { C("Animation") })) }).ToArray()));
 	}
 	static readonly string[] SlaveSounds = { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" };
 
