@@ -49,6 +49,9 @@ static partial class Host
 	// The managers that the client's init scene holds: they move under the kept "__Managers" folder.
 	static readonly Obj[] Managers =
 	{
+		// the error texts: the notifier reads them from the login on, before XMLBundleManager's own copy is made; it wakes before
+		// SceneData, so it loads them at the first level (BundledXML), once XMLBundleManager's copy has read and unloaded the bundle
+		O("ErrorMessages", C("ErrorMessagesXML")),
 		O("ServerManager", C("ServerManager"), C("Login")),
 		O("SceneData", C("SceneData", "DownloadManager", "@DownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
 			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("CoroutineManagerFactory")),   // kept with SceneData: the avatars' mesh combines run on it
@@ -58,8 +61,6 @@ static partial class Host
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
 		O("XMLBundleManager", C("XMLBundleManager")),
-		// the error texts: the notifier reads them from the login on, before XMLBundleManager's own copy is made (BundledXML waits for the first level)
-		O("ErrorMessages", C("ErrorMessagesXML")),
 		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager")), O("SoundBank", C("SoundBank")),
 		O("InventoryManager", C("InventoryManager")),
 		O("PoolManager", C("PoolManager", "AvatarSoundParent", "@PoolManager/AvatarSounds", "MainSoundParent", "@PoolManager/MainSounds", "AvatarFXParent", "@PoolManager/AvatarFX", "MainFXParent", "@PoolManager/MainFX")),

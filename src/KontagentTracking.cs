@@ -49,8 +49,14 @@ public class KontagentTracking : AbstractKontagentTracking
             return false;
         }
 
-        string gender = GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.MALE_FEMALE];
-        string birthday = GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.BIRTH_DATE];
+        // The external parameters come from the server after a successful login; until then (a refused
+        // login) there is nothing to set up, and the next call retries.
+        string gender, birthday;
+        if (!GameGlobals.SSOInfo.TryGetValue(CharacterInfoHandler.ExternalProperties.MALE_FEMALE, out gender) ||
+            !GameGlobals.SSOInfo.TryGetValue(CharacterInfoHandler.ExternalProperties.BIRTH_DATE, out birthday))
+        {
+            return false;
+        }
 
         DateTime dob;
         try
