@@ -68,9 +68,6 @@ static partial class Host
 		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault", "LoadingScreenDefault", LoadingScreenPrefab)),
 		O("LoadingScreen/LoadingDefault", W("UIContainer", 0, 0, 800, 600)),
 		O("PerformanceTools", C("PerformanceToolsManager")),
-		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container)
-		O("SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
-		O("SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
 		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button (its click sends QuitMenu to the popup)
 		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg", "OrangeButtonTexture", Textures(2), "YellowButtonTexture", Textures(2))),
 		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200, "Display", false)),

@@ -52,6 +52,9 @@ static partial class Host
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
 		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
 		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false)),
+		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container that it finds by name), kept with the HUD
+		O("GlobalHud/HUD/SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
+		O("GlobalHud/HUD/SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
 		// the notifications button and its count (NotificationProxy finds both by name; the button blinks with its UIAnimation)
 		O("GlobalHud/HUD/NotificationProxy", C("NotificationProxy")),
 		O("GlobalHud/HUD/NotificationProxy/NewNotificationLabel", W("UILabel", 760, 10, 30, 20)),
