@@ -185,6 +185,13 @@ static partial class Host
 			value = type == typeof(GameObject) ? (object)go : go.GetComponent(type);
 		}
 		else if (s != null && type.IsEnum) value = Enum.Parse(type, s);
+		else if (value is object[] items && type.IsArray && type.GetElementType() != typeof(object))
+		{
+			// an array of scene objects or values: each element converted as a single value is (null leaves an empty slot)
+			Array array = Array.CreateInstance(type.GetElementType(), items.Length);
+			for (int i = 0; i < items.Length; i++) array.SetValue(Convert(items[i], type.GetElementType(), made), i);
+			value = array;
+		}
 		if (value == null || type.IsInstanceOfType(value)) return value;
 		return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 	}

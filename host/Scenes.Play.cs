@@ -129,5 +129,6 @@ static partial class Host
 			info.Tribe = TribeFilters.TribeType.General;
 		}));
 		AddTriggerPrefabs();
+		AddTravelPrefabs();
 	}
 }

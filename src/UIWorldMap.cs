@@ -56,10 +56,10 @@ public class UIWorldMap : TutorialElement, IInspectable
 
     public void Awake()
     {
-        // Portals dictionary init ( 10 tribes )
-        for (int i = 0; i < 10; ++i)
+        // Portals dictionary init (every tribe value of TribeType)
+        for (int i = 0; i < (int)TribeType.Count; ++i)
         {
-            // Tribe values 0 to 9 get a list; AddPortalsInDictionary throws for any other value.
+            // Each tribe value gets a list; AddPortalsInDictionary throws for any other value.
             _portals.Add(i, new List<WorldMapPortalPointInfo>());
         }
     }

@@ -55,19 +55,8 @@ namespace GameServer
 			Add("level.travel", LevelTravel);
 			Add("level.delayedChange", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
 			Add("level.leaveQueue", (w, s, p) => { });
-			Add("level.instances", (w, s, p) => s.SendXt("level.instances", new JsonObject { ["instances"] = new JsonArray(new JsonObject
-			{
-				["level"] = s.Level, ["hostId"] = 1, ["room"] = s.Level, ["population"] = w.InRoom(s.Level).Count(),
-				["friends"] = w.InRoom(s.Level).Count(o => Has(Arr(s.Character, "friends"), o.Name)), ["group"] = GroupSessions(w, s).Count(o => o != s && o.Level == s.Level)
-			}) }));
-			Add("level.selectInstance", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
 			// descriptions, zone, slash commands
 			Add("description.gameObject", (w, s, p) => s.SendXt("description.gameObject", (JsonObject)(w.Data["gameObjects"]?[Str(p, "goId") ?? ""]?.DeepClone() ?? new JsonObject { ["goId"] = Str(p, "goId"), ["nameId"] = -1, ["textId"] = -1, ["itemId"] = 0 })));
-			Add("description.portal", (w, s, p) => s.SendXt("description.portal", new JsonObject
-			{
-				["goId"] = Str(p, "goId"), ["levelId"] = Int(p, "levelId"), ["destination"] = LevelName(w, Int(p, "levelId")) ?? "", ["locked"] = false, ["memberOnly"] = false, ["premium"] = false,
-				["idols"] = 0, ["hasItem"] = true, ["questDone"] = true, ["conditions"] = new JsonArray()
-			}));
 			Add("zone.publishVersion", (w, s, p) => s.SendXt("zone.publishVersion", new JsonObject { ["version"] = Obj(w.Data, "publishVersion").DeepClone() }));
 			Add("command.slash", Slash);
 		}

@@ -33,10 +33,11 @@ namespace GameServer
 				if (s.ClockStart == 0) s.ClockStart = now;
 				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
 			});
-			Add("sync.state", (w, s, p) => Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }));
+			Add("sync.state", (w, s, p) => { Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }); PortalTrigger(w, s, Str(p, "events")); });
 			AddItems();
 			AddSocial();
 			AddGame();
+			AddTravel();
 		}
 
 		private static void Add(string cmd, Action<World, Session, JsonObject> h) { _handlers.Add(cmd, h); }
@@ -59,8 +60,8 @@ namespace GameServer
 		private static JsonArray Array<T>(IEnumerable<T> items) { return new JsonArray(items.Select(i => i is JsonNode n ? n : JsonValue.Create(i)).ToArray()); }
 		private static List<int> Ints(JsonObject o, string key) { return o?[key] is JsonArray a ? a.Select(n => int.Parse(n.ToString())).ToList() : new List<int>(); }
 		private static void Push(IEnumerable<Session> to, string cmd, JsonObject p) { foreach (Session o in to.ToArray()) o.SendXt(cmd, (JsonObject)p.DeepClone()); }
-		private static IEnumerable<Session> Others(World w, Session s) { return w.InRoom(s.Level).Where(o => o != s); }
-		private static IEnumerable<Session> Room(World w, Session s) { return w.InRoom(s.Level).Append(s).Distinct(); }
+		private static IEnumerable<Session> Others(World w, Session s) { return w.InRoom(s.Level).Where(o => o != s && o.Room == s.Room); }
+		private static IEnumerable<Session> Room(World w, Session s) { return w.InRoom(s.Level).Where(o => o.Room == s.Room).Append(s).Distinct(); }
 		private static string Name(JsonObject c) { return (string)c["name"]; }
 
 		private static readonly string[] LightFields = { "id", "name", "level", "tribe", "sex", "avatar", "hp", "maxHp", "status", "registered", "custom" };
@@ -220,11 +221,12 @@ namespace GameServer
 			Leave(w, s);
 			s.PendingLevel = null;
 			s.Level = level;
+			s.Room = EnterRoom(w, s, level);
 			s.Character["lastLevel"] = level;
 			if (w.Data["levelSpawns"]?[level] is JsonObject spawn) { s.Character["x"] = spawn["x"].DeepClone(); s.Character["y"] = spawn["y"].DeepClone(); }   // a level is entered at its spawn point
-			int roomId = w.RoomId(level);
-			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = level });
-			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
+			int roomId = w.RoomId(s.Room);
+			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = s.Room });
+			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = s.Room });
 		}
 
 		/// <summary>{level, data}: a user level (level editor) to play; it starts like any other level.</summary>
@@ -240,7 +242,7 @@ namespace GameServer
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
 			JsonNode objects = s.Level != null ? w.Data["levelObjects"]?[s.Level] : null;
-			s.SendXt("level.state", new JsonObject { ["objects"] = objects != null ? objects.DeepClone() : new JsonArray() });
+			s.SendXt("level.state", new JsonObject { ["objects"] = WithPortals(w, s.Level, objects != null ? objects.DeepClone().AsArray() : new JsonArray()) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
 			foreach (Session o in Others(w, s).ToArray())
@@ -249,6 +251,7 @@ namespace GameServer
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
+			HousingInit(w, s);
 			StartEnemies(w);
 		}
 

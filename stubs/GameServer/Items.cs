@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the items side of the protocol (inventory, equipment, hotbar,
-// crafting, group loot, trade, vendors, premium shop, housing). Money: the in-game currency
+// crafting, group loot, trade, vendors, premium shop). Money: the in-game currency
 // ("cash", bananas) is the character's own; premium currency, membership and guest pass are
 // billing and answer unpaid unless World.SetPaidState was called, so premium and member-only
 // purchases are refused.
@@ -40,10 +40,6 @@ namespace GameServer
 			Add("npc.buy", (w, s, p) => Buy(w, s, "npc.buy", p["items"] as JsonArray, false, null));
 			Add("npc.sell", NpcSell);
 			Add("npc.gift", (w, s, p) => Gift(w, s, "npc.gift", p, true));
-			Add("housing.setNode", (w, s, p) => { Obj(s.Character, "house")[Str(p, "path") ?? ""] = new JsonObject { ["path"] = Str(p, "path"), ["itemId"] = Int(p, "itemId"), ["extra"] = Str(p, "extra") ?? "" }; s.SendXt("housing.setNode", new JsonObject { ["error"] = "" }); });
-			Add("housing.delNode", (w, s, p) => { Obj(s.Character, "house").Remove(Str(p, "path") ?? ""); s.SendXt("housing.delNode", new JsonObject { ["error"] = "" }); });
-			Add("housing.save", (w, s, p) => s.SendXt("housing.save", new JsonObject { ["error"] = "" }));
-			Add("housing.publish", (w, s, p) => { s.Character["housePublished"] = Obj(s.Character, "house").DeepClone(); s.SendXt("housing.publish", new JsonObject { ["error"] = "" }); });
 		}
 
 		// ---- inventory ----

@@ -67,6 +67,8 @@ namespace GameServer
 		public string Zone;         // the zone (world) the session logged in to
 		public JsonObject Character;
 		public string Level;        // the level whose room the session is in
+		public string Room;         // that room (a level may have several)
+		public string PendingRoom;  // the room picked for the level started
 		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
 		public long ClockStart;     // server time (ms) of the first sync.clock in the level: the client's room clock counts from it
 		public readonly HashSet<string> FriendInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // inviters

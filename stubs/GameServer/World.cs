@@ -102,11 +102,11 @@ namespace GameServer
 			return (string)a["password"] == secret || (_tokens.TryGetValue(secret, out t) && t == a) ? a : null;
 		}
 
-		/// <summary>The room id of a level (one room a level).</summary>
-		public int RoomId(string level)
+		/// <summary>The room id of a room (a level's name, or one of its rooms).</summary>
+		public int RoomId(string room)
 		{
 			int id;
-			if (!_rooms.TryGetValue(level, out id)) _rooms[level] = id = _rooms.Count + 1;
+			if (!_rooms.TryGetValue(room, out id)) _rooms[room] = id = _rooms.Count + 1;
 			return id;
 		}
 

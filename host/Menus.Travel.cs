@@ -1,0 +1,95 @@
+// The start: the travel menus that the HUD opens by name (hidden children of the HUD): the world map
+// (UIWorldMap, opened by the map button) with its tribe tabs and portal points, and the shard picker
+// (UIServerShard) with the row prefab it fills for each room of the level.
+using System.Collections.Generic;
+using System.Linq;
+using A2m.Server;
+using UnityEngine;
+
+static partial class Host
+{
+	// The tribe tabs of the world map: the tribe values (tab index) of the world graph's levels, and the dream tab (Unknown).
+	static readonly TribeType[] MapTabs = { TribeType.GuardianKnight, TribeType.Wild, TribeType.Unknown };
+
+	// A portal point of the map: from a level's portal (level id, portal goId) to the level it leads to, its button named as the level.
+	static readonly object[][] MapPoints =
+	{
+		new object[] { TribeType.GuardianKnight, 1, 2, 20, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.GuardianKnight, 1, 4, 21, "Treehouse", 60f, 200f },
+		new object[] { TribeType.GuardianKnight, 2, 1, 20, "Town Square", 260f, 120f }, new object[] { TribeType.GuardianKnight, 2, 3, 21, "Wild Trail", 260f, 200f },
+		new object[] { TribeType.Wild, 3, 2, 20, "Crossroads Trail", 60f, 120f },
+	};
+
+	// An array indexed by tribe value, filled at the tabs' indices.
+	static object[] ByTribe(System.Func<TribeType, object> at)
+	{
+		object[] all = new object[(int)TribeType.Count];
+		foreach (TribeType t in MapTabs) all[(int)t] = at(t);
+		return all;
+	}
+
+	static IEnumerable<Obj> WorldMapMenu()
+	{
+		const string p = "GlobalHud/HUD/WorldMap/";
+		yield return O(p.TrimEnd('/'), MenuRoot(50, 40, 700, 520), C("UIWorldMap", "PortalTextures", new[] { new Texture2D(120, 30), new Texture2D(120, 30) },
+			"TabButton", ByTribe(t => "@" + p + "Tab" + (int)t), "TribePortalContainer", ByTribe(t => "@" + p + "Portals" + (int)t),
+			"TribeRegionButton", new object[(int)TribeType.Count], "TribeCloudLabel", new object[(int)TribeType.Count], "TribePathPosition", new Vector2[(int)TribeType.Count]));
+		foreach (string label in new[] { "Background", "PathTexture", "LegendImage" }) yield return O(p + label, W("UILabel", 0, 0, 700, 520));
+		foreach (string container in new[] { "TribeClouds", "TribeRegions", "MapIndicators" }) yield return O(p + container, W("UIContainer", 0, 0, 700, 520));
+		yield return O(p + "BecomeMember", Button(20, 470, 160, 30, "Become a member", "", ""), C("UIButton", "Display", false));
+		yield return O(p + "FastTravelIcon", W("UIButton", 190, 470, 30, 30));
+		yield return O(p + "CloseButton", Button(660, 10, 30, 30, "X", "QuitMenu", "WorldMap"));
+		string[] names = { "Crossroads", "Wild", "Dream" };
+		for (int i = 0; i < MapTabs.Length; i++)
+		{
+			int tribe = (int)MapTabs[i];
+			yield return O(p + "Tab" + tribe, Button(20 + 110 * i, 10, 100, 30, names[i], "ChangeTab", tribe.ToString()));
+			yield return O(p + "Portals" + tribe, W("UIContainer", 0, 50, 700, 400));
+		}
+		// a point sits four levels under the map (Portals/Region/Path/point), where it looks for the map
+		for (int i = 0; i < MapPoints.Length; i++)
+		{
+			object[] m = MapPoints[i];
+			string point = p + "Portals" + (int)(TribeType)m[0] + "/Region/Path/Point" + i;
+			yield return O(p + "Portals" + (int)(TribeType)m[0] + "/Region", W("UIContainer", 0, 0, 700, 400));
+			yield return O(p + "Portals" + (int)(TribeType)m[0] + "/Region/Path", W("UIContainer", 0, 0, 700, 400));
+			yield return O(point, W("WorldMapPortalPointInfo", 0, 0, 700, 400, "LevelID", m[1], "ToLevelID", m[2], "PortalID", m[3], "PortalButtonPosition", new Vector2((float)m[5], (float)m[6])));
+			yield return O(point + "/PortalButton", Button((float)m[5] - 60, (float)m[6] - 15, 120, 30, (string)m[4], "PortalPointClicked"));
+		}
+	}
+
+	// The shard picker: its list, the sort buttons (each keeps its order in MessageDataOnDoubleClick), the scroll parts, confirm and the error lines.
+	static IEnumerable<Obj> ServerShardMenu()
+	{
+		const string p = "GlobalHud/HUD/ServerShard/";
+		GameObject row = Tree("ShardInfos", O("ShardInfos", W("UIContainer", 0, 0, 440, 30)), O("ShardInfos/ShardInfos01", W("UILabel", 30, 0, 200, 30)),
+			O("ShardInfos/ShardInfos02", W("UILabel", 230, 0, 70, 30)), O("ShardInfos/ShardInfos03", W("UILabel", 300, 0, 70, 30)), O("ShardInfos/ShardInfos04", W("UILabel", 370, 0, 70, 30)),
+			O("ShardInfos/ShardSelection05", Button(0, 0, 440, 30, "", "ShardSelection")));
+		yield return O(p.TrimEnd('/'), MenuRoot(150, 100, 500, 400), C("UIServerShard", "ShardInfosPrefab", row));
+		yield return O(p + "Title", W("UILabel", 10, 10, 480, 30, "Content", new GUIContent("Rooms of this level")));
+		string[] sorts = { "18_NameOrder", "name", "Room", "19_CountOrder", "count", "Players", "20_FriendOrder", "friend", "Friends", "21_GroupOrder", "group", "Group" };
+		for (int i = 0; i < sorts.Length; i += 3)
+		{
+			float x = new[] { 30f, 230f, 300f, 370f }[i / 3];
+			yield return O(p + sorts[i], Button(x, 50, i == 0 ? 200 : 70, 30, sorts[i + 2], "ChangeOrder", sorts[i + 1]), C("UIButton", "MessageDataOnDoubleClick", "1"));
+		}
+		yield return O(p + "15_ShardList", W("UIScrollBarsViewedContainer", 30, 85, 440, 240));
+		yield return O(p + "16_UpSB", W("UIButton", 475, 85, 20, 20));
+		yield return O(p + "14_DownSB", W("UIButton", 475, 305, 20, 20));
+		yield return O(p + "17_VerticalSB", W("UIScrollbar", 475, 105, 20, 200));
+		yield return O(p + "22_ErrorMessage", W("UILabel", 30, 85, 440, 30, "Content", new GUIContent("No room is open."), "Display", false));
+		yield return O(p + "23_ErrorMessage02", W("UILabel", 30, 85, 440, 30, "Content", new GUIContent("Only the rooms of a trail can be picked."), "Display", false));
+		yield return O(p + "4_Confirm", Button(300, 350, 90, 35, "Travel", "Travel"), C("UIButton", "Display", false));
+		yield return O(p + "CancelButton", Button(400, 350, 90, 35, "Cancel", "QuitMenu", "ServerShard"));
+	}
+
+	static void AddTravelMenus(string scene, Dictionary<string, Obj[]> scenes)
+	{
+		scenes[scene] = scenes[scene].Concat(new[]
+		{
+			// the world map's tab textures (HUDWindow.WorldMapTexture/WorldPathTexture, by tribe value: blank placeholders)
+			O("GlobalHud/HUD", C("HUDWindow", "WorldMapTexture", ByTribe(t => new Texture2D(700, 400)), "WorldPathTexture", ByTribe(t => new Texture2D(700, 400)))),
+			// the rooms of the level: the shard picker's button beside the map
+			O("GlobalHud/HUD/ServerShardButton", Button(600, 50, 70, 30, "Rooms", "OpenMenu", "ServerShard")),
+		}).Concat(WorldMapMenu()).Concat(ServerShardMenu()).ToArray();
+	}
+}
