@@ -14,7 +14,7 @@ static partial class Host
 			{
 				LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 				level.XML = Resources.Load<TextAsset>("LevelXML/" + name);   // run/Resources/LevelXML
-				level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PF_Portal" };
+				level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PF_Portal", "PF_Hoop" };
 			}));
 		// a portal: its trigger box shows where it leads, its interaction trigger (a child) sends the portal's use to the server;
 		// the plain and the premium look are objects of their own, which PortalController shows by the portal's state
@@ -23,5 +23,13 @@ static partial class Host
 				C("PrefabLevelEditorInfo", "Name", "Portal", "Tribe", TribeFilters.TribeType.General)),
 			O("PF_Portal/Portal"), O("PF_Portal/PremiumPortal"),
 			O("PF_Portal/InteractionKeyTrigger", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)), C("InteractionKeyTrigger"))));
+		// a hoop of the hoops minigame (group 1 of the level): walking through every hoop of the group completes it; its mesh plays
+		// the idle and group animations, the group's master plays the progression sounds (silent placeholders)
+		Player.AddResource("Level/PF_Hoop", Tree("PF_Hoop",
+			O("PF_Hoop", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)), C("SoundController"),
+				C("HoopController", "IsMasterController", true, "HoopGroupStringId", "Hoops01", "HoopGroupId", 1, "TimeBeforeReset", 5f, "ProgressionSounds", new List<string> { "PF_FX_Spin" },
+					"AnimationIdle", "Idle", "AnimationOnGroupInteract", "GroupDone", "BaseMeshGameObject", "@PF_Hoop/Mesh"),
+				C("PrefabLevelEditorInfo", "Name", "Hoop", "Tribe", TribeFilters.TribeType.General)),
+			O("PF_Hoop/Mesh", C("MeshRenderer"), C("Animation"))));
 	}
 }

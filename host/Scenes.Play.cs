@@ -92,6 +92,8 @@ static partial class Host
 			O("SceneBuilder", C("SceneBuilder")),
 			// the sync manager hands the queued sync events to their objects; it lives in the level folder, so each level brings its own
 			O("SyncManager", C("SyncManager")),
+			// the hoop groups of the level (HoopController registers with it)
+			O("HoopsManager", C("HoopsManager")),
 		});
 	}
 
