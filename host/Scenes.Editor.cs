@@ -51,7 +51,9 @@ static partial class Host
 		}));
 		Player.AddResource("LevelEditor/TerrainCubeGrass", Player.CreatePrefab("TerrainCubeGrass", go =>
 		{
-			go.AddComponent<PrefabMultipleBlocksInfo>();
+			PrefabMultipleBlocksInfo blocks = go.AddComponent<PrefabMultipleBlocksInfo>();
+			// its block drawings, one a neighbour code, named as ValidateConsistence expects them (blank placeholders)
+			foreach (string code in new MultipleBlocksGroupingTypes().GetBlockCodes(blocks.GroupingType)) new GameObject(blocks.BlocksRootName + code).transform.parent = go.transform;
 			PrefabLevelEditorInfo info = go.AddComponent<PrefabLevelEditorInfo>();
 			info.Name = "Grass";
 			info.ToolTab = BrushTabInfo.LevelEditorToolTab.Terrain;

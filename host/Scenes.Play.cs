@@ -104,7 +104,7 @@ static partial class Host
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
 			Player.AddResource("Level/" + name, Player.CreatePrefab(name, go => { }));
-		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets" })
+		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets", "IconBank_Achievements" })
 			Player.AddResource("Icons/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<IconBank>().Name = bank));
 		// the sounds and particles that a slave avatar plays (silent, blank placeholders) and the zone title menu that the HUD opens by name
 		foreach (string sound in SlaveSounds) Player.AddResource("Sounds/" + sound, Tree(sound, Voice(sound)));
