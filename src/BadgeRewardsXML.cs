@@ -97,9 +97,12 @@ public class BadgeRewardsXML : BundledXML {
                                             // badge number the first one read wins.
                                             if (badgeNumber != -1 && titleName != string.Empty)
                                             {
-                                                // Throws KeyNotFoundException unless an inner
-                                                // dictionary already exists for this tribe, because
-                                                // nothing here creates one.
+                                                // The tribe's badges are gathered in a dictionary
+                                                // made with its first badge.
+                                                if (!_badgeRewardsXMLDict.ContainsKey(tribeType))
+                                                {
+                                                    _badgeRewardsXMLDict.Add(tribeType, new Dictionary<int, BadgeRewardInfo>());
+                                                }
                                                 if (!_badgeRewardsXMLDict[tribeType].ContainsKey(badgeNumber))
                                                 {
                                                     _badgeRewardsXMLDict[tribeType].Add(badgeNumber, new BadgeRewardInfo(titleName));
