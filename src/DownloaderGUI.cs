@@ -1,3 +1,4 @@
+using System.Collections;
 using UnityEngine;
 
 public class DownloaderGUI : MonoBehaviour
@@ -25,7 +26,7 @@ public class DownloaderGUI : MonoBehaviour
 	private DownloaderMain m_Main;
 	private int mi_NumFailures;
 	
-	void Start()
+	IEnumerator Start()
 	{
 		for(int i=0; i<MONKEY_ANIM_LENGTH; ++i)
 		{
@@ -55,8 +56,13 @@ public class DownloaderGUI : MonoBehaviour
 		
 		SetNumFilesDownloaded(0,0);
 		SetNumBytesDownloaded(0,0);
+		// The texts come with the XML bundles, which load once the scene data is ready.
+		while(!GameGlobals.LocalizationHandler.LocalizationReady)
+		{
+			yield return null;
+		}
 		string t_Init = string.Empty;
-		if(GameGlobals.LocalizationHandler.GetUIText("DL_Status_Initializing", out t_Init))
+		if(GameGlobals.LocalizationHandler.GetUIText(m_Main.DownloadInitialized ? "DL_Status_Downloading" : "DL_Status_Initializing", out t_Init))
 		{
 			SetStatus(t_Init);
 		}

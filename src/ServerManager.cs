@@ -405,8 +405,12 @@ public class ServerManager : MonoBehaviour
             PlayerPrefs.SetInt("game.cacheversion", Configuration.UnityCacheVersion);
         }
 
-		// After login the flow goes to the avatar editor, not to the Play level.
-		GameFlow.LoadLevel(GameFlow.LevelType.AvatarEditor);
+		// After login the flow goes to the avatar editor, not to the Play level; the downloader's
+		// flow has no avatar editor and stays on its one scene.
+		if (GameFlow.GameFlowScenes.ContainsKey(GameFlow.LevelType.AvatarEditor))
+		{
+			GameFlow.LoadLevel(GameFlow.LevelType.AvatarEditor);
+		}
     }
 
     private void OnLoginCompleteAndCharacterListReceived()

@@ -72,7 +72,7 @@ namespace Game.Tests
         }
 
         // SceneData with its two download managers and failure handler, as the editor's first scene holds them
-        static SceneData AddSceneData(List<GameObject> made)
+        internal static SceneData AddSceneData(List<GameObject> made)
         {
             GameObject Child(string name) { var go = new GameObject(name); made.Add(go); return go; }
             GameObject download = Child("DownloadManager"), background = Child("BackgroundDownloadManager"), failure = Child("DownloadFailureHandler");
@@ -89,7 +89,7 @@ namespace Game.Tests
             return scene;
         }
 
-        static void StepUntil(Func<bool> done)
+        internal static void StepUntil(Func<bool> done)
         {
             for (DateTime end = DateTime.Now + ServerFixture.Wait; !done() && DateTime.Now < end; System.Threading.Thread.Sleep(1)) Player.Step();
             Assert.True(done());
