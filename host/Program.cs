@@ -182,7 +182,7 @@ static partial class Host
 			GameObject go;
 			if (!made.TryGetValue(s.Substring(1), out go)) go = GameObject.Find(s.Substring(1));
 			if (go == null) throw new ArgumentException("no object " + s);
-			value = type == typeof(GameObject) ? (object)go : go.GetComponent(type);
+			value = type == typeof(GameObject) ? (object)go : type == typeof(GameObject[]) ? new[] { go } : go.GetComponent(type);
 		}
 		else if (s != null && type.IsEnum) value = Enum.Parse(type, s);
 		if (value == null || type.IsInstanceOfType(value)) return value;

@@ -12,7 +12,10 @@ static partial class Host
 		AddEditorLibrary();
 		scenes.Add("LEMap", new[]
 		{
-			O("MapGUI", C("DraraRexMapGUI", "LevelSelectGUI", "@MapGUI/LevelSelect", "GUIBuilder", "@MapGUI"), C("LevelEditorGUIBuilder", "MapGUI", "@MapGUI")),
+			O("MapGUI", C("DraraRexMapGUI", "LevelSelectGUI", "@MapGUI/LevelSelect", "GUIBuilder", "@MapGUI", "AttributesEditor", "@MapGUI/AttributesEditor"), C("LevelEditorGUIBuilder", "MapGUI", "@MapGUI")),
+			// the selected object's attributes panel (hidden until the toolbar's Attributes opens it); its OK and Cancel strip goes below it, and it tells the map screen as it closes
+			O("MapGUI/AttributesEditor", C("ObjectAttributesEditor", "visible", false, "position", new Vector2(250, 100), "size", new Vector2(400, 300), "MessageTarget", "@MapGUI",
+				"MainFGColor", Color.white, "OddComponentFGColor1", Color.white, "OddComponentFGColor2", Color.white, "EvenComponentFGColor1", Color.white, "EvenComponentFGColor2", Color.white)),
 			// the palette (x 0 to 150 of the 800 by 600 screen) stays left of the map (DraraRexMapGUI.MapArea from x 160)
 			O("MapGUI/Palette", W("UIContainer", 0, 50, 150, 550)),
 			O("MapGUI/Palette/Terrain", W("UILevelEditorSelectionGrid", 0, 0, 150, 150, "XCount", 1, "Content", new GUIContent[0], "MessageOnClick", "OnSelectBrush"), C("BrushTabInfo", "ToolTab", "Terrain")),

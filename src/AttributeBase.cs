@@ -62,8 +62,9 @@ public class AttributeBase<T> : ICloneable, IComponentAttribute
 
     public object Clone()
     {   
-        AttributeBase<T> newValue = 
-            new AttributeBase<T>(_name){Data = this.Data};
+        // the copy is of the attribute's own class (AttributeEnum, AttributeArray...), which writes and reads it
+        AttributeBase<T> newValue = (AttributeBase<T>)Activator.CreateInstance(GetType(), _name);
+        newValue.Data = this.Data;
         return newValue;
     }
 

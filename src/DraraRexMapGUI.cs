@@ -30,7 +30,7 @@ public class DraraRexMapGUI : MonoBehaviour
 
 	public Rect MapArea = new Rect(160, 50, 640, 550);
 	public float TileSize = 16f;
-	public float ToolbarButtonWidth = 53f;
+	public float ToolbarButtonWidth = 45f;
 	public float ToolbarHeight = 24f;
 	public string BackgroundBrushName = "Background";
 	public Texture2D GridLineTexture;
@@ -39,6 +39,7 @@ public class DraraRexMapGUI : MonoBehaviour
 	public Texture2D CursorTexture;
 	public LevelEditorGUIBuilder GUIBuilder;
 	public MQLevelSelectGUI LevelSelectGUI;
+	public ObjectAttributesEditor AttributesEditor;
 
 	ObjectLayer _objectLayerToEdit = ObjectLayer.SolidAndTransparent;
 	EditTool _tool = EditTool.Brush;
@@ -56,6 +57,7 @@ public class DraraRexMapGUI : MonoBehaviour
 	ScenePosition _lastTile = new ScenePosition(-1, -1);
 	bool _movingSelection;
 	bool _levelSelectOpen;
+	bool _attributesOpen;
 	bool _paletteBuilt;
 	string _status = string.Empty;
 
@@ -178,7 +180,7 @@ public class DraraRexMapGUI : MonoBehaviour
 			// the map is ready: down goes the loading screen that the level change put up
 			GameFlow.EnableLoadingScreen(false, false);
 		}
-		if (_levelSelectOpen)
+		if (_levelSelectOpen || _attributesOpen)
 			return;
 		HandleKeys();
 		ReadMouse();
@@ -517,6 +519,27 @@ public class DraraRexMapGUI : MonoBehaviour
 		Execute(new CommandDeleteSelectedObjects(Data));
 	}
 
+	// the attributes panel edits the one selected object; the map waits until it closes
+	void EditAttributes()
+	{
+		List<SelectedObject> selected = Data.GetSelected();
+		if (AttributesEditor == null || selected.Count != 1)
+		{
+			_status = "Select one object to edit its attributes";
+			return;
+		}
+		_attributesOpen = true;
+		AttributesEditor.EditObjectAfterCountFrames(selected[0], selected[0].Prefab, 3);
+		_status = "Attributes of " + selected[0].Name;
+	}
+
+	// message of ObjectAttributesEditor as it closes (OK or Cancel)
+	public void OnClose(GameObject editor)
+	{
+		_attributesOpen = false;
+		GUIUtility.keyboardControl = 0;
+	}
+
 	ScenePosition ClipboardAnchor()
 	{
 		ScenePosition anchor = new ScenePosition(int.MaxValue, int.MaxValue);
@@ -629,7 +652,10 @@ public class DraraRexMapGUI : MonoBehaviour
 	bool SaveLevel(string levelName)
 	{
 		if (string.IsNullOrEmpty(levelName))
+		{
+			_status = "No level name to save under";
 			return false;
+		}
 		Directory.CreateDirectory(LevelsFolder);
 		string error = Data.SaveXml(LevelPath(levelName));
 		if (error.Length > 0)
@@ -677,6 +703,8 @@ public class DraraRexMapGUI : MonoBehaviour
 		DrawGrid();
 		DrawObjects();
 		GUI.EndGroup();
+		if (_attributesOpen && AttributesEditor.IsVisible())
+			AttributesEditor.Draw();
 	}
 
 	string StatusLine()
@@ -687,10 +715,10 @@ public class DraraRexMapGUI : MonoBehaviour
 
 	void DrawToolbar()
 	{
-		string[] labels = { "Brush", "Select", "Undo", "Redo", "Copy", "Cut", "Paste", "Delete", "Save", "Load", _objectLayerToEdit.ToString(), LEData.PlaneNames[Plane] };
+		string[] labels = { "Brush", "Select", "Undo", "Redo", "Copy", "Cut", "Paste", "Delete", "Save", "Load", _objectLayerToEdit.ToString(), LEData.PlaneNames[Plane], "Attributes" };
 		for (int i = 0; i < labels.Length; i++)
 		{
-			if (!GUI.Button(new Rect(MapArea.x + i * ToolbarButtonWidth, 0, ToolbarButtonWidth, ToolbarHeight), labels[i]) || _levelSelectOpen)
+			if (!GUI.Button(new Rect(MapArea.x + i * ToolbarButtonWidth, 0, ToolbarButtonWidth, ToolbarHeight), labels[i]) || _levelSelectOpen || _attributesOpen)
 				continue;
 			switch (i)
 			{
@@ -706,6 +734,7 @@ public class DraraRexMapGUI : MonoBehaviour
 				case 9: OpenLevelSelect(LoadSave.Load); break;
 				case 10: CycleObjectLayer(); break;
 				case 11: CyclePlane(); break;
+				case 12: EditAttributes(); break;
 			}
 		}
 	}

@@ -697,6 +697,10 @@ public static class GameGlobals
     // Any process required to get the BaseServerDateTime from our server.
     static DateTime GetBaseServerDateTime()
     {
+        // Outside a room (login, avatar screen, the level editor's map) no synchronizer keeps the
+        // room clock: the machine's UTC time stands for the server's until one does.
+        if (Clock.Synchronizer == null)
+            return DateTime.UtcNow;
         // The clock is updated before converting, so room time is current.
         SyncClock baseSyncClock = Clock.Synchronizer.Clock;
         baseSyncClock.UpdateClock();
