@@ -533,6 +533,14 @@ public class DraraRexMapGUI : MonoBehaviour
 		_status = "Attributes of " + selected[0].Name;
 	}
 
+	// the edited level is played: the play scene's RoomManager sends a user level's data to the server
+	void PlayLevel()
+	{
+		Data.IsUserLevel = true;
+		Scene.PlayUserLevelDirectly = true;
+		GameFlow.LoadLevel(GameFlow.LevelType.Play);
+	}
+
 	// message of ObjectAttributesEditor as it closes (OK or Cancel)
 	public void OnClose(GameObject editor)
 	{
@@ -715,7 +723,7 @@ public class DraraRexMapGUI : MonoBehaviour
 
 	void DrawToolbar()
 	{
-		string[] labels = { "Brush", "Select", "Undo", "Redo", "Copy", "Cut", "Paste", "Delete", "Save", "Load", _objectLayerToEdit.ToString(), LEData.PlaneNames[Plane], "Attributes" };
+		string[] labels = { "Brush", "Select", "Undo", "Redo", "Copy", "Cut", "Paste", "Delete", "Save", "Load", _objectLayerToEdit.ToString(), LEData.PlaneNames[Plane], "Attributes", "Play" };
 		for (int i = 0; i < labels.Length; i++)
 		{
 			if (!GUI.Button(new Rect(MapArea.x + i * ToolbarButtonWidth, 0, ToolbarButtonWidth, ToolbarHeight), labels[i]) || _levelSelectOpen || _attributesOpen)
@@ -735,6 +743,7 @@ public class DraraRexMapGUI : MonoBehaviour
 				case 10: CycleObjectLayer(); break;
 				case 11: CyclePlane(); break;
 				case 12: EditAttributes(); break;
+				case 13: PlayLevel(); break;
 			}
 		}
 	}

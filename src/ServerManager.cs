@@ -671,7 +671,10 @@ public class ServerManager : MonoBehaviour
 
     public void StartLoadPlayLevel()
     {
-        if (!string.IsNullOrEmpty(GameFlow.LevelName))
+        // a user level (the level editor's play) is played from the scene data: no level is downloaded over it
+        if (GameFlow.SceneData.PlayUserLevelDirectly)
+            GameFlow.SceneData.PlayUserLevelDirectly = false;
+        else if (!string.IsNullOrEmpty(GameFlow.LevelName))
         {
             StartCoroutine(LoadPlayLevel(GameFlow.LevelName));
         }

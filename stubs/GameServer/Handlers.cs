@@ -226,13 +226,17 @@ namespace GameServer
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
 		}
 
-		/// <summary>{level, data}: a user level (level editor) to play; it starts like any other level.</summary>
+		/// <summary>{level, data}: a user level (level editor) to play: the client has built it from its data already, so its state comes from that data (UserLevels.cs) and its room is joined as on level.play.</summary>
 		private static void LevelPlayUser(World w, Session s, JsonObject p)
 		{
 			string level = Str(p, "level");
 			if (string.IsNullOrEmpty(level) || s.Character == null) { s.SendXt("level.playUser", Error(s.Character == null ? "no character selected" : "no level")); return; }
+			if (!BuildUserLevelState(w, level, Str(p, "data"))) { s.SendXt("level.playUser", Error("no level data")); return; }
 			s.SendXt("level.playUser", new JsonObject { ["error"] = "" });
-			StartLevel(w, s, level);
+			JsonNode last = s.Character["lastLevel"]?.DeepClone();
+			s.PendingLevel = level;
+			LevelPlay(w, s, p);
+			s.Character["lastLevel"] = last;   // a user level is not where the character comes back to
 		}
 
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
