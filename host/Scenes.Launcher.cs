@@ -27,7 +27,10 @@ static partial class Host
 					"newsDimensions", new Rect(20, 60, 240, 120), "logoutDimensions", new Rect(20, 200, 100, 20))),
 				O("UI/PlayButton", C("PlayButton", "uiController", "@UI", "dimensions", new Rect(560, 480, 160, 60), "playButtonOffset", new Rect(0, 0, 160, 60))),
 				O("UI/SettingsButton", C("SettingsButton", "uiController", "@UI", "dimensions", new Rect(740, 20, 40, 40), "settingsButtonDimensions", new Rect(0, 0, 40, 40))),
-				O("UI/SettingsMenu", C("SettingsMenu", "uiController", "@UI", "dimensions", new Rect(200, 100, 400, 400))),
+				// the settings screen: its choosers (graphics, resolution, full screen; the on-close popup for members), each list opening under its button, and Save and Cancel
+				O("UI/SettingsMenu", C("SettingsMenu", "uiController", "@UI", "dimensions", new Rect(200, 100, 400, 400), "graphicsSettingsDimensions", new Rect(150, 40, 200, 30),
+					"resolutionSettingsDimensions", new Rect(150, 90, 200, 30), "fullscreenSettingsDimensions", new Rect(150, 140, 200, 30), "onGameClosePopupDimensions", new Rect(150, 190, 200, 30),
+					"dropdownListYOffset", 30f, "dropdownScrollbaroffset", 15f, "saveButtonDimensions", new Rect(40, 340, 140, 40), "cancelButtonDimensions", new Rect(220, 340, 140, 40))),
 				O("UI/ProgressBar", C("ProgressBar", "uiController", "@UI", "dimensions", new Rect(20, 550, 520, 30), "messageDimensions", new Rect(0, 0, 520, 15),
 					"progressBarInnerDimensions", new Rect(0, 18, 520, 12)), C("Flasher")),
 				O("UI/DebugFooter", C("DebugFooter", "uiController", "@UI", "dimensions", new Rect(0, 585, 800, 15))),
