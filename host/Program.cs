@@ -37,6 +37,7 @@ static partial class Host
 		["editor"] = new[] { "LEInit", "MQGameLogin", "MQGameAvatarEditor", "LEMap", "ServerPlay" },
 		["downloader"] = new[] { "Downloader" },
 		["launcher"] = new[] { "Launcher" },
+		["launcherpatcher"] = new[] { "LauncherPatcher" },
 	};
 
 	static readonly Dictionary<string, Obj[]> Scenes = new Dictionary<string, Obj[]>();
@@ -200,7 +201,7 @@ static partial class Host
 		string[] levels;
 		if (args.Length < 1 || !Programs.TryGetValue(args[0], out levels))
 		{
-			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
+			Console.WriteLine("usage: Host game|editor|downloader|launcher|launcherpatcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
 			return 2;
 		}
 		Player.Levels.AddRange(levels);

@@ -35,12 +35,14 @@ static partial class Host
 					"progressBarInnerDimensions", new Rect(0, 18, 520, 12)), C("Flasher")),
 				O("UI/DebugFooter", C("DebugFooter", "uiController", "@UI", "dimensions", new Rect(0, 585, 800, 15))),
 			},
-			// the launcher's own updater (a program of its own: it starts the launcher when that is up to date)
+			// the launcher's own updater (a program of its own: it starts the launcher when that is up to date); the launcher
+		// is installed in launcher/ beside the host's folder, as the game patch's game/ is
 			["LauncherPatcher"] = new[]
 			{
 				O("LauncherPatcher", C("Settings", "winSettingsPath", "/run/settings.txt", "osxSettingsPath", "/run/settings.txt"),
 					C("LauncherPatcherUi", "progressBarDimensions", new Rect(0, 0, 400, 20), "progressBarInnerDimenions", new Rect(0, 0, 400, 20), "messageDimensions", new Rect(0, 0, 400, 20)),
-					C("LauncherPatcher", "settings", "@LauncherPatcher", "ui", "@LauncherPatcher", "baseUrl", Web)),
+					C("LauncherPatcher", "settings", "@LauncherPatcher", "ui", "@LauncherPatcher", "baseUrl", Web,
+						"launcherPathWin", "/../launcher", "launcherExePathWin", "/launcher.exe")),
 			},
 		}) scenes.Add(scene.Key, scene.Value);
 	}
