@@ -1,6 +1,6 @@
 // The start: the travel menus that the HUD opens by name (hidden children of the HUD): the world map
 // (UIWorldMap, opened by the map button) with its tribe tabs and portal points, and the shard picker
-// (UIServerShard) with the row prefab it fills for each room of the level.
+// (UIServerShard) with the row prefab it fills for each room of the level, and the Monkey Blast game's HUD.
 using System.Collections.Generic;
 using System.Linq;
 using A2m.Server;
@@ -82,6 +82,49 @@ static partial class Host
 		yield return O(p + "CancelButton", Button(400, 350, 90, 35, "Cancel", "QuitMenu", "ServerShard"));
 	}
 
+	// The Monkey Blast game's HUD (MonkeyBlastHUDWindow): the distance and best distance, the power and jetpack meters, the prompts, the
+	// quit buttons and their confirmation, the plays left, the game over window (the run's tally: distance, best, stars, bananas, xp)
+	// and the window to buy more plays.
+	static IEnumerable<Obj> MonkeyBlastHudMenu()
+	{
+		const string p = "GlobalHud/HUD/MonkeyBlastHud/";
+		Texture2D[] blanks = { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
+		yield return O(p.TrimEnd('/'), MenuRoot(0, 0, 800, 600), C("MonkeyBlastHUDWindow", "StarsTextures", blanks, "GameOverFlyAgainButtonStates", blanks));
+		yield return O(p + "ScoreArea", W("UIContainer", 10, 10, 300, 60));
+		yield return O(p + "ScoreArea/CurrentScoreLabel", W("UILabel", 0, 0, 300, 30));
+		yield return O(p + "ScoreArea/BestScoreLabel", W("UILabel", 0, 30, 300, 30));
+		yield return O(p + "PowerMeter", W("UIContainer", 20, 200, 30, 200));
+		yield return O(p + "PowerMeter/Bar", W("UILabel", 0, 0, 30, 200));
+		yield return O(p + "JetpackMeter", W("UILabel", 330, 20, 140, 20));
+		yield return O(p + "FuelMeter", W("UILabel", 320, 15, 160, 30), C("UIAnimation"));
+		yield return O(p + "InstructionsWindow", W("UIContainer", 200, 150, 400, 300, "Content", new GUIContent("Space: jump in the cannon, hold to power up, release to fire; Space in the air: jetpack")));
+		yield return O(p + "SpaceBar", W("UILabel", 300, 520, 200, 30, "Content", new GUIContent("Press Space")));
+		yield return O(p + "ArrowKeys", W("UILabel", 300, 490, 200, 30, "Content", new GUIContent("Arrows: aim the cannon")));
+		yield return O(p + "BottomRightButtons", W("UIContainer", 600, 540, 190, 50));
+		yield return O(p + "BottomRightButtons/InstructionsButton", Button(0, 0, 90, 40, "Help", ""));
+		yield return O(p + "BottomRightButtons/QuitButton", Button(100, 0, 90, 40, "Quit", "DisplayQuitMonkeyBlastConfirmStr", "true"));
+		yield return O(p + "ConfirmQuit", W("UIContainer", 250, 200, 300, 150));
+		yield return O(p + "ConfirmQuit/Yes", Button(20, 90, 120, 40, "Back to town", "QuitMonkeyBlast", "LV_CRS_townsquare01"));
+		yield return O(p + "ConfirmQuit/No", Button(160, 90, 120, 40, "Stay", "DisplayQuitMonkeyBlastConfirmStr", "false"));
+		yield return O(p + "HighScoreNotification", W("UILabel", 250, 80, 300, 40, "Content", new GUIContent("New best distance!")), C("UIAnimation"));
+		yield return O(p + "PlaysLeftContainer", W("UIContainer", 600, 10, 190, 60));
+		yield return O(p + "PlaysLeftContainer/PlaysLeft", W("UILabel", 0, 0, 190, 30));
+		yield return O(p + "PlaysLeftContainer/TimeTillReset", W("UILabel", 0, 30, 190, 30));
+		const string g = p + "GameOver/Window/";
+		yield return O(p + "GameOver", W("UIContainer", 200, 100, 400, 400));
+		yield return O(g.TrimEnd('/'), W("UIContainer", 0, 0, 400, 400));
+		string[] rows = { "Distance", "CurrentHighScore", "NewHighScore", "StarsBox", "Bananas", "Xp", "PlaysRemaining" };
+		for (int i = 0; i < rows.Length; i++) yield return O(g + rows[i], W("UILabel", 20, 20 + 40 * i, 360, 30));
+		yield return O(g + "PlayAgain", Button(20, 340, 170, 40, "Fly again", "CloseGameOver", "true"));
+		yield return O(g + "Quit", Button(210, 340, 170, 40, "Back to town", "QuitMonkeyBlast", "LV_CRS_townsquare01"));
+		const string b = p + "BuyMoreGameTokensContainer/Window/";
+		yield return O(p + "BuyMoreGameTokensContainer", W("UIContainer", 250, 150, 300, 200));
+		yield return O(b.TrimEnd('/'), W("UIContainer", 0, 0, 300, 200));
+		yield return O(b + "BuyTokens", W("UILabel", 20, 140, 120, 40), Button(20, 140, 120, 40, "Buy plays", "ConfirmBuyTokens"));
+		yield return O(b + "NotEnoughBananasInfo", W("UILabel", 20, 20, 260, 60));
+		yield return O(b + "BananaIcon", W("UILabel", 160, 140, 40, 40));
+	}
+
 	static void AddTravelMenus(string scene, Dictionary<string, Obj[]> scenes)
 	{
 		scenes[scene] = scenes[scene].Concat(new[]
@@ -90,6 +133,6 @@ static partial class Host
 			O("GlobalHud/HUD", C("HUDWindow", "WorldMapTexture", ByTribe(t => new Texture2D(700, 400)), "WorldPathTexture", ByTribe(t => new Texture2D(700, 400)))),
 			// the rooms of the level: the shard picker's button beside the map
 			O("GlobalHud/HUD/ServerShardButton", Button(600, 50, 70, 30, "Rooms", "OpenMenu", "ServerShard")),
-		}).Concat(WorldMapMenu()).Concat(ServerShardMenu()).ToArray();
+		}).Concat(WorldMapMenu()).Concat(ServerShardMenu()).Concat(MonkeyBlastHudMenu()).ToArray();
 	}
 }

@@ -50,6 +50,7 @@ static partial class Host
 		AddLauncherScenes(Scenes);
 		AddEditorScenes(Scenes);
 		AddPlayScenes(Scenes);
+		AddMonkeyBlasterScenes(Scenes);
 		AddMenus(Scenes);
 	}
 

@@ -137,13 +137,15 @@ namespace GameServer
 		// ---- travel ----
 		private static string LevelName(World w, int id) { return (string)Arr(w.Data, "levels").FirstOrDefault(l => (int)l["id"] == id)?["name"]; }
 
-		/// <summary>To a level id (portal, minigame), a friend's level, the group leader's level; a path of the level graph is not known to this server.</summary>
+		/// <summary>Through a portal of a level (level id and the portal's goId: the map's fast travel), to a level id (minigame), a friend's level,
+		/// the group leader's level, a level object's path (its level, or the character's last level); a path of the level graph is not known to this server.</summary>
 		private static void LevelTravel(World w, Session s, JsonObject p)
 		{
 			string level = null;
 			if (p["friend"] != null) level = w.Online(Str(p, "friend")) is Session f && Has(Arr(s.Character, "friends"), f.Name) ? f.Level : null;
 			else if (p["group"] != null) { World.Group g = GroupOf(w, s.Name); level = g != null ? w.Online(g.Leader)?.Level : null; }
-			else if (p["levelId"] != null) level = LevelName(w, Int(p, "levelId"));
+			else if (p["levelId"] != null) level = PortalDestination(w, LevelName(w, Int(p, "levelId")) ?? "", Str(p, "portalId")) ?? LevelName(w, Int(p, "levelId"));
+			else if (p["goPath"] != null) level = LevelData(w, (Str(p, "goPath") ?? "").Split('/')[0]) != null ? (string)LevelData(w, Str(p, "goPath").Split('/')[0])["name"] : (string)s.Character["lastLevel"];
 			if (level == null) { s.SendXt("level.travelError", new JsonObject { ["code"] = 1 }); return; }
 			StartLevel(w, s, level);
 		}

@@ -90,6 +90,8 @@ namespace UnityEngine
 	public sealed partial class Animation : Behaviour, IEnumerable
 	{
 		List<AnimationState> m_states = new List<AnimationState>();
+		// The clip list as the scene holds it (the component's Animations): each clip gets a state of its name.
+		AnimationClip[] m_Animations;
 		public AnimationClip clip;
 		public bool playAutomatically = true;
 		public bool animatePhysics;
@@ -98,6 +100,7 @@ namespace UnityEngine
 
 		IEnumerable<AnimationState> Live()
 		{
+			if (m_Animations != null) { var clips = m_Animations; m_Animations = null; foreach (var c in clips) AddClip(c, c.name); }
 			foreach (var s in m_states.ToArray()) { s.m_owner = this; s.Refresh(); }
 			// A queued state starts once nothing else on its layer plays, from the moment the last one ended.
 			foreach (var q in m_states.ToArray())

@@ -1,4 +1,4 @@
-// Stand-in for the game engine (UnityEngine): physics kept plain: colliders keep their bounds, casts test those bounds, bodies keep their state
+// Stand-in for the game engine (UnityEngine): physics kept plain: colliders keep their bounds, casts test those bounds, bodies fall and move by their velocity and are pushed out of solid colliders
 using System.Collections.Generic;
 using System.Linq;
 
@@ -224,9 +224,19 @@ namespace UnityEngine
 		// has a non-kinematic Rigidbody. Colliders of one object or one Rigidbody never touch. A pair whose
 		// collider is destroyed, disabled or deactivated is dropped without an exit, as the engine does.
 		static readonly HashSet<(Collider A, Collider B, bool Trigger)> s_contacts = new HashSet<(Collider A, Collider B, bool Trigger)>();
+		// The velocity a body hit a solid collider with (the collision's impactForceSum), by contact.
+		static readonly Dictionary<(Collider A, Collider B, bool Trigger), Vector3> s_impacts = new Dictionary<(Collider A, Collider B, bool Trigger), Vector3>();
+		const float Friction = 0.6f;   // the default material's dynamic friction
 
 		internal static void Simulate()
 		{
+			// a non-kinematic Rigidbody falls with gravity and moves by its velocity over the step
+			foreach (var body in Object.FindObjectsOfType<Rigidbody>())
+			{
+				if (body.isKinematic) continue;
+				if (body.useGravity) body.velocity += gravity * Time.fixedDeltaTime;
+				body.transform.position += body.velocity * Time.fixedDeltaTime;
+			}
 			var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled && (c.attachedRigidbody == null || c.attachedRigidbody.detectCollisions)).ToArray();
 			var bounds = colliders.ToDictionary(c => c, c => c.bounds);
 			var touching = new HashSet<(Collider A, Collider B, bool Trigger)>();
@@ -244,7 +254,38 @@ namespace UnityEngine
 				s_contacts.Remove(c);
 				if (c.A && c.B && c.A.enabled && c.B.enabled && c.A.gameObject.activeInHierarchy && c.B.gameObject.activeInHierarchy) Send(c, "Exit");
 			}
+			s_impacts.Clear();
+			foreach (var c in touching) if (!c.Trigger) Resolve(c, !s_contacts.Contains(c));
 			foreach (var c in touching) Send(c, s_contacts.Add(c) ? "Enter" : "Stay");
+		}
+
+		// A body that went into a solid collider without a moving body of its own is pushed back out along the
+		// axis of least overlap; its velocity into the surface stops, and while it rests on it friction slows it.
+		static void Resolve((Collider A, Collider B, bool Trigger) c, bool entering)
+		{
+			Collider moving = Dynamic(c.A) ? c.A : c.B, other = moving == c.A ? c.B : c.A;
+			if (Dynamic(other)) return;
+			Rigidbody body = moving.attachedRigidbody;
+			Bounds m = moving.bounds, o = other.bounds;
+			int axis = 0; float best = float.MaxValue, sign = 1f;
+			for (int i = 0; i < 3; i++)
+			{
+				float up = o.max[i] - m.min[i], down = m.max[i] - o.min[i];
+				if (Mathf.Min(up, down) < best) { best = Mathf.Min(up, down); axis = i; sign = up < down ? 1f : -1f; }
+			}
+			Vector3 n = Vector3.zero; n[axis] = sign;
+			s_impacts[c] = body.velocity;
+			body.transform.position += n * best;
+			Vector3 v = body.velocity;
+			float into = Vector3.Dot(v, n);
+			if (into < 0f) v -= n * into;
+			if (!entering)
+			{
+				Vector3 along = v - n * Vector3.Dot(v, n);
+				float slow = Friction * gravity.magnitude * Time.fixedDeltaTime;
+				v -= along.magnitude > slow ? along.normalized * slow : along;
+			}
+			body.velocity = v;
 		}
 		static bool Dynamic(Collider c) { return c.attachedRigidbody != null && !c.attachedRigidbody.isKinematic; }
 
@@ -255,7 +296,9 @@ namespace UnityEngine
 			foreach (var side in new[] { new[] { c.A, c.B }, new[] { c.B, c.A } })
 			{
 				Collider self = side[0], other = side[1];
-				object arg = c.Trigger ? (object)other : new Collision { collider = other };
+				Vector3 impact;
+				s_impacts.TryGetValue(c, out impact);
+				object arg = c.Trigger ? (object)other : new Collision { collider = other, impactForceSum = impact };
 				string message = (c.Trigger ? "OnTrigger" : "OnCollision") + phase;
 				Rigidbody body = self.attachedRigidbody;
 				if (body == null || (c.Trigger && self.isTrigger && body.gameObject != self.gameObject)) self.gameObject.SendMessage(message, arg, SendMessageOptions.DontRequireReceiver);

@@ -1,0 +1,184 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using A2m.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Travel: fast travel, the rooms of a level, portals, the minigames' results and the house, through
+    // the client library against the server stand-in (its levels, portals and rooms come from data.json).
+    [Collection("Engine")]
+    public class TravelTests
+    {
+        private static readonly ExtLevelEditor Levels = GameGlobals.ExtLevelEditor;
+
+        // Waits for the next level.start (its level, or the travel error), then plays it; returns the level and the room entered.
+        private static string Travel(Action go)
+        {
+            string started = null, room = null;
+            var start = new ManualResetEventSlim();
+            var play = new ManualResetEventSlim();
+            ExtLevelEditor.OnStartLevelDelegate onStart = (error, level, surrounding) => { started = level; start.Set(); };
+            ExtLevelEditor.OnTravelErrorDelegate onError = code => { started = "error " + code; start.Set(); };
+            ExtLevelEditor.OnPlayLevelDelegate onPlay = (error, roomId, name) => { room = name; play.Set(); };
+            Levels.OnStartLevel += onStart;
+            Levels.OnTravelError += onError;
+            Levels.OnPlayLevel += onPlay;
+            try
+            {
+                go();
+                Assert.True(start.Wait(ServerFixture.Wait));
+                if (started.StartsWith("error")) return started;
+                Levels.StartPlayLevel();
+                Assert.True(play.Wait(ServerFixture.Wait));
+                return started + "|" + room;
+            }
+            finally
+            {
+                Levels.OnStartLevel -= onStart;
+                Levels.OnTravelError -= onError;
+                Levels.OnPlayLevel -= onPlay;
+            }
+        }
+
+        private static void Enter(ServerFixture server)
+        {
+            Travel(() => server.LoginAndChoose("Zanana"));
+        }
+
+        private static JsonObject Zanana(ServerFixture server)
+        {
+            JsonObject account;
+            lock (server.World.Lock) return (JsonObject)server.World.FindCharacter("Zanana", out account).DeepClone();
+        }
+
+        private static bool WaitFor(Func<bool> done)
+        {
+            DateTime end = DateTime.UtcNow + ServerFixture.Wait;
+            while (!done() && DateTime.UtcNow < end) Thread.Sleep(20);
+            return done();
+        }
+
+        [Fact]
+        public void FastTravelGoesToThePortalsLevel()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.1", Travel(() => Levels.FastTravel(1, 20)));
+                Assert.Equal("LV_CRS_highway01", Zanana(server)["lastLevel"].ToString());
+            }
+        }
+
+        [Fact]
+        public void RoomsOfATrailAreListedAndThePickedOneIsEntered()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                Travel(() => Levels.FastTravel(1, 20));
+                RoomInstanceList list = null;
+                var listed = new ManualResetEventSlim();
+                ExtLevelEditor.OnGetRoomInstanceListDelegate onList = (player, rooms) => { list = rooms; listed.Set(); };
+                Levels.OnGetRoomInstanceList += onList;
+                try
+                {
+                    Levels.GameGetRoomInstanceList();
+                    Assert.True(listed.Wait(ServerFixture.Wait));
+                }
+                finally { Levels.OnGetRoomInstanceList -= onList; }
+                var rooms = list.roomInstanceList.Values.Cast<RoomInstanceInfo>().OrderBy(r => r.RoomName).ToList();
+                Assert.Equal(new[] { "LV_CRS_highway01.1:1", "LV_CRS_highway01.2:0" }, rooms.Select(r => r.RoomName + ":" + r.TotalPopulation));
+                Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.2", Travel(() => Levels.GameSelectRoomInstance(101, "LV_CRS_highway01", 1, "LV_CRS_highway01.2")));
+                // a room of another level is refused
+                Assert.Equal("error 1", Travel(() => Levels.GameSelectRoomInstance(101, "LV_CRS_highway01", 1, "LV_WLD_highway01.2")));
+            }
+        }
+
+        [Fact]
+        public void PortalInfosNameTheDestinationAndAPortalsTriggerTravels()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                var infos = new List<PortalInfos>();
+                var got = new CountdownEvent(2);
+                GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("20", 1, "test", p => { infos.Add(p); got.Signal(); });
+                GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("99", 1, "test", p => { infos.Add(p); got.Signal(); });
+                Assert.True(got.Wait(ServerFixture.Wait));
+                Assert.Equal("LV_CRS_highway01/False", infos.Single(p => p.GoID == 20).Destination + "/" + infos.Single(p => p.GoID == 20).IsLocked);
+                Assert.True(infos.Single(p => p.GoID == 99).IsLocked);   // no portal of that id in the level
+                var sync = new Synchronizer(GameGlobals.Connection);
+                try
+                {
+                    string use = new Trigger_SyncEvent("21", 1f, false, string.Empty, true).EncodeData();
+                    Assert.Equal("LV_OUT_House01|LV_OUT_House01", Travel(() => sync.SendState(use)));
+                }
+                finally { sync.Dispose(); }
+            }
+        }
+
+        [Fact]
+        public void MinigameResultsAreKeptOnTheCharacter()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                var handler = GameGlobals.MinigameHandler;
+                handler.MonkeyBlastDistanceMsg(61);
+                handler.MonkeyBlastCompleteMsg(1, 0, 3, 0);
+                handler.HoopGroupMsg(false, 1);
+                handler.HoopGroupMsg(true, 2, "Hoops01");
+                long best = -1;
+                var answered = new ManualResetEventSlim();
+                handler.OnMonkeyBlastFurthestDistanceReceived = d => { best = d; answered.Set(); };
+                try
+                {
+                    handler.MonkeyBlastGetDistanceMsg();
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                }
+                finally { handler.OnMonkeyBlastFurthestDistanceReceived = null; }
+                Assert.Equal(61, best);
+                JsonObject c = Zanana(server);
+                Assert.Equal("1", c["blastScore"].ToString());
+                Assert.Equal("{\"Hoops01\":1}", c["hoops"].ToJsonString());
+            }
+        }
+
+        [Fact]
+        public void TheHouseKeepsWhatWasSavedAndShowsItOnTheNextVisit()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                var housing = GameGlobals.HousingHandler;
+                List<KeyValuePair<string, HousingItem>> nodes = null;
+                var init = new ManualResetEventSlim();
+                HousingHandler.OnInitHousingLevelDelegate onInit = b => { nodes = b; init.Set(); };
+                housing.OnInitHousingLevel += onInit;
+                try
+                {
+                    Travel(() => Levels.FastTravel(1, 21));
+                    Levels.RequestLevelState();   // the level is built: its state, then the house's nodes
+                    Assert.True(init.Wait(ServerFixture.Wait));
+                    Assert.Empty(nodes);
+                    housing.SetNode("/51/7", 304422821, "");
+                    housing.Save();
+                    housing.SetNode("/51/8", 1747259468, "");   // not saved: dropped at the next visit
+                    housing.Publish();
+                    Assert.True(WaitFor(() => Zanana(server)["housePublished"]?.AsObject().Count == 1));
+                    init.Reset();
+                    Travel(() => Levels.FastTravel(4, 20));
+                    Travel(() => Levels.FastTravel(1, 21));
+                    Levels.RequestLevelState();   // the level is built: its state, then the house's nodes
+                    Assert.True(init.Wait(ServerFixture.Wait));
+                    Assert.Equal(new[] { "/51/7=304422821" }, nodes.Select(n => n.Key + "=" + n.Value.ItemId));
+                }
+                finally { housing.OnInitHousingLevel -= onInit; }
+            }
+        }
+    }
+}
