@@ -9,13 +9,13 @@ using UnityEngine;
 static partial class Host
 {
 	// The tribe tabs of the world map: the tribe values (tab index) of the world graph's levels, and the dream tab (Unknown).
-	static readonly TribeType[] MapTabs = { TribeType.GuardianKnight, TribeType.Wild, TribeType.Unknown };
+	static readonly TribeType[] MapTabs = { TribeType.None, TribeType.Wild, TribeType.Unknown };
 
 	// A portal point of the map: from a level's portal (level id, portal goId) to the level it leads to, its button named as the level.
 	static readonly object[][] MapPoints =
 	{
-		new object[] { TribeType.GuardianKnight, 1, 2, 20, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.GuardianKnight, 1, 4, 21, "Treehouse", 60f, 200f },
-		new object[] { TribeType.GuardianKnight, 2, 1, 20, "Town Square", 260f, 120f }, new object[] { TribeType.GuardianKnight, 2, 3, 21, "Wild Trail", 260f, 200f },
+		new object[] { TribeType.None, 1, 2, 20, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.None, 1, 4, 21, "Treehouse", 60f, 200f },
+		new object[] { TribeType.None, 2, 1, 20, "Town Square", 260f, 120f }, new object[] { TribeType.None, 2, 3, 21, "Wild Trail", 260f, 200f },
 		new object[] { TribeType.Wild, 3, 2, 20, "Crossroads Trail", 60f, 120f },
 	};
 
@@ -52,8 +52,9 @@ static partial class Host
 			string point = p + "Portals" + (int)(TribeType)m[0] + "/Region/Path/Point" + i;
 			yield return O(p + "Portals" + (int)(TribeType)m[0] + "/Region", W("UIContainer", 0, 0, 700, 400));
 			yield return O(p + "Portals" + (int)(TribeType)m[0] + "/Region/Path", W("UIContainer", 0, 0, 700, 400));
-			yield return O(point, W("WorldMapPortalPointInfo", 0, 0, 700, 400, "LevelID", m[1], "ToLevelID", m[2], "PortalID", m[3], "PortalButtonPosition", new Vector2((float)m[5], (float)m[6])));
-			yield return O(point + "/PortalButton", Button((float)m[5] - 60, (float)m[6] - 15, 120, 30, (string)m[4], "PortalPointClicked"));
+			// the point's container holds its button only (the button is centred on PortalButtonPosition, in the container)
+			yield return O(point, W("WorldMapPortalPointInfo", (float)m[5] - 60, (float)m[6] - 15, 120, 30, "LevelID", m[1], "ToLevelID", m[2], "PortalID", m[3], "PortalButtonPosition", new Vector2(60f, 15f)));
+			yield return O(point + "/PortalButton", Button(0, 0, 120, 30, (string)m[4], "PortalPointClicked"));
 		}
 	}
 

@@ -187,11 +187,11 @@ static partial class Host
 			value = type == typeof(GameObject) ? (object)go : type == typeof(GameObject[]) ? new[] { go } : go.GetComponent(type);
 		}
 		else if (s != null && type.IsEnum) value = Enum.Parse(type, s);
-		else if (value is object[] items && type.IsArray && type.GetElementType() != typeof(object))
+		else if (value is object[] elements && type.IsArray && type.GetElementType() != typeof(object))
 		{
 			// an array of scene objects or values: each element converted as a single value is (null leaves an empty slot)
-			Array array = Array.CreateInstance(type.GetElementType(), items.Length);
-			for (int i = 0; i < items.Length; i++) array.SetValue(Convert(items[i], type.GetElementType(), made), i);
+			Array array = Array.CreateInstance(type.GetElementType(), elements.Length);
+			for (int i = 0; i < elements.Length; i++) array.SetValue(Convert(elements[i], type.GetElementType(), made), i);
 			value = array;
 		}
 		if (value == null || type.IsInstanceOfType(value)) return value;
