@@ -244,6 +244,9 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, true);
 		if (MainWindow != null)
 			MainWindow.UpdateChilds();
+		// The confirmation window is filled by its manager (title, icons, buttons) before the callers hear of it.
+		if (menu == ConfirmationMsg)
+			ConfirmationManager.ConfirmationWindowOpened();
 		RaiseMenuInstantiated(menu, data);
 	}
 
@@ -310,6 +313,9 @@ public partial class HUDWindow : MonoBehaviour
 			menu.Menu = null;
 			menu.MenuContainer = null;
 		}
+		// However it closes, the confirmation window frees its manager for the next request.
+		if (menu == ConfirmationMsg)
+			ConfirmationManager.ConfirmationWindowClosed();
 		if (MenuDestroyedDone != null)
 			MenuDestroyedDone(menu.MenuName, null);
 	}
