@@ -1,4 +1,4 @@
-// Stand-in for the game engine (UnityEngine): Screen, Resolution and SystemInfo with plain values
+// Stand-in for the game engine (UnityEngine): Screen, Resolution and SystemInfo (plain values, the machine's memory)
 using System;
 
 namespace UnityEngine
@@ -35,7 +35,8 @@ namespace UnityEngine
 
 	public sealed partial class SystemInfo
 	{
-		public static int systemMemorySize { get { return 4096; } }
+		// the machine's memory in MB, as the OS reports it to the runtime
+		public static int systemMemorySize { get { return (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024)); } }
 		public static string processorType { get { return "Stand-in CPU"; } }
 		public static int processorCount { get { return Environment.ProcessorCount; } }
 		public static string operatingSystem { get { return Environment.OSVersion.ToString(); } }
