@@ -125,14 +125,15 @@ static partial class Host
 		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("SkinnedMeshCombiner"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
 		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript"))).GetComponent<ParticleScript>();
 		Player.AddResource("AvatarEditor/FX_Selected", selected.gameObject);
-		// the body part list: blank default legs and torso (www/Bundles/AV_*), no head shape or hair of either gender (an empty name is no part to download)
-		string[] none = { "" };
+		// the body part list: blank default legs and torso (www/Bundles/AV_*), no head shape or hair of either gender (an empty name is no part to download),
+		// one per face and hair choice of the creation screen
+		string[] none = { "", "", "", "" };
 		Player.AddResource("AvatarEditor/BodyPart", Tree("BodyPart", O("BodyPart", C("BodyPart", "LegsDefault", "AV_LegsDefault", "TorsoDefault", "AV_TorsoDefault",
 			"HairMale", none, "HairFemale", none, "HeadShapeMale", none, "HeadShapeFemale", none))));
 		foreach (string part in new[] { "AV_LegsDefault", "AV_TorsoDefault" }) Player.AddResource("AvatarEditor/" + part, Tree(part, O(part, C("SkinnedMeshRenderer"))));
 		Obj[] parts =
 		{
-			O("PlayerSelection", W("UIContainer", 0, 0, 800, 600), C("UISelectionPlayer", "VisualMonkey", monkey, "FxCreation", O("FxCreation"), "PaperDollMonkey", O("PaperDollMonkey"),
+			O("PlayerSelection", W("UIContainer", 0, 0, 800, 600, "TriggerTooltip", false), C("UISelectionPlayer", "VisualMonkey", monkey, "FxCreation", O("FxCreation"), "PaperDollMonkey", O("PaperDollMonkey"),
 				"CheerSound", Voice("CheerSound"), "CrySound", Voice("CrySound"), "PickMeSound", Voice("PickMeSound"), "SelectedVfx", selected,
 				"MonkeyNormalAnim", pose, "PickMeAnim", pose, "LookAnim", pose, "MonkeySelectedAnim", pose, "MonkeyUnselectedAnim", pose)),
 			O("PlayerSelection/DeleteConfirmation", W("UIContainer", 200, 150, 400, 300, "Display", false)),
@@ -140,14 +141,15 @@ static partial class Host
 			O("PlayerSelection/DeleteConfirmation/TextField", W("UITextField", 20, 100, 360, 30)),
 			O("PlayerSelection/DeleteConfirmation/OkButton", W("UIButton", 150, 240, 100, 40, "MessageOnClick", "DeleteAvatar", "Content", new GUIContent("OK"))),
 			O("PlayerSelection/ErrorMsg", W("UIContainer", 200, 200, 400, 200)),
-			O("PlayerSelection/ErrorMsg/Title", W("UIText", 20, 20, 360, 120)),
-			O("PlayerSelection/ErrorMsg/Yes", W("UIButton", 150, 150, 100, 30, "Content", new GUIContent("OK"))),
+			O("PlayerSelection/ErrorMsg/Title", W("UIText", 20, 20, 360, 120, "Content", new GUIContent("Type the word delete to confirm."))),
+			O("PlayerSelection/ErrorMsg/Yes", W("UIButton", 150, 150, 100, 30, "MessageOnClick", "Confirmation", "Content", new GUIContent("OK"))),
 			O("PlayerSelection/ExitGameConfirmation", W("UIContainer", 200, 200, 400, 200)),
 			O("PlayerSelection/ExitGameConfirmation/Yes", W("UIButton", 80, 150, 100, 30, "Content", new GUIContent("Yes"))),
 			O("PlayerSelection/ExitGameConfirmation/No", W("UIButton", 220, 150, 100, 30, "Content", new GUIContent("No"))),
 			O("PlayerSelection/PopupMsg", W("UIContainer", 200, 20, 400, 60)),
 			O("PlayerSelection/PopupMsg/0_Title", W("UILabel", 0, 0, 400, 60), C("UIPopupMessage")),
-			O("PlayerSelection/ContextualPopupMenu"),
+			// where the members-only popup opens (ContextualPopup.OpenAvatar): shown when the popup is in it, over the slots
+			O("PlayerSelection/ContextualPopupMenu", W("UIContainer", 200, 150, 400, 300, "Display", false, "Depth", 0)),
 			O("PlayerSelection/TribeSelection", W("UIContainer", 200, 150, 400, 300, "Display", false)),
 			O("PlayerSelection/TribeSelection/ConfirmationButton", W("UIButton", 150, 240, 100, 40, "Content", new GUIContent("OK"))),
 			O("PlayerSelection/TribeSelectionConfirmation", W("UIContainer", 200, 150, 400, 300, "Display", false)),
@@ -160,10 +162,14 @@ static partial class Host
 	// The avatar editor: the selection and creation screens come in its bundles (AvatarSelectionScene, PlayerSelection, Customization).
 	static readonly Obj[] AvatarEditor =
 	{
-		O("CustomizationGUI", W("UIContainer", 0, 0, 800, 600), C("CustomizationGUI", "OnSelect", Voice("OnSelect"), "OnAccept", Voice("OnAccept"),
+		// under the HUD (depth 2), whose options window opens over it; neither full-screen container is a tooltip of its own
+		O("CustomizationGUI", W("UIContainer", 0, 0, 800, 600, "Depth", 3, "TriggerTooltip", false), C("CustomizationGUI", "OnSelect", Voice("OnSelect"), "OnAccept", Voice("OnAccept"),
 			"OnPlay", Voice("OnPlay"), "OnError", Voice("OnError"), "OnOpenWindow", Voice("OnOpenWindow"), "OnCreate", Voice("OnCreate"), "OnRandom", Voice("OnRandom"))),
 		Tagged("ViewPortCam", "MainCamera", C("Camera")),
 		O("PaperDollCam", C("Camera")),
+		// the delete window's model, dressed as the character to delete (UISelectionPlayer finds it by name)
+		O("PaperDollMonkey", C("Animation"), C("SkinnedMeshCombiner"), C("CustomAvatarController")),
+		O("PaperDollMonkey/Body", C("SkinnedMeshRenderer")),
 	};
 
 	static void AddGameScenes(Dictionary<string, Obj[]> scenes)
@@ -171,6 +177,7 @@ static partial class Host
 		// the avatar editor's bundles (www/Bundles/<name>.1.unity3d name these resources)
 		Player.AddResource("AvatarEditor/AvatarSelectionScene", Tree("AvatarSelectionScene"));
 		Player.AddResource("AvatarEditor/PlayerSelection", PlayerSelectionPrefab());
+		AddAvatarEditorPrefabs();
 		foreach (var scene in new Dictionary<string, Obj[]>
 		{
 		// game

@@ -47,13 +47,14 @@ static partial class Host
 	{
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
-		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600, "Depth", 2), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
+		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600, "Depth", 2, "TriggerTooltip", false), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
 			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/ChatManager", C("ChatManager")),   // the chat log: the avatar's spawn starts its zone
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
-		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
-		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false)),
+		// the HUD and the planes of the in-game labels cover the screen: the mouse over them is no tooltip, so what lies under them takes the clicks
+		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600, "TriggerTooltip", false)),
+		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false, "TriggerTooltip", false)),
 		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container that it finds by name), kept with the HUD
 		O("GlobalHud/HUD/SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
 		O("GlobalHud/HUD/SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),

@@ -122,15 +122,15 @@ namespace GameServer
 			lock (Lock) _paid[(int)FindAccount(accountName)["id"]] = new PaidState { Member = member, Premium = premium, GuestPass = guestPass };
 		}
 
-		/// <summary>A free character name, as its syllables.</summary>
+		/// <summary>A free character name, as its three syllables (first, middle, last: those of the client's NamegenSyllabes).</summary>
 		public string[] RandomName()
 		{
-			string[] a = { "Bo", "Ki", "Za", "Lu", "Mo", "Pi", "Ra", "Te" }, b = { "bo", "ko", "nana", "mi", "ru", "zo", "li" };
+			string[] a = { "Bo", "Ki", "Za", "Lu", "Mo", "Pi", "Ra", "Te" }, b = { "bo", "ko", "nana", "mi", "ru", "zo", "li", "ba" }, c = { "", "la", "ni", "to", "ka", "mu", "ri", "no" };
 			JsonObject ignored;
 			for (int i = 0; ; i++)
 			{
-				string[] n = { a[_random.Next(a.Length)], b[_random.Next(b.Length)], i > 20 ? _random.Next(1000).ToString() : "" };
-				if (FindCharacter(string.Concat(n), out ignored) == null) return n[2] == "" ? new[] { n[0], n[1] } : n;
+				string[] n = { a[_random.Next(a.Length)], b[_random.Next(b.Length)], i > 20 ? _random.Next(1000).ToString() : c[_random.Next(c.Length)] };
+				if (FindCharacter(string.Concat(n), out ignored) == null) return n;
 			}
 		}
 
