@@ -23,7 +23,8 @@ static partial class Host
 
 	static GUIContent[] Pictures(int n) { return Enumerable.Range(0, n).Select(i => new GUIContent(new Texture2D(1, 1))).ToArray(); }
 
-	// The creation screen (UICustomization): gender, face, fur and hair choices around the model, each popup beside its button.
+	// The creation screen (UICustomization): gender, face, fur and hair choices around the model, each popup beside its button
+	// (the left ones below the HUD's party panel, which the HUD draws over this screen).
 	static GameObject CustomizationPrefab()
 	{
 		AnimationClip pose = new AnimationClip();
@@ -55,8 +56,8 @@ static partial class Host
 			O("Customization", W("UIContainer", 0, 0, 800, 600, "TriggerTooltip", false)),
 			O("Customization/MaleButton", EditorButton(300, 20, 90, 30, "Male", "SetGender", "male")),
 			O("Customization/FemaleButton", EditorButton(410, 20, 90, 30, "Female", "SetGender", "female")),
-			O("Customization/FaceButton", EditorButton(20, 100, 100, 40, "Face", "FaceSelectionClicked")),
-			O("Customization/FurButton", EditorButton(20, 160, 100, 40, "Fur", "FurSelectionClicked")),
+			O("Customization/FaceButton", EditorButton(20, 260, 100, 40, "Face", "FaceSelectionClicked")),
+			O("Customization/FurButton", EditorButton(20, 320, 100, 40, "Fur", "FurSelectionClicked")),
 			O("Customization/HairButton", EditorButton(680, 100, 100, 40, "Hair", "HairSelectionClicked")),
 			O("Customization/HairColorButton", EditorButton(680, 160, 100, 40, "Hair colour", "HairColorSelectionClicked")),
 			O("Customization/RandomButton", EditorButton(680, 220, 100, 40, "Random look", "RandomizeCustomization")),
@@ -70,7 +71,7 @@ static partial class Host
 			O("Customization/ExitGameConfirmation/Yes", EditorButton(80, 150, 100, 30, "Yes", "OnQuitGameButtonPressed", "true")),
 			O("Customization/ExitGameConfirmation/No", EditorButton(220, 150, 100, 30, "No", "OnQuitGameButtonPressed")),
 		};
-		parts = parts.Concat(ChoiceGrid("Customization/FaceSelection", 130, 100, 200, 100, 2, "SetFace")).Concat(ChoiceGrid("Customization/FurSelection", 130, 160, 200, 100, 4, "SetFur"))
+		parts = parts.Concat(ChoiceGrid("Customization/FaceSelection", 130, 260, 200, 100, 2, "SetFace")).Concat(ChoiceGrid("Customization/FurSelection", 130, 320, 200, 100, 4, "SetFur"))
 			.Concat(ChoiceGrid("Customization/HairSelection", 470, 100, 200, 100, 2, "SetHair")).Concat(ChoiceGrid("Customization/HairColorSelection", 470, 160, 200, 100, 4, "SetHairColor")).ToArray();
 		// the script last: Tree sets a part's values as it adds it, so the parts it names are there by then
 		return Tree("Customization", parts.Concat(new[] { O("Customization", C("UICustomization", values)) }).ToArray());
