@@ -62,8 +62,10 @@ static partial class Host
 	static IEnumerable<Obj> ServerShardMenu()
 	{
 		const string p = "GlobalHud/HUD/ServerShard/";
-		GameObject row = Tree("ShardInfos", O("ShardInfos", W("UIContainer", 0, 0, 440, 30)), O("ShardInfos/ShardInfos01", W("UILabel", 30, 0, 200, 30)),
-			O("ShardInfos/ShardInfos02", W("UILabel", 230, 0, 70, 30)), O("ShardInfos/ShardInfos03", W("UILabel", 300, 0, 70, 30)), O("ShardInfos/ShardInfos04", W("UILabel", 370, 0, 70, 30)),
+		// a row: its labels over the row's button, which takes the row's clicks (the labels show no tooltip of their own)
+		GameObject row = Tree("ShardInfos", O("ShardInfos", W("UIContainer", 0, 0, 440, 30)), O("ShardInfos/ShardInfos01", W("UILabel", 30, 0, 200, 30, "TriggerTooltip", false)),
+			O("ShardInfos/ShardInfos02", W("UILabel", 230, 0, 70, 30, "TriggerTooltip", false)), O("ShardInfos/ShardInfos03", W("UILabel", 300, 0, 70, 30, "TriggerTooltip", false)),
+			O("ShardInfos/ShardInfos04", W("UILabel", 370, 0, 70, 30, "TriggerTooltip", false)),
 			O("ShardInfos/ShardSelection05", Button(0, 0, 440, 30, "", "ShardSelection")));
 		yield return O(p.TrimEnd('/'), MenuRoot(150, 100, 500, 400), C("UIServerShard", "ShardInfosPrefab", row));
 		yield return O(p + "Title", W("UILabel", 10, 10, 480, 30, "Content", new GUIContent("Rooms of this level")));
