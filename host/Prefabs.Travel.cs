@@ -23,6 +23,13 @@ static partial class Host
 				C("PrefabLevelEditorInfo", "Name", "Portal", "Tribe", TribeFilters.TribeType.General)),
 			O("PF_Portal/Portal"), O("PF_Portal/PremiumPortal"),
 			O("PF_Portal/InteractionKeyTrigger", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)), C("InteractionKeyTrigger"))));
+		// the portal to the Monkey Blast game: its interaction is the player's own (no server trip), it loads the game's scene
+		Player.AddResource("Level/PF_MinigamePortal", Tree("PF_MinigamePortal",
+			O("PF_MinigamePortal", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)),
+				C("PortalController", "PortalObject", "@PF_MinigamePortal/Portal", "PremiumPortalObject", "@PF_MinigamePortal/PremiumPortal", "LaunchMinigame", true),
+				C("PrefabLevelEditorInfo", "Name", "Minigame portal", "Tribe", TribeFilters.TribeType.General)),
+			O("PF_MinigamePortal/Portal"), O("PF_MinigamePortal/PremiumPortal"),
+			O("PF_MinigamePortal/InteractionKeyTrigger", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)), C("InteractionKeyTrigger"))));
 		// a hoop of the hoops minigame (group 1 of the level): walking through every hoop of the group completes it; its mesh plays
 		// the idle and group animations, the group's master plays the progression sounds (silent placeholders)
 		Player.AddResource("Level/PF_Hoop", Tree("PF_Hoop",
