@@ -1,6 +1,7 @@
-// Stand-in for the game engine (UnityEngine): KeyCode, Input (keyboard, mouse, axes, buttons, touch), fed by StandIn.GUIDriver
+// Stand-in for the game engine (UnityEngine): KeyCode, Input (keyboard, mouse, the axes and buttons of the project's input settings, touch), fed by StandIn.GUIDriver
 using System;
 using System.Collections.Generic;
+using System.IO;
 
 namespace UnityEngine
 {
@@ -35,14 +36,33 @@ namespace UnityEngine
 	{
 		internal static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
 		internal static Vector2 guiMouse; // top-left origin
-		// Button and axis names of the input settings: name -> negative keys, positive keys
-		internal static readonly Dictionary<string, KeyCode[][]> axes = new Dictionary<string, KeyCode[][]>(StringComparer.OrdinalIgnoreCase)
+		// Button and axis names of the project's input settings (the run folder's ProjectSettings/InputManager.txt, read at
+		// the first look-up as the engine reads its input manager settings at start): name -> negative keys, positive keys
+		static Dictionary<string, KeyCode[][]> s_axes;
+		internal static Dictionary<string, KeyCode[][]> axes { get { return s_axes ?? (s_axes = ReadSettings(Path.Combine(StandIn.Player.RunFolder, "ProjectSettings", "InputManager.txt"))); } }
+
+		// One button or axis a line, "Name: negative keys | positive keys" (KeyCode names, comma-separated); a button names only
+		// its keys ("Jump: Space"). Lines starting with # are comments.
+		internal static Dictionary<string, KeyCode[][]> ReadSettings(string path)
 		{
-			{ "Horizontal", new[] { new[] { KeyCode.LeftArrow, KeyCode.A }, new[] { KeyCode.RightArrow, KeyCode.D } } },
-			{ "Vertical", new[] { new[] { KeyCode.DownArrow, KeyCode.S }, new[] { KeyCode.UpArrow, KeyCode.W } } },
-			{ "Jump", new[] { new KeyCode[0], new[] { KeyCode.Space } } },
-			{ "Enter", new[] { new KeyCode[0], new[] { KeyCode.Return, KeyCode.KeypadEnter } } },
-		};
+			var read = new Dictionary<string, KeyCode[][]>(StringComparer.OrdinalIgnoreCase);
+			if (!File.Exists(path)) { Debug.LogWarning("Input: no input settings at " + path); return read; }
+			foreach (string raw in File.ReadAllLines(path))
+			{
+				string line = raw.Trim();
+				int colon = line.IndexOf(':');
+				if (line.Length == 0 || line.StartsWith("#") || colon < 0) continue;
+				string[] sides = line.Substring(colon + 1).Split('|');
+				read[line.Substring(0, colon).Trim()] = new[] { sides.Length > 1 ? Keys(sides[0]) : new KeyCode[0], Keys(sides[sides.Length - 1]) };
+			}
+			return read;
+		}
+		static KeyCode[] Keys(string list)
+		{
+			var keys = new List<KeyCode>();
+			foreach (string name in list.Split(',')) if (name.Trim().Length > 0) keys.Add((KeyCode)Enum.Parse(typeof(KeyCode), name.Trim(), true));
+			return keys.ToArray();
+		}
 
 		public static bool eatKeyPressOnTextFieldFocus = true;
 
@@ -64,7 +84,7 @@ namespace UnityEngine
 		static KeyCode[][] Axis(string name)
 		{
 			KeyCode[][] a;
-			return axes.TryGetValue(name, out a) ? a : none; // names the host did not map stay idle
+			return axes.TryGetValue(name, out a) ? a : none; // names the input settings do not hold stay idle
 
 		}
 		static bool Any(KeyCode[] keys, Func<KeyCode, bool> test) { foreach (KeyCode k in keys) if (test(k)) return true; return false; }
