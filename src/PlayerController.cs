@@ -85,10 +85,11 @@ public class PlayerController : AvatarController
 		return _sm;
 	}
 
-	// The local player's avatar is the game's player object from the moment it is made.
+	// The local player's avatar is the game's player object from the moment it is made, its input the game's input.
 	protected override void Construct()
 	{
 		GameFlow.Player = gameObject;
+		GameFlow.InputController = GetComponent<InputController>();
 	}
 
 	protected override void Init()
