@@ -16,7 +16,7 @@ static partial class Host
 {
 	// An object of a scene: "UI/Labels/Files" makes the parents too. A component is its type name and
 	// inspector values as name/value pairs: "@Path" names an object of the scene (or a component of
-	// it, by the field's type), an Obj builds a prefab, "A.B" sets a member of a member.
+	// it, by the field's type; an array of them for an array field), an Obj builds a prefab, "A.B" sets a member of a member.
 	class Obj { public string Path, Tag; public Comp[] Comps; }
 	class Comp { public string Type; public object[] Values; }
 	static Obj O(string path, params Comp[] comps) { return new Obj { Path = path, Comps = comps }; }
@@ -186,6 +186,13 @@ static partial class Host
 			value = type == typeof(GameObject) ? (object)go : type == typeof(GameObject[]) ? new[] { go } : go.GetComponent(type);
 		}
 		else if (s != null && type.IsEnum) value = Enum.Parse(type, s);
+		else if (value is string[] && type.IsArray && type != typeof(string[]))   // an array of scene objects: "@Path" each
+		{
+			string[] paths = (string[])value;
+			Array items = Array.CreateInstance(type.GetElementType(), paths.Length);
+			for (int i = 0; i < paths.Length; i++) items.SetValue(Convert(paths[i], type.GetElementType(), made), i);
+			value = items;
+		}
 		if (value == null || type.IsInstanceOfType(value)) return value;
 		return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
 	}

@@ -48,7 +48,7 @@ static partial class Host
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
 		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600, "Depth", 2, "TriggerTooltip", false), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
-			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "NotificationProxy", "@GlobalHud/HUD/NotificationProxy", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
+			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/ChatManager", C("ChatManager")),   // the chat log: the avatar's spawn starts its zone
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
@@ -58,21 +58,18 @@ static partial class Host
 		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container that it finds by name), kept with the HUD
 		O("GlobalHud/HUD/SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
 		O("GlobalHud/HUD/SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
-		// the notifications button and its count (NotificationProxy finds both by name; the button blinks with its UIAnimation)
-		O("GlobalHud/HUD/NotificationProxy", C("NotificationProxy")),
-		O("GlobalHud/HUD/NotificationProxy/NewNotificationLabel", W("UILabel", 760, 10, 30, 20)),
-		O("GlobalHud/HUD/NotificationProxy/NotificationButton", W("UIButton", 720, 10, 40, 40), C("UIAnimation")),
 		// the window/full-screen switch: its icons by state (0 windowed, 1 full screen)
 		O("GlobalHud/HUD/FullScreenButton", W("FullScreenButton", 680, 10, 30, 30, "NormalTexture", Icons(), "OnClickTexture", Icons(), "OnHoverTexture", Icons(), "InspectTexture", Icons())),
-	}.Concat(Enumerable.Range(1, 4).SelectMany(PartyMember)).ToArray();
+	}.Concat(Enumerable.Range(1, 4).SelectMany(PartyMember)).Concat(HudParts()).ToArray();
 
 	static Texture2D[] Icons() { return new[] { new Texture2D(1, 1), new Texture2D(1, 1) }; }
 
 	// One zone of the party panel (UIParty finds PlayerZone_1..4; UIPartyMember finds its parts by name, its number is the name's last digit).
+	// Its first status texture is the render target of the member's portrait (UIParty.TakeSnapShot).
 	static IEnumerable<Obj> PartyMember(int i)
 	{
 		string zone = "GlobalHud/HUD/GroupParty/PlayerZone_" + i + "/";
-		yield return O(zone.TrimEnd('/'), W("UIContainer", 0, 50 * (i - 1), 200, 50), C("UIPartyMember", "PartyMemberStatusTextures", new Texture[] { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) }));
+		yield return O(zone.TrimEnd('/'), W("UIContainer", 0, 50 * (i - 1), 200, 50), C("UIPartyMember", "PartyMemberStatusTextures", new Texture[] { new RenderTexture(128, 128, 16), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) }));
 		yield return O(zone + "1_FaceEdgeIcon" + i, W("UIButton", 0, 0, 40, 40));
 		foreach (string label in new[] { "0_Bucket", "2_StatusIcon", "3_PlayerName", "4_HealthPoints" }) yield return O(zone + label, W("UILabel", 40, 0, 160, 20));
 		yield return O(zone + "5_HealthMeterOff", W("UILabel", 40, 20, 160, 10), C("UITransitionHandler"));
@@ -93,7 +90,7 @@ static partial class Host
 			O("SceneBuilder", C("SceneBuilder")),
 			// the sync manager hands the queued sync events to their objects; it lives in the level folder, so each level brings its own
 			O("SyncManager", C("SyncManager")),
-		});
+		}.Concat(PaperDoll()).ToArray());
 	}
 
 	// The level bundle's main asset (a LevelXMLBundle holding the level's XML) and the one enemy it places.

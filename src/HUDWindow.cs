@@ -36,7 +36,7 @@ public partial class HUDWindow : MonoBehaviour
 		ShoppingGridMenu, SocialContextualMenu, SocialContextualMenuV2, SocialEventsNotificationMenu,
 		SocialNoteBook, SocialNoteBookV2, SpecialItemDisplay, TallyScreen, ToasterEventNotification, Trade2NPC,
 		TradeP2P, TribeSelectionReminder, TutorialBank, TutorialDialog, TutorialNavigator, WaterMeter,
-		WelcomePackMenu, ZenveLin, ZoneControl, ZoneTitle;
+		WelcomePackMenu, WorldMap, ZenveLin, ZoneControl, ZoneTitle;
 
 	public Dictionary<string, UIMenu> Menus = new Dictionary<string, UIMenu>();
 
