@@ -2,7 +2,8 @@
 // the HUD's helpers), each with the children, names and inspector values its script finds. No art: blank placeholders.
 // Screen places (800x600): the side menu bar down the right edge, the map and notification icons above it, the objective
 // tracker at the top middle, the quest tracker and the banana zone under the party panel, the quick slots, the experience
-// bar and the activity hub along the bottom.
+// bar and the activity hub along the bottom. Backgrounds and decorations take a higher Depth (drawn first, under) than the
+// buttons over them, so that the button is the part under the mouse.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -26,7 +27,7 @@ static partial class Host
 	{
 		const string side = HudPath + "20_SideMenuBar", hub = HudPath + "22_ActivityHubBar";
 		yield return O(side, W("UIContainer", 755, 110, 40, 340), C("UIMenuBar", "_menubarContainsWorldMap", true, "Backgrounds", Blanks(2)));
-		yield return O(side + "/MB_Background", W("UILabel", 0, 0, 40, 340));
+		yield return O(side + "/MB_Background", W("UILabel", 0, 0, 40, 340, "Depth", 2));
 		var sideItems = new[]
 		{
 			new[] { "MB_AchievementsButton", "Achievements", "AchievementWindow" }, new[] { "MB_BadgeButton", "Badges", "AchievementShowCase" },
@@ -37,7 +38,7 @@ static partial class Host
 		for (int i = 0; i < sideItems.Length; i++)
 			foreach (Obj o in MenuBarItem(side, sideItems[i][0], 0, 42 * i, sideItems[i][1], sideItems[i][2])) yield return o;
 		yield return O(hub, W("UIContainer", 600, 545, 185, 45), C("UIMenuBar", "Backgrounds", Blanks(2)));
-		yield return O(hub + "/MB_Background", W("UILabel", 0, 0, 185, 45));
+		yield return O(hub + "/MB_Background", W("UILabel", 0, 0, 185, 45, "Depth", 2));
 		var hubItems = new[]
 		{
 			new[] { "MB_QuestJournalButton", "Quests", "QuestPending" }, new[] { "MB_GamesButton", "Games", "GameBoard" },
@@ -57,18 +58,18 @@ static partial class Host
 		{
 			string slot = bar + "/Slot" + i, key = slot + "/AbilityHotKeyBtn";
 			yield return O(slot, W("UIContainer", 45 * i, 0, 45, 45));
-			yield return O(slot + "/BackGround", W("UILabel", 2, 2, 40, 40));
-			yield return O(slot + "/Icon", W("UILabel", 2, 2, 40, 40));
-			yield return O(slot + "/Count", W("UILabel", 28, 28, 14, 14));
-			yield return O(slot + "/Cooldown", Hidden("UIContainer", 2, 2, 40, 40));
+			yield return O(slot + "/BackGround", W("UILabel", 2, 2, 40, 40, "Depth", 3));
+			yield return O(slot + "/Icon", W("UILabel", 2, 2, 40, 40, "Depth", 2));
+			yield return O(slot + "/Count", W("UILabel", 28, 28, 14, 14, "Depth", 2));
+			yield return O(slot + "/Cooldown", W("UIContainer", 2, 2, 40, 40, "Display", false, "Depth", 0));
 			yield return O(slot + "/Cooldown/Time", W("UILabel", 0, 0, 40, 40));
 			var values = new object[] { "HotkeyIndex", i, "AltHotkeyIndex", i, "UICooldown", "@" + slot + "/Cooldown", "LabelCount", "@" + slot + "/Count",
 				"BackGroundLabel", "@" + slot + "/BackGround", "IconLabel", "@" + slot + "/Icon",
 				"DefaultInspectorIcon", new Texture2D(1, 1), "EmptyBackgroundTexture", new Texture2D(1, 1), "OccupiedBackgroundTexture", new Texture2D(1, 1) };
 			Comp button = W("UIButton", 2, 2, 40, 40, "MessageOnClick", "RegisterMouseClick", "MessageDataOnClick", i.ToString(), "Content", new GUIContent((i + 1).ToString()));
 			if (i < 4) { yield return O(key, button, C("UIMouseEventsHandler"), C("UIHotkey", values)); continue; }
-			yield return O(slot + "/AbilityHotKeyIconActive", W("UILabel", 2, 2, 40, 40));
-			yield return O(slot + "/ActivationGlow", Hidden("UILabel", 0, 0, 45, 45));
+			yield return O(slot + "/AbilityHotKeyIconActive", W("UILabel", 2, 2, 40, 40, "Depth", 2));
+			yield return O(slot + "/ActivationGlow", W("UILabel", 0, 0, 45, 45, "Display", false, "Depth", 3));
 			yield return O(slot + "/Loading", Hidden("UIContainer", 2, 2, 40, 40));
 			yield return O(key, button, C("UIMouseEventsHandler"), C("UIPetHotkey", values.Concat(new object[] { "PremiumIcon", new Texture2D(1, 1),
 				"UILoadingObject", "@" + slot + "/Loading", "ActivationGlowIcon", "@" + slot + "/ActivationGlow" }).ToArray()));
@@ -82,7 +83,7 @@ static partial class Host
 		const string objective = HudPath + "24_ObjectiveTracker", quest = HudPath + "25_QuestTracker", big = quest + "/1_BigQuestTracker";
 		yield return O(objective, W("UIContainer", 250, 10, 300, 80), C("UIObjectiveTrackingZone", "NEAR_BRIDGE_IMAGE", new Texture2D(1, 1), "NEAR_OBJECTIVE_IMAGE", new Texture2D(1, 1),
 			"INSPECT_OBJECTIVE_IN_PROGRESS", new Texture2D(1, 1), "INSPECT_OBJECTIVE_DONE", new Texture2D(1, 1), "_currentObjectiveBackgrounds", Blanks(2), "_toggleSizeButtonHoverBackground", Blanks(2)));
-		yield return O(objective + "/CurrentObjectiveLabel", W("UILabel", 0, 20, 300, 40), C("UIInspector"));
+		yield return O(objective + "/CurrentObjectiveLabel", W("UILabel", 0, 20, 300, 40, "Depth", 2), C("UIInspector"));
 		yield return O(objective + "/QuestTitle", W("UILabel", 0, 0, 300, 20), C("UITransitionHandler"));
 		yield return O(objective + "/CheckBox", W("UILabel", 5, 30, 20, 20));
 		yield return O(objective + "/Objective", W("UILabel", 30, 25, 240, 30));
@@ -151,7 +152,7 @@ static partial class Host
 		var keyTextures = new object[] { "B", "C", "M", "N", "V", "Down", "Up", "Left", "Right", "Enter", "Space", "Space_Animated", "5", "4", "3", "2", "1", "F1", "F2",
 			"Ctrl", "MacCtrl", "Alt", "MacAlt", "X", "P", "Double_Left_Arrow", "Double_Right_Arrow", "Down_Plus_Right_Arrow", "Down_Plus_Left_Arrow", "Shift" }
 			.SelectMany(k => new object[] { "KeyAnimationTextures_" + k, Blanks(3) }).ToArray();
-		yield return O(key, W("UIContainer", 380, 300, 40, 60), C("UIInteractionKey", keyTextures));
+		yield return O(key, Hidden("UIContainer", 380, 300, 40, 60), C("UIInteractionKey", keyTextures));
 		yield return O(key + "/Key", W("UILabel", 0, 0, 40, 40), C("UIAnimation"));
 		yield return O(key + "/PressKey", W("UILabel", 0, 40, 40, 20), C("UIAnimation"));
 		yield return O(countdown, Hidden("UIContainer", 350, 250, 100, 100), C("UICountdown", "CountdownImages", Blanks(3), "CountdownImagesBackgrounds", Blanks(3),
@@ -162,7 +163,7 @@ static partial class Host
 		yield return O(HudPath + "TimedSocialEventNotifier", C("TimedSocialEventNotifier"));
 		GameObject wheelItem = Tree("WheelOfLootItem", O("WheelOfLootItem", W("UIContainer", 0, 0, 60, 60)), O("WheelOfLootItem/ItemRarity", W("UILabel", 0, 0, 60, 60)),
 			O("WheelOfLootItem/ItemGlow", W("UILabel", 0, 0, 60, 60)), O("WheelOfLootItem/ItemIcon", W("UILabel", 10, 10, 40, 40)));
-		yield return O(HudPath + "34_WheelOfLoot", W("UIContainer", 0, 0, 800, 600), C("WheelOfLootManager", "WheelOfLootPrefab",
+		yield return O(HudPath + "34_WheelOfLoot", W("UIContainer", 0, 0, 800, 600, "Depth", 7, "TriggerTooltip", false), C("WheelOfLootManager", "WheelOfLootPrefab",
 			O("WheelOfLoot", W("UIContainer", 370, 240, 60, 120), C("WheelOfLoot", "WheelOfLootItemPrefab", wheelItem))));
 		yield return O(inspector, Hidden("UIContainer", 0, 0, 220, 200), C("UIScreenObjectInfos", "TopTitleTexture", Blanks(1).ToList(), "MiddleTitleTexture", Blanks(1).ToList(),
 			"BottomTitleTexture", Blanks(1).ToList(), "MiddleTextTexture", Blanks(1).ToList(), "BottomTextTexture", Blanks(1).ToList()));
