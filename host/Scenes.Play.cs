@@ -43,11 +43,12 @@ static partial class Host
 	static readonly string[] SlaveSounds = { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" };
 
 	// The HUD that RoomManager, ServerManager and the avatar states reach through GameFlow.HUDWindow (kept across levels: GlobalHud moves to the kept UI folder).
+	// It is hidden until a play level's loading screen closes (GameFlow.EnableLoadingScreen shows the HUD for play levels only).
 	static readonly Obj[] Hud = new[]
 	{
 		O("GlobalHud", C("GlobalHud")),
 		O("GlobalHud/FadeOutScreen", W("UIContainer", 0, 0, 800, 600, "Display", false)),
-		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600, "Depth", 2, "TriggerTooltip", false), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
+		O("GlobalHud/HUD", W("UIContainer", 0, 0, 800, 600, "Depth", 2, "TriggerTooltip", false, "Display", false), C("UIInputController"), C("HUDWindow", "InputController", "@GlobalHud/HUD", "GroupParty", "@GlobalHud/HUD/GroupParty",
 			"InGameUIPlane0", "@GlobalHud/HUD/InGameUIPlane0", "InGameUIPlane1", "@GlobalHud/HUD/InGameUIPlane1", "FullScreenButtonHud", "@GlobalHud/HUD/FullScreenButton")),
 		O("GlobalHud/HUD/9_loginInfoTemp", W("UILabel", 0, 580, 800, 20)),
 		O("GlobalHud/HUD/ChatManager", C("ChatManager")),   // the chat log: the avatar's spawn starts its zone

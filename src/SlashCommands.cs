@@ -93,7 +93,9 @@ public class SlashCommands : MonoBehaviour
 		_commandTextField = GetComponent<UITextField>();
 		_commandContainer = GameObject.Find("SlashCommands").GetComponent<UIContainer>();
 		
-		_commandTextField.ForceFocus( true );
+		// The line has the keyboard only while the console is shown (kept with the HUD, a hidden line
+		// holding the focus would keep every other key from the game).
+		_commandTextField.ForceFocus( display );
 		
 		_cmdLookUpDict = new Dictionary<string, string>();
 
