@@ -100,7 +100,8 @@ static partial class Host
 		yield return O(p + "PowerMeter/Bar", W("UILabel", 0, 0, 30, 200));
 		yield return O(p + "JetpackMeter", W("UILabel", 330, 20, 140, 20));
 		yield return O(p + "FuelMeter", W("UILabel", 320, 15, 160, 30), C("UIAnimation"));
-		yield return O(p + "InstructionsWindow", W("UIContainer", 200, 150, 400, 300, "Content", new GUIContent("Space: jump in the cannon, hold to power up, release to fire; Space in the air: jetpack")));
+		yield return O(p + "InstructionsWindow", W("UIContainer", 200, 150, 400, 300));
+		yield return O(p + "InstructionsWindow/Text", W("UILabel", 10, 10, 380, 280, "Content", new GUIContent("Space: jump in the cannon, hold to power up, release to fire; Space in the air: jetpack")));
 		yield return O(p + "SpaceBar", W("UILabel", 300, 520, 200, 30, "Content", new GUIContent("Press Space")));
 		yield return O(p + "ArrowKeys", W("UILabel", 300, 490, 200, 30, "Content", new GUIContent("Arrows: aim the cannon")));
 		yield return O(p + "BottomRightButtons", W("UIContainer", 600, 540, 190, 50));
@@ -134,6 +135,15 @@ static partial class Host
 		{
 			// the world map's tab textures (HUDWindow.WorldMapTexture/WorldPathTexture, by tribe value: blank placeholders)
 			O("GlobalHud/HUD", C("HUDWindow", "WorldMapTexture", ByTribe(t => new Texture2D(700, 400)), "WorldPathTexture", ByTribe(t => new Texture2D(700, 400)))),
+			// where a portal leads (PortalController shows it while the player stands in the portal): its label over the plain or the premium
+			// background, the buy button and the key a premium portal asks for
+			O("GlobalHud/HUD", C("HUDWindow", "PortalInfosContainer", "@GlobalHud/HUD/PortalInfos", "PICDefaultKeyPos", new Vector2(10f, 30f), "PICDefaultKeyScale", new Vector2(30f, 30f))),
+			O("GlobalHud/HUD/PortalInfos", W("UIContainer", 300, 200, 200, 70, "Display", false)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosBackground", W("UILabel", 0, 0, 200, 40)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosBackgroundPremium", W("UILabel", 0, 0, 200, 70, "Display", false)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosLabel", W("UILabel", 0, 0, 200, 40)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosKeyPremium", W("UILabel", 10, 30, 30, 30, "Display", false), C("UIItemInspector")),
+			O("GlobalHud/HUD/PortalInfos/InstantBuyButton", Button(50, 40, 140, 25, "", "", ""), C("UIButton", "Display", false)),
 			// the rooms of the level: the shard picker's button beside the map
 			O("GlobalHud/HUD/ServerShardButton", Button(600, 50, 70, 30, "Rooms", "OpenMenu", "ServerShard")),
 		}).Concat(WorldMapMenu()).Concat(ServerShardMenu()).Concat(MonkeyBlastHudMenu()).ToArray();

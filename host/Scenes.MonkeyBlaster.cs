@@ -25,6 +25,11 @@ static partial class Host
 
 	static void AddMonkeyBlasterScenes(Dictionary<string, Obj[]> scenes)
 	{
+		// the camera manager of the init scene (kept with the managers): its follow camera is the level's camera, which a portal's label
+		// is placed by and which the portal to the game turns off as the game's scene loads
+		scenes["ServerInit"] = scenes["ServerInit"].Concat(new[] { O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam",
+			O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")), O("FollowCam/ObjectiveTracker", C("SkinnedMeshRenderer")), O("FollowCam/ObjectiveTracker/PlanePointerJoint"),
+			O("FollowCam/CompasMeter", C("MeshRenderer"))))) }).ToArray();
 		const float z = 1.48f;   // the plane the monkey flies in (MonkeyManager keeps it there)
 		scenes.Add("MonkeyBlaster", new[]
 		{
