@@ -94,8 +94,10 @@ static partial class Host
 		Texture2D[] blanks = { new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1), new Texture2D(1, 1) };
 		yield return O(p.TrimEnd('/'), MenuRoot(0, 0, 800, 600), C("MonkeyBlastHUDWindow", "StarsTextures", blanks, "GameOverFlyAgainButtonStates", blanks));
 		yield return O(p + "ScoreArea", W("UIContainer", 10, 10, 300, 60));
-		yield return O(p + "ScoreArea/CurrentScoreLabel", W("UILabel", 0, 0, 300, 30));
-		yield return O(p + "ScoreArea/BestScoreLabel", W("UILabel", 0, 30, 300, 30));
+		yield return O(p + "ScoreArea/CurrentScoreCaption", W("UILabel", 0, 0, 100, 30, "Content", new GUIContent("Distance")));
+		yield return O(p + "ScoreArea/CurrentScoreLabel", W("UILabel", 100, 0, 200, 30));
+		yield return O(p + "ScoreArea/BestScoreCaption", W("UILabel", 0, 30, 100, 30, "Content", new GUIContent("Best")));
+		yield return O(p + "ScoreArea/BestScoreLabel", W("UILabel", 100, 30, 200, 30));
 		yield return O(p + "PowerMeter", W("UIContainer", 20, 200, 30, 200));
 		yield return O(p + "PowerMeter/Bar", W("UILabel", 0, 0, 30, 200));
 		yield return O(p + "JetpackMeter", W("UILabel", 330, 20, 140, 20));
@@ -118,7 +120,12 @@ static partial class Host
 		yield return O(p + "GameOver", W("UIContainer", 200, 100, 400, 400));
 		yield return O(g.TrimEnd('/'), W("UIContainer", 0, 0, 400, 400));
 		string[] rows = { "Distance", "CurrentHighScore", "NewHighScore", "StarsBox", "Bananas", "Xp", "PlaysRemaining" };
-		for (int i = 0; i < rows.Length; i++) yield return O(g + rows[i], W("UILabel", 20, 20 + 40 * i, 360, 30));
+		string[] captions = { "Distance", "Best distance", "", "Stars", "Bananas", "Experience", "Plays left" };
+		for (int i = 0; i < rows.Length; i++)
+		{
+			yield return O(g + rows[i] + "Caption", W("UILabel", 20, 20 + 40 * i, 160, 30, "Content", new GUIContent(captions[i])));
+			yield return O(g + rows[i], W("UILabel", 200, 20 + 40 * i, 180, 30));
+		}
 		yield return O(g + "PlayAgain", Button(20, 340, 170, 40, "Fly again", "CloseGameOver", "true"));
 		yield return O(g + "Quit", Button(210, 340, 170, 40, "Back to town", "QuitMonkeyBlast", "LV_CRS_townsquare01"));
 		const string b = p + "BuyMoreGameTokensContainer/Window/";

@@ -20,7 +20,7 @@ static partial class Host
 	static Obj GroundBlock(string name, float x)
 	{
 		return O("Ground/" + name, C("BoxCollider", "size", new Vector3(25f, 2f, 10f), "center", new Vector3(0f, -1f, 0f)),
-			C("GroundController", "_horizontalBoostVelocityMultiplier", 0.8f, "_verticalBoostVelocityMultiplier", 0.5f), C("Transform", "position", new Vector3(x, 0f, 0f)));
+			C("GroundController", "_horizontalBoostVelocityMultiplier", 0.8f, "_verticalBoostVelocityMultiplier", 0.3f), C("Transform", "position", new Vector3(x, 0f, 0f)));
 	}
 
 	static void AddMonkeyBlasterScenes(Dictionary<string, Obj[]> scenes)

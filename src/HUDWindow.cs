@@ -463,6 +463,17 @@ public partial class HUDWindow : MonoBehaviour
 			MainWindow.SetDisplay(show && !_hideAllHud);
 	}
 
+	// Hiding the HUD hides its parts, not the windows open over it (a minigame's own HUD, a popup over a
+	// cutscene): while the HUD is hidden and no loading screen is up, the open windows are drawn on their own.
+	public void OnGUI()
+	{
+		if (MainWindow == null || MainWindow.GetDisplay() || GameFlow.IsLoadingScreenEnable())
+			return;
+		foreach (UIMenu open in _openMenus.ToArray())
+			if (open.MenuContainer != null && !open.IsNotAMenu)
+				open.MenuContainer.DrawContainer();
+	}
+
 	public UIMenuBar GetSideMenuBar() { return SideMenuBar; }
 	public UIMenuBar GetActivityHubBar() { return ActivityHubBar; }
 	public TimedSocialEventNotifier GetTimedSocialEventNotifier { get { return TimedSocialEventNotifier; } }
