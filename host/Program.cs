@@ -200,7 +200,7 @@ static partial class Host
 		string[] levels;
 		if (args.Length < 1 || !Programs.TryGetValue(args[0], out levels))
 		{
-			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
+			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, where NAME, quit)");
 			return 2;
 		}
 		Player.Levels.AddRange(levels);
@@ -242,8 +242,12 @@ static partial class Host
 					case "type": GUIDriver.QueueText(arg); break;
 					case "wait": for (int n = int.Parse(arg); n > 0 && !Player.QuitRequested; n--) Frame(); break;
 					case "controls": Console.WriteLine(GUIDriver.DumpControls()); break;
+					case "where":   // the scene objects whose name holds the text, with their world position
+						foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy && g.name.Contains(arg)))
+							Console.WriteLine("where: " + go.name + " " + go.transform.position.ToString("F2"));
+						break;
 					case "quit": Player.Quit(); break;
-					default: Console.WriteLine("Host: unknown command " + w[0] + " (key, keydown, keyup, click, down, up, move, type, wait, controls, quit)"); break;
+					default: Console.WriteLine("Host: unknown command " + w[0] + " (key, keydown, keyup, click, down, up, move, type, wait, controls, where, quit)"); break;
 				}
 			}
 			catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException) { Console.WriteLine("Host: " + line + ": " + e.Message); }

@@ -18,7 +18,7 @@ static partial class Host
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
 		GameObject avatar = Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
-			C("BoxCollider"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+			C("BoxCollider"), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
 		return avatar;
 	}

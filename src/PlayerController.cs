@@ -169,6 +169,13 @@ public class PlayerController : AvatarController
 			AvatarPhys.VelocityY = 0f;
 	}
 
+	// The avatar's moves go out as sync events after each frame's movement, as an enemy's do.
+	protected override void UpdateAvatar()
+	{
+		if (_avatarSyncEventGenerator != null)
+			_avatarSyncEventGenerator.GenerateSyncEvents();
+	}
+
 	// Ground under the feet decides the friction: ice slides.
 	void OnControllerColliderHit(ControllerColliderHit hit)
 	{
