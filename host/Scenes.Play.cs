@@ -11,14 +11,15 @@ static partial class Host
 	// The avatar parts shared by the local player's avatar and the others' (slave) avatars.
 	static readonly Comp[] AvatarParts = { C("Animation"), C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
 
-	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type.
+	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type; its box is the
+	// controller's (2 high), which MovingPlatformClient checks against the platform it stands on.
 	static GameObject MasterAvatar()
 	{
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
 		GameObject avatar = Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
-			C("BoxCollider"), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
 		return avatar;
 	}
@@ -101,7 +102,7 @@ static partial class Host
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene" };
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene" }.Concat(LevelObjectPrefabs).ToList();
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
@@ -125,5 +126,6 @@ static partial class Host
 			info.Tribe = TribeFilters.TribeType.General;
 		}));
 		AddTriggerPrefabs();
+		AddLevelObjectPrefabs();
 	}
 }

@@ -44,6 +44,7 @@ public class PlayerController : AvatarController
 	private StateMachine _sm;
 	private PlayerStatus _playerStatus;
 	private AvatarSyncEventGenerator _avatarSyncEventGenerator;
+	private MovingPlatformClient _movingPlatformClient;
 	private CharacterController _characterController;
 	private readonly List<TriggerCoopController> _switches = new List<TriggerCoopController>();
 	private bool _enable2DPhysicCollision = true;
@@ -96,6 +97,7 @@ public class PlayerController : AvatarController
 		_characterController = GetComponent<CharacterController>();
 		_playerStatus = GetComponent<PlayerStatus>();
 		_avatarSyncEventGenerator = GetComponent<AvatarSyncEventGenerator>();
+		_movingPlatformClient = GetComponent<MovingPlatformClient>();
 
 		StateIdle = GetComponent<StateIdle>();
 		StateWalk = GetComponent<StateWalk>();
@@ -151,6 +153,9 @@ public class PlayerController : AvatarController
 		Vector3 delta = new Vector3((AvatarPhys.VelocityX + airFlow.x) * deltaTime,
 		                            (AvatarPhys.VelocityY + airFlow.y) * deltaTime,
 		                            AvatarPhys.VelocityZ * deltaTime);
+		// On a moving platform the avatar is carried by the platform's own move since the last frame.
+		if (_movingPlatformClient != null)
+			delta += _movingPlatformClient.GetOnPlatformMovement();
 		if (_hasForceMove)
 		{
 			delta += _forceMovePosition - transform.position;
@@ -167,6 +172,9 @@ public class PlayerController : AvatarController
 		AvatarPhys.SetGroundStatus((flags & CollisionFlags.Below) != 0);
 		if ((flags & CollisionFlags.Above) != 0 && AvatarPhys.VelocityY > 0f)
 			AvatarPhys.VelocityY = 0f;
+		// the offset on the platform is taken again from where the avatar got to (or it leaves the platform)
+		if (_movingPlatformClient != null)
+			_movingPlatformClient.ValidatePlatform();
 	}
 
 	// The avatar's moves go out as sync events after each frame's movement, as an enemy's do.

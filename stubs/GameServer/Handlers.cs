@@ -33,7 +33,11 @@ namespace GameServer
 				if (s.ClockStart == 0) s.ClockStart = now;
 				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
 			});
-			Add("sync.state", (w, s, p) => Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }));
+			Add("sync.state", (w, s, p) =>
+			{
+				Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
+				ReadSyncEvents(w, s, Str(p, "events"));   // the level's objects and combat answer what concerns them (LevelObjects.cs, Combat.cs)
+			});
 			AddItems();
 			AddSocial();
 			AddGame();
@@ -238,8 +242,7 @@ namespace GameServer
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
-			JsonNode objects = s.Level != null ? w.Data["levelObjects"]?[s.Level] : null;
-			s.SendXt("level.state", new JsonObject { ["objects"] = objects != null ? objects.DeepClone() : new JsonArray() });
+			s.SendXt("level.state", new JsonObject { ["objects"] = LevelObjectStates(w, s, s.Level) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
 			foreach (Session o in Others(w, s).ToArray())

@@ -1,0 +1,35 @@
+// The start: the HUD's parts of level play that the level's objects and the avatar's death open
+// (hidden children of the HUD, the objects each holds): the hands shown as a checkpoint is reached,
+// and the respawn window of a dead avatar (UIWaitingRespawn, which the HUD finds among its children).
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+static partial class Host
+{
+	static Texture2D[] Blanks(int n) { return Enumerable.Range(0, n).Select(i => new Texture2D(1, 1)).ToArray(); }
+
+	// The hands (UIHands: the label it shows is its first child label; a texture by cursor type, 1 the grab).
+	static IEnumerable<Obj> HandsMenu()
+	{
+		yield return O("GlobalHud/HUD/Hands", MenuRoot(0, 200, 800, 200), C("UITransitionHandler"), C("UIHands", "Textures", Blanks(3)));
+		yield return O("GlobalHud/HUD/Hands/LeftHand", W("UILabel", 300, 0, 200, 200), C("UITransitionHandler"));
+	}
+
+	// The respawn window: its countdown (2_Time), the waiting bar (WaitingMeterOff shrinks as the wait ends), the revive button and its text.
+	static IEnumerable<Obj> WaitingRespawn()
+	{
+		const string p = "GlobalHud/HUD/WaitingRespawn/";
+		yield return O(p.TrimEnd('/'), W("UIContainer", 300, 250, 200, 100, "Display", false), C("UIWaitingRespawn", "NonMemberTexture", Blanks(3), "MemberTexture", Blanks(3)));
+		yield return O(p + "2_Time", W("UILabel", 0, 0, 200, 30));
+		yield return O(p + "4_WaitingRespawnBar", W("UIContainer", 0, 40, 200, 60));
+		yield return O(p + "4_WaitingRespawnBar/WaitingMeterOff", W("UILabel", 0, 0, 200, 20), C("UITransitionHandler"));
+		yield return O(p + "4_WaitingRespawnBar/ReviveButton", W("UIButton", 50, 25, 100, 30, "MessageOnClick", "Revive"));
+		yield return O(p + "4_WaitingRespawnBar/ButtonText", W("UILabel", 50, 25, 100, 30));
+	}
+
+	static void AddLevelMenus(Dictionary<string, Obj[]> scenes, string scene)
+	{
+		scenes[scene] = scenes[scene].Concat(HandsMenu()).Concat(WaitingRespawn()).ToArray();
+	}
+}
