@@ -49,6 +49,9 @@ static partial class Host
 	// The managers that the client's init scene holds: they move under the kept "__Managers" folder.
 	static readonly Obj[] Managers =
 	{
+		// the error texts: the notifier reads them from the login on, before XMLBundleManager's own copy is made; it wakes before
+		// SceneData, so it loads them at the first level (BundledXML), once XMLBundleManager's copy has read and unloaded the bundle
+		O("ErrorMessages", C("ErrorMessagesXML")),
 		O("ServerManager", C("ServerManager"), C("Login")),
 		O("SceneData", C("SceneData", "DownloadManager", "@DownloadManager", "BackgroundDownloadManager", "@BackgroundDownloadManager",
 			"DownloadFailureHandlerGameObject", "@DownloadFailureHandler"), C("CoroutineManagerFactory")),   // kept with SceneData: the avatars' mesh combines run on it
@@ -58,8 +61,6 @@ static partial class Host
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
 		O("XMLBundleManager", C("XMLBundleManager")),
-		// the error texts: the notifier reads them from the login on, before XMLBundleManager's own copy is made (BundledXML waits for the first level)
-		O("ErrorMessages", C("ErrorMessagesXML")),
 		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager")), O("SoundBank", C("SoundBank")),
 		O("InventoryManager", C("InventoryManager")),
 		O("PoolManager", C("PoolManager", "AvatarSoundParent", "@PoolManager/AvatarSounds", "MainSoundParent", "@PoolManager/MainSounds", "AvatarFXParent", "@PoolManager/AvatarFX", "MainFXParent", "@PoolManager/MainFX")),
@@ -67,9 +68,6 @@ static partial class Host
 		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault", "LoadingScreenDefault", LoadingScreenPrefab)),
 		O("LoadingScreen/LoadingDefault", W("UIContainer", 0, 0, 800, 600)),
 		O("PerformanceTools", C("PerformanceToolsManager")),
-		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container)
-		O("SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
-		O("SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
 		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button (its click sends QuitMenu to the popup)
 		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg", "OrangeButtonTexture", Textures(2), "YellowButtonTexture", Textures(2))),
 		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200, "Display", false)),

@@ -18,27 +18,28 @@ static partial class Host
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		GameObject avatar = Avatar("MonkeyAvatar", states.Select(s => C(s)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+		GameObject avatar = Avatar("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
 			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
 		return avatar;
 	}
 
-	// An avatar prefab: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
+	// An avatar prefab or visual: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
 	static GameObject Avatar(string name, IEnumerable<Comp> comps)
 	{
 		string rig = name + "/Monkey_REF:Monkey1", pelvis = rig + "/Monkey_REF:joint_Char/Monkey_REF:joint_Pelvis";
 		string[] joints = { "ProjectileHandJoint", "LeftHandJoint", "RightHandJoint", "RightThumbJoint", "LeftThumbJoint", "CollectionJoint", "ChatBubbleJoint" };
 		Comp custom = C("CustomAvatarController", joints.SelectMany(j => new object[] { j, "@" + pelvis + "/" + j }).ToArray());
-		return Tree(name, new[] { O(name, AvatarParts.Concat(comps).Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
+		return Tree(name, new[] { O(name, comps.Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
 	}
 
-	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events.
+	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events; its visual
+	// (rig and joints) is a prefab of its own, which the controller instantiates and destroys with it.
 	// Its sounds and particles (those SlaveController plays) are the dependencies that the level waits for before it closes the loading screen.
 	static GameObject SlaveAvatar()
 	{
-		return Avatar("SlaveAvatar", new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
-			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController") });
+		return Tree("SlaveAvatar", O("SlaveAvatar", AvatarParts.Concat(new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
+			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController", "AvatarVisualPrefab", Avatar("SlaveAvatarVisual", new[] { C("Animation") })) }).ToArray()));
 	}
 	static readonly string[] SlaveSounds = { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" };
 
@@ -54,6 +55,9 @@ static partial class Host
 		O("GlobalHud/HUD/GroupParty", W("UIContainer", 0, 40, 200, 200), C("UIParty")),
 		O("GlobalHud/HUD/InGameUIPlane0", W("UIContainer", 0, 0, 800, 600)),
 		O("GlobalHud/HUD/InGameUIPlane1", W("UIContainer", 0, 0, 800, 600, "Display", false)),
+		// the slash-command line (SlashCommands: its text field, inside the "SlashCommands" container that it finds by name), kept with the HUD
+		O("GlobalHud/HUD/SlashCommands", W("UIContainer", 0, 560, 800, 30, "Display", false)),
+		O("GlobalHud/HUD/SlashCommands/CommandLine", W("UITextField", 0, 0, 800, 30), C("SlashCommands")),
 		// the notifications button and its count (NotificationProxy finds both by name; the button blinks with its UIAnimation)
 		O("GlobalHud/HUD/NotificationProxy", C("NotificationProxy")),
 		O("GlobalHud/HUD/NotificationProxy/NewNotificationLabel", W("UILabel", 760, 10, 30, 20)),
@@ -107,7 +111,7 @@ static partial class Host
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
 			Player.AddResource("Level/" + name, Player.CreatePrefab(name, go => { }));
-		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets" })
+		foreach (string bank in new[] { "IconBank_Main", "IconBank_VGMT", "IconBank_Pets", "IconBank_Achievements" })
 			Player.AddResource("Icons/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<IconBank>().Name = bank));
 		// the sounds and particles that a slave avatar plays (silent, blank placeholders) and the zone title menu that the HUD opens by name
 		foreach (string sound in SlaveSounds) Player.AddResource("Sounds/" + sound, Tree(sound, Voice(sound)));

@@ -405,8 +405,12 @@ public class ServerManager : MonoBehaviour
             PlayerPrefs.SetInt("game.cacheversion", Configuration.UnityCacheVersion);
         }
 
-		// After login the flow goes to the avatar editor, not to the Play level.
-		GameFlow.LoadLevel(GameFlow.LevelType.AvatarEditor);
+		// After login the flow goes to the avatar editor, not to the Play level; the downloader's
+		// flow has no avatar editor and stays on its one scene.
+		if (GameFlow.GameFlowScenes.ContainsKey(GameFlow.LevelType.AvatarEditor))
+		{
+			GameFlow.LoadLevel(GameFlow.LevelType.AvatarEditor);
+		}
     }
 
     private void OnLoginCompleteAndCharacterListReceived()
@@ -671,7 +675,10 @@ public class ServerManager : MonoBehaviour
 
     public void StartLoadPlayLevel()
     {
-        if (!string.IsNullOrEmpty(GameFlow.LevelName))
+        // a user level (the level editor's play) is played from the scene data: no level is downloaded over it
+        if (GameFlow.SceneData.PlayUserLevelDirectly)
+            GameFlow.SceneData.PlayUserLevelDirectly = false;
+        else if (!string.IsNullOrEmpty(GameFlow.LevelName))
         {
             StartCoroutine(LoadPlayLevel(GameFlow.LevelName));
         }
