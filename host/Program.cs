@@ -245,7 +245,10 @@ static partial class Host
 					case "controls": Console.WriteLine(GUIDriver.DumpControls()); break;
 					case "where":   // the scene objects whose name holds the text, with their world position
 						foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy && g.name.Contains(arg)))
-							Console.WriteLine("where: " + go.name + " " + go.transform.position.ToString("F2"));
+						{
+							Component status = go.GetComponent("InterObjStatus");   // an avatar's or enemy's health
+							Console.WriteLine("where: " + go.name + " " + go.transform.position.ToString("F2") + (status != null ? " health " + Get(status, "Health") : ""));
+						}
 						break;
 					case "quit": Player.Quit(); break;
 					default: Console.WriteLine("Host: unknown command " + w[0] + " (key, keydown, keyup, click, down, up, move, type, wait, controls, where, quit)"); break;

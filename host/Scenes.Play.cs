@@ -120,7 +120,7 @@ static partial class Host
 		// an enemy whose AIState components the server's AIState sync events enter and leave
 		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>
 		{
-			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController", "onBounceDamageSound", ""), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("HamsterController") }))
+			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController", "onBounceDamageSound", ""), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("AIStateHamsterAttack", "InTime", 0.2f, "LoopTime", 0.3f, "OutTime", 0.2f), C("HamsterController") }))
 			{
 				Component added = Add(go, c, "prefab ENM_Hamster");
 				if (added != null) Set(added, c.Values, null);

@@ -1,9 +1,15 @@
-// Stand-in for the game's server: the enemies' AI. Each enemy of a level (data "levelEnemies": id, x, y,
-// range) walks to x + range and back, resting between walks; every step goes to the players in the
-// level as an AIState sync event (sync.state from user 0), which the client's AIStateMachine plays.
+// Stand-in for the game's server: the enemies' AI. Each enemy of a level (data "levelEnemies": id, x,
+// y, range, hp, damage, aggro, speed) patrols from x to x + range and back, resting between walks;
+// a player whose avatar comes within aggro of it is chased, attacked when within reach (its health
+// goes down by the enemy's damage, once per cooldown), and when no player is near any more the enemy
+// comes back to its patrol. Every change goes to the players in the level as an AIState sync event
+// (sync.state from user 0: "states left|states entered", a state as name~settings), which the
+// client's AIStateMachine plays; a walk runs at the speed of the client's AIStateMove.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Threading;
 
@@ -12,31 +18,118 @@ namespace GameServer
 	public static partial class Handlers
 	{
 		private const int AIStateEvent = 56;   // SyncEvent.EventType.AIState
+		private const int EnemyStepMs = 250, RestMs = 2000, AttackCooldownMs = 2000;
+		private const float AttackReach = 1f;
 		private static Timer _enemyTimer;
-		private static int _enemyStep;
 
-		private static void StartEnemies(World w)
+		/// <summary>An enemy of a level, as the server plays it.</summary>
+		private class Enemy
 		{
-			if (_enemyTimer == null) _enemyTimer = new Timer(_ => { lock (w.Lock) StepEnemies(w); }, null, 2000, 2000);
+			public string Id, State = "AIStateIdle";
+			public float HomeX, Y, Range, Speed, Aggro, FromX, ToX;
+			public int Hp, MaxHp, Damage;
+			public long MoveStart, RestUntil, NextAttack;
+			public bool Chasing, Dead;
+			public JsonObject Data;
+
+			/// <summary>Where the enemy is at server time now (ms): on its walk from FromX to ToX at Speed.</summary>
+			public float X(long now)
+			{
+				float d = ToX - FromX, walked = Math.Max(0f, Speed * (now - MoveStart) / 1000f);
+				return Math.Abs(d) <= walked ? ToX : FromX + Math.Sign(d) * walked;
+			}
+		}
+
+		private static readonly ConditionalWeakTable<World, Dictionary<string, List<Enemy>>> _enemies = new ConditionalWeakTable<World, Dictionary<string, List<Enemy>>>();
+
+		/// <summary>The enemies of a level from its data, made when a player first plays it and dropped when the level is empty.</summary>
+		private static List<Enemy> EnemiesOf(World w, string level)
+		{
+			Dictionary<string, List<Enemy>> levels = _enemies.GetOrCreateValue(w);
+			if (levels.TryGetValue(level, out List<Enemy> list)) return list;
+			list = new List<Enemy>();
+			if (w.Data["levelEnemies"]?[level] is JsonArray data)
+				foreach (JsonObject e in data.OfType<JsonObject>())
+				{
+					float x = F(e, "x");
+					int hp = (int?)e["hp"] ?? 20;
+					list.Add(new Enemy
+					{
+						Id = (string)e["id"], HomeX = x, Y = F(e, "y"), Range = F(e, "range"), Speed = F(e, "speed", 2f), Aggro = F(e, "aggro", 4f),
+						FromX = x, ToX = x, Hp = hp, MaxHp = hp, Damage = (int?)e["damage"] ?? 10, Data = e
+					});
+				}
+			return levels[level] = list;
+		}
+
+		/// <summary>A player enters the level: it gets each enemy's health (and the dead ones' death); the AI runs.</summary>
+		private static void StartEnemies(World w, Session s)
+		{
+			foreach (Enemy e in EnemiesOf(w, s.Level))
+			{
+				PushEvent(new[] { s }, e.Id, AiHealthEvent, e.Hp, 0, 0, 0, "", false, false);
+				if (e.Dead) PushEvent(new[] { s }, e.Id, AIDieEvent, "", 0, 0, "", false);
+			}
+			if (_enemyTimer == null) _enemyTimer = new Timer(_ => { lock (w.Lock) StepEnemies(w); }, null, EnemyStepMs, EnemyStepMs);
 		}
 
 		private static void StepEnemies(World w)
 		{
-			int step = _enemyStep++;
-			foreach (Session s in w.Sessions.Where(o => o.Character != null && o.Level != null && o.ClockStart != 0).ToArray())
+			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+			Dictionary<string, List<Enemy>> levels = _enemies.GetOrCreateValue(w);
+			foreach (string empty in levels.Keys.Where(l => !w.InRoom(l).Any()).ToList()) levels.Remove(empty);
+			foreach (string level in w.Sessions.Where(o => o.Character != null && o.Level != null && o.ClockStart != 0).Select(o => o.Level).Distinct().ToList())
+				foreach (Enemy e in EnemiesOf(w, level).Where(e => !e.Dead))
+					StepEnemy(w, level, e, now);
+		}
+
+		/// <summary>One step of an enemy: chase and attack the nearest living player within aggro, else come back, else patrol.</summary>
+		private static void StepEnemy(World w, string level, Enemy e, long now)
+		{
+			float x = e.X(now);
+			Session prey = w.InRoom(level).Where(o => ((int?)o.Character["hp"] ?? 0) > 0 && PlayerOf(o).Known && Math.Abs(PlayerOf(o).Y - e.Y) <= 2f)
+				.OrderBy(o => Math.Abs(PlayerOf(o).X - x)).FirstOrDefault(o => Math.Abs(PlayerOf(o).X - x) <= e.Aggro);
+			if (prey != null)
 			{
-				if (!(w.Data["levelEnemies"]?[s.Level] is JsonArray enemies)) continue;
-				string time = ((DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - s.ClockStart) / 1000.0).ToString("F3", CultureInfo.InvariantCulture);
-				string events = "";
-				foreach (JsonObject e in enemies.OfType<JsonObject>())
+				float px = PlayerOf(prey).X;
+				e.Chasing = true;
+				if (Math.Abs(px - x) <= AttackReach)
 				{
-					float x = (float)e["x"], y = (float)e["y"], to = x + (float)e["range"];
-					string states = step % 2 == 1 ? "AIStateMove~0|AIStateIdle~0"
-						: string.Format(CultureInfo.InvariantCulture, "AIStateIdle~0|AIStateMove~{0}~{1}~0~{2}~{1}~0", step % 4 == 0 ? to : x, y, step % 4 == 0 ? x : to);
-					events += (string)e["id"] + "&" + AIStateEvent + "&" + time + "&s" + states + "!";
+					if (now < e.NextAttack) return;
+					e.NextAttack = now + AttackCooldownMs;
+					bool jumps = (bool?)e.Data["jumpAttack"] ?? false;   // an attack state that jumps to the prey (AIStateHamsterAttack)
+					Go(w, level, e, now, x, jumps ? px : x, jumps ? "AIStateHamsterAttack" : "AIStateIdle");
+					Console.WriteLine("GameServer: enemy " + e.Id + " attacks " + prey.Name);
+					if (!prey.Invincible) EnemyHit(w, prey, e);
+					return;
 				}
-				s.SendXt("sync.state", new JsonObject { ["user"] = 0, ["name"] = "", ["events"] = events });
+				float to = Math.Max(e.HomeX - e.Aggro, Math.Min(e.HomeX + e.Range + e.Aggro, px - Math.Sign(px - x) * AttackReach * 0.5f));
+				if (e.State != "AIStateMove" || Math.Abs(to - e.ToX) > 0.5f) { Go(w, level, e, now, x, to, "AIStateMove"); Console.WriteLine("GameServer: enemy " + e.Id + " chases " + prey.Name); }
+				return;
 			}
+			if (e.Chasing)
+			{
+				e.Chasing = false;
+				Go(w, level, e, now, x, e.HomeX, "AIStateMove");   // comes back to its patrol
+				Console.WriteLine("GameServer: enemy " + e.Id + " comes back");
+				return;
+			}
+			if (x != e.ToX || now < e.RestUntil) return;   // walking, or resting
+			if (e.State == "AIStateMove") { Go(w, level, e, now, x, x, "AIStateIdle"); e.RestUntil = now + RestMs; return; }
+			Go(w, level, e, now, x, Math.Abs(x - e.HomeX) < 0.01f ? e.HomeX + e.Range : e.HomeX, "AIStateMove");
+		}
+
+		/// <summary>The enemy leaves its state for another (a walk or jump from x to "to"), told to the level's players.</summary>
+		private static void Go(World w, string level, Enemy e, long now, float x, float to, string state)
+		{
+			string settings = state == "AIStateIdle" ? "0" : string.Format(CultureInfo.InvariantCulture, "{0}~{1}~0~{2}~{1}~0", to, e.Y, x);
+			string states = e.State + "~0|" + state + "~" + settings;
+			e.State = state;
+			e.FromX = x;
+			e.ToX = state == "AIStateMove" ? to : state == "AIStateHamsterAttack" ? to : x;
+			e.MoveStart = now;
+			if (state == "AIStateHamsterAttack") e.FromX = e.ToX;   // the jump lands on the prey
+			PushEvent(w.InRoom(level), e.Id, AIStateEvent, states);
 		}
 	}
 }

@@ -256,7 +256,7 @@ namespace GameServer
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
-			StartEnemies(w);
+			StartEnemies(w, s);
 		}
 
 		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>

@@ -150,6 +150,7 @@ namespace GameServer
 			if (e == null) { s.SendXt("hotbar.use", Error("empty slot")); return; }
 			int id = (int)e["itemId"];
 			if ((bool?)Catalog(w, id)?["consumable"] ?? false) { SendInventory(s, new[] { ChangeItem(s.Character, id, -1) }); SendHotbar(s); }
+			if (Catalog(w, id)?["damage"] != null) Attack(w, s, Catalog(w, id), p);   // a weapon: its hit (Combat.cs)
 		}
 
 		// ---- crafting ----

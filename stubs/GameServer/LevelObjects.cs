@@ -130,7 +130,6 @@ namespace GameServer
 					case PhysicBasicEvent when f[0] == s.Name && data.Length > 2: Moved(w, s, Convert.ToSingle(data[1]), Convert.ToSingle(data[2])); break;
 					case TriggerEvent when data.Length > 2: Triggered(w, s, f[0], data[1] as string ?? "", Convert.ToInt32(data[2]) == 1); break;
 					case RequestRespawnEvent: Respawn(w, s); break;
-					default: CombatEvent(w, s, f[0], type, data); break;
 				}
 			}
 		}

@@ -15,6 +15,8 @@ namespace Game.Tests
         public readonly GameServer.World World;
         private readonly GameServer.Server _server;
 
+        public int Port { get { return _server.Port; } }
+
         public ServerFixture(string user, string password)
         {
             World = GameServer.World.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));

@@ -1,0 +1,146 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Threading;
+using A2m.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Level play through the client library and the server stand-in: the players' sync events reach the others in
+    // the room, a weapon used from the hotbar hits the enemy the server finds in its range, and the level's objects
+    // answer the trigger events sent for them from the level's state.
+    [Collection("Engine")]
+    public class CombatTests
+    {
+        // the game's own connection logs in, chooses Zanana and joins the level's room; its sync events are recorded
+        private static Synchronizer EnterLevel(ServerFixture server, BlockingCollection<string> received)
+        {
+            var joined = new ManualResetEventSlim();
+            ConnectionManager.OnJoinRoomDelegate onJoin = () => joined.Set();
+            server.LoginAndChoose("Zanana");
+            GameGlobals.ConnectionManager.OnJoinRoom += onJoin;
+            try
+            {
+                GameGlobals.ExtLevelEditor.StartPlayLevel();
+                Assert.True(joined.Wait(ServerFixture.Wait));
+            }
+            finally { GameGlobals.ConnectionManager.OnJoinRoom -= onJoin; }
+            var sync = new Synchronizer(GameGlobals.Connection);
+            sync.OnSyncState += e => received.Add(e);
+            GameGlobals.ExtLevelEditor.RequestLevelState();   // the level is built: the enemies start
+            return sync;
+        }
+
+        // the next event of the given type for the target, skipping the others (the enemies' walks)
+        private static string[] Next(BlockingCollection<string> received, string target, int type)
+        {
+            DateTime until = DateTime.UtcNow + ServerFixture.Wait;
+            while (received.TryTake(out string events, until - DateTime.UtcNow))
+                foreach (string e in events.Split(new[] { '!' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    string[] f = e.Split('&');
+                    if (f[0] == target && f[1] == type.ToString()) return f;
+                }
+            return null;
+        }
+
+        [Fact]
+        public void SyncEventsOfOnePlayerReachTheOtherPlayerInTheRoomOnly()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var ownEvents = new BlockingCollection<string>();
+                Synchronizer zanana = EnterLevel(server, ownEvents);
+                var other = new GameClient(null);
+                var otherEvents = new BlockingCollection<string>();
+                var ready = new ManualResetEventSlim();
+                other.onConnection += (ok, error) => other.Login("game", "friend", "friend1");
+                other.onJoinRoom += room => { if (room.GetName() == "lobby") { other.Send("character.select", "name", "Kibo"); other.Send("level.play"); } else ready.Set(); };
+                Synchronizer kibo = null;
+                try
+                {
+                    other.Connect("127.0.0.1", server.Port);
+                    Assert.True(ready.Wait(ServerFixture.Wait));
+                    kibo = new Synchronizer(other);
+                    kibo.OnSyncState += e => otherEvents.Add(e);
+
+                    const string walk = "Zanana&2&1.5&i0&f5.25&f2&f0&f7.5&f0&f0&i1!";
+                    zanana.SendState(walk);
+                    Assert.True(otherEvents.TryTake(out string got, ServerFixture.Wait));
+                    Assert.Equal(walk, got);
+                    Assert.Null(Next(ownEvents, "Zanana", 2));   // a player does not get its own events back
+                }
+                finally
+                {
+                    zanana.Dispose();
+                    kibo?.Dispose();
+                    other.Dispose();
+                }
+            }
+        }
+
+        [Fact]
+        public void WeaponHitLowersTheEnemyHealthByItsDamageAndTheSecondKills()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var events = new BlockingCollection<string>();
+                Synchronizer sync = EnterLevel(server, events);
+                try
+                {
+                    GameGlobals.HotbarHandler.SetHotbarItem(1, 304422821);   // chickenZapper1: damage 12, range 3
+                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 30f, 1f, 0f);   // far from the hamster (8..12)
+                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 10f, 1f, 0f);
+                    Assert.Equal("i20", Next(events, "3", 25)[3]);   // the hamster's health as the level is entered
+                    string[] hit = Next(events, "3", 25);   // AiHealth: health, damage, resistance, resisted, origin, suicide, show numbers
+                    Assert.NotNull(hit);
+                    Assert.Equal(new[] { "i8", "i12", "i0", "i0", "sZanana" }, hit.Skip(3).Take(5));   // the miss at 30 did nothing
+
+                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 10f, 1f, 0f);
+                    Assert.Equal("i0", Next(events, "3", 25)[3]);
+                    string[] death = Next(events, "3", 31);   // AIDie: loot item prefab, quantity, loot, killed by
+                    Assert.Equal("sZanana", death[6]);
+                    lock (server.World.Lock)
+                        Assert.Equal(4, (int)server.World.Sessions.Single(s => s.Character != null).Character["inventory"].AsArray().First(i => (int)i["id"] == 1747259468)["count"]);   // the hamster's loot: one more
+                }
+                finally { sync.Dispose(); }
+            }
+        }
+
+        [Fact]
+        public void CollectibleIsTakenOnceAndChestGivesItsItem()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var events = new BlockingCollection<string>();
+                Synchronizer sync = EnterLevel(server, events);
+                var cash = new BlockingCollection<int>();
+                CharacterInfoHandler.OnUpdateCashDelegate onCash = (c, z) => cash.Add(c);
+                GameGlobals.CharacterHandler.OnUpdateCash += onCash;
+                try
+                {
+                    // the banana (15): the collector's Trigger_SyncEvent (success, triggered by, activate) is answered with the pick-up, 5 bananas more
+                    sync.SendState("15&23&2&i0&sZanana&i1!");
+                    Assert.Equal(new[] { "i1", "sZanana", "i1" }, Next(events, "15", 23).Skip(3));
+                    Assert.True(cash.TryTake(out int bananas, ServerFixture.Wait));
+                    Assert.Equal(505, bananas);
+                    sync.SendState("15&23&3&i0&sZanana&i1!");
+                    Assert.False(cash.TryTake(out bananas, TimeSpan.FromSeconds(1)));   // already taken
+
+                    // the chest (16) opens for the one who held the key and gives its item
+                    sync.SendState("16&23&4&i0&sZanana&i1!");
+                    Assert.Equal(new[] { "i1", "sZanana", "i1" }, Next(events, "16", 23).Skip(3));
+                    lock (server.World.Lock)
+                        Assert.Equal(4, (int)server.World.Sessions.Single(s => s.Character != null).Character["inventory"].AsArray().First(i => (int)i["id"] == 1747259468)["count"]);
+                }
+                finally
+                {
+                    GameGlobals.CharacterHandler.OnUpdateCash -= onCash;
+                    sync.Dispose();
+                }
+            }
+        }
+    }
+}
