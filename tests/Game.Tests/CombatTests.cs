@@ -90,7 +90,7 @@ namespace Game.Tests
                 Synchronizer sync = EnterLevel(server, events);
                 try
                 {
-                    GameGlobals.HotbarHandler.SetHotbarItem(1, 304422821);   // chickenZapper1: damage 12, range 3
+                    // slot 1 holds the equipped chickenZapper1: damage 12, range 3
                     GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 30f, 1f, 0f);   // far from the hamster (8..12)
                     GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 10f, 1f, 0f);
                     Assert.Equal("i20", Next(events, "3", 25)[3]);   // the hamster's health as the level is entered
