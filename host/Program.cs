@@ -246,7 +246,7 @@ static partial class Host
 					case "where":   // the scene objects whose name holds the text, with their world position
 						foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy && g.name.Contains(arg)))
 						{
-							Component status = go.GetComponent("InterObjStatus");   // an avatar's or enemy's health
+							Component status = go.GetComponent("EnemyController") != null ? go.GetComponent("InterObjStatus") : null;   // an enemy's health
 							Console.WriteLine("where: " + go.name + " " + go.transform.position.ToString("F2") + (status != null ? " health " + Get(status, "Health") : ""));
 						}
 						break;
