@@ -7,12 +7,12 @@ using UnityEngine;
 
 static partial class Host
 {
-	static Texture2D[] Blanks(int n) { return Enumerable.Range(0, n).Select(i => new Texture2D(1, 1)).ToArray(); }
+	static Texture2D[] BlankTextures(int n) { return Enumerable.Range(0, n).Select(i => new Texture2D(1, 1)).ToArray(); }
 
 	// The hands (UIHands: the label it shows is its first child label; a texture by cursor type, 1 the grab).
 	static IEnumerable<Obj> HandsMenu()
 	{
-		yield return O("GlobalHud/HUD/Hands", MenuRoot(0, 200, 800, 200), C("UITransitionHandler"), C("UIHands", "Textures", Blanks(3)));
+		yield return O("GlobalHud/HUD/Hands", MenuRoot(0, 200, 800, 200), C("UITransitionHandler"), C("UIHands", "Textures", BlankTextures(3)));
 		yield return O("GlobalHud/HUD/Hands/LeftHand", W("UILabel", 300, 0, 200, 200), C("UITransitionHandler"));
 	}
 
@@ -20,7 +20,7 @@ static partial class Host
 	static IEnumerable<Obj> WaitingRespawn()
 	{
 		const string p = "GlobalHud/HUD/WaitingRespawn/";
-		yield return O(p.TrimEnd('/'), W("UIContainer", 300, 250, 200, 100, "Display", false), C("UIWaitingRespawn", "NonMemberTexture", Blanks(3), "MemberTexture", Blanks(3)));
+		yield return O(p.TrimEnd('/'), W("UIContainer", 300, 250, 200, 100, "Display", false), C("UIWaitingRespawn", "NonMemberTexture", BlankTextures(3), "MemberTexture", BlankTextures(3)));
 		yield return O(p + "2_Time", W("UILabel", 0, 0, 200, 30));
 		yield return O(p + "4_WaitingRespawnBar", W("UIContainer", 0, 40, 200, 60));
 		yield return O(p + "4_WaitingRespawnBar/WaitingMeterOff", W("UILabel", 0, 0, 200, 20), C("UITransitionHandler"));
