@@ -1,6 +1,7 @@
 // Stand-in for the game's server: combat. A weapon used from the hotbar (an item of the catalog with
 // "damage", "range" and maybe "effect": an ItemEffectType with its "effectValue" and "effectTime")
-// hits the nearest living enemy of the level within its range of the position the client sends; the
+// hits the nearest living enemy of the level within its range of the position the client sends (else
+// the nearest unbroken breakable, data "levelItems" kind "breakable" with its hp); the
 // enemy's new health goes to the level as an AiHealth sync event, its death as AIDie, and its loot
 // (data "levelEnemies": loot item, xp) to the player who killed it. An enemy that carries an effect
 // puts it on the players it hits (Enemies.cs).
@@ -21,7 +22,7 @@ namespace GameServer
 			long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
 			float x = (float?)p["x"] ?? 0f, y = (float?)p["y"] ?? 0f, range = F(weapon, "range", 2f);
 			Enemy e = EnemiesOf(w, s.Level).Where(o => !o.Dead && Math.Abs(o.X(now) - x) <= range && Math.Abs(o.Y - y) <= 2f).OrderBy(o => Math.Abs(o.X(now) - x)).FirstOrDefault();
-			if (e == null) { Console.WriteLine("GameServer: " + s.Name + " uses " + weapon["name"] + " at " + x + "," + y + ": no enemy within " + range); return; }
+			if (e == null) { HitBreakable(w, s, weapon, x, y, range); return; }
 			int damage = (int?)weapon["damage"] ?? 0;
 			e.Hp = Math.Max(0, e.Hp - damage);
 			Console.WriteLine("GameServer: " + s.Name + " hits enemy " + e.Id + " with " + weapon["name"] + " for " + damage + ", health " + e.Hp + "/" + e.MaxHp);
@@ -34,6 +35,19 @@ namespace GameServer
 			Console.WriteLine("GameServer: enemy " + e.Id + " killed by " + s.Name + (loot != 0 ? ", loot " + loot : ""));
 			if (loot != 0 && w.FindItem(loot) != null) SendInventory(s, new[] { ChangeItem(s.Character, loot, 1) });
 			if ((int?)e.Data["xp"] is int xp && xp > 0) AddXp(w, s, xp);
+		}
+
+		/// <summary>With no enemy in range, the weapon hits the nearest unbroken breakable of the level within it.</summary>
+		private static void HitBreakable(World w, Session s, JsonObject weapon, float x, float y, float range)
+		{
+			LevelObjectsState st = LevelStateOf(w, s.Level);
+			JsonObject o = LevelItems(w, s.Level).Where(i => (string)i["kind"] == "breakable" && BreakableHealth(st, i) > 0 && Math.Abs(F(i, "x") - x) <= range && Math.Abs(F(i, "y") - y) <= 2f)
+				.OrderBy(i => Math.Abs(F(i, "x") - x)).FirstOrDefault();
+			if (o == null) { Console.WriteLine("GameServer: " + s.Name + " uses " + weapon["name"] + " at " + x + "," + y + ": nothing within " + range); return; }
+			int damage = (int?)weapon["damage"] ?? 0, hp = Math.Max(0, BreakableHealth(st, o) - damage);
+			st.Health[(string)o["id"]] = hp;
+			Console.WriteLine("GameServer: " + s.Name + " hits " + o["id"] + " with " + weapon["name"] + " for " + damage + ", health " + hp);
+			PushEvent(w.InRoom(s.Level), (string)o["id"], AiHealthEvent, hp, damage, 0, 0, s.Name, false, true);
 		}
 
 		/// <summary>An enemy's hit on a player: the damage, then the enemy's effect if it carries one.</summary>

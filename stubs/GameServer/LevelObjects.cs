@@ -23,6 +23,7 @@ namespace GameServer
 			public readonly HashSet<string> Collected = new HashSet<string>(), Opened = new HashSet<string>();
 			public readonly Dictionary<string, HashSet<string>> Pressing = new Dictionary<string, HashSet<string>>();
 			public readonly HashSet<string> Active = new HashSet<string>();
+			public readonly Dictionary<string, int> Health = new Dictionary<string, int>();   // the breakables hit so far
 			public readonly long Started = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();   // server time (ms): the platforms' cycles count from it
 		}
 
@@ -71,6 +72,8 @@ namespace GameServer
 			{
 				string id = (string)o["id"], kind = (string)o["kind"];
 				if (kind == "collectible") objects.Add(new JsonObject { ["id"] = id, ["components"] = new JsonObject { ["GenericCollectible"] = new JsonArray(st.Collected.Contains(id) ? "0" : "1") } });
+				else if (kind == "breakable")   // health, max health, level
+					objects.Add(new JsonObject { ["id"] = id, ["components"] = new JsonObject { ["BreakableObjStatus"] = new JsonArray(BreakableHealth(st, o).ToString(CultureInfo.InvariantCulture), ((int?)o["hp"] ?? 1).ToString(CultureInfo.InvariantCulture), "1") } });
 				else if (kind == "platform")
 				{
 					float start = s.ClockStart == 0 ? 0f : (st.Started - s.ClockStart) / 1000f;
@@ -80,6 +83,8 @@ namespace GameServer
 			}
 			return objects;
 		}
+
+		private static int BreakableHealth(LevelObjectsState st, JsonObject o) { return st.Health.TryGetValue((string)o["id"], out int hp) ? hp : (int?)o["hp"] ?? 1; }
 
 		// ---- sync events ----
 		private static string Encode(object v)
