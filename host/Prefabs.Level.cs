@@ -9,7 +9,7 @@ using UnityEngine.StandIn;
 static partial class Host
 {
 	// The prefabs' names as the level data and the level bundle's UsedPrefabs name them.
-	static readonly string[] LevelObjectPrefabs = { "COL_Banana", "CHS_Chest", "BRK_Crate", "PLT_Linear", "TRG_Zone", "TRG_CoopSwitch", "TRG_Checkpoint", "HZD_Spikes", "HZD_Deathplane" };
+	static readonly string[] LevelObjectPrefabs = { "COL_Banana", "CHS_Chest", "BRK_Crate", "PLT_Linear", "TRG_Zone", "TRG_CoopSwitch", "TRG_Checkpoint", "HZD_Spikes", "HZD_Deathplane", "SPN_Hamster" };
 
 	static Comp Box(float x, float y, bool trigger) { return C("BoxCollider", "isTrigger", trigger, "size", new Vector3(x, y, 4f)); }
 
@@ -48,6 +48,8 @@ static partial class Host
 			C("CheckpointController", "TriggerOnPressed", true, "DisabledAfterActivation", true, "TimerSound", "", "TimerEndSound", ""));
 		// a hazard that hurts the avatars the server finds in it, and the kill zone under the level (a death plane)
 		LevelPrefab("HZD_Spikes", "Spikes", Box(1f, 3f, true), C("AnimationController"), C("ParticlesController"), C("SoundController"), C("HazardController", "HealthRatioDamage", 0.1f));
+		// an enemy spawner: the server's Spawn event makes a hamster here (named spawner id _ count), then plays it as the level's own enemies
+		LevelPrefab("SPN_Hamster", "Hamster spawner", C("Animation"), C("AnimationController"), C("SoundController"), C("BaseSpawnerController", "PrefabNameToSpawn1", "ENM_Hamster", "CreateFXOnSpawn", false));
 		LevelPrefab("HZD_Deathplane", "Kill zone", Box(80f, 2f, true), C("AnimationController"), C("ParticlesController"), C("SoundController"), C("HazardController", "DeathPlane", true, "HealthRatioDamage", 0.1f));
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the enemies' AI. Each enemy of a level (data "levelEnemies": id, x,
-// y, range, hp, damage, aggro, speed) patrols from x to x + range and back, resting between walks;
+// y, range, hp, damage, aggro, speed, or made by a spawner of the level's items) patrols from x to x + range and back, resting between walks;
 // a player whose avatar comes within aggro of it is chased, attacked when within reach (its health
 // goes down by the enemy's damage, once per cooldown), and when no player is near any more the enemy
 // comes back to its patrol. Every change goes to the players in the level as an AIState sync event
@@ -17,7 +17,7 @@ namespace GameServer
 {
 	public static partial class Handlers
 	{
-		private const int AIStateEvent = 56;   // SyncEvent.EventType.AIState
+		private const int SpawnEvent = 24, AIStateEvent = 56;   // SyncEvent.EventType
 		private const int EnemyStepMs = 250, RestMs = 2000, AttackCooldownMs = 2000;
 		private const float AttackReach = 1f;
 		private static Timer _enemyTimer;
@@ -31,6 +31,7 @@ namespace GameServer
 			public long MoveStart, RestUntil, NextAttack;
 			public bool Chasing, Dead;
 			public JsonObject Data;
+			public string Spawner;   // the spawner that made it (its id is the spawner's and its count, "34_1")
 
 			/// <summary>Where the enemy is at server time now (ms): on its walk from FromX to ToX at Speed.</summary>
 			public float X(long now)
@@ -49,17 +50,35 @@ namespace GameServer
 			if (levels.TryGetValue(level, out List<Enemy> list)) return list;
 			list = new List<Enemy>();
 			if (w.Data["levelEnemies"]?[level] is JsonArray data)
-				foreach (JsonObject e in data.OfType<JsonObject>())
-				{
-					float x = F(e, "x");
-					int hp = (int?)e["hp"] ?? 20;
-					list.Add(new Enemy
-					{
-						Id = (string)e["id"], HomeX = x, Y = F(e, "y"), Range = F(e, "range"), Speed = F(e, "speed", 2f), Aggro = F(e, "aggro", 4f),
-						FromX = x, ToX = x, Hp = hp, MaxHp = hp, Damage = (int?)e["damage"] ?? 10, Data = e
-					});
-				}
+				foreach (JsonObject e in data.OfType<JsonObject>()) list.Add(NewEnemy((string)e["id"], e, F(e, "x"), F(e, "y")));
 			return levels[level] = list;
+		}
+
+		private static Enemy NewEnemy(string id, JsonObject e, float x, float y)
+		{
+			int hp = (int?)e["hp"] ?? 20;
+			return new Enemy
+			{
+				Id = id, HomeX = x, Y = y, Range = F(e, "range"), Speed = F(e, "speed", 2f), Aggro = F(e, "aggro", 4f),
+				FromX = x, ToX = x, Hp = hp, MaxHp = hp, Damage = (int?)e["damage"] ?? 10, Data = e
+			};
+		}
+
+		/// <summary>A spawner of the level (data "levelItems" kind "spawner": radius, enemy) makes its enemy once a player comes within its radius.</summary>
+		private static void SpawnNear(World w, Session s, float x, float y)
+		{
+			List<Enemy> enemies = EnemiesOf(w, s.Level);
+			foreach (JsonObject o in LevelItems(w, s.Level).Where(i => (string)i["kind"] == "spawner").ToArray())
+			{
+				string id = (string)o["id"];
+				if (enemies.Any(e => e.Spawner == id) || Math.Abs(x - F(o, "x")) > F(o, "radius", 1f) || Math.Abs(y - F(o, "y")) > 2f) continue;
+				Enemy spawned = NewEnemy(id + "_1", o["enemy"] as JsonObject ?? new JsonObject(), F(o, "x"), F(o, "y"));
+				spawned.Spawner = id;
+				enemies.Add(spawned);
+				Console.WriteLine("GameServer: spawner " + id + " makes enemy " + spawned.Id + " for " + s.Name);
+				PushEvent(w.InRoom(s.Level), id, SpawnEvent, 1);
+				PushEvent(w.InRoom(s.Level), spawned.Id, AiHealthEvent, spawned.Hp, 0, 0, 0, "", false, false);
+			}
 		}
 
 		/// <summary>A player enters the level: it gets each enemy's health (and the dead ones' death); the AI runs.</summary>
@@ -67,6 +86,7 @@ namespace GameServer
 		{
 			foreach (Enemy e in EnemiesOf(w, s.Level))
 			{
+				if (e.Spawner != null) PushEvent(new[] { s }, e.Spawner, SpawnEvent, 1);
 				PushEvent(new[] { s }, e.Id, AiHealthEvent, e.Hp, 0, 0, 0, "", false, false);
 				if (e.Dead) PushEvent(new[] { s }, e.Id, AIDieEvent, "", 0, 0, "", false);
 			}

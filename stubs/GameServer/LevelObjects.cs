@@ -197,6 +197,7 @@ namespace GameServer
 			p.X = x;
 			p.Y = y;
 			p.Known = true;
+			SpawnNear(w, s, x, y);
 			foreach (JsonObject o in LevelItems(w, s.Level).Where(i => (string)i["kind"] == "hazard" || (string)i["kind"] == "killzone").ToArray())
 			{
 				string id = (string)o["id"];
