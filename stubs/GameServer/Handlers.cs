@@ -253,6 +253,7 @@ namespace GameServer
 			s.SendXt("level.state", new JsonObject { ["objects"] = LevelObjectStates(w, s, s.Level) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
+			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
 			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);
