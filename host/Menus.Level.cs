@@ -1,6 +1,6 @@
 // The start: the HUD's parts of level play that the level's objects and the avatar's death open
 // (hidden children of the HUD, the objects each holds): the hands shown as a checkpoint is reached,
-// and the respawn window of a dead avatar (UIWaitingRespawn, which the HUD finds among its children).
+// a chest's gathering meter, and the respawn window of a dead avatar (UIWaitingRespawn, which the HUD finds among its children).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -14,6 +14,13 @@ static partial class Host
 	{
 		yield return O("GlobalHud/HUD/Hands", MenuRoot(0, 200, 800, 200), C("UITransitionHandler"), C("UIHands", "Textures", BlankTextures(3)));
 		yield return O("GlobalHud/HUD/Hands/LeftHand", W("UILabel", 300, 0, 200, 200), C("UITransitionHandler"));
+	}
+
+	// A chest's gathering meter (UIMeter: its back shrinks as the gathering ends; it follows the chest on the screen).
+	static IEnumerable<Obj> MeterMenu()
+	{
+		yield return O("GlobalHud/HUD/Meter", MenuRoot(350, 250, 100, 20), C("UITransitionHandler"), C("UIMeter"));
+		yield return O("GlobalHud/HUD/Meter/Meter_Back", W("UILabel", 0, 0, 100, 20));
 	}
 
 	// The respawn window: its countdown (2_Time), the waiting bar (WaitingMeterOff shrinks as the wait ends), the revive button and its text.
@@ -30,6 +37,6 @@ static partial class Host
 
 	static void AddLevelMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
-		scenes[scene] = scenes[scene].Concat(HandsMenu()).Concat(WaitingRespawn()).ToArray();
+		scenes[scene] = scenes[scene].Concat(HandsMenu()).Concat(MeterMenu()).Concat(WaitingRespawn()).ToArray();
 	}
 }

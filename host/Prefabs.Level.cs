@@ -49,6 +49,8 @@ static partial class Host
 		// a hazard that hurts the avatars the server finds in it, and the kill zone under the level (a death plane)
 		LevelPrefab("HZD_Spikes", "Spikes", Box(1f, 3f, true), C("AnimationController"), C("ParticlesController"), C("SoundController"), C("HazardController", "HealthRatioDamage", 0.1f));
 		// an enemy spawner: the server's Spawn event makes a hamster here (named spawner id _ count), then plays it as the level's own enemies
+		foreach (string fx in new[] { "FX_UniversalSpawner_Release", "FX_ArenaAltar01_Energy" })   // the spawner's own effects (it loads them as it wakes): placeholders
+			Player.AddResource("Level/" + fx, Player.CreatePrefab(fx, go => { }));
 		LevelPrefab("SPN_Hamster", "Hamster spawner", C("Animation"), C("AnimationController"), C("SoundController"), C("BaseSpawnerController", "PrefabNameToSpawn1", "ENM_Hamster", "CreateFXOnSpawn", false));
 		LevelPrefab("HZD_Deathplane", "Kill zone", Box(80f, 2f, true), C("AnimationController"), C("ParticlesController"), C("SoundController"), C("HazardController", "DeathPlane", true, "HealthRatioDamage", 0.1f));
 	}

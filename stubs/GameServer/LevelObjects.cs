@@ -197,7 +197,7 @@ namespace GameServer
 			p.X = x;
 			p.Y = y;
 			p.Known = true;
-			SpawnNear(w, s, x, y);
+			for (int k = 0; k <= steps; k++) SpawnNear(w, s, x0 + (x - x0) * k / steps, y0 + (y - y0) * k / steps);
 			foreach (JsonObject o in LevelItems(w, s.Level).Where(i => (string)i["kind"] == "hazard" || (string)i["kind"] == "killzone").ToArray())
 			{
 				string id = (string)o["id"];
