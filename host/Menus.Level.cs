@@ -30,7 +30,7 @@ static partial class Host
 		yield return O(p.TrimEnd('/'), W("UIContainer", 300, 250, 200, 100, "Display", false), C("UIWaitingRespawn", "NonMemberTexture", BlankTextures(3), "MemberTexture", BlankTextures(3)));
 		yield return O(p + "2_Time", W("UILabel", 0, 0, 200, 30));
 		yield return O(p + "4_WaitingRespawnBar", W("UIContainer", 0, 40, 200, 60));
-		yield return O(p + "4_WaitingRespawnBar/WaitingMeterOff", W("UILabel", 0, 0, 200, 20), C("UITransitionHandler"));
+		yield return O(p + "4_WaitingRespawnBar/WaitingMeterOff", W("UILabel", 0, 0, 200, 20), C("UITransitionHandler", "ScaleX", true));   // the bar scales back over the wait
 		yield return O(p + "4_WaitingRespawnBar/ReviveButton", W("UIButton", 50, 25, 100, 30, "MessageOnClick", "Revive"));
 		yield return O(p + "4_WaitingRespawnBar/ButtonText", W("UILabel", 50, 25, 100, 30));
 	}

@@ -57,11 +57,16 @@ public class PlayerController : AvatarController
 	public AvatarSyncEventGenerator AvatarSyncEventGenerator { get { return _avatarSyncEventGenerator; } }
 	public bool IsOnSwitch { get { return _switches.Count > 0; } }
 
-	// Off, the avatar moves through colliders (e.g. while flattened by a stomper).
+	// Off, other bodies do not collide with the avatar (e.g. while flattened by a stomper, or dead); it still stands on the ground.
 	public bool Enable2DPhysicCollision
 	{
 		get { return _enable2DPhysicCollision; }
-		set { _enable2DPhysicCollision = value; }
+		set
+		{
+			_enable2DPhysicCollision = value;
+			if (_characterController != null)
+				_characterController.detectCollisions = value;
+		}
 	}
 
 	// Off, the avatar's trigger colliders are disabled, so no trigger reacts to it (e.g. while dead).
@@ -163,7 +168,7 @@ public class PlayerController : AvatarController
 			_hasForceMove = false;
 		}
 
-		if (_characterController == null || !_enable2DPhysicCollision)
+		if (_characterController == null)
 		{
 			transform.position += delta;
 			return;
