@@ -1,16 +1,20 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using A2m.Server;
+using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
 {
     // Level play through the client library and the server stand-in: the players' sync events reach the others in
-    // the room, a weapon used from the hotbar hits the enemy the server finds in its range, and the level's objects
-    // answer the trigger events sent for them from the level's state.
+    // the room, a weapon used from the hotbar hits the enemy the server finds in its range, the level's objects
+    // answer the trigger events sent for them from the level's state, and the stock level's spawn points have indexes.
     [Collection("Engine")]
     public class CombatTests
     {
@@ -44,6 +48,27 @@ namespace Game.Tests
                     if (f[0] == target && f[1] == type.ToString()) return f;
                 }
             return null;
+        }
+
+        // the stock level's spawn point carries its index, so the level editor saves the level (LEData.ValidateSpawnPoints)
+        [Fact]
+        public void StockLevelSpawnPointsHaveTheirIndexes()
+        {
+            var managers = new List<GameObject>();
+            using (var server = new ServerFixture("tester", "tester1"))
+            try
+            {
+                Configuration.UpdateProperties(false, new SortedDictionary<string, string> { { "asset.bundle", new Uri(Path.Combine(AppContext.BaseDirectory, "www", "Bundles")).AbsoluteUri } });
+                SceneData scene = LevelEditorTests.AddSceneData(managers);
+                Player.Step();
+                server.LoginAsTheGameDoes(true);     // the prefab library
+                LevelEditorTests.StepUntil(() => scene.SceneDataReady);
+                var stock = new LEData(scene.LevelData.PrefabLibs);
+                stock.Load(Path.Combine(AppContext.BaseDirectory, "run", "Resources", "LevelXML", "LV_CRS_townsquare01.xml"));
+                Assert.Equal(2, stock.GetAllObjectsOfPrefabNameInAllPlanes("Spawn point").Count);
+                Assert.Equal(LEData.ValidationSpawnPointError.NoError, stock.ValidateSpawnPoints());
+            }
+            finally { managers.ForEach(UnityEngine.Object.DestroyImmediate); }
         }
 
         [Fact]
