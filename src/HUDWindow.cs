@@ -373,9 +373,13 @@ public partial class HUDWindow : MonoBehaviour
 	}
 
 	// Whether an open menu blocks the player's input.
+	// The HUD's own block (BlockPlayerInput while a server interaction is awaited) is released once no open menu blocks input.
 	public bool ResolveBlockInput()
 	{
-		return _openMenus.Exists(m => m.BlockInput);
+		bool block = _openMenus.Exists(m => m.BlockInput);
+		if (!block)
+			BlockPlayerInput(false);
+		return block;
 	}
 
 	public bool IsInputBlocked()

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the character extras, quests, minigames, travel, pets, pet
+// Stand-in for the game's server: the character extras, minigames, travel, pets, pet
 // battles, descriptions, zone and slash commands of the protocol.
 using System;
 using System.Collections.Generic;
@@ -33,11 +33,6 @@ namespace GameServer
 			Add("petBattle.cancelPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
 			foreach (string cmd in new[] { "petBattle.requestAi", "petBattle.start", "petBattle.selectPets", "petBattle.preAttack", "petBattle.attack", "petBattle.skipTurn", "petBattle.quit", "petBattle.resultsComplete", "petBattle.evolve" })
 				Add(cmd, (w, s, p) => s.SendXt(cmd, Error("pet battles are not run by this server")));
-			// NPCs and quests
-			Add("npc.dialogDone", (w, s, p) => { });
-			Add("quest.accept", QuestAccept);
-			Add("quest.setActive", (w, s, p) => s.Character["activeQuest"] = Int(p, "questId"));
-			Add("quest.chooseReward", QuestChooseReward);
 			// minigames
 			Add("minigame.waypoint", (w, s, p) => Push(Room(w, s), "minigame.waypoint", new JsonObject { ["goId"] = Str(p, "goId"), ["waypoint"] = Str(p, "waypoint"), ["characterId"] = (int)s.Character["id"] }));
 			Add("minigame.finished", MinigameFinished);
@@ -94,28 +89,6 @@ namespace GameServer
 			foreach (JsonObject b in badges) { JsonObject t = Tribe(s, Int(b, "tribe")); t["badges"] = (int)t["badges"] + Math.Max(0, Int(b, "badges")); }
 			s.Character["badgePoints"] = points - total;
 			SendTribes(s, false);
-		}
-
-		// ---- quests ----
-		private static void QuestAccept(World w, Session s, JsonObject p)
-		{
-			int id = Int(p, "questId");
-			if (Arr(s.Character, "quests").Any(q => (int)q["id"] == id) || Ints(s.Character, "completedQuests").Contains(id)) { s.SendXt("quest.accept", Error("quest already taken")); return; }
-			JsonObject quest = new JsonObject { ["id"] = id, ["status"] = 0, ["objectives"] = new JsonArray() };
-			Arr(s.Character, "quests").Add(quest.DeepClone());
-			s.Character["activeQuest"] = id;
-			s.SendXt("quest.accept", new JsonObject { ["quest"] = quest, ["active"] = true });
-		}
-
-		private static void QuestChooseReward(World w, Session s, JsonObject p)
-		{
-			int id = Int(p, "questId");
-			JsonNode q = Arr(s.Character, "quests").FirstOrDefault(x => (int)x["id"] == id);
-			if (q == null) { s.SendXt("quest.complete", Error("quest not taken")); return; }
-			Arr(s.Character, "quests").Remove(q);
-			Arr(s.Character, "completedQuests").Add(id);
-			if ((int?)s.Character["activeQuest"] == id) s.Character["activeQuest"] = -1;
-			s.SendXt("quest.complete", new JsonObject { ["questId"] = id });
 		}
 
 		// ---- minigames ----

@@ -33,10 +33,11 @@ namespace GameServer
 				if (s.ClockStart == 0) s.ClockStart = now;
 				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
 			});
-			Add("sync.state", (w, s, p) => Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }));
+			Add("sync.state", (w, s, p) => { Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }); QuestSyncEvents(w, s, Str(p, "events")); });
 			AddItems();
 			AddSocial();
 			AddGame();
+			AddQuests();
 		}
 
 		private static void Add(string cmd, Action<World, Session, JsonObject> h) { _handlers.Add(cmd, h); }
@@ -120,7 +121,9 @@ namespace GameServer
 				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = "",
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
-				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = ""
+				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = "",
+				// read by the quests' statistics
+				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
@@ -256,6 +259,7 @@ namespace GameServer
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
+			SendNpcStatus(w, s);
 			StartEnemies(w);
 		}
 

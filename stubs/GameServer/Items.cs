@@ -37,8 +37,6 @@ namespace GameServer
 			Add("trade.deal", TradeDeal);
 			Add("cashshop.buy", (w, s, p) => Buy(w, s, "cashshop.buy", p["items"] as JsonArray, true, null));
 			Add("cashshop.gift", (w, s, p) => Gift(w, s, "cashshop.gift", p, true));
-			Add("npc.buy", (w, s, p) => Buy(w, s, "npc.buy", p["items"] as JsonArray, false, null));
-			Add("npc.sell", NpcSell);
 			Add("npc.gift", (w, s, p) => Gift(w, s, "npc.gift", p, true));
 			Add("housing.setNode", (w, s, p) => { Obj(s.Character, "house")[Str(p, "path") ?? ""] = new JsonObject { ["path"] = Str(p, "path"), ["itemId"] = Int(p, "itemId"), ["extra"] = Str(p, "extra") ?? "" }; s.SendXt("housing.setNode", new JsonObject { ["error"] = "" }); });
 			Add("housing.delNode", (w, s, p) => { Obj(s.Character, "house").Remove(Str(p, "path") ?? ""); s.SendXt("housing.delNode", new JsonObject { ["error"] = "" }); });
@@ -292,21 +290,6 @@ namespace GameServer
 			if (nc > 0) { paid.Premium -= nc; SendCash(w, s); }
 			if (giftTo == null) s.SendXt(cmd, new JsonObject { ["error"] = "" });
 			return true;
-		}
-
-		/// <summary>{goId, items:[{itemId, count}]}: sold for the catalog's "sell" price (half the price when none).</summary>
-		private static void NpcSell(World w, Session s, JsonObject p)
-		{
-			Dictionary<int, int> change = new Dictionary<int, int>();
-			int cash = 0;
-			foreach (JsonNode i in (p["items"] as JsonArray) ?? new JsonArray())
-			{
-				int id = Int(i.AsObject(), "itemId"), n = Math.Max(1, Int(i.AsObject(), "count", 1));
-				JsonObject e = Catalog(w, id);
-				cash += ((int?)e?["sell"] ?? ((int?)e?["price"] ?? 0) / 2) * n;
-				change[id] = (change.TryGetValue(id, out int d) ? d : 0) - n;
-			}
-			if (Change(w, s, "npc.sell", change, cash)) s.SendXt("npc.sell", new JsonObject { ["error"] = "" });
 		}
 	}
 }

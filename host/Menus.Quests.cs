@@ -1,0 +1,100 @@
+// The start: the HUD's NPC and quest menus (hidden children of the HUD, the objects each holds): the NPC dialog box, the
+// quest description, the quest turn-in and its hands, the journal (QuestPending) with its quest line map and quest list,
+// the failable quest notice and the NPC trade window; the NPC status icons; the voice-over controller that dialogs ask.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+static partial class Host
+{
+	const string QuestHud = "GlobalHud/HUD/";
+
+	static Comp ExitButton(float x, float y, float w, float h, string text, string window)
+	{
+		return W("UIExitButton", x, y, w, h, "MessageOnClick", "QuitMenu", "SendToHudWindow", true, "WindowToClose", "@" + QuestHud + window, "Content", new GUIContent(text));
+	}
+
+	// The dialog box (UIDialogBox: DialogText, DialogTitle, its background textures and buttons): Next and Previous turn
+	// the pages, the last page's Exit closes it (the speaking NPC hears OnDialogBoxClose).
+	static IEnumerable<Obj> DialogBoxMenu()
+	{
+		const string p = QuestHud + "DialogBox/";
+		yield return O(p.TrimEnd('/'), MenuRoot(150, 380, 500, 150), C("UIDialogBox", "BackgroundTextures", Blanks(3), "Background", "@" + p + "Background",
+			"ExitButton", "@" + p + "ExitButton", "NextButton", "@" + p + "NextButton", "PreviousButton", "@" + p + "PreviousButton"));
+		yield return O(p + "Background", W("UILabel", 0, 0, 500, 150));
+		yield return O(p + "DialogTitle", W("UITitle", 10, 5, 480, 25, "Content", new GUIContent()));
+		yield return O(p + "DialogText", W("UIText", 10, 35, 480, 80));
+		yield return O(p + "PreviousButton", Button(10, 115, 80, 30, "<", "DialogChange", "Prev"));
+		yield return O(p + "NextButton", Button(410, 115, 80, 30, "Next", "DialogChange", "Next"));
+		yield return O(p + "ExitButton", Button(410, 115, 80, 30, "OK", "CloseBubble"));
+	}
+
+	// An objective line of the quest windows and the journal: its check box and text.
+	static GameObject ObjectiveLine() { return Tree("QuestObjectiveLine", O("QuestObjectiveLine", W("UIContainer", 0, 0, 300, 20)), O("QuestObjectiveLine/CheckBox", W("UILabel", 0, 0, 20, 20)), O("QuestObjectiveLine/Objective", W("UILabel", 25, 0, 275, 20))); }
+
+	// The quest window's parts (UIQuestDescription and UIQuestTurnIn find them by name): title, marker, text, objectives,
+	// the banana and reputation rewards, three reward items and five rewards to choose.
+	static IEnumerable<Obj> QuestWindowParts(string menu)
+	{
+		string p = QuestHud + menu + "/";
+		yield return O(p + "0_Background", W("UILabel", 0, 0, 500, 400));
+		yield return O(p + "QuestLineTitle", W("UILabel", 20, 10, 460, 30));
+		yield return O(p + "1_QuestMarker", W("UILabel", 460, 10, 30, 30));
+		yield return O(p + "1_MonkeysNeeded", W("UILabel", 420, 10, 30, 30));
+		yield return O(p + "LevelRequirement", W("UILabel", 20, 40, 200, 20));
+		yield return O(p + "2_QuestInfo", W("UIContainer", 20, 60, 460, 190));
+		yield return O(p + "2_QuestInfo/2_QI_Description", W("UILabel", 0, 0, 460, 80));
+		yield return O(p + "2_QuestInfo/3_QI_Objectives", W("UIContainer", 0, 80, 460, 100));
+		yield return O(p + "2_QuestInfo/4_QI_KeyMissing", W("UIContainer", 0, 160, 460, 30));
+		yield return O(p + "2_QuestInfo/4_QI_KeyMissing/2_QI_KeyIcon", W("UILabel", 0, 0, 30, 30), C("UIItemInspector"));
+		yield return O(p + "2_QuestInfo/4_QI_KeyMissing/3_QI_KeyCount", W("UILabel", 35, 0, 60, 30));
+		yield return O(p + "3_Rewards", W("UIContainer", 20, 255, 460, 60));
+		yield return O(p + "3_Rewards/5_RW_RewardTitle", W("UILabel", 0, 0, 200, 20, "Content", new GUIContent("Rewards:")));
+		yield return O(p + "3_Rewards/2_BananaReputationContainer", W("UIContainer", 200, 20, 260, 40));
+		yield return O(p + "3_Rewards/2_BananaReputationContainer/3_RW_BananaGain", W("UILabel", 0, 0, 60, 30));
+		yield return O(p + "3_Rewards/2_BananaReputationContainer/4_RW_RewardBananaIcon", W("UILabel", 60, 0, 30, 30, "Content", new GUIContent("bananas")));
+		yield return O(p + "3_Rewards/2_BananaReputationContainer/2_RW_ReputationGain", W("UILabel", 130, 0, 60, 30));
+		yield return O(p + "3_Rewards/2_BananaReputationContainer/4_RW_RewardReputationIcon", W("UILabel", 190, 0, 30, 30, "Content", new GUIContent("xp")));
+		for (int i = 1; i < 4; i++)
+		{
+			yield return O(p + "3_Rewards/4_RW_RewardItemPicture_" + i, W("UILabel", 40 * (i - 1), 20, 35, 35), C("UIItemInspector"));
+			yield return O(p + "3_Rewards/6_RW_RewardItemQuantity_" + i, W("UILabel", 40 * (i - 1), 45, 35, 15));
+		}
+		yield return O(p + "4_ChooseReward", W("UIContainer", 20, 315, 460, 40));
+		for (int i = 1; i < 6; i++)
+		{
+			yield return O(p + "4_ChooseReward/CR_RewardItemPicture_" + i, W("UIButton", 40 * (i - 1), 0, 35, 35), C("UIItemInspector"));
+			yield return O(p + "4_ChooseReward/CR_RewardItemQuantity_" + i, W("UILabel", 40 * (i - 1), 25, 35, 15));
+		}
+		for (int i = 1; i < 5; i++) yield return O(p + (10 + i) + "_Or0" + i, W("UILabel", 40 * i - 5, 315, 10, 20));
+	}
+
+	static object[] QuestWindowValues()
+	{
+		return new object[] { "BackgroundPremium", Blanks(3), "ElementPremium", Blanks(3), "MonkeysNeeded", Blanks(4), "MonkeysNeededInspectorUIName", new[] { "", "", "", "" },
+			"uiQuestType", Enumerable.Range(0, 4).Select(i => new UIQuestDescription.UIQuestType { QuestMarker = new Texture2D(1, 1), NpcTab = new Texture2D(1, 1) }).ToArray(),
+			"CheckBox", new Texture2D(1, 1), "CheckBoxChecked", new Texture2D(1, 1), "ObjectifColor", Color.white, "ObjectifCompletedColor", Color.green, "ObjectifPrefab", ObjectiveLine() };
+	}
+
+	// The quest description that a quest giver opens (and the journal's details): OK closes it, which accepts and tracks the quest.
+	static IEnumerable<Obj> QuestDescriptionMenu()
+	{
+		const string p = QuestHud + "QuestDescription/";
+		yield return O(p.TrimEnd('/'), MenuRoot(150, 60, 500, 400), C("UIQuestDescription", QuestWindowValues()));
+		foreach (Obj o in QuestWindowParts("QuestDescription")) yield return o;
+		yield return O(p + "5_QuitButton", ExitButton(465, 5, 30, 30, "X", "QuestDescription"));
+		yield return O(p + "5_GoThereButton", ExitButton(200, 360, 100, 30, "Go there", "QuestDescription"));
+		yield return O(p + "5_NotNowButton", ExitButton(310, 360, 100, 30, "Not now", "QuestDescription"));
+	}
+
+	static void AddQuestMenus(Dictionary<string, Obj[]> scenes, string scene)
+	{
+		var hud = DialogBoxMenu().Concat(QuestDescriptionMenu()).ToList();
+		// the NPC's windows leave the HUD's input free: the dialog box shows its buttons only then, and reads the arrows and Space
+		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "NPCIconList", NpcIcons(), "TribeOrb", "FX_TribeOrb", "DialogBox.BlockInput", false, "QuestDescription.BlockInput", false)));
+		scenes[scene] = scenes[scene].Concat(hud).ToArray();
+		// the voice-over controller that the dialog box asks for an NPC's voice (none ships: the box shows at once)
+		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
+		scenes[managers] = scenes[managers].Concat(new[] { O("VoiceOverController", C("VoiceOverController")) }).ToArray();
+	}
+}
