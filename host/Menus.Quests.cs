@@ -87,11 +87,30 @@ static partial class Host
 		yield return O(p + "5_NotNowButton", ExitButton(310, 360, 100, 30, "Not now", "QuestDescription"));
 	}
 
+	// The quest turn-in that the validator opens after the hands: Turn in (or Space) closes it, and the validator asks for the reward.
+	static IEnumerable<Obj> QuestTurnInMenu()
+	{
+		const string p = QuestHud + "QuestTurnIn/";
+		yield return O(p.TrimEnd('/'), MenuRoot(150, 60, 500, 400), C("UIQuestTurnIn", QuestWindowValues().Concat(new object[] { "PremiumHighlight", new Texture2D(1, 1) }).ToArray()));
+		foreach (Obj o in QuestWindowParts("QuestTurnIn")) yield return o;
+		yield return O(p + "5_QuitButton", ExitButton(465, 5, 30, 30, "X", "QuestTurnIn"));
+		yield return O(p + "5_GoThereButton", ExitButton(200, 360, 100, 30, "Turn in", "QuestTurnIn"));
+	}
+
+	// The hands that show the quest done (UIHands: its hand label); Continue closes them and the validator goes on to the turn-in.
+	static IEnumerable<Obj> HandsMenu()
+	{
+		const string p = QuestHud + "Hands/";
+		yield return O(p.TrimEnd('/'), MenuRoot(0, 0, 800, 600), C("UITransitionHandler"), C("UIHands", "Textures", Blanks(1)));
+		yield return O(p + "LeftHand", W("UILabel", 350, 250, 100, 100, "Content", new GUIContent("Quest complete!")), C("UITransitionHandler"));
+		yield return O(p + "ContinueButton", ExitButton(350, 360, 100, 30, "Continue", "Hands"));
+	}
+
 	static void AddQuestMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
-		var hud = DialogBoxMenu().Concat(QuestDescriptionMenu()).ToList();
+		var hud = DialogBoxMenu().Concat(QuestDescriptionMenu()).Concat(QuestTurnInMenu()).Concat(HandsMenu()).ToList();
 		// the NPC's windows leave the HUD's input free: the dialog box shows its buttons only then, and reads the arrows and Space
-		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "NPCIconList", NpcIcons(), "TribeOrb", "FX_TribeOrb", "DialogBox.BlockInput", false, "QuestDescription.BlockInput", false)));
+		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "NPCIconList", NpcIcons(), "TribeOrb", "FX_TribeOrb", "DialogBox.BlockInput", false, "QuestDescription.BlockInput", false, "QuestTurnIn.BlockInput", false, "Hands.BlockInput", false)));
 		scenes[scene] = scenes[scene].Concat(hud).ToArray();
 		// the voice-over controller that the dialog box asks for an NPC's voice (none ships: the box shows at once)
 		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
