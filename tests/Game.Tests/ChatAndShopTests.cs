@@ -33,22 +33,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void VendorPurchaseInBananasLowersTheBalance()
+        public void VendorSellsItsItemsBuysBackAndRefusesWhatTheCashDoesNotCover()
         {
             using (var server = new ServerFixture("tester", "tester1"))
             {
-                var player = server.LoginAndChoose("Zanana");
                 var paid = new ManualResetEventSlim();
                 int cash = -1;
                 CharacterInfoHandler.OnUpdateCashDelegate onCash = (c, nc) => { cash = c; paid.Set(); };
                 GameGlobals.CharacterHandler.OnUpdateCash += onCash;
                 try
                 {
+                    QuestTests.EnterTownSquare(server);
+                    var player = GameGlobals.Connection.ClientState.Player;
                     Assert.Equal(500, player.Character.Cash);
-                    GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 304422821, 2 } }, "vendor01");  // 50 bananas each
+                    GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 888131108, 1 } }, "40");      // not this vendor's: refused
+                    GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 304422821, 11 } }, "40");     // 550 bananas: refused
+                    GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 1747259468, 2 } }, "40");     // 5 bananas each
                     Assert.True(paid.Wait(ServerFixture.Wait));
-                    Assert.Equal(400, cash);
-                    Assert.Equal(400, player.Character.Cash);
+                    Assert.Equal(490, cash);
+                    paid.Reset();
+                    GameGlobals.NpcHandler.SellItems("40", new Dictionary<int, int> { { 304422821, 1 } });          // half of 50
+                    Assert.True(paid.Wait(ServerFixture.Wait));
+                    Assert.Equal(515, cash);
+                    Assert.Equal(515, player.Character.Cash);
                 }
                 finally
                 {
