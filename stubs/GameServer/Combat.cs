@@ -35,6 +35,7 @@ namespace GameServer
 			Console.WriteLine("GameServer: enemy " + e.Id + " killed by " + s.Name + (loot != 0 ? ", loot " + loot : ""));
 			if (loot != 0 && w.FindItem(loot) != null) SendInventory(s, new[] { ChangeItem(s.Character, loot, 1) });
 			if ((int?)e.Data["xp"] is int xp && xp > 0) AddXp(w, s, xp);
+			QuestProgress(w, s, "defeat", e.Id);   // a quest's defeat objective (Quests.cs)
 		}
 
 		/// <summary>With no enemy in range, the weapon hits the nearest unbroken breakable of the level within it.</summary>

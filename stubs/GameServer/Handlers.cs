@@ -36,11 +36,13 @@ namespace GameServer
 			Add("sync.state", (w, s, p) =>
 			{
 				Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
+				QuestSyncEvents(w, s, Str(p, "events"));
 				ReadSyncEvents(w, s, Str(p, "events"));   // the level's objects and combat answer what concerns them (LevelObjects.cs, Combat.cs)
 			});
 			AddItems();
 			AddSocial();
 			AddGame();
+			AddQuests();
 		}
 
 		private static void Add(string cmd, Action<World, Session, JsonObject> h) { _handlers.Add(cmd, h); }
@@ -124,7 +126,9 @@ namespace GameServer
 				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = "",
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
-				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = ""
+				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = "",
+				// read by the quests' statistics
+				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
@@ -260,6 +264,7 @@ namespace GameServer
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
+			SendNpcStatus(w, s);
 			StartEnemies(w, s);
 		}
 
