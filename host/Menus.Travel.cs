@@ -14,8 +14,8 @@ static partial class Host
 	// A portal point of the map: from a level's portal (level id, portal goId) to the level it leads to, its button named as the level.
 	static readonly object[][] MapPoints =
 	{
-		new object[] { TribeType.None, 1, 2, 20, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.None, 1, 4, 21, "Treehouse", 60f, 200f },
-		new object[] { TribeType.None, 2, 1, 20, "Town Square", 260f, 120f }, new object[] { TribeType.None, 2, 3, 21, "Wild Trail", 260f, 200f },
+		new object[] { TribeType.None, 1, 2, 42, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.None, 2, 1, 20, "Town Square", 260f, 120f },
+		new object[] { TribeType.None, 2, 4, 25, "Treehouse", 260f, 200f }, new object[] { TribeType.None, 2, 3, 21, "Wild Trail", 260f, 280f },
 		new object[] { TribeType.Wild, 3, 2, 20, "Crossroads Trail", 60f, 120f },
 	};
 

@@ -44,6 +44,7 @@ public class PlayerController : AvatarController
 	private StateMachine _sm;
 	private PlayerStatus _playerStatus;
 	private AvatarSyncEventGenerator _avatarSyncEventGenerator;
+	private MovingPlatformClient _movingPlatformClient;
 	private CharacterController _characterController;
 	private readonly List<TriggerCoopController> _switches = new List<TriggerCoopController>();
 	private bool _enable2DPhysicCollision = true;
@@ -56,11 +57,16 @@ public class PlayerController : AvatarController
 	public AvatarSyncEventGenerator AvatarSyncEventGenerator { get { return _avatarSyncEventGenerator; } }
 	public bool IsOnSwitch { get { return _switches.Count > 0; } }
 
-	// Off, the avatar moves through colliders (e.g. while flattened by a stomper).
+	// Off, other bodies do not collide with the avatar (e.g. while flattened by a stomper, or dead); it still stands on the ground.
 	public bool Enable2DPhysicCollision
 	{
 		get { return _enable2DPhysicCollision; }
-		set { _enable2DPhysicCollision = value; }
+		set
+		{
+			_enable2DPhysicCollision = value;
+			if (_characterController != null)
+				_characterController.detectCollisions = value;
+		}
 	}
 
 	// Off, the avatar's trigger colliders are disabled, so no trigger reacts to it (e.g. while dead).
@@ -97,6 +103,7 @@ public class PlayerController : AvatarController
 		_characterController = GetComponent<CharacterController>();
 		_playerStatus = GetComponent<PlayerStatus>();
 		_avatarSyncEventGenerator = GetComponent<AvatarSyncEventGenerator>();
+		_movingPlatformClient = GetComponent<MovingPlatformClient>();
 
 		StateIdle = GetComponent<StateIdle>();
 		StateWalk = GetComponent<StateWalk>();
@@ -152,13 +159,16 @@ public class PlayerController : AvatarController
 		Vector3 delta = new Vector3((AvatarPhys.VelocityX + airFlow.x) * deltaTime,
 		                            (AvatarPhys.VelocityY + airFlow.y) * deltaTime,
 		                            AvatarPhys.VelocityZ * deltaTime);
+		// On a moving platform the avatar is carried by the platform's own move since the last frame.
+		if (_movingPlatformClient != null)
+			delta += _movingPlatformClient.GetOnPlatformMovement();
 		if (_hasForceMove)
 		{
 			delta += _forceMovePosition - transform.position;
 			_hasForceMove = false;
 		}
 
-		if (_characterController == null || !_enable2DPhysicCollision)
+		if (_characterController == null)
 		{
 			transform.position += delta;
 			return;
@@ -168,6 +178,16 @@ public class PlayerController : AvatarController
 		AvatarPhys.SetGroundStatus((flags & CollisionFlags.Below) != 0);
 		if ((flags & CollisionFlags.Above) != 0 && AvatarPhys.VelocityY > 0f)
 			AvatarPhys.VelocityY = 0f;
+		// the offset on the platform is taken again from where the avatar got to (or it leaves the platform)
+		if (_movingPlatformClient != null)
+			_movingPlatformClient.ValidatePlatform();
+	}
+
+	// The avatar's moves go out as sync events after each frame's movement, as an enemy's do.
+	protected override void UpdateAvatar()
+	{
+		if (_avatarSyncEventGenerator != null)
+			_avatarSyncEventGenerator.GenerateSyncEvents();
 	}
 
 	// Ground under the feet decides the friction: ice slides.

@@ -33,10 +33,17 @@ namespace GameServer
 				if (s.ClockStart == 0) s.ClockStart = now;
 				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
 			});
-			Add("sync.state", (w, s, p) => { Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }); PortalTrigger(w, s, Str(p, "events")); });
+			Add("sync.state", (w, s, p) =>
+			{
+				Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
+				QuestSyncEvents(w, s, Str(p, "events"));
+				ReadSyncEvents(w, s, Str(p, "events"));   // the level's objects and combat answer what concerns them (LevelObjects.cs, Combat.cs)
+				PortalTrigger(w, s, Str(p, "events"));   // a portal's use (Travel.cs)
+			});
 			AddItems();
 			AddSocial();
 			AddGame();
+			AddQuests();
 			AddTravel();
 		}
 
@@ -121,7 +128,9 @@ namespace GameServer
 				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = "",
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
-				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = ""
+				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = "",
+				// read by the quests' statistics
+				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
@@ -248,18 +257,19 @@ namespace GameServer
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
-			JsonNode objects = s.Level != null ? w.Data["levelObjects"]?[s.Level] : null;
-			s.SendXt("level.state", new JsonObject { ["objects"] = WithPortals(w, s.Level, objects != null ? objects.DeepClone().AsArray() : new JsonArray()) });
+			s.SendXt("level.state", new JsonObject { ["objects"] = WithPortals(w, s.Level, LevelObjectStates(w, s, s.Level)) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
+			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
 			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
+			SendNpcStatus(w, s);
 			HousingInit(w, s);
-			StartEnemies(w);
+			StartEnemies(w, s);
 		}
 
 		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>

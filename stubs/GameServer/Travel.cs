@@ -11,8 +11,6 @@ namespace GameServer
 {
 	public static partial class Handlers
 	{
-		private const string TriggerEvent = "23";   // SyncEvent.EventType.Trigger
-
 		private static void AddTravel()
 		{
 			Add("level.instances", LevelInstances);
@@ -102,7 +100,7 @@ namespace GameServer
 			foreach (string e in (events ?? "").Split(new[] { '!' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				string[] f = e.Split('&');
-				string to = f.Length > 1 && f[1] == TriggerEvent && s.Level != null ? PortalDestination(w, s.Level, f[0]) : null;
+				string to = f.Length > 1 && f[1] == TriggerEvent.ToString() && s.Level != null ? PortalDestination(w, s.Level, f[0]) : null;
 				if (to != null) { StartLevel(w, s, to); return; }
 			}
 		}

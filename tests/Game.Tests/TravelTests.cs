@@ -68,7 +68,7 @@ namespace Game.Tests
             using (var server = new ServerFixture("tester", "tester1"))
             {
                 Enter(server);
-                Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.1", Travel(() => Levels.FastTravel(1, 20)));
+                Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.1", Travel(() => Levels.FastTravel(1, 42)));
                 Assert.Equal("LV_CRS_highway01", Zanana(server)["lastLevel"].ToString());
             }
         }
@@ -79,7 +79,7 @@ namespace Game.Tests
             using (var server = new ServerFixture("tester", "tester1"))
             {
                 Enter(server);
-                Travel(() => Levels.FastTravel(1, 20));
+                Travel(() => Levels.FastTravel(1, 42));
                 RoomInstanceList list = null;
                 var listed = new ManualResetEventSlim();
                 ExtLevelEditor.OnGetRoomInstanceListDelegate onList = (player, rooms) => { list = rooms; listed.Set(); };
@@ -106,16 +106,16 @@ namespace Game.Tests
                 Enter(server);
                 var infos = new List<PortalInfos>();
                 var got = new CountdownEvent(2);
-                GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("20", 1, "test", p => { infos.Add(p); got.Signal(); });
+                GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("42", 1, "test", p => { infos.Add(p); got.Signal(); });
                 GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("99", 1, "test", p => { infos.Add(p); got.Signal(); });
                 Assert.True(got.Wait(ServerFixture.Wait));
-                Assert.Equal("LV_CRS_highway01/False", infos.Single(p => p.GoID == 20).Destination + "/" + infos.Single(p => p.GoID == 20).IsLocked);
+                Assert.Equal("LV_CRS_highway01/False", infos.Single(p => p.GoID == 42).Destination + "/" + infos.Single(p => p.GoID == 42).IsLocked);
                 Assert.True(infos.Single(p => p.GoID == 99).IsLocked);   // no portal of that id in the level
                 var sync = new Synchronizer(GameGlobals.Connection);
                 try
                 {
-                    string use = new Trigger_SyncEvent("21", 1f, false, string.Empty, true).EncodeData();
-                    Assert.Equal("LV_OUT_House01|LV_OUT_House01", Travel(() => sync.SendState(use)));
+                    string use = new Trigger_SyncEvent("42", 1f, false, string.Empty, true).EncodeData();
+                    Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.1", Travel(() => sync.SendState(use)));
                 }
                 finally { sync.Dispose(); }
             }
@@ -161,7 +161,7 @@ namespace Game.Tests
                 housing.OnInitHousingLevel += onInit;
                 try
                 {
-                    Travel(() => Levels.FastTravel(1, 21));
+                    Travel(() => Levels.FastTravel(2, 25));
                     Levels.RequestLevelState();   // the level is built: its state, then the house's nodes
                     Assert.True(init.Wait(ServerFixture.Wait));
                     Assert.Empty(nodes);
@@ -172,7 +172,7 @@ namespace Game.Tests
                     Assert.True(WaitFor(() => Zanana(server)["housePublished"]?.AsObject().Count == 1));
                     init.Reset();
                     Travel(() => Levels.FastTravel(4, 20));
-                    Travel(() => Levels.FastTravel(1, 21));
+                    Travel(() => Levels.FastTravel(2, 25));
                     Levels.RequestLevelState();   // the level is built: its state, then the house's nodes
                     Assert.True(init.Wait(ServerFixture.Wait));
                     Assert.Equal(new[] { "/51/7=304422821" }, nodes.Select(n => n.Key + "=" + n.Value.ItemId));
