@@ -11,9 +11,10 @@ static partial class Host
 	// interaction key trigger in a child (InteractionKeyTrigger sends the interaction for its parent's object id).
 	static void AddQuestPrefabs()
 	{
+		// (the level camera keeps its default view while the elder talks: CameraMode Default)
 		Player.AddResource("Level/NPC_Elder", Tree("NPC_Elder",
 			O("NPC_Elder", C("Animation"), C("AnimationController"), C("SoundController"), C("ParticlesController"), C("EmotionController", "OverHeadIconOffset", 2f),
-				C("NPCController"), C("QuestNPCController"), C("PrefabLevelEditorInfo", "Name", "Elder Kiko", "Tribe", "General")),
+				C("NPCController", "CameraMode", "Default"), C("QuestNPCController"), C("PrefabLevelEditorInfo", "Name", "Elder Kiko", "Tribe", "General")),
 			O("NPC_Elder/InteractionTrigger", C("BoxCollider", "isTrigger", true, "size", new Vector3(1.6f, 3f, 4f)), C("InteractionKeyTrigger"))));
 		// the lost banana that the first quest asks for: walking into it sends its Trigger (GenericCollectible), which the server counts
 		Player.AddResource("Level/COL_LostBanana", Tree("COL_LostBanana", O("COL_LostBanana", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)),
