@@ -112,7 +112,7 @@ namespace GameServer
 		public static void AfterLogin(World w, Session s)
 		{
 			World.PaidState paid = w.Paid(s.Account);
-			s.SendXt("character.externalParams", new JsonObject { ["params"] = new JsonObject
+			JsonObject ext = new JsonObject
 			{
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
 				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
@@ -121,7 +121,10 @@ namespace GameServer
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
 				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = ""
-			} });
+			};
+			// the user's age where the account has one (the bug report asks a user under 13, or of no known age, for a contact e-mail)
+			if (s.Account["age"] != null) ext["AGE"] = s.Account["age"].ToString();
+			s.SendXt("character.externalParams", new JsonObject { ["params"] = ext });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
 		}

@@ -338,7 +338,12 @@ namespace GameServer
 		private static void Report(World w, Session s, string cmd, JsonObject p)
 		{
 			int ticket = w.NextId();
-			Console.WriteLine("GameServer: " + cmd + " #" + ticket + " from " + s.Name + ", " + ((p["attachments"] as JsonArray)?.Count ?? 0) + " attachment(s)");
+			// kept with its attachments decoded (name: text); the player's text is "detail" in a bug report, "message" in an abuse report
+			JsonObject report = new JsonObject { ["ticket"] = ticket, ["kind"] = cmd, ["from"] = s.Name };
+			foreach (JsonNode a in p["attachments"] as JsonArray ?? new JsonArray())
+				report[Str(a.AsObject(), "name")] = System.Text.Encoding.UTF8.GetString(Convert.FromBase64String(Str(a.AsObject(), "data") ?? ""));
+			Arr(w.Data, "reports").Add(report);
+			Console.WriteLine("GameServer: " + cmd + " #" + ticket + " from " + s.Name + ": " + (Str(report, "detail") ?? Str(report, "character") + " (" + Str(report, "category") + "): " + Str(report, "message")));
 			s.SendXt(cmd, new JsonObject { ["ticket"] = ticket });
 		}
 	}
