@@ -68,6 +68,7 @@ static partial class Host
 		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault", "LoadingScreenDefault", LoadingScreenPrefab)),
 		O("LoadingScreen/LoadingDefault", W("UIContainer", 0, 0, 800, 600)),
 		O("PerformanceTools", C("PerformanceToolsManager")),
+		O("Profiler", C("ProfilerManager")),   // the admin console's profiling runs (/startprofiler, /startprofiler_lt, /startprofiler_nc)
 		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button (its click sends QuitMenu to the popup)
 		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg", "OrangeButtonTexture", Textures(2), "YellowButtonTexture", Textures(2))),
 		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200, "Display", false)),

@@ -160,7 +160,7 @@ namespace GameServer
 		}
 
 		// ---- slash commands (admins) ----
-		/// <summary>/who, /where, /goto level, /givecash n, /giveitem id [n], /xp n (admin accounts only).</summary>
+		/// <summary>/who, /where, /goto level, /changelevel level, /setewsubscribed (refused), /givecash n, /giveitem id [n], /xp n (admin accounts only).</summary>
 		private static void Slash(World w, Session s, JsonObject p)
 		{
 			string[] a = (Str(p, "text") ?? "").Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -171,6 +171,9 @@ namespace GameServer
 				case "/who": s.SendXt("command.slash", new JsonObject { ["result"] = string.Join(", ", w.Sessions.Where(o => o.Character != null).Select(o => o.Name + " (" + o.Level + ")")) }); return;
 				case "/where": s.SendXt("command.slash", new JsonObject { ["result"] = s.Level ?? "" }); return;
 				case "/goto" when a.Length > 1: s.SendXt("command.slash", new JsonObject { ["result"] = "going to " + a[1] }); StartLevel(w, s, a[1]); return;
+				case "/changelevel" when a.Length > 1: s.SendXt("command.slash", new JsonObject { ["result"] = "changing level to " + a[1] }); StartLevel(w, s, a[1]); return;
+				// membership is billing: the subscription stays as billing has it (unpaid)
+				case "/setewsubscribed": s.SendXt("character.subscription", new JsonObject { ["subscribed"] = w.Paid(s.Account).Member }); s.SendXt("command.slash", Error("membership is billing's: not changed")); return;
 				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): Change(w, s, "command.slash", new Dictionary<int, int>(), n); break;
 				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n): SendInventory(s, new[] { ChangeItem(s.Character, n, a.Length > 2 && int.TryParse(a[2], out int c) ? c : 1) }); break;
 				case "/xp" when a.Length > 1 && int.TryParse(a[1], out n): AddXp(w, s, n); break;
