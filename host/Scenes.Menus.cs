@@ -46,6 +46,8 @@ static partial class Host
 			O("GlobalHud/HUD", C("HUDWindow", "SettingsButton", "@GlobalHud/HUD/OptionsButton")),
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
+		AddQuestMenus(scenes, scene);
+		AddLevelMenus(scenes, scene);
 		AddReportMenus(scenes, scene);
 	}
 }
