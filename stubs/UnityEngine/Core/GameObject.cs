@@ -207,6 +207,7 @@ namespace UnityEngine
 			var go = new GameObject(type.ToString());
 			go.AddComponent("MeshFilter");
 			go.AddComponent("MeshRenderer");
+			go.GetComponent<MeshRenderer>().sharedMaterial = new Material(new Shader("Diffuse")) { name = "Default-Diffuse" };   // as the engine gives a primitive
 			go.AddComponent(type == PrimitiveType.Sphere ? "SphereCollider" : type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder ? "CapsuleCollider" : type == PrimitiveType.Cube ? "BoxCollider" : "MeshCollider");
 			return go;
 		}
