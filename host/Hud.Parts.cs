@@ -12,6 +12,8 @@ static partial class Host
 {
 	const string HudPath = "GlobalHud/HUD/";
 
+	// The inspector's title frames: one a tribe, and the premium ones 10 further (UIScreenObjectInfos.ChangeInspectorFrameType).
+	static int TitleFrames { get { return System.Enum.GetValues(typeof(A2m.Server.TribeType)).Length + 10; } }
 	static Texture2D[] Blanks(int n) { return Enumerable.Range(0, n).Select(i => new Texture2D(1, 1)).ToArray(); }
 	static Comp Hidden(string type, float x, float y, float w, float h) { return W(type, x, y, w, h, "Display", false); }
 
@@ -165,8 +167,8 @@ static partial class Host
 			O("WheelOfLootItem/ItemGlow", W("UILabel", 0, 0, 60, 60)), O("WheelOfLootItem/ItemIcon", W("UILabel", 10, 10, 40, 40)));
 		yield return O(HudPath + "34_WheelOfLoot", W("UIContainer", 0, 0, 800, 600, "Depth", 7, "TriggerTooltip", false), C("WheelOfLootManager", "WheelOfLootPrefab",
 			O("WheelOfLoot", W("UIContainer", 370, 240, 60, 120), C("WheelOfLoot", "WheelOfLootItemPrefab", wheelItem))));
-		yield return O(inspector, Hidden("UIContainer", 0, 0, 220, 200), C("UIScreenObjectInfos", "TopTitleTexture", Blanks(1).ToList(), "MiddleTitleTexture", Blanks(1).ToList(),
-			"BottomTitleTexture", Blanks(1).ToList(), "MiddleTextTexture", Blanks(1).ToList(), "BottomTextTexture", Blanks(1).ToList()));
+		yield return O(inspector, Hidden("UIContainer", 0, 0, 220, 200), C("UIScreenObjectInfos", "TopTitleTexture", Blanks(TitleFrames).ToList(), "MiddleTitleTexture", Blanks(TitleFrames).ToList(),
+			"BottomTitleTexture", Blanks(TitleFrames).ToList(), "MiddleTextTexture", Blanks(2).ToList(), "BottomTextTexture", Blanks(4).ToList()));
 		string[] labels = { "1_TopTitle", "2_MiddleTitle", "3_BottomTitle", "4_MiddleInspectorText", "5_BottomInspectorText", "7_TitleText", "8_TitleIcon", "9_TitleTribeIcon", "11_SimpleToolTip" };
 		for (int i = 0; i < labels.Length; i++) yield return O(inspector + "/" + labels[i], W("UILabel", 0, 20 * i, 220, 20));
 		yield return O(inspector + "/6_InspectorText", W("UIText", 0, 60, 220, 60));
@@ -214,7 +216,7 @@ static partial class Host
 				"BananaZone", P("26_BananaZone"), "GiftZone", P("27_GiftZone"), "UILevelUp", P("28_LevelUp"), "UISpecialItemDisplay", P("29_SpecialItemDisplay"),
 				"SocialEventCountDown", P("30_SocialEventCountDown"), "InteractionKey", P("31_InteractionKey"), "Countdown", P("32_Countdown"),
 				"ConfirmationManager", P("ConfirmationManager"), "TimedSocialEventNotifier", P("TimedSocialEventNotifier"), "WheelOfLootManager", P("34_WheelOfLoot"),
-				"Inspector", P("33_Inspector"), "MouseEventsHandler", P("0_ScreenInteraction"), "ScreenInteractionController", P("0_ScreenInteraction"))),
+				"Inspector", P("33_Inspector"), "TribeIcon", Blanks(8), "MouseEventsHandler", P("0_ScreenInteraction"), "ScreenInteractionController", P("0_ScreenInteraction"))),
 		});
 	}
 }
