@@ -48,6 +48,7 @@ static partial class Host
 		AddPopupMenus(scenes, scene);
 		AddQuestMenus(scenes, scene);
 		AddLevelMenus(scenes, scene);
+		AddReportMenus(scenes, scene);
 		AddTravelMenus(scene, scenes);
 	}
 }
