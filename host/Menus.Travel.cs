@@ -33,11 +33,12 @@ static partial class Host
 		yield return O(p.TrimEnd('/'), MenuRoot(50, 40, 700, 520), C("UIWorldMap", "PortalTextures", new[] { new Texture2D(120, 30), new Texture2D(120, 30) },
 			"TabButton", ByTribe(t => "@" + p + "Tab" + (int)t), "TribePortalContainer", ByTribe(t => "@" + p + "Portals" + (int)t),
 			"TribeRegionButton", new object[(int)TribeType.Count], "TribeCloudLabel", new object[(int)TribeType.Count], "TribePathPosition", new Vector2[(int)TribeType.Count]));
-		foreach (string label in new[] { "Background", "PathTexture", "LegendImage" }) yield return O(p + label, W("UILabel", 0, 0, 700, 520));
-		foreach (string container in new[] { "TribeClouds", "TribeRegions", "MapIndicators" }) yield return O(p + container, W("UIContainer", 0, 0, 700, 520));
+		// the map's pictures and layers lie over the whole window and leave the clicks to the buttons
+		foreach (string label in new[] { "Background", "PathTexture", "LegendImage" }) yield return O(p + label, W("UILabel", 0, 0, 700, 520, "TriggerTooltip", false));
+		foreach (string container in new[] { "TribeClouds", "TribeRegions", "MapIndicators" }) yield return O(p + container, W("UIContainer", 0, 0, 700, 520, "TriggerTooltip", false));
 		yield return O(p + "BecomeMember", Button(20, 470, 160, 30, "Become a member", "", ""), C("UIButton", "Display", false));
 		yield return O(p + "FastTravelIcon", W("UIButton", 190, 470, 30, 30));
-		yield return O(p + "CloseButton", Button(660, 10, 30, 30, "X", "QuitMenu", "WorldMap"));
+		yield return O(p + "CloseButton", Button(620, 470, 60, 30, "Close", "QuitMenu", "WorldMap"));
 		string[] names = { "Crossroads", "Wild", "Dream" };
 		for (int i = 0; i < MapTabs.Length; i++)
 		{
