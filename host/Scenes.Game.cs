@@ -61,8 +61,9 @@ static partial class Host
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
 		O("XMLBundleManager", C("XMLBundleManager")),
-		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager")), O("SoundBank", C("SoundBank")),
+		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager", "PlaceHolderIcon", new Texture2D(1, 1))), O("SoundBank", C("SoundBank")),
 		O("InventoryManager", C("InventoryManager")),
+		O("CrispManager", C("CrispDownloader"), C("CrispManager")),   // the chat filter and the download of its white lists (both move to the kept managers)
 		O("PoolManager", C("PoolManager", "AvatarSoundParent", "@PoolManager/AvatarSounds", "MainSoundParent", "@PoolManager/MainSounds", "AvatarFXParent", "@PoolManager/AvatarFX", "MainFXParent", "@PoolManager/MainFX")),
 		O("PoolManager/AvatarSounds"), O("PoolManager/MainSounds"), O("PoolManager/AvatarFX"), O("PoolManager/MainFX"),
 		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault", "LoadingScreenDefault", LoadingScreenPrefab)),
@@ -154,7 +155,7 @@ static partial class Host
 			O("PlayerSelection/LoadingTimer", W("UIContainer", 300, 250, 200, 100, "Display", false)),
 			O("PlayerSelection/LoadingTimer/Background", W("UILabel", 0, 0, 200, 100)),
 		};
-		return Tree("PlayerSelection", parts.Concat(Slot(1)).Concat(Slot(2)).Concat(Slot(3)).ToArray());
+		return Tree("PlayerSelection", parts.Concat(Slot(1)).Concat(Slot(2)).Concat(Slot(3)).Concat(SpecialGifting()).ToArray());
 	}
 
 	// The avatar editor: the selection and creation screens come in its bundles (AvatarSelectionScene, PlayerSelection, Customization).

@@ -175,6 +175,8 @@ public class SlashCommands : MonoBehaviour
 					string inputText = _commandTextField.GetText().Trim();
 					if( !display && !string.IsNullOrEmpty( inputText ) )
 					{
+						// Cleared before the line runs, so a command that throws leaves an empty field.
+						_commandTextField.SetText( string.Empty );
 					    string[] arguments;
 					    // At most 20 pieces are produced. The 20th keeps the rest of the line,
 					    // spaces included. With 25 words, for example, the last element holds
@@ -199,7 +201,6 @@ public class SlashCommands : MonoBehaviour
 						// Each submission, local or remote, starts a 3 second lock that counts
 						// down in Update.
 						_slashCommandChatLock = 3.0f;
-						_commandTextField.SetText( string.Empty );
 
 
 					}
@@ -231,9 +232,8 @@ public class SlashCommands : MonoBehaviour
 		switch(inputCommands[0].ToLower())
 		{
 			case "/warn":
-				// Cases that index [1] or beyond need that many words and throw
-				// IndexOutOfRangeException when the argument is missing.
-				GameGlobals.Notifier.DebugNotify(inputCommands[1]);
+				// With no code given, DebugNotify reports the empty code as bad input.
+				GameGlobals.Notifier.DebugNotify(inputCommands.Length > 1 ? inputCommands[1] : string.Empty);
 				break;
 			case "/noitems":
 				ExecuteEmptyInventory(inputCommands);

@@ -58,8 +58,7 @@ public class UISpecialGifting : MonoBehaviour {
         }
 
 
-        // Every path returns false, including when the mail passes the checks above.
-        return false;
+        return true;
     }
 
     void AcceptGift() {

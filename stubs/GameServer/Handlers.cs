@@ -45,7 +45,7 @@ namespace GameServer
 		{
 			Action<World, Session, JsonObject> h;
 			if (!_handlers.TryGetValue(cmd ?? "", out h)) { s.SendXt(cmd ?? "", Error("unknown command")); return; }
-			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
+			if (s.Character == null && !cmd.StartsWith("character.") && !cmd.StartsWith("supergive.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
 			h(w, s, p);
 		}
 

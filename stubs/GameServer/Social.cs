@@ -15,7 +15,7 @@ namespace GameServer
 		{
 			Add("chat.canned", (w, s, p) => Chat(w, s, "chat.canned", p, new JsonObject { ["sentence"] = Int(p, "sentence", -1), ["specific"] = Int(p, "specific", -1), ["item"] = Int(p, "item", -1) }));
 			Add("chat.sendFavorite", ChatSendFavorite);
-			Add("chat.free", (w, s, p) => Chat(w, s, "chat.free", p, new JsonObject { ["text"] = Str(p, "text") ?? "", ["valid"] = true }));
+			Add("chat.free", (w, s, p) => Chat(w, s, "chat.free", p, new JsonObject { ["text"] = Str(p, "text") ?? "", ["valid"] = WhiteListed(Str(p, "text") ?? "") }));
 			Add("chat.quick", (w, s, p) => Push(GroupSessions(w, s), "chat.quick", new JsonObject { ["user"] = s.UserId, ["icon"] = Int(p, "icon") }));
 			Add("chat.favorites", (w, s, p) => s.SendXt("chat.favorites", new JsonObject { ["favorites"] = Arr(s.Character, "favorites").DeepClone() }));
 			Add("chat.saveFavorite", ChatSaveFavorite);
@@ -321,9 +321,10 @@ namespace GameServer
 		}
 
 		// ---- system mail, reports ----
+		/// <summary>The gift mails to the characters of the session's account (the selection screen asks before a character is chosen).</summary>
 		private static IEnumerable<JsonObject> SystemMails(World w, Session s)
 		{
-			return Arr(w.Data, "supergive").Select(m => m.AsObject()).Where(m => string.Equals((string)m["to"], s.Name, StringComparison.OrdinalIgnoreCase));
+			return Arr(w.Data, "supergive").Select(m => m.AsObject()).Where(m => World.Characters(s.Account).Any(c => string.Equals((string)m["to"], Name(c.AsObject()), StringComparison.OrdinalIgnoreCase)));
 		}
 
 		private static void SupergiveAck(World w, Session s, JsonObject p)
@@ -331,7 +332,9 @@ namespace GameServer
 			JsonObject m = SystemMails(w, s).FirstOrDefault(x => (int)x["id"] == Int(p, "id"));
 			if (m == null) { s.SendXt("supergive.ack", new JsonObject { ["id"] = Int(p, "id"), ["error"] = "no such mail" }); return; }
 			Arr(w.Data, "supergive").Remove(m);
-			SendInventory(s, Ints(m, "items").Select(i => ChangeItem(s.Character, i, 1)).ToList());
+			JsonObject account, c = w.FindCharacter((string)m["to"], out account);
+			List<JsonObject> given = Ints(m, "items").Select(i => ChangeItem(c, i, 1)).ToList();
+			if (c == s.Character) SendInventory(s, given);
 			s.SendXt("supergive.ack", new JsonObject { ["id"] = (int)m["id"] });
 		}
 
