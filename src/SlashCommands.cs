@@ -93,7 +93,9 @@ public class SlashCommands : MonoBehaviour
 		_commandTextField = GetComponent<UITextField>();
 		_commandContainer = GameObject.Find("SlashCommands").GetComponent<UIContainer>();
 		
-		_commandTextField.ForceFocus( true );
+		// The console starts hidden: its field takes the focus (GameGlobals.FocusTextField, which keeps Return from
+		// opening the chat) only while it is shown.
+		_commandTextField.ForceFocus( display );
 		
 		_cmdLookUpDict = new Dictionary<string, string>();
 

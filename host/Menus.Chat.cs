@@ -1,0 +1,51 @@
+// The start: the chat window that the HUD opens by name (Return in the level): the log of the chosen
+// channel, the free chat field checked by the chat filter, and the canned chat panel with its favourites.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+static partial class Host
+{
+	// One row of the canned chat lists (UICanChat instantiates one per category, sentence or favourite and sets its text and message).
+	static GameObject CannedChatRow() { return Tree("CannedChatItem", O("CannedChatItem", W("UIButton", 0, 0, 250, 20))); }
+
+	// The chat window (UICanChat and UIChatLog on one root): the parts both find by name; the code moves and sizes the log view,
+	// the canned chat button, the size toggle and the canned chat panel between the window's two sizes.
+	static IEnumerable<Obj> ChatMenu()
+	{
+		const string p = "GlobalHud/HUD/Chat/";
+		yield return O(p.TrimEnd('/'), MenuRoot(0, 70, 300, 490),
+			C("UICanChat", "SelectedBackground", new Texture2D(1, 1), "CannedChatItemPrefab", new[] { CannedChatRow(), CannedChatRow(), CannedChatRow() },
+				"Arrow", Tree("NextArrow", O("NextArrow", W("UILabel", 0, 0, 20, 14, "Content", new GUIContent(">")))), "FavoriteTexture", Textures(4).ToArray(),
+				"TextColor", new[] { Color.yellow, Color.white }),
+			C("UIChatLog", "TextureButton", Textures(5).ToArray(), "_toggleSizeButtonTextures", Textures(2).ToArray()));
+		yield return O(p + "Background", W("UILabel", 0, 0, 300, 420));
+		yield return O(p + "BackgroundFreeChat", W("UILabel", 0, 415, 300, 35));
+		yield return O(p + "BackgroundMinimized", W("UILabel", 0, 440, 300, 50));
+		yield return O(p + "0_BarScrollView", W("UIContainer", 0, 0, 300, 120));
+		yield return O(p + "0_BarScrollView/ScrollViewList", W("UIContainer", 23, 0, 252, 101));
+		yield return O(p + "0_BarScrollView/ScrollViewList/TextChat", W("UILabel", 0, 0, 252, 101));
+		yield return O(p + "0_BarScrollView/UpCanButton", Button(277, 0, 20, 20, "^", "ScrollChat", "Up"));
+		yield return O(p + "0_BarScrollView/DownCanButton", Button(277, 80, 20, 20, "v", "ScrollChat", "Down"));
+		// the channel buttons: map, party, whisper (its flash is a flip book) and trade; the guild channel has none
+		yield return O(p + "ChatRoomButtons", W("UIContainer", 0, 110, 300, 25));
+		string[][] rooms = { new[] { "1", "Map" }, new[] { "2", "Party" }, new[] { "3", "Whisper" }, new[] { "5", "Trade" } };
+		foreach (string[] room in rooms)
+			yield return O(p + "ChatRoomButtons/RoomButton" + room[0], Button(10 + 70 * (rooms.ToList().IndexOf(room)), 0, 65, 25, room[1], "ChangeChannel", room[0]), C("UIAnimation"));
+		yield return O(p + "FreeChatWhisper", W("UILabel", 20, 395, 255, 20));
+		yield return O(p + "FreeChat", W("UICrispTextField", 20, 420, 255, 25));
+		yield return O(p + "ChatTradeButton", Button(250, 420, 30, 25, "$", "OpenMenu", "ChatTrade"));
+		yield return O(p + "CanChatButton", Button(93, 385, 80, 25, "Canned", "OpenCanChat", "true"));
+		yield return O(p + "ChatWindowSizeToggleButton", Button(241, 383, 30, 25, "[]", "ToggleDisplayOfChatComponents", "0"));
+		// the canned chat panel: the sliding list inside its mask, the arrows, the sentence being built, send and favourite
+		yield return O(p + "CanChatMask", W("UIContainer", 10, 87, 280, 290));
+		yield return O(p + "CanChatMask/CannedChatMask", W("UIContainer", 0, 0, 250, 210));
+		yield return O(p + "CanChatMask/CannedChatMask/CanChatContainer", W("UIContainer", 0, 0, 250, 210), C("UITransitionHandler"));
+		yield return O(p + "CanChatMask/UpButton", Button(255, 0, 25, 20, "^", "MoveCannedChat", "Up"));
+		yield return O(p + "CanChatMask/DownButton", Button(255, 190, 25, 20, "v", "MoveCannedChat", "Down"));
+		yield return O(p + "CanChatMask/Sentence", W("UILabel", 0, 218, 280, 30));
+		yield return O(p + "CanChatMask/BackButton", Button(0, 255, 60, 25, "Back", "OpenCanChat", "true"));
+		yield return O(p + "CanChatMask/SendButton", Button(150, 255, 60, 25, "Send", "SendMessage"));
+		yield return O(p + "CanChatMask/FavButton", Button(215, 255, 60, 25, "Fav", "AddFavorite"));
+	}
+}

@@ -1,0 +1,19 @@
+// The start: the social menus that the HUD opens by name (hidden children of the HUD): chat, friends,
+// party, mail, gifts, notifications and events; and the XMPP messaging manager kept with the HUD.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+
+static partial class Host
+{
+	static void AddSocialMenus(Dictionary<string, Obj[]> scenes, string scene)
+	{
+		scenes[scene] = scenes[scene].Concat(new[]
+		{
+			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends)
+			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true)),
+			// the XMPP messaging of the slash console's /xmpp commands (JabberManager), kept with the HUD as the console is
+			O("GlobalHud/HUD/JabberManager", C("JabberManager")),
+		}).Concat(ChatMenu()).ToArray();
+	}
+}
