@@ -342,7 +342,11 @@ namespace A2m.Server.Jabber
 			{
 				if (reader.NodeType == XmlNodeType.Element && reader.Depth == 1)
 				{
-					if (Handle((XElement)XNode.ReadFrom(reader))) return true;
+					// Read up to the element's end only: the server's next stanza comes after the answer to this one.
+					XElement element;
+					using (XmlReader stanza = reader.ReadSubtree()) element = XElement.Load(stanza);
+					if (Handle(element)) return true;
+					reader.Read();
 				}
 				else if (reader.NodeType == XmlNodeType.EndElement && reader.Depth == 0)
 				{
