@@ -14,6 +14,6 @@ static partial class Host
 			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true)),
 			// the XMPP messaging of the slash console's /xmpp commands (JabberManager), kept with the HUD as the console is
 			O("GlobalHud/HUD/JabberManager", C("JabberManager")),
-		}).Concat(ChatMenu()).ToArray();
+		}).Concat(ChatMenu()).Concat(SocialNoteBookMenu()).Concat(MailMenu()).ToArray();
 	}
 }

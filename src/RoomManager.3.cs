@@ -435,9 +435,13 @@ public class RoomManager : UnityEngine.MonoBehaviour
 
     public void OnLevelUp(A2m.Server.LevelUpData levelUpData, int userID)
     {
-        // The local player's level-up goes to the global character data. It then copies max health
-        // from the stored player entry to the slave and to the global value.
+        // The stored player entry takes the level-up; the local player's also goes to the global
+        // character data, and its max health from the stored entry to the slave and the global value.
         bool flag = userID == GameGlobals.CharacterInfos.PlayerInfos.User.GetId();
+        if (this._players.ContainsKey(userID))
+        {
+            this._players[userID].ApplyLevelUpData(levelUpData);
+        }
         if (flag)
         {
             GameGlobals.CharacterInfos.PlayerInfos.Character.ApplyLevelUpData(levelUpData);
@@ -447,10 +451,6 @@ public class RoomManager : UnityEngine.MonoBehaviour
                 component.MaxHealth = this._players[userID].MaxLife;
                 GameGlobals.PlayerMaxHealth = component.MaxHealth;
             }
-        }
-        else if (this._players.ContainsKey(userID))
-        {
-            this._players[userID].ApplyLevelUpData(levelUpData);
         }
         this.UpdateNameTag(userID);
         GameFlow.FireLevelUpUpdated(flag, levelUpData);
