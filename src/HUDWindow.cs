@@ -36,7 +36,7 @@ public partial class HUDWindow : MonoBehaviour
 		ShoppingGridMenu, SocialContextualMenu, SocialContextualMenuV2, SocialEventsNotificationMenu,
 		SocialNoteBook, SocialNoteBookV2, SpecialItemDisplay, TallyScreen, ToasterEventNotification, Trade2NPC,
 		TradeP2P, TribeSelectionReminder, TutorialBank, TutorialDialog, TutorialNavigator, WaterMeter,
-		WelcomePackMenu, ZenveLin, ZoneControl, ZoneTitle;
+		WelcomePackMenu, WorldMap, ZenveLin, ZoneControl, ZoneTitle;
 
 	public Dictionary<string, UIMenu> Menus = new Dictionary<string, UIMenu>();
 
@@ -375,9 +375,13 @@ public partial class HUDWindow : MonoBehaviour
 	}
 
 	// Whether an open menu blocks the player's input.
+	// The HUD's own block (BlockPlayerInput while a server interaction is awaited) is released once no open menu blocks input.
 	public bool ResolveBlockInput()
 	{
-		return _openMenus.Exists(m => m.BlockInput);
+		bool block = _openMenus.Exists(m => m.BlockInput);
+		if (!block)
+			BlockPlayerInput(false);
+		return block;
 	}
 
 	public bool IsInputBlocked()

@@ -93,8 +93,8 @@ public class SlashCommands : MonoBehaviour
 		_commandTextField = GetComponent<UITextField>();
 		_commandContainer = GameObject.Find("SlashCommands").GetComponent<UIContainer>();
 		
-		// The console starts hidden: its field takes the focus (GameGlobals.FocusTextField, which keeps Return from
-		// opening the chat) only while it is shown.
+		// The line has the keyboard only while the console is shown (kept with the HUD, a hidden line
+		// holding the focus would keep every other key from the game).
 		_commandTextField.ForceFocus( display );
 		
 		_cmdLookUpDict = new Dictionary<string, string>();
