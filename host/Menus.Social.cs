@@ -8,12 +8,15 @@ static partial class Host
 {
 	static void AddSocialMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
+		AddEventBundles();
 		scenes[scene] = scenes[scene].Concat(new[]
 		{
 			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends)
 			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true)),
+			// the notifications button opens the container of the events' popups (NotificationProxy, on its parent)
+			O("GlobalHud/HUD/19_MapAndNotificationIcon/NotificationButton", C("UIButton", "MessageOnClick", "OpenNotificationContainer")),
 			// the XMPP messaging of the slash console's /xmpp commands (JabberManager), kept with the HUD as the console is
 			O("GlobalHud/HUD/JabberManager", C("JabberManager")),
-		}).Concat(ChatMenu()).Concat(SocialNoteBookMenu()).Concat(MailMenu()).ToArray();
+		}).Concat(ChatMenu()).Concat(SocialNoteBookMenu()).Concat(MailMenu()).Concat(EventMenus()).ToArray();
 	}
 }

@@ -178,8 +178,8 @@ namespace GameServer
 			s.Account["lastCharacter"] = Name(c);
 			SendCharacterData(w, s, s);
 			AfterCharacterData(w, s);
-			// the shop news: the client shows them as the next level's loading screen closes, reading the level's room clock
-			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
+			// the shop news (when the seed data has a release): the client shows them as the next level's loading screen closes, reading the level's room clock
+			if (w.Data["shopReleaseDate"] != null) s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long)w.Data["shopReleaseDate"] });
 			StartLevel(w, s, (string)c["lastLevel"] ?? w.StartLevel);
 		}
 
