@@ -6,14 +6,15 @@ using UnityEngine;
 
 static partial class Host
 {
-	// One row of a notebook's player list (UISocialMonkeyItem): its click button, name, level and status icon.
+	// One row of a notebook's player list (UISocialMonkeyItem): its click button under the name, level and status icon, which leave it the mouse
+	// (the parts first: the row's fields name them).
 	static GameObject SocialMonkeyRow()
 	{
 		const string r = "SocialMonkeyItem";
-		return Tree(r, O(r, W("UIContainer", 0, 0, 300, 30), C("UISocialMonkeyItem", "MonkeyItemButton", "@" + r + "/Button", "MonkeyItemName", "@" + r + "/Name",
-				"MonkeyItemLevel", "@" + r + "/Level", "MonkeyStatusIcon", "@" + r + "/StatusIcon")),
-			O(r + "/Button", W("UIButton", 0, 0, 300, 30)), O(r + "/Name", W("UILabel", 10, 5, 130, 20)), O(r + "/Level", W("UILabel", 240, 5, 50, 20)),
-			O(r + "/StatusIcon", W("UILabel", 2, 7, 16, 16)));
+		return Tree(r, O(r + "/Button", W("UIButton", 0, 0, 300, 30)), O(r + "/Name", W("UILabel", 10, 5, 130, 20, "TriggerTooltip", false)),
+			O(r + "/Level", W("UILabel", 240, 5, 50, 20, "TriggerTooltip", false)), O(r + "/StatusIcon", W("UILabel", 2, 7, 16, 16, "TriggerTooltip", false)),
+			O(r, W("UIContainer", 0, 0, 300, 30), C("UISocialMonkeyItem", "MonkeyItemButton", "@" + r + "/Button", "MonkeyItemName", "@" + r + "/Name",
+				"MonkeyItemLevel", "@" + r + "/Level", "MonkeyStatusIcon", "@" + r + "/StatusIcon")));
 	}
 
 	// The social notebook (UISocialNoteBook): tabs, the list and its scroll bar, the search, the party options and the buttons
@@ -53,7 +54,7 @@ static partial class Host
 		yield return O(p + "SortNameArrow", W("UILabel", 160, 65, 20, 20));
 		yield return O(p + "SortLevelButton", Button(230, 65, 60, 20, "Level", "SortByLevel"));
 		yield return O(p + "SortLevelArrow", W("UILabel", 290, 65, 20, 20));
-		yield return O(p + "ScrollView", W("UIContainer", 10, 90, 300, 210), C("UIScrollViewContainer"));
+		yield return O(p + "ScrollView", W("UIScrollViewContainer", 10, 90, 300, 210));
 		yield return O(p + "5_BarScrollView", W("UIContainer", 315, 90, 30, 210));
 		yield return O(p + "5_BarScrollView/SB_ScrollUp", Button(0, 0, 30, 25, "^", "ScrollUp"));
 		yield return O(p + "5_BarScrollView/VerticalSB", W("UIScrollbar", 5, 30, 20, 150));
@@ -68,7 +69,7 @@ static partial class Host
 		yield return O(p + "Search/SearchField", W("UITextField", 0, 0, 230, 25));
 		yield return O(p + "Search/SearchButton", Button(240, 0, 90, 25, "Search", "OnSearch"));
 		for (int i = 0; i < actions.Length; i++)
-			yield return O(p + actions[i][0], Button(10 + 85 * (i % 4), 365 + 28 * (i / 4), 80, 25, actions[i][1], actions[i][2]));
+			yield return O(p + actions[i][0], Button(10 + 85 * (i % 4), 365 + 28 * (i / 4), 80, 25, actions[i][1], actions[i][2]), C("UIInspector"));
 		for (int i = 0; i < statuses.Length; i++)
 			yield return O(p + statuses[i][0], Button(10 + 68 * i, 305, 65, 25, statuses[i][1], statuses[i][2]), C("UIInspector"));
 	}

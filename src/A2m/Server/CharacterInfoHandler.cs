@@ -350,7 +350,10 @@ namespace A2m.Server
 			if (userId == _client.myUserId)
 			{
 				CharacterData character = new CharacterData(d);
-				player = new SyncedPlayer(new User(userId, _client.myUserName), character);
+				// The local player stays one object for its character: the level's character.data of it keeps the one the game holds
+				// (CharacterInfosManager takes the first), so its group, friends and inventory are read where they are set.
+				SyncedPlayer current = _client.ClientState.Player;
+				player = current != null && current.Character.Name == character.Name ? current : new SyncedPlayer(new User(userId, _client.myUserName), character);
 				_client.ClientState.Player = player;
 				light = character;
 			}
