@@ -14,7 +14,7 @@ static partial class Host
 	static IEnumerable<Obj> ChatMenu()
 	{
 		const string p = "GlobalHud/HUD/Chat/";
-		yield return O(p.TrimEnd('/'), MenuRoot(0, 70, 300, 490),
+		yield return O(p.TrimEnd('/'), MenuRoot(0, 60, 375, 460),
 			C("UICanChat", "SelectedBackground", new Texture2D(1, 1), "CannedChatItemPrefab", new[] { CannedChatRow(), CannedChatRow(), CannedChatRow() },
 				"Arrow", Tree("NextArrow", O("NextArrow", W("UILabel", 0, 0, 20, 14, "Content", new GUIContent(">")))), "FavoriteTexture", Textures(4).ToArray(),
 				"TextColor", new[] { Color.yellow, Color.white }),
@@ -27,11 +27,11 @@ static partial class Host
 		yield return O(p + "0_BarScrollView/ScrollViewList/TextChat", W("UILabel", 0, 0, 252, 101));
 		yield return O(p + "0_BarScrollView/UpCanButton", Button(277, 0, 20, 20, "^", "ScrollChat", "Up"));
 		yield return O(p + "0_BarScrollView/DownCanButton", Button(277, 80, 20, 20, "v", "ScrollChat", "Down"));
-		// the channel buttons: map, party, whisper (its flash is a flip book) and trade; the guild channel has none
-		yield return O(p + "ChatRoomButtons", W("UIContainer", 0, 110, 300, 25));
+		// the channel buttons beside the log: map, party, whisper (its flash is a flip book) and trade; the guild channel has none
+		yield return O(p + "ChatRoomButtons", W("UIContainer", 302, 0, 70, 110));
 		string[][] rooms = { new[] { "1", "Map" }, new[] { "2", "Party" }, new[] { "3", "Whisper" }, new[] { "5", "Trade" } };
 		foreach (string[] room in rooms)
-			yield return O(p + "ChatRoomButtons/RoomButton" + room[0], Button(10 + 70 * (rooms.ToList().IndexOf(room)), 0, 65, 25, room[1], "ChangeChannel", room[0]), C("UIAnimation"));
+			yield return O(p + "ChatRoomButtons/RoomButton" + room[0], Button(0, 28 * rooms.ToList().IndexOf(room), 70, 25, room[1], "ChangeChannel", room[0]), C("UIAnimation"));
 		yield return O(p + "FreeChatWhisper", W("UILabel", 20, 395, 255, 20));
 		yield return O(p + "FreeChat", W("UICrispTextField", 20, 420, 255, 25));
 		yield return O(p + "ChatTradeButton", Button(250, 420, 30, 25, "$", "OpenMenu", "ChatTrade"));

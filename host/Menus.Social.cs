@@ -13,6 +13,10 @@ static partial class Host
 		{
 			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends)
 			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true)),
+			// the party panel's frame leaves the mouse to what lies under it (the chat's canned lists); its members' parts take their own clicks
+			O("GlobalHud/HUD/GroupParty", C("UIContainer", "TriggerTooltip", false)),
+			// the quick chat icons that the party panel shows (placeholders)
+			O("GlobalHud/HUD/ChatManager", C("ChatManager", "QuickChatIcon", Textures(5).ToArray())),
 			// the notifications button opens the container of the events' popups (NotificationProxy, on its parent)
 			O("GlobalHud/HUD/19_MapAndNotificationIcon/NotificationButton", C("UIButton", "MessageOnClick", "OpenNotificationContainer")),
 			// the XMPP messaging of the slash console's /xmpp commands (JabberManager), kept with the HUD as the console is
