@@ -11,8 +11,9 @@ static partial class Host
 		AddEventBundles();
 		scenes[scene] = scenes[scene].Concat(new[]
 		{
-			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends)
-			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true)),
+			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends);
+			// the notebook, where a whisper's addressee is picked, leaves them to the chat and to its own search (Return searches)
+			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true, "SocialNoteBook.BlockInput", false, "SocialNoteBookV2.BlockInput", false)),
 			// the party panel's frame leaves the mouse to what lies under it (the chat's canned lists); its members' parts take their own clicks
 			O("GlobalHud/HUD/GroupParty", C("UIContainer", "TriggerTooltip", false)),
 			// the quick chat icons that the party panel shows (placeholders)
