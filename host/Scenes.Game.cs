@@ -63,7 +63,8 @@ static partial class Host
 		O("XMLBundleManager", C("XMLBundleManager")),
 		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager", "PlaceHolderIcon", new Texture2D(1, 1))), O("SoundBank", C("SoundBank")),
 		O("InventoryManager", C("InventoryManager")),
-		O("CrispManager", C("CrispDownloader"), C("CrispManager")),   // the chat filter and the download of its white lists (both move to the kept managers)
+		O("CrispManager", C("CrispDownloader"), C("CrispManager")),
+		O("MusicBank", C("MusicBank", "Musics", new[] { AudioClip.Create("MU_Level_Up", 22050, 1, 22050, false, false) })),   // the event musics (a silent placeholder), kept with the banks   // the chat filter and the download of its white lists (both move to the kept managers)
 		O("PoolManager", C("PoolManager", "AvatarSoundParent", "@PoolManager/AvatarSounds", "MainSoundParent", "@PoolManager/MainSounds", "AvatarFXParent", "@PoolManager/AvatarFX", "MainFXParent", "@PoolManager/MainFX")),
 		O("PoolManager/AvatarSounds"), O("PoolManager/MainSounds"), O("PoolManager/AvatarFX"), O("PoolManager/MainFX"),
 		O("LoadingScreen", W("UIContainer", 0, 0, 800, 600), C("UILoading", "LoadingDefault", "@LoadingScreen/LoadingDefault", "LoadingScreenDefault", LoadingScreenPrefab)),
