@@ -47,6 +47,8 @@ static partial class Host
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
 		AddQuestMenus(scenes, scene);
+		AddLevelMenus(scenes, scene);
+		AddReportMenus(scenes, scene);
 		AddSocialMenus(scenes, scene);
 	}
 }
