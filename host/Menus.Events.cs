@@ -9,7 +9,7 @@ using UnityEngine.StandIn;
 static partial class Host
 {
 	// The event popup (UIEventPopup): its title, text and accept button, found by name; the close button quits the menu.
-	static Obj[] EventPopupParts(string root)
+	static Obj[] EventPopupParts(string root, string menu = "EventPopupMenu")
 	{
 		string p = root + "/";
 		return new[]
@@ -18,7 +18,7 @@ static partial class Host
 			O(p + "TitleText", W("UIText", 20, 10, 360, 40)),
 			O(p + "DescriptionText", W("UIText", 20, 60, 360, 160)),
 			O(p + "AcceptButton", Button(140, 240, 120, 35, "Go", "AcceptButtonClick")),
-			O(p + "CloseButton", Button(365, 5, 30, 25, "X", "QuitMenu", "EventPopupMenu")),
+			O(p + "CloseButton", Button(365, 5, 30, 25, "X", "QuitMenu", menu)),
 		};
 	}
 
@@ -32,6 +32,10 @@ static partial class Host
 		yield return O(p + "CloseButton", Button(610, 120, 40, 30, "X", "QuitMenu", "NotificationInfoContainer"));
 		// the event popup as a menu of the HUD (opened by name) and as the bundle that the notifications download
 		Obj[] popup = EventPopupParts("GlobalHud/HUD/EventPopupMenu");
+		popup[0] = O(popup[0].Path, MenuRoot(200, 120, 400, 300), C("UIEventPopup"));
+		foreach (Obj o in popup) yield return o;
+		// the social events' popup that the activity hub's Social button opens (an event popup of the event it is given)
+		popup = EventPopupParts("GlobalHud/HUD/SocialEventsNotificationMenu", "SocialEventsNotificationMenu");
 		popup[0] = O(popup[0].Path, MenuRoot(200, 120, 400, 300), C("UIEventPopup"));
 		foreach (Obj o in popup) yield return o;
 	}

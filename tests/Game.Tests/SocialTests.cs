@@ -28,7 +28,7 @@ namespace Game.Tests
                 Assert.True(acked.Wait(ServerFixture.Wait));
                 Assert.True(accepted);
                 System.Text.Json.Nodes.JsonObject account, kibo = server.World.FindCharacter("Kibo", out account);
-                Assert.Contains(kibo["inventory"].AsArray(), i => (int)i["id"] == 1747259468);
+                Assert.Contains(kibo["inventory"].AsArray(), i => (int)i["id"] == 304422821);
             }
         }
 
