@@ -111,6 +111,7 @@ namespace A2m.Server
 		public event OnChangeInvincibilityDelegate OnChangeInvincibility;
 		public event OnLevelRewardUpgradeDelegate OnLevelRewardUpgrade;
 
+		private bool _chosen;   // a character was chosen: the character.data that answers makes a new local player
 		private readonly LocalizationHandler _localization;
 		private readonly ItemHandler _items;
 
@@ -169,6 +170,7 @@ namespace A2m.Server
 
 		public void ChooseCharacter(string name, TribeType tribe)
 		{
+			_chosen = true;
 			Send(Commands.CharacterSelect, "name", name, "tribe", (int)tribe);
 		}
 
@@ -350,10 +352,11 @@ namespace A2m.Server
 			if (userId == _client.myUserId)
 			{
 				CharacterData character = new CharacterData(d);
-				// The local player stays one object for its character: the level's character.data of it keeps the one the game holds
-				// (CharacterInfosManager takes the first), so its group, friends and inventory are read where they are set.
+				// The local player stays one object for its chosen character: the level's character.data of it keeps the one the game
+				// holds (CharacterInfosManager takes the first), so its group, friends and inventory are read where they are set.
 				SyncedPlayer current = _client.ClientState.Player;
-				player = current != null && current.Character.Name == character.Name ? current : new SyncedPlayer(new User(userId, _client.myUserName), character);
+				player = !_chosen && current != null && current.Character.Name == character.Name ? current : new SyncedPlayer(new User(userId, _client.myUserName), character);
+				_chosen = false;
 				_client.ClientState.Player = player;
 				light = character;
 			}
