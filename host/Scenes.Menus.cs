@@ -50,5 +50,6 @@ static partial class Host
 		AddLevelMenus(scenes, scene);
 		AddReportMenus(scenes, scene);
 		AddTravelMenus(scene, scenes);
+		AddSocialMenus(scenes, scene);
 	}
 }

@@ -53,7 +53,7 @@ namespace GameServer
 		{
 			Action<World, Session, JsonObject> h;
 			if (!_handlers.TryGetValue(cmd ?? "", out h)) { s.SendXt(cmd ?? "", Error("unknown command")); return; }
-			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
+			if (s.Character == null && !cmd.StartsWith("character.") && !cmd.StartsWith("supergive.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
 			h(w, s, p);
 		}
 
@@ -188,8 +188,8 @@ namespace GameServer
 			s.Account["lastCharacter"] = Name(c);
 			SendCharacterData(w, s, s);
 			AfterCharacterData(w, s);
-			// the shop news: the client shows them as the next level's loading screen closes, reading the level's room clock
-			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
+			// the shop news (when the seed data has a release): the client shows them as the next level's loading screen closes, reading the level's room clock
+			if (w.Data["shopReleaseDate"] != null) s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long)w.Data["shopReleaseDate"] });
 			StartLevel(w, s, (string)c["lastLevel"] ?? w.StartLevel);
 		}
 
@@ -242,6 +242,7 @@ namespace GameServer
 			int roomId = w.RoomId(s.Room);
 			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = s.Room });
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = s.Room });
+			SendEventInfo(w, s);
 		}
 
 		/// <summary>{level, data}: a user level (level editor) to play: the client has built it from its data already, so its state comes from that data (UserLevels.cs) and its room is joined as on level.play.</summary>
