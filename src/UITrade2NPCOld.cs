@@ -363,6 +363,8 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                 }
             }
 
+            // The vendor hears the menu close (CloseMenu: OnMenuClose), so that its interaction goes on to the leaving dialog.
+            CloseMenu();
             GameFlow.HUDWindow.QuitMenu(_uiMenu);
         }
     }
@@ -2224,7 +2226,8 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
 
         _vendorName = transform.parent.FindChild("1_VendorName").GetComponent<UITitle>();
         
-        if (npcStatus != NPCController.NPCStatus.Unknown &&
+        // The icons are indexed by the store statuses (Dialog and up); a quest status (negative) has none.
+        if (npcStatus != NPCController.NPCStatus.Unknown && (int)npcStatus >= 0 &&
             GameFlow.TextProcessor.NPCIcon.Length > (int)npcStatus &&
             _currentVendor != null)
         {

@@ -122,6 +122,8 @@ namespace GameServer
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
 				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = "",
+				// read by the NPC trade window's statistics
+				["Game"] = "", ["GameType"] = "", ["World"] = s.Zone, ["Zone"] = s.Zone,
 				// read by the quests' statistics
 				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
 			} });
