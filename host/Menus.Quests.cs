@@ -1,8 +1,9 @@
 // The start: the HUD's NPC and quest menus (hidden children of the HUD, the objects each holds): the NPC dialog box, the
 // quest description, the quest turn-in and its hands, the journal (QuestPending) with its quest line map and quest list,
-// the failable quest notice and the NPC trade window; the NPC status icons; the voice-over controller that dialogs ask.
+// the failable quest notice (the NPC trade window: Menus.Vendor.cs); the NPC status icons; the voice-over controller that dialogs ask.
 using System.Collections.Generic;
 using System.Linq;
+using A2m.Server;
 using UnityEngine;
 
 static partial class Host
@@ -106,11 +107,76 @@ static partial class Host
 		yield return O(p + "ContinueButton", ExitButton(350, 360, 100, 30, "Continue", "Hands"));
 	}
 
+	// A quest of the journal's list (UIQuestItem: its title and quest type, the players it takes, the compass of the tracked quest
+	// and its highlight; its row button tracks it (QuestSelected), ? shows its details (QuestInfos)).
+	static GameObject JournalQuestItem()
+	{
+		// the root last: its fields name the parts, whose components are added first
+		return Tree("QuestItem", O("QuestItem/Highlight", W("UILabel", 0, 0, 270, 40, "Depth", 3)),
+			O("QuestItem/DetailIcon", W("UILabel", 5, 10, 20, 20, "Depth", 2)),
+			O("QuestItem/3_QI_Title", W("UILabel", 30, 2, 170, 20, "Depth", 2)),
+			O("QuestItem/3_QI_QuestType", W("UILabel", 30, 20, 170, 18, "Depth", 2)),
+			O("QuestItem/7_QI_MonkeysNeeded", W("UILabel", 205, 10, 20, 20, "Depth", 2)),
+			O("QuestItem/2_QI_Activate", W("UIButton", 0, 0, 225, 40, "Content", new GUIContent())),
+			O("QuestItem/5_QI_ViewDetails", Button(230, 8, 35, 24, "?", "QuestInfos")),
+			O("QuestItem", W("UIQuestItem", 0, 0, 270, 40, "DetailIcon", "@QuestItem/DetailIcon", "HighlightLabel", "@QuestItem/Highlight",
+				"QuestItemBackground", Blanks(4), "ActivateButtonHighlight", Blanks(4), "DetailHighlight", Blanks(4), "Highlight", Blanks(2))));
+	}
+
+	// The pieces that the quest line map (UIQuestLineMap) lays out: the map itself (UIQuestMapList), a quest line's container and
+	// title, a quest's node (its inspector tells the quest's state) and the bar to the next, the splits to a side line, the reward.
+	static GameObject MapPiece(string name, float x, float y, float w, float h, params Comp[] more)
+	{
+		return Tree(name, O(name, new[] { W(name == "QuestLineMapList" || name == "QuestLineContainer" ? "UIContainer" : "UILabel", x, y, w, h) }.Concat(more).ToArray()));
+	}
+
+	// The journal (UIQuestPending, which J, the activity hub's Quests button and the menu bar's journal button open): the tribe's tab
+	// and name, the list of the quests in the log (a scroll view of quest items, its scroll buttons), the quest line map of the tribe
+	// beside it, the legend, X (its CloseMenu tracks the quest chosen in the list).
+	static IEnumerable<Obj> QuestPendingMenu()
+	{
+		const string p = QuestHud + "QuestPending/", map = p + "QuestLineMap";
+		yield return O(p.TrimEnd('/'), MenuRoot(40, 40, 700, 470), C("UIQuestPending", "TabButton", new[] { "@" + p + "Bone" }, "QuestScrollView", "@" + p + "QuestList",
+			"QuestPrefab", JournalQuestItem(), "QuestCompleteIcon", new Texture2D(1, 1), "CompassIcon", new Texture2D(1, 1), "MonkeysNeeded", Blanks(4),
+			"TribeBackgrounds", new List<UIQuestPending.TribeBackground> { new UIQuestPending.TribeBackground { Tribe = TribeType.Bone, Background = new Texture2D(1, 1) } }));
+		yield return O(p + "Background", W("UILabel", 0, 0, 700, 470, "Depth", 6));
+		yield return O(p + "TribeName", W("UILabel", 20, 10, 200, 30));
+		yield return O(p + "Bone", Button(230, 10, 80, 25, "Bone", "SetTribe", "Bone"));
+		yield return O(p + "MonkeyBackground", W("UILabel", 20, 380, 40, 40));
+		yield return O(p + "MonkeyLabel", W("UILabel", 65, 380, 200, 40));
+		yield return O(p + "LegendImage", W("UILabel", 430, 370, 260, 90));
+		yield return O(p + "QuestList", W("UIScrollViewContainer", 10, 60, 280, 300));
+		yield return O(p + "ScrollUp", Button(295, 60, 25, 25, "^", "ScrollUp"));
+		yield return O(p + "ScrollDown", Button(295, 335, 25, 25, "v", "ScrollDown"));
+		yield return O(map, W("UIContainer", 330, 60, 360, 300), C("UIQuestLineMap", "QuestLineElements", Blanks(15), "uiQuestLineMapPrefab", MapPiece("QuestLineMapList", 0, 0, 10, 10, C("UIQuestMapList")),
+			"uiNodePrefab", MapPiece("QuestNode", 0, 20, 30, 30, C("UIInspector")), "uiNodeBarPrefab", MapPiece("QuestNodeBar", 30, 30, 36, 10),
+			"uiNodeBarNextPrefab", MapPiece("QuestNodeBarNext", 30, 30, 36, 10), "uiNodeSplitPrefab", MapPiece("QuestNodeSplit", -36, 0, 36, 50),
+			"uiNodeSplitStraightPrefab", MapPiece("QuestNodeSplitStraight", -36, 0, 10, 50), "uiQuestLineTitlePrefab", MapPiece("QuestLineTitle", 0, 0, 200, 20),
+			"uiQuestLineContainerPrefab", MapPiece("QuestLineContainer", 0, 0, 100, 55), "uiRewardItemPrefab", MapPiece("QuestReward", 36, 20, 30, 30, C("UIItemInspector"))));
+		yield return O(map + "/QuestLineHighlight", Hidden("UIButton", 0, 0, 360, 60));
+		yield return O(p + "CloseButton", ExitButton(665, 5, 30, 30, "X", "QuestPending"));
+	}
+
+	// The failable quest notice that a mini quest (MiniQuestController) opens when it fails: its text, Retry (OnRetry) and Exit (OnAbort),
+	// which the mini quest points at itself.
+	static IEnumerable<Obj> FailableQuestMenu()
+	{
+		const string p = QuestHud + "FailableQuestMenu/FailableRetry/";
+		yield return O(QuestHud + "FailableQuestMenu", MenuRoot(250, 150, 300, 180));
+		yield return O(p.TrimEnd('/'), W("UIContainer", 0, 0, 300, 180));
+		yield return O(p + "Background", W("UILabel", 0, 0, 300, 180, "Depth", 2));
+		yield return O(p + "Description_Yellow", W("UILabel", 20, 20, 260, 80));
+		yield return O(p + "ConfirmationButton", Button(30, 130, 110, 30, "Retry", "OnRetry"));
+		yield return O(p + "ExitButton", Button(160, 130, 110, 30, "Exit", "OnAbort"));
+	}
+
 	static void AddQuestMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
-		var hud = DialogBoxMenu().Concat(QuestDescriptionMenu()).Concat(QuestTurnInMenu()).Concat(HandsMenu()).ToList();
-		// the NPC's windows leave the HUD's input free: the dialog box shows its buttons only then, and reads the arrows and Space
-		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "NPCIconList", NpcIcons(), "TribeOrb", "FX_TribeOrb", "DialogBox.BlockInput", false, "QuestDescription.BlockInput", false, "QuestTurnIn.BlockInput", false, "Hands.BlockInput", false)));
+		var hud = DialogBoxMenu().Concat(QuestDescriptionMenu()).Concat(QuestTurnInMenu()).Concat(HandsMenu()).Concat(QuestPendingMenu()).Concat(FailableQuestMenu()).ToList();
+		// the NPC's windows leave the HUD's input free: the dialog box shows its buttons only then, and reads the arrows and Space;
+		// the journal stays open under the quest description that its ? opens (and takes its clicks again as it closes)
+		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "NPCIconList", NpcIcons(), "TribeOrb", "FX_TribeOrb", "DialogBox.BlockInput", false, "QuestDescription.BlockInput", false, "QuestTurnIn.BlockInput", false, "Hands.BlockInput", false,
+			"QuestDescription.InteractionMenu", new List<string> { "QuestPending" })));
 		scenes[scene] = scenes[scene].Concat(hud).ToArray();
 		// the voice-over controller that the dialog box asks for an NPC's voice (none ships: the box shows at once)
 		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;

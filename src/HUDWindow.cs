@@ -255,6 +255,8 @@ public partial class HUDWindow : MonoBehaviour
 	{
 		if (menu.MenuContainer != null)
 			menu.MenuContainer.Data = data;
+		// The menu's own scripts hear its name (OpenMenu) as it opens.
+		menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
 	}
