@@ -98,11 +98,12 @@ static partial class Host
 		yield return O(p + "5_GoThereButton", ExitButton(200, 360, 100, 30, "Turn in", "QuestTurnIn"));
 	}
 
-	// The hands that show the quest done (UIHands: its hand label); Continue closes them and the validator goes on to the turn-in.
+	// The hands that show the quest done (UIHands: its hand label, a texture by cursor type: 0 an NPC, 1 the grab of a checkpoint, 2 a trade);
+	// Continue closes them and the validator goes on to the turn-in.
 	static IEnumerable<Obj> HandsMenu()
 	{
 		const string p = QuestHud + "Hands/";
-		yield return O(p.TrimEnd('/'), MenuRoot(0, 0, 800, 600), C("UITransitionHandler"), C("UIHands", "Textures", Blanks(1)));
+		yield return O(p.TrimEnd('/'), MenuRoot(0, 0, 800, 600), C("UITransitionHandler"), C("UIHands", "Textures", Blanks(3)));
 		yield return O(p + "LeftHand", W("UILabel", 350, 250, 100, 100, "Content", new GUIContent("Quest complete!")), C("UITransitionHandler"));
 		yield return O(p + "ContinueButton", ExitButton(350, 360, 100, 30, "Continue", "Hands"));
 	}

@@ -48,5 +48,7 @@ static partial class Host
 		AddPopupMenus(scenes, scene);
 		AddQuestMenus(scenes, scene);
 		AddVendorMenus(scenes, scene);
+		AddLevelMenus(scenes, scene);
+		AddReportMenus(scenes, scene);
 	}
 }

@@ -11,14 +11,15 @@ static partial class Host
 	// The avatar parts shared by the local player's avatar and the others' (slave) avatars.
 	static readonly Comp[] AvatarParts = { C("Animation"), C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
 
-	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type.
+	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type; its box is the
+	// controller's (2 high), which MovingPlatformClient checks against the platform it stands on.
 	static GameObject MasterAvatar()
 	{
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
 		GameObject avatar = Avatar("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
-			C("BoxCollider"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
 		return avatar;
 	}
@@ -104,7 +105,7 @@ static partial class Host
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "NPC_Elder", "COL_LostBanana" };
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "NPC_Elder", "COL_LostBanana" }.Concat(LevelObjectPrefabs).ToList();
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
@@ -118,7 +119,7 @@ static partial class Host
 		// an enemy whose AIState components the server's AIState sync events enter and leave
 		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>
 		{
-			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController", "onBounceDamageSound", ""), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("HamsterController") }))
+			foreach (Comp c in AvatarParts.Concat(new[] { C("EnemyController", "onBounceDamageSound", ""), C("AIStateIdle"), C("AIStateMove", "MovementSpeed", 2f), C("AIStateWait"), C("AIStateHamsterAttack", "InTime", 0.2f, "LoopTime", 0.3f, "OutTime", 0.2f), C("HamsterController") }))
 			{
 				Component added = Add(go, c, "prefab ENM_Hamster");
 				if (added != null) Set(added, c.Values, null);
@@ -129,5 +130,6 @@ static partial class Host
 		}));
 		AddTriggerPrefabs();
 		AddQuestPrefabs();
+		AddLevelObjectPrefabs();
 	}
 }
