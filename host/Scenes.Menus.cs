@@ -47,6 +47,7 @@ static partial class Host
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
 		AddQuestMenus(scenes, scene);
+		AddVendorMenus(scenes, scene);
 		AddLevelMenus(scenes, scene);
 		AddReportMenus(scenes, scene);
 		AddTravelMenus(scene, scenes);
