@@ -356,6 +356,10 @@ namespace A2m.Server
 				// holds (CharacterInfosManager takes the first), so its group, friends and inventory are read where they are set.
 				SyncedPlayer current = _client.ClientState.Player;
 				player = !_chosen && current != null && current.Character.Name == character.Name ? current : new SyncedPlayer(new User(userId, _client.myUserName), character);
+				if (player == current)
+				{
+					current.Character.Read(d);   // the kept one takes the new data (its spawn position in the level first)
+				}
 				_chosen = false;
 				_client.ClientState.Player = player;
 				light = character;
