@@ -470,14 +470,24 @@ public partial class HUDWindow : MonoBehaviour
 	}
 
 	// Hiding the HUD hides its parts, not the windows open over it (a minigame's own HUD, a popup over a
-	// cutscene): while the HUD is hidden and no loading screen is up, the open windows are drawn on their own.
+	// cutscene): while the HUD is hidden and no loading screen is up, the open windows are drawn on their own
 	public void OnGUI()
 	{
 		if (MainWindow == null || MainWindow.GetDisplay() || GameFlow.IsLoadingScreenEnable())
 			return;
 		foreach (UIMenu open in _openMenus.ToArray())
 			if (open.MenuContainer != null && !open.IsNotAMenu)
+			{
+				// and take input: a part is enabled as its own containers show it (the hidden HUD disabled them all)
+				foreach (UIBaseComponent part in open.MenuContainer.GetComponentsInChildren<UIBaseComponent>())
+				{
+					bool shown = part.GetDisplay();
+					for (Transform t = part.transform.parent; shown && t != null && t != MainWindow.transform; t = t.parent)
+						shown = t.GetComponent<UIContainer>() == null || t.GetComponent<UIContainer>().GetDisplay();
+					part.enabled = shown;
+				}
 				open.MenuContainer.DrawContainer();
+			}
 	}
 
 	public UIMenuBar GetSideMenuBar() { return SideMenuBar; }
