@@ -2,6 +2,7 @@
 // bundles: the level's XML and the objects it places) and the portal that the levels place, built as
 // the town square's bundle and enemy are in Scenes.Play.cs.
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.StandIn;
 
@@ -14,7 +15,7 @@ static partial class Host
 			{
 				LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 				level.XML = Resources.Load<TextAsset>("LevelXML/" + name);   // run/Resources/LevelXML
-				level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PF_Portal", "PF_Hoop", "PF_MinigamePortal" };
+				level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PF_Portal", "PF_Hoop", "PF_MinigamePortal" }.Concat(name == "LV_OUT_House01" ? HousePrefabs : new string[0]).ToList();
 			}));
 		// a portal: its trigger box shows where it leads, its interaction trigger (a child) sends the portal's use to the server;
 		// the plain and the premium look are objects of their own, which PortalController shows by the portal's state
@@ -38,5 +39,6 @@ static partial class Host
 					"AnimationIdle", "Idle", "AnimationOnGroupInteract", "GroupDone", "BaseMeshGameObject", "@PF_Hoop/Mesh"),
 				C("PrefabLevelEditorInfo", "Name", "Hoop", "Tribe", TribeFilters.TribeType.General)),
 			O("PF_Hoop/Mesh", C("MeshRenderer"), C("Animation"))));
+		AddHousingPrefabs();
 	}
 }

@@ -26,10 +26,10 @@ static partial class Host
 	static void AddMonkeyBlasterScenes(Dictionary<string, Obj[]> scenes)
 	{
 		// the camera manager of the init scene (kept with the managers): its follow camera is the level's camera, which a portal's label
-		// is placed by and which the portal to the game turns off as the game's scene loads
+		// is placed by and which the portal to the game turns off as the game's scene loads; the house editor's camera, which the housing editor asks for
 		scenes["ServerInit"] = scenes["ServerInit"].Concat(new[] { O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam",
 			O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")), O("FollowCam/ObjectiveTracker", C("SkinnedMeshRenderer")), O("FollowCam/ObjectiveTracker/PlanePointerJoint"),
-			O("FollowCam/CompasMeter", C("MeshRenderer"))))) }).ToArray();
+			O("FollowCam/CompasMeter", C("MeshRenderer"))), "HouseEditCamPrefab", Tree("HouseEditCam", O("HouseEditCam", C("Camera"), C("HouseEditCam"))))) }).ToArray();
 		const float z = 1.48f;   // the plane the monkey flies in (MonkeyManager keeps it there)
 		scenes.Add("MonkeyBlaster", new[]
 		{
