@@ -45,5 +45,6 @@ static partial class Host
 			O("GlobalHud/HUD/OptionsButton", Button(600, 10, 70, 30, "Options", "OpenMenu", "OptionsMenu")),
 			O("GlobalHud/HUD", C("HUDWindow", "SettingsButton", "@GlobalHud/HUD/OptionsButton")),
 		}).Concat(OptionsMenu()).ToArray();
+		AddAchievementMenus(scenes, scene);
 	}
 }

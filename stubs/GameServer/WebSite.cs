@@ -1,6 +1,7 @@
 // Stand-in for the game's server: the web side on loopback. It serves the files of www/ and
-// answers the launcher's login (/api/json/dlc/login) and shard (/api/json/dlc/shard) calls and
-// the client's log posts (crash_log, fatalErrorLog, systemSpecs).
+// answers the launcher's login (/api/json/dlc/login) and shard (/api/json/dlc/shard) calls, the
+// client's log posts (crash_log, fatalErrorLog, systemSpecs), and the achievement and leaderboard
+// reads from the server's state (Achievements.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,7 +55,7 @@ namespace GameServer
 			byte[] body;
 			try
 			{
-				JsonObject json = c.Request.HttpMethod == "POST" ? Api(path.TrimEnd('/'), Form(c.Request), out status) : null;
+				JsonObject json = c.Request.HttpMethod == "POST" ? Api(path.TrimEnd('/'), Form(c.Request), out status) : Read(path.TrimEnd('/'));
 				if (json != null) { body = Encoding.UTF8.GetBytes(json.ToJsonString()); c.Response.ContentType = "application/json"; }
 				else if (status != 200) body = new byte[0];
 				else
@@ -130,6 +131,22 @@ namespace GameServer
 				default:
 					return null;
 			}
+		}
+
+		/// <summary>The answer of a GET that reads the server's state, or null for a plain file.</summary>
+		private JsonObject Read(string path)
+		{
+			string[] p = path.Trim('/').Split('/');
+			int id;
+			lock (_world.Lock)
+			{
+				if (path == "/achievements/api/static") return Handlers.AchievementStatic(_world);
+				if (p.Length == 5 && path.StartsWith("/achievements/api/character/") && int.TryParse(p[4], out id)) return Handlers.AchievementCharacter(_world, p[3], id);
+				if (path == "/leaderboards/api/games") return Handlers.LeaderboardGameList(_world);
+				if (p.Length == 5 && path.StartsWith("/leaderboards/api/top/scores/") && int.TryParse(p[4], out id)) return Handlers.TopScores(_world, id);
+				if (p.Length == 6 && path.StartsWith("/leaderboards/api/character/") && p[5] == "scores" && int.TryParse(p[4], out id)) return Handlers.CharacterScores(_world, p[3], id);
+			}
+			return null;
 		}
 
 		public void Dispose() { _listener.Close(); }
