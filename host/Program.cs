@@ -16,7 +16,7 @@ static partial class Host
 {
 	// An object of a scene: "UI/Labels/Files" makes the parents too. A component is its type name and
 	// inspector values as name/value pairs: "@Path" names an object of the scene (or a component of
-	// it, by the field's type), a string[] of them fills a list, an Obj builds a prefab, "A.B" sets a member of a member.
+	// it, by the field's type; an array of them for an array or list field), an Obj builds a prefab, "A.B" sets a member of a member.
 	class Obj { public string Path, Tag; public Comp[] Comps; }
 	class Comp { public string Type; public object[] Values; }
 	static Obj O(string path, params Comp[] comps) { return new Obj { Path = path, Comps = comps }; }
@@ -185,11 +185,17 @@ static partial class Host
 			value = type == typeof(GameObject) ? (object)go : go.GetComponent(type);
 		}
 		else if (s != null && type.IsEnum) value = Enum.Parse(type, s);
-		else if (value is string[] refs && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+		else if (value is string[] && type.IsArray && type != typeof(string[]))   // an array of scene objects: "@Path" each
 		{
-			// a list of objects of the scene ("@Path" each)
+			string[] paths = (string[])value;
+			Array items = Array.CreateInstance(type.GetElementType(), paths.Length);
+			for (int i = 0; i < paths.Length; i++) items.SetValue(Convert(paths[i], type.GetElementType(), made), i);
+			value = items;
+		}
+		else if (value is string[] && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))   // a list of them
+		{
 			var list = (System.Collections.IList)Activator.CreateInstance(type);
-			foreach (string r in refs) list.Add(Convert(r, type.GetGenericArguments()[0], made));
+			foreach (string path in (string[])value) list.Add(Convert(path, type.GetGenericArguments()[0], made));
 			value = list;
 		}
 		if (value == null || type.IsInstanceOfType(value)) return value;
