@@ -38,7 +38,7 @@ static partial class Host
 	static GameObject SlaveAvatar()
 	{
 		return Tree("SlaveAvatar", O("SlaveAvatar", AvatarParts.Concat(new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
-			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveController", "AvatarVisualPrefab", Avatar("SlaveAvatarVisual", new[] { C("Animation") })) }).ToArray()));
+			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveTutorial"), C("SlaveController", "AvatarVisualPrefab", Avatar("SlaveAvatarVisual", new[] { C("Animation") })) }).ToArray()));
 	}
 	static readonly string[] SlaveSounds = { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" };
 
@@ -105,7 +105,7 @@ static partial class Host
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene" };
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "TRG_Companion" };
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })

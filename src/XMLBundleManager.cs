@@ -237,6 +237,8 @@ public class XMLBundleManager : MonoBehaviour {
 			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(WorldGraphXML), "world_graph"));
 			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(QuestCatalogXML), "QuestCatalog"));
 			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(TutorialMessageXML), "TutorialMessage"));
+			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(TutorialsXML), "Tutorials"));
+			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(CompanionEventsXML), "CompanionEvent"));
 			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(LoadingHintsXML), "LoadingScreenHint"));
 			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(StatisticDataXML), "WorldStatistics"));
 			_instanciatedXMLParsers.Add(new BundledXMLParser(typeof(EquipmentSlotFactorXML), "WearableSlotFactor"));
