@@ -174,7 +174,9 @@ static partial class Host
 
 	static void AddAchievementMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
-		scenes[scene] = scenes[scene].Concat(AchievementWindow()).Concat(AchievementShowCase()).Concat(AchievementCompleteNotification()).Concat(BadgeCompletedPopup())
+		// the medal notice shows over the open menus, without taking the player's input
+		scenes[scene] = scenes[scene].Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "AchievementCompleteNotification.InteractionMenuAll", true, "AchievementCompleteNotification.BlockInput", false)) })
+			.Concat(AchievementWindow()).Concat(AchievementShowCase()).Concat(AchievementCompleteNotification()).Concat(BadgeCompletedPopup())
 			.Concat(LeaderBoard()).ToArray();
 	}
 }

@@ -88,7 +88,9 @@ static partial class Host
 	{
 		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
 		scenes[managers] = scenes[managers].Concat(new[] { O("TutorialTriggerController", C("TutorialTriggerController")), O("VoiceOverController", C("VoiceOverController")) }).ToArray();
-		scenes[hudScene] = scenes[hudScene].Concat(new[] { O("GlobalHud/HUD/TutorialManager", C("UITutorialManager")), O("GlobalHud/HUD/TutorialManager/TutorialBank_Welcome") })
+		// the tutorial dialog opens over the tutorial bank that runs it (and over any menu that a tutorial points into)
+		scenes[hudScene] = scenes[hudScene].Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "TutorialDialog.InteractionMenuAll", true)),
+				O("GlobalHud/HUD/TutorialManager", C("UITutorialManager")), O("GlobalHud/HUD/TutorialManager/TutorialBank_Welcome") })
 			.Concat(TutorialBank()).Concat(TutorialDialog()).Concat(TutorialNavigator()).ToArray();
 		AddCompanionDialog();
 		AddCompanionTriggerPrefab();
