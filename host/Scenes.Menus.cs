@@ -47,5 +47,6 @@ static partial class Host
 		}).Concat(OptionsMenu()).ToArray();
 		AddAchievementMenus(scenes, scene);
 		AddTutorials(scenes, scene);
+		AddPetMenus(scenes, scene);
 	}
 }

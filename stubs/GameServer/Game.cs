@@ -31,8 +31,7 @@ namespace GameServer
 			Add("petBattle.inviteResponse", (w, s, p) => w.Online(Str(p, "to"))?.SendXt("petBattle.inviteResponse", new JsonObject { ["from"] = Str(p, "to"), ["to"] = s.Name, ["accept"] = false, ["status"] = Bool(p, "accept") ? 1 : Int(p, "status", 1) }));
 			Add("petBattle.requestPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
 			Add("petBattle.cancelPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
-			foreach (string cmd in new[] { "petBattle.requestAi", "petBattle.start", "petBattle.selectPets", "petBattle.preAttack", "petBattle.attack", "petBattle.skipTurn", "petBattle.quit", "petBattle.resultsComplete", "petBattle.evolve" })
-				Add(cmd, (w, s, p) => s.SendXt(cmd, Error("pet battles are not run by this server")));
+			AddPets();   // battles against the AI opponent (Pets.cs)
 			// NPCs and quests
 			Add("npc.dialogDone", (w, s, p) => { });
 			Add("quest.accept", QuestAccept);

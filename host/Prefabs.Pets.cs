@@ -1,0 +1,61 @@
+// The start: the pets' prefabs and the pet masters' arena. A pet item's prefab (its PetInformation to follow its owner in a
+// level, its PetBattleInformation to fight in the arena) builds itself from the pets' banks: the animation bank (no clips)
+// and the skin mesh bank (a mesh with its renderer). The arena level (its XML in run/Resources/LevelXML) places the pet
+// spawn points, the two sides' turn highlights, the AI opponent (an NPC with its emotes) and the arena camera. The
+// init scene holds the bank managers and the camera manager (its follow camera) that these reach. No art: blank placeholders.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+static partial class Host
+{
+	const string PetAnimationBank = "AnimationBank_Pet", PetSkinMeshBank = "SkinMeshBank_Pet", PetSkinMesh = "SM_Pet";
+	static readonly string[] PetPrefabs = { "PET_Sparkbug", "PET_Sparkbeetle", "PET_Stormbeetle", "PET_Pebble", "PET_Boulder", "PET_Mountain" };
+
+	// A level object's prefab by resource path (Level/NAME), built from the given components.
+	static void LevelPrefab(string name, params Comp[] comps)
+	{
+		Player.AddResource("Level/" + name, Player.CreatePrefab(name, go =>
+		{
+			foreach (Comp c in comps.Concat(new[] { C("PrefabLevelEditorInfo", "Name", name, "Tribe", "General") })) { Component added = Add(go, c, "prefab " + name); if (added != null) Set(added, c.Values, null); }
+		}));
+	}
+
+	static void AddPetPrefabs()
+	{
+		// the banks: one animation bank for the pets' own animations and their battle animations, one skin mesh
+		Player.AddResource("Animation/" + PetAnimationBank, Player.CreatePrefab(PetAnimationBank, go => { go.AddComponent<PetAnimationBank>(); go.AddComponent<PetBattleAnimationBank>(); }));
+		GameObject mesh = Tree(PetSkinMesh, O(PetSkinMesh), O(PetSkinMesh + "/Body", C("SkinnedMeshRenderer")));
+		Player.AddResource("SkinMesh/" + PetSkinMeshBank, Player.CreatePrefab(PetSkinMeshBank, go =>
+			go.AddComponent<SkinMeshBank>().SkinMeshs = new List<SkinMeshInfo> { new SkinMeshInfo { Name = PetSkinMesh, PrefabObject = mesh } }));
+		foreach (string pet in PetPrefabs)
+			LevelPrefab(pet, C("PetAbility"), C("PetInformation", "AnimBankNameGlobal", PetAnimationBank, "AnimBankNameSpecific", PetAnimationBank, "SkinMeshBankName", PetSkinMeshBank, "SkinMeshName", PetSkinMesh),
+				C("PetBattleInformation", "AnimBankNameGlobal", PetAnimationBank, "SkinMeshBankName", PetSkinMeshBank, "SkinMeshName", PetSkinMesh));
+
+		// the arena
+		Player.AddResource("Levels/LV_PetMastersArena", Player.CreatePrefab("LV_PetMastersArena", go =>
+		{
+			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
+			level.XML = Resources.Load<TextAsset>("LevelXML/LV_PetMastersArena");
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PetSpawnPoint", "PF_GE_FX_PetArena_PlayerHighlight01", "PF_GE_FX_PetArena_PlayerHighlight02", "NPC_PetMaster", "PetArenaCamera" };
+		}));
+		LevelPrefab("PetSpawnPoint");
+		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight01");
+		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight02");
+		// the AI opponent: its visual's renderer shows in battles against the AI, its emotes play as the battle goes
+		Player.AddResource("Level/NPC_PetMaster", Tree("NPC_PetMaster", O("NPC_PetMaster", C("Animation"), C("AnimationController"), C("SoundController"), C("EmotionController")),
+			O("NPC_PetMaster/Body", C("SkinnedMeshRenderer"))));
+		// the arena's camera: the scene camera while the arena is loaded; it looks at the arena from the front
+		LevelPrefab("PetArenaCamera", C("Camera"), C("PetBattleArenaLevelLoaded"));
+	}
+
+	// The init scene's managers that the pets and the arena reach: the skin mesh, VFX and SFX banks, the camera manager.
+	static IEnumerable<Obj> PetManagers()
+	{
+		yield return O("SkinMeshBankManager", C("SkinMeshBankManager"));
+		yield return O("VFXBankManager", C("VFXBankManager"));
+		yield return O("SFXBankManager", C("SFXBankManager"));
+		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", O("FollowCam", C("Camera"), C("AudioListener"), C("FollowCam"))));
+	}
+}
