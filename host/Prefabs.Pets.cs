@@ -56,6 +56,6 @@ static partial class Host
 		yield return O("SkinMeshBankManager", C("SkinMeshBankManager"));
 		yield return O("VFXBankManager", C("VFXBankManager"));
 		yield return O("SFXBankManager", C("SFXBankManager"));
-		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", O("FollowCam", C("Camera"), C("AudioListener"), C("FollowCam"))));
+		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", O("FollowCam", C("Camera"), C("AudioListener"), C("PlaneController"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam"))));
 	}
 }
