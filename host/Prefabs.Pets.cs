@@ -56,6 +56,8 @@ static partial class Host
 		yield return O("SkinMeshBankManager", C("SkinMeshBankManager"));
 		yield return O("VFXBankManager", C("VFXBankManager"));
 		yield return O("SFXBankManager", C("SFXBankManager"));
-		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", O("FollowCam", C("Camera"), C("AudioListener"), C("PlaneController"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam"))));
+		// the follow camera carries the objective tracker's arrow and distance meter (UIObjectiveTrackingZone finds them on the scene camera)
+		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam", O("FollowCam", C("Camera"), C("AudioListener"), C("PlaneController"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")),
+			O("FollowCam/ObjectiveTracker"), O("FollowCam/ObjectiveTracker/PlanePointerJoint"), O("FollowCam/ObjectiveTracker/Arrow", C("SkinnedMeshRenderer")), O("FollowCam/CompasMeter", C("MeshRenderer")))));
 	}
 }

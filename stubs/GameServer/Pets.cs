@@ -1,5 +1,5 @@
 // Stand-in for the game's server: pets and pet battles. A character's pet (its "pet" item and "petEnergy") is told to it as
-// it enters a level (pet.profile, pet.energy) and to the room (pet.equip). A battle against the AI opponent
+// it enters a level (pet.profile, pet.energy), and to its room when it changes (pet.equip). A battle against the AI opponent
 // (petBattle.requestAi) takes the player to the pet masters' arena (data "petArena"); once the arena is loaded
 // (petBattle.start) the battle begins (petBattle.init), both sides choose three pets of the pet data that the client is
 // served (www/XML/PetBattlePets.1.xml), and the sides take turns, the client sending the AI's moves as well as the
@@ -77,7 +77,7 @@ namespace GameServer
 			Add("petBattle.evolve", PetBattleEvolve);
 		}
 
-		/// <summary>The character's pet, as it enters a level: its profile and energy to it, equipped to the room.</summary>
+		/// <summary>The character's pet, as it enters a level: its profile and energy (the room sees it with the character's data).</summary>
 		internal static void SendPet(World w, Session s)
 		{
 			int pet = Int(s.Character, "pet", -1);
@@ -85,7 +85,6 @@ namespace GameServer
 			int energy = Int(s.Character, "petEnergy", 100);
 			s.SendXt("pet.profile", new JsonObject { ["user"] = s.UserId, ["itemId"] = pet, ["energy"] = energy });
 			s.SendXt("pet.energy", new JsonObject { ["user"] = s.UserId, ["energy"] = energy });
-			Push(Room(w, s), "pet.equip", new JsonObject { ["user"] = s.UserId, ["itemId"] = pet, ["equip"] = true });
 		}
 
 		private static Battle InBattle(Session s, string cmd)
@@ -247,8 +246,10 @@ namespace GameServer
 				s.SendXt("petBattle.evolve", Error("this pet cannot evolve"));
 				return;
 			}
-			if (Int(s.Character, "pet") == pet.ItemId) s.Character["pet"] = pet.NextTier;
 			SendInventory(s, new[] { ChangeItem(s.Character, pet.ItemId, -1), ChangeItem(s.Character, pet.NextTier, 1) });
+			if (Int(s.Character, "pet") != pet.ItemId) return;
+			s.Character["pet"] = pet.NextTier;   // the equipped pet evolves in its owner's room
+			Push(Room(w, s), "pet.equip", new JsonObject { ["user"] = s.UserId, ["itemId"] = pet.NextTier, ["equip"] = true });
 		}
 	}
 }
