@@ -57,7 +57,7 @@ static partial class Host
 		yield return O("VFXBankManager", C("VFXBankManager"));
 		yield return O("SFXBankManager", C("SFXBankManager"));
 		// the follow camera carries the objective tracker's arrow and distance meter (UIObjectiveTrackingZone finds them on the scene camera)
-		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam", O("FollowCam", C("Camera"), C("AudioListener"), C("PlaneController"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")),
+		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam", O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")),
 			O("FollowCam/ObjectiveTracker"), O("FollowCam/ObjectiveTracker/PlanePointerJoint"), O("FollowCam/ObjectiveTracker/Arrow", C("SkinnedMeshRenderer")), O("FollowCam/CompasMeter", C("MeshRenderer")))));
 	}
 }
