@@ -37,6 +37,7 @@ static partial class Host
 		["editor"] = new[] { "LEInit", "MQGameLogin", "MQGameAvatarEditor", "LEMap", "ServerPlay" },
 		["downloader"] = new[] { "Downloader" },
 		["launcher"] = new[] { "Launcher" },
+		["launcherpatcher"] = new[] { "LauncherPatcher" },
 	};
 
 	static readonly Dictionary<string, Obj[]> Scenes = new Dictionary<string, Obj[]>();
@@ -182,7 +183,7 @@ static partial class Host
 			GameObject go;
 			if (!made.TryGetValue(s.Substring(1), out go)) go = GameObject.Find(s.Substring(1));
 			if (go == null) throw new ArgumentException("no object " + s);
-			value = type == typeof(GameObject) ? (object)go : go.GetComponent(type);
+			value = type == typeof(GameObject) ? (object)go : type == typeof(GameObject[]) ? new[] { go } : go.GetComponent(type);
 		}
 		else if (s != null && type.IsEnum) value = Enum.Parse(type, s);
 		else if (value is string[] && type.IsArray && type != typeof(string[]))   // an array of scene objects: "@Path" each
@@ -213,7 +214,7 @@ static partial class Host
 		string[] levels;
 		if (args.Length < 1 || !Programs.TryGetValue(args[0], out levels))
 		{
-			Console.WriteLine("usage: Host game|editor|downloader|launcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
+			Console.WriteLine("usage: Host game|editor|downloader|launcher|launcherpatcher   (commands on standard input: key K, keydown K, keyup K, click X Y, down X Y, up X Y, move X Y, type TEXT, wait N, controls, quit)");
 			return 2;
 		}
 		Player.Levels.AddRange(levels);

@@ -36,7 +36,7 @@ public partial class HUDWindow : MonoBehaviour
 		ShoppingGridMenu, SocialContextualMenu, SocialContextualMenuV2, SocialEventsNotificationMenu,
 		SocialNoteBook, SocialNoteBookV2, SpecialItemDisplay, TallyScreen, ToasterEventNotification, Trade2NPC,
 		TradeP2P, TribeSelectionReminder, TutorialBank, TutorialDialog, TutorialNavigator, WaterMeter,
-		WelcomePackMenu, ZenveLin, ZoneControl, ZoneTitle;
+		WelcomePackMenu, WorldMap, ZenveLin, ZoneControl, ZoneTitle;
 
 	public Dictionary<string, UIMenu> Menus = new Dictionary<string, UIMenu>();
 
@@ -244,6 +244,9 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, true);
 		if (MainWindow != null)
 			MainWindow.UpdateChilds();
+		// The confirmation window is filled by its manager (title, icons, buttons) before the callers hear of it.
+		if (menu == ConfirmationMsg)
+			ConfirmationManager.ConfirmationWindowOpened();
 		RaiseMenuInstantiated(menu, data);
 	}
 
@@ -310,6 +313,9 @@ public partial class HUDWindow : MonoBehaviour
 			menu.Menu = null;
 			menu.MenuContainer = null;
 		}
+		// However it closes, the confirmation window frees its manager for the next request.
+		if (menu == ConfirmationMsg)
+			ConfirmationManager.ConfirmationWindowClosed();
 		if (MenuDestroyedDone != null)
 			MenuDestroyedDone(menu.MenuName, null);
 	}

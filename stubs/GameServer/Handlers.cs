@@ -117,7 +117,10 @@ namespace GameServer
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(), ["ExternalId"] = s.Account["id"].ToString(),
 				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
 				["EmailAddress"] = "", ["PlayerName"] = (string)s.Account["name"], ["A2MName"] = (string)s.Account["name"],
-				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = ""
+				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = "",
+				// read by the character creation screens' statistics
+				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
+				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = ""
 			} });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
@@ -227,13 +230,17 @@ namespace GameServer
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
 		}
 
-		/// <summary>{level, data}: a user level (level editor) to play; it starts like any other level.</summary>
+		/// <summary>{level, data}: a user level (level editor) to play: the client has built it from its data already, so its state comes from that data (UserLevels.cs) and its room is joined as on level.play.</summary>
 		private static void LevelPlayUser(World w, Session s, JsonObject p)
 		{
 			string level = Str(p, "level");
 			if (string.IsNullOrEmpty(level) || s.Character == null) { s.SendXt("level.playUser", Error(s.Character == null ? "no character selected" : "no level")); return; }
+			if (!BuildUserLevelState(w, level, Str(p, "data"))) { s.SendXt("level.playUser", Error("no level data")); return; }
 			s.SendXt("level.playUser", new JsonObject { ["error"] = "" });
-			StartLevel(w, s, level);
+			JsonNode last = s.Character["lastLevel"]?.DeepClone();
+			s.PendingLevel = level;
+			LevelPlay(w, s, p);
+			s.Character["lastLevel"] = last;   // a user level is not where the character comes back to
 		}
 
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
