@@ -70,7 +70,7 @@ static partial class Host
 			if (i < 4) { yield return O(key, button, C("UIMouseEventsHandler"), C("UIHotkey", values)); continue; }
 			yield return O(slot + "/AbilityHotKeyIconActive", W("UILabel", 2, 2, 40, 40, "Depth", 2));
 			yield return O(slot + "/ActivationGlow", W("UILabel", 0, 0, 45, 45, "Display", false, "Depth", 3));
-			yield return O(slot + "/Loading", Hidden("UIContainer", 2, 2, 40, 40));
+			yield return O(slot + "/Loading", Hidden("UILabel", 2, 2, 40, 40), C("UIAnimation"));   // the pet's download indicator (a label and its animation)
 			yield return O(key, button, C("UIMouseEventsHandler"), C("UIPetHotkey", values.Concat(new object[] { "PremiumIcon", new Texture2D(1, 1),
 				"UILoadingObject", "@" + slot + "/Loading", "ActivationGlowIcon", "@" + slot + "/ActivationGlow" }).ToArray()));
 		}
