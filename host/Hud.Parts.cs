@@ -199,7 +199,8 @@ static partial class Host
 	{
 		yield return O("PaperDoll/PaperDollCam", C("Camera"), C("GUILayer"));
 		yield return O("PaperDoll/PaperDollLights", C("Light"));
-		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", Tree("PaperDollMonkey", O("PaperDollMonkey", C("Animation")))));
+		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", Tree("PaperDollMonkey", O("PaperDollMonkey", C("Animation"))),
+			"Background", Tree("PaperDollBackground", O("PaperDollBackground", Quad())), "BackgroundTexture", new Texture2D(1, 1)));   // the background that a pet's paper doll is set against
 	}
 
 	// The parts, and HUDWindow's fields set to them.
