@@ -195,7 +195,7 @@ static partial class Host
 			{
 				string pet = battle + "/P" + side + "Pet" + i;
 				float x = side == 1 ? 10 + 130 * (i - 1) : 410 + 130 * (i - 1);
-				o.Add(O(pet, W("UIContainer", x, 100, 120, 50)));
+				o.Add(O(pet, W("UIContainer", x, 100, 120, 50), C("UIPetBattleHealthBarDisplay", "PetAliveTexture", Blank(), "PetDeadTexture", Blank())));
 				o.Add(O(pet + "/Name", W("UILabel", 0, 0, 120, 20)));
 				o.Add(O(pet + "/HealthBar", W("UILabel", 0, 20, 120, 10)));
 				o.Add(O(pet + "/HealthBarFill", W("UILabel", 0, 20, 120, 10)));

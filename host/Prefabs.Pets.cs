@@ -22,11 +22,14 @@ static partial class Host
 		}));
 	}
 
+	// a skinned mesh's renderer with its (placeholder) material: the battle flashes a hit pet red through it
+	static Comp Skin() { return C("SkinnedMeshRenderer", "sharedMaterial", new Material((Shader)null)); }
+
 	static void AddPetPrefabs()
 	{
 		// the banks: one animation bank for the pets' own animations and their battle animations, one skin mesh
 		Player.AddResource("Animation/" + PetAnimationBank, Player.CreatePrefab(PetAnimationBank, go => { go.AddComponent<PetAnimationBank>(); go.AddComponent<PetBattleAnimationBank>(); }));
-		GameObject mesh = Tree(PetSkinMesh, O(PetSkinMesh), O(PetSkinMesh + "/Body", C("SkinnedMeshRenderer")));
+		GameObject mesh = Tree(PetSkinMesh, O(PetSkinMesh), O(PetSkinMesh + "/Body", Skin()));
 		Player.AddResource("SkinMesh/" + PetSkinMeshBank, Player.CreatePrefab(PetSkinMeshBank, go =>
 			go.AddComponent<SkinMeshBank>().SkinMeshs = new List<SkinMeshInfo> { new SkinMeshInfo { Name = PetSkinMesh, PrefabObject = mesh } }));
 		foreach (string pet in PetPrefabs)
@@ -45,7 +48,7 @@ static partial class Host
 		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight02");
 		// the AI opponent: its visual's renderer shows in battles against the AI, its emotes play as the battle goes
 		Player.AddResource("Level/NPC_PetMaster", Tree("NPC_PetMaster", O("NPC_PetMaster", C("Animation"), C("AnimationController"), C("SoundController"), C("EmotionController")),
-			O("NPC_PetMaster/Body", C("SkinnedMeshRenderer"))));
+			O("NPC_PetMaster/Body", Skin())));
 		// the arena's camera: the scene camera while the arena is loaded; it looks at the arena from the front
 		LevelPrefab("PetArenaCamera", C("Camera"), C("PetBattleArenaLevelLoaded"));
 	}
@@ -58,6 +61,6 @@ static partial class Host
 		yield return O("SFXBankManager", C("SFXBankManager"));
 		// the follow camera carries the objective tracker's arrow and distance meter (UIObjectiveTrackingZone finds them on the scene camera)
 		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam", O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")),
-			O("FollowCam/ObjectiveTracker"), O("FollowCam/ObjectiveTracker/PlanePointerJoint"), O("FollowCam/ObjectiveTracker/Arrow", C("SkinnedMeshRenderer")), O("FollowCam/CompasMeter", C("MeshRenderer")))));
+			O("FollowCam/ObjectiveTracker"), O("FollowCam/ObjectiveTracker/PlanePointerJoint"), O("FollowCam/ObjectiveTracker/Arrow", Skin()), O("FollowCam/CompasMeter", C("MeshRenderer")))));
 	}
 }
