@@ -53,12 +53,14 @@ static partial class Host
 		LevelPrefab("PetArenaCamera", C("Camera"), C("PetBattleArenaLevelLoaded"));
 	}
 
-	// The init scene's managers that the pets and the arena reach: the skin mesh, VFX and SFX banks, the camera manager.
+	// The init scene's managers that the pets and the arena reach: the skin mesh, VFX and SFX banks, the invisibility
+	// material, the camera manager.
 	static IEnumerable<Obj> PetManagers()
 	{
 		yield return O("SkinMeshBankManager", C("SkinMeshBankManager"));
 		yield return O("VFXBankManager", C("VFXBankManager"));
 		yield return O("SFXBankManager", C("SFXBankManager"));
+		yield return O("InvisibilityManager", C("InvisibilityManager", "InvisibilityMaterial", new Material((Shader)null)));   // a hidden pet wears its material
 		// the follow camera carries the objective tracker's arrow and distance meter (UIObjectiveTrackingZone finds them on the scene camera)
 		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam", O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")),
 			O("FollowCam/ObjectiveTracker"), O("FollowCam/ObjectiveTracker/PlanePointerJoint"), O("FollowCam/ObjectiveTracker/Arrow", Skin()), O("FollowCam/CompasMeter", C("MeshRenderer")))));
