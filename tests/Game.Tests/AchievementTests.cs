@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Threading;
+using A2m.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Achievements: the server pushes achievement.progress as the player does what an achievement counts (here a pet
+    // battle played, even one given up), and its web side serves the list and the character's progress, which the
+    // game's readers merge into what the achievement window lists.
+    [Collection("Engine")]
+    public class AchievementTests
+    {
+        static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        [Fact]
+        public void PlayedBattleCompletesItsMedalInTheWindowsList()
+        {
+            int port = FreePort();
+            using (var server = new ServerFixture("tester", "tester1"))
+            using (var web = new GameServer.WebSite(Path.Combine(AppContext.BaseDirectory, "www"), port, server.World, 0))
+            using (var http = new HttpClient { BaseAddress = new Uri("http://127.0.0.1:" + port + "/") })
+            using (new PetBattleTests.WithoutArena())
+            {
+                web.Start();
+                var progress = new List<string[]>();
+                var pushed = new ManualResetEventSlim();
+                AchievementsHandler.OnAchievementProgressUpdateDelegate onProgress = args => { progress.Add(args); pushed.Set(); };
+                GameGlobals.AchievementsHandler.OnAchievementProgressUpdate += onProgress;
+                var statics = new GameObject("AchievementStatic").AddComponent<AchievementStaticJson>();
+                var character = new GameObject("AchievementCharacter").AddComponent<AchievementCharacterJson>();
+                try
+                {
+                    PetBattleTests.EnterArena(server);
+                    GameGlobals.PetBattleHandler.SentPetBattleSelectedPets("Zanana", "5001,5101,5002", "5003,5102,5103");
+                    GameGlobals.PetBattleHandler.SendPetBattleQuit("Zanana");
+                    Assert.True(pushed.Wait(ServerFixture.Wait));
+                    // the layout the toaster reads: [3] the achievement, [4] percent, [5] steps left, [6] progress
+                    Assert.Equal(new[] { "2", "100", "0", "1" }, progress.Single().Skip(3));
+
+                    statics.ReadDescriptionXml(http.GetStringAsync("achievements/api/static").Result);
+                    character.ReadDescriptionXml(http.GetStringAsync("achievements/api/character/1/101?" + Time.time).Result);
+                    List<AchievementValueObject> shown = GameFlow.AchievementProxy.BatchGetAllAchievementData(statics.GetAllStaticData().Count, true);
+                    Assert.Equal("Hamster Hunter 0/3 NOT_STARTED, Pet Apprentice 1/1 COMPLETED, Pet Master 0/3 NOT_STARTED",
+                        string.Join(", ", shown.Select(a => a.Title + " " + a.TotalProgress + "/" + a.TotalForCompletion + " " + a.GetStatus())));
+                    Assert.True(shown.Single(a => a.Id == 2).Conditions.Single().IsComplete);
+                    Assert.Equal(5, GameFlow.AchievementProxy.GetHeroScore());
+                }
+                finally
+                {
+                    GameGlobals.AchievementsHandler.OnAchievementProgressUpdate -= onProgress;
+                    UnityEngine.Object.DestroyImmediate(statics.gameObject);
+                    UnityEngine.Object.DestroyImmediate(character.gameObject);
+                }
+            }
+        }
+    }
+}
