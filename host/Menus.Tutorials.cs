@@ -76,7 +76,7 @@ static partial class Host
 		{
 			BoxCollider box = go.AddComponent<BoxCollider>();
 			box.isTrigger = true;
-			box.size = new Vector3(1f, 3f, 4f);
+			box.size = new Vector3(0.5f, 3f, 4f);   // narrow: it stands between the spawn and the crate at the town square's left end
 			go.AddComponent<CompanionTriggerController>();
 			PrefabLevelEditorInfo info = go.AddComponent<PrefabLevelEditorInfo>();
 			info.Name = "Companion trigger";

@@ -1,4 +1,4 @@
-// Stand-in for the game's server: the character extras, quests, minigames, travel, pets, pet
+// Stand-in for the game's server: the character extras, minigames, travel, pets, pet
 // battles, descriptions, zone and slash commands of the protocol.
 using System;
 using System.Collections.Generic;
@@ -32,11 +32,6 @@ namespace GameServer
 			Add("petBattle.requestPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
 			Add("petBattle.cancelPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
 			AddPets();   // battles against the AI opponent (Pets.cs)
-			// NPCs and quests
-			Add("npc.dialogDone", (w, s, p) => { });
-			Add("quest.accept", QuestAccept);
-			Add("quest.setActive", (w, s, p) => s.Character["activeQuest"] = Int(p, "questId"));
-			Add("quest.chooseReward", QuestChooseReward);
 			// minigames
 			Add("minigame.waypoint", (w, s, p) => Push(Room(w, s), "minigame.waypoint", new JsonObject { ["goId"] = Str(p, "goId"), ["waypoint"] = Str(p, "waypoint"), ["characterId"] = (int)s.Character["id"] }));
 			Add("minigame.finished", MinigameFinished);
@@ -95,28 +90,6 @@ namespace GameServer
 			SendTribes(s, false);
 		}
 
-		// ---- quests ----
-		private static void QuestAccept(World w, Session s, JsonObject p)
-		{
-			int id = Int(p, "questId");
-			if (Arr(s.Character, "quests").Any(q => (int)q["id"] == id) || Ints(s.Character, "completedQuests").Contains(id)) { s.SendXt("quest.accept", Error("quest already taken")); return; }
-			JsonObject quest = new JsonObject { ["id"] = id, ["status"] = 0, ["objectives"] = new JsonArray() };
-			Arr(s.Character, "quests").Add(quest.DeepClone());
-			s.Character["activeQuest"] = id;
-			s.SendXt("quest.accept", new JsonObject { ["quest"] = quest, ["active"] = true });
-		}
-
-		private static void QuestChooseReward(World w, Session s, JsonObject p)
-		{
-			int id = Int(p, "questId");
-			JsonNode q = Arr(s.Character, "quests").FirstOrDefault(x => (int)x["id"] == id);
-			if (q == null) { s.SendXt("quest.complete", Error("quest not taken")); return; }
-			Arr(s.Character, "quests").Remove(q);
-			Arr(s.Character, "completedQuests").Add(id);
-			if ((int?)s.Character["activeQuest"] == id) s.Character["activeQuest"] = -1;
-			s.SendXt("quest.complete", new JsonObject { ["questId"] = id });
-		}
-
 		// ---- minigames ----
 		private static double Best(JsonObject c, string level) { return (double?)c["bestTimes"]?[level ?? ""] ?? 0; }
 
@@ -159,7 +132,7 @@ namespace GameServer
 		}
 
 		// ---- slash commands (admins) ----
-		/// <summary>/who, /where, /goto level, /givecash n, /giveitem id [n], /xp n (admin accounts only).</summary>
+		/// <summary>/who, /where, /goto level, /changelevel level, /setewsubscribed (refused), /givecash n, /giveitem id [n], /xp n (admin accounts only).</summary>
 		private static void Slash(World w, Session s, JsonObject p)
 		{
 			string[] a = (Str(p, "text") ?? "").Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -170,6 +143,9 @@ namespace GameServer
 				case "/who": s.SendXt("command.slash", new JsonObject { ["result"] = string.Join(", ", w.Sessions.Where(o => o.Character != null).Select(o => o.Name + " (" + o.Level + ")")) }); return;
 				case "/where": s.SendXt("command.slash", new JsonObject { ["result"] = s.Level ?? "" }); return;
 				case "/goto" when a.Length > 1: s.SendXt("command.slash", new JsonObject { ["result"] = "going to " + a[1] }); StartLevel(w, s, a[1]); return;
+				case "/changelevel" when a.Length > 1: s.SendXt("command.slash", new JsonObject { ["result"] = "changing level to " + a[1] }); StartLevel(w, s, a[1]); return;
+				// membership is billing: the subscription stays as billing has it (unpaid)
+				case "/setewsubscribed": s.SendXt("character.subscription", new JsonObject { ["subscribed"] = w.Paid(s.Account).Member }); s.SendXt("command.slash", Error("membership is billing's: not changed")); return;
 				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): Change(w, s, "command.slash", new Dictionary<int, int>(), n); break;
 				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n): SendInventory(s, new[] { ChangeItem(s.Character, n, a.Length > 2 && int.TryParse(a[2], out int c) ? c : 1) }); break;
 				case "/xp" when a.Length > 1 && int.TryParse(a[1], out n): AddXp(w, s, n); break;

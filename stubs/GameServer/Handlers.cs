@@ -33,10 +33,16 @@ namespace GameServer
 				if (s.ClockStart == 0) s.ClockStart = now;
 				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
 			});
-			Add("sync.state", (w, s, p) => Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }));
+			Add("sync.state", (w, s, p) =>
+			{
+				Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
+				QuestSyncEvents(w, s, Str(p, "events"));
+				ReadSyncEvents(w, s, Str(p, "events"));   // the level's objects and combat answer what concerns them (LevelObjects.cs, Combat.cs)
+			});
 			AddItems();
 			AddSocial();
 			AddGame();
+			AddQuests();
 		}
 
 		private static void Add(string cmd, Action<World, Session, JsonObject> h) { _handlers.Add(cmd, h); }
@@ -112,7 +118,7 @@ namespace GameServer
 		public static void AfterLogin(World w, Session s)
 		{
 			World.PaidState paid = w.Paid(s.Account);
-			s.SendXt("character.externalParams", new JsonObject { ["params"] = new JsonObject
+			JsonObject ext = new JsonObject
 			{
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(), ["ExternalId"] = s.Account["id"].ToString(),
 				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
@@ -120,8 +126,13 @@ namespace GameServer
 				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = "",
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
-				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = ""
-			} });
+				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = "",
+				// read by the quests' statistics
+				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
+			};
+			// the user's age where the account has one (the bug report asks a user under 13, or of no known age, for a contact e-mail)
+			if (s.Account["age"] != null) ext["AGE"] = s.Account["age"].ToString();
+			s.SendXt("character.externalParams", new JsonObject { ["params"] = ext });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
 		}
@@ -246,10 +257,10 @@ namespace GameServer
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
-			JsonNode objects = s.Level != null ? w.Data["levelObjects"]?[s.Level] : null;
-			s.SendXt("level.state", new JsonObject { ["objects"] = objects != null ? objects.DeepClone() : new JsonArray() });
+			s.SendXt("level.state", new JsonObject { ["objects"] = LevelObjectStates(w, s, s.Level) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
+			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
 			SendPet(w, s);
 			foreach (Session o in Others(w, s).ToArray())
 			{
@@ -257,7 +268,8 @@ namespace GameServer
 				SendCharacterData(w, s, o);
 			}
 			GroupChanged(w, s);
-			StartEnemies(w);
+			SendNpcStatus(w, s);
+			StartEnemies(w, s);
 		}
 
 		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>
