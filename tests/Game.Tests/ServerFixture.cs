@@ -14,6 +14,10 @@ namespace Game.Tests
         public static readonly TimeSpan Wait = TimeSpan.FromSeconds(5);
         public readonly GameServer.World World;
         private readonly GameServer.Server _server;
+        // readers that the game holds from its start and that the server's pushes reach: the world statistics (a pet's profile
+        // at level entry reads its energy from them) and the achievement list, not read yet (a progress push waits for it)
+        private readonly UnityEngine.GameObject _statistics = new UnityEngine.GameObject("WorldStatistics"), _achievements = new UnityEngine.GameObject("AchievementStatic");
+        private readonly AchievementStaticJson _previousAchievements = GameFlow.AchievementStaticJson;
 
         public int Port { get { return _server.Port; } }
 
@@ -22,6 +26,9 @@ namespace Game.Tests
             World = GameServer.World.Load(Path.Combine(AppContext.BaseDirectory, "data.json"));
             _server = new GameServer.Server(World, 0);
             _server.Start();
+            _statistics.AddComponent<StatisticDataXML>();
+            _achievements.SetActive(false);   // it does not download here
+            GameFlow.AchievementStaticJson = _achievements.AddComponent<AchievementStaticJson>();
             GameGlobals.ConnectionManager.Logout();  // creates the client and its handlers, as the game's first read does
             Configuration.UpdateProperties(false, new SortedDictionary<string, string>
             {
@@ -76,6 +83,9 @@ namespace Game.Tests
         {
             GameGlobals.ConnectionManager.Logout();
             _server.Dispose();
+            UnityEngine.Object.DestroyImmediate(_statistics);
+            UnityEngine.Object.DestroyImmediate(_achievements);
+            GameFlow.AchievementStaticJson = _previousAchievements;
         }
     }
 }

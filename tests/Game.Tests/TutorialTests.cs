@@ -1,0 +1,61 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using A2m.Server;
+using UnityEngine;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Tutorials: the town square's companion trigger (level 1, object 30) names a persistent companion event whose
+    // tutorial (TutorialsXML) runs in the tutorial bank with its messages; once it is done the event is saved through
+    // the client library, and the server hands it back as completed, so the trigger does not start it again.
+    [Collection("Engine")]
+    public class TutorialTests
+    {
+        static string Shipped(string name) { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "run", "Resources", "XML", name + ".xml")); }
+
+        [Fact]
+        public void TriggersTutorialIsSavedAsCompletedOnce()
+        {
+            var events = new GameObject("CompanionEvents").AddComponent<CompanionEventsXML>();
+            var tutorials = new GameObject("Tutorials").AddComponent<TutorialsXML>();
+            var messages = new GameObject("TutorialMessages").AddComponent<TutorialMessageXML>();
+            var trigger = new GameObject("TutorialTriggerController").AddComponent<TutorialTriggerController>();
+            var saved = new ManualResetEventSlim();
+            CharacterInfoHandler.OnEventCompletedDelegate onSaved = list => { if (list.Contains(1)) saved.Set(); };
+            try
+            {
+                events.ReadLocalizationXml(Shipped("CompanionEventDict_en-US"));
+                events.ReadDescriptionXml(Shipped("CompanionEvent"));
+                tutorials.ReadDescriptionXml(Shipped("Tutorials"));
+                messages.ReadLocalizationXml(Shipped("TutorialMessageDict_en-US"));
+                messages.ReadDescriptionXml(Shipped("TutorialMessage"));
+
+                CompanionDefines.CompanionEvent welcome = events.GetCompanionEvent(1);
+                var infos = new TutorialDefines.TutorialInfos();
+                Assert.True(tutorials.GetTutorialInfos(welcome.TutorialId, ref infos));
+                Assert.Equal("TutorialBank Welcome", infos.CategoryName + " " + infos.Name);
+                Assert.True(welcome.IsPersistent);
+                Assert.StartsWith("Welcome to the town square!", messages.GetTutorialMessageLocalization("Welcome01"));
+
+                using (var server = new ServerFixture("tester", "tester1"))
+                {
+                    server.LoginAndChoose("Zanana");
+                    Assert.False(GameGlobals.CharacterInfos.IsEventCompleted(welcome.EventId));
+                    GameGlobals.CharacterHandler.OnEventCompleted += onSaved;
+                    trigger.GetTutorialCompletionDelegate(welcome)();   // the tutorial's end
+                    Assert.True(GameGlobals.CharacterInfos.IsEventCompleted(welcome.EventId));
+                    Assert.True(saved.Wait(ServerFixture.Wait));
+                    Assert.Contains(1, server.World.FindCharacter("Zanana", out _)["events"].AsArray().Select(e => (int)e));
+                }
+            }
+            finally
+            {
+                GameGlobals.CharacterHandler.OnEventCompleted -= onSaved;
+                foreach (Component c in new Component[] { events, tutorials, messages, trigger }) UnityEngine.Object.DestroyImmediate(c.gameObject);
+            }
+        }
+    }
+}
