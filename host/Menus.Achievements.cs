@@ -140,7 +140,8 @@ static partial class Host
 		yield return O(p, MenuRoot(130, 40, 540, 520));
 		yield return O(board, W("UIContainer", 0, 0, 540, 520), C("UILeaderBoard", "PlaquesOuterContainer", "@" + plaques, "PlaqueListContainer", "@" + listBox,
 			"PlaqueScrollContainer", "@" + listBox + "/ScrollViewList", "PlaqueListScrollbar", "@" + listBox + "/VerticalScrollBar", "PlaqueTemplate", "@" + plaque,
-			"NoScoresMessage", "@" + plaques + "/NoScores", "TimesFilterButtonGroup", "@" + board + "/TimeSpans", "DefaultTimeSpan", "ALLTIME"));
+			"NoScoresMessage", "@" + plaques + "/NoScores", "TimesFilterButtonGroup", "@" + board + "/TimeSpans", "DefaultTimeSpan", "ALLTIME",
+			"TopPadding", 45f));   // a timeless (ranked) game's list grows up by 45 into the time spans' place
 		yield return O(board + "/Title", W("UILabel", 10, 5, 300, 30, "Content", new GUIContent("Leaderboards")));
 		yield return O(board + "/CloseButton", Button(500, 5, 30, 30, "X", "QuitMenu", "LeaderBoard"));
 		yield return O(board + "/PetMastersButton", Button(10, 40, 120, 30, "Pet Masters", "OnGameChange", "1"));
@@ -148,12 +149,12 @@ static partial class Host
 		yield return O(board + "/TimeSpans", W("UIButtonGroup", 280, 40, 250, 30, "DefaultSelection", "@" + board + "/TimeSpans/ALLTIME"));
 		string[] spans = { "DAY", "WEEK", "ALLTIME" };
 		for (int i = 0; i < 3; i++) yield return O(board + "/TimeSpans/" + spans[i], Button(85 * i, 0, 80, 30, spans[i], "OnTimeSpanChange", spans[i]));
-		yield return O(plaques, W("UIContainer", 10, 120, 520, 390));
+		yield return O(plaques, W("UIContainer", 10, 120, 520, 340));
 		yield return O(plaques + "/NoScores", W("UILabel", 10, 10, 300, 30, "Content", new GUIContent("No scores yet")));
-		yield return O(listBox, W("UIContainer", 0, 0, 520, 390));
-		foreach (Obj o in ScrollList(listBox, 0, 0, 500, 390)) yield return o;
+		yield return O(listBox, W("UIContainer", 0, 0, 520, 340));
+		foreach (Obj o in ScrollList(listBox, 0, 0, 500, 340)) yield return o;
 		SizeLabel[] sizes = { SizeLabel.Small, SizeLabel.Medium, SizeLabel.Large };
-		yield return O(plaque, W("UIPlaque", 10, 75, 500, 40, "Display", false, "Sizes", sizes.Select(size => "@" + plaque + "/" + size).ToArray(), "CurrentCharacterBackgrounds", BlankList(4),
+		yield return O(plaque, W("UIPlaque", 10, 470, 500, 40, "Display", false, "Sizes", sizes.Select(size => "@" + plaque + "/" + size).ToArray(), "CurrentCharacterBackgrounds", BlankList(4),
 			"TopRankBackgrounds", BlankList(4), "TopRankHighlightedBackgrounds", BlankList(4), "BottomRankBackground", Blank(), "BottomRankHighlightedBackground", Blank()));
 		foreach (SizeLabel size in sizes)
 		{
