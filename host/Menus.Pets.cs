@@ -211,9 +211,9 @@ static partial class Host
 					o.Add(O(pet + "Above/" + text, W("UILabel", 0, 0, 120, 20)));
 			}
 		// the results
-		o.AddRange(Script(p + "/ResultsUI", W("UIContainer", 150, 100, 500, 400), "UIPetBattleResults", 240, 12,
+		o.AddRange(Script(p + "/ResultsUI", W("UIContainer", 150, 50, 500, 500), "UIPetBattleResults", 240, 12,
 			"_resultsBubblesPositions", new[] { 100f, 160f, 220f }, "ResultsBG", new[] { Named("PetArenaWinner"), Named("PetArenaLoser"), Named("PetArenaSurrender") },
-			"_petResultsUIGoHomeButton.MessageOnClick", "PetBattleResultsGoHome", "_homeButtonNonSurrenderPos", new Vector2(190, 350)));
+			"_petResultsUIGoHomeButton.MessageOnClick", "PetBattleResultsGoHome", "_homeButtonNonSurrenderPos", new Vector2(250, 460)));
 		return o;
 	}
 
