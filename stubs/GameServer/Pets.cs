@@ -69,7 +69,8 @@ namespace GameServer
 			Add("petBattle.requestAi", PetBattleRequestAi);
 			Add("petBattle.start", PetBattleStart);
 			Add("petBattle.selectPets", PetBattleSelectPets);
-			Add("petBattle.preAttack", (w, s, p) => { if (InBattle(s, "petBattle.preAttack") is Battle b) s.SendXt("petBattle.preAttack", new JsonObject { ["pet"] = Int(p, "pet"), ["attack"] = Int(p, "attack"), ["target"] = Int(p, "target"), ["team"] = Bool(p, "team") }); });
+			// the echo of a move about to be made; out of a battle there is none (an answer of this name is the echo itself)
+			Add("petBattle.preAttack", (w, s, p) => { if (_battles.TryGetValue(s, out Battle b) && b.Pets != null && !b.Over) s.SendXt("petBattle.preAttack", new JsonObject { ["pet"] = Int(p, "pet"), ["attack"] = Int(p, "attack"), ["target"] = Int(p, "target"), ["team"] = Bool(p, "team") }); });
 			Add("petBattle.attack", PetBattleAttack);
 			Add("petBattle.skipTurn", (w, s, p) => { if (InBattle(s, "petBattle.skipTurn") is Battle b) EndTurn(s, b); });
 			Add("petBattle.quit", (w, s, p) => { if (InBattle(s, "petBattle.quit") is Battle b) CompleteBattle(w, s, b, false, true); });
