@@ -199,7 +199,8 @@ static partial class Host
 	{
 		yield return O("PaperDoll/PaperDollCam", C("Camera"), C("GUILayer"));
 		yield return O("PaperDoll/PaperDollLights", C("Light"));
-		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", Tree("PaperDollMonkey", O("PaperDollMonkey", C("Animation")))));
+		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", Avatar("PaperDollMonkey", new[] { C("Animation"), Quad() }),
+			"Background", Tree("PaperDollBackground", O("PaperDollBackground", Quad()))));
 	}
 
 	// The parts, and HUDWindow's fields set to them.

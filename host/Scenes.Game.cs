@@ -61,7 +61,7 @@ static partial class Host
 		O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 		O("DownloadFailureHandler", C("DownloadFailureHandler", "DownloadManagerGameObject", "@DownloadManager")),
 		O("XMLBundleManager", C("XMLBundleManager")),
-		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager")), O("SoundBank", C("SoundBank")),
+		O("AnimationBankManager", C("AnimationBankManager")), O("IconBankManager", C("IconBankManager", "PlaceHolderIcon", new Texture2D(1, 1))), O("SoundBank", C("SoundBank")),
 		O("InventoryManager", C("InventoryManager")),
 		O("PoolManager", C("PoolManager", "AvatarSoundParent", "@PoolManager/AvatarSounds", "MainSoundParent", "@PoolManager/MainSounds", "AvatarFXParent", "@PoolManager/AvatarFX", "MainFXParent", "@PoolManager/MainFX")),
 		O("PoolManager/AvatarSounds"), O("PoolManager/MainSounds"), O("PoolManager/AvatarFX"), O("PoolManager/MainFX"),

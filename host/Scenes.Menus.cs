@@ -46,5 +46,6 @@ static partial class Host
 			O("GlobalHud/HUD", C("HUDWindow", "SettingsButton", "@GlobalHud/HUD/OptionsButton")),
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
+		AddInventoryMenus(scenes, scene);
 	}
 }

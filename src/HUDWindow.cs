@@ -307,6 +307,8 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, false);
 		if (menu.Menu != null)
 		{
+			// The menu's scripts hear it close (OnQuitMenu) before it goes: the paper doll sends the changed equipment, the inventory its trashed items.
+			menu.Menu.BroadcastMessage("OnQuitMenu", SendMessageOptions.DontRequireReceiver);
 			if (MainWindow != null && menu.MenuContainer != null)
 				MainWindow.RemoveChild(menu.MenuContainer);
 			Destroy(menu.Menu);

@@ -92,7 +92,7 @@ namespace GameServer
 			f["xpNext"] = XpFor(level + 1);
 			f["nc"] = w.Paid(s.Account).Premium;
 			f["guestPassExpire"] = false;
-			f["inventory"] = Arr(c, "inventory").DeepClone();
+			f["inventory"] = Array(Arr(c, "inventory").Select(i => Unworn(c, i.AsObject())).Where(i => (int)i["count"] > 0));
 			f["hotbar"] = Hotbar(c);
 			return f;
 		}

@@ -71,10 +71,19 @@ namespace GameServer
 			return (JsonObject)e.DeepClone();
 		}
 
+		/// <summary>An inventory entry as its owner's client holds it: the copies not worn (the client takes the worn copy out of its
+		/// inventory as it equips it and puts it back as it unequips it).</summary>
+		private static JsonObject Unworn(JsonObject c, JsonObject item)
+		{
+			JsonObject e = (JsonObject)item.DeepClone();
+			e["count"] = Math.Max(0, (int)e["count"] - Arr(c, "equipment").Count(n => (int)n == (int)e["id"]));
+			return e;
+		}
+
 		private static void SendInventory(Session s, IEnumerable<JsonObject> changed, bool equip = false)
 		{
 			if (s == null) return;
-			List<JsonObject> all = changed.ToList();
+			List<JsonObject> all = changed.Select(i => Unworn(s.Character, i)).ToList();
 			s.SendXt("inventory.update", new JsonObject { ["items"] = Array(all.Where(i => (int)i["count"] > 0)), ["removed"] = Array(all.Where(i => (int)i["count"] == 0)), ["equip"] = equip });
 		}
 

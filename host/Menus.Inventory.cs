@@ -1,0 +1,115 @@
+// The start: the inventory window that the menu bar's inventory button (key I) opens, a hidden child of the HUD: the paper doll
+// (UIPaperDoll: the wardrobe slots, UIWardRobe each, the stats, the level and the avatar's picture) on the left, the items
+// (UIInventory: the filter tabs, the grid of 20 slots (a wardrobe slot dropped on one unequips), bananas, premium balance, trash (items dropped on it), pages, trade) on the right.
+// Screen places (800x600): the window above the quick slots and left of the side menu bar, so that an item dragged from the
+// grid drops on a quick slot.
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+static partial class Host
+{
+	const string InventoryMenu = "GlobalHud/HUD/Inventory";
+
+	// What a dragged item shows under the mouse (UIMouseEventsHandler.PrefabObjectDrag).
+	static readonly GameObject DragIcon = Tree("DragIcon", O("DragIcon", W("UILabel", 0, 0, 40, 40)));
+
+	// The filter tabs (UIBaseInventory.TabsButtons is indexed by the filter's value): equipment, consumables, wardrobe.
+	static readonly string[][] InventoryTabs = { new[] { "Equipment", "62" }, new[] { "Consumables", "28" }, new[] { "Wardrobe", "60" } };
+
+	// The grid's slot i (1..20): the object, its button (click selects, double click uses; a drag carries "prefab_count"),
+	// the item's inspector (the HUD's inspector shows it under the mouse), rarity, icon, quantity, the lock icons, the message label and the delayed use overlay.
+	static IEnumerable<Obj> InventorySlot(string grid, int i, float x, float y)
+	{
+		string slot = grid + "/InventoryGridObject_" + i;
+		yield return O(slot, W("UIContainer", x, y, 80, 80, "MessageOnDragObject", "OnDragObjectAction"));
+		yield return O(slot + "/InventoryGridBtn_" + i, W("UIButton", 4, 3, 72, 72, "MessageOnClick", "InventoryItemSelected", "MessageOnDoubleClick", "UseInventoryItem", "Content", new GUIContent()),
+			C("UIMouseEventsHandler", "PrefabObjectDrag", DragIcon), C("UIItemInspector"));
+		yield return O(slot + "/InventoryGridRarity", W("UILabel", 0, 0, 80, 80, "Depth", 3));
+		yield return O(slot + "/InventoryGridIcon", W("UILabel", 10, 10, 60, 60, "Depth", 2));
+		yield return O(slot + "/InventoryGridQuantity", W("UILabel", 50, 55, 28, 20, "Depth", -1));
+		yield return O(slot + "/InventoryMemberLockIcon", Hidden("UILabel", 5, 5, 20, 20));
+		yield return O(slot + "/InventoryLevelLockIcon", Hidden("UILabel", 5, 5, 20, 20));
+		yield return O(slot + "/InventoryMessageLabel", Hidden("UILabel", 0, 50, 80, 30));
+		yield return O(slot + "/CooldownOverlay", W("UICooldownTimerOverlay", 0, 0, 80, 80, "Display", false, "Depth", 1));
+		yield return O(slot + "/CooldownOverlay/Background", W("UILabel", 0, 0, 80, 80));
+	}
+
+	// The items side: the tabs over the grid (5 x 4), and under it the balances, trash, pages and trade.
+	static IEnumerable<Obj> InventoryItemsSide()
+	{
+		const string side = InventoryMenu + "/3_ItemsSide", grid = side + "/1_InventoryGrid";
+		yield return O(side, W("UIContainer", 300, 10, 410, 450));
+		for (int t = 0; t < InventoryTabs.Length; t++)
+			yield return O(side + "/0_Tab" + InventoryTabs[t][0], Button(5 + 100 * t, 0, 95, 25, InventoryTabs[t][0], "SetItemType", InventoryTabs[t][1]));
+		yield return O(grid, W("UIContainer", 5, 30, 400, 320));
+		for (int i = 0; i < 20; i++)
+			foreach (Obj o in InventorySlot(grid, i + 1, 80 * (i % 5), 80 * (i / 5))) yield return o;
+		yield return O(side + "/3_Bananas", W("UILabel", 5, 360, 90, 25));
+		yield return O(side + "/4_ZenveLin", W("UILabel", 100, 360, 90, 25));
+		yield return O(side + "/7_TrashButton", W("UIButton", 200, 360, 60, 25, "MessageOnDragObject", "OnTrashObjectAction", "Content", new GUIContent("Trash")));
+		yield return O(side + "/9_PrevPage", Button(270, 360, 30, 25, "<", "ChangePage", "Prev"));
+		yield return O(side + "/PageCountLabel", W("UILabel", 300, 360, 50, 25));
+		yield return O(side + "/10_NextPage", Button(350, 360, 30, 25, ">", "ChangePage", "Next"));
+		yield return O(side + "/11_TradeButton", Button(5, 395, 90, 25, "Trade", "OpenTrade"));
+	}
+
+	// The paper doll side: the avatar's picture (the paper doll camera's texture) with the wardrobe slots around it (double click or
+	// a drag onto the items unequips), the level and the stats (a label and its button each).
+	static IEnumerable<Obj> InventoryPaperDollSide()
+	{
+		const string side = InventoryMenu + "/4_PaperDollSide", slots = side + "/0_PD_BodySlots";
+		string[] parts = { "Head", "Legs", "Torso", "UpperFace", "LowerFace", "Ears", "Wrist", "Backpack", "Tail", "Scalp" };
+		var doll = new List<object> { "PaperDollWindow", "@" + side + "/1_PaperDollWindow", "StatsButtons", new string[0] };
+		foreach (string part in parts) doll.AddRange(new object[] { part + "_EquipObj", "@" + slots + "/" + part });
+		yield return O(side, W("UIContainer", 10, 10, 280, 450), C("UIPaperDoll", doll.ToArray()));
+		yield return O(slots, W("UIContainer", 0, 30, 280, 300));
+		for (int i = 0; i < parts.Length; i++)
+		{
+			float x = i < 5 ? 0 : 225, y = 60 * (i % 5);
+			yield return O(slots + "/" + parts[i], W("UIButton", x, y, 55, 55, "MessageOnDoubleClick", "OnUnequip", "Content", new GUIContent(), "Depth", -1),
+				C("UIMouseEventsHandler", "Drag", true, "PrefabObjectDrag", DragIcon), C("UIItemInspector"), C("UIWardRobe"));
+			yield return O(slots + "/" + parts[i] + "Label", W("UILabel", x, y, 55, 55, "Content", new GUIContent(parts[i])));
+		}
+		yield return O(side + "/1_PaperDollWindow", W("UITexture", 60, 30, 160, 300));
+		yield return O(side + "/5_Model3d", W("UIContainer", 60, 30, 160, 300));
+		yield return O(side + "/2_LevelLbl", W("UILabel", 0, 0, 280, 25), C("UIInspector"));
+		string[][] rows = { new[] { "3_PD_Resistances", "0_Health", "1_ResBlunt", "2_ResFire", "3_ResEarth", "4_ResAir", "5_ResIce" },
+			new[] { "4_PD_Attacks", "0_Healing", "1_AttackBlunt", "2_AttackFire", "3_AttackEarth", "4_AttackAir", "5_AttackIce" } };
+		for (int r = 0; r < rows.Length; r++)
+		{
+			string row = side + "/" + rows[r][0];
+			yield return O(row, W("UIContainer", 0, 340 + 50 * r, 280, 45));
+			for (int s = 1; s < rows[r].Length; s++)
+			{
+				yield return O(row + "/" + rows[r][s], W("UILabel", 45 * (s - 1), 0, 45, 45, "Depth", 1), C("UIAnimation"));
+				yield return O(row + "/" + rows[r][s] + "Button", W("UIButton", 45 * (s - 1) + 3, 0, 40, 45, "MessageOnClick", "SlotsStatsHighlight", "MessageDataOnClick", (6 * r + s - 1).ToString()));
+			}
+		}
+	}
+
+	static IEnumerable<Obj> InventoryWindow()
+	{
+		yield return O(InventoryMenu, MenuRoot(20, 60, 720, 470), C("UIInventory", "TabsButtons", Enumerable.Range(0, 63).Select(i =>
+			InventoryTabs.Where(t => t[1] == i.ToString()).Select(t => "@" + InventoryMenu + "/3_ItemsSide/0_Tab" + t[0]).FirstOrDefault()).ToArray(),
+			"BucketTextures", Blanks(4), "BucketHoverTextures", Blanks(2), "BucketOnClickTextures", Blanks(2), "MessageLabelReadyDelayedItem", new Texture2D(1, 1)));
+		yield return O(InventoryMenu + "/Background", W("UILabel", 0, 0, 720, 470, "Depth", 5));
+		yield return O(InventoryMenu + "/Close", Button(690, 5, 25, 25, "X", "QuitMenu", "Inventory"));
+		yield return O(InventoryMenu + "/MonkeyBackground", Hidden("UILabel", 70, 40, 160, 300));
+		yield return O(InventoryMenu + "/MonkeyLabel", Hidden("UILabel", 70, 180, 160, 30));
+		const string pet = InventoryMenu + "/9_Pet";
+		yield return O(pet, Hidden("UIContainer", 10, 380, 280, 60));
+		foreach (string label in new[] { "PetName", "PetEnergyBg", "PetEnergyBar", "PetEnergyValue" }) yield return O(pet + "/" + label, W("UILabel", 0, 0, 280, 20));
+		foreach (Obj o in InventoryItemsSide().Concat(InventoryPaperDollSide())) yield return o;
+	}
+
+	static void AddInventoryMenus(Dictionary<string, Obj[]> scenes, string scene)
+	{
+		// the rarity backgrounds of the slots (a slot shows the one of its item's rarity, 1..5) and the paper doll's picture
+		// the main asset of the item bundle www/Bundles.vgmt/jokeEdible01, which a quick slot uses (an empty item prefab)
+		Player.AddResource("VirtualGoods/jokeEdible01", Player.CreatePrefab("jokeEdible01", go => { }));
+		var hud = InventoryWindow().Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "ItemRarityBackground", Blanks(5), "PaperDollTexture", new RenderTexture(160, 300, 16))) });
+		scenes[scene] = scenes[scene].Concat(hud).ToArray();
+	}
+}
