@@ -199,8 +199,10 @@ static partial class Host
 	{
 		yield return O("PaperDoll/PaperDollCam", C("Camera"), C("GUILayer"));
 		yield return O("PaperDoll/PaperDollLights", C("Light"));
-		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", Avatar("PaperDollMonkey", new[] { C("Animation"), Quad() }),
-			"Background", Tree("PaperDollBackground", O("PaperDollBackground", Quad()))));
+		// its clip of a won purchase (placeholder: no keys), which the cash shop plays on it
+		GameObject monkey = Avatar("PaperDollMonkey", new[] { C("Animation"), Quad() });
+		monkey.GetComponent<Animation>().AddClip(new AnimationClip(), "QuestcompletedLevelUp");
+		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", monkey, "Background", Tree("PaperDollBackground", O("PaperDollBackground", Quad()))));
 	}
 
 	// The parts, and HUDWindow's fields set to them.

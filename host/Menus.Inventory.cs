@@ -1,4 +1,5 @@
-// The start: the inventory window that the menu bar's inventory button (key I) opens, a hidden child of the HUD: the paper doll
+// The start: the inventory window that the menu bar's inventory button (key I) opens and the recipe book of its craft button,
+// hidden children of the HUD. The inventory: the paper doll
 // (UIPaperDoll: the wardrobe slots, UIWardRobe each, the stats, the level and the avatar's picture) on the left, the items
 // (UIInventory: the filter tabs, the grid of 20 slots (a wardrobe slot dropped on one unequips), bananas, premium balance, trash (items dropped on it), pages, trade) on the right.
 // Screen places (800x600): the window above the quick slots and left of the side menu bar, so that an item dragged from the
@@ -104,12 +105,77 @@ static partial class Host
 		foreach (Obj o in InventoryItemsSide().Concat(InventoryPaperDollSide())) yield return o;
 	}
 
+	// The recipe book (UICrafting): the book's two sections (gear, alchemy) with their filters (body parts, potion types) over the
+	// recipes of a page (UIRecipe each: its button selects it), and on the right the selected recipe's item, its ingredients (what
+	// the inventory holds of each / what it takes) and Create, which asks how many (the quantity chooser) and crafts them.
+	static IEnumerable<Obj> RecipeBookWindow()
+	{
+		const string p = "GlobalHud/HUD/RecipeBook/";
+		Comp Label(float x, float y, float w, float h) { return W("UILabel", x, y, w, h); }
+		var entries = new List<Obj>();
+		var catalogs = new Dictionary<string, string[]>();
+		foreach (var book in new[] { new { Name = "13_TailoringCatalog", Count = 5 }, new { Name = "14_AlchemyCatalog", Count = 4 } })
+		{
+			entries.Add(O(p + book.Name, W("UIContainer", 10, 75, 280, 300)));
+			catalogs[book.Name] = Enumerable.Range(0, book.Count).Select(i => "@" + p + book.Name + "/Recipe" + i).ToArray();
+			for (int i = 0; i < book.Count; i++)
+			{
+				string r = p + book.Name + "/Recipe" + i;
+				entries.Add(O(r, W("UIContainer", 0, 60 * i, 280, 55), C("UIRecipe", "Button", "@" + r + "/0_RecipeButton", "EmptyContainer", new Texture2D(1, 1))));
+				entries.Add(O(r + "/0_RecipeButton", W("UIButton", 0, 0, 280, 55, "MessageOnClick", "OnSelectRecipe", "Depth", 1)));
+				entries.Add(O(r + "/1_RecipeIcon", Label(5, 5, 45, 45), C("UIItemInspector")));
+				entries.Add(O(r + "/2_RecipeName", Label(55, 5, 195, 45)));
+				entries.Add(O(r + "/3_RecipeRarityIcon", Label(255, 5, 20, 20)));
+			}
+		}
+		yield return O(p.TrimEnd('/'), MenuRoot(100, 60, 600, 440), C("UICrafting", "SelectedItem", "@" + p + "3_SelectedItem",
+			"RequiredIngredients", Enumerable.Range(1, 4).Select(i => "@" + p + "4_RequiredIngredient" + i).ToArray(),
+			"TailorCatalog", catalogs["13_TailoringCatalog"], "AlchemyCatalog", catalogs["14_AlchemyCatalog"], "BodyParts", "@" + p + "6_BodyParts", "PotionTypes", "@" + p + "7_PotionTypes",
+			"EmptyIngredientLeft", new Texture2D(1, 1), "EmptyIngredientRight", new Texture2D(1, 1), "TailoringBook", new Texture2D(1, 1), "AlchemyBook", new Texture2D(1, 1),
+			"TailoringBookNoTab", new Texture2D(1, 1), "AlchemyBookNoTab", new Texture2D(1, 1), "CraftableOnlyMouseHover", new Texture2D(1, 1), "CraftableOnlyMouseClick", new Texture2D(1, 1)));
+		yield return O(p + "00_Background", W("UILabel", 0, 0, 600, 440, "Depth", 5));
+		yield return O(p + "Close", Button(570, 5, 25, 25, "X", "QuitMenu", "RecipeBook"));
+		yield return O(p + "1_CurrentPage", Label(130, 10, 110, 25));
+		yield return O(p + "2_CurrentBookSection", Label(10, 10, 110, 25));
+		yield return O(p + "12_TailoringButton", Button(400, 10, 80, 25, "Gear", "OnTailoringSection"));
+		yield return O(p + "11_AlchemyButton", Button(485, 10, 80, 25, "Alchemy", "OnAlchemySection"));
+		string[] bodyParts = { "0_BP_Head", "1_BP_Scalp", "2_BP_UpperFace", "3_BP_LowerFace", "4_BP_Ears", "5_BP_Shirt", "6_BP_Wrist", "7_BP_Back", "8_BP_Legs", "9_BP_Tail", "10_BP_Weapon" };
+		yield return O(p + "6_BodyParts", W("UIContainer", 10, 40, 280, 30));
+		for (int i = 0; i < bodyParts.Length; i++)
+			yield return O(p + "6_BodyParts/" + bodyParts[i], Button(25 * i, 0, 24, 30, bodyParts[i].Substring(bodyParts[i].IndexOf("_BP_") + 4, 1), "OnChangeBodyFilter", i.ToString()));
+		string[] potionTypes = { "0_PT_Potions", "1_PT_Elixirs", "2_PT_Bombs", "3_PT_Refined", "4_PT_Purified" };
+		yield return O(p + "7_PotionTypes", W("UIContainer", 10, 40, 280, 30));
+		for (int i = 0; i < potionTypes.Length; i++)
+			yield return O(p + "7_PotionTypes/" + potionTypes[i], Button(56 * i, 0, 54, 30, potionTypes[i].Substring(5), "OnChangePotionFilter", i.ToString()));
+		foreach (Obj o in entries) yield return o;
+		yield return O(p + "3_SelectedItem", W("UIContainer", 310, 40, 280, 130));
+		yield return O(p + "3_SelectedItem/1_SI_Icon", Label(0, 0, 60, 60), C("UIItemInspector"));
+		yield return O(p + "3_SelectedItem/2_SI_Name", Label(70, 0, 210, 25));
+		yield return O(p + "3_SelectedItem/3_SI_Description", Label(70, 30, 210, 52));
+		for (int i = 1; i <= 4; i++)
+		{
+			string ing = p + "4_RequiredIngredient" + i;
+			yield return O(ing, W("UIContainer", 310 + 70 * (i - 1), 180, 65, 65));
+			yield return O(ing + "/0_Cooldown", W("UIContainer", 0, 0, 65, 65, "Depth", -1));
+			yield return O(ing + "/0_Cooldown/Time", Label(0, 0, 65, 65));
+			yield return O(ing + "/1_ReqIng" + i + "_Icon", Label(5, 5, 55, 40), C("UIItemInspector"));
+			yield return O(ing + "/2_ReqIng" + i + "_Number", Label(5, 45, 55, 20));
+		}
+		yield return O(p + "5_CraftNowButton", Button(310, 260, 130, 25, "Craftable only", "OnChangeCraftNowFilter"));
+		yield return O(p + "8_CreateButton", Button(450, 380, 130, 35, "Create", "OnCreate"));
+		yield return O(p + "9_PreviousPageButton", Button(10, 390, 40, 25, "<", "OnPreviousPage"));
+		yield return O(p + "10_NextPageButton", Button(250, 390, 40, 25, ">", "OnNextPage"));
+		yield return O(p + "17_ErrorText", Hidden("UILabel", 310, 300, 280, 25));
+		yield return O(p + "18_PostIt", Label(10, 200, 280, 60));
+		yield return O(p + "19_DoneCrafting", W("UILabel", 310, 330, 280, 40, "Content", new GUIContent("Done!")), C("UITransitionHandler"));
+	}
+
 	static void AddInventoryMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
 		// the rarity backgrounds of the slots (a slot shows the one of its item's rarity, 1..5) and the paper doll's picture
 		// the main asset of the item bundle www/Bundles.vgmt/jokeEdible01, which a quick slot uses (an empty item prefab)
 		Player.AddResource("VirtualGoods/jokeEdible01", Player.CreatePrefab("jokeEdible01", go => { }));
-		var hud = InventoryWindow().Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "ItemRarityBackground", Blanks(5), "PaperDollTexture", new RenderTexture(160, 300, 16))) });
+		var hud = InventoryWindow().Concat(RecipeBookWindow()).Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "ItemRarityBackground", Blanks(5), "PaperDollTexture", new RenderTexture(160, 300, 16))) });
 		scenes[scene] = scenes[scene].Concat(hud).ToArray();
 	}
 }

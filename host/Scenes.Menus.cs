@@ -47,5 +47,6 @@ static partial class Host
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
 		AddInventoryMenus(scenes, scene);
+		AddShopMenus(scenes, scene);
 	}
 }
