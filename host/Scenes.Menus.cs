@@ -46,6 +46,7 @@ static partial class Host
 			O("GlobalHud/HUD", C("HUDWindow", "SettingsButton", "@GlobalHud/HUD/OptionsButton")),
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
+		AddQuestMenus(scenes, scene);
 		AddInventoryMenus(scenes, scene);
 		AddShopMenus(scenes, scene);
 	}
