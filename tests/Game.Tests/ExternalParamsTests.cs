@@ -37,7 +37,7 @@ namespace Game.Tests
                     Assert.True(received.Wait(ServerFixture.Wait));
                     Assert.Equal(UserAccessRight.ALL, GameFlow.AccessRights);
                     Assert.Equal("3", GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserId]);
-                    Assert.False(GameGlobals.SSOInfo.ContainsKey(CharacterInfoHandler.ExternalProperties.UserID));
+                    Assert.Equal("3", GameGlobals.SSOInfo[CharacterInfoHandler.ExternalProperties.UserID]);   // the server sends both keys (the shop statistics read UserID)
                 }
             }
             finally
