@@ -202,7 +202,7 @@ static partial class Host
 		// its clip of a won purchase (placeholder: no keys), which the cash shop plays on it
 		GameObject monkey = Avatar("PaperDollMonkey", new[] { C("Animation"), Quad() });
 		monkey.GetComponent<Animation>().AddClip(new AnimationClip(), "QuestcompletedLevelUp");
-		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", monkey, "Background", Tree("PaperDollBackground", O("PaperDollBackground", Quad()))));
+		yield return O("PaperDoll/PaperDollCloner", C("PaperDollCloner", "VisualPrefab", monkey, "Background", Tree("PaperDollBackground", O("PaperDollBackground", Quad())), "BackgroundTexture", new Texture2D(1, 1)));
 	}
 
 	// The parts, and HUDWindow's fields set to them.

@@ -96,7 +96,7 @@ static partial class Host
 			InventoryTabs.Where(t => t[1] == i.ToString()).Select(t => "@" + InventoryMenu + "/3_ItemsSide/0_Tab" + t[0]).FirstOrDefault()).ToArray(),
 			"BucketTextures", Blanks(4), "BucketHoverTextures", Blanks(2), "BucketOnClickTextures", Blanks(2), "MessageLabelReadyDelayedItem", new Texture2D(1, 1)));
 		yield return O(InventoryMenu + "/Background", W("UILabel", 0, 0, 720, 470, "Depth", 5));
-		yield return O(InventoryMenu + "/Close", Button(690, 5, 25, 25, "X", "QuitMenu", "Inventory"));
+		yield return O(InventoryMenu + "/Close", W("UIExitButton", 690, 5, 25, 25, "MessageOnClick", "QuitMenu", "SendToHudWindow", true, "WindowToClose", "@" + InventoryMenu, "Content", new GUIContent("X")));
 		yield return O(InventoryMenu + "/MonkeyBackground", Hidden("UILabel", 70, 40, 160, 300));
 		yield return O(InventoryMenu + "/MonkeyLabel", Hidden("UILabel", 70, 180, 160, 30));
 		const string pet = InventoryMenu + "/9_Pet";

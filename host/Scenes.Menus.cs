@@ -49,5 +49,6 @@ static partial class Host
 		AddQuestMenus(scenes, scene);
 		AddInventoryMenus(scenes, scene);
 		AddShopMenus(scenes, scene);
+		AddTradeMenus(scenes, scene);
 	}
 }

@@ -87,7 +87,7 @@ static partial class Host
 		scenes.Add("ServerPlay", new[]
 		{
 			// RoomManager joins the level's room, spawns the avatars from character.data and queues the sync events; SceneBuilder builds the level data
-			O("RoomManager", C("RoomManager", "monkeyAvatarPrefab", MasterAvatar(), "slaveAvatarPrefab", SlaveAvatar())),
+			O("RoomManager", C("RoomManager", "monkeyAvatarPrefab", MasterAvatar(), "slaveAvatarPrefab", Clickable(SlaveAvatar()))),
 			O("SceneBuilder", C("SceneBuilder")),
 			// the sync manager hands the queued sync events to their objects; it lives in the level folder, so each level brings its own
 			O("SyncManager", C("SyncManager")),

@@ -257,6 +257,15 @@ public partial class HUDWindow : MonoBehaviour
 			menu.MenuContainer.Data = data;
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
+		StartCoroutine(TellMenuOpened(menu));
+	}
+
+	// The menu's own scripts hear its name (OpenMenu) once they have started and those who opened it have set it up.
+	private System.Collections.IEnumerator TellMenuOpened(UIMenu menu)
+	{
+		yield return null;
+		if (menu.Menu != null)
+			menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// Opening a menu closes the others, except those it lists in InteractionMenu, those that may

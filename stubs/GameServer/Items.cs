@@ -207,6 +207,7 @@ namespace GameServer
 			s.TradeWith = o; o.TradeWith = s;
 			s.TradeOffer = o.TradeOffer = null; s.TradeDealt = o.TradeDealt = false;
 			o.SendXt("trade.accept", new JsonObject { ["trader"] = s.Name, ["character"] = Light(s.Account, s.Character) });
+			s.SendXt("trade.accept", new JsonObject { ["trader"] = o.Name, ["character"] = Light(o.Account, o.Character) });   // both open the trade window
 		}
 
 		private static void CancelTrade(World w, Session s)
