@@ -33,7 +33,12 @@ namespace GameServer
 				if (s.ClockStart == 0) s.ClockStart = now;
 				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
 			});
-			Add("sync.state", (w, s, p) => { Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") }); QuestSyncEvents(w, s, Str(p, "events")); });
+			Add("sync.state", (w, s, p) =>
+			{
+				Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
+				QuestSyncEvents(w, s, Str(p, "events"));
+				ReadSyncEvents(w, s, Str(p, "events"));   // the level's objects and combat answer what concerns them (LevelObjects.cs, Combat.cs)
+			});
 			AddItems();
 			AddSocial();
 			AddGame();
@@ -113,7 +118,7 @@ namespace GameServer
 		public static void AfterLogin(World w, Session s)
 		{
 			World.PaidState paid = w.Paid(s.Account);
-			s.SendXt("character.externalParams", new JsonObject { ["params"] = new JsonObject
+			JsonObject ext = new JsonObject
 			{
 				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
 				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
@@ -126,7 +131,10 @@ namespace GameServer
 				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = "",
 				// read by the crafting and shop statistics
 				["Name"] = (string)s.Account["name"], ["Tribe"] = "", ["Gender"] = "", ["VisitorName"] = (string)s.Account["name"], ["UserID"] = s.Account["id"].ToString(), ["DOB"] = ""
-			} });
+			};
+			// the user's age where the account has one (the bug report asks a user under 13, or of no known age, for a contact e-mail)
+			if (s.Account["age"] != null) ext["AGE"] = s.Account["age"].ToString();
+			s.SendXt("character.externalParams", new JsonObject { ["params"] = ext });
 			s.SendXt("character.subscription", new JsonObject { ["subscribed"] = paid.Member });
 			CharacterList(w, s);
 		}
@@ -251,10 +259,10 @@ namespace GameServer
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
-			JsonNode objects = s.Level != null ? w.Data["levelObjects"]?[s.Level] : null;
-			s.SendXt("level.state", new JsonObject { ["objects"] = objects != null ? objects.DeepClone() : new JsonArray() });
+			s.SendXt("level.state", new JsonObject { ["objects"] = LevelObjectStates(w, s, s.Level) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
+			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
 			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);
@@ -262,7 +270,7 @@ namespace GameServer
 			}
 			GroupChanged(w, s);
 			SendNpcStatus(w, s);
-			StartEnemies(w);
+			StartEnemies(w, s);
 		}
 
 		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>
