@@ -172,7 +172,7 @@ namespace GameServer
 				change[(int)r["item"]] = (change.TryGetValue((int)r["item"], out int d) ? d : 0) + n;
 			}
 			bool ok = r != null && !change.Any(i => i.Value < 0 && Count(s.Character, i.Key) < -i.Value) && Change(w, s, "character.craft", change, 0);
-			s.SendXt("character.craft", new JsonObject { ["recipeId"] = id, ["result"] = ok ? 0 : 1 });
+			s.SendXt("character.craft", new JsonObject { ["recipeId"] = id, ["result"] = ok ? n : 0 });   // how many were crafted (UICrafting: none, or "Crafted ... xN")
 		}
 
 		// ---- group loot ----

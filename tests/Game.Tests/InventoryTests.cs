@@ -1,0 +1,163 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using A2m.Server;
+using Xunit;
+
+namespace Game.Tests
+{
+    // Inventory, quick slots, crafting and player-to-player trade against the server stand-in, through the handlers that
+    // GameGlobals wires up (a second client of its own plays the other trader).
+    [Collection("Engine")]
+    public class InventoryTests
+    {
+        const int Zapper = 304422821, Joke = 1747259468;
+
+        // The game reads the item catalogue (its item kinds: what a slot wears) before it plays; the shipped one here.
+        public InventoryTests()
+        {
+            string xml = Path.Combine(AppContext.BaseDirectory, "run", "Resources", "XML");
+            GameGlobals.ItemHandler.ReadLocalizationXml(File.ReadAllText(Path.Combine(xml, "ItemCatalogDict_en-US.xml")));
+            GameGlobals.ItemHandler.ReadDescriptionXml(File.ReadAllText(Path.Combine(xml, "ItemCatalog.xml")));
+        }
+
+        // The items of the inventory updates that come while it is subscribed.
+        static InventoryHandler.OnInventoryUpdateDelegate Updates(BlockingCollection<Item> updates)
+        {
+            InventoryHandler.OnInventoryUpdateDelegate onUpdate = (added, removed, equip) => { foreach (Item i in added.Concat(removed)) updates.Add(i); };
+            GameGlobals.InventoryHandlerInfo.OnInventoryUpdate += onUpdate;
+            return onUpdate;
+        }
+
+        static Item Next(BlockingCollection<Item> updates, int itemId)
+        {
+            Item item;
+            while (updates.TryTake(out item, ServerFixture.Wait))
+                if (item.ItemId == itemId) return item;
+            return null;
+        }
+
+        // The worn copy is out of the inventory the client holds (it puts it back as it unequips); a quick slot's consumable is used one at a time.
+        [Fact]
+        public void TheClientHoldsTheCopiesNotWornAndAQuickSlotUsesOneAtATime()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var updates = new BlockingCollection<Item>();
+                var onUpdate = Updates(updates);
+                try
+                {
+                    SyncedPlayer player = server.LoginAndChoose("Zanana");
+                    Assert.Equal(1, player.Character.Inventory.Items[Zapper].Count);   // two owned, one worn
+                    Assert.Equal("chickenZapper1", player.Character.Equipment.getSlot(ItemSubCategory.Hands).PrefabName);
+
+                    GameGlobals.HotbarHandler.SetHotbarItem(2, Joke);
+                    GameGlobals.HotbarHandler.UseHotbarItem(2, GameGlobals.Connection.myUserId, 0f, 0f, 0f);
+                    Assert.Equal(2, Next(updates, Joke).Count);
+                }
+                finally
+                {
+                    GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
+                }
+            }
+        }
+
+        // The server tells how many were crafted: one from two jokeEdible01, none once they are lacking.
+        [Fact]
+        public void ARecipeCraftsFromItsIngredientsAndNothingWhenTheyLack()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var updates = new BlockingCollection<Item>();
+                var onUpdate = Updates(updates);
+                var crafted = new BlockingCollection<int>();
+                CharacterInfoHandler.OnCraftDoneDelegate onCraft = (recipe, result) => crafted.Add(result);
+                GameGlobals.CharacterHandler.OnCraftDone += onCraft;
+                try
+                {
+                    server.LoginAndChoose("Zanana");
+                    GameGlobals.CharacterHandler.CraftRecipe(1, 1);
+                    int result;
+                    Assert.True(crafted.TryTake(out result, ServerFixture.Wait));
+                    Assert.Equal(1, result);
+                    Assert.Equal(2, Next(updates, Zapper).Count);   // one more beside the worn one
+                    GameGlobals.CharacterHandler.CraftRecipe(1, 1);   // one jokeEdible01 left
+                    Assert.True(crafted.TryTake(out result, ServerFixture.Wait));
+                    Assert.Equal(0, result);
+                }
+                finally
+                {
+                    GameGlobals.CharacterHandler.OnCraftDone -= onCraft;
+                    GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
+                }
+            }
+        }
+
+        // Both traders hear the trade open with the other's character, each puts something in, both deal: the items and bananas change hands.
+        [Fact]
+        public void AnAcceptedTradeOpensOnBothSidesAndTheDealMovesTheOffers()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var updates = new BlockingCollection<Item>();
+                var onUpdate = Updates(updates);
+                var opened = new BlockingCollection<string>();
+                var completed = new ManualResetEventSlim();
+                TradeHandler.OnTradeAcceptInvitationDelegate onOpen = (trader, character) => opened.Add("tester:" + character.Name);
+                TradeHandler.OnTradeCompleteDelegate onComplete = () => completed.Set();
+                GameGlobals.TradeHandler.OnTradeAcceptInvitation += onOpen;
+                GameGlobals.TradeHandler.OnTradeComplete += onComplete;
+                var friend = new GameClient(null);
+                try
+                {
+                    server.LoginAndChoose("Zanana");
+                    var friendCharacters = new CharacterInfoHandler(friend, GameGlobals.LocalizationHandler, GameGlobals.ItemHandler);
+                    var friendTrade = new TradeHandler(friend, GameGlobals.ItemHandler);
+                    var invited = new ManualResetEventSlim();
+                    var chosen = new ManualResetEventSlim();
+                    friendTrade.OnTradeInvitation += trader => invited.Set();
+                    friendTrade.OnTradeAcceptInvitation += (trader, character) => opened.Add("friend:" + character.Name);
+                    friendCharacters.OnCharacterData += (id, player, light, level) => { if (player != null) chosen.Set(); };
+                    var loggedIn = new ManualResetEventSlim();
+                    friend.onConnection += (ok, error) => friend.Login("game", "friend", "friend1");
+                    friend.onLogin += (ok, name, error) => loggedIn.Set();
+                    friend.Connect("127.0.0.1", server.Port);
+                    Assert.True(loggedIn.Wait(ServerFixture.Wait));
+                    friendCharacters.ChooseCharacter("Kibo", TribeType.None);
+                    Assert.True(chosen.Wait(ServerFixture.Wait));
+
+                    GameGlobals.TradeHandler.InviteToTrade("Kibo");
+                    Assert.True(invited.Wait(ServerFixture.Wait));
+                    friendTrade.AcceptTrade("Zanana");
+                    string first, second;
+                    Assert.True(opened.TryTake(out first, ServerFixture.Wait));
+                    Assert.True(opened.TryTake(out second, ServerFixture.Wait));
+                    Assert.Equal(new[] { "friend:Zanana", "tester:Kibo" }, new[] { first, second }.OrderBy(s => s));
+
+                    GameGlobals.TradeHandler.ProposeItems(new Dictionary<int, int> { { Joke, 1 } }, 0);
+                    friendTrade.ProposeItems(new Dictionary<int, int>(), 10);
+                    GameGlobals.TradeHandler.DealTrade();
+                    friendTrade.DealTrade();
+                    Assert.True(completed.Wait(ServerFixture.Wait));
+                    Assert.Equal(2, Next(updates, Joke).Count);
+                    lock (server.World.Lock)
+                    {
+                        var kibo = server.World.Sessions.Single(s => s.Character != null && (string)s.Character["name"] == "Kibo").Character;
+                        Assert.Equal(1, (int)kibo["inventory"].AsArray().Single(i => (int)i["id"] == Joke)["count"]);
+                        Assert.Equal(90, (int)kibo["cash"]);
+                    }
+                }
+                finally
+                {
+                    GameGlobals.TradeHandler.OnTradeAcceptInvitation -= onOpen;
+                    GameGlobals.TradeHandler.OnTradeComplete -= onComplete;
+                    GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
+                    friend.Disconnect();
+                }
+            }
+        }
+    }
+}
