@@ -108,10 +108,5 @@ static partial class Host
 	static void AddTradeMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
 		scenes[scene] = scenes[scene].Concat(SocialContextualWindow()).Concat(TradeWindow()).ToArray();
-		// the camera manager of the init scene (kept with the managers): its follow camera is the level's camera, through which
-		// the screen's click layer finds the avatar under the mouse (the same as the travel and pets branches build)
-		scenes["ServerInit"] = scenes["ServerInit"].Concat(new[] { O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam",
-			O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")), O("FollowCam/ObjectiveTracker", C("SkinnedMeshRenderer")), O("FollowCam/ObjectiveTracker/PlanePointerJoint"),
-			O("FollowCam/CompasMeter", C("MeshRenderer"))))) }).ToArray();
 	}
 }

@@ -50,6 +50,7 @@ static partial class Host
 		AddLauncherScenes(Scenes);
 		AddEditorScenes(Scenes);
 		AddPlayScenes(Scenes);
+		AddMonkeyBlasterScenes(Scenes);
 		AddMenus(Scenes);
 	}
 
@@ -192,6 +193,13 @@ static partial class Host
 			Array items = Array.CreateInstance(type.GetElementType(), paths.Length);
 			for (int i = 0; i < paths.Length; i++) items.SetValue(Convert(paths[i], type.GetElementType(), made), i);
 			value = items;
+		}
+		else if (value is object[] elements && type.IsArray && type.GetElementType() != typeof(object))
+		{
+			// an array of scene objects or values: each element converted as a single value is (null leaves an empty slot)
+			Array array = Array.CreateInstance(type.GetElementType(), elements.Length);
+			for (int i = 0; i < elements.Length; i++) array.SetValue(Convert(elements[i], type.GetElementType(), made), i);
+			value = array;
 		}
 		if (value == null || type.IsInstanceOfType(value)) return value;
 		return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);

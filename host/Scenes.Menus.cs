@@ -47,8 +47,11 @@ static partial class Host
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
 		AddQuestMenus(scenes, scene);
+		AddVendorMenus(scenes, scene);
 		AddLevelMenus(scenes, scene);
 		AddReportMenus(scenes, scene);
+		AddTravelMenus(scene, scenes);
+		AddSocialMenus(scenes, scene);
 		AddInventoryMenus(scenes, scene);
 		AddShopMenus(scenes, scene);
 		AddTradeMenus(scenes, scene);

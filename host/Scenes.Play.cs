@@ -92,6 +92,8 @@ static partial class Host
 			O("SceneBuilder", C("SceneBuilder")),
 			// the sync manager hands the queued sync events to their objects; it lives in the level folder, so each level brings its own
 			O("SyncManager", C("SyncManager")),
+			// the hoop groups of the level (HoopController registers with it)
+			O("HoopsManager", C("HoopsManager")),
 		}.Concat(PaperDoll()).ToArray());
 	}
 
@@ -105,7 +107,7 @@ static partial class Host
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "NPC_Elder", "COL_LostBanana" }.Concat(LevelObjectPrefabs).ToList();
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "NPC_Elder", "COL_LostBanana", "PF_Portal" }.Concat(LevelObjectPrefabs).ToList();
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
@@ -131,5 +133,6 @@ static partial class Host
 		AddTriggerPrefabs();
 		AddQuestPrefabs();
 		AddLevelObjectPrefabs();
+		AddTravelPrefabs();
 	}
 }

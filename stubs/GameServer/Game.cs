@@ -39,7 +39,7 @@ namespace GameServer
 			Add("minigame.cutsceneDone", (w, s, p) => { });
 			Add("minigame.bestForLevel", (w, s, p) => s.SendXt("minigame.bestForLevel", new JsonObject { ["time"] = Best(s.Character, Str(p, "level")) }));
 			Add("minigame.bestForGroup", (w, s, p) => s.SendXt("minigame.bestForGroup", new JsonObject { ["results"] = Array(GroupSessions(w, s).Select(o => new JsonObject { ["name"] = o.Name, ["time"] = Best(o.Character, s.Level) })) }));
-			Add("minigame.hoops", (w, s, p) => { });
+			Add("minigame.hoops", (w, s, p) => { if (Bool(p, "start")) { JsonObject h = Obj(s.Character, "hoops"); h[Str(p, "group") ?? ""] = ((int?)h[Str(p, "group") ?? ""] ?? 0) + 1; } });   // a completed group: counted on the character
 			Add("minigame.blastDistance", (w, s, p) => { if (p["distance"] != null) s.Character["blastDistance"] = Math.Max((long?)s.Character["blastDistance"] ?? 0, (long)p["distance"]); else s.SendXt("minigame.blastDistance", new JsonObject { ["distance"] = (long?)s.Character["blastDistance"] ?? 0 }); });
 			Add("minigame.blastComplete", (w, s, p) => s.Character["blastScore"] = Math.Max((int?)s.Character["blastScore"] ?? 0, Int(p, "score")));
 			Add("minigame.loadTestLeaderboards", (w, s, p) => { });
@@ -50,19 +50,8 @@ namespace GameServer
 			Add("level.travel", LevelTravel);
 			Add("level.delayedChange", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
 			Add("level.leaveQueue", (w, s, p) => { });
-			Add("level.instances", (w, s, p) => s.SendXt("level.instances", new JsonObject { ["instances"] = new JsonArray(new JsonObject
-			{
-				["level"] = s.Level, ["hostId"] = 1, ["room"] = s.Level, ["population"] = w.InRoom(s.Level).Count(),
-				["friends"] = w.InRoom(s.Level).Count(o => Has(Arr(s.Character, "friends"), o.Name)), ["group"] = GroupSessions(w, s).Count(o => o != s && o.Level == s.Level)
-			}) }));
-			Add("level.selectInstance", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
 			// descriptions, zone, slash commands
 			Add("description.gameObject", (w, s, p) => s.SendXt("description.gameObject", (JsonObject)(w.Data["gameObjects"]?[Str(p, "goId") ?? ""]?.DeepClone() ?? new JsonObject { ["goId"] = Str(p, "goId"), ["nameId"] = -1, ["textId"] = -1, ["itemId"] = 0 })));
-			Add("description.portal", (w, s, p) => s.SendXt("description.portal", new JsonObject
-			{
-				["goId"] = Str(p, "goId"), ["levelId"] = Int(p, "levelId"), ["destination"] = LevelName(w, Int(p, "levelId")) ?? "", ["locked"] = false, ["memberOnly"] = false, ["premium"] = false,
-				["idols"] = 0, ["hasItem"] = true, ["questDone"] = true, ["conditions"] = new JsonArray()
-			}));
 			Add("zone.publishVersion", (w, s, p) => s.SendXt("zone.publishVersion", new JsonObject { ["version"] = Obj(w.Data, "publishVersion").DeepClone() }));
 			Add("command.slash", Slash);
 		}
@@ -121,13 +110,15 @@ namespace GameServer
 		// ---- travel ----
 		private static string LevelName(World w, int id) { return (string)Arr(w.Data, "levels").FirstOrDefault(l => (int)l["id"] == id)?["name"]; }
 
-		/// <summary>To a level id (portal, minigame), a friend's level, the group leader's level; a path of the level graph is not known to this server.</summary>
+		/// <summary>Through a portal of a level (level id and the portal's goId: the map's fast travel), to a level id (minigame), a friend's level,
+		/// the group leader's level, a level object's path (its level, or the character's last level); a path of the level graph is not known to this server.</summary>
 		private static void LevelTravel(World w, Session s, JsonObject p)
 		{
 			string level = null;
 			if (p["friend"] != null) level = w.Online(Str(p, "friend")) is Session f && Has(Arr(s.Character, "friends"), f.Name) ? f.Level : null;
 			else if (p["group"] != null) { World.Group g = GroupOf(w, s.Name); level = g != null ? w.Online(g.Leader)?.Level : null; }
-			else if (p["levelId"] != null) level = LevelName(w, Int(p, "levelId"));
+			else if (p["levelId"] != null) level = PortalDestination(w, LevelName(w, Int(p, "levelId")) ?? "", Str(p, "portalId")) ?? LevelName(w, Int(p, "levelId"));
+			else if (p["goPath"] != null) level = LevelData(w, (Str(p, "goPath") ?? "").Split('/')[0]) != null ? (string)LevelData(w, Str(p, "goPath").Split('/')[0])["name"] : (string)s.Character["lastLevel"];
 			if (level == null) { s.SendXt("level.travelError", new JsonObject { ["code"] = 1 }); return; }
 			StartLevel(w, s, level);
 		}
