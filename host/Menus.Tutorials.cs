@@ -1,5 +1,5 @@
 // The start: the tutorials. The tutorial manager that the HUD keeps (UITutorialManager, with one active validator object
-// a tutorial that a trigger may start), the init scene's tutorial trigger controller and voice-over controller, the
+// a tutorial that a trigger may start), the init scene's tutorial trigger controller, the
 // tutorial menus that the HUD opens by name (the tutorial bank holding the tutorials, the tutorial dialog, the navigator),
 // the companion dialog that a companion event downloads before it opens it, and the companion trigger that the level
 // places (TRG_Companion). No art: blank placeholders.
@@ -87,7 +87,7 @@ static partial class Host
 	static void AddTutorials(Dictionary<string, Obj[]> scenes, string hudScene)
 	{
 		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
-		scenes[managers] = scenes[managers].Concat(new[] { O("TutorialTriggerController", C("TutorialTriggerController")), O("VoiceOverController", C("VoiceOverController")) }).ToArray();
+		scenes[managers] = scenes[managers].Concat(new[] { O("TutorialTriggerController", C("TutorialTriggerController")) }).ToArray();   // (the voice-over controller comes with the quests)
 		// the tutorial dialog opens over the tutorial bank that runs it (and over any menu that a tutorial points into)
 		scenes[hudScene] = scenes[hudScene].Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "TutorialDialog.InteractionMenuAll", true)),
 				O("GlobalHud/HUD/TutorialManager", C("UITutorialManager")), O("GlobalHud/HUD/TutorialManager/TutorialBank_Welcome") })

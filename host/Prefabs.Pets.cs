@@ -2,7 +2,7 @@
 // level, its PetBattleInformation to fight in the arena) builds itself from the pets' banks: the animation bank (no clips)
 // and the skin mesh bank (a mesh with its renderer). The arena level (its XML in run/Resources/LevelXML) places the pet
 // spawn points, the two sides' turn highlights, the AI opponent (an NPC with its emotes) and the arena camera. The
-// init scene holds the bank managers and the camera manager (its follow camera) that these reach. No art: blank placeholders.
+// init scene holds the bank managers that these reach. No art: blank placeholders.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -12,15 +12,6 @@ static partial class Host
 {
 	const string PetAnimationBank = "AnimationBank_Pet", PetSkinMeshBank = "SkinMeshBank_Pet", PetSkinMesh = "SM_Pet";
 	static readonly string[] PetPrefabs = { "PET_Sparkbug", "PET_Sparkbeetle", "PET_Stormbeetle", "PET_Pebble", "PET_Boulder", "PET_Mountain" };
-
-	// A level object's prefab by resource path (Level/NAME), built from the given components.
-	static void LevelPrefab(string name, params Comp[] comps)
-	{
-		Player.AddResource("Level/" + name, Player.CreatePrefab(name, go =>
-		{
-			foreach (Comp c in comps.Concat(new[] { C("PrefabLevelEditorInfo", "Name", name, "Tribe", "General") })) { Component added = Add(go, c, "prefab " + name); if (added != null) Set(added, c.Values, null); }
-		}));
-	}
 
 	// a skinned mesh's renderer with its (placeholder) material: the battle flashes a hit pet red through it
 	static Comp Skin() { return C("SkinnedMeshRenderer", "sharedMaterial", new Material((Shader)null)); }
@@ -33,7 +24,7 @@ static partial class Host
 		Player.AddResource("SkinMesh/" + PetSkinMeshBank, Player.CreatePrefab(PetSkinMeshBank, go =>
 			go.AddComponent<SkinMeshBank>().SkinMeshs = new List<SkinMeshInfo> { new SkinMeshInfo { Name = PetSkinMesh, PrefabObject = mesh } }));
 		foreach (string pet in PetPrefabs)
-			LevelPrefab(pet, C("PetAbility"), C("PetInformation", "AnimBankNameGlobal", PetAnimationBank, "AnimBankNameSpecific", PetAnimationBank, "SkinMeshBankName", PetSkinMeshBank, "SkinMeshName", PetSkinMesh),
+			LevelPrefab(pet, pet, C("PetAbility"), C("PetInformation", "AnimBankNameGlobal", PetAnimationBank, "AnimBankNameSpecific", PetAnimationBank, "SkinMeshBankName", PetSkinMeshBank, "SkinMeshName", PetSkinMesh),
 				C("PetBattleInformation", "AnimBankNameGlobal", PetAnimationBank, "SkinMeshBankName", PetSkinMeshBank, "SkinMeshName", PetSkinMesh));
 
 		// the arena
@@ -43,26 +34,23 @@ static partial class Host
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_PetMastersArena");
 			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PetSpawnPoint", "PF_GE_FX_PetArena_PlayerHighlight01", "PF_GE_FX_PetArena_PlayerHighlight02", "NPC_PetMaster", "PetArenaCamera" };
 		}));
-		LevelPrefab("PetSpawnPoint");
-		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight01");
-		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight02");
+		LevelPrefab("PetSpawnPoint", "Pet spawn point");
+		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight01", "Arena highlight 1");
+		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight02", "Arena highlight 2");
 		// the AI opponent: its visual's renderer shows in battles against the AI, its emotes play as the battle goes
 		Player.AddResource("Level/NPC_PetMaster", Tree("NPC_PetMaster", O("NPC_PetMaster", C("Animation"), C("AnimationController"), C("SoundController"), C("EmotionController")),
 			O("NPC_PetMaster/Body", Skin())));
 		// the arena's camera: the scene camera while the arena is loaded; it looks at the arena from the front
-		LevelPrefab("PetArenaCamera", C("Camera"), C("PetBattleArenaLevelLoaded"));
+		LevelPrefab("PetArenaCamera", "Arena camera", C("Camera"), C("PetBattleArenaLevelLoaded"));
 	}
 
 	// The init scene's managers that the pets and the arena reach: the skin mesh, VFX and SFX banks, the invisibility
-	// material, the camera manager.
+	// material (the camera manager, whose follow camera the arena turns off, comes with the Monkey Blast scenes).
 	static IEnumerable<Obj> PetManagers()
 	{
 		yield return O("SkinMeshBankManager", C("SkinMeshBankManager"));
 		yield return O("VFXBankManager", C("VFXBankManager"));
 		yield return O("SFXBankManager", C("SFXBankManager"));
 		yield return O("InvisibilityManager", C("InvisibilityManager", "InvisibilityMaterial", new Material((Shader)null)));   // a hidden pet wears its material
-		// the follow camera carries the objective tracker's arrow and distance meter (UIObjectiveTrackingZone finds them on the scene camera)
-		yield return O("CameraManager", C("CameraManager", "FollowCamPrefab", Tree("FollowCam", O("FollowCam", C("Camera"), C("AudioListener"), C("GlowEffect"), C("ShockwaveFX"), C("FollowCam")),
-			O("FollowCam/ObjectiveTracker"), O("FollowCam/ObjectiveTracker/PlanePointerJoint"), O("FollowCam/ObjectiveTracker/Arrow", Skin()), O("FollowCam/CompasMeter", C("MeshRenderer")))));
 	}
 }

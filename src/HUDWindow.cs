@@ -257,6 +257,15 @@ public partial class HUDWindow : MonoBehaviour
 			menu.MenuContainer.Data = data;
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
+		StartCoroutine(TellMenuOpened(menu));
+	}
+
+	// The menu's own scripts hear its name (OpenMenu) once they have started and those who opened it have set it up.
+	private System.Collections.IEnumerator TellMenuOpened(UIMenu menu)
+	{
+		yield return null;
+		if (menu.Menu != null)
+			menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// Opening a menu closes the others, except those it lists in InteractionMenu, those that may
@@ -307,6 +316,8 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, false);
 		if (menu.Menu != null)
 		{
+			// The menu's scripts hear it close (OnQuitMenu) before it goes: the paper doll sends the changed equipment, the inventory its trashed items.
+			menu.Menu.BroadcastMessage("OnQuitMenu", SendMessageOptions.DontRequireReceiver);
 			if (MainWindow != null && menu.MenuContainer != null)
 				MainWindow.RemoveChild(menu.MenuContainer);
 			Destroy(menu.Menu);
@@ -465,6 +476,17 @@ public partial class HUDWindow : MonoBehaviour
 	{
 		if (MainWindow != null)
 			MainWindow.SetDisplay(show && !_hideAllHud);
+	}
+
+	// Hiding the HUD hides its parts, not the windows open over it (a minigame's own HUD, a popup over a
+	// cutscene): while the HUD is hidden and no loading screen is up, the open windows are drawn on their own.
+	public void OnGUI()
+	{
+		if (MainWindow == null || MainWindow.GetDisplay() || GameFlow.IsLoadingScreenEnable())
+			return;
+		foreach (UIMenu open in _openMenus.ToArray())
+			if (open.MenuContainer != null && !open.IsNotAMenu)
+				open.MenuContainer.DrawContainer();
 	}
 
 	public UIMenuBar GetSideMenuBar() { return SideMenuBar; }

@@ -38,11 +38,13 @@ namespace GameServer
 				Push(Others(w, s), "sync.state", new JsonObject { ["user"] = s.UserId, ["name"] = s.Name, ["events"] = Str(p, "events") });
 				QuestSyncEvents(w, s, Str(p, "events"));
 				ReadSyncEvents(w, s, Str(p, "events"));   // the level's objects and combat answer what concerns them (LevelObjects.cs, Combat.cs)
+				PortalTrigger(w, s, Str(p, "events"));   // a portal's use (Travel.cs)
 			});
 			AddItems();
 			AddSocial();
 			AddGame();
 			AddQuests();
+			AddTravel();
 		}
 
 		private static void Add(string cmd, Action<World, Session, JsonObject> h) { _handlers.Add(cmd, h); }
@@ -51,7 +53,7 @@ namespace GameServer
 		{
 			Action<World, Session, JsonObject> h;
 			if (!_handlers.TryGetValue(cmd ?? "", out h)) { s.SendXt(cmd ?? "", Error("unknown command")); return; }
-			if (s.Character == null && !cmd.StartsWith("character.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
+			if (s.Character == null && !cmd.StartsWith("character.") && !cmd.StartsWith("supergive.") && cmd != "sync.clock" && cmd != "ping" && cmd != "zone.publishVersion") { s.SendXt(cmd, Error("no character selected")); return; }
 			h(w, s, p);
 		}
 
@@ -65,8 +67,8 @@ namespace GameServer
 		private static JsonArray Array<T>(IEnumerable<T> items) { return new JsonArray(items.Select(i => i is JsonNode n ? n : JsonValue.Create(i)).ToArray()); }
 		private static List<int> Ints(JsonObject o, string key) { return o?[key] is JsonArray a ? a.Select(n => int.Parse(n.ToString())).ToList() : new List<int>(); }
 		private static void Push(IEnumerable<Session> to, string cmd, JsonObject p) { foreach (Session o in to.ToArray()) o.SendXt(cmd, (JsonObject)p.DeepClone()); }
-		private static IEnumerable<Session> Others(World w, Session s) { return w.InRoom(s.Level).Where(o => o != s); }
-		private static IEnumerable<Session> Room(World w, Session s) { return w.InRoom(s.Level).Append(s).Distinct(); }
+		private static IEnumerable<Session> Others(World w, Session s) { return w.InRoom(s.Level).Where(o => o != s && o.Room == s.Room); }
+		private static IEnumerable<Session> Room(World w, Session s) { return w.InRoom(s.Level).Where(o => o.Room == s.Room).Append(s).Distinct(); }
 		private static string Name(JsonObject c) { return (string)c["name"]; }
 
 		private static readonly string[] LightFields = { "id", "name", "level", "tribe", "sex", "avatar", "hp", "maxHp", "status", "registered", "custom" };
@@ -98,7 +100,7 @@ namespace GameServer
 			f["xpNext"] = XpFor(level + 1);
 			f["nc"] = w.Paid(s.Account).Premium;
 			f["guestPassExpire"] = false;
-			f["inventory"] = Arr(c, "inventory").DeepClone();
+			f["inventory"] = Array(Arr(c, "inventory").Select(i => Unworn(c, i.AsObject())).Where(i => (int)i["count"] > 0));
 			f["hotbar"] = Hotbar(c);
 			return f;
 		}
@@ -127,8 +129,12 @@ namespace GameServer
 				// read by the character creation screens' statistics
 				["PLAYERID"] = s.Account["id"].ToString(), ["UID"] = s.Account["id"].ToString(), ["PARTNERID"] = "", ["SERVERTYPE"] = "", ["DOMESTICLANGUAGE"] = "en",
 				["LOCALE"] = "en_US", ["NETWORK"] = "", ["IGA"] = "",
+				// read by the NPC trade window's statistics
+				["Game"] = "", ["GameType"] = "", ["World"] = s.Zone, ["Zone"] = s.Zone,
 				// read by the quests' statistics
-				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
+				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = "",
+				// read by the crafting and shop statistics
+				["Name"] = (string)s.Account["name"], ["Tribe"] = "", ["Gender"] = "", ["VisitorName"] = (string)s.Account["name"], ["UserID"] = s.Account["id"].ToString(), ["DOB"] = ""
 			};
 			// the user's age where the account has one (the bug report asks a user under 13, or of no known age, for a contact e-mail)
 			if (s.Account["age"] != null) ext["AGE"] = s.Account["age"].ToString();
@@ -186,8 +192,8 @@ namespace GameServer
 			s.Account["lastCharacter"] = Name(c);
 			SendCharacterData(w, s, s);
 			AfterCharacterData(w, s);
-			// the shop news: the client shows them as the next level's loading screen closes, reading the level's room clock
-			s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long?)w.Data["shopReleaseDate"] ?? 0 });
+			// the shop news (when the seed data has a release): the client shows them as the next level's loading screen closes, reading the level's room clock
+			if (w.Data["shopReleaseDate"] != null) s.SendXt("cashshop.newItems", new JsonObject { ["releaseDate"] = (long)w.Data["shopReleaseDate"] });
 			StartLevel(w, s, (string)c["lastLevel"] ?? w.StartLevel);
 		}
 
@@ -234,11 +240,13 @@ namespace GameServer
 			Leave(w, s);
 			s.PendingLevel = null;
 			s.Level = level;
+			s.Room = EnterRoom(w, s, level);
 			s.Character["lastLevel"] = level;
 			if (w.Data["levelSpawns"]?[level] is JsonObject spawn) { s.Character["x"] = spawn["x"].DeepClone(); s.Character["y"] = spawn["y"].DeepClone(); }   // a level is entered at its spawn point
-			int roomId = w.RoomId(level);
-			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = level });
-			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = level });
+			int roomId = w.RoomId(s.Room);
+			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = s.Room });
+			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = s.Room });
+			SendEventInfo(w, s);
 		}
 
 		/// <summary>{level, data}: a user level (level editor) to play: the client has built it from its data already, so its state comes from that data (UserLevels.cs) and its room is joined as on level.play.</summary>
@@ -257,7 +265,7 @@ namespace GameServer
 		/// <summary>The level is built: its objects, then the newcomer gets its own character.data, the players in it and the newcomer each other's.</summary>
 		private static void LevelState(World w, Session s, JsonObject p)
 		{
-			s.SendXt("level.state", new JsonObject { ["objects"] = LevelObjectStates(w, s, s.Level) });
+			s.SendXt("level.state", new JsonObject { ["objects"] = WithPortals(w, s.Level, LevelObjectStates(w, s, s.Level)) });
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
 			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
@@ -269,6 +277,7 @@ namespace GameServer
 			}
 			GroupChanged(w, s);
 			SendNpcStatus(w, s);
+			HousingInit(w, s);
 			StartEnemies(w, s);
 		}
 
