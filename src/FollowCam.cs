@@ -134,8 +134,8 @@ public class FollowCam : MonoBehaviour
 
         _camera = GetComponent<Camera>();
 
-        // Modes left unfilled here stay null until assigned, and CustomZone is only filled by
-        // SetCustomZoneCamSettings.
+        // The modes without settings of their own below (idle, death, NPC...) frame the avatar as
+        // the default does; CustomZone is filled again by SetCustomZoneCamSettings.
         _followCamSettings[(int)FollowCamDefines.FollowCamModes.Default] = 
             new FollowCamSettings(DefaultDistance, DefaultHeightOffset, DefaultWidthtOffset, DefaultPitchAngle, DefaultYawAngle, DefaultMaxOffsetX, DefaultMaxOffsetY);
 
@@ -178,6 +178,9 @@ public class FollowCam : MonoBehaviour
         // EndCutSceneCam
         _followCamSettings[(int)FollowCamDefines.FollowCamModes.CutSceneCam] = 
             new FollowCamSettings( 15f, 8f, DefaultWidthtOffset, 10f, DefaultYawAngle, DefaultMaxOffsetX, DefaultMaxOffsetY);
+        for (int mode = 0; mode < _followCamSettings.Length; mode++)
+            if (_followCamSettings[mode] == null)
+                _followCamSettings[mode] = new FollowCamSettings(_followCamSettings[(int)FollowCamDefines.FollowCamModes.Default]);
 
         // toggle full screen effects
         bool effects = (GameFlow.CurrentGameQualitySettings > GameFlow.GameQualitySettings.Low);
