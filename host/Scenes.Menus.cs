@@ -52,5 +52,11 @@ static partial class Host
 		AddReportMenus(scenes, scene);
 		AddTravelMenus(scene, scenes);
 		AddSocialMenus(scenes, scene);
+		AddInventoryMenus(scenes, scene);
+		AddShopMenus(scenes, scene);
+		AddTradeMenus(scenes, scene);
+		AddAchievementMenus(scenes, scene);
+		AddTutorials(scenes, scene);
+		AddPetMenus(scenes, scene);
 	}
 }

@@ -255,10 +255,17 @@ public partial class HUDWindow : MonoBehaviour
 	{
 		if (menu.MenuContainer != null)
 			menu.MenuContainer.Data = data;
-		// The menu's own scripts hear its name (OpenMenu) as it opens.
-		menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
+		StartCoroutine(TellMenuOpened(menu));
+	}
+
+	// The menu's own scripts hear its name (OpenMenu) once they have started and those who opened it have set it up.
+	private System.Collections.IEnumerator TellMenuOpened(UIMenu menu)
+	{
+		yield return null;
+		if (menu.Menu != null)
+			menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// Opening a menu closes the others, except those it lists in InteractionMenu, those that may
@@ -309,6 +316,8 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, false);
 		if (menu.Menu != null)
 		{
+			// The menu's scripts hear it close (OnQuitMenu) before it goes: the paper doll sends the changed equipment, the inventory its trashed items.
+			menu.Menu.BroadcastMessage("OnQuitMenu", SendMessageOptions.DontRequireReceiver);
 			if (MainWindow != null && menu.MenuContainer != null)
 				MainWindow.RemoveChild(menu.MenuContainer);
 			Destroy(menu.Menu);

@@ -65,10 +65,19 @@ namespace GameServer
 			return (JsonObject)e.DeepClone();
 		}
 
+		/// <summary>An inventory entry as its owner's client holds it: the copies not worn (the client takes the worn copy out of its
+		/// inventory as it equips it and puts it back as it unequips it).</summary>
+		private static JsonObject Unworn(JsonObject c, JsonObject item)
+		{
+			JsonObject e = (JsonObject)item.DeepClone();
+			e["count"] = Math.Max(0, (int)e["count"] - Arr(c, "equipment").Count(n => (int)n == (int)e["id"]));
+			return e;
+		}
+
 		private static void SendInventory(Session s, IEnumerable<JsonObject> changed, bool equip = false)
 		{
 			if (s == null) return;
-			List<JsonObject> all = changed.ToList();
+			List<JsonObject> all = changed.Select(i => Unworn(s.Character, i)).ToList();
 			s.SendXt("inventory.update", new JsonObject { ["items"] = Array(all.Where(i => (int)i["count"] > 0)), ["removed"] = Array(all.Where(i => (int)i["count"] == 0)), ["equip"] = equip });
 		}
 
@@ -159,7 +168,7 @@ namespace GameServer
 				change[(int)r["item"]] = (change.TryGetValue((int)r["item"], out int d) ? d : 0) + n;
 			}
 			bool ok = r != null && !change.Any(i => i.Value < 0 && Count(s.Character, i.Key) < -i.Value) && Change(w, s, "character.craft", change, 0);
-			s.SendXt("character.craft", new JsonObject { ["recipeId"] = id, ["result"] = ok ? 0 : 1 });
+			s.SendXt("character.craft", new JsonObject { ["recipeId"] = id, ["result"] = ok ? n : 0 });   // how many were crafted (UICrafting: none, or "Crafted ... xN")
 		}
 
 		// ---- group loot ----
@@ -195,6 +204,7 @@ namespace GameServer
 			s.TradeWith = o; o.TradeWith = s;
 			s.TradeOffer = o.TradeOffer = null; s.TradeDealt = o.TradeDealt = false;
 			o.SendXt("trade.accept", new JsonObject { ["trader"] = s.Name, ["character"] = Light(s.Account, s.Character) });
+			s.SendXt("trade.accept", new JsonObject { ["trader"] = o.Name, ["character"] = Light(o.Account, o.Character) });   // both open the trade window
 		}
 
 		private static void CancelTrade(World w, Session s)
