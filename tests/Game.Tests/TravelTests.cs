@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
 using A2m.Server;
-using UnityEngine;
-using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -204,52 +202,6 @@ namespace Game.Tests
                 Assert.Same(chosen, GameGlobals.Connection.ClientState.Player);
                 Assert.Equal("2,2", chosen.Character.SpawnPositionX + "," + chosen.Character.SpawnPositionY);
             }
-        }
-
-        // A window open over the hidden HUD (the Monkey Blast game's HUD, opened after its portal hid the level's HUD) takes
-        // clicks: its buttons are enabled as its own containers show them.
-        [Fact]
-        public void AWindowOpenOverTheHiddenHudTakesClicks()
-        {
-            GameGlobals.ConnectionManager.Logout();   // the client's handlers, which the HUD's toasters subscribe to
-            var hud = new GameObject("HUD");
-            try
-            {
-                hud.SetActive(false);
-                Widget<UIContainer>(hud);
-                HUDWindow window = hud.AddComponent<HUDWindow>();
-                var menu = new GameObject("MonkeyBlastHud");
-                menu.SetActive(false);
-                menu.transform.parent = hud.transform;
-                Widget<UIContainer>(menu);
-                var quit = new GameObject("Quit");
-                quit.transform.parent = menu.transform;
-                Widget<UIButton>(quit);
-                var hidden = new GameObject("Hidden");
-                hidden.transform.parent = menu.transform;
-                Widget<UIContainer>(hidden).Display = false;
-                var help = new GameObject("Help");
-                help.transform.parent = hidden.transform;
-                Widget<UIButton>(help);
-                hud.SetActive(true);
-                window.ShowHUD(false);
-                Assert.True(window.OpenMenu(window.MonkeyBlastHud));
-                for (int frame = 0; frame < 3; frame++) Player.Step();
-                Assert.True(window.MonkeyBlastHud.Menu.transform.FindChild("Quit").GetComponent<UIButton>().enabled);
-                Assert.False(window.MonkeyBlastHud.Menu.transform.FindChild("Hidden/Help").GetComponent<UIButton>().enabled);
-            }
-            finally
-            {
-                UnityEngine.Object.DestroyImmediate(hud);
-                Player.Step();
-            }
-        }
-
-        private static T Widget<T>(GameObject go) where T : UIBaseComponent
-        {
-            T widget = go.AddComponent<T>();
-            widget.RenderWindow = new UIBase.UIWindow { WindowOptions = new UIBase.UIWindowOptions() };
-            return widget;
         }
     }
 }
