@@ -20,6 +20,7 @@ namespace Game.Tests
         public InventoryTests()
         {
             string xml = Path.Combine(AppContext.BaseDirectory, "run", "Resources", "XML");
+            GameGlobals.ConnectionManager.Logout();   // creates the client and its handlers, as the game's first read does
             GameGlobals.ItemHandler.ReadLocalizationXml(File.ReadAllText(Path.Combine(xml, "ItemCatalogDict_en-US.xml")));
             GameGlobals.ItemHandler.ReadDescriptionXml(File.ReadAllText(Path.Combine(xml, "ItemCatalog.xml")));
         }
@@ -110,6 +111,9 @@ namespace Game.Tests
                 TradeHandler.OnTradeCompleteDelegate onComplete = () => completed.Set();
                 GameGlobals.TradeHandler.OnTradeAcceptInvitation += onOpen;
                 GameGlobals.TradeHandler.OnTradeComplete += onComplete;
+                var offered = new CountdownEvent(2);   // each side has heard the other's offer before it deals (two connections: a deal sent earlier would be reset by the later offer)
+                TradeHandler.OnTradePropositionDelegate onOffer = (items, bananas) => offered.Signal();
+                GameGlobals.TradeHandler.OnTradeProposition += onOffer;
                 var friend = new GameClient(null);
                 try
                 {
@@ -119,6 +123,7 @@ namespace Game.Tests
                     var invited = new ManualResetEventSlim();
                     var chosen = new ManualResetEventSlim();
                     friendTrade.OnTradeInvitation += trader => invited.Set();
+                    friendTrade.OnTradeProposition += onOffer;
                     friendTrade.OnTradeAcceptInvitation += (trader, character) => opened.Add("friend:" + character.Name);
                     friendCharacters.OnCharacterData += (id, player, light, level) => { if (player != null) chosen.Set(); };
                     var loggedIn = new ManualResetEventSlim();
@@ -139,6 +144,7 @@ namespace Game.Tests
 
                     GameGlobals.TradeHandler.ProposeItems(new Dictionary<int, int> { { Joke, 1 } }, 0);
                     friendTrade.ProposeItems(new Dictionary<int, int>(), 10);
+                    Assert.True(offered.Wait(ServerFixture.Wait));
                     GameGlobals.TradeHandler.DealTrade();
                     friendTrade.DealTrade();
                     Assert.True(completed.Wait(ServerFixture.Wait));
@@ -154,6 +160,7 @@ namespace Game.Tests
                 {
                     GameGlobals.TradeHandler.OnTradeAcceptInvitation -= onOpen;
                     GameGlobals.TradeHandler.OnTradeComplete -= onComplete;
+                    GameGlobals.TradeHandler.OnTradeProposition -= onOffer;
                     GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
                     friend.Disconnect();
                 }
