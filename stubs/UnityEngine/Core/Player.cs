@@ -73,7 +73,7 @@ namespace UnityEngine.StandIn
 			s_pendingLevel = null;
 			if (!additive)
 			{
-				foreach (var go in SceneObjects().Where(g => g.transform.parent == null && !g.m_dontDestroy && (g.hideFlags & HideFlags.DontSave) == 0)) go.DestroyNow();
+				foreach (var go in SceneObjects().Where(g => g.transform.parent == null && !g.m_dontDestroy && (g.hideFlags & HideFlags.DontSave) == 0).Reverse()) go.DestroyNow();
 				Application.s_loadedLevelName = name;
 				Application.s_loadedLevel = Levels.IndexOf(name);
 			}
@@ -85,13 +85,13 @@ namespace UnityEngine.StandIn
 		// Application.Quit asks; the frame ends, then the player quits.
 		static bool s_quitAsked;
 		internal static void AskQuit() { s_quitAsked = true; }
-		// Quits now: OnApplicationQuit to every script, then every object is destroyed.
+		// Quits now: OnApplicationQuit to every script, then every object is destroyed (as a scene's, the last made first).
 		public static void Quit()
 		{
 			if (QuitRequested) return;
 			QuitRequested = true;
 			foreach (var b in Behaviours()) if (!b.m_destroyed && b.m_awoken) Messages.Call(b, "OnApplicationQuit");
-			foreach (var go in SceneObjects().Where(g => g.transform.parent == null)) go.DestroyNow();
+			foreach (var go in SceneObjects().Where(g => g.transform.parent == null).Reverse()) go.DestroyNow();
 		}
 
 		static void RunStarts()
