@@ -190,7 +190,7 @@ static partial class Host
 	static IEnumerable<Obj> ChatAndParty()
 	{
 		yield return O(HudPath + "ChatManager", C("ChatManager", "BubbleChat2D", Tree("BubbleChat2D", O("BubbleChat2D", W("UIContainer", 0, 0, 150, 60), C("Bubble")),
-			O("BubbleChat2D/Text", W("UILabel", 3, 3, 144, 54))), "BubbleChat3D", Tree("BubbleChat3D", O("BubbleChat3D"), O("BubbleChat3D/Icon", Quad()))));
+			O("BubbleChat2D/Text", W("UILabel", 3, 3, 144, 54))), "BubbleChat3D", Tree("BubbleChat3D", O("BubbleChat3D"), O("BubbleChat3D/Icon", C("SkinnedMeshRenderer", "sharedMaterial", new Material((Shader)null))))));
 		yield return O(HudPath + "GroupParty", C("UIParty", "Background", Tree("PartyMemberBackground", O("PartyMemberBackground", Quad()))));
 	}
 	static Comp Quad() { return C("MeshRenderer", "sharedMaterial", new Material((Shader)null)); }

@@ -12,14 +12,16 @@ static partial class Host
 	static readonly Comp[] AvatarParts = { C("Animation"), C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
 
 	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type; its box is the
-	// controller's (2 high), which MovingPlatformClient checks against the platform it stands on.
+	// controller's (2 high), which MovingPlatformClient checks against the platform it stands on. Its visual (rig and joints) is a
+	// prefab of its own, as a slave avatar's is: the controller keeps it on the avatar, the party portraits and the profiler clone it.
 	static GameObject MasterAvatar()
 	{
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		GameObject avatar = Avatar("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
-			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+		GameObject avatar = Tree("MonkeyAvatar", O("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"),
+			C("PlayerController", "AvatarVisualPrefab", Avatar("MonkeyAvatarVisual", new[] { C("Animation") })) }).ToArray()));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
 		return avatar;
 	}
