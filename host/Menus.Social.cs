@@ -9,6 +9,7 @@ static partial class Host
 	static void AddSocialMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
 		AddEventBundles();
+		AddGiftBundles();
 		scenes[scene] = scenes[scene].Concat(new[]
 		{
 			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends);
@@ -22,6 +23,7 @@ static partial class Host
 			O("GlobalHud/HUD/19_MapAndNotificationIcon/NotificationButton", C("UIButton", "MessageOnClick", "OpenNotificationContainer")),
 			// the XMPP messaging of the slash console's /xmpp commands (JabberManager), kept with the HUD as the console is
 			O("GlobalHud/HUD/JabberManager", C("JabberManager")),
+			GiftZoneWraps(),
 		}).Concat(ChatMenu()).Concat(SocialNoteBookMenu()).Concat(MailMenu()).Concat(EventMenus()).ToArray();
 	}
 }

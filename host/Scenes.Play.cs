@@ -102,9 +102,11 @@ static partial class Host
 	// The level bundle's main asset (a LevelXMLBundle holding the level's XML) and the one enemy it places.
 	static void AddPlayLibrary()
 	{
-		// the animation banks that SceneData has the AnimationBankManager load (placeholders: no clips; play waits for _Main and _Use)
+		// the animation banks that SceneData has the AnimationBankManager load (placeholders; play waits for _Main and _Use): the main bank's
+		// idle, which the profiler's clones play, is an empty clip
 		foreach (string bank in new[] { "AnimationBank_Main", "AnimationBank_Use", "AnimationBank_EmoteBase", "AnimationBank_Emote1", "AnimationBank_Emote_Chicken01" })
-			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>()));
+			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>().Animations = bank != "AnimationBank_Main" ? new List<picoLib.AnimInfo>()
+				: new List<picoLib.AnimInfo> { new picoLib.AnimInfo { Name = "Idles01", Animation = new AnimationClip() } }));
 		Player.AddResource("Levels/LV_CRS_townsquare01", Player.CreatePrefab("LV_CRS_townsquare01", go =>
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();

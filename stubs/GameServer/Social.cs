@@ -38,7 +38,7 @@ namespace GameServer
 			Add("mail.inbox", (w, s, p) => s.SendXt("mail.inbox", new JsonObject { ["headers"] = Array(Mails(w, s).OrderByDescending(m => (int)m["id"]).Select(MailHeader)) }));
 			Add("mail.read", MailRead);
 			Add("mail.send", MailSend);
-			Add("mail.delete", (w, s, p) => { JsonObject m = Mails(w, s).FirstOrDefault(x => (int)x["id"] == Int(p, "id")); if (m != null) Arr(w.Data, "mail").Remove(m); s.SendXt("mail.delete", m != null ? new JsonObject { ["id"] = Int(p, "id") } : new JsonObject { ["id"] = Int(p, "id"), ["error"] = "no such mail" }); });
+			Add("mail.delete", (w, s, p) => { JsonObject m = Mails(w, s).FirstOrDefault(x => (int)x["id"] == Int(p, "id")); if (m != null) { Arr(w.Data, "mail").Remove(m); Console.WriteLine("GameServer: " + s.Name + " deleted mail " + m["id"] + " from " + m["from"]); } s.SendXt("mail.delete", m != null ? new JsonObject { ["id"] = Int(p, "id") } : new JsonObject { ["id"] = Int(p, "id"), ["error"] = "no such mail" }); });
 			Add("supergive.mails", (w, s, p) => s.SendXt("supergive.mails", new JsonObject { ["mails"] = Array(SystemMails(w, s).Select(m => m.DeepClone())) }));
 			Add("supergive.ack", SupergiveAck);
 			Add("messages.poll", (w, s, p) => s.SendXt("messages.poll", new JsonObject { ["messages"] = Arr(s.Character, "messages").DeepClone() }));

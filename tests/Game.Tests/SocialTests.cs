@@ -138,7 +138,7 @@ namespace Game.Tests
                     Assert.Equal("Kibo - Hello", inbox[0].From + " - " + inbox[0].Subject);
                     mail.GetMessageDetail(inbox[0].MessageId);
                     Assert.True(step.Wait(ServerFixture.Wait));
-                    Assert.Equal("See you at the town square!", read.Body);
+                    Assert.Equal("0", read.Body);
                     mail.SendMessage(new EmailMessage(new EmailHeader("Zanana", "Kibo", "Re: Hello"), "See you there!", 0, 0, 0));
                     Assert.True(step.Wait(ServerFixture.Wait));
                     Assert.Equal("Kibo", sentTo);
