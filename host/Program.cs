@@ -262,7 +262,8 @@ static partial class Host
 						foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).Where(g => g.activeInHierarchy && g.name.Contains(arg)))
 						{
 							Component status = go.GetComponent("EnemyController") != null ? go.GetComponent("InterObjStatus") : null;   // an enemy's health
-							Console.WriteLine("where: " + go.name + " " + go.transform.position.ToString("F2") + (status != null ? " health " + Get(status, "Health") : ""));
+							Component ai = go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetField("DebugCurrentState") != null);   // an AI state machine's state
+							Console.WriteLine("where: " + go.name + " " + go.transform.position.ToString("F2") + (status != null ? " health " + Get(status, "Health") : "") + (ai != null ? " state " + Get(ai, "DebugCurrentState") : ""));
 						}
 						break;
 					case "quit": Player.Quit(); break;

@@ -111,7 +111,7 @@ static partial class Host
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "NPC_Elder", "COL_LostBanana", "PF_Portal" }.Concat(LevelObjectPrefabs).ToList();
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "NPC_Elder", "COL_LostBanana", "PF_Portal", "SOC_GlobalEvent" }.Concat(LevelObjectPrefabs).ToList();
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
@@ -138,5 +138,6 @@ static partial class Host
 		AddQuestPrefabs();
 		AddLevelObjectPrefabs();
 		AddTravelPrefabs();
+		AddSocialEventPrefab();
 	}
 }

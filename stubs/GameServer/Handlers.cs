@@ -276,7 +276,7 @@ namespace GameServer
 			SendNpcStatus(w, s);
 			HousingInit(w, s);
 			StartEnemies(w, s);
-			SendZoneNotice(w, s);
+			SendLevelNotices(w, s);
 		}
 
 		/// <summary>The session leaves its room (level change, logout, disconnect): sync.playerLeave to the others.</summary>
