@@ -10,6 +10,7 @@ static partial class Host
 	{
 		AddEventBundles();
 		AddGiftBundles();
+		AddLevelUpMenuBundle();
 		scenes[scene] = scenes[scene].Concat(new[]
 		{
 			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends);

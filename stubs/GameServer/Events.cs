@@ -1,7 +1,8 @@
 // Stand-in for the game's server: the events of the world (the seed data's "event": the main event,
 // its secondary events and timed event), told to each player as a level loads (description.eventInfo), and
 // the zone operators' notice of the level (the seed data's "zoneNotices" by level: zone.notification), told
-// to each player once it is in the level, with the state of the level's social events.
+// to each player once it is in the level, with the state of the level's social events; the message
+// center's level-ups.
 using System.Linq;
 using System.Text.Json.Nodes;
 
@@ -27,6 +28,15 @@ namespace GameServer
 				PushEvent(new[] { s }, (string)e["id"], GlobalInteractionEvent, (float?)e["done"] ?? 0f);
 				PushEvent(new[] { s }, (string)e["id"], AIStateEvent, "AIStateGlobalInteractionInactive~0|" + state + "~0");
 			}
+		}
+
+		/// <summary>The message center keeps each level reached for the character (polled as the client enters a level) until deleted.</summary>
+		private static void KeepLevelUpMessage(JsonObject c)
+		{
+			JsonArray messages = Arr(c, "messages");
+			long mid = messages.Select(m => (long)m["mid"]).DefaultIfEmpty(0).Max() + 1;
+			messages.Add(new JsonObject { ["mid"] = mid, ["expiry"] = 0, ["type"] = "levelUp",
+				["lu"] = new JsonObject { ["level"] = (int)c["level"], ["maxHp"] = (int)c["maxHp"], ["itemId"] = -1, ["zenveLin"] = 0 } });
 		}
 	}
 }

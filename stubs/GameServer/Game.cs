@@ -158,6 +158,7 @@ namespace GameServer
 				c["hp"] = c["maxHp"].DeepClone();
 				c["badgePoints"] = ((int?)c["badgePoints"] ?? 0) + 1;
 				Push(Room(w, s), "character.levelUp", new JsonObject { ["user"] = s.UserId, ["level"] = (int)c["level"], ["maxHp"] = (int)c["maxHp"], ["itemId"] = -1, ["zenveLin"] = 0 });
+				KeepLevelUpMessage(c);
 			}
 			int level = (int)c["level"];
 			s.SendXt("character.reputation", new JsonObject { ["xp"] = (int)c["xp"], ["xpLevel"] = XpFor(level), ["xpNext"] = XpFor(level + 1) });
