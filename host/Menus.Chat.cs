@@ -48,4 +48,16 @@ static partial class Host
 		yield return O(p + "CanChatMask/SendButton", Button(150, 255, 60, 25, "Send", "SendMessage"));
 		yield return O(p + "CanChatMask/FavButton", Button(215, 255, 60, 25, "Fav", "AddFavorite"));
 	}
+
+	// The emotes wheel (UIEmoteMenu), opened by a click on the player's own avatar while it stands idle: an emote button a code-known
+	// emote (EmoteClicked with its name); over the members' emote (drawn under it), the group of disabled buttons shown to non-members (BlockedEmoteClicked).
+	static IEnumerable<Obj> EmotesWheel()
+	{
+		const string m = "GlobalHud/HUD/EmotesWheel", p = m + "/";
+		yield return O(m, MenuRoot(300, 180, 200, 200), C("UIEmoteMenu", "Backgrounds", Textures(2).ToArray()));
+		yield return O(p + "CrowButton", Button(10, 80, 85, 40, "Crow", "EmoteClicked", "Crow01"));
+		yield return O(p + "MusclePoseButton", W("UIButton", 105, 80, 85, 40, "MessageOnClick", "EmoteClicked", "MessageDataOnClick", "MusclePose01", "Content", new GUIContent("Muscles"), "Depth", 2));
+		yield return O(p + "DisabledPremiumButtonGroup", W("UIContainer", 105, 80, 85, 40));
+		yield return O(p + "DisabledPremiumButtonGroup/MusclePoseDisabled", Button(0, 0, 85, 40, "Members", "BlockedEmoteClicked", "MusclePose01"));
+	}
 }

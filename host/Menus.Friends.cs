@@ -73,4 +73,19 @@ static partial class Host
 		for (int i = 0; i < statuses.Length; i++)
 			yield return O(p + statuses[i][0], Button(10 + 68 * i, 305, 65, 25, statuses[i][1], statuses[i][2]), C("UIInspector"));
 	}
+
+	// The party panel's auto-group icon (UIAutoGroupGamesHudIcon, found by name as the party's group changes): the waiting icon and its
+	// tooltips (waiting with its time, match found, quit queue, timed out), all hidden until the server queues the party for a game.
+	static IEnumerable<Obj> AutoGroupIcon()
+	{
+		const string a = "GlobalHud/HUD/GroupParty/AutoGroupGames", p = a + "/";
+		yield return O(a, W("UIContainer", 205, 0, 200, 120), C("UIAutoGroupGamesHudIcon"));
+		yield return O(p + "AutoGroupWaitingIcon", Button(0, 0, 40, 40, "Games", "PlaceHolderMethod"));
+		foreach (string tip in new[] { "ToolTipWaiting", "ToolTipMatchFound", "ToolTipQuitQueue", "ToolTipTimedOut" })
+		{
+			yield return O(p + tip, W("UIContainer", 45, 0, 150, 60, "Display", false));
+			yield return O(p + tip + "/TitleText", W("UILabel", 0, 0, 150, 25));
+			yield return O(p + tip + "/TimeRemainingText", W("UILabel", 0, 30, 150, 25));
+		}
+	}
 }
