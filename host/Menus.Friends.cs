@@ -88,4 +88,128 @@ static partial class Host
 			yield return O(p + tip + "/TimeRemainingText", W("UILabel", 0, 30, 150, 25));
 		}
 	}
+
+	// The contextual menu of a clicked avatar (UISocialContextualMenu): one action box a relation to the player (friend or not, in the
+	// party or not, do-not-disturb), each its background's size by its textures (roll over, roll off); the player's picture, name and
+	// level; report and block. Its buttons send SocialContextualMenuButtonHandler's messages.
+	static IEnumerable<Obj> SocialContextualMenu()
+	{
+		const string m = "GlobalHud/HUD/SocialContextualMenu", p = m + "/";
+		string[] states = { "AddFriend_AddGroup", "AddFriend_RemoveGroup", "RemoveFriend_AddGroup", "RemoveFriend_RemoveGroup", "DoNotDisturbActions" };
+		var fields = new List<object>();
+		foreach (string t in new[] { "AddFriendAddGroupTexture", "AddFriendRemoveGroupTexture", "RemoveFriendAddGroupTexture", "RemoveFriendRemoveGroupTexture", "DoNotDisturbActionsTexture" })
+			fields.AddRange(new object[] { t, new[] { new Texture2D(220, 200), new Texture2D(220, 200) } });
+		yield return O(m, MenuRoot(300, 150, 220, 200), C("UISocialContextualMenu", fields.ToArray()), C("SocialContextualMenuButtonHandler"));
+		yield return O(p + "7_PlayerIconSnapShot", W("UITexture", 5, 5, 40, 40));
+		yield return O(p + "8_PlayerName", W("UILabel", 50, 5, 120, 20));
+		yield return O(p + "13_PlayerLevel", W("UILabel", 175, 5, 40, 20));
+		foreach (string state in states)
+		{
+			yield return O(p + state, W("UIContainer", 0, 30, 220, 130, "Display", false));
+			string[][] actions = state == "DoNotDisturbActions" ? new[] { new[] { "Inspect", "OnInspectButton" } } : new[]
+			{
+				state.StartsWith("Add") ? new[] { "Add friend", "OnFriendInviteButton" } : new[] { "Unfriend", "OnFriendRemoveButton" },
+				state.EndsWith("AddGroup") ? new[] { "Party", "OnGroupInviteButton" } : new[] { "Kick", "OnGroupRemoveButton" },
+				new[] { "Chat", "OnChatButton" }, new[] { "Trade", "OnTradeButton" }, new[] { "Inspect", "OnInspectButton" },
+			};
+			for (int i = 0; i < actions.Length; i++)
+				yield return O(p + state + "/" + actions[i][1], Button(10 + 105 * (i % 2), 5 + 30 * (i / 2), 95, 25, actions[i][0], actions[i][1]));
+		}
+		yield return O(p + "ReportAndBlock", W("UIContainer", 0, 165, 220, 30));
+		yield return O(p + "ReportAndBlock/11_Report", Button(10, 0, 60, 25, "Report", "OnReportButton"));
+		yield return O(p + "ReportAndBlock/12_Block", Button(75, 0, 60, 25, "Block", "OnBlockButton"));
+		yield return O(p + "ReportAndBlock/12_Unblock", Button(75, 0, 60, 25, "Unblock", "OnUnblockButton"));
+		yield return O(p + "ReportAndBlock/10_BlockUnblockLabel", W("UILabel", 140, 0, 70, 25));
+		yield return O(p + "ReportAndBlock/14_PlayerBlockedIcon", W("UILabel", 190, 0, 25, 25));
+	}
+
+	// The newer contextual menu (UISocialContextualMenuVersion2, /socialcontextualmenuv2): its backgrounds (normal and do-not-disturb),
+	// one button an action, the player's picture, name and level at the positions of each background; textures by TextureNames.
+	static IEnumerable<Obj> SocialContextualMenuV2()
+	{
+		const string m = "GlobalHud/HUD/SocialContextualMenuV2", p = m + "/";
+		int textures = System.Enum.GetValues(typeof(UISocialContextualMenuVersion2.TextureNames)).Length;
+		string[][] buttons =
+		{
+			new[] { "AddFriendButton", "Add friend", "OnFriendInviteButton" }, new[] { "RemoveFriendButton", "Unfriend", "OnFriendRemoveButton" },
+			new[] { "GroupButton", "Party", "OnGroupInviteButton" }, new[] { "UnGroupButton", "Kick", "OnGroupRemoveButton" }, new[] { "ChatButton", "Chat", "OnChatButton" },
+			new[] { "TradeButton", "Trade", "OnTradeButton" }, new[] { "BattlePetButton", "Pets", "OnPetArenaButton" }, new[] { "MedalsButton", "Medals", "OnAchievementsButton" },
+			new[] { "VisitHomeButton", "Visit", "OnVisitHomeButton" }, new[] { "InviteHomeButton", "Invite home", "OnInviteHomeButton" }, new[] { "ReportButton", "Report", "OnReportButton" },
+			new[] { "BlockButton", "Block", "OnBlockButton" }, new[] { "GoToFriendButton", "Travel", "OnTravelButton" },
+			new[] { "DNDReportButton", "Report", "OnReportButton" }, new[] { "DNDBlockButton", "Block", "OnBlockButton" }, new[] { "DNDUnblockButton", "Unblock", "OnUnblockButton" },
+		};
+		var fields = new List<object> { "SocialContextualMenuBG", "@" + p + "Background", "SocialContextualMenuDNDBG", "@" + p + "BackgroundDND", "_playerIconSnapShot", "@" + p + "PlayerIconSnapShot",
+			"_playerNameLabel", "@" + p + "PlayerName", "_playerLevelLabel", "@" + p + "PlayerLevel", "playerIconHighight", "@" + p + "PlayerIconHighlight", "DNDBlockIcon", "@" + p + "DNDBlockIcon",
+			"solidTextures", Enumerable.Range(0, textures).Select(i => new Texture2D(1, 1)).ToArray(), "alphaTextures", Enumerable.Range(0, textures).Select(i => new Texture2D(1, 1)).ToArray(),
+			"_playerIconSnapShotPos", new[] { 5f, 5f }, "_playerNameLabelPos", new[] { 50f, 50f }, "_playerLevelLabelPos", new[] { 175f, 175f }, "_playerIconHighlightPos", new[] { 5f, 5f } };
+		foreach (string[] b in buttons) fields.AddRange(new object[] { b[0], "@" + p + b[0] });
+		yield return O(m, MenuRoot(300, 150, 220, 260), C("UISocialContextualMenuVersion2", fields.ToArray()), C("SocialContextualMenuButtonHandler"));
+		yield return O(p + "Background", W("UIContainer", 0, 0, 220, 260, "Depth", 2));
+		yield return O(p + "BackgroundDND", W("UIContainer", 0, 0, 220, 260, "Depth", 2, "Display", false));
+		yield return O(p + "PlayerIconSnapShot", W("UITexture", 5, 5, 40, 40));
+		yield return O(p + "PlayerIconHighlight", W("UIButton", 5, 5, 40, 40));
+		yield return O(p + "PlayerName", W("UILabel", 50, 5, 120, 20));
+		yield return O(p + "PlayerLevel", W("UILabel", 175, 5, 40, 20));
+		yield return O(p + "DNDBlockIcon", W("UILabel", 190, 25, 25, 25));
+		// the pairs that replace each other (add or remove, invite or kick, the do-not-disturb ones) share a place
+		int[] slot = { 0, 0, 1, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 8, 9, 11 };
+		for (int i = 0; i < buttons.Length; i++)
+			yield return O(p + buttons[i][0], Button(10 + 105 * (slot[i] % 2), 50 + 30 * (slot[i] / 2), 95, 25, buttons[i][1], buttons[i][2]));
+	}
+
+	// The newer social notebook (UISocialNoteBookVersion2, /socialnotebookv2): tabs, the list in its scroll view and scroll bar, the
+	// search, the party's options and leader, the privacy page and the menu of an offline player, each button sending the notebook's message.
+	static IEnumerable<Obj> SocialNoteBookV2Menu()
+	{
+		const string m = "GlobalHud/HUD/SocialNoteBookV2", p = m + "/";
+		string[][] buttons =
+		{
+			new[] { "TabContacts", "Friends", "TabSelected", "Contacts", "10,35,100,25" }, new[] { "TabGroup", "Party", "TabSelected", "Group", "115,35,100,25" },
+			new[] { "TabZone", "Nearby", "TabSelected", "Zone", "220,35,100,25" }, new[] { "PrivacyButton", "Privacy", "OnPrivacy", "", "325,35,30,25" },
+			new[] { "ShowOfflineButton", "o", "OnShowOfflineClicked", "", "10,305,25,25" }, new[] { "SearchButton", "Search", "OnSearch", "", "250,335,90,25" },
+			new[] { "SeekingGroupButton", "LFG", "ToggleLookingForGroup", "", "10,305,100,25" }, new[] { "LeaveGroupButton", "Leave party", "OnLeave", "", "120,305,100,25" },
+			new[] { "MakeLeaderButton", "Make leader", "OnPromote", "", "230,305,100,25" }, new[] { "PrivacyChatButton", "Bubbles", "ToggleHideChatBubble", "", "10,70,160,25" },
+			new[] { "PrivacyDNDButton", "Do not disturb", "ToggleDoNotDisturb", "", "10,100,160,25" }, new[] { "PrivacyEveryoneCheck", "Everyone", "OnPrivacyEveryone", "", "10,130,160,25" },
+			new[] { "PrivacyFriendsCheck", "Friends only", "OnPrivacyFriend", "", "180,130,160,25" }, new[] { "PrivacyHouseButton", "House", "OnHouseButtonToggle", "", "10,160,160,25" },
+			new[] { "PrivacyMemberButton", "Member", "TogglePremiumDisplay", "", "10,190,160,25" }, new[] { "PrivacyPartyButton", "LFG", "ToggleLookingForGroup", "", "10,220,160,25" },
+			new[] { "PrivacyBackButton", "Back", "OnPrivacyBack", "", "10,260,100,25" },
+		};
+		string[][] offline = { new[] { "OfflineAddFriendButton", "Add friend", "OnFriendInviteButton" }, new[] { "OfflineBlockButton", "Block", "OnBlockButton" },
+			new[] { "OfflineReportButton", "Report", "OnReportButton" }, new[] { "OfflineVisitHomeButton", "Visit", "OnVisitHomeButton" } };
+		var fields = new List<object> { "SocialMonkeyItem", SocialMonkeyRow(), "SocialMonkeyScrollView", "@" + p + "List/ScrollView", "SocialMonkeyScrollContainer", "@" + p + "List",
+			"ScrollBackground", "@" + p + "List/ScrollBackground", "ShowOfflineBG", "@" + p + "ShowOfflineBG", "SearchField", "@" + p + "SearchField", "GroupLeader", "@" + p + "GroupLeader",
+			"OfflineContextMenu", "@" + p + "Offline", "OfflineMonkeyLevel", "@" + p + "Offline/Level", "OfflineMonkeyName", "@" + p + "Offline/Name", "ColumnHeaders", "@" + p + "ColumnHeaders",
+			"SortNameArrow", "@" + p + "ColumnHeaders/SortNameArrow", "SortLevelArrow", "@" + p + "ColumnHeaders/SortLevelArrow", "BackgroundLabel", "@" + p + "Background",
+			"Backgrounds", Textures(3).ToArray(), "OfflineTextures", Textures(2).ToArray(), "ArrowsSort", Textures(8).ToArray() };
+		foreach (string[] b in buttons.Concat(offline)) fields.AddRange(new object[] { b[0], "@" + p + (b.Length == 3 ? "Offline/" : "") + b[0] });
+		yield return O(m, MenuRoot(430, 60, 360, 400), C("UISocialNoteBookVersion2", fields.ToArray()));
+		yield return O(p + "Background", W("UILabel", 0, 0, 360, 400, "Depth", 2));
+		yield return O(p + "CloseButton", Button(325, 5, 30, 25, "X", "QuitMenu", "SocialNoteBookV2"));
+		foreach (string[] b in buttons)
+		{
+			float[] r = b[4].Split(',').Select(float.Parse).ToArray();
+			yield return O(p + b[0], Button(r[0], r[1], r[2], r[3], b[1], b[2], b[3]));
+		}
+		yield return O(p + "ShowOfflineBG", W("UILabel", 40, 305, 150, 25, "Content", new GUIContent("Show offline")));
+		yield return O(p + "SearchField", W("UITextField", 10, 335, 230, 25));
+		yield return O(p + "GroupLeader", W("UIContainer", 10, 65, 340, 25));
+		yield return O(p + "GroupLeader/Label", W("UILabel", 0, 0, 340, 25));
+		yield return O(p + "ColumnHeaders", W("UIContainer", 10, 65, 340, 20));
+		yield return O(p + "ColumnHeaders/SortNameButton", Button(0, 0, 150, 20, "Name", "SortByName"));
+		yield return O(p + "ColumnHeaders/SortNameArrow", W("UIButton", 150, 0, 20, 20));
+		yield return O(p + "ColumnHeaders/SortLevelButton", Button(220, 0, 60, 20, "Level", "SortByLevel"));
+		yield return O(p + "ColumnHeaders/SortLevelArrow", W("UIButton", 280, 0, 20, 20));
+		yield return O(p + "List", W("UIContainer", 10, 90, 340, 210));
+		yield return O(p + "List/ScrollBackground", W("UILabel", 0, 0, 300, 210, "Depth", 2));
+		yield return O(p + "List/ScrollView", W("UIScrollViewContainer", 0, 0, 300, 210));
+		yield return O(p + "5_BarScrollView", W("UIContainer", 315, 90, 30, 210));
+		yield return O(p + "5_BarScrollView/SB_ScrollUp", Button(0, 0, 30, 25, "^", "ScrollUp"));
+		yield return O(p + "5_BarScrollView/VerticalSB", W("UIScrollbar", 5, 30, 20, 150));
+		yield return O(p + "5_BarScrollView/SB_ScrollDown", Button(0, 185, 30, 25, "v", "ScrollDown"));
+		yield return O(p + "Offline", W("UIContainer", 60, 120, 240, 120, "Display", false));
+		yield return O(p + "Offline/Name", W("UILabel", 10, 5, 150, 20));
+		yield return O(p + "Offline/Level", W("UILabel", 170, 5, 60, 20));
+		for (int i = 0; i < offline.Length; i++)
+			yield return O(p + "Offline/" + offline[i][0], Button(10 + 115 * (i % 2), 35 + 30 * (i / 2), 105, 25, offline[i][1], offline[i][2]));
+	}
 }

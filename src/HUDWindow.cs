@@ -255,10 +255,11 @@ public partial class HUDWindow : MonoBehaviour
 	{
 		if (menu.MenuContainer != null)
 			menu.MenuContainer.Data = data;
-		// The menu's own scripts hear its name (OpenMenu) as it opens.
-		menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
+		// The menu's own scripts hear its name (OpenMenu) once its openers have given it their data (the clicked avatar of a contextual menu).
+		if (menu.Menu != null)
+			menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 	}
 
 	// Opening a menu closes the others, except those it lists in InteractionMenu, those that may
