@@ -16,7 +16,7 @@ static partial class Host
 {
 	// An object of a scene: "UI/Labels/Files" makes the parents too. A component is its type name and
 	// inspector values as name/value pairs: "@Path" names an object of the scene (or a component of
-	// it, by the field's type; an array of them for an array field), an Obj builds a prefab, "A.B" sets a member of a member.
+	// it, by the field's type; an array of them for an array or list field), an Obj builds a prefab, "A.B" sets a member of a member.
 	class Obj { public string Path, Tag; public Comp[] Comps; }
 	class Comp { public string Type; public object[] Values; }
 	static Obj O(string path, params Comp[] comps) { return new Obj { Path = path, Comps = comps }; }
@@ -200,6 +200,12 @@ static partial class Host
 			Array array = Array.CreateInstance(type.GetElementType(), elements.Length);
 			for (int i = 0; i < elements.Length; i++) array.SetValue(Convert(elements[i], type.GetElementType(), made), i);
 			value = array;
+		}
+		else if (value is string[] && type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))   // a list of them
+		{
+			var list = (System.Collections.IList)Activator.CreateInstance(type);
+			foreach (string path in (string[])value) list.Add(Convert(path, type.GetGenericArguments()[0], made));
+			value = list;
 		}
 		if (value == null || type.IsInstanceOfType(value)) return value;
 		return System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);

@@ -257,7 +257,13 @@ public partial class HUDWindow : MonoBehaviour
 			menu.MenuContainer.Data = data;
 		if (MenuInstantiateDone != null)
 			MenuInstantiateDone(menu.MenuName, data);
-		// The menu's own scripts hear its name (OpenMenu) once its openers have given it their data (the clicked avatar of a contextual menu).
+		StartCoroutine(TellMenuOpened(menu));
+	}
+
+	// The menu's own scripts hear its name (OpenMenu) once they have started and those who opened it have set it up.
+	private System.Collections.IEnumerator TellMenuOpened(UIMenu menu)
+	{
+		yield return null;
 		if (menu.Menu != null)
 			menu.Menu.SendMessage("OpenMenu", menu.MenuName, SendMessageOptions.DontRequireReceiver);
 	}
@@ -310,6 +316,8 @@ public partial class HUDWindow : MonoBehaviour
 			SideMenuBar.LockAllMenu(menu, false);
 		if (menu.Menu != null)
 		{
+			// The menu's scripts hear it close (OnQuitMenu) before it goes: the paper doll sends the changed equipment, the inventory its trashed items.
+			menu.Menu.BroadcastMessage("OnQuitMenu", SendMessageOptions.DontRequireReceiver);
 			if (MainWindow != null && menu.MenuContainer != null)
 				MainWindow.RemoveChild(menu.MenuContainer);
 			Destroy(menu.Menu);

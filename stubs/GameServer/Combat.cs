@@ -36,6 +36,7 @@ namespace GameServer
 			if (loot != 0 && w.FindItem(loot) != null) SendInventory(s, new[] { ChangeItem(s.Character, loot, 1) });
 			if ((int?)e.Data["xp"] is int xp && xp > 0) AddXp(w, s, xp);
 			QuestProgress(w, s, "defeat", e.Id);   // a quest's defeat objective (Quests.cs)
+			AchievementAction(w, s, "enemyDefeated");   // the achievements that count defeated enemies (Achievements.cs)
 		}
 
 		/// <summary>With no enemy in range, the weapon hits the nearest unbroken breakable of the level within it.</summary>

@@ -31,8 +31,7 @@ namespace GameServer
 			Add("petBattle.inviteResponse", (w, s, p) => w.Online(Str(p, "to"))?.SendXt("petBattle.inviteResponse", new JsonObject { ["from"] = Str(p, "to"), ["to"] = s.Name, ["accept"] = false, ["status"] = Bool(p, "accept") ? 1 : Int(p, "status", 1) }));
 			Add("petBattle.requestPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
 			Add("petBattle.cancelPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
-			foreach (string cmd in new[] { "petBattle.requestAi", "petBattle.start", "petBattle.selectPets", "petBattle.preAttack", "petBattle.attack", "petBattle.skipTurn", "petBattle.quit", "petBattle.resultsComplete", "petBattle.evolve" })
-				Add(cmd, (w, s, p) => s.SendXt(cmd, Error("pet battles are not run by this server")));
+			AddPets();   // battles against the AI opponent (Pets.cs)
 			// minigames
 			Add("minigame.waypoint", (w, s, p) => Push(Room(w, s), "minigame.waypoint", new JsonObject { ["goId"] = Str(p, "goId"), ["waypoint"] = Str(p, "waypoint"), ["characterId"] = (int)s.Character["id"] }));
 			Add("minigame.finished", MinigameFinished);

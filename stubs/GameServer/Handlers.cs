@@ -100,7 +100,7 @@ namespace GameServer
 			f["xpNext"] = XpFor(level + 1);
 			f["nc"] = w.Paid(s.Account).Premium;
 			f["guestPassExpire"] = false;
-			f["inventory"] = Arr(c, "inventory").DeepClone();
+			f["inventory"] = Array(Arr(c, "inventory").Select(i => Unworn(c, i.AsObject())).Where(i => (int)i["count"] > 0));
 			f["hotbar"] = Hotbar(c);
 			return f;
 		}
@@ -122,7 +122,7 @@ namespace GameServer
 			World.PaidState paid = w.Paid(s.Account);
 			JsonObject ext = new JsonObject
 			{
-				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(),
+				["Admin"] = s.Account["admin"]?.ToString() ?? "0", ["UserName"] = (string)s.Account["name"], ["UserId"] = s.Account["id"].ToString(), ["ExternalId"] = s.Account["id"].ToString(),
 				["SubscriptionStatus"] = paid.Member ? "1" : "0", ["MALE_FEMALE"] = "", ["BIRTH_DATE"] = "",
 				["EmailAddress"] = "", ["PlayerName"] = (string)s.Account["name"], ["A2MName"] = (string)s.Account["name"],
 				["CharacterName"] = s.Account["lastCharacter"]?.ToString() ?? "", ["WorldId"] = s.Zone, ["Affiliate"] = "",
@@ -132,7 +132,9 @@ namespace GameServer
 				// read by the NPC trade window's statistics
 				["Game"] = "", ["GameType"] = "", ["World"] = s.Zone, ["Zone"] = s.Zone,
 				// read by the quests' statistics
-				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = ""
+				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = "",
+				// read by the crafting and shop statistics
+				["Name"] = (string)s.Account["name"], ["Tribe"] = "", ["Gender"] = "", ["VisitorName"] = (string)s.Account["name"], ["UserID"] = s.Account["id"].ToString(), ["DOB"] = ""
 			};
 			// the user's age where the account has one (the bug report asks a user under 13, or of no known age, for a contact e-mail)
 			if (s.Account["age"] != null) ext["AGE"] = s.Account["age"].ToString();
@@ -267,6 +269,7 @@ namespace GameServer
 			if (s.Level == null) return;
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
 			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
+			SendPet(w, s);
 			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);
