@@ -75,11 +75,12 @@ static partial class Host
 	}
 
 	// The party panel's auto-group icon (UIAutoGroupGamesHudIcon, found by name as the party's group changes): the waiting icon and its
-	// tooltips (waiting with its time, match found, quit queue, timed out), all hidden until the server queues the party for a game.
+	// tooltips (waiting with its time, match found, quit queue, timed out), all hidden until the server queues the party for a game;
+	// its frame leaves the mouse to what lies under it (the chat's channel buttons).
 	static IEnumerable<Obj> AutoGroupIcon()
 	{
 		const string a = "GlobalHud/HUD/GroupParty/AutoGroupGames", p = a + "/";
-		yield return O(a, W("UIContainer", 205, 0, 200, 120), C("UIAutoGroupGamesHudIcon"));
+		yield return O(a, W("UIContainer", 205, 0, 200, 120, "TriggerTooltip", false), C("UIAutoGroupGamesHudIcon"));
 		yield return O(p + "AutoGroupWaitingIcon", Button(0, 0, 40, 40, "Games", "PlaceHolderMethod"));
 		foreach (string tip in new[] { "ToolTipWaiting", "ToolTipMatchFound", "ToolTipQuitQueue", "ToolTipTimedOut" })
 		{
@@ -89,42 +90,10 @@ static partial class Host
 		}
 	}
 
-	// The contextual menu of a clicked avatar (UISocialContextualMenu): one action box a relation to the player (friend or not, in the
-	// party or not, do-not-disturb), each its background's size by its textures (roll over, roll off); the player's picture, name and
-	// level; report and block. Its buttons send SocialContextualMenuButtonHandler's messages.
-	static IEnumerable<Obj> SocialContextualMenu()
-	{
-		const string m = "GlobalHud/HUD/SocialContextualMenu", p = m + "/";
-		string[] states = { "AddFriend_AddGroup", "AddFriend_RemoveGroup", "RemoveFriend_AddGroup", "RemoveFriend_RemoveGroup", "DoNotDisturbActions" };
-		var fields = new List<object>();
-		foreach (string t in new[] { "AddFriendAddGroupTexture", "AddFriendRemoveGroupTexture", "RemoveFriendAddGroupTexture", "RemoveFriendRemoveGroupTexture", "DoNotDisturbActionsTexture" })
-			fields.AddRange(new object[] { t, new[] { new Texture2D(220, 200), new Texture2D(220, 200) } });
-		yield return O(m, MenuRoot(300, 150, 220, 200), C("UISocialContextualMenu", fields.ToArray()), C("SocialContextualMenuButtonHandler"));
-		yield return O(p + "7_PlayerIconSnapShot", W("UITexture", 5, 5, 40, 40));
-		yield return O(p + "8_PlayerName", W("UILabel", 50, 5, 120, 20));
-		yield return O(p + "13_PlayerLevel", W("UILabel", 175, 5, 40, 20));
-		foreach (string state in states)
-		{
-			yield return O(p + state, W("UIContainer", 0, 30, 220, 130, "Display", false));
-			string[][] actions = state == "DoNotDisturbActions" ? new[] { new[] { "Inspect", "OnInspectButton" } } : new[]
-			{
-				state.StartsWith("Add") ? new[] { "Add friend", "OnFriendInviteButton" } : new[] { "Unfriend", "OnFriendRemoveButton" },
-				state.EndsWith("AddGroup") ? new[] { "Party", "OnGroupInviteButton" } : new[] { "Kick", "OnGroupRemoveButton" },
-				new[] { "Chat", "OnChatButton" }, new[] { "Trade", "OnTradeButton" }, new[] { "Inspect", "OnInspectButton" },
-			};
-			for (int i = 0; i < actions.Length; i++)
-				yield return O(p + state + "/" + actions[i][1], Button(10 + 105 * (i % 2), 5 + 30 * (i / 2), 95, 25, actions[i][0], actions[i][1]));
-		}
-		yield return O(p + "ReportAndBlock", W("UIContainer", 0, 165, 220, 30));
-		yield return O(p + "ReportAndBlock/11_Report", Button(10, 0, 60, 25, "Report", "OnReportButton"));
-		yield return O(p + "ReportAndBlock/12_Block", Button(75, 0, 60, 25, "Block", "OnBlockButton"));
-		yield return O(p + "ReportAndBlock/12_Unblock", Button(75, 0, 60, 25, "Unblock", "OnUnblockButton"));
-		yield return O(p + "ReportAndBlock/10_BlockUnblockLabel", W("UILabel", 140, 0, 70, 25));
-		yield return O(p + "ReportAndBlock/14_PlayerBlockedIcon", W("UILabel", 190, 0, 25, 25));
-	}
-
 	// The newer contextual menu (UISocialContextualMenuVersion2, /socialcontextualmenuv2): its backgrounds (normal and do-not-disturb),
 	// one button an action, the player's picture, name and level at the positions of each background; textures by TextureNames.
+	// The menu checks the mouse against its backgrounds' rectangles in screen points: its root covers the screen (leaving the mouse
+	// to what lies under it) and its parts are placed in screen points.
 	static IEnumerable<Obj> SocialContextualMenuV2()
 	{
 		const string m = "GlobalHud/HUD/SocialContextualMenuV2", p = m + "/";
@@ -141,20 +110,21 @@ static partial class Host
 		var fields = new List<object> { "SocialContextualMenuBG", "@" + p + "Background", "SocialContextualMenuDNDBG", "@" + p + "BackgroundDND", "_playerIconSnapShot", "@" + p + "PlayerIconSnapShot",
 			"_playerNameLabel", "@" + p + "PlayerName", "_playerLevelLabel", "@" + p + "PlayerLevel", "playerIconHighight", "@" + p + "PlayerIconHighlight", "DNDBlockIcon", "@" + p + "DNDBlockIcon",
 			"solidTextures", Enumerable.Range(0, textures).Select(i => new Texture2D(1, 1)).ToArray(), "alphaTextures", Enumerable.Range(0, textures).Select(i => new Texture2D(1, 1)).ToArray(),
-			"_playerIconSnapShotPos", new[] { 5f, 5f }, "_playerNameLabelPos", new[] { 50f, 50f }, "_playerLevelLabelPos", new[] { 175f, 175f }, "_playerIconHighlightPos", new[] { 5f, 5f } };
+			"_playerIconSnapShotPos", new[] { 305f, 305f }, "_playerNameLabelPos", new[] { 350f, 350f }, "_playerLevelLabelPos", new[] { 475f, 475f }, "_playerIconHighlightPos", new[] { 305f, 305f } };
 		foreach (string[] b in buttons) fields.AddRange(new object[] { b[0], "@" + p + b[0] });
-		yield return O(m, MenuRoot(300, 150, 220, 260), C("UISocialContextualMenuVersion2", fields.ToArray()), C("SocialContextualMenuButtonHandler"));
-		yield return O(p + "Background", W("UIContainer", 0, 0, 220, 260, "Depth", 2));
-		yield return O(p + "BackgroundDND", W("UIContainer", 0, 0, 220, 260, "Depth", 2, "Display", false));
-		yield return O(p + "PlayerIconSnapShot", W("UITexture", 5, 5, 40, 40));
-		yield return O(p + "PlayerIconHighlight", W("UIButton", 5, 5, 40, 40));
-		yield return O(p + "PlayerName", W("UILabel", 50, 5, 120, 20));
-		yield return O(p + "PlayerLevel", W("UILabel", 175, 5, 40, 20));
-		yield return O(p + "DNDBlockIcon", W("UILabel", 190, 25, 25, 25));
+		const float x = 300, y = 150;
+		yield return O(m, W("UIContainer", 0, 0, 800, 600, "gameObject.active", false, "TriggerTooltip", false), C("UISocialContextualMenuVersion2", fields.ToArray()), C("SocialContextualMenuButtonHandler"));
+		yield return O(p + "Background", W("UIContainer", x, y, 220, 260, "Depth", 2));
+		yield return O(p + "BackgroundDND", W("UIContainer", x, y, 220, 260, "Depth", 2, "Display", false));
+		yield return O(p + "PlayerIconSnapShot", W("UITexture", x + 5, y + 5, 40, 40));
+		yield return O(p + "PlayerIconHighlight", W("UIButton", x + 5, y + 5, 40, 40));
+		yield return O(p + "PlayerName", W("UILabel", x + 50, y + 5, 120, 20));
+		yield return O(p + "PlayerLevel", W("UILabel", x + 175, y + 5, 40, 20));
+		yield return O(p + "DNDBlockIcon", W("UILabel", x + 190, y + 25, 25, 25));
 		// the pairs that replace each other (add or remove, invite or kick, the do-not-disturb ones) share a place
 		int[] slot = { 0, 0, 1, 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 8, 9, 11 };
 		for (int i = 0; i < buttons.Length; i++)
-			yield return O(p + buttons[i][0], Button(10 + 105 * (slot[i] % 2), 50 + 30 * (slot[i] / 2), 95, 25, buttons[i][1], buttons[i][2]));
+			yield return O(p + buttons[i][0], Button(x + 10 + 105 * (slot[i] % 2), y + 50 + 30 * (slot[i] / 2), 95, 25, buttons[i][1], buttons[i][2]));
 	}
 
 	// The newer social notebook (UISocialNoteBookVersion2, /socialnotebookv2): tabs, the list in its scroll view and scroll bar, the

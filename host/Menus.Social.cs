@@ -25,6 +25,6 @@ static partial class Host
 			// the XMPP messaging of the slash console's /xmpp commands (JabberManager), kept with the HUD as the console is
 			O("GlobalHud/HUD/JabberManager", C("JabberManager")),
 			GiftZoneWraps(),
-		}).Concat(ChatMenu()).Concat(EmotesWheel()).Concat(SocialNoteBookMenu()).Concat(SocialNoteBookV2Menu()).Concat(SocialContextualMenu()).Concat(SocialContextualMenuV2()).Concat(AutoGroupIcon()).Concat(MailMenu()).Concat(EventMenus()).Concat(NoticeMenus()).ToArray();
+		}).Concat(ChatMenu()).Concat(EmotesWheel()).Concat(SocialNoteBookMenu()).Concat(SocialNoteBookV2Menu()).Concat(SocialContextualMenuV2()).Concat(AutoGroupIcon()).Concat(MailMenu()).Concat(EventMenus()).Concat(NoticeMenus()).ToArray();
 	}
 }

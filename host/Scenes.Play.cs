@@ -38,14 +38,10 @@ static partial class Host
 	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events; its visual
 	// (rig and joints) is a prefab of its own, which the controller instantiates and destroys with it.
 	// Its sounds and particles (those SlaveController plays) are the dependencies that the level waits for before it closes the loading screen.
-	// It is tagged and layered "Slave" (layer 12 of the project's settings), by which a click on the screen finds an avatar.
 	static GameObject SlaveAvatar()
 	{
-		GameObject slave = Tree("SlaveAvatar", O("SlaveAvatar", AvatarParts.Concat(new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
+		return Tree("SlaveAvatar", O("SlaveAvatar", AvatarParts.Concat(new[] { C("SoundController", "SoundName", SlaveSounds.ToList()), C("ParticlesController", "PrefabParticles", new List<string> { "FX_SwimBubble" }),
 			C("AvatarSyncEventReceiver"), C("AvatarInterpolator"), C("SlaveTutorial"), C("SlaveController", "AvatarVisualPrefab", Avatar("SlaveAvatarVisual", new[] { C("Animation") })) }).ToArray()));
-		slave.tag = "Slave";
-		slave.layer = 12;
-		return slave;
 	}
 	static readonly string[] SlaveSounds = { "PF_FX_Swing", "PF_FX_Hook_Loop", "PF_FX_Zipline_Slide", "PF_FX_Water_Dive", "PF_FX_Water_Surface", "PF_FX_Spin", "PF_SFX_Hit_Generic", "PF_FX_Stomp", "PF_VO_Squeezed", "PF_FX_Wpn_Relic_Attack" };
 
