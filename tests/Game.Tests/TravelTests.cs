@@ -180,5 +180,28 @@ namespace Game.Tests
                 finally { housing.OnInitHousingLevel -= onInit; }
             }
         }
+        // The local player stays the object the game holds across a level's character data, and takes that data: it spawns
+        // at the entered level's spawn point (the character data of the login had none).
+        [Fact]
+        public void TheKeptLocalPlayerSpawnsAtTheEnteredLevelsSpawnPoint()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                SyncedPlayer chosen = server.LoginAndChoose("Zanana");
+                Assert.Equal(0f, chosen.Character.SpawnPositionX);
+                var spawned = new ManualResetEventSlim();
+                CharacterInfoHandler.OnCharacterDataDelegate onData = (id, player, light, level) => { if (player != null) spawned.Set(); };
+                GameGlobals.CharacterHandler.OnCharacterData += onData;
+                try
+                {
+                    Travel(() => Levels.FastTravel(1, 42));
+                    Levels.RequestLevelState();
+                    Assert.True(spawned.Wait(ServerFixture.Wait));
+                }
+                finally { GameGlobals.CharacterHandler.OnCharacterData -= onData; }
+                Assert.Same(chosen, GameGlobals.Connection.ClientState.Player);
+                Assert.Equal("2,2", chosen.Character.SpawnPositionX + "," + chosen.Character.SpawnPositionY);
+            }
+        }
     }
 }
