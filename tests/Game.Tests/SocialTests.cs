@@ -81,6 +81,76 @@ namespace Game.Tests
             }
         }
 
+        // The message center keeps each level reached until the client deletes it (the level-up window's message).
+        [Fact]
+        public void ALevelReachedStaysInTheMessageCenterUntilDeleted()
+        {
+            using (var server = new ServerFixture("admin", "admin1"))
+            {
+                server.LoginAndChoose("Mobo");
+                var levels = new List<KeyValuePair<long, int>>();
+                var polled = new SemaphoreSlim(0);
+                MessageCenterHandler.OnNotificationDelegate onNotification = (message, notification) =>
+                {
+                    var levelUp = notification as A2m.Server.Messages.LevelUpNotification;
+                    if (levelUp != null) lock (levels) levels.Add(new KeyValuePair<long, int>(message.Mid, levelUp.lu.Level));
+                };
+                var answered = new SemaphoreSlim(0);
+                GameCommandHandler.OnSlashCommandResultDelegate onResult = r => answered.Release();
+                GameGlobals.MessageCenterHandler.OnNotification += onNotification;
+                GameGlobals.CommandHandler.OnSlashCommandResult += onResult;
+                try
+                {
+                    GameGlobals.CommandHandler.SlashCommand("/xp 8100");
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                    GameGlobals.MessageCenterHandler.Poll();
+                    GameGlobals.CommandHandler.SlashCommand("/who");   // answered after the poll: the poll's messages are in
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                    Assert.Contains(levels, l => l.Value == 10);
+                    long mid = levels.Find(l => l.Value == 10).Key;
+                    GameGlobals.MessageCenterHandler.DeleteMessage(mid);
+                    levels.Clear();
+                    GameGlobals.MessageCenterHandler.Poll();
+                    GameGlobals.CommandHandler.SlashCommand("/who");
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                    Assert.DoesNotContain(levels, l => l.Value == 10);
+                    Assert.Contains(levels, l => l.Value == 9);
+                }
+                finally
+                {
+                    GameGlobals.MessageCenterHandler.OnNotification -= onNotification;
+                    GameGlobals.CommandHandler.OnSlashCommandResult -= onResult;
+                }
+            }
+        }
+
+        // A level with an operators' notice tells it to each player who enters it.
+        [Fact]
+        public void EnteringALevelWithANoticeTellsIt()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                System.Text.Json.Nodes.JsonObject account, zanana = server.World.FindCharacter("Zanana", out account);
+                zanana["lastLevel"] = "LV_CRS_highway01";
+                server.LoginAndChoose("Zanana");
+                string notice = null;
+                var told = new ManualResetEventSlim();
+                ZoneControlHandler.OnNotificationDelegate onNotice = (action, level, keep, message, countdown) => { notice = action + " " + message; told.Set(); };
+                GameGlobals.ZoneControlHandler.OnNotification += onNotice;
+                try
+                {
+                    GameGlobals.ExtLevelEditor.StartPlayLevel();
+                    GameGlobals.ExtLevelEditor.RequestLevelState();
+                    Assert.True(told.Wait(ServerFixture.Wait));
+                    Assert.Equal("Maintenance The Crossroads trail closes for maintenance tonight.", notice);
+                }
+                finally
+                {
+                    GameGlobals.ZoneControlHandler.OnNotification -= onNotice;
+                }
+            }
+        }
+
         // Entering a level: the world's event is told as it loads, and the level's own character data leaves the local player
         // the object the game holds (its group, friends and inventory stay where the game reads them).
         [Fact]
