@@ -16,6 +16,8 @@ static partial class Host
 			// the chat window stays open beside the other menus and leaves the HUD's keys to its log and canned chat (Return sends);
 			// the notebook, where a whisper's addressee is picked, leaves them to the chat and to its own search (Return searches)
 			O("GlobalHud/HUD", C("HUDWindow", "Chat.BlockInput", false, "Chat.InteractionMenuAll", true, "SocialNoteBook.BlockInput", false, "SocialNoteBookV2.BlockInput", false)),
+			// the colours of the party members' name tags and notebook rows, by member number
+			O("GlobalHud/HUD", C("HUDWindow", "GroupColor", new[] { Color.yellow, Color.blue, Color.green, Color.red })),
 			// the party panel's frame leaves the mouse to what lies under it (the chat's canned lists); its members' parts take their own clicks
 			O("GlobalHud/HUD/GroupParty", C("UIContainer", "TriggerTooltip", false)),
 			// the quick chat icons that the party panel shows (placeholders)
