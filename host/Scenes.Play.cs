@@ -12,14 +12,16 @@ static partial class Host
 	static readonly Comp[] AvatarParts = { C("Animation"), C("AnimationController"), C("StateMachine"), C("InterObjStatus"), C("SoundController"), C("ParticlesController"), C("CharacterController") };
 
 	// The local player's avatar (RoomManager.monkeyAvatarPrefab): PlayerController finds its State components by type; its box is the
-	// controller's (2 high), which MovingPlatformClient checks against the platform it stands on.
+	// controller's (2 high), which MovingPlatformClient checks against the platform it stands on. Its visual (rig and joints) is a
+	// prefab of its own, as a slave avatar's is: the controller keeps it on the avatar, the party portraits and the profiler clone it.
 	static GameObject MasterAvatar()
 	{
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		GameObject avatar = Avatar("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
-			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"), C("PlayerController") }));
+		GameObject avatar = Tree("MonkeyAvatar", O("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"),
+			C("PlayerController", "AvatarVisualPrefab", Avatar("MonkeyAvatarVisual", new[] { C("Animation") })) }).ToArray()));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
 		return avatar;
 	}
@@ -100,14 +102,16 @@ static partial class Host
 	// The level bundle's main asset (a LevelXMLBundle holding the level's XML) and the one enemy it places.
 	static void AddPlayLibrary()
 	{
-		// the animation banks that SceneData has the AnimationBankManager load (placeholders: no clips; play waits for _Main and _Use)
+		// the animation banks that SceneData has the AnimationBankManager load (placeholders; play waits for _Main and _Use): the main bank's
+		// idle, which the profiler's clones play, is an empty clip
 		foreach (string bank in new[] { "AnimationBank_Main", "AnimationBank_Use", "AnimationBank_EmoteBase", "AnimationBank_Emote1", "AnimationBank_Emote_Chicken01" })
-			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>()));
+			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>().Animations = bank != "AnimationBank_Main" ? new List<picoLib.AnimInfo>()
+				: new List<picoLib.AnimInfo> { new picoLib.AnimInfo { Name = "Idles01", Animation = new AnimationClip() } }));
 		Player.AddResource("Levels/LV_CRS_townsquare01", Player.CreatePrefab("LV_CRS_townsquare01", go =>
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_CRS_townsquare01");   // run/Resources/LevelXML
-			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "TRG_Companion", "NPC_Elder", "COL_LostBanana", "PF_Portal" }.Concat(LevelObjectPrefabs).ToList();
+			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "ENM_Hamster", "TRG_Cutscene", "TRG_Companion", "NPC_Elder", "COL_LostBanana", "PF_Portal", "SOC_GlobalEvent" }.Concat(LevelObjectPrefabs).ToList();
 		}));
 		// what every level loads besides its own objects (SceneBuilder: projectile and status-effect visuals, the icon banks; an enemy's life bar): placeholders
 		foreach (string name in new[] { "COL_PRJ_DamageProjectile", "DamageSELV1", "FrozenSELV1", "ToxicSELV1", "StunSELV1", "SlowingSELV1", "EnemyLifeBar" })
@@ -134,5 +138,6 @@ static partial class Host
 		AddQuestPrefabs();
 		AddLevelObjectPrefabs();
 		AddTravelPrefabs();
+		AddSocialEventPrefab();
 	}
 }
