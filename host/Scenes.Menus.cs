@@ -39,11 +39,14 @@ static partial class Host
 	static void AddMenus(Dictionary<string, Obj[]> scenes)
 	{
 		string scene = scenes.First(s => s.Value.Any(o => o.Path == "GlobalHud/HUD")).Key;
-		// the HUD's settings button opens the options window (HUDWindow.ShowSettingsButton shows and hides it)
+		// the HUD's settings button opens the options window (HUDWindow.ShowSettingsButton shows and hides it); it stands beside the
+		// HUD's frame, not in it, so that it shows on the selection screen too, where the frame is hidden and the window opens on its own
 		scenes[scene] = scenes[scene].Concat(new[]
 		{
-			O("GlobalHud/HUD/OptionsButton", Button(600, 10, 70, 30, "Options", "OpenMenu", "OptionsMenu")),
-			O("GlobalHud/HUD", C("HUDWindow", "SettingsButton", "@GlobalHud/HUD/OptionsButton")),
+			O("GlobalHud/Settings", W("UIContainer", 600, 10, 70, 30, "Depth", 1, "TriggerTooltip", false)),
+			O("GlobalHud/Settings/OptionsButton", W("UIButton", 0, 0, 70, 30, "MessageOnClick", "OpenMenu", "MessageDataOnClick", "OptionsMenu", "Content", new GUIContent("Options"),
+				"ObjectToMessage", "@GlobalHud/HUD", "MessageToParent", false)),
+			O("GlobalHud/HUD", C("HUDWindow", "SettingsButton", "@GlobalHud/Settings/OptionsButton")),
 		}).Concat(OptionsMenu()).ToArray();
 		AddPopupMenus(scenes, scene);
 		AddQuestMenus(scenes, scene);
