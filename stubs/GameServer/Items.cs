@@ -100,6 +100,16 @@ namespace GameServer
 			int id = Int(p, "itemId");
 			if (Count(s.Character, id) == 0) { s.SendXt("inventory.use", Error("item not owned")); return; }
 			bool consumable = (bool?)Catalog(w, id)?["consumable"] ?? false;
+			// an item with a delay (a pet egg): the first use starts its timer (expiry, unix seconds), a use once it has run out
+			// resets it and counts, a use while it runs changes nothing
+			int delay = (int?)Catalog(w, id)?["delayUse"] ?? 0;
+			if (delay > 0)
+			{
+				JsonObject e = (JsonObject)Arr(s.Character, "inventory").First(i => (int)i["id"] == id);
+				long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), expiry = long.Parse(e["expiry"]?.ToJsonString() ?? "0");
+				if (expiry == 0 || now < expiry) { if (expiry == 0) e["expiry"] = now + delay; consumable = false; }
+				else e["expiry"] = 0L;
+			}
 			SendInventory(s, new[] { ChangeItem(s.Character, id, consumable ? -1 : 0) });
 		}
 

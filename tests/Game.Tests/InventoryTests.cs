@@ -66,6 +66,35 @@ namespace Game.Tests
             }
         }
 
+        // A pet egg whose delay ran out (the seed's) is reset by its use, and the next use starts its timer again: the server keeps the
+        // timer that the client reads as the egg's expiry, so a hatched egg is not ready again at once.
+        [Fact]
+        public void ADelayedItemsUseResetsItsRunOutTimerAndTheNextUseStartsIt()
+        {
+            const int Egg = 5011;
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var updates = new BlockingCollection<Item>();
+                var onUpdate = Updates(updates);
+                try
+                {
+                    SyncedPlayer player = server.LoginAndChoose("Zanana");
+                    ItemDescription egg = GameGlobals.ItemHandler.GetItemFromId(Egg);
+                    Assert.True(player.Character.Inventory.Items[Egg].DelayUseExpiry < DateTime.UtcNow);
+                    GameGlobals.InventoryHandlerInfo.UseItem(egg);
+                    Assert.Equal(DateTime.MinValue, Next(updates, Egg).DelayUseExpiry);
+                    GameGlobals.InventoryHandlerInfo.UseItem(egg);
+                    Item started = Next(updates, Egg);
+                    Assert.InRange(started.DelayUseExpiry, DateTime.UtcNow.AddSeconds(3500), DateTime.UtcNow.AddSeconds(3700));
+                    Assert.Equal(1, started.Count);
+                }
+                finally
+                {
+                    GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
+                }
+            }
+        }
+
         // The server tells how many were crafted: one from two jokeEdible01, none once they are lacking.
         [Fact]
         public void ARecipeCraftsFromItsIngredientsAndNothingWhenTheyLack()

@@ -176,7 +176,7 @@ namespace A2m.Server
 
 	public enum ItemSubCategory
 	{
-		// the names that the avatar generations give one equipment slot share its value: the ten slots of GameGlobals.SubCategoryToSlotId
+		// the names that the avatar generations give one equipment slot share its value: the ten slots of GameGlobals.SubCategoryToSlotId; so do the pet egg's (EGG, Egg, PetEgg)
 		AMULET = 0,
 		ARMS = 1,
 		AbstractPackage = 2,
@@ -205,11 +205,11 @@ namespace A2m.Server
 		Custom_Wrist = Hands,
 		DecorationBag = 26,
 		EAR = Feet,
-		EGG = 28,
+		EGG = PetEgg,
 		_29 = 29,
 		Earring = 30,
 		Ears = Feet,
-		Egg = 32,
+		Egg = PetEgg,
 		Elixir = 33,
 		Enhancement = 34,
 		ExpThrowable = 35,
