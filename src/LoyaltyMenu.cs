@@ -227,6 +227,14 @@ public class LoyaltyMenu : MonoBehaviour
         InitInfo();
     }
     /// <summary>
+    /// The menu is opened with its info as data (BaseChestController), which the HUD leaves on its container
+    /// </summary>
+    /// <param name="menuName"></param>
+    public void OpenMenu(string menuName)
+    {
+        SetInfo(GetComponent<UIContainer>().Data as LoyaltyMenuInfo);
+    }
+    /// <summary>
     /// Init position of menu elements
     /// </summary>
     private void InitInfo()

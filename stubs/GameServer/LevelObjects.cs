@@ -79,7 +79,7 @@ namespace GameServer
 					float start = s.ClockStart == 0 ? 0f : (st.Started - s.ClockStart) / 1000f;
 					objects.Add(new JsonObject { ["id"] = id, ["components"] = new JsonObject { ["LinearPlatform"] = new JsonArray(start.ToString(CultureInfo.InvariantCulture), "0", "1") } });
 				}
-				else if (kind == "chest") objects.Add(new JsonObject { ["id"] = id, ["components"] = new JsonObject { ["ChestController"] = new JsonArray(st.Opened.Contains(id) ? "0" : "1") } });
+				else if (kind == "chest") objects.Add(new JsonObject { ["id"] = id, ["components"] = new JsonObject { ["ChestController"] = new JsonArray((o["loyalty"] != null ? LoyaltyOpenedToday(s, id) : st.Opened.Contains(id)) ? "0" : "1") } });
 			}
 			return objects;
 		}
@@ -90,6 +90,7 @@ namespace GameServer
 		private static string Encode(object v)
 		{
 			if (v is int i) return "i" + i.ToString(CultureInfo.InvariantCulture);
+			if (v is long l) return "l" + l.ToString(CultureInfo.InvariantCulture);
 			if (v is bool b) return b ? "i1" : "i0";
 			if (v is float f) return "f" + Math.Round(f, 3).ToString(CultureInfo.InvariantCulture);
 			return "s" + v;
@@ -156,6 +157,7 @@ namespace GameServer
 					SendCash(w, s);
 					break;
 				case "chest":
+					if (o["loyalty"] != null) { if (activate) OpenLoyaltyChest(w, s, o); return; }
 					if (!activate || !st.Opened.Add(id)) return;
 					int item = (int?)o["item"] ?? 0;
 					Console.WriteLine("GameServer: " + s.Name + " opens chest " + id + ", item " + item);

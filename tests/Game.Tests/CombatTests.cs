@@ -19,7 +19,7 @@ namespace Game.Tests
     public class CombatTests
     {
         // the game's own connection logs in, chooses Zanana and joins the level's room; its sync events are recorded
-        private static Synchronizer EnterLevel(ServerFixture server, BlockingCollection<string> received)
+        internal static Synchronizer EnterLevel(ServerFixture server, BlockingCollection<string> received)
         {
             var joined = new ManualResetEventSlim();
             ConnectionManager.OnJoinRoomDelegate onJoin = () => joined.Set();
@@ -38,7 +38,7 @@ namespace Game.Tests
         }
 
         // the next event of the given type for the target, skipping the others (the enemies' walks)
-        private static string[] Next(BlockingCollection<string> received, string target, int type)
+        internal static string[] Next(BlockingCollection<string> received, string target, int type)
         {
             DateTime until = DateTime.UtcNow + ServerFixture.Wait;
             while (received.TryTake(out string events, until - DateTime.UtcNow))
