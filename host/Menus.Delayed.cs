@@ -1,5 +1,6 @@
 // The start: the menus of the items and chests that pay out later: the welcome pack's contents (WelcomePackMenu, opened
-// once the pack is used), the loyalty calendar of a loyalty chest (LoyaltyMenu, opened after its wheel of loot) and the
+// once the pack is used from its special display: the SpecialItemDisplay menu that holds the downloaded display of the
+// pack, SpecialDisplayWelcomePack, a bundle of the server stand-in), the loyalty calendar of a loyalty chest (LoyaltyMenu, opened after its wheel of loot) and the
 // background that it downloads; and the two popups that the notifications' container downloads (bundles of the server
 // stand-in): a pet egg whose delay ended (ReadyDelayedItemNotificationMenu) and the closing message (ClosingNotificationMenu).
 using System;
@@ -67,8 +68,24 @@ static partial class Host
 		yield return O(p + "CloseButton", Button(460, 300, 120, 35, "OK", "QuitMenu", "LoyaltyMenu"));
 	}
 
+	// The welcome pack's display (UISpecialDisplayBase, parented under the SpecialItemDisplay menu by UISpecialItemDisplay): the pack's
+	// icon and name, its Open button (OpenSpecialItem with the pack's item id, as NotificationProxy shows it) and its exit button.
+	static GameObject SpecialDisplayWelcomePack()
+	{
+		const string d = "SpecialDisplayWelcomePack";
+		return Tree(d, O(d, W("UIContainer", 250, 150, 300, 260)),
+			O(d + "/ItemIcon", W("UILabel", 110, 30, 80, 80)),
+			O(d + "/ItemName", W("UILabel", 20, 120, 260, 30, "Content", new GUIContent("A welcome pack for you!"))),
+			O(d + "/OpenButton", Button(90, 190, 120, 40, "Open", "OpenSpecialItem", "1740489182")),
+			O(d + "/ExitButton", W("UIExitButton", 270, 5, 25, 25, "MessageOnClick", "QuitMenu", "SendToHudWindow", true, "Content", new GUIContent("X"))),
+			O(d, C("UISpecialDisplayBase")));
+	}
+
 	static void AddDelayedBundles()
 	{
+		// the welcome pack (an empty item prefab, main asset of www/Bundles.vgmt/welcomePack01) and its display
+		Player.AddResource("VirtualGoods/welcomePack01", Player.CreatePrefab("welcomePack01", go => { }));
+		Player.AddResource("HUD/SpecialDisplayWelcomePack", SpecialDisplayWelcomePack());
 		// the main asset of the item bundle www/Bundles.vgmt/PET_SparkbugEgg, the seed's pet egg (an empty item prefab)
 		Player.AddResource("VirtualGoods/PET_SparkbugEgg", Player.CreatePrefab("PET_SparkbugEgg", go => { }));
 		// the loyalty calendar's background: a label whose background LoyaltyMenu copies (blank art)
@@ -90,6 +107,8 @@ static partial class Host
 	static void AddDelayedMenus(Dictionary<string, Obj[]> scenes, string scene)
 	{
 		AddDelayedBundles();
-		scenes[scene] = scenes[scene].Concat(WelcomePackMenu()).Concat(LoyaltyCalendar()).ToArray();
+		// the special display's menu, which holds the downloaded display of the item
+		scenes[scene] = scenes[scene].Concat(new[] { O("GlobalHud/HUD/SpecialItemDisplay", MenuRoot(0, 0, 800, 600)) })
+			.Concat(WelcomePackMenu()).Concat(LoyaltyCalendar()).ToArray();
 	}
 }

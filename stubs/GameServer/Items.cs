@@ -110,7 +110,9 @@ namespace GameServer
 				if (expiry == 0 || now < expiry) { if (expiry == 0) e["expiry"] = now + delay; consumable = false; }
 				else e["expiry"] = 0L;
 			}
-			SendInventory(s, new[] { ChangeItem(s.Character, id, consumable ? -1 : 0) });
+			// a pack (the welcome pack) gives its contents as it is used
+			JsonArray pack = Catalog(w, id)?["pack"] as JsonArray ?? new JsonArray();
+			SendInventory(s, new[] { ChangeItem(s.Character, id, consumable ? -1 : 0) }.Concat(pack.Select(i => ChangeItem(s.Character, (int)i["id"], (int?)i["count"] ?? 1))).ToList());
 		}
 
 		/// <summary>{to, message, itemId, ...}: one copy to another character (online or not). Bought gifts (premium shop, vendor) are paid first.</summary>

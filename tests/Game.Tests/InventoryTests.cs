@@ -95,6 +95,29 @@ namespace Game.Tests
             }
         }
 
+        // The welcome pack is taken as it is used and gives its contents.
+        [Fact]
+        public void AUsedWelcomePackGivesItsContents()
+        {
+            using (var server = new ServerFixture("newbie", "newbie1"))
+            {
+                var updates = new BlockingCollection<Item>();
+                var onUpdate = Updates(updates);
+                try
+                {
+                    server.LoginAndChoose("Bobo");
+                    GameGlobals.InventoryHandlerInfo.UseItem(GameGlobals.ItemHandler.GetItemFromId(1740489182));
+                    Assert.Equal(3, Next(updates, Joke).Count);
+                    Assert.Equal(1, Next(updates, Zapper).Count);
+                    Assert.Equal(0, Next(updates, 1740489182).Count);   // the removed come after the added
+                }
+                finally
+                {
+                    GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
+                }
+            }
+        }
+
         // The server tells how many were crafted: one from two jokeEdible01, none once they are lacking.
         [Fact]
         public void ARecipeCraftsFromItsIngredientsAndNothingWhenTheyLack()
