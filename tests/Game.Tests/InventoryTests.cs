@@ -72,13 +72,13 @@ namespace Game.Tests
         public void ADelayedItemsUseResetsItsRunOutTimerAndTheNextUseStartsIt()
         {
             const int Egg = 5011;
-            using (var server = new ServerFixture("tester", "tester1"))
+            using (var server = new ServerFixture("newbie", "newbie1"))
             {
                 var updates = new BlockingCollection<Item>();
                 var onUpdate = Updates(updates);
                 try
                 {
-                    SyncedPlayer player = server.LoginAndChoose("Zanana");
+                    SyncedPlayer player = server.LoginAndChoose("Bobo");
                     ItemDescription egg = GameGlobals.ItemHandler.GetItemFromId(Egg);
                     Assert.True(player.Character.Inventory.Items[Egg].DelayUseExpiry < DateTime.UtcNow);
                     GameGlobals.InventoryHandlerInfo.UseItem(egg);
