@@ -221,8 +221,7 @@ static partial class Host
 
 	static void AddPetMenus(Dictionary<string, Obj[]> scenes, string hudScene)
 	{
-		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
-		scenes[managers] = scenes[managers].Concat(PetManagers()).ToArray();
+		AddInitManagers(scenes, PetManagers());
 		scenes[hudScene] = scenes[hudScene].Concat(PetBattlePetsCardMenu()).Concat(PetBattleArenaMatchMaking()).Concat(PetBattleArena()).ToArray();
 		AddPetPrefabs();
 	}

@@ -180,7 +180,6 @@ static partial class Host
 			"QuestDescription.InteractionMenu", new List<string> { "QuestPending" })));
 		scenes[scene] = scenes[scene].Concat(hud).ToArray();
 		// the voice-over controller that the dialog box asks for an NPC's voice (none ships: the box shows at once)
-		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
-		scenes[managers] = scenes[managers].Concat(new[] { O("VoiceOverController", C("VoiceOverController")) }).ToArray();
+		AddInitManagers(scenes, new[] { O("VoiceOverController", C("VoiceOverController")) });
 	}
 }

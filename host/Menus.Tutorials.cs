@@ -86,8 +86,7 @@ static partial class Host
 
 	static void AddTutorials(Dictionary<string, Obj[]> scenes, string hudScene)
 	{
-		string managers = scenes.First(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Key;
-		scenes[managers] = scenes[managers].Concat(new[] { O("TutorialTriggerController", C("TutorialTriggerController")) }).ToArray();   // (the voice-over controller comes with the quests)
+		AddInitManagers(scenes, new[] { O("TutorialTriggerController", C("TutorialTriggerController")) });   // (the voice-over controller comes with the quests)
 		// the tutorial dialog opens over the tutorial bank that runs it (and over any menu that a tutorial points into)
 		scenes[hudScene] = scenes[hudScene].Concat(new[] { O("GlobalHud/HUD", C("HUDWindow", "TutorialDialog.InteractionMenuAll", true)),
 				O("GlobalHud/HUD/TutorialManager", C("UITutorialManager")), O("GlobalHud/HUD/TutorialManager/TutorialBank_Welcome") })

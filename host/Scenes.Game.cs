@@ -46,6 +46,13 @@ static partial class Host
 		O("LoadingScreenDefault/ControlHintDisplay", W("UILabel", 150, 400, 500, 100)),
 		O("LoadingScreenDefault/GameIntroText", W("UILabel", 150, 400, 500, 100)));
 
+	// Managers that a part adds to each init scene (the game's and the level editor's, whose Play enters a level too).
+	static void AddInitManagers(Dictionary<string, Obj[]> scenes, IEnumerable<Obj> managers)
+	{
+		foreach (string scene in scenes.Where(s => s.Value.Any(o => o.Path == "XMLBundleManager")).Select(s => s.Key).ToList())
+			scenes[scene] = scenes[scene].Concat(managers).ToArray();
+	}
+
 	// The managers that the client's init scene holds: they move under the kept "__Managers" folder.
 	static readonly Obj[] Managers =
 	{
