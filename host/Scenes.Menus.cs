@@ -57,6 +57,7 @@ static partial class Host
 		AddSocialMenus(scenes, scene);
 		AddInventoryMenus(scenes, scene);
 		AddShopMenus(scenes, scene);
+		AddInstantBuyMenus(scenes, scene);
 		AddTradeMenus(scenes, scene);
 		AddAchievementMenus(scenes, scene);
 		AddTutorials(scenes, scene);
