@@ -70,10 +70,12 @@ static partial class Host
 		yield return O(p + "CloseButton", Button(180, 140, 80, 35, "Close", "QuitMenu"));
 	}
 
-	// The register reminder after a guest's purchase (no script: its text and OK).
+	// The register reminder after a guest's purchase (no script: its text and OK); it stays up beside the vendor's goodbye
+	// dialog, which opens as the trade window quits after the purchase.
 	static IEnumerable<Obj> RegisterFromPurchaseWindow()
 	{
 		const string m = "RegisterFromPurchase", p = InstantHud + m + "/";
+		yield return O("GlobalHud/HUD", C("HUDWindow", m + ".InteractionMenuAll", true));
 		yield return O(p.TrimEnd('/'), PopupRoot(250, 175, 300, 150));
 		yield return O(p + "Background", W("UILabel", 0, 0, 300, 150, "Depth", 5, "Content", new GUIContent("Register to keep your purchases!")));
 		yield return O(p + "OkButton", Button(100, 100, 100, 35, "OK", "QuitMenu", m));
