@@ -40,10 +40,14 @@ static partial class Host
 		// what the notifications' container shows when nothing but the permanent events is left (NotificationProxy's NotificationNoMailPopup)
 		Player.AddResource("HUD/NotificationNoMailPopup", Tree("NotificationNoMailPopup", O("NotificationNoMailPopup", W("UIContainer", 200, 200, 400, 120)),
 			O("NotificationNoMailPopup/Text", W("UILabel", 20, 40, 360, 40, "Content", new GUIContent("No new mail")))));
-		// the wraps, by the name of the package they wrap (the zapper, the seed's gift), and the one card (blank art of the card's size)
+		// the wraps, by the name of the package they wrap (the zapper, the seed's gift), and the one card (blank art of the card's size);
+		// the three gift boxes of the catalog are the wraps that a player picks for a gift bought at a vendor (GiftCardMenu)
 		Player.AddResource("HUD/" + GiftWraps, Player.CreatePrefab(GiftWraps, go => go.AddComponent<GiftingWrapSettings>().WrapsSettings = new List<WrapSettings>
 		{
-			new WrapSettings { WrapObject = Player.CreatePrefab("chickenZapper1", w => { }), WrapTextures = new Texture2D(1, 1), CanBeGiftedByPlayers = true },
+			new WrapSettings { WrapObject = Player.CreatePrefab("chickenZapper1", w => { }), WrapTextures = new Texture2D(1, 1), CanBeGiftedByPlayers = false },
+			new WrapSettings { WrapObject = Player.CreatePrefab("Gifting_Box_Premium01", w => { }), WrapTextures = new Texture2D(1, 1), CanBeGiftedByPlayers = true },
+			new WrapSettings { WrapObject = Player.CreatePrefab("Gifting_Box_Red01", w => { }), WrapTextures = new Texture2D(1, 1), CanBeGiftedByPlayers = true },
+			new WrapSettings { WrapObject = Player.CreatePrefab("Gifting_Box_Blue01", w => { }), WrapTextures = new Texture2D(1, 1), CanBeGiftedByPlayers = true },
 		}));
 		Player.AddResource("HUD/" + GiftCards, Player.CreatePrefab(GiftCards, go => go.AddComponent<GiftingPostcardSettings>().PostcardSettings = new List<GiftCardSettings>
 		{

@@ -75,10 +75,8 @@ public class UIGiftingWrapSelection : MonoBehaviour
 		// after Awake.
 		GameGlobals.LocalizationHandler.GetUIText(_msgBananaError, out _msgBananaError);
 		GameGlobals.LocalizationHandler.GetUIText(_msgNcError, out _msgNcError);
-	}
-
-	private void Start()
-	{
+		// The parts are found here, not in Start: the gift card's Start hands the gift on (GiftWrapSetup), and a wraps bundle
+		// already loaded answers at once (OnGiftWrapsDownloaded), before this object's own Start.
 		_mainContainer = GetComponent<UIContainer>();
 		_uiVendorItem = base.transform.FindChild("VendorItem").GetComponent<UIVendorItem>();
 		_wrapCamera = GameFlow.PaperDollCam;
