@@ -158,6 +158,8 @@ namespace GameServer
 				c["badgePoints"] = ((int?)c["badgePoints"] ?? 0) + 1;
 				Push(Room(w, s), "character.levelUp", new JsonObject { ["user"] = s.UserId, ["level"] = (int)c["level"], ["maxHp"] = (int)c["maxHp"], ["itemId"] = -1, ["zenveLin"] = 0 });
 				KeepLevelUpMessage(c);
+				// the health that the level-up refilled, as a hit or a respawn tells it to the room
+				PushEvent(Room(w, s), s.Name, HealthEvent, (int)c["hp"], (int)c["maxHp"], "LevelUp");
 			}
 			int level = (int)c["level"];
 			s.SendXt("character.reputation", new JsonObject { ["xp"] = (int)c["xp"], ["xpLevel"] = XpFor(level), ["xpNext"] = XpFor(level + 1) });
