@@ -372,7 +372,7 @@ public class UIAutoGroup
         {
             _autoGroupGamesHudIcon.ShowWaitingMenu(timeleft, gameName);
         }
-        if (GameFlow.HUDWindow.AutoGroupGamesMenu != null)
+        if (GameFlow.HUDWindow.AutoGroupGamesMenu.Menu != null)
         {
             if (_autoGroupGamesMenu == null)
             {
@@ -405,7 +405,7 @@ public class UIAutoGroup
         {
             _autoGroupGamesHudIcon.ShowMatchFoundMenu();
         }
-        if (GameFlow.HUDWindow.AutoGroupGamesMenu != null)
+        if (GameFlow.HUDWindow.AutoGroupGamesMenu.Menu != null)
         {
             if (UnityEngine.Debug.isDebugBuild)
             {
