@@ -62,5 +62,6 @@ static partial class Host
 		AddAchievementMenus(scenes, scene);
 		AddTutorials(scenes, scene);
 		AddPetMenus(scenes, scene);
+		AddLootMenus(scenes, scene);
 	}
 }
