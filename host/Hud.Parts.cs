@@ -128,7 +128,7 @@ static partial class Host
 		yield return O(HudPath + "27_GiftZone", W("UIContainer", 0, 500, 40, 40), C("UITransitionHandler"), C("UIGiftZone"));
 		yield return O(HudPath + "27_GiftZone/GiftIcon", Hidden("UILabel", 0, 0, 40, 40));
 		const string levelUp = HudPath + "28_LevelUp";
-		yield return O(levelUp, Hidden("UIContainer", 300, 150, 200, 120), C("UILevelUp"));
+		yield return O(levelUp, Hidden("UIContainer", 0, 0, 800, 600), C("UILevelUp"));   // full screen: its label and button follow the avatar in screen coordinates
 		yield return O(levelUp + "/LabelContainer", W("UIContainer", 0, 0, 200, 70));
 		yield return O(levelUp + "/LabelContainer/LevelUpLabel", W("UILabel", 0, 0, 200, 40));
 		yield return O(levelUp + "/LabelContainer/LevelLabel", W("UILabel", 0, 40, 200, 30));
