@@ -57,10 +57,12 @@ static partial class Host
 		AddSocialMenus(scenes, scene);
 		AddInventoryMenus(scenes, scene);
 		AddShopMenus(scenes, scene);
+		AddInstantBuyMenus(scenes, scene);
 		AddTradeMenus(scenes, scene);
 		AddAchievementMenus(scenes, scene);
 		AddTutorials(scenes, scene);
 		AddPetMenus(scenes, scene);
 		AddDelayedMenus(scenes, scene);
+		AddLootMenus(scenes, scene);
 	}
 }
