@@ -61,5 +61,6 @@ static partial class Host
 		AddAchievementMenus(scenes, scene);
 		AddTutorials(scenes, scene);
 		AddPetMenus(scenes, scene);
+		AddInspectMenus(scenes, scene);
 	}
 }

@@ -264,13 +264,12 @@ public class UIInspectMenu : MonoBehaviour,IInspectable
         attackPanelX += 47f;
 
    
-        for (int i = 0; i < PaperDollProperties.PaperDollStats.Length; i++)
+        // The window's own stats: the twelve effects it holds a label for.
+        foreach (ItemEffectType effKey in _effectLabel.Keys)
         {
-            ItemEffectType effKey = PaperDollProperties.PaperDollStats[i];
             int totalValue = avatarController.StatusEffectsManager.GetInstantEquipmentBonus(_uiWardRobes, effKey);
             _effectLabel[effKey].SetText(totalValue.ToString());
             // An effect in neither category keeps its text updated but its position unchanged.
-            // Every entry in PaperDollStats needs a label in _effectLabel, or the indexer throws.
             if (StatusEffects.GetEffectInfos(effKey).ItemEffectCategory == ItemEffectCategory.RESISTANCE )
             {
                 //defensif
