@@ -47,6 +47,44 @@ static partial class Host
 		yield return O(p + "CanChatMask/BackButton", Button(0, 255, 60, 25, "Back", "OpenCanChat", "true"));
 		yield return O(p + "CanChatMask/SendButton", Button(150, 255, 60, 25, "Send", "SendMessage"));
 		yield return O(p + "CanChatMask/FavButton", Button(215, 255, 60, 25, "Fav", "AddFavorite"));
+		foreach (Obj o in ChatTradeMenu()) yield return o;
+	}
+
+	// The chat's item catalogue (UIChatTrade), opened beside the chat by a canned sentence that asks for an item: the category (its
+	// background and name, the arrows that cycle it), the subtype filters of each category (a button named Toggle and the subtype,
+	// its index as data), 24 slots (a rarity label and a button whose data is the item id: a click puts the item in the sentence)
+	// and the pages.
+	static IEnumerable<Obj> ChatTradeMenu()
+	{
+		const string m = "GlobalHud/HUD/ChatTrade", p = m + "/";
+		yield return O(m, MenuRoot(380, 90, 340, 420), C("UIChatTrade", "Backgrounds", Textures(3).ToArray()));
+		yield return O(p + "Background", W("UILabel", 0, 0, 340, 420, "Depth", 5));
+		yield return O(p + "Category", W("UILabel", 40, 5, 200, 25));
+		yield return O(p + "PreviousCategory", Button(5, 5, 30, 25, "<", "ChangePage", "3"));
+		yield return O(p + "NextCategory", Button(245, 5, 30, 25, ">", "ChangePage", "2"));
+		yield return O(p + "Close", Button(305, 5, 30, 25, "X", "QuitChatTrade"));
+		var filters = new Dictionary<string, string[]>
+		{
+			["ToggleConsumables"] = new[] { "CONSUMABLE", "Potion", "SubCategory_Elixirs" },
+			["ToggleClothes"] = new[] { "Monkey", "Face", "Hair", "Head", "Neck", "Shoulder", "Pants", "Hands", "Rear", "Feet" },
+			["ToggleCrafting"] = new[] { "Reagent", "SubCategory_Craft_Material", "SubCategory_Recipe" },
+		};
+		foreach (var f in filters)
+		{
+			yield return O(p + f.Key, W("UIContainer", 5, 35, 330, 25, "Display", f.Key == "ToggleConsumables"));
+			for (int i = 0; i < f.Value.Length; i++)
+				yield return O(p + f.Key + "/Toggle" + f.Value[i], Button(330 / f.Value.Length * i, 0, 330 / f.Value.Length - 2, 25, f.Value[i], "SelectFilter", i.ToString()));
+		}
+		yield return O(p + "CatalogContainer", W("UIContainer", 5, 65, 330, 220));
+		for (int i = 0; i < 24; i++)
+		{
+			string slot = p + "CatalogContainer/Slot" + i;
+			yield return O(slot, W("UIContainer", 55 * (i % 6), 55 * (i / 6), 55, 55));
+			yield return O(slot + "/Rarity", W("UILabel", 0, 0, 55, 55, "Depth", 2));
+			yield return O(slot + "/Button", Button(3, 3, 49, 49, "", "SelectItem", "-1"), C("UIItemInspector"));
+		}
+		yield return O(p + "PreviousPage", Button(5, 290, 40, 25, "<", "ChangePage", "0"));
+		yield return O(p + "NextPage", Button(295, 290, 40, 25, ">", "ChangePage", "1"));
 	}
 
 	// The emotes wheel (UIEmoteMenu), opened by a click on the player's own avatar while it stands idle: an emote button a code-known

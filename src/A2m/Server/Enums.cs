@@ -536,7 +536,8 @@ namespace A2m.Server
 
 	public enum CurrencyType
 	{
-		A2mCoins = 0,
+		// the coins of the game are its bananas: the chat's item catalogue asks for them under this name, the item catalogue names them BANANAS
+		A2mCoins = BANANAS,
 		BAN = 1,
 		BANANAS = 2,
 		Bananas = 3,
