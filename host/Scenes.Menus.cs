@@ -64,5 +64,6 @@ static partial class Host
 		AddPetMenus(scenes, scene);
 		AddDelayedMenus(scenes, scene);
 		AddLootMenus(scenes, scene);
+		AddInspectMenus(scenes, scene);
 	}
 }
