@@ -19,12 +19,12 @@ static partial class Host
 	// The filter tabs (UIBaseInventory.TabsButtons is indexed by the filter's value): equipment, consumables, wardrobe.
 	static readonly string[][] InventoryTabs = { new[] { "Equipment", "62" }, new[] { "Consumables", "28" }, new[] { "Wardrobe", "60" } };
 
-	// The grid's slot i (1..20): the object, its button (click selects, double click uses; a drag carries "prefab_count"),
+	// The grid's slot i (1..20), hidden as an empty slot is until the shown list fills it: the object, its button (click selects, double click uses; a drag carries "prefab_count"),
 	// the item's inspector (the HUD's inspector shows it under the mouse), rarity, icon, quantity, the lock icons, the message label and the delayed use overlay.
 	static IEnumerable<Obj> InventorySlot(string grid, int i, float x, float y)
 	{
 		string slot = grid + "/InventoryGridObject_" + i;
-		yield return O(slot, W("UIContainer", x, y, 80, 80, "MessageOnDragObject", "OnDragObjectAction"));
+		yield return O(slot, W("UIContainer", x, y, 80, 80, "MessageOnDragObject", "OnDragObjectAction", "Display", false));
 		yield return O(slot + "/InventoryGridBtn_" + i, W("UIButton", 4, 3, 72, 72, "MessageOnClick", "InventoryItemSelected", "MessageOnDoubleClick", "UseInventoryItem", "Content", new GUIContent()),
 			C("UIMouseEventsHandler", "PrefabObjectDrag", DragIcon), C("UIItemInspector"));
 		yield return O(slot + "/InventoryGridRarity", W("UILabel", 0, 0, 80, 80, "Depth", 3));
