@@ -133,7 +133,8 @@ static partial class Host
 	{
 		AnimationClip pose = new AnimationClip();
 		GameObject monkey = Tree("VisualMonkey", O("VisualMonkey", C("Animation"), C("SkinnedMeshCombiner"), C("CustomAvatarController")), O("VisualMonkey/Body", C("SkinnedMeshRenderer")));
-		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript"))).GetComponent<ParticleScript>();
+		// the selected slot's effect is never pooled (PoolMaxInstance -1): with no player yet, PoolManager hands out no pool instance
+		ParticleScript selected = Tree("FX_Selected", O("FX_Selected", C("ParticleScript", "PoolMaxInstance", -1))).GetComponent<ParticleScript>();
 		Player.AddResource("AvatarEditor/FX_Selected", selected.gameObject);
 		// the body part list: blank default legs and torso (www/Bundles/AV_*), no head shape or hair of either gender (an empty name is no part to download),
 		// one per face and hair choice of the creation screen
