@@ -215,12 +215,19 @@ namespace UnityEngine
 		internal override void DestroyNow()
 		{
 			if (m_destroyed) return;
-			foreach (var c in m_components.ToArray()) if (c is Behaviour b && b.m_live) { b.m_live = false; if (b is MonoBehaviour) Messages.Call(b, "OnDisable"); }
+			Disable();
 			foreach (var ch in m_transform.m_children.ToArray()) ch.m_gameObject.DestroyNow();
 			foreach (var c in m_components.ToArray()) c.DestroyNow();
 			m_transform.SetParentRaw(null);
 			m_transform.m_destroyed = true;
 			m_destroyed = true;
+		}
+
+		// As the engine does, the whole hierarchy is deactivated (OnDisable everywhere in it) before any of it is destroyed (OnDestroy).
+		void Disable()
+		{
+			foreach (var c in m_components.ToArray()) if (c is Behaviour b && b.m_live) { b.m_live = false; if (b is MonoBehaviour) Messages.Call(b, "OnDisable"); }
+			foreach (var ch in m_transform.m_children.ToArray()) ch.m_gameObject.Disable();
 		}
 	}
 
