@@ -177,8 +177,8 @@ public class PetInformation : MonoBehaviour, IParticleCallbackHandler
         var abilityProps = GameFlow.PetAbilitiesXML.GetAbilityData(_itemId);
         _petAbility.AbilityParams = abilityProps;
         NotifyHotkey(false);
-        new PetBuilder(gameObject, this, PetAssetsDownloadedCB);
         InitPetPosition();
+        new PetBuilder(gameObject, this, PetAssetsDownloadedCB);
     }
 
     private void PetAssetsDownloadedCB(bool success, Dictionary<PetAnimInfo.AnimType, List<PetAnimInfo>> animInfoByName)
