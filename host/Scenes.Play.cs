@@ -19,7 +19,7 @@ static partial class Host
 		string[] states = { "StateSpawn", "StateIdle", "StateWalk", "StateJump", "StateFall", "StateLand", "StateHurt", "StateKnockBack", "StateBounce", "StateBouncer",
 			"StateActEmote", "StateZipDown", "StateChargeAttack", "StateInLauncher", "StateSwing", "StateShimmy", "StateHold", "StateClimb",
 			"StateClimbUp", "StateCrawl", "StateUse", "StateDash", "StateCrossBridge", "StateDead" };
-		GameObject avatar = Tree("MonkeyAvatar", O("MonkeyAvatar", AvatarParts.Concat(states.Select(s => C(s))).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
+		GameObject avatar = Tree("MonkeyAvatar", O("MonkeyAvatar", AvatarParts.Concat(states.Select(StateComp)).Concat(new[] { C("StateGrapplingHook", "GrapplingHookPrefab", O("GrapplingHook", C("GrapplingHookController"))),
 			C("BoxCollider", "size", new Vector3(1f, 2f, 1f)), C("MovingPlatformClient"), C("PlayerInputController"), C("PlayerStatus"), C("AvatarSyncEventGenerator"),
 			C("PlayerController", "AvatarVisualPrefab", Avatar("MonkeyAvatarVisual", new[] { C("Animation") })) }).ToArray()));
 		avatar.tag = "Player";   // the trigger zones know the local player by its tag
@@ -102,11 +102,10 @@ static partial class Host
 	// The level bundle's main asset (a LevelXMLBundle holding the level's XML) and the one enemy it places.
 	static void AddPlayLibrary()
 	{
-		// the animation banks that SceneData has the AnimationBankManager load (placeholders; play waits for _Main and _Use): the main bank's
-		// idle, which the profiler's clones play, is an empty clip
+		// the animation banks that SceneData has the AnimationBankManager load (placeholders; play waits for _Main and _Use): their clips
+		// (the profiler clones' idle, the avatar states' clips) are empty clips (Prefabs.Animations.cs)
 		foreach (string bank in new[] { "AnimationBank_Main", "AnimationBank_Use", "AnimationBank_EmoteBase", "AnimationBank_Emote1", "AnimationBank_Emote_Chicken01" })
-			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>().Animations = bank != "AnimationBank_Main" ? new List<picoLib.AnimInfo>()
-				: new List<picoLib.AnimInfo> { new picoLib.AnimInfo { Name = "Idles01", Animation = new AnimationClip() } }));
+			Player.AddResource("Animation/" + bank, Player.CreatePrefab(bank, go => go.AddComponent<picoLib.AnimationBank>().Animations = BankClips(bank)));
 		Player.AddResource("Levels/LV_CRS_townsquare01", Player.CreatePrefab("LV_CRS_townsquare01", go =>
 		{
 			LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
