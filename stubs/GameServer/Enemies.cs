@@ -142,6 +142,7 @@ namespace GameServer
 		/// <summary>The enemy leaves its state for another (a walk or jump from x to "to"), told to the level's players.</summary>
 		private static void Go(World w, string level, Enemy e, long now, float x, float to, string state)
 		{
+			if (state == "AIStateMove" && Math.Abs(to - x) < 0.01f) state = "AIStateIdle";   // a walk of no length is none (the client's AI_State_Move would take no time over it: NaN)
 			string settings = state == "AIStateIdle" ? "0" : string.Format(CultureInfo.InvariantCulture, "{0}~{1}~0~{2}~{1}~0", to, e.Y, x);
 			string states = e.State + "~0|" + state + "~" + settings;
 			e.State = state;
