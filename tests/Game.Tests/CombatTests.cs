@@ -21,16 +21,7 @@ namespace Game.Tests
         // the game's own connection logs in, chooses Zanana and joins the level's room; its sync events are recorded
         internal static Synchronizer EnterLevel(ServerFixture server, BlockingCollection<string> received)
         {
-            var joined = new ManualResetEventSlim();
-            ConnectionManager.OnJoinRoomDelegate onJoin = () => joined.Set();
-            server.LoginAndChoose("Zanana");
-            GameGlobals.ConnectionManager.OnJoinRoom += onJoin;
-            try
-            {
-                GameGlobals.ExtLevelEditor.StartPlayLevel();
-                Assert.True(joined.Wait(ServerFixture.Wait));
-            }
-            finally { GameGlobals.ConnectionManager.OnJoinRoom -= onJoin; }
+            QuestTests.EnterTownSquare(server);
             var sync = new Synchronizer(GameGlobals.Connection);
             sync.OnSyncState += e => received.Add(e);
             GameGlobals.ExtLevelEditor.RequestLevelState();   // the level is built: the enemies start
