@@ -143,12 +143,11 @@ namespace Game.Tests
         }
 
         // The options window offers every quality level (UIOptionsWindow) only above 4 GB of memory:
-        // this machine's memory, as the OS tells it, decides.
+        // the machine's memory, as the engine reports it, decides.
         [Fact]
         public void QualityMaximumFollowsThisMachinesMemory()
         {
-            string total = File.ReadAllLines("/proc/meminfo").First(l => l.StartsWith("MemTotal:"));
-            long mb = long.Parse(total.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024;
+            int mb = SystemInfo.systemMemorySize;
             int expected = mb <= 3072 ? 0 : mb <= 4096 ? 1 : 2;
             Assert.Equal(expected, Configuration.GetQualitySettingsMaximum());
         }

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
@@ -27,16 +29,30 @@ namespace Game.Tests
             return widget;
         }
 
+        // The HUD's toaster proxy subscribes to the shared handlers for their lifetime, as the game's one HUD does: this
+        // test's HUD ends with the test, and so do its subscriptions (a later test's server push would reach its toasters).
+        private static void Unsubscribe(object proxy)
+        {
+            foreach (object handler in new object[] { GameGlobals.AchievementsHandler, GameGlobals.FriendsHandler, GameGlobals.PetBattleHandler, GameGlobals.TradeHandler, GameGlobals.GroupHandler, GameGlobals.MinigameHandler })
+                foreach (EventInfo e in handler.GetType().GetEvents())
+                {
+                    var subscribers = e.DeclaringType.GetField(e.Name, BindingFlags.Instance | BindingFlags.NonPublic)?.GetValue(handler) as Delegate;
+                    foreach (Delegate d in subscribers?.GetInvocationList() ?? new Delegate[0])
+                        if (d.Target == proxy) e.RemoveEventHandler(handler, d);
+                }
+        }
+
         [Fact]
         public void OpenedWindowShowsTheRequestAndAWindowClosedOtherwiseTakesTheNext()
         {
             GameGlobals.ConnectionManager.Logout();   // the client's handlers, which the HUD's toasters subscribe to
             var hud = new GameObject("HUD");
+            HUDWindow window = null;
             try
             {
                 hud.SetActive(false);
                 Widget<UIContainer>(hud);
-                HUDWindow window = hud.AddComponent<HUDWindow>();
+                window = hud.AddComponent<HUDWindow>();
                 window.ConfirmationManager = hud.AddComponent<ConfirmationManager>();
                 var menu = new GameObject("ConfirmationMsg");
                 menu.SetActive(false);
@@ -66,6 +82,7 @@ namespace Game.Tests
             }
             finally
             {
+                if (window != null) Unsubscribe(window.ToasterEventsProxy);
                 UnityEngine.Object.DestroyImmediate(hud);
                 Player.Step();
             }

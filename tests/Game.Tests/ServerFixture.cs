@@ -79,9 +79,17 @@ namespace Game.Tests
             }
         }
 
+        // The reader thread still delivers the lines it holds after the logout, on its own thread (the tests do not run in
+        // queue mode): its end is waited for, so that no push of this test reaches the next one.
         public void Dispose()
         {
+            var ended = new ManualResetEventSlim();
+            ConnectionManager.OnDisconnectDelegate onEnd = () => ended.Set();
+            GameGlobals.ConnectionManager.OnDisconnect += onEnd;
+            bool connected = GameGlobals.Connection.IsConnected();
             GameGlobals.ConnectionManager.Logout();
+            if (connected) ended.Wait(Wait);
+            GameGlobals.ConnectionManager.OnDisconnect -= onEnd;
             _server.Dispose();
             UnityEngine.Object.DestroyImmediate(_statistics);
             UnityEngine.Object.DestroyImmediate(_achievements);
