@@ -531,6 +531,8 @@ public class Login : MonoBehaviour
 			errorMessage = e.Message;
 		}
 		
+		if (!string.IsNullOrEmpty(errorMessage))
+			GameFlow.EnableLoadingScreen(false, false);
 		ReportErrors(errorMessage);
 	}
 	
