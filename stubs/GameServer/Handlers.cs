@@ -164,7 +164,7 @@ namespace GameServer
 			return World.Characters(s.Account).Select(c => c.AsObject()).FirstOrDefault(c => string.Equals(Name(c), name, StringComparison.OrdinalIgnoreCase));
 		}
 
-		/// <summary>The new character is answered with the list and played at once (as character.select); a refused name also gets character.reserveName with suggestions.</summary>
+		/// <summary>The new character is played at once (as character.select: no list, which would send the client to its Play level before the level's download); a refused name also gets character.reserveName with suggestions.</summary>
 		private static void CharacterCreate(World w, Session s, JsonObject p)
 		{
 			string name = Str(p, "name"), err = CheckName(w, name);
@@ -177,7 +177,6 @@ namespace GameServer
 				["custom"] = p["custom"]?.DeepClone() ?? new JsonObject(), ["hp"] = 100, ["maxHp"] = 100, ["status"] = 0, ["xp"] = 0, ["cash"] = (int?)w.Data["startCash"] ?? 0,
 				["chatLevel"] = 1, ["registered"] = true, ["lastLevel"] = w.StartLevel
 			});
-			s.SendXt("character.create", ListAnswer(s));
 			CharacterSelect(w, s, new JsonObject { ["name"] = name });
 		}
 

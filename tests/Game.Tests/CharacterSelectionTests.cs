@@ -43,6 +43,7 @@ namespace Game.Tests
                     var look = new CharacterLightData { Gender = 1 };
                     look.Customization.addValue(CustomDataProperties.ATTRIB_HEAD, 3);
                     handler.CreateCharacter(parts[0], parts[1], parts[2], look, TribeType.TRIBE_SAMURAI);
+                    handler.RequestCharacterList();
                     Assert.True(listed.Wait(ServerFixture.Wait), "no list with the created character");
                     CharacterLightData created = list.Single(c => c.Name == string.Concat(parts));
                     Assert.Equal(TribeType.TRIBE_SAMURAI, created.Allegiance);

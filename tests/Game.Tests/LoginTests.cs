@@ -83,7 +83,8 @@ namespace Game.Tests
         }
 
         // The name generator (UINameGenerator, CustomizationGUI) waits for the new character's
-        // character.data after CreateCharacter, then starts play with it.
+        // character.data after CreateCharacter, then starts play with it; no list comes before it
+        // (ServerManager loads the Play level on a list after the first, before the level's download).
         [Fact]
         public void CreatedCharacterIsPlayedAtOnce()
         {
@@ -91,18 +92,23 @@ namespace Game.Tests
             {
                 server.LoginAsTheGameDoes(true);
                 SyncedPlayer created = null;
+                bool listedFirst = false;
                 var data = new ManualResetEventSlim();
                 CharacterInfoHandler.OnCharacterDataDelegate onData = (id, player, light, level) => { created = player; data.Set(); };
+                CharacterInfoHandler.OnCharacterListDelegate onList = (proto, list) => listedFirst |= list.Count > 1 && !data.IsSet;
                 GameGlobals.CharacterHandler.OnCharacterData += onData;
+                GameGlobals.CharacterHandler.OnCharacterList += onList;
                 try
                 {
                     GameGlobals.CharacterHandler.CreateCharacter("Mo", "ri", "", new CharacterLightData(), TribeType.Bone);
                     Assert.True(data.Wait(ServerFixture.Wait), "no character.data for the created character");
                     Assert.Equal("Mori", created.Character.Name);
+                    Assert.False(listedFirst, "a character list answered the creation");
                 }
                 finally
                 {
                     GameGlobals.CharacterHandler.OnCharacterData -= onData;
+                    GameGlobals.CharacterHandler.OnCharacterList -= onList;
                 }
             }
         }
