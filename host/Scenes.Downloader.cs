@@ -17,6 +17,8 @@ static partial class Host
 			["Downloader"] = new[]
 			{
 				GameManagers("Downloader"),
+				// the error texts wake before SceneData, as in the game's init scene: XMLBundleManager's copy reads and unloads their bundle alone
+				Managers.First(o => o.Path == "ErrorMessages"),
 				O("BackgroundDownloadManager", C("AssetBundleDownloadManager")),
 				// the downloader's list goes through a manager of its own (SceneData's second one, so it hears of every bundle): the XML loaders and
 				// the failure handler's retries ask single bundles of SceneData's first manager, and each request resets a manager's counts
@@ -37,7 +39,7 @@ static partial class Host
 			}
 			// the client's managers (log-in, XML bundles, loading screen, tools), not its SceneData and download managers (the downloader holds its own)
 			// nor its warning popup: DownloadFailureHandler tells of a lost bundle only where one exists (its reset quits), the downloader shows its own warning
-			.Concat(Managers.Where(o => !new[] { "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path) && !o.Path.StartsWith("WarningMsg")))
+			.Concat(Managers.Where(o => !new[] { "ErrorMessages", "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path) && !o.Path.StartsWith("WarningMsg")))
 			.Concat(LoadingScreenTemplate()).Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
 		}) scenes.Add(scene.Key, scene.Value);
 	}
