@@ -18,7 +18,7 @@ static partial class Host
 				O("Patcher", C("Patcher", "launcher", "@Launcher", "settings", "@Settings", "patchBaseUrl", Web + "/Game/dlc")),
 				O("Settings", C("Settings", "winSettingsPath", "/run/settings.txt", "osxSettingsPath", "/run/settings.txt")),
 				O("UI", C("UiController", "launcher", "@Launcher", "progressBar", "@UI/ProgressBar", "debugFooter", "@UI/DebugFooter", "playButton", "@UI/PlayButton",
-					"loggedIn", "@UI/LoggedIn", "loginForm", "@UI/LoginForm", "settingsButton", "@UI/SettingsButton", "settingsMenu", "@UI/SettingsMenu", "errorFlasher", "@UI/ProgressBar")),
+					"loggedIn", "@UI/LoggedIn", "loginForm", "@UI/LoginForm", "settingsButton", "@UI/LoggedIn/SettingsButton", "settingsMenu", "@UI/SettingsMenu", "errorFlasher", "@UI/ProgressBar")),
 				O("UI/LoginForm", C("LoginForm", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260), "fieldDimensions", new Rect(0, 0, 240, 30),
 					"usernameOffset", new Rect(20, 20, 0, 0), "passwordOffset", new Rect(20, 70, 0, 0), "rememberUsernameDimensions", new Rect(20, 110, 20, 20),
 					"rememberPasswordDimensions", new Rect(140, 110, 20, 20), "loginButtonOffset", new Rect(20, 140, 240, 40), "forgotTextDimensions", new Rect(20, 190, 120, 20),
@@ -26,9 +26,10 @@ static partial class Host
 				O("UI/LoggedIn", C("LoggedIn", "uiController", "@UI", "dimensions", new Rect(500, 150, 280, 260), "welcomeDimensions", new Rect(20, 20, 240, 30),
 					"newsDimensions", new Rect(20, 60, 240, 120), "logoutDimensions", new Rect(20, 200, 100, 20))),
 				O("UI/PlayButton", C("PlayButton", "uiController", "@UI", "dimensions", new Rect(560, 480, 160, 60), "playButtonOffset", new Rect(0, 0, 160, 60))),
-				O("UI/SettingsButton", C("SettingsButton", "uiController", "@UI", "dimensions", new Rect(740, 20, 40, 40), "settingsButtonDimensions", new Rect(0, 0, 40, 40))),
-				// the settings screen: its choosers (graphics, resolution, full screen; the on-close popup for members), each list opening under its button, and Save and Cancel
-				O("UI/SettingsMenu", C("SettingsMenu", "uiController", "@UI", "dimensions", new Rect(200, 100, 400, 400), "graphicsSettingsDimensions", new Rect(150, 40, 200, 30),
+				// the settings button is reached from the logged-in panel (fading with it), as the settings screen's Save and Cancel go back to that panel
+				O("UI/LoggedIn/SettingsButton", C("SettingsButton", "uiController", "@UI", "dimensions", new Rect(740, 20, 40, 40), "settingsButtonDimensions", new Rect(0, 0, 40, 40))),
+				// the settings screen, hidden until its button: its choosers (graphics, resolution, full screen; the on-close popup for members), each list opening under its button, and Save and Cancel
+				O("UI/SettingsMenu", C("SettingsMenu", "uiController", "@UI", "opacity", 0f, "dimensions", new Rect(200, 100, 400, 400), "graphicsSettingsDimensions", new Rect(150, 40, 200, 30),
 					"resolutionSettingsDimensions", new Rect(150, 90, 200, 30), "fullscreenSettingsDimensions", new Rect(150, 140, 200, 30), "onGameClosePopupDimensions", new Rect(150, 190, 200, 30),
 					"dropdownListYOffset", 30f, "dropdownScrollbaroffset", 15f, "saveButtonDimensions", new Rect(40, 340, 140, 40), "cancelButtonDimensions", new Rect(220, 340, 140, 40))),
 				O("UI/ProgressBar", C("ProgressBar", "uiController", "@UI", "dimensions", new Rect(20, 550, 520, 30), "messageDimensions", new Rect(0, 0, 520, 15),

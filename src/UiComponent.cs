@@ -1,21 +1,26 @@
 using UnityEngine;
 
 // A piece of the desktop launcher's screen: drawn in OnGUI inside its dimensions, at an opacity
-// that fades towards a target over a duration (TransitionGameObjectComponents); a fully
-// transparent component is not drawn and so takes no clicks.
+// (the inspector's, until a transition) that fades towards a target over a duration
+// (TransitionGameObjectComponents); a fully transparent component is not drawn and so takes no clicks.
 public abstract class UiComponent : MonoBehaviour
 {
 	public UiController uiController;
 	public Rect dimensions;
 	public int depth = 0;
 
-	protected float opacity = 1.0f;
+	public float opacity = 1.0f;
 	private float _fromOpacity = 1.0f;
 	private float _toOpacity = 1.0f;
 	private float _transitionStart;
 	private float _transitionDuration;
 
 	public float Opacity { get { return opacity; } }
+
+	private void Awake()
+	{
+		_fromOpacity = _toOpacity = opacity;
+	}
 
 	public abstract void DrawUI();
 

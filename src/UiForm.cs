@@ -37,11 +37,11 @@ public abstract class UiForm : UiComponent
 		}
 	}
 
-	// Shown on the status line, with the error flash and the avatar's error animation.
+	// Shown on the status line (until the next login), with the error flash and the avatar's error animation.
 	protected void ErrorMessage(string message)
 	{
 		Debug.Log("Error: " + message);
-		uiController.progressBar.UpdateStatusMessage(message);
+		uiController.progressBar.UpdateErrorMessage(message);
 		if (uiController.errorFlasher != null)
 			uiController.errorFlasher.OnFlash();
 		uiController.launcher.PlayAvatarAnimation(Launcher.ERROR_ANIMATION);
