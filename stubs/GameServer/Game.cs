@@ -26,7 +26,7 @@ namespace GameServer
 			Add("character.autoPopupClick", (w, s, p) => s.Character["lastAutoPopup"] = Int(p, "event"));
 			// pets
 			Add("pet.mode", (w, s, p) => { s.Character["petAuto"] = !((bool?)s.Character["petAuto"] ?? false); Push(Room(w, s), "pet.mode", new JsonObject { ["user"] = s.UserId, ["auto"] = (bool)s.Character["petAuto"] }); });
-			Add("pet.dailyBoost", (w, s, p) => { });
+			Add("pet.dailyBoost", PetDailyBoost);
 			Add("petBattle.invite", (w, s, p) => { Session o = w.Online(Str(p, "to")); if (o != null && !Blocks(o.Character, s.Name)) o.SendXt("petBattle.invite", new JsonObject { ["from"] = s.Name }); else s.SendXt("petBattle.invite", Error("not online")); });
 			Add("petBattle.inviteResponse", (w, s, p) => w.Online(Str(p, "to"))?.SendXt("petBattle.inviteResponse", new JsonObject { ["from"] = Str(p, "to"), ["to"] = s.Name, ["accept"] = false, ["status"] = Bool(p, "accept") ? 1 : Int(p, "status", 1) }));
 			Add("petBattle.requestPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
@@ -77,6 +77,21 @@ namespace GameServer
 			foreach (JsonObject b in badges) { JsonObject t = Tribe(s, Int(b, "tribe")); t["badges"] = (int)t["badges"] + Math.Max(0, Int(b, "badges")); }
 			s.Character["badgePoints"] = points - total;
 			SendTribes(s, false);
+		}
+
+		// ---- pets ----
+		private const int PetFullEnergy = 100;
+
+		/// <summary>{}: the first ask of a (UTC) day fills the character's pet's energy (pet.energy); a later ask that day answers nothing.</summary>
+		private static void PetDailyBoost(World w, Session s, JsonObject p)
+		{
+			long today = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400;
+			bool due = Int(s.Character, "pet", -1) != -1 && ((long?)s.Character["dailyBoostDay"] ?? 0) < today;
+			Console.WriteLine("GameServer: " + s.Name + "'s pet daily boost " + (due ? "given, energy " + PetFullEnergy : "not due"));
+			if (!due) return;
+			s.Character["dailyBoostDay"] = today;
+			s.Character["petEnergy"] = PetFullEnergy;
+			s.SendXt("pet.energy", new JsonObject { ["user"] = s.UserId, ["energy"] = PetFullEnergy });
 		}
 
 		// ---- minigames ----

@@ -37,7 +37,7 @@ namespace GameServer
 			Add("trade.deal", TradeDeal);
 			Add("cashshop.buy", (w, s, p) => Buy(w, s, "cashshop.buy", p["items"] as JsonArray, true, null));
 			Add("cashshop.gift", (w, s, p) => Gift(w, s, "cashshop.gift", p, true));
-			Add("npc.gift", (w, s, p) => Gift(w, s, "npc.gift", p, true));
+			Add("npc.gift", NpcGift);
 		}
 
 		// ---- inventory ----
@@ -279,7 +279,7 @@ namespace GameServer
 		// ---- vendors and premium shop ----
 		/// <summary>Buys [{itemId, count}] for the buyer (or for a gift's recipient). Catalog price "price" is in-game currency
 		/// from the character; "nc" is premium currency and "member" needs membership: both billing, refused while unpaid.
-		/// In the premium shop every item is paid in premium currency.</summary>
+		/// In the premium shop every item is paid in premium currency: nothing is sold there without a premium balance.</summary>
 		private static bool Buy(World w, Session s, string cmd, JsonArray items, bool premiumShop, JsonObject giftTo)
 		{
 			World.PaidState paid = w.Paid(s.Account);
@@ -295,8 +295,9 @@ namespace GameServer
 				if (premiumShop || e["nc"] != null) nc += ((int?)e["nc"] ?? (int?)e["price"] ?? 0) * n; else cash += ((int?)e["price"] ?? 0) * n;
 				change[(int)e["id"]] = (change.TryGetValue((int)e["id"], out int d) ? d : 0) + n;
 			}
-			if ((member && !paid.Member) || nc > paid.Premium)
+			if ((member && !paid.Member) || nc > paid.Premium || (premiumShop && paid.Premium == 0))
 			{
+				Console.WriteLine("GameServer: " + s.Name + " " + cmd + " " + string.Join(", ", change.Select(c => c.Value + "x" + c.Key)) + " refused: " + (member && !paid.Member ? "membership required" : "payment required") + " (premium balance " + paid.Premium + ")");
 				s.SendXt(cmd, new JsonObject { ["error"] = member && !paid.Member ? "membership required" : "payment required", ["httpError"] = 402 });
 				return false;
 			}

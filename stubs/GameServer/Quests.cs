@@ -229,6 +229,15 @@ namespace GameServer
 			Buy(w, s, "npc.buy", items, false, null);
 		}
 
+		/// <summary>{vendorId, to, message, itemId, card, wrapping}: as NpcBuy, only what a vendor of the level sells.</summary>
+		private static void NpcGift(World w, Session s, JsonObject p)
+		{
+			int vendor = Int(p, "vendorId"), id = Int(p, "itemId");
+			bool sold = Ints(VendorData(w, vendor), "items").Contains(id) && Npcs(w, s.Level).Any(n => Int(n, "vendor", -1) == vendor);
+			Console.WriteLine("GameServer: " + s.Name + " npc.gift " + id + " to " + Str(p, "to") + ": " + (sold ? "sold by vendor " + vendor : "refused, not sold by vendor " + vendor + " here"));
+			if (sold) Gift(w, s, "npc.gift", p, true); else s.SendXt("npc.gift", Error("not sold here"));
+		}
+
 		/// <summary>{goId, items:[{itemId, count}]}: to a vendor of the level, for the catalog's "sell" price (half the price when none).</summary>
 		private static void NpcSell(World w, Session s, JsonObject p)
 		{

@@ -38,7 +38,7 @@ namespace GameServer
 			Add("mail.inbox", (w, s, p) => s.SendXt("mail.inbox", new JsonObject { ["headers"] = Array(Mails(w, s).OrderByDescending(m => (int)m["id"]).Select(MailHeader)) }));
 			Add("mail.read", MailRead);
 			Add("mail.send", MailSend);
-			Add("mail.delete", (w, s, p) => { JsonObject m = Mails(w, s).FirstOrDefault(x => (int)x["id"] == Int(p, "id")); if (m != null) { Arr(w.Data, "mail").Remove(m); Console.WriteLine("GameServer: " + s.Name + " deleted mail " + m["id"] + " from " + m["from"]); } s.SendXt("mail.delete", m != null ? new JsonObject { ["id"] = Int(p, "id") } : new JsonObject { ["id"] = Int(p, "id"), ["error"] = "no such mail" }); });
+			Add("mail.delete", MailDelete);
 			Add("supergive.mails", (w, s, p) => s.SendXt("supergive.mails", new JsonObject { ["mails"] = Array(SystemMails(w, s).Select(m => m.DeepClone())) }));
 			Add("supergive.ack", SupergiveAck);
 			Add("messages.poll", (w, s, p) => s.SendXt("messages.poll", new JsonObject { ["messages"] = Arr(s.Character, "messages").DeepClone() }));
@@ -299,13 +299,13 @@ namespace GameServer
 			s.SendXt("mail.read", new JsonObject { ["id"] = (int)m["id"], ["header"] = MailHeader(m), ["body"] = (string)m["body"], ["background"] = (int?)m["background"] ?? -1, ["package"] = (int?)m["package"] ?? -1, ["item"] = (int?)m["item"] ?? -1 });
 		}
 
-		/// <summary>{to, subject, body, background, package, item}: an attached item (package or item) leaves the sender's inventory for the addressee's.</summary>
+		/// <summary>{to, subject, body, background, package, item}: an attached item (package or item, one copy when they are the same) leaves the sender's inventory with the mail.</summary>
 		private static void MailSend(World w, Session s, JsonObject p)
 		{
 			string to = Str(p, "to");
 			JsonObject account, c = w.FindCharacter(to, out account);
 			if (c == null || Blocks(c, s.Name)) { s.SendXt("mail.send", new JsonObject { ["to"] = to, ["error"] = c == null ? "unknown character" : "refused" }); return; }
-			List<int> attached = new[] { Int(p, "package", -1), Int(p, "item", -1) }.Where(i => i > 0).ToList();
+			List<int> attached = new[] { Int(p, "package", -1), Int(p, "item", -1) }.Where(i => i > 0).Distinct().ToList();
 			if (attached.Count > 0 && !Change(w, s, "mail.send", attached.GroupBy(i => i).ToDictionary(g => g.Key, g => -g.Count()), 0)) return;
 			JsonArray mail = Arr(w.Data, "mail");
 			JsonObject m = new JsonObject
@@ -315,9 +315,20 @@ namespace GameServer
 			};
 			mail.Add(m);
 			Session o = w.Online(Name(c));
-			if (attached.Count > 0) SendInventory(o, attached.Select(i => ChangeItem(c, i, 1)).ToList());
 			s.SendXt("mail.send", new JsonObject { ["to"] = Name(c) });
 			o?.SendXt("mail.new", new JsonObject { ["header"] = MailHeader(m) });
+		}
+
+		/// <summary>{id}: the addressee deletes the mail (a gift's Open): its attached items (package and item, one copy when they are the same) go to the addressee's inventory.</summary>
+		private static void MailDelete(World w, Session s, JsonObject p)
+		{
+			JsonObject m = Mails(w, s).FirstOrDefault(x => (int)x["id"] == Int(p, "id"));
+			if (m == null) { s.SendXt("mail.delete", new JsonObject { ["id"] = Int(p, "id"), ["error"] = "no such mail" }); return; }
+			Arr(w.Data, "mail").Remove(m);
+			List<JsonObject> given = new[] { Int(m, "package", -1), Int(m, "item", -1) }.Where(i => i > 0).Distinct().Select(i => ChangeItem(s.Character, i, 1)).ToList();
+			Console.WriteLine("GameServer: " + s.Name + " deleted mail " + m["id"] + " from " + m["from"] + ", attached " + (given.Count == 0 ? "nothing" : string.Join(", ", given.Select(i => i["id"] + " (now " + i["count"] + ")"))));
+			if (given.Count > 0) SendInventory(s, given);
+			s.SendXt("mail.delete", new JsonObject { ["id"] = Int(p, "id") });
 		}
 
 		// ---- system mail, reports ----

@@ -1,6 +1,6 @@
 // Stand-in for the game's server: a user level (level editor) sent to be played (level.playUser with the
-// level's serialized data, the level editor's XML): its spawn point and its enemies become the level's
-// state, as data.json holds them for the stock levels ("levelSpawns", "levelEnemies").
+// level's serialized data, the level editor's XML): its spawn point and its enemies (with the MaxHealth the editor saved)
+// become the level's state, as data.json holds them for the stock levels ("levelSpawns", "levelEnemies").
 using System;
 using System.Globalization;
 using System.Linq;
@@ -25,11 +25,11 @@ namespace GameServer
 			var spawn = objects.Where(o => o.Prefab == "Spawn point" || HasComponent(o.Item, "SpawnPoint")).OrderBy(o => SpawnIndex(o.Item)).FirstOrDefault();
 			var enemies = new JsonArray();
 			foreach (var o in objects.Where(o => o.Prefab.StartsWith("ENM_", StringComparison.Ordinal) || HasComponent(o.Item, "EnemyController")))
-				enemies.Add(new JsonObject { ["id"] = (string)o.Item.Attribute("id"), ["x"] = Coordinate(o.Item, "x"), ["y"] = Coordinate(o.Item, "y"), ["range"] = EnemyWalkRange });
+				enemies.Add(new JsonObject { ["id"] = (string)o.Item.Attribute("id"), ["x"] = Coordinate(o.Item, "x"), ["y"] = Coordinate(o.Item, "y"), ["range"] = EnemyWalkRange, ["hp"] = Setting(o.Item, "InterObjStatus", "MaxHealth") });
 			Table(w, "levelSpawns")[level] = spawn == null ? null : new JsonObject { ["x"] = Coordinate(spawn.Item, "x"), ["y"] = Coordinate(spawn.Item, "y") };
 			Table(w, "levelEnemies")[level] = enemies;
 			Console.WriteLine("GameServer: user level " + level + ": spawn " + (spawn == null ? "none" : "(" + Coordinate(spawn.Item, "x") + ", " + Coordinate(spawn.Item, "y") + ")")
-				+ ", enemies " + string.Join(", ", enemies.Select(e => (string)e["id"] + " (" + e["x"] + ", " + e["y"] + ")")));
+				+ ", enemies " + string.Join(", ", enemies.Select(e => (string)e["id"] + " (" + e["x"] + ", " + e["y"] + ", health " + (e["hp"]?.ToString() ?? "default") + ")")));
 			return true;
 		}
 
@@ -46,9 +46,15 @@ namespace GameServer
 
 		private static int SpawnIndex(XElement item)
 		{
-			XElement index = item.Elements("component").Where(c => (string)c.Attribute("name") == "SpawnPoint").Elements("item").FirstOrDefault(i => (string)i.Attribute("name") == "Index");
+			return Setting(item, "SpawnPoint", "Index") ?? int.MaxValue;
+		}
+
+		/// <summary>An integer setting that the editor saved for a component of the object, or null.</summary>
+		private static int? Setting(XElement item, string component, string name)
+		{
+			XElement setting = item.Elements("component").Where(c => (string)c.Attribute("name") == component).Elements("item").FirstOrDefault(i => (string)i.Attribute("name") == name);
 			int value;
-			return index != null && int.TryParse(index.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : int.MaxValue;
+			return setting != null && int.TryParse(setting.Value, NumberStyles.Integer, CultureInfo.InvariantCulture, out value) ? value : (int?)null;
 		}
 
 		private static float Coordinate(XElement item, string axis)

@@ -47,6 +47,7 @@ namespace Game.Tests
                     var player = GameGlobals.Connection.ClientState.Player;
                     Assert.Equal(500, player.Character.Cash);
                     GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 888131108, 1 } }, "40");      // not this vendor's: refused
+                    GameGlobals.NpcHandler.GiftItem("1", "Kibo", "0", 5001, 0, 0);                                  // not this vendor's either: refused
                     GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 304422821, 11 } }, "40");     // 550 bananas: refused
                     GameGlobals.NpcHandler.BuyItems("1", new Dictionary<int, int> { { 1747259468, 2 } }, "40");     // 5 bananas each
                     Assert.True(paid.Wait(ServerFixture.Wait));
@@ -76,7 +77,7 @@ namespace Game.Tests
                 GameGlobals.CashShopHandler.OnEwalletError += onError;
                 try
                 {
-                    GameGlobals.CashShopHandler.BuyItems(Cashshop.Nc, new Dictionary<int, int> { { 1024029072, 1 } });
+                    GameGlobals.CashShopHandler.BuyItems(Cashshop.Nc, new Dictionary<int, int> { { 1740489182, 5 } });   // the welcome pack has no premium price
                     Assert.True(refused.Wait(ServerFixture.Wait));
                     Assert.Equal(402, code);
                 }

@@ -216,6 +216,7 @@ namespace Game.Tests
                     Assert.True(step.Wait(ServerFixture.Wait));
                     Assert.Equal(inbox[0].MessageId, deleted);
                     Assert.DoesNotContain(server.World.Data["mail"].AsArray(), m => (string)m["to"] == "Zanana");
+                    lock (server.World.Lock) Assert.Equal(3, (int)server.World.Sessions.Single(s => s.Character != null).Character["inventory"].AsArray().First(i => (int)i["id"] == 304422821)["count"]);   // the gift's zapper
                     Assert.Contains(server.World.Data["mail"].AsArray(), m => (string)m["to"] == "Kibo" && (string)m["body"] == "See you there!");
                 }
                 finally

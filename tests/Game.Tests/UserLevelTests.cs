@@ -27,7 +27,7 @@ namespace Game.Tests
             Assert.Equal(EnemyScalingType.EnemyTypeScaling, loaded.Data);
         }
 
-        // the server enters the played level at its data's spawn point (the lowest index) and walks its data's enemies
+        // the server enters the played level at its data's spawn point (the lowest index) and walks its data's enemies with their saved health
         [Fact]
         public void PlayedUserLevelIsEnteredAtItsSpawnPointWithItsEnemies()
         {
@@ -35,7 +35,8 @@ namespace Game.Tests
                 + "<GameObject name=\"Spawn point\">"
                 + "<item name=\"Spawn point\" x=\"9\" y=\"4\" z=\"0\" id=\"20\"><component name=\"SpawnPoint\"><item name=\"Index\" type=\"System.Int32\">7</item></component></item>"
                 + "<item name=\"Spawn point\" x=\"5\" y=\"2\" z=\"0\" id=\"14\"><component name=\"SpawnPoint\"><item name=\"Index\" type=\"System.Int32\">2</item></component></item>"
-                + "</GameObject><GameObject name=\"ENM_Hamster\"><item name=\"ENM_Hamster\" x=\"6\" y=\"1\" z=\"0\" id=\"15\" /></GameObject>"
+                + "</GameObject><GameObject name=\"ENM_Hamster\"><item name=\"ENM_Hamster\" x=\"6\" y=\"1\" z=\"0\" id=\"15\">"
+                + "<component name=\"InterObjStatus\"><item name=\"MaxHealth\" type=\"System.Int32\">30</item></component></item></GameObject>"
                 + "<GameObject name=\"TerrainCubeGrass\"><item code=\"500\" x=\"6\" y=\"0\" z=\"0\" /></GameObject>"
                 + "</Plane></LoadUnit></LEdata>";
             using (var server = new ServerFixture("tester", "tester1"))
@@ -58,7 +59,7 @@ namespace Game.Tests
                         Assert.Equal(2f, (float)character["y"]);
                         Assert.Equal("LV_CRS_townsquare01", (string)character["lastLevel"]);   // no level to come back to
                         JsonArray enemies = server.World.Data["levelEnemies"]["test_leveled_room"].AsArray();
-                        Assert.Equal("15@6,1", string.Join(" ", enemies.Select(e => (string)e["id"] + "@" + (float)e["x"] + "," + (float)e["y"])));
+                        Assert.Equal("15@6,1 hp 30", string.Join(" ", enemies.Select(e => (string)e["id"] + "@" + (float)e["x"] + "," + (float)e["y"] + " hp " + (int)e["hp"])));
                     }
                 }
                 finally
