@@ -213,7 +213,8 @@ static partial class Host
 		// the results
 		o.AddRange(Script(p + "/ResultsUI", W("UIContainer", 150, 50, 500, 500), "UIPetBattleResults", 240, 12,
 			"_resultsBubblesPositions", new[] { 100f, 160f, 220f }, "ResultsBG", new[] { Named("PetArenaWinner"), Named("PetArenaLoser"), Named("PetArenaSurrender") },
-			"_petResultsUIGoHomeButton.MessageOnClick", "PetBattleResultsGoHome", "_homeButtonNonSurrenderPos", new Vector2(250, 460)));
+			"_petResultsUIGoHomeButton", "@" + p + "/ResultsUI/GoHome", "_homeButtonNonSurrenderPos", new Vector2(250, 460)));
+		o.Add(O(p + "/ResultsUI/GoHome", Button(250, 460, 120, 30, "Go home", "PetBattleResultsGoHome")));
 		return o;
 	}
 

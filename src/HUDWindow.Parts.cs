@@ -394,6 +394,8 @@ public partial class HUDWindow
 	public void EnabledHUD(bool enable)
 	{
 		ShowHUD(enable);
+		if (BananaZone != null)
+			BananaZone.EnableUI(enable);
 	}
 
 	// The bottom of the HUD (quick slots) is there and no open window fades it.

@@ -380,12 +380,12 @@ public abstract class InputController : MonoBehaviour
     }
 
     /// <summary>
-    /// Return if SOME input are blocked
+    /// Return if SOME input are blocked; the game's input also while a text field has the focus, so typing plays nothing
     /// </summary>
     /// <returns>Some input are blocked</returns>
     public bool IsInputBlocked()
     {
-        return _blockList.Count > 0;
+        return _blockList.Count > 0 || (this == GameFlow.InputController && GameGlobals.FocusTextField != null);
     }
 
     /// <summary>

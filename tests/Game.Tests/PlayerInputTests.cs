@@ -23,5 +23,28 @@ namespace Game.Tests
 			Assert.Same(avatar, GameFlow.Player);
 			Object.DestroyImmediate(avatar);
 		}
+
+		// Typing into a text field plays nothing: the game's input waits while a field has the focus.
+		[Fact]
+		public void GameInputWaitsWhileATextFieldHasTheFocus()
+		{
+			var avatar = new GameObject("MA#Tester");
+			var input = avatar.AddComponent<PlayerInputController>();
+			var field = new GameObject("TextField");
+			GameFlow.InputController = input;
+			try
+			{
+				GameGlobals.FocusTextField = field;
+				Assert.True(input.IsInputBlocked());
+				GameGlobals.FocusTextField = null;
+				Assert.False(input.IsInputBlocked());
+			}
+			finally
+			{
+				GameGlobals.FocusTextField = null;
+				Object.DestroyImmediate(field);
+				Object.DestroyImmediate(avatar);
+			}
+		}
 	}
 }
