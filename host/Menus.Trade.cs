@@ -60,7 +60,7 @@ static partial class Host
 			"NormalBackground", new Texture2D(1, 1), "PostIt", new Texture2D(1, 1), "BackgroundSnapShot", new Texture2D(1, 1),
 			"BackgroundPrefab", Tree("TradeSnapShotBackground", O("TradeSnapShotBackground", Quad()))));
 		yield return O(p + "Background", W("UILabel", 0, 0, 720, 560, "Depth", 5));
-		yield return O(p + "Exit", W("UIExitButton", 690, 5, 25, 25, "MessageOnClick", "CancelTrade", "SendToHudWindow", true, "WindowToClose", "@" + p.TrimEnd('/'), "Content", new GUIContent("X")));
+		yield return O(p + "Exit", W("UIExitButton", 690, 5, 25, 25, "Depth", 0, "MessageOnClick", "CancelTrade", "SendToHudWindow", true, "WindowToClose", "@" + p.TrimEnd('/'), "Content", new GUIContent("X")));
 		yield return O(p + "PictureUser", W("UITexture", 10, 10, 60, 60));
 		yield return O(p + "PictureFriend", W("UITexture", 650, 10, 60, 60, "Texture", new RenderTexture(128, 128, 16)));
 		foreach (string side in new[] { "UserSide", "FriendSide" })
