@@ -120,7 +120,7 @@ static partial class Host
 		// the sounds and particles that a slave avatar plays (silent, blank placeholders) and the zone title menu that the HUD opens by name
 		foreach (string sound in SlaveSounds) Player.AddResource("Sounds/" + sound, Tree(sound, Voice(sound)));
 		Player.AddResource("Particles/FX_SwimBubble", Tree("FX_SwimBubble", O("FX_SwimBubble", C("ParticleScript"))));
-		Player.AddResource("HUD/ZoneTitle", Tree("ZoneTitle", O("ZoneTitle", W("UIContainer", 0, 0, 800, 600)), O("ZoneTitle/Title", W("UITitle", 0, 40, 800, 60, "Content", new GUIContent()), C("UITransitionHandler"))));
+		Player.AddResource("HUD/ZoneTitle", Tree("ZoneTitle", O("ZoneTitle", W("UIContainer", 0, 0, 800, 600)), O("ZoneTitle/Title", W("UITitle", 0, 40, 800, 60, "Content", new GUIContent()), C("UITransitionHandler", "Fade", true, "Duration", 3f))));
 		// an enemy whose AIState components the server's AIState sync events enter and leave
 		Player.AddResource("Level/ENM_Hamster", Player.CreatePrefab("ENM_Hamster", go =>
 		{
