@@ -107,14 +107,14 @@ namespace Game.Tests
                 try
                 {
                     // slot 1 holds the equipped chickenZapper1: damage 12, range 3
-                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 30f, 1f, 0f);   // far from the hamster (8..12)
-                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 10f, 1f, 0f);
+                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 30f, 1f, 0f);   // far from the hamster (20..24)
+                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 22f, 1f, 0f);
                     Assert.Equal("i20", Next(events, "3", 25)[3]);   // the hamster's health as the level is entered
                     string[] hit = Next(events, "3", 25);   // AiHealth: health, damage, resistance, resisted, origin, suicide, show numbers
                     Assert.NotNull(hit);
                     Assert.Equal(new[] { "i8", "i12", "i0", "i0", "sZanana" }, hit.Skip(3).Take(5));   // the miss at 30 did nothing
 
-                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 10f, 1f, 0f);
+                    GameGlobals.HotbarHandler.UseHotbarItem(1, GameGlobals.Connection.myUserId, 22f, 1f, 0f);
                     Assert.Equal("i0", Next(events, "3", 25)[3]);
                     string[] death = Next(events, "3", 31);   // AIDie: loot item prefab, quantity, loot, killed by
                     Assert.Equal("sZanana", death[6]);
