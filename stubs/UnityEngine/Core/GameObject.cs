@@ -216,7 +216,8 @@ namespace UnityEngine
 		{
 			if (m_destroyed) return;
 			Disable();
-			foreach (var ch in m_transform.m_children.ToArray()) ch.m_gameObject.DestroyNow();
+			// the children go last added first, as a scene's objects go last made first: a window opened under the HUD goes before the hidden ones it was copied from
+			foreach (var ch in m_transform.m_children.ToArray().Reverse()) ch.m_gameObject.DestroyNow();
 			foreach (var c in m_components.ToArray()) c.DestroyNow();
 			m_transform.SetParentRaw(null);
 			m_transform.m_destroyed = true;
