@@ -1375,7 +1375,8 @@ public class HousingManager : MonoBehaviour
         RemoveSelectedItem();
         if (itemName == null)
         {
-            if (CustomFurnishings.Length > item)
+            // A slot without an icon is empty, as the item bar shows it (HousingEditor.StartEditMode).
+            if (CustomFurnishings.Length > item && GetItemIcon(item) != null)
             {
                 SelectedItemIndex = item;
                 itemName = CustomFurnishings[item].name;
