@@ -125,9 +125,11 @@ public class MonkeyBlastManager : MonoBehaviour
 	{
 		PreviousFurthestDistance = (int)distance;
 		
+		// The server's best is shown as the window's Start shows it: forced, without the new-best
+		// notification (PreviousFurthestDistance already holds it, so an unforced call would stop).
 		if (MonkeyBlastHUDWindow != null)
 		{
-			MonkeyBlastHUDWindow.UpdateHighestScore(distance, false);
+			MonkeyBlastHUDWindow.UpdateHighestScore(distance, true);
 		}
 	}
 	
