@@ -16,6 +16,7 @@ static partial class Host
 	static int TitleFrames { get { return System.Enum.GetValues(typeof(A2m.Server.TribeType)).Length + 10; } }
 	static Texture2D[] Blanks(int n) { return Enumerable.Range(0, n).Select(i => new Texture2D(1, 1)).ToArray(); }
 	static Comp Hidden(string type, float x, float y, float w, float h) { return W(type, x, y, w, h, "Display", false); }
+	static TextProcessor.TextStyle Style(string tag, Color color) { return new TextProcessor.TextStyle { Name = tag, Color = color }; }
 
 	// A menu bar item: UIMenuBar finds MB_<item> by name, its button (OpenMenu with the menu's name) and its greyed-out label.
 	static IEnumerable<Obj> MenuBarItem(string bar, string item, float x, float y, string text, string menu)
@@ -175,9 +176,11 @@ static partial class Host
 		yield return O(inspector + "/10_BottomLimitedAndSales", Hidden("UIContainer", 0, 160, 220, 40));
 		foreach (string label in new[] { "10_LimitedEdition", "10_LimitedEditionDate", "10_SaleItemSlashGraphic", "10_OriginalPrice", "10_SaleEndDate", "10_SalePrice" })
 			yield return O(inspector + "/10_BottomLimitedAndSales/" + label, W("UILabel", 0, 0, 220, 20));
-		// the text processor (the inspector's fonts; it moves to the kept UI folder), the quest manager and the nav mesh (the
+		// the text processor (the inspector's fonts, the templates of its texts (a portal's) and the styles of their tags: a lock, a
+		// requirement met or not; it moves to the kept UI folder), the quest manager and the nav mesh (the
 		// trackers' quests and compass; they move to the kept managers folder): they come with the HUD, once the connection's handlers exist
-		yield return O("TextProcessor", C("TextProcessor", "Fonts", Enumerable.Range(0, 5).Select(i => new Font()).ToList()));
+		yield return O("TextProcessor", C("TextProcessor", "Fonts", Enumerable.Range(0, 5).Select(i => new Font()).ToList(), "Templates", new List<string> { "TEMPLATE_GENERIC_PORTAL" },
+			"TextStyles", new List<TextProcessor.TextStyle> { Style("<lock>", Color.gray), Style("<positive>", Color.green), Style("<negative>", Color.red) }));
 		yield return O("QuestManager", C("QuestManager"));
 		yield return O("NavMesh", C("NavMesh"));
 		yield return O(screen, W("UIContainer", 0, 0, 800, 600, "Depth", 10), C("UIMouseEventsHandler", "SelectObject", true), C("UIScreenInteractionController"));
@@ -219,7 +222,7 @@ static partial class Host
 				"BananaZone", P("26_BananaZone"), "GiftZone", P("27_GiftZone"), "UILevelUp", P("28_LevelUp"), "UISpecialItemDisplay", P("29_SpecialItemDisplay"),
 				"SocialEventCountDown", P("30_SocialEventCountDown"), "InteractionKey", P("31_InteractionKey"), "Countdown", P("32_Countdown"),
 				"ConfirmationManager", P("ConfirmationManager"), "TimedSocialEventNotifier", P("TimedSocialEventNotifier"), "WheelOfLootManager", P("34_WheelOfLoot"),
-				"Inspector", P("33_Inspector"), "TribeIcon", Blanks(8), "MouseEventsHandler", P("0_ScreenInteraction"), "ScreenInteractionController", P("0_ScreenInteraction"))),
+				"Inspector", P("33_Inspector"), "TribeIcon", Blanks((int)A2m.Server.TribeType.Count), "MouseEventsHandler", P("0_ScreenInteraction"), "ScreenInteractionController", P("0_ScreenInteraction"))),
 		});
 	}
 }

@@ -148,8 +148,8 @@ static partial class Host
 		};
 		hud.AddRange(TradeBuyPart().Concat(TradeSellPart()));
 		// the rarity backgrounds of the item tiles and slots (an item shows the one of its rarity, 1..5) and the currencies' icons
-		// (bananas, premium) that the prices and the trade's messages show
-		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "ItemRarityBackground", Blanks(5), "Currency", Blanks(2).ToList())));
+		// (bananas, premium, membership) that the prices, the trade's messages and a members-only portal show
+		hud.Add(O("GlobalHud/HUD", C("HUDWindow", "ItemRarityBackground", Blanks(5), "Currency", Blanks(3).ToList())));
 		scenes[scene] = scenes[scene].Concat(hud).ToArray();
 	}
 }

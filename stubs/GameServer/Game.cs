@@ -28,10 +28,10 @@ namespace GameServer
 			Add("pet.mode", (w, s, p) => { s.Character["petAuto"] = !((bool?)s.Character["petAuto"] ?? false); Push(Room(w, s), "pet.mode", new JsonObject { ["user"] = s.UserId, ["auto"] = (bool)s.Character["petAuto"] }); });
 			Add("pet.dailyBoost", (w, s, p) => { });
 			Add("petBattle.invite", (w, s, p) => { Session o = w.Online(Str(p, "to")); if (o != null && !Blocks(o.Character, s.Name)) o.SendXt("petBattle.invite", new JsonObject { ["from"] = s.Name }); else s.SendXt("petBattle.invite", Error("not online")); });
-			Add("petBattle.inviteResponse", (w, s, p) => w.Online(Str(p, "to"))?.SendXt("petBattle.inviteResponse", new JsonObject { ["from"] = Str(p, "to"), ["to"] = s.Name, ["accept"] = false, ["status"] = Bool(p, "accept") ? 1 : Int(p, "status", 1) }));
-			Add("petBattle.requestPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
-			Add("petBattle.cancelPvP", (w, s, p) => s.SendXt("petBattle.cancelPvP", new JsonObject()));
-			AddPets();   // battles against the AI opponent (Pets.cs)
+			Add("petBattle.inviteResponse", PetBattleInviteResponse);
+			Add("petBattle.requestPvP", PetBattleRequestPvP);
+			Add("petBattle.cancelPvP", PetBattleCancelPvP);
+			AddPets();   // battles against the AI opponent and between players (Pets.cs)
 			// minigames
 			Add("minigame.waypoint", (w, s, p) => Push(Room(w, s), "minigame.waypoint", new JsonObject { ["goId"] = Str(p, "goId"), ["waypoint"] = Str(p, "waypoint"), ["characterId"] = (int)s.Character["id"] }));
 			Add("minigame.finished", MinigameFinished);
@@ -45,7 +45,7 @@ namespace GameServer
 			Add("minigame.tokens", MinigameTokens);
 			// travel
 			Add("level.list", (w, s, p) => s.SendXt("level.list", new JsonObject { ["levels"] = Array(Arr(w.Data, "levels").Select(l => (string)l["name"])) }));
-			Add("level.goToEvent", (w, s, p) => s.SendXt("level.goToEvent", new JsonObject { ["changeLevel"] = false, ["snap"] = false, ["levelId"] = -1 }));
+			Add("level.goToEvent", LevelGoToEvent);
 			Add("level.travel", LevelTravel);
 			Add("level.delayedChange", (w, s, p) => StartLevel(w, s, Str(p, "level") ?? s.Level));
 			Add("level.leaveQueue", (w, s, p) => { });
@@ -120,6 +120,23 @@ namespace GameServer
 			else if (p["goPath"] != null) level = LevelData(w, (Str(p, "goPath") ?? "").Split('/')[0]) != null ? (string)LevelData(w, Str(p, "goPath").Split('/')[0])["name"] : (string)s.Character["lastLevel"];
 			if (level == null) { s.SendXt("level.travelError", new JsonObject { ["code"] = 1 }); return; }
 			StartLevel(w, s, level);
+		}
+
+		/// <summary>{eventId (-1: the running one)}: to the place of the world's event (data "event": level, x, y): a player in another level
+		/// changes level, one in the event's level is snapped to the place; another event's id goes nowhere.</summary>
+		private static void LevelGoToEvent(World w, Session s, JsonObject p)
+		{
+			JsonObject e = w.Data["event"] as JsonObject;
+			string level = e != null && (Int(p, "eventId", -1) == -1 || Int(p, "eventId", -1) == Int(e, "eventId")) ? (string)e["level"] : null;
+			bool changeLevel = level != null && level != s.Level, snap = level != null && level == s.Level;
+			Console.WriteLine("GameServer: " + s.Name + " in " + s.Level + " goes to event " + Int(p, "eventId", -1) + ": " + (level == null ? "no such event" : changeLevel ? "changes level to " + level : "snapped to " + e["x"] + "," + e["y"]));
+			s.SendXt("level.goToEvent", new JsonObject { ["changeLevel"] = changeLevel, ["snap"] = snap, ["levelId"] = level != null ? Int(LevelData(w, level), "id", -1) : -1 });
+			if (changeLevel) StartLevel(w, s, level);
+			else if (snap)
+			{
+				PlayerOf(s).Known = false;   // a jump, not a walk through what lies between (LevelObjects.cs)
+				PushEvent(new[] { s }, s.Name, PhysicTeleportEvent, (float)e["x"], (float)e["y"], false);
+			}
 		}
 
 		// ---- slash commands (admins) ----

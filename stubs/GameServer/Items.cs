@@ -101,7 +101,7 @@ namespace GameServer
 			if (Count(s.Character, id) == 0) { s.SendXt("inventory.use", Error("item not owned")); return; }
 			bool consumable = (bool?)Catalog(w, id)?["consumable"] ?? false;
 			// an item with a delay (a pet egg): the first use starts its timer (expiry, unix seconds), a use once it has run out
-			// resets it and counts, a use while it runs changes nothing
+			// resets it and counts (the egg hatches), a use while it runs changes nothing
 			int delay = (int?)Catalog(w, id)?["delayUse"] ?? 0;
 			if (delay > 0)
 			{
@@ -110,8 +110,9 @@ namespace GameServer
 				if (expiry == 0 || now < expiry) { if (expiry == 0) e["expiry"] = now + delay; consumable = false; }
 				else e["expiry"] = 0L;
 			}
-			// a pack (the welcome pack) gives its contents as it is used
-			JsonArray pack = Catalog(w, id)?["pack"] as JsonArray ?? new JsonArray();
+			// a pack (the welcome pack, a hatched egg's pet) gives its contents as it is used up
+			JsonArray pack = consumable ? Catalog(w, id)?["pack"] as JsonArray ?? new JsonArray() : new JsonArray();
+			Console.WriteLine("GameServer: " + s.Name + " uses " + Catalog(w, id)?["name"] + (consumable ? ", used up" : delay > 0 ? ", its delay runs" : "") + (pack.Count > 0 ? ", gives " + string.Join(", ", pack.Select(i => Catalog(w, (int)i["id"])?["name"])) : ""));
 			SendInventory(s, new[] { ChangeItem(s.Character, id, consumable ? -1 : 0) }.Concat(pack.Select(i => ChangeItem(s.Character, (int)i["id"], (int?)i["count"] ?? 1))).ToList());
 		}
 

@@ -1,7 +1,8 @@
 // Stand-in for the game's server: travel between levels (the level graph's portals, the rooms of
 // a level that a player may pick) and the player's house (its nodes as the client sets them, the
 // saved and the published copy). The levels, their portals (portal goId -> level id), their
-// number of rooms and which one is a house come from data.json.
+// number of rooms, which one is a house and what a level asks of who comes through a portal
+// (members only, items, quests) come from data.json.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -83,15 +84,31 @@ namespace GameServer
 			return objects;
 		}
 
-		/// <summary>{goId, levelId}: where the portal of that level leads.</summary>
+		/// <summary>{goId, levelId}: where the portal of that level leads and what the level it leads to asks of the character (data "levels":
+		/// member, premium, conditions [{items, quests, questNames, itemOp, questOp (0 all, 1 any)}]); a portal whose asks are not met is locked.</summary>
 		private static void DescriptionPortal(World w, Session s, JsonObject p)
 		{
 			string destination = PortalDestination(w, LevelName(w, Int(p, "levelId")) ?? "", Str(p, "goId"));
+			JsonObject to = LevelData(w, destination ?? "") ?? new JsonObject();
+			JsonArray conditions = to["conditions"] as JsonArray ?? new JsonArray();
+			World.PaidState paid = w.Paid(s.Account);
+			bool memberOnly = (bool?)to["member"] ?? false, hasItem = conditions.All(c => Met(c, "items", "itemOp", i => Count(s.Character, i) > 0)),
+				questDone = conditions.All(c => Met(c, "quests", "questOp", q => Ints(s.Character, "completedQuests").Contains(q))),
+				locked = destination == null || !hasItem || !questDone || (memberOnly && !paid.Member && !paid.GuestPass);
+			Console.WriteLine("GameServer: " + s.Name + " asks portal " + Str(p, "goId") + " of level " + Int(p, "levelId") + ": to " + (destination ?? "nowhere") + ", members only " + memberOnly
+				+ ", has item " + hasItem + ", quest done " + questDone + ", locked " + locked);
 			s.SendXt("description.portal", new JsonObject
 			{
-				["goId"] = Str(p, "goId"), ["levelId"] = Int(p, "levelId"), ["destination"] = destination ?? "", ["locked"] = destination == null, ["memberOnly"] = false, ["premium"] = false,
-				["idols"] = 0, ["hasItem"] = true, ["questDone"] = true, ["conditions"] = new JsonArray()
+				["goId"] = Str(p, "goId"), ["levelId"] = Int(p, "levelId"), ["destination"] = destination ?? "", ["locked"] = locked, ["memberOnly"] = memberOnly, ["premium"] = (bool?)to["premium"] ?? false,
+				["idols"] = 0, ["hasItem"] = hasItem, ["questDone"] = questDone, ["conditions"] = conditions.DeepClone()
 			});
+		}
+
+		// A condition's items (or quests) are met when the character has all of them, or any of them with the op 1; none asked is met.
+		private static bool Met(JsonNode condition, string key, string op, Func<int, bool> has)
+		{
+			List<int> ids = Ints(condition.AsObject(), key);
+			return ids.Count == 0 || (Int(condition.AsObject(), op) == 1 ? ids.Any(has) : ids.All(has));
 		}
 
 		/// <summary>A player's trigger events ("target&amp;type&amp;time&amp;data...", separated by '!'): one on a portal of its level takes it to the portal's level.</summary>

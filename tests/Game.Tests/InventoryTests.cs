@@ -66,12 +66,11 @@ namespace Game.Tests
             }
         }
 
-        // A pet egg whose delay ran out (the seed's) is reset by its use, and the next use starts its timer again: the server keeps the
-        // timer that the client reads as the egg's expiry, so a hatched egg is not ready again at once.
+        // A pet egg whose delay ran out (the seed's) hatches as it is used: the egg is used up and its pet is the character's.
         [Fact]
-        public void ADelayedItemsUseResetsItsRunOutTimerAndTheNextUseStartsIt()
+        public void AReadyPetEggHatchesIntoItsPet()
         {
-            const int Egg = 5011;
+            const int Egg = 5011, Sparkbug = 5001;
             using (var server = new ServerFixture("newbie", "newbie1"))
             {
                 var updates = new BlockingCollection<Item>();
@@ -79,14 +78,10 @@ namespace Game.Tests
                 try
                 {
                     SyncedPlayer player = server.LoginAndChoose("Bobo");
-                    ItemDescription egg = GameGlobals.ItemHandler.GetItemFromId(Egg);
                     Assert.True(player.Character.Inventory.Items[Egg].DelayUseExpiry < DateTime.UtcNow);
-                    GameGlobals.InventoryHandlerInfo.UseItem(egg);
-                    Assert.Equal(DateTime.MinValue, Next(updates, Egg).DelayUseExpiry);
-                    GameGlobals.InventoryHandlerInfo.UseItem(egg);
-                    Item started = Next(updates, Egg);
-                    Assert.InRange(started.DelayUseExpiry, DateTime.UtcNow.AddSeconds(3500), DateTime.UtcNow.AddSeconds(3700));
-                    Assert.Equal(1, started.Count);
+                    GameGlobals.InventoryHandlerInfo.UseItem(GameGlobals.ItemHandler.GetItemFromId(Egg));
+                    Assert.Equal(2, Next(updates, Sparkbug).Count);   // Bobo had one already
+                    Assert.Equal(0, Next(updates, Egg).Count);
                 }
                 finally
                 {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -10,7 +11,8 @@ namespace Game.Tests
 {
     // Pet battles against the AI opponent through the client library (PetBattleHandler) and the server stand-in:
     // the request takes the player to the arena, the loaded arena starts the battle, the sides choose their pets and
-    // take turns (the client sends the AI's moves too), and the server ends the battle when a side has no pet left.
+    // take turns (the client sends the AI's moves too), and the server ends the battle when a side has no pet left; and a challenge
+    // between two players.
     [Collection("Engine")]
     public class PetBattleTests
     {
@@ -60,6 +62,66 @@ namespace Game.Tests
             {
                 GameGlobals.ExtLevelEditor.OnStartLevel -= onStart;
                 GameGlobals.PetBattleHandler.OnPetBattleInitBattle -= onInit;
+            }
+        }
+
+        // A challenge between two players (a second client of its own plays Kibo): accepted, it takes both to the arena, and the
+        // battle begins once both arenas are loaded, the inviter challenging.
+        [Fact]
+        public void AnAcceptedChallengeStartsABattleBetweenTheTwoPlayers()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            using (new WithoutArena())
+            {
+                var levels = new BlockingCollection<string>();
+                var inits = new BlockingCollection<string>();
+                var invited = new ManualResetEventSlim();
+                // each client plays the level it is sent to, as the game does
+                ExtLevelEditor.OnStartLevelDelegate onStart = (error, level, surrounding) => { GameGlobals.ExtLevelEditor.StartPlayLevel(); levels.Add(Player + " " + level); };
+                PetBattleHandler.OnPetBattleInitBattleDelegate onInit = (challenger, challengerName, challengedName) => inits.Add(Player + " " + challenger + " " + challengerName + " " + challengedName);
+                PetBattleHandler.OnPetBattleInviteDelegate onInvite = from => invited.Set();
+                GameGlobals.ExtLevelEditor.OnStartLevel += onStart;
+                GameGlobals.PetBattleHandler.OnPetBattleInitBattle += onInit;
+                GameGlobals.PetBattleHandler.OnPetBattleInvite += onInvite;
+                var friend = new GameClient(null);
+                try
+                {
+                    server.LoginAndChoose(Player);
+                    var friendCharacters = new CharacterInfoHandler(friend, GameGlobals.LocalizationHandler, GameGlobals.ItemHandler);
+                    var friendLevels = new ExtLevelEditor(friend);
+                    var friendBattles = new PetBattleHandler(friend);
+                    friendLevels.OnStartLevel += (error, level, surrounding) => { friendLevels.StartPlayLevel(); levels.Add("Kibo " + level); };
+                    friendBattles.OnPetBattleInitBattle += (challenger, challengerName, challengedName) => inits.Add("Kibo " + challenger + " " + challengerName + " " + challengedName);
+                    var loggedIn = new ManualResetEventSlim();
+                    friend.onConnection += (ok, error) => friend.Login("game", "friend", "friend1");
+                    friend.onLogin += (ok, name, error) => loggedIn.Set();
+                    friend.Connect("127.0.0.1", server.Port);
+                    Assert.True(loggedIn.Wait(ServerFixture.Wait));
+                    friendCharacters.ChooseCharacter("Kibo", TribeType.None);
+                    var entered = new List<string>();
+                    for (int i = 0; i < 2; i++) { Assert.True(levels.TryTake(out string level, ServerFixture.Wait)); entered.Add(level); }
+                    Assert.Equal(new[] { "Kibo LV_CRS_townsquare01", "Zanana LV_CRS_townsquare01" }, entered.OrderBy(l => l));
+
+                    friendBattles.sendPetBattleInvitation(Player);
+                    Assert.True(invited.Wait(ServerFixture.Wait));
+                    GameGlobals.PetBattleHandler.sendPetBattleInvitationResponse("Kibo", true, 0);
+                    entered.Clear();
+                    for (int i = 0; i < 2; i++) { Assert.True(levels.TryTake(out string level, ServerFixture.Wait)); entered.Add(level); }
+                    Assert.Equal(new[] { "Kibo LV_PetMastersArena", "Zanana LV_PetMastersArena" }, entered.OrderBy(l => l));
+                    GameGlobals.PetBattleHandler.SendStartBattle(Player);
+                    Assert.False(inits.TryTake(out string early, 300));   // the other arena is not loaded yet
+                    friendBattles.SendStartBattle("Kibo");
+                    var started = new List<string>();
+                    for (int i = 0; i < 2; i++) { Assert.True(inits.TryTake(out string init, ServerFixture.Wait)); started.Add(init); }
+                    Assert.Equal(new[] { "Kibo True Kibo Zanana", "Zanana False Kibo Zanana" }, started.OrderBy(l => l));
+                }
+                finally
+                {
+                    GameGlobals.ExtLevelEditor.OnStartLevel -= onStart;
+                    GameGlobals.PetBattleHandler.OnPetBattleInitBattle -= onInit;
+                    GameGlobals.PetBattleHandler.OnPetBattleInvite -= onInvite;
+                    friend.Disconnect();
+                }
             }
         }
 

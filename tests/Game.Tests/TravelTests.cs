@@ -121,6 +121,41 @@ namespace Game.Tests
             }
         }
 
+        // The Wild trail is a members' area: its portal asks for membership, which an unpaid account lacks, so it is locked to it.
+        [Fact]
+        public void TheWildTrailsPortalIsMembersOnlyAndLockedWithoutMembership()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                PortalInfos infos = null;
+                var got = new ManualResetEventSlim();
+                GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("21", 2, "test", p => { infos = p; got.Set(); });
+                Assert.True(got.Wait(ServerFixture.Wait));
+                Assert.Equal("LV_WLD_highway01 True True", infos.Destination + " " + infos.IsMemberOnly + " " + infos.IsLocked);
+            }
+        }
+
+        // The world event's Go takes a player in another level to the event's level (the town square).
+        [Fact]
+        public void GoingToTheEventChangesToTheEventsLevel()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                Travel(() => Levels.FastTravel(1, 42));
+                string answer = null;
+                ExtLevelEditor.OnGoToEventSuccessDelegate onGo = (changeLevel, snap, levelId) => answer = changeLevel + " " + snap + " " + levelId;
+                Levels.OnGoToEventSuccess += onGo;
+                try
+                {
+                    Assert.Equal("LV_CRS_townsquare01|LV_CRS_townsquare01", Travel(() => Levels.GoToEvent()));
+                }
+                finally { Levels.OnGoToEventSuccess -= onGo; }
+                Assert.Equal("True False 1", answer);
+            }
+        }
+
         [Fact]
         public void MinigameResultsAreKeptOnTheCharacter()
         {

@@ -96,7 +96,7 @@ namespace A2m.Server
 		public const string PetBattleHide = "petBattle.hide";
 		// push: {pet:i, duration:i, mitigation:i, damage:i, castingPet:i, blocked:b}
 		public const string PetBattleShielded = "petBattle.shielded";
-		// push: {winner:b, wins:i, losses:i, surrendered:b, egg:i (item id, -1 none), bananas:i, xp:i, bp:i, trophy:i, totalTrophy:i}
+		// push: {winner:b, wins:i, losses:i, surrendered:b, egg:i (item id, 0 none), bananas:i, xp:i, bp:i, trophy:i, totalTrophy:i}
 		public const string PetBattleComplete = "petBattle.complete";
 		// {name:s} -> PetBattleComplete (as the loser, surrendered) to the quitter, the winner's to the other
 		public const string PetBattleQuit = "petBattle.quit";

@@ -151,7 +151,7 @@ namespace A2m.Server
 		{
 			if (OnPetBattleComplete != null)
 			{
-				OnPetBattleComplete(Fields.Bool(d, "winner"), Fields.Int(d, "wins"), Fields.Int(d, "losses"), Fields.Bool(d, "surrendered"), Fields.Int(d, "egg", -1),
+				OnPetBattleComplete(Fields.Bool(d, "winner"), Fields.Int(d, "wins"), Fields.Int(d, "losses"), Fields.Bool(d, "surrendered"), Fields.Int(d, "egg"),
 					Fields.Int(d, "bananas"), Fields.Int(d, "xp"), Fields.Int(d, "bp"), Fields.Int(d, "trophy"), Fields.Int(d, "totalTrophy"));
 			}
 		}
@@ -164,7 +164,7 @@ namespace A2m.Server
 			}
 			else if (OnPetBattleDeclineInvite != null)
 			{
-				OnPetBattleDeclineInvite(Fields.Str(d, "from"), Fields.Int(d, "status"));
+				OnPetBattleDeclineInvite(Fields.Str(d, "to"), Fields.Int(d, "status"));   // the invited player declined
 			}
 		}
 	}
