@@ -173,11 +173,7 @@ namespace Game.Tests
                     friendTrade.OnTradeProposition += onOffer;
                     friendTrade.OnTradeAcceptInvitation += (trader, character) => opened.Add("friend:" + character.Name);
                     friendCharacters.OnCharacterData += (id, player, light, level) => { if (player != null) chosen.Set(); };
-                    var loggedIn = new ManualResetEventSlim();
-                    friend.onConnection += (ok, error) => friend.Login("game", "friend", "friend1");
-                    friend.onLogin += (ok, name, error) => loggedIn.Set();
-                    friend.Connect("127.0.0.1", server.Port);
-                    Assert.True(loggedIn.Wait(ServerFixture.Wait));
+                    server.LoginOther(friend, "friend", "friend1");
                     friendCharacters.ChooseCharacter("Kibo", TribeType.None);
                     Assert.True(chosen.Wait(ServerFixture.Wait));
 

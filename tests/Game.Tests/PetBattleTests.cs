@@ -92,11 +92,7 @@ namespace Game.Tests
                     var friendBattles = new PetBattleHandler(friend);
                     friendLevels.OnStartLevel += (error, level, surrounding) => { friendLevels.StartPlayLevel(); levels.Add("Kibo " + level); };
                     friendBattles.OnPetBattleInitBattle += (challenger, challengerName, challengedName) => inits.Add("Kibo " + challenger + " " + challengerName + " " + challengedName);
-                    var loggedIn = new ManualResetEventSlim();
-                    friend.onConnection += (ok, error) => friend.Login("game", "friend", "friend1");
-                    friend.onLogin += (ok, name, error) => loggedIn.Set();
-                    friend.Connect("127.0.0.1", server.Port);
-                    Assert.True(loggedIn.Wait(ServerFixture.Wait));
+                    server.LoginOther(friend, "friend", "friend1");
                     friendCharacters.ChooseCharacter("Kibo", TribeType.None);
                     var entered = new List<string>();
                     for (int i = 0; i < 2; i++) { Assert.True(levels.TryTake(out string level, ServerFixture.Wait)); entered.Add(level); }

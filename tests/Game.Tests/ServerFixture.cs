@@ -79,6 +79,16 @@ namespace Game.Tests
             }
         }
 
+        // Logs a second client of the test's own in (a second player), as the game's client logs in.
+        public void LoginOther(GameClient other, string user, string password)
+        {
+            var loggedIn = new ManualResetEventSlim();
+            other.onConnection += (ok, error) => other.Login("game", user, password);
+            other.onLogin += (ok, name, error) => loggedIn.Set();
+            other.Connect("127.0.0.1", Port);
+            if (!loggedIn.Wait(Wait)) throw new TimeoutException("no login for " + user);
+        }
+
         // The reader thread still delivers the lines it holds after the logout, on its own thread (the tests do not run in
         // queue mode): its end is waited for, so that no push of this test reaches the next one.
         public void Dispose()
