@@ -11,8 +11,8 @@ using UnityEngine.StandIn;
 
 static partial class Host
 {
-	// The house's own prefabs and its kill zone, as its level data and level bundle's UsedPrefabs name them.
-	static readonly string[] HousePrefabs = { "PF_HS_House", "PF_HS_Room", "HZD_Deathplane" };
+	// The house's own prefabs, as its level data and level bundle's UsedPrefabs name them.
+	static readonly string[] HousePrefabs = { "PF_HS_House", "PF_HS_Room" };
 
 	static void AddHousingPrefabs()
 	{

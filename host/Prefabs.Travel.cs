@@ -15,7 +15,7 @@ static partial class Host
 			{
 				LevelXMLBundle level = go.AddComponent<LevelXMLBundle>();
 				level.XML = Resources.Load<TextAsset>("LevelXML/" + name);   // run/Resources/LevelXML
-				level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PF_Portal", "PF_Hoop", "PF_MinigamePortal" }.Concat(name == "LV_OUT_House01" ? HousePrefabs : new string[0]).ToList();
+				level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PF_Portal", "PF_Hoop", "PF_MinigamePortal", "HZD_Deathplane" }.Concat(name == "LV_OUT_House01" ? HousePrefabs : new string[0]).ToList();
 			}));
 		// a portal: its trigger box shows where it leads, its interaction trigger (a child) sends the portal's use to the server;
 		// the plain and the premium look are objects of their own, which PortalController shows by the portal's state

@@ -55,7 +55,7 @@ public class EditableAsStringAttribute
     /// </summary>
     public void UpdateStringIntermediate(string newString)
     {
-        string type = attr.Data.GetType().ToString();
+        string type = attr.Data is Enum ? "System.Enum" : attr.Data.GetType().ToString();
         string validFloatPattern = CultureInfo.InvariantCulture.NumberFormat.NumberDecimalSeparator;
 
         switch (type)
@@ -76,6 +76,8 @@ public class EditableAsStringAttribute
             case "System.Boolean":
             case "UnityEngine.Vector2":
             case "UnityEngine.Vector3":
+            case "UnityEngine.Color":
+            case "System.Enum":
                 _strvalue = newString;
                 break;
             // Only the types listed above can be edited as text; any other attribute type is

@@ -41,9 +41,10 @@ namespace Game.Tests
             return null;
         }
 
-        // the stock level's spawn point carries its index, so the level editor saves the level (LEData.ValidateSpawnPoints)
+        // the stock level's spawn point carries its index, so the level editor saves the level (LEData.ValidateSpawnPoints), and its size holds
+        // its objects, so the level that the editor's Play sends (LEData.Serialize) keeps the size its scene was built for
         [Fact]
-        public void StockLevelSpawnPointsHaveTheirIndexes()
+        public void StockLevelSpawnPointsHaveTheirIndexesAndItsSizeHoldsItsObjects()
         {
             var managers = new List<GameObject>();
             using (var server = new ServerFixture("tester", "tester1"))
@@ -58,6 +59,9 @@ namespace Game.Tests
                 stock.Load(Path.Combine(AppContext.BaseDirectory, "run", "Resources", "LevelXML", "LV_CRS_townsquare01.xml"));
                 Assert.Equal(2, stock.GetAllObjectsOfPrefabNameInAllPlanes("Spawn point").Count);
                 Assert.Equal(LEData.ValidationSpawnPointError.NoError, stock.ValidateSpawnPoints());
+                string size = stock.NumberOfLoadUnitsX + "x" + stock.NumberOfLoadUnitsY;
+                stock.Serialize();
+                Assert.Equal(size, stock.NumberOfLoadUnitsX + "x" + stock.NumberOfLoadUnitsY);
             }
             finally { managers.ForEach(UnityEngine.Object.DestroyImmediate); }
         }

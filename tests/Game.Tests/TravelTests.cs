@@ -98,6 +98,26 @@ namespace Game.Tests
             }
         }
 
+        // walking off the Crossroads trail's ground falls into its kill zone, which brings the avatar back to the trail's spawn
+        [Fact]
+        public void AFallOffTheTrailIsBroughtBackToItsSpawn()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                Travel(() => Levels.FastTravel(1, 42));
+                var events = new System.Collections.Concurrent.BlockingCollection<string>();
+                var sync = new Synchronizer(GameGlobals.Connection);
+                sync.OnSyncState += e => events.Add(e);
+                try
+                {
+                    sync.SendState("Zanana&2&1&i0&f-1&f2&f0&f0&f0&f0&i1!Zanana&2&2&i0&f-1&f-12&f0&f0&f0&f0&i1!");
+                    Assert.Equal(new[] { "f2", "f2", "i0" }, CombatTests.Next(events, "Zanana", 34).Skip(3));
+                }
+                finally { sync.Dispose(); }
+            }
+        }
+
         [Fact]
         public void PortalInfosNameTheDestinationAndAPortalsTriggerTravels()
         {

@@ -27,6 +27,24 @@ namespace Game.Tests
             Assert.Equal(EnemyScalingType.EnemyTypeScaling, loaded.Data);
         }
 
+        // the attributes panel keeps each of a placed enemy's attributes as typed text, its Color and enum as its vectors (ObjectAttributesEditor.ComponentEditor, every pass)
+        [Fact]
+        public void EveryAttributeOfAnEnemyIsEditedAsText()
+        {
+            var enemy = new UnityEngine.GameObject("ENM_Hamster");
+            enemy.SetActive(false);
+            try
+            {
+                foreach (IComponentAttribute attr in enemy.AddComponent<EnemyController>().Attributes.Values)
+                {
+                    var field = new EditableAsStringAttribute(attr);
+                    field.UpdateStringIntermediate(field.StringValue);
+                    Assert.Equal(StringConversion.ToString(attr.Data), field.StringValue);
+                }
+            }
+            finally { UnityEngine.Object.DestroyImmediate(enemy); }
+        }
+
         // the server enters the played level at its data's spawn point (the lowest index) and walks its data's enemies with their saved health
         [Fact]
         public void PlayedUserLevelIsEnteredAtItsSpawnPointWithItsEnemies()
