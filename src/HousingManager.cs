@@ -1351,7 +1351,8 @@ public class HousingManager : MonoBehaviour
         }
         if (itemName == null)
         {
-            if ((BasicFurnishings.Length + CustomFurnishings.Length) > item)
+            // As for a click (SelectItemFromCustomInventory), a custom slot without an icon is empty.
+            if ((BasicFurnishings.Length + CustomFurnishings.Length) > item && GetItemIcon(item - BasicFurnishings.Length) != null)
             {
                 SelectedItemIndex = item;
                 itemName = CustomFurnishings[item - BasicFurnishings.Length].name;

@@ -153,6 +153,8 @@ public class UILeaderBoard : MonoBehaviour
         else if(_isAdjustedForTimelessGame && !_game.ScoreType.Equals(LeaderBoardScoreType.RANKED))
         {
             _timeSpan = _lastNonForcedTimeSpan;
+            // The group was hidden before its Start gathered its buttons.
+            TimesFilterButtonGroup.UpdateButtons();
             TimesFilterButtonGroup.Select(_timeSpan.ToString());
             TimesFilterButtonGroup.SetDisplay(true);
             _isAdjustedForTimelessGame = false;

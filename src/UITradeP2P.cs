@@ -82,8 +82,6 @@ public class UITradeP2P : UIBaseInventory, IInspectable
 	{
 		base.Start();
 
-		AddDelegateListener();
-
 		_offerState[0] = 0;
 		_offerState[1] = 0;
 
@@ -864,8 +862,8 @@ public class UITradeP2P : UIBaseInventory, IInspectable
 	// called when opening the menu
 	public void OpenMenu()
 	{
-		// Listeners are added again because OnDisable removes them; adding more than once without
-		// a disable would deliver each event twice.
+		// Listeners are added here only, as OnDisable removes them once; adding them more than once
+		// without a disable would deliver each event twice and keep a closed window subscribed.
 		AddDelegateListener();
 		FillHeader(0, null);
 	}

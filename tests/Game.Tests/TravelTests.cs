@@ -215,6 +215,32 @@ namespace Game.Tests
                 finally { housing.OnInitHousingLevel -= onInit; }
             }
         }
+        // The house editor's keypad keys (HousingInputController: Keypad0-7, KeypadPlus/Minus) take an item-bar slot as a click
+        // does: a slot without an icon (an empty slot, as the bar shows it) selects nothing and downloads nothing (popup 2106).
+        [Fact]
+        public void AKeypadKeyOnAnEmptyItemSlotDownloadsNothing()
+        {
+            var house = new UnityEngine.GameObject("House");
+            house.SetActive(false);   // its Awake and Start build the rooms
+            var empty = new UnityEngine.GameObject("EmptySlot2");
+            var downloads = new List<string>();
+            UnityEngine.Application.RegisterLogCallback((text, trace, type) => { if (text.StartsWith("Downloading Housing Item")) downloads.Add(text); });
+            try
+            {
+                HousingManager manager = house.AddComponent<HousingManager>();
+                manager.BasicFurnishings = new UnityEngine.GameObject[0];
+                manager.CustomFurnishings = new[] { empty };
+                manager.SelectItemFromInventory(null, 0);
+                Assert.Empty(downloads);
+            }
+            finally
+            {
+                UnityEngine.Application.RegisterLogCallback(null);
+                UnityEngine.Object.DestroyImmediate(house);
+                UnityEngine.Object.DestroyImmediate(empty);
+            }
+        }
+
         // The local player stays the object the game holds across a level's character data, and takes that data: it spawns
         // at the entered level's spawn point (the character data of the login had none).
         [Fact]
