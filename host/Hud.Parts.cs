@@ -147,8 +147,9 @@ static partial class Host
 	}
 
 	// The HUD's helpers: the interaction key over the world, the countdown, the confirmation and wheel of loot managers,
-	// the timed social events, the inspector (it moves to the kept UI folder itself), and the screen's click layer, drawn
-	// under every other part, that hands clicks on avatars to the screen interaction controller.
+	// the timed social events, the inspector (it moves to the kept UI folder itself; a description over the screen, it leaves the
+	// clicks to the controls under it), and the screen's click layer, drawn under every other part, that hands clicks on avatars
+	// to the screen interaction controller.
 	static IEnumerable<Obj> HudHelpers()
 	{
 		const string key = HudPath + "31_InteractionKey", countdown = HudPath + "32_Countdown", inspector = HudPath + "33_Inspector", screen = HudPath + "0_ScreenInteraction";
@@ -168,14 +169,14 @@ static partial class Host
 			O("WheelOfLootItem/ItemGlow", W("UILabel", 0, 0, 60, 60)), O("WheelOfLootItem/ItemIcon", W("UILabel", 10, 10, 40, 40)));
 		yield return O(HudPath + "34_WheelOfLoot", W("UIContainer", 0, 0, 800, 600, "Depth", 7, "TriggerTooltip", false), C("WheelOfLootManager", "WheelOfLootPrefab",
 			O("WheelOfLoot", W("UIContainer", 370, 240, 60, 120), C("WheelOfLoot", "WheelOfLootItemPrefab", wheelItem))));
-		yield return O(inspector, Hidden("UIContainer", 0, 0, 220, 200), C("UIScreenObjectInfos", "TopTitleTexture", Blanks(TitleFrames).ToList(), "MiddleTitleTexture", Blanks(TitleFrames).ToList(),
+		yield return O(inspector, W("UIContainer", 0, 0, 220, 200, "Display", false, "TriggerTooltip", false), C("UIScreenObjectInfos", "TopTitleTexture", Blanks(TitleFrames).ToList(), "MiddleTitleTexture", Blanks(TitleFrames).ToList(),
 			"BottomTitleTexture", Blanks(TitleFrames).ToList(), "MiddleTextTexture", Blanks(2).ToList(), "BottomTextTexture", Blanks(4).ToList()));
 		string[] labels = { "1_TopTitle", "2_MiddleTitle", "3_BottomTitle", "4_MiddleInspectorText", "5_BottomInspectorText", "7_TitleText", "8_TitleIcon", "9_TitleTribeIcon", "11_SimpleToolTip" };
-		for (int i = 0; i < labels.Length; i++) yield return O(inspector + "/" + labels[i], W("UILabel", 0, 20 * i, 220, 20));
-		yield return O(inspector + "/6_InspectorText", W("UIText", 0, 60, 220, 60));
-		yield return O(inspector + "/10_BottomLimitedAndSales", Hidden("UIContainer", 0, 160, 220, 40));
+		for (int i = 0; i < labels.Length; i++) yield return O(inspector + "/" + labels[i], W("UILabel", 0, 20 * i, 220, 20, "TriggerTooltip", false));
+		yield return O(inspector + "/6_InspectorText", W("UIText", 0, 60, 220, 60, "TriggerTooltip", false));
+		yield return O(inspector + "/10_BottomLimitedAndSales", W("UIContainer", 0, 160, 220, 40, "Display", false, "TriggerTooltip", false));
 		foreach (string label in new[] { "10_LimitedEdition", "10_LimitedEditionDate", "10_SaleItemSlashGraphic", "10_OriginalPrice", "10_SaleEndDate", "10_SalePrice" })
-			yield return O(inspector + "/10_BottomLimitedAndSales/" + label, W("UILabel", 0, 0, 220, 20));
+			yield return O(inspector + "/10_BottomLimitedAndSales/" + label, W("UILabel", 0, 0, 220, 20, "TriggerTooltip", false));
 		// the text processor (the inspector's fonts, the templates of its texts (a portal's) and the styles of their tags: a lock, a
 		// requirement met or not; it moves to the kept UI folder), the quest manager and the nav mesh (the
 		// trackers' quests and compass; they move to the kept managers folder): they come with the HUD, once the connection's handlers exist

@@ -37,8 +37,10 @@ static partial class Host
 		yield return O(p + "ChatTradeButton", Button(250, 420, 30, 25, "$", "OpenMenu", "ChatTrade"));
 		yield return O(p + "CanChatButton", Button(93, 385, 80, 25, "Canned", "OpenCanChat", "true"));
 		yield return O(p + "ChatWindowSizeToggleButton", Button(241, 383, 30, 25, "[]", "ToggleDisplayOfChatComponents", "0"));
-		// the canned chat panel: the sliding list inside its mask, the arrows, the sentence being built, send and favourite
-		yield return O(p + "CanChatMask", W("UIContainer", 10, 87, 280, 290));
+		// the canned chat panel, drawn over the window's other parts (in the small window its buttons lie over the free chat field; the
+		// panel's own area leaves the clicks to what lies under it): the sliding list inside its mask, the arrows, the sentence being
+		// built, send and favourite
+		yield return O(p + "CanChatMask", W("UIContainer", 10, 87, 280, 290, "Depth", 0, "TriggerTooltip", false));
 		yield return O(p + "CanChatMask/CannedChatMask", W("UIContainer", 0, 0, 250, 210));
 		yield return O(p + "CanChatMask/CannedChatMask/CanChatContainer", W("UIContainer", 0, 0, 250, 210), C("UITransitionHandler"));
 		yield return O(p + "CanChatMask/UpButton", Button(255, 0, 25, 20, "^", "MoveCannedChat", "Up"));

@@ -22,7 +22,7 @@ static partial class Host
 		yield return O(slot + "/Quantity", W("UILabel", 10, 65, 60, 25), C("UIItemInspector"));
 	}
 
-	// The welcome pack (UIWelcomePack): the backgrounds and level header, and the three layouts (level 1, 4 items, 5 items) of slots.
+	// The welcome pack (UIWelcomePack): the backgrounds (drawn under the rest) and level header, and the three layouts (level 1, 4 items, 5 items) of slots.
 	static IEnumerable<Obj> WelcomePackMenu()
 	{
 		const string m = "GlobalHud/HUD/WelcomePackMenu", p = m + "/";
@@ -33,7 +33,7 @@ static partial class Host
 			"LayoutLevel1Contianer", "@" + p + "LayoutLevel1", "Layout4Contianer", "@" + p + "Layout4", "Layout5Contianer", "@" + p + "Layout5",
 			"LayoutLevel1Items", slots("LayoutLevel1", 3), "Layout4Items", slots("Layout4", 4), "Layout5Items", slots("Layout5", 5)));
 		foreach (string background in new[] { "Level1Background", "Layout3Background", "Layout5Background" })
-			yield return O(p + background, W("UILabel", 0, 0, 500, 320));
+			yield return O(p + background, W("UILabel", 0, 0, 500, 320, "Depth", 2));
 		yield return O(p + "LevelHeader", W("UILabel", 20, 10, 300, 35));
 		foreach (var layout in layouts)
 		{

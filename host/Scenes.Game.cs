@@ -78,10 +78,10 @@ static partial class Host
 		O("LoadingScreen/LoadingDefault", W("UIContainer", 0, 0, 800, 600)),
 		O("PerformanceTools", C("PerformanceToolsManager")),
 		O("Profiler", C("ProfilerManager")),   // the admin console's profiling runs (/startprofiler, /startprofiler_lt, /startprofiler_nc)
-		// the warning popup (UIWarningMsg): its title, the two backgrounds and the quit button (its click sends QuitMenu to the popup)
+		// the warning popup (UIWarningMsg): its title, the two backgrounds (drawn under the rest) and the quit button (its click sends QuitMenu to the popup)
 		O("WarningMsg", W("UIContainer", 200, 200, 400, 200, "Display", false), C("UIWarningMsg", "OrangeButtonTexture", Textures(2), "YellowButtonTexture", Textures(2))),
-		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200, "Display", false)),
-		O("WarningMsg/OrangeBG", W("UILabel", 0, 0, 400, 200, "Display", false)),
+		O("WarningMsg/YellowBG", W("UILabel", 0, 0, 400, 200, "Display", false, "Depth", 2)),
+		O("WarningMsg/OrangeBG", W("UILabel", 0, 0, 400, 200, "Display", false, "Depth", 2)),
 		O("WarningMsg/Title", W("UILabel", 20, 20, 360, 120)),
 		O("WarningMsg/Quit", W("UIButton", 150, 150, 100, 30, "ObjectToMessage", "@WarningMsg", "MessageOnClick", "QuitMenu", "Content", new GUIContent("OK"))),
 		O("DebugTools", W("UIContainer", 0, 0, 200, 20, "Display", false), C("DebugToolsManager", "DebugToolPrefab", O("DebugTool", W("UIButton", 0, 0, 200, 20)))),
