@@ -139,13 +139,14 @@ static partial class Host
 		};
 		for (int i = 1; i <= 3; i++)
 		{
-			o.Add(O(sel + "/PetDragP1P" + i, W("UILabel", 60 + 120 * (i - 1), 250, 110, 30)));
-			o.Add(O(sel + "/PetDragP2P" + i, W("UILabel", 440 + 120 * (i - 1), 250, 110, 30)));
+			// over the arena's pet places (x -6, -4, -2 and 2, 4, 6 as the arena camera shows them), whose colliders take the drop
+			o.Add(O(sel + "/PetDragP1P" + i, W("UILabel", 100 + 87 * (i - 1), 250, 80, 30)));
+			o.Add(O(sel + "/PetDragP2P" + i, W("UILabel", 447 + 87 * (i - 1), 250, 80, 30)));
 		}
 		for (int i = 1; i <= 9; i++)
 		{
 			float x = 42 * (i - 1);
-			o.Add(O(bg + "/MyPets/MyPet" + i + "Button", Button(x, 0, 40, 40, "", ""), C("UIMouseEventsHandler")));
+			o.Add(O(bg + "/MyPets/MyPet" + i + "Button", Button(x, 0, 40, 40, "", ""), C("UIMouseEventsHandler", "PrefabObjectDrag", DragIcon)));
 			o.Add(O(bg + "/MyPets/MyPet" + i, W("UILabel", x, 0, 40, 40)));
 			o.Add(O(bg + "/MyPets/MyPet" + i + "Quantity", W("UILabel", x, 40, 40, 15)));
 			o.Add(O(bg + "/MyPets/MyPet" + i + "TryMe", W("UILabel", x, 55, 40, 15)));

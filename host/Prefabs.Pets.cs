@@ -34,7 +34,9 @@ static partial class Host
 			level.XML = Resources.Load<TextAsset>("LevelXML/LV_PetMastersArena");
 			level.UsedPrefabs = new List<string> { "Spawn point", "TerrainCubeGrass", "PetSpawnPoint", "PF_GE_FX_PetArena_PlayerHighlight01", "PF_GE_FX_PetArena_PlayerHighlight02", "NPC_PetMaster", "PetArenaCamera" };
 		}));
-		LevelPrefab("PetSpawnPoint", "Pet spawn point");
+		// a pet's place: the selection drops a dragged pet on the place its collider (layer 27, PET_RAYCAST_DRAGOFF_MASK) takes,
+		// from the ground up past the "Drag a Pet Here" label above it
+		LevelPrefab("PetSpawnPoint", "Pet spawn point", C("BoxCollider", "isTrigger", true, "size", new Vector3(2f, 5f, 0.5f), "center", new Vector3(0f, 1.5f, 0f), "gameObject.layer", 27));
 		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight01", "Arena highlight 1");
 		LevelPrefab("PF_GE_FX_PetArena_PlayerHighlight02", "Arena highlight 2");
 		// the AI opponent: its visual's renderer shows in battles against the AI, its emotes play as the battle goes

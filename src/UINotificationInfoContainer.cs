@@ -90,7 +90,6 @@ public class UINotificationInfoContainer : MonoBehaviour
             }
 
             Analytics.Notification.OnClick(_currentPopupPrefabObj.name);
-            eventPopup.AcceptButtonClick();
         }
         Close();
     }
