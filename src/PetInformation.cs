@@ -81,6 +81,7 @@ public class PetInformation : MonoBehaviour, IParticleCallbackHandler
 
     public void FirePetEvent(string eventName)
 	{
+        GameFlow.Log("Pet event " + eventName + " of " + name);
         if (OnPetEvent != null)
 		{
 			OnPetEvent.Invoke(eventName);

@@ -85,12 +85,13 @@ public class UITutorialManager : MonoBehaviour
 		tutorial.StartTutorial();
 	}
 
-	// A trigger starts a tutorial when this manager holds an active validator object of that name.
+	// A trigger starts a tutorial when this manager holds an active validator object of that name; such a validator answers its
+	// companion event's zone (OnTriggerZone), not the check of every tutorial that a pet's daily boost makes (OnDailyXPBoost).
 	public bool Trigger(string validatorName, TutorialTriggerController.TutorialTriggerType type, out bool validatorFound)
 	{
 		Transform validator = string.IsNullOrEmpty(validatorName) ? null : transform.FindChild(validatorName);
 		validatorFound = validator != null;
-		return validatorFound && validator.gameObject.activeSelf && !TutorialData.IsTutorialInProgress();
+		return validatorFound && type == TutorialTriggerController.TutorialTriggerType.OnTriggerZone && validator.gameObject.activeSelf && !TutorialData.IsTutorialInProgress();
 	}
 
 	public void OnTutorialComplete()

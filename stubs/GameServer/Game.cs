@@ -80,9 +80,10 @@ namespace GameServer
 		}
 
 		// ---- pets ----
-		private const int PetFullEnergy = 100;
+		private const int PetFullEnergy = 100, PetEvent = 50, DailyBoostPetEvent = 0;   // SyncEvent.EventType, PetInformation.SyncEventType
 
-		/// <summary>{}: the first ask of a (UTC) day fills the character's pet's energy (pet.energy); a later ask that day answers nothing.</summary>
+		/// <summary>{}: the first ask or level entry of a (UTC) day fills the character's pet's energy (pet.energy) and shows it on the pet
+		/// (the pet event DailyBoost: character id, pet item, and the tribe orbs' count, the energy given); a later one that day gives nothing.</summary>
 		private static void PetDailyBoost(World w, Session s, JsonObject p)
 		{
 			long today = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / 86400;
@@ -92,6 +93,7 @@ namespace GameServer
 			s.Character["dailyBoostDay"] = today;
 			s.Character["petEnergy"] = PetFullEnergy;
 			s.SendXt("pet.energy", new JsonObject { ["user"] = s.UserId, ["energy"] = PetFullEnergy });
+			PushEvent(new[] { s }, s.Name, PetEvent, (int)s.Character["id"], Int(s.Character, "pet", -1), DailyBoostPetEvent, PetFullEnergy.ToString());
 		}
 
 		// ---- minigames ----
@@ -170,11 +172,21 @@ namespace GameServer
 				// membership is billing: the subscription stays as billing has it (unpaid)
 				case "/setewsubscribed": s.SendXt("character.subscription", new JsonObject { ["subscribed"] = w.Paid(s.Account).Member }); s.SendXt("command.slash", Error("membership is billing's: not changed")); return;
 				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): Change(w, s, "command.slash", new Dictionary<int, int>(), n); break;
-				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n): SendInventory(s, new[] { ChangeItem(s.Character, n, a.Length > 2 && int.TryParse(a[2], out int c) ? c : 1) }); break;
+				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n): if (!GiveItem(w, s, n, a.Length > 2 && int.TryParse(a[2], out int c) ? c : 1)) return; break;
 				case "/xp" when a.Length > 1 && int.TryParse(a[1], out n): AddXp(w, s, n); break;
 				default: s.SendXt("command.slash", Error("unknown command")); return;
 			}
 			s.SendXt("command.slash", new JsonObject { ["result"] = "ok" });
+		}
+
+		/// <summary>/giveitem: an item sold for membership or premium currency is refused as the cash shop refuses it (billing), others are given.</summary>
+		private static bool GiveItem(World w, Session s, int id, int count)
+		{
+			JsonObject e = w.FindItem(id);
+			string refusal = e == null ? null : Refusal(w.Paid(s.Account), (bool?)e["member"] ?? false, ((int?)e["nc"] ?? 0) * count);
+			if (refusal != null) { Console.WriteLine("GameServer: " + s.Name + " /giveitem " + count + "x" + id + " refused: " + refusal); s.SendXt("command.slash", Error(refusal)); return false; }
+			SendInventory(s, new[] { ChangeItem(s.Character, id, count) });
+			return true;
 		}
 
 		/// <summary>Reputation: character.reputation, and character.levelUp to the room at each level reached.</summary>

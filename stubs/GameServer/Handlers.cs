@@ -224,9 +224,16 @@ namespace GameServer
 		}
 
 		// ---- levels ----
-		/// <summary>level.start of a level (one host: never level.changeHost); the room is joined on level.play.</summary>
+		/// <summary>level.start of a level (one host: never level.changeHost); the room is joined on level.play. A members-only level is refused
+		/// to an account without membership or guest pass, whatever its role: level.start with the error, and the player stays where it is.</summary>
 		private static void StartLevel(World w, Session s, string level)
 		{
+			if (MembersOnly(w, s, LevelData(w, level)))
+			{
+				Console.WriteLine("GameServer: " + s.Name + " refused " + level + ": members only");
+				s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "members only", ["surrounding"] = new JsonArray() });
+				return;
+			}
 			s.PendingLevel = level;
 			s.ClockStart = 0;
 			s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "", ["surrounding"] = new JsonArray() });
@@ -269,6 +276,7 @@ namespace GameServer
 			SendCharacterData(w, s, s);   // the client's RoomManager spawns its avatar from it
 			SendHotbar(s);   // the quick slots give the spawned avatar its items (PlayerStatus.HotbarPrefabName)
 			SendPet(w, s);
+			PetDailyBoost(w, s, p);
 			foreach (Session o in Others(w, s).ToArray())
 			{
 				SendCharacterData(w, o, s);

@@ -278,6 +278,9 @@ namespace GameServer
 		}
 
 		// ---- vendors and premium shop ----
+		/// <summary>Billing's refusal of goods that need membership or premium currency (nc) beyond the account's paid state, else null.</summary>
+		private static string Refusal(World.PaidState paid, bool member, int nc) { return member && !paid.Member ? "membership required" : nc > paid.Premium ? "payment required" : null; }
+
 		/// <summary>Buys [{itemId, count}] for the buyer (or for a gift's recipient). Catalog price "price" is in-game currency
 		/// from the character; "nc" is premium currency and "member" needs membership: both billing, refused while unpaid.
 		/// In the premium shop every item is paid in premium currency: nothing is sold there without a premium balance.</summary>
@@ -296,10 +299,11 @@ namespace GameServer
 				if (premiumShop || e["nc"] != null) nc += ((int?)e["nc"] ?? (int?)e["price"] ?? 0) * n; else cash += ((int?)e["price"] ?? 0) * n;
 				change[(int)e["id"]] = (change.TryGetValue((int)e["id"], out int d) ? d : 0) + n;
 			}
-			if ((member && !paid.Member) || nc > paid.Premium || (premiumShop && paid.Premium == 0))
+			string refusal = Refusal(paid, member, nc) ?? (premiumShop && paid.Premium == 0 ? "payment required" : null);
+			if (refusal != null)
 			{
-				Console.WriteLine("GameServer: " + s.Name + " " + cmd + " " + string.Join(", ", change.Select(c => c.Value + "x" + c.Key)) + " refused: " + (member && !paid.Member ? "membership required" : "payment required") + " (premium balance " + paid.Premium + ")");
-				s.SendXt(cmd, new JsonObject { ["error"] = member && !paid.Member ? "membership required" : "payment required", ["httpError"] = 402 });
+				Console.WriteLine("GameServer: " + s.Name + " " + cmd + " " + string.Join(", ", change.Select(c => c.Value + "x" + c.Key)) + " refused: " + refusal + " (premium balance " + paid.Premium + ")");
+				s.SendXt(cmd, new JsonObject { ["error"] = refusal, ["httpError"] = 402 });
 				return false;
 			}
 			if (giftTo == null) { if (!Change(w, s, cmd, change, -cash)) return false; }

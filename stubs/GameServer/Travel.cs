@@ -41,7 +41,7 @@ namespace GameServer
 			List<string> rooms = Rooms(w, level);
 			string picked = s.PendingRoom;
 			s.PendingRoom = null;
-			return picked != null && rooms.Contains(picked) ? picked : rooms.OrderBy(r => w.InRoom(level).Count(o => o.Room == r)).First();
+			return picked != null && rooms.Contains(picked) ? picked : rooms.OrderBy(r => w.InRoom(level).Count(o => o != s && o.Room == r)).First();
 		}
 
 		/// <summary>The rooms of the session's level, each with its players, friends and group members.</summary>
@@ -91,10 +91,9 @@ namespace GameServer
 			string destination = PortalDestination(w, LevelName(w, Int(p, "levelId")) ?? "", Str(p, "goId"));
 			JsonObject to = LevelData(w, destination ?? "") ?? new JsonObject();
 			JsonArray conditions = to["conditions"] as JsonArray ?? new JsonArray();
-			World.PaidState paid = w.Paid(s.Account);
 			bool memberOnly = (bool?)to["member"] ?? false, hasItem = conditions.All(c => Met(c, "items", "itemOp", i => Count(s.Character, i) > 0)),
 				questDone = conditions.All(c => Met(c, "quests", "questOp", q => Ints(s.Character, "completedQuests").Contains(q))),
-				locked = destination == null || !hasItem || !questDone || (memberOnly && !paid.Member && !paid.GuestPass);
+				locked = destination == null || !hasItem || !questDone || MembersOnly(w, s, to);
 			Console.WriteLine("GameServer: " + s.Name + " asks portal " + Str(p, "goId") + " of level " + Int(p, "levelId") + ": to " + (destination ?? "nowhere") + ", members only " + memberOnly
 				+ ", has item " + hasItem + ", quest done " + questDone + ", locked " + locked);
 			s.SendXt("description.portal", new JsonObject
@@ -102,6 +101,13 @@ namespace GameServer
 				["goId"] = Str(p, "goId"), ["levelId"] = Int(p, "levelId"), ["destination"] = destination ?? "", ["locked"] = locked, ["memberOnly"] = memberOnly, ["premium"] = (bool?)to["premium"] ?? false,
 				["idols"] = 0, ["hasItem"] = hasItem, ["questDone"] = questDone, ["conditions"] = conditions.DeepClone()
 			});
+		}
+
+		/// <summary>A members-only level (data "levels": member) to an account without membership or guest pass (billing).</summary>
+		private static bool MembersOnly(World w, Session s, JsonObject level)
+		{
+			World.PaidState paid = w.Paid(s.Account);
+			return ((bool?)level?["member"] ?? false) && !paid.Member && !paid.GuestPass;
 		}
 
 		// A condition's items (or quests) are met when the character has all of them, or any of them with the op 1; none asked is met.

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Text.Json.Nodes;
 using System.Threading;
 using A2m.Server;
 using Xunit;
@@ -61,6 +62,35 @@ namespace Game.Tests
                 finally
                 {
                     GameGlobals.CharacterHandler.OnUpdateCash -= onCash;
+                }
+            }
+        }
+
+        // an admin's /giveitem of an item sold for premium currency is refused as the shop refuses it while unpaid; one sold for bananas is given
+        [Fact]
+        public void GiveItemRefusesPremiumGoodsWhileUnpaid()
+        {
+            using (var server = new ServerFixture("admin", "admin1"))
+            {
+                server.LoginAndChoose("Mobo");
+                var answers = new List<string>();
+                var answered = new CountdownEvent(2);
+                GameCommandHandler.OnSlashCommandResultDelegate onResult = r => { lock (answers) answers.Add(r); answered.Signal(); };
+                GameGlobals.CommandHandler.OnSlashCommandResult += onResult;
+                try
+                {
+                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1024029072");   // monkeyBlast01: premium currency only
+                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1747259468");   // jokeEdible01: bananas
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                }
+                finally { GameGlobals.CommandHandler.OnSlashCommandResult -= onResult; }
+                Assert.Equal(new[] { "payment required", "ok" }, answers);
+                JsonObject account;
+                lock (server.World.Lock)
+                {
+                    string inventory = server.World.FindCharacter("Mobo", out account)["inventory"].ToJsonString();
+                    Assert.DoesNotContain("1024029072", inventory);
+                    Assert.Contains("1747259468", inventory);
                 }
             }
         }

@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 using A2m.Server;
 using Xunit;
@@ -8,33 +10,37 @@ namespace Game.Tests
     [Collection("Engine")]
     public class PetTests
     {
-        // the daily boost fills the pet's energy at the first ask of the day, at no later one
+        // the daily boost reaches the pet at the first level entry of the day, as the DailyBoost pet event that the pet shows
+        // (its parameter the orbs' count), at no later entry or ask that day
         [Fact]
         public void DailyBoostIsGivenOnceADay()
         {
             using (var server = new ServerFixture("tester", "tester1"))
             {
-                server.LoginAndChoose("Zanana");
-                int boosts = 0;
-                var boosted = new ManualResetEventSlim();
+                var events = new BlockingCollection<string>();
                 var toggled = new ManualResetEventSlim();
-                PetHandler.OnPetSetEnergyDelegate onEnergy = (user, energy) => { Interlocked.Increment(ref boosts); boosted.Set(); };
                 PetHandler.OnUpdatePetModeDelegate onMode = (user, auto) => toggled.Set();
-                GameGlobals.PetHandler.OnPetSetEnergy += onEnergy;
                 GameGlobals.PetHandler.OnUpdatePetMode += onMode;
+                Synchronizer sync = null;
                 try
                 {
+                    sync = CombatTests.EnterLevel(server, events);
+                    string[] f = CombatTests.Next(events, "Zanana", (int)SyncEvent.EventType.PetEvent);
+                    var boost = new SyncEvent(f[0], SyncEvent.EventType.PetEvent, 0f);
+                    boost.DecodeData(f);
+                    var petEvent = new Pet_SyncEvent(boost);
+                    Assert.Equal(PetInformation.SyncEventType.DailyBoost, petEvent.SyncType);
+                    Assert.True(int.Parse(petEvent.SyncParams) > 0);
+                    GameGlobals.ExtLevelEditor.RequestLevelState();   // the level entered again
                     GameGlobals.PetHandler.CheckPetDailyBoost();
-                    Assert.True(boosted.Wait(ServerFixture.Wait));
-                    GameGlobals.PetHandler.CheckPetDailyBoost();
-                    GameGlobals.PetHandler.RequestPetModeToggle();   // answered once the second ask is handled: the last push
+                    GameGlobals.PetHandler.RequestPetModeToggle();   // answered once the ask is handled: the last push
                     Assert.True(toggled.Wait(ServerFixture.Wait));
-                    Assert.Equal(1, boosts);
+                    Assert.DoesNotContain(events.SelectMany(e => e.Split('!')), e => e.StartsWith("Zanana&" + (int)SyncEvent.EventType.PetEvent + "&"));
                 }
                 finally
                 {
-                    GameGlobals.PetHandler.OnPetSetEnergy -= onEnergy;
                     GameGlobals.PetHandler.OnUpdatePetMode -= onMode;
+                    if (sync != null) sync.Dispose();
                 }
             }
         }

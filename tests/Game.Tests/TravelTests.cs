@@ -21,7 +21,7 @@ namespace Game.Tests
             string started = null, room = null;
             var start = new ManualResetEventSlim();
             var play = new ManualResetEventSlim();
-            ExtLevelEditor.OnStartLevelDelegate onStart = (error, level, surrounding) => { started = level; start.Set(); };
+            ExtLevelEditor.OnStartLevelDelegate onStart = (error, level, surrounding) => { started = string.IsNullOrEmpty(error) ? level : "error " + error; start.Set(); };
             ExtLevelEditor.OnTravelErrorDelegate onError = code => { started = "error " + code; start.Set(); };
             ExtLevelEditor.OnPlayLevelDelegate onPlay = (error, roomId, name) => { room = name; play.Set(); };
             Levels.OnStartLevel += onStart;
@@ -70,6 +70,8 @@ namespace Game.Tests
                 Enter(server);
                 Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.1", Travel(() => Levels.FastTravel(1, 42)));
                 Assert.Equal("LV_CRS_highway01", Zanana(server)["lastLevel"].ToString());
+                // entered again (as the client reloads its level after a refused change): the player is not counted in the room it leaves
+                Assert.Equal("LV_CRS_highway01|LV_CRS_highway01.1", Travel(() => Levels.FastTravel(1, 42)));
             }
         }
 
@@ -133,6 +135,26 @@ namespace Game.Tests
                 GameGlobals.DescriptionHandlerInfo.RequestPortalInfos("21", 2, "test", p => { infos = p; got.Set(); });
                 Assert.True(got.Wait(ServerFixture.Wait));
                 Assert.Equal("LV_WLD_highway01 True True", infos.Destination + " " + infos.IsMemberOnly + " " + infos.IsLocked);
+            }
+        }
+
+        // An unpaid account, an admin's too, is refused the members' level (level.start with the error, its level stays); billing's member enters it.
+        [Fact]
+        public void TheWildTrailIsEnteredWithMembershipOnly()
+        {
+            using (var server = new ServerFixture("friend", "friend1"))
+            {
+                Travel(() => server.LoginAndChoose("Kibo"));
+                Travel(() => Levels.FastTravel(1, 42));
+                var sync = new Synchronizer(GameGlobals.Connection);
+                try
+                {
+                    string use = new Trigger_SyncEvent("21", 1f, false, string.Empty, true).EncodeData();
+                    Assert.Equal("error members only", Travel(() => sync.SendState(use)));
+                    server.World.SetPaidState("friend", true, 0, false);
+                    Assert.Equal("LV_WLD_highway01|LV_WLD_highway01.1", Travel(() => sync.SendState(use)));
+                }
+                finally { sync.Dispose(); }
             }
         }
 

@@ -57,5 +57,19 @@ namespace Game.Tests
                 foreach (Component c in new Component[] { events, tutorials, messages, trigger }) UnityEngine.Object.DestroyImmediate(c.gameObject);
             }
         }
+
+        // the Welcome tutorial's validator answers its companion trigger's zone, not the tutorial check that a pet's daily boost makes
+        [Fact]
+        public void TheWelcomeValidatorAnswersItsZoneOnly()
+        {
+            var manager = new GameObject("TutorialManager").AddComponent<UITutorialManager>();
+            new GameObject("TutorialBank_Welcome").transform.parent = manager.transform;
+            try
+            {
+                Assert.True(manager.Trigger("TutorialBank_Welcome", TutorialTriggerController.TutorialTriggerType.OnTriggerZone, out bool found));
+                Assert.False(manager.Trigger("TutorialBank_Welcome", TutorialTriggerController.TutorialTriggerType.OnDailyXPBoost, out found));
+            }
+            finally { UnityEngine.Object.DestroyImmediate(manager.gameObject); }
+        }
     }
 }
