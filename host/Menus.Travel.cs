@@ -144,12 +144,13 @@ static partial class Host
 			// the world map's tab textures (HUDWindow.WorldMapTexture/WorldPathTexture, by tribe value: blank placeholders)
 			O("GlobalHud/HUD", C("HUDWindow", "WorldMapTexture", ByTribe(t => new Texture2D(700, 400)), "WorldPathTexture", ByTribe(t => new Texture2D(700, 400)))),
 			// where a portal leads (PortalController shows it while the player stands in the portal): its label over the plain or the premium
-			// background, the buy button and the key a premium portal asks for
+			// background, the buy button and the key a premium portal asks for (its container, backgrounds and label leave the clicks to the
+			// controls under them, as the pet arena's Battle! button under the way home)
 			O("GlobalHud/HUD", C("HUDWindow", "PortalInfosContainer", "@GlobalHud/HUD/PortalInfos", "PICDefaultKeyPos", new Vector2(10f, 30f), "PICDefaultKeyScale", new Vector2(30f, 30f))),
-			O("GlobalHud/HUD/PortalInfos", W("UIContainer", 300, 200, 200, 70, "Display", false)),
-			O("GlobalHud/HUD/PortalInfos/PortalInfosBackground", W("UILabel", 0, 0, 200, 40)),
-			O("GlobalHud/HUD/PortalInfos/PortalInfosBackgroundPremium", W("UILabel", 0, 0, 200, 70, "Display", false)),
-			O("GlobalHud/HUD/PortalInfos/PortalInfosLabel", W("UILabel", 0, 0, 200, 40)),
+			O("GlobalHud/HUD/PortalInfos", W("UIContainer", 300, 200, 200, 70, "Display", false, "TriggerTooltip", false)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosBackground", W("UILabel", 0, 0, 200, 40, "TriggerTooltip", false)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosBackgroundPremium", W("UILabel", 0, 0, 200, 70, "Display", false, "TriggerTooltip", false)),
+			O("GlobalHud/HUD/PortalInfos/PortalInfosLabel", W("UILabel", 0, 0, 200, 40, "TriggerTooltip", false)),
 			O("GlobalHud/HUD/PortalInfos/PortalInfosKeyPremium", W("UILabel", 10, 30, 30, 30, "Display", false), C("UIItemInspector")),
 			O("GlobalHud/HUD/PortalInfos/InstantBuyButton", Button(50, 40, 140, 25, "", "", ""), C("UIButton", "Display", false)),
 			// the rooms of the level: the shard picker's button beside the map
