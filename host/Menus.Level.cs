@@ -7,10 +7,12 @@ using UnityEngine;
 
 static partial class Host
 {
-	// A chest's gathering meter (UIMeter: its back shrinks as the gathering ends; it follows the chest on the screen).
+	// The gathering meter of a chest or a quest collectible (UIMeter: its back shrinks as the gathering ends; it follows the object). Its one
+	// transition is the fade-out that UIMeter.HideMeter starts as the gathering ends, which closes the menu (UIMeter.QuitMenu).
 	static IEnumerable<Obj> MeterMenu()
 	{
-		yield return O("GlobalHud/HUD/Meter", MenuRoot(350, 250, 100, 20), C("UITransitionHandler"), C("UIMeter"));
+		yield return O("GlobalHud/HUD/Meter", W("UIContainer", 350, 250, 100, 20, "gameObject.active", false, "TransitionAtStart", false),
+			C("UITransitionHandler", "Fade", true, "CloseWindowFade", true), C("UIMeter"));
 		yield return O("GlobalHud/HUD/Meter/Meter_Back", W("UILabel", 0, 0, 100, 20));
 	}
 

@@ -16,11 +16,12 @@ static partial class Host
 			O("NPC_Elder", C("Animation"), C("AnimationController"), C("SoundController"), C("ParticlesController"), C("EmotionController", "OverHeadIconOffset", 2f),
 				C("NPCController", "CameraMode", "Default"), C("QuestNPCController"), C("PrefabLevelEditorInfo", "Name", "Elder Kiko", "Tribe", "General")),
 			O("NPC_Elder/InteractionTrigger", C("BoxCollider", "isTrigger", true, "size", new Vector3(1.6f, 3f, 4f)), C("InteractionKeyTrigger"))));
-		// the lost banana that the first quest asks for: walking into it sends its Trigger (GenericCollectible), which the server counts
+		// the lost banana that the first quest asks for: the interaction key in front of it, standing still, starts a gather whose end sends
+		// its Trigger (QuestCollectibleController), which the server counts; its ambient effect (PrefabParticles[0]) plays while it is active
 		Player.AddResource("Level/COL_LostBanana", Tree("COL_LostBanana", O("COL_LostBanana", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)),
-			C("ParticlesController"), C("SoundController"), C("GenericCollectible", "FxOnCollect", ""), C("PrefabLevelEditorInfo", "Name", "Lost banana", "Tribe", "General"))));
-		// the quest turn-in's fireworks and the NPC's quest-completed effect, the reputation orb (HUDWindow.TribeOrb)
-		foreach (string fx in new[] { "FX_QuestCompleted", "FX_NPC_QuestCompleted", "FX_TribeOrb" })
+			C("ParticlesController", "PrefabParticles", new List<string> { "FX_LostBanana" }), C("SoundController"), C("QuestCollectibleController"), C("PrefabLevelEditorInfo", "Name", "Lost banana", "Tribe", "General"))));
+		// the quest turn-in's fireworks and the NPC's quest-completed effect, the reputation orb (HUDWindow.TribeOrb), the lost banana's glow
+		foreach (string fx in new[] { "FX_QuestCompleted", "FX_NPC_QuestCompleted", "FX_TribeOrb", "FX_LostBanana" })
 			Player.AddResource("Particles/" + fx, Player.CreatePrefab(fx, go => { }));
 	}
 

@@ -37,7 +37,7 @@ public class CollectibleController : DataComponentAccessor
 	public string FxOnCollect = "FX_Collect";
 	protected bool _soundPlayed = false;
     /// <summary>
-    /// Stops duplicate pickup requests while the player stays in the trigger; leaving it or Reset clears it.
+    /// Stops duplicate pickup requests; only Reset clears it.
     /// </summary>
     private bool _alreadySent = false;
 
@@ -74,7 +74,7 @@ public class CollectibleController : DataComponentAccessor
 
     public virtual void OnTriggerEnter(Collider hit)
     {
-        // A single request per entry; the server reply, through ProcessTriggerEvent, starts the
+        // A single request per item; the server reply, through ProcessTriggerEvent, starts the
         // fly-to effect.
         if ( !_following && !_lock && hit.tag == "Player" && !_alreadySent)
         {
@@ -82,13 +82,6 @@ public class CollectibleController : DataComponentAccessor
             Trigger_SyncEvent _event = new Trigger_SyncEvent(_objectID, Clock.time, false, GameFlow.Slave.name, true);
             GameFlow.RoomManager.PushEventInServerQueue(_event);
         }
-    }
-
-    // a pickup the server did not take (a quest item before its quest) is asked again on the next entry
-    void OnTriggerExit(Collider hit)
-    {
-        if (hit.tag == "Player")
-            _alreadySent = false;
     }
 
     public void OnPickupByPlayer()
