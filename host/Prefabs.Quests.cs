@@ -17,11 +17,12 @@ static partial class Host
 				C("NPCController", "CameraMode", "Default"), C("QuestNPCController"), C("PrefabLevelEditorInfo", "Name", "Elder Kiko", "Tribe", "General")),
 			O("NPC_Elder/InteractionTrigger", C("BoxCollider", "isTrigger", true, "size", new Vector3(1.6f, 3f, 4f)), C("InteractionKeyTrigger"))));
 		// the lost banana that the first quest asks for: the interaction key in front of it, standing still, starts a gather whose end sends
-		// its Trigger (QuestCollectibleController), which the server counts; its ambient effect (PrefabParticles[0]) plays while it is active
+		// its Trigger (QuestCollectibleController), which the server counts; its ambient effect (PrefabParticles[0], read as it is active) is an
+		// empty slot, which no download asks for (a particle dependency resets the downloader's file count to its own one file)
 		Player.AddResource("Level/COL_LostBanana", Tree("COL_LostBanana", O("COL_LostBanana", C("BoxCollider", "isTrigger", true, "size", new Vector3(1f, 3f, 4f)),
-			C("ParticlesController", "PrefabParticles", new List<string> { "FX_LostBanana" }), C("SoundController"), C("QuestCollectibleController"), C("PrefabLevelEditorInfo", "Name", "Lost banana", "Tribe", "General"))));
-		// the quest turn-in's fireworks and the NPC's quest-completed effect, the reputation orb (HUDWindow.TribeOrb), the lost banana's glow
-		foreach (string fx in new[] { "FX_QuestCompleted", "FX_NPC_QuestCompleted", "FX_TribeOrb", "FX_LostBanana" })
+			C("ParticlesController", "PrefabParticles", new List<string> { "" }), C("SoundController"), C("QuestCollectibleController"), C("PrefabLevelEditorInfo", "Name", "Lost banana", "Tribe", "General"))));
+		// the quest turn-in's fireworks and the NPC's quest-completed effect, the reputation orb (HUDWindow.TribeOrb)
+		foreach (string fx in new[] { "FX_QuestCompleted", "FX_NPC_QuestCompleted", "FX_TribeOrb" })
 			Player.AddResource("Particles/" + fx, Player.CreatePrefab(fx, go => { }));
 	}
 
