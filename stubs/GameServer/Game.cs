@@ -140,15 +140,15 @@ namespace GameServer
 		}
 
 		/// <summary>{eventId (-1: the running one)}: to the place of the world's event (data "event": level, x, y): a player in another level
-		/// changes level, one in the event's level is snapped to the place; another event's id goes nowhere.</summary>
+		/// changes level and enters it at the place, one in the event's level is snapped to the place; another event's id goes nowhere.</summary>
 		private static void LevelGoToEvent(World w, Session s, JsonObject p)
 		{
 			JsonObject e = w.Data["event"] as JsonObject;
 			string level = e != null && (Int(p, "eventId", -1) == -1 || Int(p, "eventId", -1) == Int(e, "eventId")) ? (string)e["level"] : null;
 			bool changeLevel = level != null && level != s.Level, snap = level != null && level == s.Level;
-			Console.WriteLine("GameServer: " + s.Name + " in " + s.Level + " goes to event " + Int(p, "eventId", -1) + ": " + (level == null ? "no such event" : changeLevel ? "changes level to " + level : "snapped to " + e["x"] + "," + e["y"]));
+			Console.WriteLine("GameServer: " + s.Name + " in " + s.Level + " goes to event " + Int(p, "eventId", -1) + ": " + (level == null ? "no such event" : changeLevel ? "changes level to " + level + " at " + e["x"] + "," + e["y"] : "snapped to " + e["x"] + "," + e["y"]));
 			s.SendXt("level.goToEvent", new JsonObject { ["changeLevel"] = changeLevel, ["snap"] = snap, ["levelId"] = level != null ? Int(LevelData(w, level), "id", -1) : -1 });
-			if (changeLevel) StartLevel(w, s, level);
+			if (changeLevel) { StartLevel(w, s, level); if (s.PendingLevel == level) s.PendingPlace = e; }   // entered at the event's place
 			else if (snap)
 			{
 				PlayerOf(s).Known = false;   // a jump, not a walk through what lies between (LevelObjects.cs)

@@ -235,6 +235,7 @@ namespace GameServer
 				return;
 			}
 			s.PendingLevel = level;
+			s.PendingPlace = null;
 			s.ClockStart = 0;
 			s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "", ["surrounding"] = new JsonArray() });
 		}
@@ -248,7 +249,9 @@ namespace GameServer
 			s.Level = level;
 			s.Room = EnterRoom(w, s, level);
 			s.Character["lastLevel"] = level;
-			if (w.Data["levelSpawns"]?[level] is JsonObject spawn) { s.Character["x"] = spawn["x"].DeepClone(); s.Character["y"] = spawn["y"].DeepClone(); }   // a level is entered at its spawn point
+			JsonObject spawn = s.PendingPlace ?? w.Data["levelSpawns"]?[level] as JsonObject;   // a level is entered at its spawn point, or at the place it was started for
+			s.PendingPlace = null;
+			if (spawn != null) { s.Character["x"] = spawn["x"].DeepClone(); s.Character["y"] = spawn["y"].DeepClone(); }
 			int roomId = w.RoomId(s.Room);
 			s.SendXt("level.play", new JsonObject { ["error"] = "", ["roomId"] = roomId, ["room"] = s.Room });
 			s.Send(new JsonObject { ["t"] = "joinRoom", ["id"] = roomId, ["name"] = s.Room });

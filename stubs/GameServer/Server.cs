@@ -70,6 +70,7 @@ namespace GameServer
 		public string Room;         // that room (a level may have several)
 		public string PendingRoom;  // the room picked for the level started
 		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
+		public JsonObject PendingPlace; // where that level is entered instead of its spawn point (the world event's place)
 		public long ClockStart;     // server time (ms) of the first sync.clock in the level: the client's room clock counts from it
 		public readonly HashSet<string> FriendInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // inviters
 		public readonly HashSet<string> TradeInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase);  // inviters

@@ -178,7 +178,7 @@ namespace Game.Tests
             }
         }
 
-        // The world event's Go takes a player in another level to the event's level (the town square).
+        // The world event's Go takes a player in another level to the event's level (the town square), at the event's place.
         [Fact]
         public void GoingToTheEventChangesToTheEventsLevel()
         {
@@ -195,6 +195,8 @@ namespace Game.Tests
                 }
                 finally { Levels.OnGoToEventSuccess -= onGo; }
                 Assert.Equal("True False 1", answer);
+                JsonObject account;
+                lock (server.World.Lock) Assert.Equal("36", server.World.FindCharacter("Zanana", out account)["x"].ToJsonString());   // at the event's place, not the spawn
             }
         }
 
