@@ -231,6 +231,8 @@ namespace GameServer
 			if (MembersOnly(w, s, LevelData(w, level)))
 			{
 				Console.WriteLine("GameServer: " + s.Name + " refused " + level + ": members only");
+				PlayerState at = PlayerOf(s);
+				if (at.Known) s.PendingPlace = new JsonObject { ["x"] = at.X, ["y"] = at.Y };   // the level that the refused client loads again is entered where the player stood
 				s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "members only", ["surrounding"] = new JsonArray() });
 				return;
 			}
