@@ -26,13 +26,14 @@ static partial class Host
 		return avatar;
 	}
 
-	// An avatar prefab or visual: its own object is its visual (no art), with the rig nodes the controllers find by name and the joints that CustomAvatarController names.
+	// An avatar prefab or visual: its own object is its visual (no art), with the rig nodes the controllers find by name, the joints that CustomAvatarController names
+	// and the body's skinned mesh on the rig's character node (as TriggerRace finds it), which the combiner fills and AvatarController shows and hides.
 	static GameObject Avatar(string name, IEnumerable<Comp> comps)
 	{
 		string rig = name + "/Monkey_REF:Monkey1", pelvis = rig + "/Monkey_REF:joint_Char/Monkey_REF:joint_Pelvis";
 		string[] joints = { "ProjectileHandJoint", "LeftHandJoint", "RightHandJoint", "RightThumbJoint", "LeftThumbJoint", "CollectionJoint", "ChatBubbleJoint" };
 		Comp custom = C("CustomAvatarController", joints.SelectMany(j => new object[] { j, "@" + pelvis + "/" + j }).ToArray());
-		return Tree(name, new[] { O(name, comps.Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
+		return Tree(name, new[] { O(name, comps.Concat(new[] { C("SkinnedMeshCombiner"), custom }).ToArray()), O(rig), O(rig + "/Monkey_REF:joint_Char", C("SkinnedMeshRenderer")) }.Concat(joints.Select(j => O(pelvis + "/" + j))).ToArray());
 	}
 
 	// Another player's avatar, and the local player's own slave (RoomManager.slaveAvatarPrefab), played from sync events; its visual
