@@ -71,8 +71,9 @@ public class AttributeBase<T> : ICloneable, IComponentAttribute
     // FromString
     public virtual void FromString(string strData)
     {
-        // Invariant culture keeps decimal points stable whatever the machine locale is.
-        _value = (T)Convert.ChangeType(strData, typeof(T), NumberFormatInfo.InvariantInfo);
+        // Read as FromXmlNode reads a saved value (invariant culture, vectors and colours too); text that
+        // is no T throws and the value stays.
+        _value = (T)AttributeFactory.StringToObject<T>(strData);
     }
     
     // toXmlNode

@@ -49,14 +49,23 @@ public class AttributeEnum : AttributeBase<System.Enum>
             Type enumType = Type.GetType(typeName);
             // Enum.IsDefined checks the name exactly, so a renamed or missing member loads as null
             // rather than throwing.
-            if ( enumType != null && Enum.IsDefined( enumType, enumValue ) )
-            {
-                _value = (Enum)Enum.Parse( enumType, enumValue );
-            }
-            else
-            {
-                _value = null;
-            }
+            _value = ParseName( enumType, enumValue );
         }
+    }
+
+    // The attributes panel's text, read by name as a saved value is; a name that is no member throws,
+    // as a mistyped number does, and the value stays.
+    public override void FromString(string strData)
+    {
+        _value = ParseName( _value.GetType(), strData ) ?? throw new ArgumentException( strData + " is no " + _value.GetType() );
+    }
+
+    static Enum ParseName(Type enumType, string enumValue)
+    {
+        if ( enumType != null && Enum.IsDefined( enumType, enumValue ) )
+        {
+            return (Enum)Enum.Parse( enumType, enumValue );
+        }
+        return null;
     }
 }

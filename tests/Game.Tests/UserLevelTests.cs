@@ -45,6 +45,29 @@ namespace Game.Tests
             finally { UnityEngine.Object.DestroyImmediate(enemy); }
         }
 
+        // the panel's OK writes an edited enum, colour and vector back to the enemy's attributes; a mistyped enum name keeps the value
+        [Fact]
+        public void EditedEnumColourAndVectorAttributesAreWrittenBack()
+        {
+            var enemy = new UnityEngine.GameObject("ENM_Hamster");
+            enemy.SetActive(false);
+            try
+            {
+                var attrs = enemy.AddComponent<EnemyController>().Attributes;
+                foreach (var (name, text) in new[] { ("EnemyScalingType", "EnemyTypeScaling"), ("EnemyDisplayNameColor", "RGBA(1, 0, 0, 1)"),
+                    ("EnemyDisplayNamePosition", "(1, 2, 3)"), ("EnemyScalingType", "EnemyTypeScalin") })
+                {
+                    var field = new EditableAsStringAttribute(attrs[name]);
+                    field.UpdateStringIntermediate(text);
+                    field.ApplyStringToAttribute();
+                }
+                Assert.Equal(EnemyScalingType.EnemyTypeScaling, attrs["EnemyScalingType"].Data);
+                Assert.Equal(new UnityEngine.Color(1, 0, 0, 1), attrs["EnemyDisplayNameColor"].Data);
+                Assert.Equal(new UnityEngine.Vector3(1, 2, 3), attrs["EnemyDisplayNamePosition"].Data);
+            }
+            finally { UnityEngine.Object.DestroyImmediate(enemy); }
+        }
+
         // the server enters the played level at its data's spawn point (the lowest index) and walks its data's enemies with their saved health
         [Fact]
         public void PlayedUserLevelIsEnteredAtItsSpawnPointWithItsEnemies()
