@@ -8,7 +8,8 @@ using UnityEngine;
 
 static partial class Host
 {
-	// the use clips (bank names) that StateUse adds, each under its name without "USE_": the quick slots' items play USE_UseItem
+	// the use clips (bank names) that StateUse adds, each under its name without "USE_": the quick slots' items play USE_UseItem; a use
+	// lasts until its clip ends, so a use clip is one second long (a quick slot's click stays registered for a quarter of it)
 	static readonly List<string> UseClips = new List<string> { "USE_UseItem" };
 
 	// the states' clip fields and the animation names they are added under (each field names the main bank's clip of that name;
@@ -43,7 +44,7 @@ static partial class Host
 			case "AnimationBank_Main":
 				return new[] { BankClip("Idles01", "") }.Concat(StateClips.Values.SelectMany(v => v.Where((s, i) => i % 2 == 1).OfType<string>()).Select(n => BankClip(n, n))).ToList();
 			case "AnimationBank_Use":
-				return UseClips.Select(n => BankClip(n, n.Replace("USE_", ""))).ToList();
+				return UseClips.Select(n => BankClip(n, n.Replace("USE_", ""), 1f)).ToList();
 			case "AnimationBank_Emote_Chicken01":
 				return new List<picoLib.AnimInfo> { BankClip("EM1_ChickenShake01", "ChickenShake01"), BankClip("EM1_Crow01", "Crow01"), BankClip("EM1_MusclePose01", "MusclePose01") };
 			default:
@@ -51,8 +52,8 @@ static partial class Host
 		}
 	}
 
-	static picoLib.AnimInfo BankClip(string bankName, string animName)
+	static picoLib.AnimInfo BankClip(string bankName, string animName, float length = 0f)
 	{
-		return new picoLib.AnimInfo { Name = bankName, Animation = new AnimationClip { name = animName } };
+		return new picoLib.AnimInfo { Name = bankName, Animation = new AnimationClip { name = animName, length = length } };
 	}
 }
