@@ -32,7 +32,8 @@ static partial class Host
 		string[][] rooms = { new[] { "1", "Map" }, new[] { "2", "Party" }, new[] { "3", "Whisper" }, new[] { "5", "Trade" } };
 		foreach (string[] room in rooms)
 			yield return O(p + "ChatRoomButtons/RoomButton" + room[0], Button(0, 28 * rooms.ToList().IndexOf(room), 70, 25, room[1], "ChangeChannel", room[0]), C("UIAnimation"));
-		yield return O(p + "FreeChatWhisper", W("UILabel", 20, 395, 255, 20));
+		// the whisper's addressee: the big window moves it over Canned and [], to which it leaves the clicks
+		yield return O(p + "FreeChatWhisper", W("UILabel", 20, 395, 255, 20, "TriggerTooltip", false));
 		yield return O(p + "FreeChat", W("UICrispTextField", 20, 420, 255, 25));
 		yield return O(p + "ChatTradeButton", Button(250, 420, 30, 25, "$", "OpenMenu", "ChatTrade"));
 		yield return O(p + "CanChatButton", Button(93, 385, 80, 25, "Canned", "OpenCanChat", "true"));

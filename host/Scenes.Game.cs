@@ -154,9 +154,11 @@ static partial class Host
 			O("PlayerSelection/ErrorMsg", W("UIContainer", 200, 200, 400, 200)),
 			O("PlayerSelection/ErrorMsg/Title", W("UIText", 20, 20, 360, 120, "Content", new GUIContent("Type the word delete to confirm."))),
 			O("PlayerSelection/ErrorMsg/Yes", W("UIButton", 150, 150, 100, 30, "MessageOnClick", "Confirmation", "Content", new GUIContent("OK"))),
-			O("PlayerSelection/ExitGameConfirmation", W("UIContainer", 200, 200, 400, 200)),
-			O("PlayerSelection/ExitGameConfirmation/Yes", W("UIButton", 80, 150, 100, 30, "Content", new GUIContent("Yes"))),
-			O("PlayerSelection/ExitGameConfirmation/No", W("UIButton", 220, 150, 100, 30, "Content", new GUIContent("No"))),
+			// the exit confirmation (Escape), drawn over the slots under its buttons: its question, Yes quits, No closes it
+			O("PlayerSelection/ExitGameConfirmation", W("UIContainer", 200, 200, 400, 200, "Depth", 0)),
+			O("PlayerSelection/ExitGameConfirmation/Question", W("UILabel", 20, 20, 360, 100, "Content", new GUIContent("Quit the game?"))),
+			O("PlayerSelection/ExitGameConfirmation/Yes", W("UIButton", 80, 150, 100, 30, "MessageOnClick", "OnQuitGameButtonPressed", "MessageDataOnClick", "true", "Content", new GUIContent("Yes"))),
+			O("PlayerSelection/ExitGameConfirmation/No", W("UIButton", 220, 150, 100, 30, "MessageOnClick", "OnQuitGameButtonPressed", "Content", new GUIContent("No"))),
 			O("PlayerSelection/PopupMsg", W("UIContainer", 200, 20, 400, 60)),
 			O("PlayerSelection/PopupMsg/0_Title", W("UILabel", 0, 0, 400, 60), C("UIPopupMessage")),
 			// where the members-only popup opens (ContextualPopup.OpenAvatar): shown when the popup is in it, over the slots

@@ -77,7 +77,9 @@ public class UITextArea : UIBaseComponent{
 			}
 			
 			Content.text = GUI.TextArea(RenderWindow.WindowParams, Content.text, MaxTextLength,Style);
-			if(Event.current.type == EventType.Layout)
+			// Hover is tested on Repaint, as the other controls test it, so a part drawn under the area
+			// (the screen's click layer) does not take it back before a click reads it.
+			if(Event.current.type == EventType.Repaint)
 			{
 				UpdateMouseOverState();
 			}

@@ -141,6 +141,7 @@ namespace GameServer
 			{
 				case "login": Login((string)msg["zone"], (string)msg["name"], (string)msg["pass"]); break;
 				case "logout":
+					Console.WriteLine("GameServer: " + Name + " logs out");
 					Handlers.LeaveCharacter(_world, this);
 					Account = null;
 					Send(new JsonObject { ["t"] = "logout" });

@@ -5,6 +5,7 @@ using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading;
 using A2m.Server;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -104,6 +105,57 @@ namespace Game.Tests
                     GameGlobals.ExtLevelEditor.OnListLevels -= onList;
                     GameGlobals.ExtLevelEditor.OnStartLevel -= onStart;
                 }
+            }
+        }
+
+        // The HUD's masters, drawn as GameFlowManager draws them: the screen's click layer (the full screen, under the rest) first.
+        public class Masters : UnityEngine.MonoBehaviour
+        {
+            public UIContainer[] Drawn;
+            private void OnGUI() { foreach (UIContainer m in Drawn) m.DrawContainer(); }
+        }
+
+        private static T Widget<T>(UnityEngine.GameObject go, float x, float y, float w, float h) where T : UIBaseComponent
+        {
+            T widget = go.AddComponent<T>();
+            widget.RenderWindow = new UIBase.UIWindow { WindowOptions = new UIBase.UIWindowOptions(), WindowParams = new UnityEngine.Rect(x, y, w, h) };
+            return widget;
+        }
+
+        // The bug report's contact e-mail field (a text area, the report's own parts no hover of theirs) takes the focus on a
+        // click over the screen's click layer, which claims the hover in each Repaint pass drawn under it.
+        [Fact]
+        public void ReportTextAreaTakesTheFocusOnAClickOverTheScreensClickLayer()
+        {
+            Action start = Player.FrameStartHook, end = Player.FrameEndHook;
+            Action<Action> gui = Player.GUIHook;
+            int width = UnityEngine.Screen.width, height = UnityEngine.Screen.height;
+            var layer = new UnityEngine.GameObject("0_ScreenInteraction");
+            var report = new UnityEngine.GameObject("BugReport");
+            var email = new UnityEngine.GameObject("17_TextArea");
+            try
+            {
+                GUIDriver.Install();
+                UnityEngine.Screen.SetResolution(800, 600, false);
+                layer.SetActive(false);
+                report.SetActive(false);
+                email.transform.parent = report.transform;
+                Widget<UIContainer>(layer, 0, 0, 800, 600).Depth = 10;
+                Widget<UIContainer>(report, 200, 20, 400, 470).TriggerTooltip = false;
+                Widget<UITextArea>(email, 20, 360, 360, 30).Content = new UnityEngine.GUIContent("");
+                layer.AddComponent<Masters>().Drawn = new[] { layer.GetComponent<UIContainer>(), report.GetComponent<UIContainer>() };
+                layer.SetActive(true);
+                report.SetActive(true);
+                GUIDriver.QueueClick(400, 395);
+                while (GUIDriver.Pending > 0) Player.Step();
+                Assert.Same(email, GameGlobals.FocusTextField);
+            }
+            finally
+            {
+                GameGlobals.FocusTextField = null;
+                foreach (var go in new[] { layer, report }) { GameFlow.RemoveUIWindow(go.GetComponent<UIContainer>()); UnityEngine.Object.DestroyImmediate(go); }
+                Player.FrameStartHook = start; Player.FrameEndHook = end; Player.GUIHook = gui;
+                UnityEngine.Screen.SetResolution(width, height, false);
             }
         }
 
