@@ -233,6 +233,8 @@ namespace GameServer
 				Console.WriteLine("GameServer: " + s.Name + " refused " + level + ": members only");
 				PlayerState at = PlayerOf(s);
 				if (at.Known) s.PendingPlace = new JsonObject { ["x"] = at.X, ["y"] = at.Y };   // the level that the refused client loads again is entered where the player stood
+				s.PendingRoom = s.Room;   // in the room it stood in, whose clock the client starts again as it loads the level
+				s.ClockStart = 0;
 				s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "members only", ["surrounding"] = new JsonArray() });
 				return;
 			}

@@ -178,6 +178,31 @@ namespace Game.Tests
             }
         }
 
+        // A refused level change keeps the room: the level that the client loads again is entered in the room it stood in.
+        [Fact]
+        public void ARefusedLevelChangeKeepsTheRoom()
+        {
+            using (var server = new ServerFixture("friend", "friend1"))
+            {
+                Travel(() => server.LoginAndChoose("Kibo"));
+                Travel(() => Levels.FastTravel(1, 42));
+                Travel(() => Levels.GameSelectRoomInstance(101, "LV_CRS_highway01", 1, "LV_CRS_highway01.2"));
+                string room = null;
+                var play = new ManualResetEventSlim();
+                ExtLevelEditor.OnPlayLevelDelegate onPlay = (error, roomId, name) => { room = name; play.Set(); };
+                var sync = new Synchronizer(GameGlobals.Connection);
+                Levels.OnPlayLevel += onPlay;
+                try
+                {
+                    Assert.Equal("error members only", Travel(() => sync.SendState(new Trigger_SyncEvent("21", 1f, false, string.Empty, true).EncodeData())));
+                    Levels.StartPlayLevel();   // the client loads its level again
+                    Assert.True(play.Wait(ServerFixture.Wait));
+                }
+                finally { Levels.OnPlayLevel -= onPlay; sync.Dispose(); }
+                Assert.Equal("LV_CRS_highway01.2", room);
+            }
+        }
+
         // The world event's Go takes a player in another level to the event's level (the town square), at the event's place.
         [Fact]
         public void GoingToTheEventChangesToTheEventsLevel()
