@@ -39,7 +39,7 @@ namespace GameServer
 			Add("minigame.bestForLevel", (w, s, p) => s.SendXt("minigame.bestForLevel", new JsonObject { ["time"] = Best(s.Character, Str(p, "level")) }));
 			Add("minigame.bestForGroup", (w, s, p) => s.SendXt("minigame.bestForGroup", new JsonObject { ["results"] = Array(GroupSessions(w, s).Select(o => new JsonObject { ["name"] = o.Name, ["time"] = Best(o.Character, s.Level) })) }));
 			Add("minigame.hoops", (w, s, p) => { if (Bool(p, "start")) { JsonObject h = Obj(s.Character, "hoops"); h[Str(p, "group") ?? ""] = ((int?)h[Str(p, "group") ?? ""] ?? 0) + 1; } });   // a completed group: counted on the character
-			Add("minigame.blastDistance", (w, s, p) => { if (p["distance"] != null) s.Character["blastDistance"] = Math.Max((long?)s.Character["blastDistance"] ?? 0, (long)p["distance"]); else s.SendXt("minigame.blastDistance", new JsonObject { ["distance"] = (long?)s.Character["blastDistance"] ?? 0 }); });
+			Add("minigame.blastDistance", (w, s, p) => { if (p["distance"] == null) s.SendXt("minigame.blastDistance", new JsonObject { ["distance"] = Int(s.Character, "blastDistance") }); else if (Int(p, "distance") > Int(s.Character, "blastDistance")) SetScore(s.Character, "blastDistance", Int(p, "distance")); });   // the best distance, which the MonkeyBlast board ranks
 			Add("minigame.blastComplete", (w, s, p) => s.Character["blastScore"] = Math.Max((int?)s.Character["blastScore"] ?? 0, Int(p, "score")));
 			Add("minigame.loadTestLeaderboards", (w, s, p) => { });
 			Add("minigame.tokens", MinigameTokens);

@@ -208,6 +208,7 @@ namespace Game.Tests
                 Enter(server);
                 var handler = GameGlobals.MinigameHandler;
                 handler.MonkeyBlastDistanceMsg(61);
+                handler.MonkeyBlastDistanceMsg(17);   // shorter than the best: changes nothing
                 handler.MonkeyBlastCompleteMsg(1, 0, 3, 0);
                 handler.HoopGroupMsg(false, 1);
                 handler.HoopGroupMsg(true, 2, "Hoops01");
@@ -224,6 +225,12 @@ namespace Game.Tests
                 JsonObject c = Zanana(server);
                 Assert.Equal("1", c["blastScore"].ToString());
                 Assert.Equal("{\"Hoops01\":1}", c["hoops"].ToJsonString());
+                // the Monkey Blast board ranks the best distance, made now, against the seed's (Kibo's 1200) in every span
+                Assert.NotNull(c["scoreTimes"]?["blastDistance"]);
+                JsonObject board;
+                lock (server.World.Lock) board = GameServer.Handlers.TopScores(server.World, 2);
+                foreach (string span in new[] { "day", "week", "alltime" })
+                    Assert.Equal("1200 1, 61 2", string.Join(", ", board["scores"][span].AsArray().Select(x => x["score"] + " " + x["rank"])));
             }
         }
 
