@@ -53,6 +53,9 @@ namespace Game.Tests
                     Assert.Equal(new[] { "2", "100", "0", "1" }, progress.Single().Skip(3));
 
                     statics.ReadDescriptionXml(http.GetStringAsync("achievements/api/static").Result);
+                    var categories = statics.GetAllCategoryTypes();
+                    Achievement.Sorter.AchievementSorter.SortCategoryList(ref categories);
+                    Assert.Equal("All", categories[0].title);   // the window's first category button asks for every achievement
                     character.ReadDescriptionXml(http.GetStringAsync("achievements/api/character/1/101?" + Time.time).Result);
                     List<AchievementValueObject> shown = GameFlow.AchievementProxy.BatchGetAllAchievementData(statics.GetAllStaticData().Count, true);
                     Assert.Equal("Hamster Hunter 0/3 NOT_STARTED, Pet Apprentice 1/1 COMPLETED, Pet Master 0/3 NOT_STARTED",
