@@ -161,7 +161,7 @@ namespace GameServer
 		private static void Slash(World w, Session s, JsonObject p)
 		{
 			string[] a = (Str(p, "text") ?? "").Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-			int n = 0;
+			int n = 0, c = 1;
 			if (!Admin(s)) { s.SendXt("command.slash", Error("not allowed")); return; }
 			switch (a.Length > 0 ? a[0].ToLowerInvariant() : "")
 			{
@@ -172,7 +172,7 @@ namespace GameServer
 				// membership is billing: the subscription stays as billing has it (unpaid)
 				case "/setewsubscribed": s.SendXt("character.subscription", new JsonObject { ["subscribed"] = w.Paid(s.Account).Member }); s.SendXt("command.slash", Error("membership is billing's: not changed")); return;
 				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): Change(w, s, "command.slash", new Dictionary<int, int>(), n); break;
-				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n): if (!GiveItem(w, s, n, a.Length > 2 && int.TryParse(a[2], out int c) ? c : 1)) return; break;
+				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n) && (a.Length < 3 || int.TryParse(a[2], out c) && c > 0): if (!GiveItem(w, s, n, c)) return; break;
 				case "/xp" when a.Length > 1 && int.TryParse(a[1], out n): AddXp(w, s, n); break;
 				default: s.SendXt("command.slash", Error("unknown command")); return;
 			}
@@ -183,7 +183,7 @@ namespace GameServer
 		private static bool GiveItem(World w, Session s, int id, int count)
 		{
 			JsonObject e = w.FindItem(id);
-			string refusal = e == null ? null : Refusal(w.Paid(s.Account), (bool?)e["member"] ?? false, ((int?)e["nc"] ?? 0) * count);
+			string refusal = e == null ? null : Refusal(w.Paid(s.Account), (bool?)e["member"] ?? false, ((int?)e["nc"] ?? 0) * (long)count);
 			if (refusal != null) { Console.WriteLine("GameServer: " + s.Name + " /giveitem " + count + "x" + id + " refused: " + refusal); s.SendXt("command.slash", Error(refusal)); return false; }
 			SendInventory(s, new[] { ChangeItem(s.Character, id, count) });
 			return true;

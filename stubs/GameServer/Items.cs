@@ -279,7 +279,7 @@ namespace GameServer
 
 		// ---- vendors and premium shop ----
 		/// <summary>Billing's refusal of goods that need membership or premium currency (nc) beyond the account's paid state, else null.</summary>
-		private static string Refusal(World.PaidState paid, bool member, int nc) { return member && !paid.Member ? "membership required" : nc > paid.Premium ? "payment required" : null; }
+		private static string Refusal(World.PaidState paid, bool member, long nc) { return member && !paid.Member ? "membership required" : nc > paid.Premium ? "payment required" : null; }
 
 		/// <summary>Buys [{itemId, count}] for the buyer (or for a gift's recipient). Catalog price "price" is in-game currency
 		/// from the character; "nc" is premium currency and "member" needs membership: both billing, refused while unpaid.

@@ -95,6 +95,35 @@ namespace Game.Tests
             }
         }
 
+        // a /giveitem count whose price wraps past the int range, or one below 1, is refused and gives nothing
+        [Fact]
+        public void GiveItemRefusesAWrappingOrNegativeCount()
+        {
+            using (var server = new ServerFixture("admin", "admin1"))
+            {
+                server.LoginAndChoose("Mobo");
+                var answers = new List<string>();
+                var answered = new CountdownEvent(2);
+                GameCommandHandler.OnSlashCommandResultDelegate onResult = r => { lock (answers) answers.Add(r); answered.Signal(); };
+                GameGlobals.CommandHandler.OnSlashCommandResult += onResult;
+                try
+                {
+                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1024029072 10737419");   // 200 nc each: the price passes the int range
+                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1747259468 -3");
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                }
+                finally { GameGlobals.CommandHandler.OnSlashCommandResult -= onResult; }
+                Assert.Equal(new[] { "payment required", "unknown command" }, answers);
+                JsonObject account;
+                lock (server.World.Lock)
+                {
+                    string inventory = server.World.FindCharacter("Mobo", out account)["inventory"].ToJsonString();
+                    Assert.DoesNotContain("1024029072", inventory);
+                    Assert.DoesNotContain("1747259468", inventory);
+                }
+            }
+        }
+
         [Fact]
         public void PremiumPurchaseIsRefusedWhileUnpaid()
         {
