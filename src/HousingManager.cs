@@ -1616,7 +1616,7 @@ public class HousingManager : MonoBehaviour
             {
                 if ((go.transform.position.x - p.x) > -0.5f)
                 {
-                    if ((go.transform.position.x - p.x) < 0.5f)
+                    if ((go.transform.position.x - p.x) <= 0.5f)
                     {
                         if ((go.transform.position.y - p.y) > 0)
                         {

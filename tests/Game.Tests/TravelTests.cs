@@ -285,6 +285,39 @@ namespace Game.Tests
             }
         }
 
+        // The house editor's cursor (HousingManager.GridSelection): a point on the seam of two floor cells (the mouse ray meets
+        // world x 0, between the cells at -0.5 and 0.5) belongs to one of them, so a click there has a cell to place on.
+        [Fact]
+        public void APointOnTheSeamOfTwoFloorCellsSelectsOneCell()
+        {
+            var house = new UnityEngine.GameObject("House");
+            house.SetActive(false);   // its Awake and Start build the rooms
+            var cam = new UnityEngine.GameObject("HouseCam");
+            cam.transform.position = new UnityEngine.Vector3(0f, 0f, -10f);
+            var chair = new UnityEngine.GameObject("Chair");
+            chair.AddComponent<HouseObject>().LocationType = HouseObject.HouseObjectLocationType.Floor;
+            var cells = new[] { new UnityEngine.GameObject("RM1_8.2"), new UnityEngine.GameObject("RM1_9.2") };
+            try
+            {
+                HousingManager manager = house.AddComponent<HousingManager>();
+                manager.FollowCam = cam.AddComponent<UnityEngine.Camera>();
+                for (int i = 0; i < 2; i++)
+                {
+                    cells[i].transform.position = new UnityEngine.Vector3(i - 0.5f, 0.5f, 0f);
+                    manager.GridBlocks.Add(cells[i].name, new HousingManager.LogicalGridBlock(cells[i].name, cells[i], HousingManager.LogicalGridBlock.BlockType.BlockType_Floor, 0f));
+                }
+                var centre = new UnityEngine.Vector2(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f);
+                Assert.NotNull(manager.GridSelection(chair, centre, "GridCursor"));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(house);
+                UnityEngine.Object.DestroyImmediate(cam);
+                UnityEngine.Object.DestroyImmediate(chair);
+                foreach (var cell in cells) UnityEngine.Object.DestroyImmediate(cell);
+            }
+        }
+
         // The local player stays the object the game holds across a level's character data, and takes that data: it spawns
         // at the entered level's spawn point (the character data of the login had none).
         [Fact]
