@@ -290,6 +290,7 @@ public class Notifier
         Dictionary<Error.Code, TNNWCode> map = new Dictionary<Error.Code, TNNWCode>();			
 		
 		map.Add(Error.Code.DISCONNECT, Code.CONNECTION_DISCONNECT);
+		map.Add(Error.Code.DATA_BAD, Code.CONNECTION_UNKNOWN);
 		
 		map.Add(Error.Code.CONNECT_SECURITY, Code.CONNECTION_CONNECT_SECURITY);
 		map.Add(Error.Code.CONNECT_REFUSED, Code.CONNECTION_CONNECT_REFUSED);

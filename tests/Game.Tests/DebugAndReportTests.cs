@@ -41,6 +41,49 @@ namespace Game.Tests
             }
         }
 
+        // A lost connection (ServerManager.OnDisconnect notifies Error.Code.DATA_BAD, as ConnectionManager does for a failed
+        // room join) shows the warning popup as a disconnection whose OK logs out, as the other connection errors do.
+        [Fact]
+        public void ALostConnectionShowsTheDisconnectionPopup()
+        {
+            ErrorMessagesXML previousTable = GameFlow.ErrorMessages;
+            UIWarningMsg previousPopup = GameFlow.WarningMsg;
+            DebugToolsManager previousTools = GameFlow.DebugToolsManager;
+            var table = new UnityEngine.GameObject("ErrorMessages").AddComponent<ErrorMessagesXML>();   // the notifier's table from now on
+            var root = new UnityEngine.GameObject("WarningMsg");
+            root.SetActive(false);   // its Awake hangs it under the permanent UI
+            root.AddComponent<UIContainer>();
+            foreach (string part in new[] { "Title", "YellowBG", "OrangeBG", "Quit" })
+            {
+                var child = new UnityEngine.GameObject(part);
+                child.transform.parent = root.transform;
+                UIBaseComponent ui = part == "Quit" ? (UIBaseComponent)child.AddComponent<UIButton>() : child.AddComponent<UILabel>();
+                ui.RenderWindow = new UIBase.UIWindow();   // serialized fields, as the prefab holds them
+                if (ui is UILabel) ((UILabel)ui).Content = new UnityEngine.GUIContent();
+            }
+            UIWarningMsg popup = root.AddComponent<UIWarningMsg>();
+            popup.OrangeButtonTexture.AddRange(new UnityEngine.Texture2D[2]);
+            GameFlow.WarningMsg = popup;
+            GameGlobals.ConnectionManager.Logout();   // creates the client and its handlers (the notifier asks the ping handler)
+            var tools = new UnityEngine.GameObject("DebugTools");
+            GameFlow.DebugToolsManager = tools.AddComponent<DebugToolsManager>();   // the error report sends its logs through it
+            try
+            {
+                GameGlobals.Notifier.Notify(new Error(Error.Severity.FATAL, Error.Code.DATA_BAD, "Unexpected disconnection"));
+                Assert.True(popup.IsWarningMsgOnScreen());
+                Assert.True(popup.IsShuttingDown);   // its OK logs out and quits
+            }
+            finally
+            {
+                GameFlow.ErrorMessages = previousTable;
+                GameFlow.WarningMsg = previousPopup;
+                GameFlow.DebugToolsManager = previousTools;
+                UnityEngine.Object.DestroyImmediate(tools);
+                UnityEngine.Object.DestroyImmediate(table.gameObject);
+                UnityEngine.Object.DestroyImmediate(root);
+            }
+        }
+
         // UIBugReport sends its attachments through ReportMessageHandler.ReportBug; the stand-in keeps the
         // report with the player's text and answers with a ticket (a ticket of 0 would keep the window open).
         [Fact]
