@@ -88,7 +88,7 @@ static partial class Host
 
 	// The Monkey Blast game's HUD (MonkeyBlastHUDWindow): the distance and best distance, the power and jetpack meters, the prompts, the
 	// quit buttons and their confirmation, the plays left, the game over window (the run's tally: distance, best, stars, bananas, xp)
-	// and the window to buy more plays.
+	// and the window to buy more plays (with its way to membership, the limited-play popup).
 	static IEnumerable<Obj> MonkeyBlastHudMenu()
 	{
 		const string p = "GlobalHud/HUD/MonkeyBlastHud/";
@@ -134,6 +134,7 @@ static partial class Host
 		yield return O(b.TrimEnd('/'), W("UIContainer", 0, 0, 300, 200));
 		yield return O(b + "BuyTokens", W("UILabel", 20, 140, 120, 40), Button(20, 140, 120, 40, "Buy plays", "ConfirmBuyTokens"));
 		yield return O(b + "NotEnoughBananasInfo", W("UILabel", 20, 20, 260, 60));
+		yield return O(b + "BecomeMemberButton", Button(20, 90, 260, 40, "Become a member", "ShowMembershipUpsell"));
 		yield return O(b + "BananaIcon", W("UILabel", 160, 140, 40, 40));
 	}
 

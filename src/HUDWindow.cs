@@ -497,6 +497,9 @@ public partial class HUDWindow : MonoBehaviour
 				}
 				open.MenuContainer.DrawContainer();
 			}
+		// in the HUD's place among the GUI scripts: a popup's lower depth (the last window drawn) would give this script the mouse
+		// presses before the game flow's click dispatch, and its windows' buttons would use them up
+		GUI.depth = MainWindow.Depth;
 	}
 
 	public UIMenuBar GetSideMenuBar() { return SideMenuBar; }

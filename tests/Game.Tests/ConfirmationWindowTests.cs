@@ -8,7 +8,8 @@ using Xunit;
 namespace Game.Tests
 {
     // The yes/no window (HUDWindow's ConfirmationMsg) that ConfirmationManager opens for one request at a time:
-    // the HUD has the manager fill the window as it opens, and frees the manager whichever way the window closes.
+    // the HUD has the manager fill the window as it opens, and frees the manager whichever way the window closes; and a popup
+    // over the hidden HUD, whose button presses reach the game's click dispatch.
     [Collection("Engine")]
     public class ConfirmationWindowTests
     {
@@ -40,6 +41,56 @@ namespace Game.Tests
                     foreach (Delegate d in subscribers?.GetInvocationList() ?? new Delegate[0])
                         if (d.Target == proxy) e.RemoveEventHandler(handler, d);
                 }
+        }
+
+        // The game flow's click dispatch (GameFlowManager): it reads the mouse presses in its OnGUI, at its last master's depth.
+        public class Dispatch : MonoBehaviour
+        {
+            public int Presses;
+            private void OnGUI() { if (Event.current.type == EventType.MouseDown) Presses++; GUI.depth = 1; }
+        }
+
+        // A popup (drawn on top: depth -1) open over the hidden HUD (a minigame's, whose HUD draws its open windows itself) leaves
+        // the press on its button to the game flow's dispatch, which the button's own GUI.Button would otherwise use up first.
+        [Fact]
+        public void APopupOverTheHiddenHudLeavesThePressToTheClickDispatch()
+        {
+            GameGlobals.ConnectionManager.Logout();
+            var hud = new GameObject("HUD");
+            HUDWindow window = null;
+            Dispatch dispatch = null;
+            GUIDriver.Install();
+            try
+            {
+                hud.SetActive(false);
+                Widget<UIContainer>(hud).Depth = 2;
+                window = hud.AddComponent<HUDWindow>();
+                var menu = new GameObject("ContextualPopupMenu");
+                menu.SetActive(false);
+                menu.transform.parent = hud.transform;
+                Widget<UIContainer>(menu).Depth = -1;
+                menu.GetComponent<UIContainer>().RenderWindow.WindowParams = new Rect(200, 200, 400, 200);
+                var yes = new GameObject("Yes");
+                yes.transform.parent = menu.transform;
+                Widget<UIButton>(yes).RenderWindow.WindowParams = new Rect(20, 150, 100, 30);
+                hud.SetActive(true);
+                dispatch = new GameObject("GameFlowManager").AddComponent<Dispatch>();
+                window.ShowHUD(false);
+                Assert.True(window.OpenMenu(window.ContextualPopupMenu));
+                for (int frame = 0; frame < 3; frame++) Player.Step();
+                GUIDriver.QueueClick(270f * Screen.width / 800, 365f * Screen.height / 600);   // on Yes, in the 800 by 600 screen the HUD draws in
+                for (int frame = 0; frame < 4; frame++) Player.Step();
+                Assert.Equal(1, dispatch.Presses);
+            }
+            finally
+            {
+                if (dispatch != null) UnityEngine.Object.DestroyImmediate(dispatch.gameObject);
+                Player.FrameStartHook = Player.FrameEndHook = null;
+                Player.GUIHook = null;
+                if (window != null) Unsubscribe(window.ToasterEventsProxy);
+                UnityEngine.Object.DestroyImmediate(hud);
+                Player.Step();
+            }
         }
 
         [Fact]
