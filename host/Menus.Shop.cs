@@ -22,7 +22,8 @@ static partial class Host
 	}
 
 	// One item of a shop's page (UIVendorItem finds its parts by name): its preview (the item's inspector), name, rarity,
-	// level, price, the selection (click tries it on, a drag carries it), the gift and Buy buttons and the greyed-out Buy.
+	// level, price, the selection (click tries it on, a drag carries it), the gift button (drawn over the selection, which it lies
+	// on), the Buy buttons and the greyed-out Buy.
 	static IEnumerable<Obj> VendorItem(string item, float x, float y, bool confirmation)
 	{
 		var buttons = new List<object> { "ItemSelection", "@" + item + "/v_ItemSelection", "ShopCartButton", "@" + item + "/v_ShopCartButton", "GiftButton", "@" + item + "/v_GiftButton",
@@ -36,7 +37,7 @@ static partial class Host
 		yield return O(item + "/v_LevelLock", Hidden("UILabel", 95, 20, 20, 20));
 		yield return O(item + "/v_ItemPrice", W("UILabel", 15, 133, 55, 20));
 		yield return O(item + "/v_ItemSelection", W("UIButton", 0, 0, 120, 125, "Depth", 1), C("UIMouseEventsHandler", "PrefabObjectDrag", DragIcon));
-		yield return O(item + "/v_GiftButton", Button(70, 105, 45, 22, "Gift", "Gift"));
+		yield return O(item + "/v_GiftButton", Button(70, 105, 45, 22, "Gift", "Gift"), C("UIButton", "Depth", 0));
 		yield return O(item + "/v_ShopCartButton", Button(70, 130, 45, 25, "Buy", "BuyItem"));
 		yield return O(item + "/v_GreyedOutCartButton", W("UIButton", 70, 130, 45, 25, "Display", false, "Content", new GUIContent("Buy")));
 	}
