@@ -66,7 +66,8 @@ namespace Game.Tests
             }
         }
 
-        // an admin's /giveitem of an item sold for premium currency is refused as the shop refuses it while unpaid; one sold for bananas is given
+        // an admin's /giveitem of an item sold for premium currency is refused as the shop refuses it while unpaid, also where the
+        // count's price passes the int range; a count below 1 is a wrong command; one sold for bananas is given
         [Fact]
         public void GiveItemRefusesPremiumGoodsWhileUnpaid()
         {
@@ -74,52 +75,25 @@ namespace Game.Tests
             {
                 server.LoginAndChoose("Mobo");
                 var answers = new List<string>();
-                var answered = new CountdownEvent(2);
+                var answered = new CountdownEvent(4);
                 GameCommandHandler.OnSlashCommandResultDelegate onResult = r => { lock (answers) answers.Add(r); answered.Signal(); };
                 GameGlobals.CommandHandler.OnSlashCommandResult += onResult;
                 try
                 {
                     GameGlobals.CommandHandler.SlashCommand("/giveitem 1024029072");   // monkeyBlast01: premium currency only
+                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1024029072 10737419");   // 200 each: the price passes the int range
+                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1747259468 -3");
                     GameGlobals.CommandHandler.SlashCommand("/giveitem 1747259468");   // jokeEdible01: bananas
                     Assert.True(answered.Wait(ServerFixture.Wait));
                 }
                 finally { GameGlobals.CommandHandler.OnSlashCommandResult -= onResult; }
-                Assert.Equal(new[] { "payment required", "ok" }, answers);
+                Assert.Equal(new[] { "payment required", "payment required", "unknown command", "ok" }, answers);
                 JsonObject account;
                 lock (server.World.Lock)
                 {
                     string inventory = server.World.FindCharacter("Mobo", out account)["inventory"].ToJsonString();
                     Assert.DoesNotContain("1024029072", inventory);
                     Assert.Contains("1747259468", inventory);
-                }
-            }
-        }
-
-        // a /giveitem count whose price wraps past the int range, or one below 1, is refused and gives nothing
-        [Fact]
-        public void GiveItemRefusesAWrappingOrNegativeCount()
-        {
-            using (var server = new ServerFixture("admin", "admin1"))
-            {
-                server.LoginAndChoose("Mobo");
-                var answers = new List<string>();
-                var answered = new CountdownEvent(2);
-                GameCommandHandler.OnSlashCommandResultDelegate onResult = r => { lock (answers) answers.Add(r); answered.Signal(); };
-                GameGlobals.CommandHandler.OnSlashCommandResult += onResult;
-                try
-                {
-                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1024029072 10737419");   // 200 nc each: the price passes the int range
-                    GameGlobals.CommandHandler.SlashCommand("/giveitem 1747259468 -3");
-                    Assert.True(answered.Wait(ServerFixture.Wait));
-                }
-                finally { GameGlobals.CommandHandler.OnSlashCommandResult -= onResult; }
-                Assert.Equal(new[] { "payment required", "unknown command" }, answers);
-                JsonObject account;
-                lock (server.World.Lock)
-                {
-                    string inventory = server.World.FindCharacter("Mobo", out account)["inventory"].ToJsonString();
-                    Assert.DoesNotContain("1024029072", inventory);
-                    Assert.DoesNotContain("1747259468", inventory);
                 }
             }
         }
