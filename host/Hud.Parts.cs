@@ -53,10 +53,12 @@ static partial class Host
 
 	// The quick slots (21_CombatQuickSlots/Slot<i>/AbilityHotKeyBtn, found by HudInteraction): a UIHotkey a slot, slot 4 the
 	// pet's (UIPetHotkey, with its active icon beside it); a click registers the slot with PlayerStatus (RegisterMouseClick).
+	// The bar stands where the inventory puts it back as it closes (276,496); while the inventory is open it docks the bar under
+	// its paper doll (475,332) and sets each slot's inspector (UIItemInspector) and click (UIInventory.MoveCombatQuickSlot).
 	static IEnumerable<Obj> QuickSlots()
 	{
 		const string bar = HudPath + "21_CombatQuickSlots";
-		yield return O(bar, W("UIContainer", 230, 545, 230, 45));
+		yield return O(bar, W("UIContainer", 276, 496, 230, 45));
 		for (int i = 0; i < 5; i++)
 		{
 			string slot = bar + "/Slot" + i, key = slot + "/AbilityHotKeyBtn";
@@ -70,11 +72,11 @@ static partial class Host
 				"BackGroundLabel", "@" + slot + "/BackGround", "IconLabel", "@" + slot + "/Icon",
 				"DefaultInspectorIcon", new Texture2D(1, 1), "EmptyBackgroundTexture", new Texture2D(1, 1), "OccupiedBackgroundTexture", new Texture2D(1, 1) };
 			Comp button = W("UIButton", 2, 2, 40, 40, "MessageOnClick", "RegisterMouseClick", "MessageDataOnClick", i.ToString(), "Content", new GUIContent((i + 1).ToString()));
-			if (i < 4) { yield return O(key, button, C("UIMouseEventsHandler"), C("UIHotkey", values)); continue; }
+			if (i < 4) { yield return O(key, button, C("UIMouseEventsHandler"), C("UIItemInspector"), C("UIHotkey", values)); continue; }
 			yield return O(slot + "/AbilityHotKeyIconActive", W("UILabel", 2, 2, 40, 40, "Depth", 2));
 			yield return O(slot + "/ActivationGlow", W("UILabel", 0, 0, 45, 45, "Display", false, "Depth", 3));
 			yield return O(slot + "/Loading", Hidden("UILabel", 2, 2, 40, 40), C("UIAnimation"));   // the pet's download indicator (a label and its animation)
-			yield return O(key, button, C("UIMouseEventsHandler"), C("UIPetHotkey", values.Concat(new object[] { "PremiumIcon", new Texture2D(1, 1),
+			yield return O(key, button, C("UIMouseEventsHandler"), C("UIItemInspector"), C("UIPetHotkey", values.Concat(new object[] { "PremiumIcon", new Texture2D(1, 1),
 				"UILoadingObject", "@" + slot + "/Loading", "ActivationGlowIcon", "@" + slot + "/ActivationGlow" }).ToArray()));
 		}
 	}
@@ -104,9 +106,9 @@ static partial class Host
 		yield return O(big + "/3_BQT_BottomContainer", W("UIContainer", 0, 170, 200, 30));
 		yield return O(big + "/4_BQT_QuestTitle", W("UILabel", 0, 0, 200, 30));
 		yield return O(quest + "/2_SmallQuestTracker", Hidden("UIContainer", 0, 0, 200, 30), C("UITransitionHandler"));
-		// the activity hub's quest icons, left of the hub bar (hidden until a quest line of the activity hub is active)
+		// the activity hub's quest icons, over the hub bar right of the quick slots (hidden until a quest line of the activity hub is active)
 		const string hubQuests = HudPath + "23_ActivityHubQuestTracker";
-		yield return O(hubQuests, W("UIContainer", 465, 500, 135, 40), C("UIActivityHubQuestTracker", "QuestTrackerIcons", new[] { "@" + hubQuests + "/QuestIcon0", "@" + hubQuests + "/QuestIcon1", "@" + hubQuests + "/QuestIcon2" }));
+		yield return O(hubQuests, W("UIContainer", 515, 500, 135, 40), C("UIActivityHubQuestTracker", "QuestTrackerIcons", new[] { "@" + hubQuests + "/QuestIcon0", "@" + hubQuests + "/QuestIcon1", "@" + hubQuests + "/QuestIcon2" }));
 		for (int i = 0; i < 3; i++) yield return O(hubQuests + "/QuestIcon" + i, Hidden("UIButton", 45 * i, 0, 40, 40), C("UIActivityHubQuestIcon"));
 	}
 
@@ -119,7 +121,7 @@ static partial class Host
 		yield return O(map + "/NewNotificationLabel", W("UILabel", 40, 0, 30, 20));
 		yield return O(map + "/NotificationButton", W("UIButton", 0, 0, 40, 40), C("UIAnimation"));
 		yield return O(map + "/MapButton", Button(0, 45, 40, 40, "Map", "OpenMenu", "WorldMap"));
-		yield return O(HudPath + "23_ExperienceBar", W("UIContainer", 230, 535, 230, 8));
+		yield return O(HudPath + "23_ExperienceBar", W("UIContainer", 276, 543, 230, 8));   // under the quick slots
 		yield return O(HudPath + "23_ExperienceBar/ExperienceBar", W("UILabel", 0, 0, 230, 8));
 		const string banana = HudPath + "26_BananaZone";
 		yield return O(banana, W("UIContainer", 0, 455, 160, 40), C("UITransitionHandler"), C("UIBananaZone", "BananaCounter", "@" + banana + "/BananaCounter",

@@ -1,9 +1,11 @@
 // The start: the inventory window that the menu bar's inventory button (key I) opens and the recipe book of its craft button,
-// hidden children of the HUD. The inventory: the paper doll
-// (UIPaperDoll: the wardrobe slots, UIWardRobe each, the stats, the level and the avatar's picture) on the left, the items
-// (UIInventory: the filter tabs, the grid of 20 slots (a wardrobe slot dropped on one unequips), bananas, premium balance, trash (items dropped on it), pages, trade) on the right.
-// Screen places (800x600): the window above the quick slots and left of the side menu bar, so that an item dragged from the
-// grid drops on a quick slot.
+// hidden children of the HUD. The inventory: the items
+// (UIInventory: the filter tabs, the grid of 20 slots (a wardrobe slot dropped on one unequips), bananas, premium balance, trash (items dropped on it), pages, trade) on the left, the paper doll
+// (UIPaperDoll: the wardrobe slots, UIWardRobe each, the stats, the level and the avatar's picture) on the right.
+// Screen places (800x600): the window left of the side menu bar. While it is open the inventory docks the HUD's quick slots at
+// 475,332 (UIInventory.MoveCombatQuickSlot), under the avatar's picture, where the window leaves a hole: its background is
+// drawn around it and the window itself takes no hover, so that the quick slots, drawn before the window, are the part under
+// the mouse there, and an item dragged from the grid drops on a quick slot.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -41,7 +43,7 @@ static partial class Host
 	static IEnumerable<Obj> InventoryItemsSide()
 	{
 		const string side = InventoryMenu + "/3_ItemsSide", grid = side + "/1_InventoryGrid";
-		yield return O(side, W("UIContainer", 300, 10, 410, 450));
+		yield return O(side, W("UIContainer", 10, 10, 410, 450));
 		for (int t = 0; t < InventoryTabs.Length; t++)
 			yield return O(side + "/0_Tab" + InventoryTabs[t][0], Button(5 + 100 * t, 0, 95, 25, InventoryTabs[t][0], "SetItemType", InventoryTabs[t][1]));
 		yield return O(grid, W("UIContainer", 5, 30, 400, 320));
@@ -57,31 +59,32 @@ static partial class Host
 	}
 
 	// The paper doll side: the avatar's picture (the paper doll camera's texture) with the wardrobe slots around it (double click or
-	// a drag onto the items unequips), the level and the stats (a label and its button each).
+	// a drag onto the items unequips), the level, the docked quick slots' place under the picture, and under it the stats (a label
+	// and its button each).
 	static IEnumerable<Obj> InventoryPaperDollSide()
 	{
 		const string side = InventoryMenu + "/4_PaperDollSide", slots = side + "/0_PD_BodySlots";
 		string[] parts = { "Head", "Legs", "Torso", "UpperFace", "LowerFace", "Ears", "Wrist", "Backpack", "Tail", "Scalp" };
 		var doll = new List<object> { "PaperDollWindow", "@" + side + "/1_PaperDollWindow", "StatsButtons", new string[0] };
 		foreach (string part in parts) doll.AddRange(new object[] { part + "_EquipObj", "@" + slots + "/" + part });
-		yield return O(side, W("UIContainer", 10, 10, 280, 450), C("UIPaperDoll", doll.ToArray()));
-		yield return O(slots, W("UIContainer", 0, 30, 280, 300));
+		yield return O(side, W("UIContainer", 430, 10, 280, 450, "TriggerTooltip", false), C("UIPaperDoll", doll.ToArray()));   // over the hole: no hover
+		yield return O(slots, W("UIContainer", 0, 30, 280, 230));
 		for (int i = 0; i < parts.Length; i++)
 		{
-			float x = i < 5 ? 0 : 225, y = 60 * (i % 5);
-			yield return O(slots + "/" + parts[i], W("UIButton", x, y, 55, 55, "MessageOnDoubleClick", "OnUnequip", "Content", new GUIContent(), "Depth", -1),
+			float x = i < 5 ? 0 : 236, y = 46 * (i % 5);
+			yield return O(slots + "/" + parts[i], W("UIButton", x, y, 44, 44, "MessageOnDoubleClick", "OnUnequip", "Content", new GUIContent(), "Depth", -1),
 				C("UIMouseEventsHandler", "Drag", true, "PrefabObjectDrag", DragIcon), C("UIItemInspector"), C("UIWardRobe"));
-			yield return O(slots + "/" + parts[i] + "Label", W("UILabel", x, y, 55, 55, "Content", new GUIContent(parts[i])));
+			yield return O(slots + "/" + parts[i] + "Label", W("UILabel", x, y, 44, 44, "Content", new GUIContent(parts[i])));
 		}
-		yield return O(side + "/1_PaperDollWindow", W("UITexture", 60, 30, 160, 300));
-		yield return O(side + "/5_Model3d", W("UIContainer", 60, 30, 160, 300));
+		yield return O(side + "/1_PaperDollWindow", W("UITexture", 60, 30, 160, 230));
+		yield return O(side + "/5_Model3d", W("UIContainer", 60, 30, 160, 230));
 		yield return O(side + "/2_LevelLbl", W("UILabel", 0, 0, 280, 25), C("UIInspector"));
 		string[][] rows = { new[] { "3_PD_Resistances", "0_Health", "1_ResBlunt", "2_ResFire", "3_ResEarth", "4_ResAir", "5_ResIce" },
 			new[] { "4_PD_Attacks", "0_Healing", "1_AttackBlunt", "2_AttackFire", "3_AttackEarth", "4_AttackAir", "5_AttackIce" } };
 		for (int r = 0; r < rows.Length; r++)
 		{
 			string row = side + "/" + rows[r][0];
-			yield return O(row, W("UIContainer", 0, 340 + 50 * r, 280, 45));
+			yield return O(row, W("UIContainer", 0, 312 + 47 * r, 280, 45));
 			for (int s = 1; s < rows[r].Length; s++)
 			{
 				yield return O(row + "/" + rows[r][s], W("UILabel", 45 * (s - 1), 0, 45, 45, "Depth", 1), C("UIAnimation"));
@@ -92,15 +95,19 @@ static partial class Host
 
 	static IEnumerable<Obj> InventoryWindow()
 	{
-		yield return O(InventoryMenu, MenuRoot(20, 60, 720, 470), C("UIInventory", "TabsButtons", Enumerable.Range(0, 63).Select(i =>
+		yield return O(InventoryMenu, W("UIContainer", 20, 60, 720, 470, "gameObject.active", false, "TriggerTooltip", false), C("UIInventory", "TabsButtons", Enumerable.Range(0, 63).Select(i =>
 			InventoryTabs.Where(t => t[1] == i.ToString()).Select(t => "@" + InventoryMenu + "/3_ItemsSide/0_Tab" + t[0]).FirstOrDefault()).ToArray(),
 			"BucketTextures", Blanks(4), "BucketHoverTextures", Blanks(2), "BucketOnClickTextures", Blanks(2), "MessageLabelReadyDelayedItem", new Texture2D(1, 1)));
-		yield return O(InventoryMenu + "/Background", W("UILabel", 0, 0, 720, 470, "Depth", 5));
+		// the background around the docked quick slots' hole (455,272 to 685,317 in the window)
+		yield return O(InventoryMenu + "/Background", W("UILabel", 0, 0, 720, 272, "Depth", 5));
+		yield return O(InventoryMenu + "/BackgroundLeftOfQuickSlots", W("UILabel", 0, 272, 455, 45, "Depth", 5));
+		yield return O(InventoryMenu + "/BackgroundRightOfQuickSlots", W("UILabel", 685, 272, 35, 45, "Depth", 5));
+		yield return O(InventoryMenu + "/BackgroundUnderQuickSlots", W("UILabel", 0, 317, 720, 153, "Depth", 5));
 		yield return O(InventoryMenu + "/Close", W("UIExitButton", 690, 5, 25, 25, "MessageOnClick", "QuitMenu", "SendToHudWindow", true, "WindowToClose", "@" + InventoryMenu, "Content", new GUIContent("X")));
-		yield return O(InventoryMenu + "/MonkeyBackground", Hidden("UILabel", 70, 40, 160, 300));
-		yield return O(InventoryMenu + "/MonkeyLabel", Hidden("UILabel", 70, 180, 160, 30));
+		yield return O(InventoryMenu + "/MonkeyBackground", Hidden("UILabel", 490, 40, 160, 230));
+		yield return O(InventoryMenu + "/MonkeyLabel", Hidden("UILabel", 490, 140, 160, 30));
 		const string pet = InventoryMenu + "/9_Pet";
-		yield return O(pet, Hidden("UIContainer", 10, 380, 280, 60));
+		yield return O(pet, Hidden("UIContainer", 430, 415, 280, 50));
 		foreach (string label in new[] { "PetName", "PetEnergyBg", "PetEnergyBar", "PetEnergyValue" }) yield return O(pet + "/" + label, W("UILabel", 0, 0, 280, 20));
 		foreach (Obj o in InventoryItemsSide().Concat(InventoryPaperDollSide())) yield return o;
 	}

@@ -144,6 +144,15 @@ public class UIInventory : UIBaseInventory, IInspectable
         Localization();
 
         UpdateQuickSlotSelected();
+        MoveCombatQuickSlot(true);
+    }
+
+    // The HUD's OnQuitMenu as the window closes: the base sends the trashed items, and the quick slots go back to their
+    // place, where a click uses the slot again.
+    public new void OnQuitMenu()
+    {
+        base.OnQuitMenu();
+        MoveCombatQuickSlot(false);
     }
     
     private void Update()

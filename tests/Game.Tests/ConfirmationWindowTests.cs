@@ -21,7 +21,7 @@ namespace Game.Tests
         }
 
         // A widget as a scene holds it: the engine fills its window and content.
-        private static T Widget<T>(GameObject go) where T : UIBaseComponent
+        internal static T Widget<T>(GameObject go) where T : UIBaseComponent
         {
             T widget = go.AddComponent<T>();
             widget.RenderWindow = new UIBase.UIWindow { WindowOptions = new UIBase.UIWindowOptions() };
@@ -32,7 +32,7 @@ namespace Game.Tests
 
         // The HUD's toaster proxy subscribes to the shared handlers for their lifetime, as the game's one HUD does: this
         // test's HUD ends with the test, and so do its subscriptions (a later test's server push would reach its toasters).
-        private static void Unsubscribe(object proxy)
+        internal static void Unsubscribe(object proxy)
         {
             foreach (object handler in new object[] { GameGlobals.AchievementsHandler, GameGlobals.FriendsHandler, GameGlobals.PetBattleHandler, GameGlobals.TradeHandler, GameGlobals.GroupHandler, GameGlobals.MinigameHandler })
                 foreach (EventInfo e in handler.GetType().GetEvents())

@@ -66,6 +66,51 @@ namespace Game.Tests
             }
         }
 
+        // The open inventory docks the quick slots under its paper doll, where a drop on a slot makes the slot's click data the item's
+        // name; as the HUD closes the inventory (OnQuitMenu), the slots go back to the bar's place and a click passes the slot's
+        // index again, which the slot's click (RegisterMouseClick) parses.
+        [Fact]
+        public void TheClosedInventoryGivesTheQuickSlotsTheirIndexBack()
+        {
+            var hud = new UnityEngine.GameObject("HUD");
+            HUDWindow window = null;
+            try
+            {
+                hud.SetActive(false);
+                ConfirmationWindowTests.Widget<UIContainer>(hud);
+                window = hud.AddComponent<HUDWindow>();
+                window.CombatQuickSlot = new UnityEngine.GameObject("21_CombatQuickSlots");
+                window.CombatQuickSlot.transform.parent = hud.transform;
+                ConfirmationWindowTests.Widget<UIContainer>(window.CombatQuickSlot);
+                var slot = new UnityEngine.GameObject("AbilityHotKeyBtn");
+                slot.SetActive(false);   // the slot's scripts are not started: the bar's layout is what is looked at
+                slot.transform.parent = window.CombatQuickSlot.transform;
+                UIButton button = ConfirmationWindowTests.Widget<UIButton>(slot);
+                slot.AddComponent<UIItemInspector>();
+                slot.AddComponent<UIHotkey>().HotkeyIndex = 0;
+                var inventory = new UnityEngine.GameObject("Inventory");
+                inventory.SetActive(false);
+                inventory.transform.parent = hud.transform;
+                ConfirmationWindowTests.Widget<UIContainer>(inventory);
+                inventory.AddComponent<UIInventory>();
+                hud.SetActive(true);
+
+                Assert.True(window.OpenMenu(window.Inventory));
+                button.MessageOnClick = "OnDroppedOnNoObject";   // docked
+                button.MessageDataOnClick = "jokeEdible01";   // dropped on
+                window.QuitMenu(window.Inventory);
+                Assert.Equal("RegisterMouseClick", button.MessageOnClick);
+                Assert.Equal("0", button.MessageDataOnClick);
+                Assert.Equal(new UnityEngine.Vector2(276f, 496f), window.CombatQuickSlot.GetComponent<UIContainer>().GetPosition());
+            }
+            finally
+            {
+                if (window != null) ConfirmationWindowTests.Unsubscribe(window.ToasterEventsProxy);
+                UnityEngine.Object.DestroyImmediate(hud);
+                UnityEngine.StandIn.Player.Step();
+            }
+        }
+
         // A pet egg whose delay ran out (the seed's) hatches as it is used: the egg is used up and its pet is the character's.
         [Fact]
         public void AReadyPetEggHatchesIntoItsPet()
