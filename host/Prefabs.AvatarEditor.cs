@@ -68,6 +68,7 @@ static partial class Host
 			O("Customization/ConfirmationContainer/Yes", EditorButton(80, 150, 100, 30, "Yes", "ConfirmationAccepted", "true")),
 			O("Customization/ConfirmationContainer/No", EditorButton(220, 150, 100, 30, "No", "ConfirmationAccepted", "false")),
 			O("Customization/ExitGameConfirmation", W("UIContainer", 200, 200, 400, 200)),
+			O("Customization/ExitGameConfirmation/Question", W("UILabel", 20, 20, 360, 100, "Content", new GUIContent("Quit the game?"))),
 			O("Customization/ExitGameConfirmation/Yes", EditorButton(80, 150, 100, 30, "Yes", "OnQuitGameButtonPressed", "true")),
 			O("Customization/ExitGameConfirmation/No", EditorButton(220, 150, 100, 30, "No", "OnQuitGameButtonPressed")),
 		};

@@ -231,11 +231,12 @@ static partial class Host
 		Player.IsEditor = args.Length == 1 && (args[0] == "game" || args[0] == "editor");
 		Player.SceneBuilder = Build;
 		// The project's layer names (its settings): housing objects are on 20, the layer HousingEditor casts
-		// its rays on; the other named layers take layers that no code uses by number.
+		// its rays on; the front-wall blocks that HousingManager puts on 16 are its "Interactive" layer; the
+		// other named layers take layers that no code uses by number.
 		LayerMask.SetLayerName(20, "HousingObjects");
 		LayerMask.SetLayerName(12, "Slave");
 		LayerMask.SetLayerName(13, "NPC");
-		LayerMask.SetLayerName(14, "Interactive");
+		LayerMask.SetLayerName(16, "Interactive");
 		GUIDriver.Install();
 		Application.LoadLevel(levels[0]);
 		Frame();
