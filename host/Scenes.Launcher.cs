@@ -14,7 +14,7 @@ static partial class Host
 			{
 				// Play starts the installed game (the patch's game/Drararex.exe, a shell script here) through sh, as osxExe "open" does on a Mac
 				O("Launcher", C("Launcher", "patcher", "@Patcher", "uiController", "@UI", "settings", "@Settings", "version", "1.0.0", "baseUrl", Web,
-					"arguments", "+autologin +sid=%sid% +host=%host%", "winExe", "/bin/sh", "winArguments", "%gamePath%/Drararex.exe %args%")),
+					"arguments", "+autologin +sid=%sid% +host=%host% +screen-width=%screen-width% +screen-height=%screen-height% +quality=%graphicsQuality% %fullscreen% +ongameclosepopup=%onGameClosePopup%", "winExe", "/bin/sh", "winArguments", "%gamePath%/Drararex.exe %args%")),
 				O("Patcher", C("Patcher", "launcher", "@Launcher", "settings", "@Settings", "patchBaseUrl", Web + "/Game/dlc")),
 				O("Settings", C("Settings", "winSettingsPath", "/run/settings.txt", "osxSettingsPath", "/run/settings.txt")),
 				O("UI", C("UiController", "launcher", "@Launcher", "progressBar", "@UI/ProgressBar", "debugFooter", "@UI/DebugFooter", "playButton", "@UI/PlayButton",
