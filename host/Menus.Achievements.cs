@@ -11,11 +11,12 @@ static partial class Host
 	static Comp IconStatus() { return C("AchievementIconStatus", "IconActive", Blank(), "IconInActive", Blank()); }
 
 	// A list with its vertical scrollbar (the scroll view "ScrollViewList" and "VerticalScrollBar" that the lists find by name).
+	// The bar runs from 0 at the top (a vertical bar draws MaxValue at its top) to 100 at the bottom, the percentage the lists read.
 	static IEnumerable<Obj> ScrollList(string parent, float x, float y, float w, float h)
 	{
 		yield return O(parent + "/ScrollViewList", W("UIScrollBarsViewedContainer", x, y, w, h));
 		yield return O(parent + "/VerticalScrollBar", W("UIScrollbar", x + w, y, 12, h, "Orientation", "Vertical", "ScrollViewObject", "@" + parent + "/ScrollViewList",
-			"MaxValue", 100f, "BackgroundStyleTexture2D", Blank()), C("UITransitionHandler"));
+			"MinValue", 100f, "BackgroundStyleTexture2D", Blank()), C("UITransitionHandler"));
 	}
 
 	// The achievement window (UIAchievement): medal points, the category buttons (UIAchievementCategory, cloned from its
