@@ -30,8 +30,8 @@ namespace GameServer
 			Add("sync.clock", (w, s, p) =>
 			{
 				long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-				if (s.ClockStart == 0) s.ClockStart = now;
-				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now });
+				if (s.ClockStart == 0) s.ClockStart = w.ClockStart;
+				s.SendXt("sync.clock", new JsonObject { ["clientTime"] = p["clientTime"]?.DeepClone(), ["serverTime"] = now, ["roomStart"] = s.ClockStart });
 			});
 			Add("sync.state", (w, s, p) =>
 			{
@@ -233,7 +233,7 @@ namespace GameServer
 				Console.WriteLine("GameServer: " + s.Name + " refused " + level + ": members only");
 				PlayerState at = PlayerOf(s);
 				if (at.Known) s.PendingPlace = new JsonObject { ["x"] = at.X, ["y"] = at.Y };   // the level that the refused client loads again is entered where the player stood
-				s.PendingRoom = s.Room;   // in the room it stood in, whose clock the client starts again as it loads the level
+				s.PendingRoom = s.Room;   // in the room it stood in, whose clock the client takes up again as it loads the level
 				s.ClockStart = 0;
 				s.SendXt("level.start", new JsonObject { ["level"] = level, ["error"] = "members only", ["surrounding"] = new JsonArray() });
 				return;

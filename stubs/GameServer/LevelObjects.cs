@@ -96,7 +96,7 @@ namespace GameServer
 			return "s" + v;
 		}
 
-		/// <summary>The receiver's room time (s): its clock counts from its first sync.clock in the level.</summary>
+		/// <summary>The receiver's room time (s): 0 until its first sync.clock in the level, then the room clock's (World.ClockStart).</summary>
 		private static float RoomTime(Session to) { return to.ClockStart == 0 ? 0f : (DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() - to.ClockStart) / 1000f; }
 
 		/// <summary>One sync event from the server (user 0) to each receiver.</summary>

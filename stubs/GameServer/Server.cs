@@ -71,7 +71,7 @@ namespace GameServer
 		public string PendingRoom;  // the room picked for the level started
 		public string PendingLevel; // the level started (level.start) and not yet played (level.play)
 		public JsonObject PendingPlace; // where that level is entered instead of its spawn point (the world event's place)
-		public long ClockStart;     // server time (ms) of the first sync.clock in the level: the client's room clock counts from it
+		public long ClockStart;     // server time (ms) that the client's room clock counts from (World.ClockStart), from its first sync.clock in the level (0 before)
 		public readonly HashSet<string> FriendInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase); // inviters
 		public readonly HashSet<string> TradeInvites = new HashSet<string>(StringComparer.OrdinalIgnoreCase);  // inviters
 		public string GroupInvite;     // the leader who invited

@@ -20,6 +20,7 @@ namespace GameServer
 		public readonly List<Session> Sessions = new List<Session>();
 		public readonly Dictionary<int, Dictionary<int, bool>> Loot = new Dictionary<int, Dictionary<int, bool>>(); // lootId -> user -> rolled
 		public readonly List<Group> Groups = new List<Group>();
+		public readonly long ClockStart = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();   // server time (ms) that every room's clock counts from (sync.clock's roomStart)
 		private readonly Dictionary<string, JsonObject> _sids = new Dictionary<string, JsonObject>();
 		private readonly Dictionary<string, JsonObject> _tokens = new Dictionary<string, JsonObject>();
 		private readonly Dictionary<int, PaidState> _paid = new Dictionary<int, PaidState>();

@@ -101,6 +101,37 @@ namespace Game.Tests
             }
         }
 
+        // a player entering the room later counts the same room time as the one already in it, so that the events that
+        // each stamps on its clock are played by the other as they come (EventController holds an event until its time)
+        [Fact]
+        public void PlayersEnteringTheRoomApartCountTheSameRoomTime()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Synchronizer zanana = EnterLevel(server, new BlockingCollection<string>());
+                var other = new GameClient(null);
+                var ready = new ManualResetEventSlim();
+                other.onConnection += (ok, error) => other.Login("game", "friend", "friend1");
+                other.onJoinRoom += room => { if (room.GetName() == "lobby") { other.Send("character.select", "name", "Kibo"); other.Send("level.play"); } else ready.Set(); };
+                Synchronizer kibo = null;
+                try
+                {
+                    Thread.Sleep(1500);
+                    other.Connect("127.0.0.1", server.Port);
+                    Assert.True(ready.Wait(ServerFixture.Wait));
+                    kibo = new Synchronizer(other);
+                    Assert.True(SpinWait.SpinUntil(() => zanana.Clock.IsSynchronized && kibo.Clock.IsSynchronized, ServerFixture.Wait));
+                    Assert.InRange(zanana.Clock.GetTime() - kibo.Clock.GetTime(), -0.2, 0.2);
+                }
+                finally
+                {
+                    zanana.Dispose();
+                    kibo?.Dispose();
+                    other.Dispose();
+                }
+            }
+        }
+
         [Fact]
         public void WeaponHitLowersTheEnemyHealthByItsDamageAndTheSecondKills()
         {

@@ -54,7 +54,7 @@ namespace A2m.Server
 		// push: {roomId:i, plane:i, prefab:s, id:s, x:f, y:f, z:f}
 		public const string RoomCreateObject = "room.createObject";
 		// ---- synchronization ----
-		// {clientTime:l} -> {clientTime:l, serverTime:l}
+		// {clientTime:l} -> {clientTime:l, serverTime:l, roomStart:l (the server time that the room clock counts from)}
 		public const string SyncClock = "sync.clock";
 		// {events:s} -> push to others: {user:i, name:s, events:s}
 		public const string SyncState = "sync.state";

@@ -5,7 +5,7 @@ using Hashtable = SmartFoxClientAPI.Data.Hashtable;
 namespace A2m.Server
 {
 	// Estimates the server clock from sync.clock round trips. Room time is in seconds since the
-	// first synchronization, so it stays small enough for float users.
+	// room clock's start that the server answers (roomStart): every player in a room counts the same time.
 	public class SyncClock : IDisposable
 	{
 		public delegate void OnSynchronizedDelegate();
@@ -121,7 +121,7 @@ namespace A2m.Server
 				first = !_synchronized;
 				if (first)
 				{
-					_roomStart = serverTime + lag;
+					_roomStart = Fields.Long(data, "roomStart");
 				}
 				_synchronized = true;
 			}
