@@ -474,8 +474,8 @@ public class AvatarSyncEventGenerator : EventController
             }
 
             bool swallowSyncEvent = false;
-            // Forced sends, and the very first send, are never swallowed.
-            if (!forced && _lastPhysicBasicSyncEvent != null)
+            // Forced sends (the timer's and ForceSyncEvents'), and the very first send, are never swallowed.
+            if (!forced && !_forceEvents && _lastPhysicBasicSyncEvent != null)
             {
                 float diffVelX = Mathf.Abs(syncEvent.VelocityX - _lastPhysicBasicSyncEvent.VelocityX);
                 float diffVelY = Mathf.Abs(syncEvent.VelocityY - _lastPhysicBasicSyncEvent.VelocityY);
