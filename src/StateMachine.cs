@@ -12,9 +12,10 @@ public class StateMachine : MonoBehaviour
 	private State _lastState;
 	private bool _pauseUpdate = false;
 
+	// Before the first UpdateSM enters it, the queued first state is the current one.
 	public State GetCurrentState()
 	{
-		return _currentState;
+		return _currentState != null ? _currentState : _nextState;
 	}
 
 	public State GetNextState()
