@@ -104,17 +104,18 @@ static partial class Host
 	};
 
 	// A character slot of the selection screen (UISelectionPlayer): its buttons send their message to it, with the slot's name as data.
+	// The slot and its labels take no hover: the HUD's options window, drawn before the selection screen, lies over them.
 	static Obj[] Slot(int n)
 	{
 		string p = "PlayerSelection/Player" + n;
 		float x = 40 + 250 * (n - 1);
 		return new[]
 		{
-			O(p, W("UIContainer", x, 300, 220, 200)),
-			O(p + "/Name", W("UILabel", 0, 0, 220, 30)),
-			O(p + "/Level", W("UILabel", 0, 30, 220, 30)),
-			O(p + "/SelectedLabel", W("UILabel", 0, 60, 220, 30, "Content", new GUIContent("Selected"))),
-			O(p + "/MembershipLock", W("UILabel", 0, 60, 220, 30, "Content", new GUIContent("Members only"))),
+			O(p, W("UIContainer", x, 300, 220, 200, "TriggerTooltip", false)),
+			O(p + "/Name", W("UILabel", 0, 0, 220, 30, "TriggerTooltip", false)),
+			O(p + "/Level", W("UILabel", 0, 30, 220, 30, "TriggerTooltip", false)),
+			O(p + "/SelectedLabel", W("UILabel", 0, 60, 220, 30, "TriggerTooltip", false, "Content", new GUIContent("Selected"))),
+			O(p + "/MembershipLock", W("UILabel", 0, 60, 220, 30, "TriggerTooltip", false, "Content", new GUIContent("Members only"))),
 			O(p + "/SelectButton", W("UIButton", 0, 100, 220, 30, "MessageOnClick", "SelectionPlayer", "Content", new GUIContent("Select"))),
 			O(p + "/PlayButton", W("UIButton", 0, 100, 220, 30, "MessageOnClick", "Play", "Content", new GUIContent("Play"))),
 			O(p + "/CreateButton", W("UIButton", 0, 100, 220, 30, "MessageOnClick", "Create", "MessageDataOnClick", n.ToString(), "Content", new GUIContent("Create"))),
