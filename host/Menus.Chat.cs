@@ -10,18 +10,19 @@ static partial class Host
 	static GameObject CannedChatRow() { return Tree("CannedChatItem", O("CannedChatItem", W("UIButton", 0, 0, 250, 20))); }
 
 	// The chat window (UICanChat and UIChatLog on one root): the parts both find by name; the code moves and sizes the log view,
-	// the canned chat button, the size toggle and the canned chat panel between the window's two sizes.
+	// the canned chat button, the size toggle and the canned chat panel between the window's two sizes. The root's own area
+	// leaves the mouse to what lies under it (at its lower right the quick slots and the experience bar), and the backgrounds end left of the slots.
 	static IEnumerable<Obj> ChatMenu()
 	{
 		const string p = "GlobalHud/HUD/Chat/";
-		yield return O(p.TrimEnd('/'), MenuRoot(0, 60, 375, 460),
+		yield return O(p.TrimEnd('/'), W("UIContainer", 0, 60, 375, 460, "gameObject.active", false, "TriggerTooltip", false),
 			C("UICanChat", "SelectedBackground", new Texture2D(1, 1), "CannedChatItemPrefab", new[] { CannedChatRow(), CannedChatRow(), CannedChatRow() },
 				"Arrow", Tree("NextArrow", O("NextArrow", W("UILabel", 0, 0, 20, 14, "Content", new GUIContent(">")))), "FavoriteTexture", Textures(4).ToArray(),
 				"TextColor", new[] { Color.yellow, Color.white }),
 			C("UIChatLog", "TextureButton", Textures(5).ToArray(), "_toggleSizeButtonTextures", Textures(2).ToArray()));
 		yield return O(p + "Background", W("UILabel", 0, 0, 300, 420));
-		yield return O(p + "BackgroundFreeChat", W("UILabel", 0, 415, 300, 35));
-		yield return O(p + "BackgroundMinimized", W("UILabel", 0, 440, 300, 50));
+		yield return O(p + "BackgroundFreeChat", W("UILabel", 0, 415, 276, 35));
+		yield return O(p + "BackgroundMinimized", W("UILabel", 0, 440, 276, 50));
 		yield return O(p + "0_BarScrollView", W("UIContainer", 0, 0, 300, 120));
 		yield return O(p + "0_BarScrollView/ScrollViewList", W("UIContainer", 23, 0, 252, 101));
 		yield return O(p + "0_BarScrollView/ScrollViewList/TextChat", W("UILabel", 0, 0, 252, 101));
