@@ -12,6 +12,7 @@ static partial class Host
 	// The chat window (UICanChat and UIChatLog on one root): the parts both find by name; the code moves and sizes the log view,
 	// the canned chat button, the size toggle and the canned chat panel between the window's two sizes. The root's own area
 	// leaves the mouse to what lies under it (at its lower right the quick slots and the experience bar), and the backgrounds end left of the slots.
+	// The big window's background is drawn under its parts (Depth 2), the log's scroll buttons among them.
 	static IEnumerable<Obj> ChatMenu()
 	{
 		const string p = "GlobalHud/HUD/Chat/";
@@ -20,7 +21,7 @@ static partial class Host
 				"Arrow", Tree("NextArrow", O("NextArrow", W("UILabel", 0, 0, 20, 14, "Content", new GUIContent(">")))), "FavoriteTexture", Textures(4).ToArray(),
 				"TextColor", new[] { Color.yellow, Color.white }),
 			C("UIChatLog", "TextureButton", Textures(5).ToArray(), "_toggleSizeButtonTextures", Textures(2).ToArray()));
-		yield return O(p + "Background", W("UILabel", 0, 0, 300, 420));
+		yield return O(p + "Background", W("UILabel", 0, 0, 300, 420, "Depth", 2));
 		yield return O(p + "BackgroundFreeChat", W("UILabel", 0, 415, 276, 35));
 		yield return O(p + "BackgroundMinimized", W("UILabel", 0, 440, 276, 50));
 		yield return O(p + "0_BarScrollView", W("UIContainer", 0, 0, 300, 120));
