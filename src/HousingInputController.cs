@@ -82,7 +82,7 @@ public class HousingInputController : MonoBehaviour
 
 	bool CanUseArrowKeys()
 	{
-		return true;
+		return GameGlobals.FocusTextField == null;
 	}
 
 	/// <summary>
