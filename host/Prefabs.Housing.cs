@@ -24,13 +24,14 @@ static partial class Host
 		// the item bar's eight slots (HousingEditorDefines.HOUSING_MAXITEMS): the chair, then slots with no item (no icon: the bar leaves them out)
 		object[] slots = new object[] { chair }.Concat(Enumerable.Range(2, 7).Select(i => (object)Tree("EmptySlot" + i, O("EmptySlot" + i)))).ToArray();
 		// the house's managers, at the house's origin: the grid of the rooms is laid out around it (HousingManager.CreateTestRooms), in cells
-		// copied from the cursor model; the housing camera is the one the editor looks through (FollowCam); the editor's item bar lies
+		// copied from the cursor model; the housing camera is the one the editor looks through (FollowCam), named so, as
+		// GameFlow.SceneCamera finds the scene's camera by that name while the camera mode has turned the follow camera off; the editor's item bar lies
 		// along the bottom of the screen, where HousingInputController takes a click as a slot's
 		const string h = "PF_HS_House/", bar = h + "HousingEditor/InventoryUIBackground/MyItems/";
 		Player.AddResource("Level/PF_HS_House", Tree("PF_HS_House", new[]
 		{
-			O(h + "HousingFollowCam", C("Camera"), C("HousingFollowCam", "InitialCameraPosition", new Vector3(0f, 4f, -15f))),   // made before the manager that holds its camera
-			O("PF_HS_House", C("HousingManager", "FollowCam", "@" + h + "HousingFollowCam", "CustomFurnishings", slots, "BasicFurnishings", new GameObject[0], "BasicComponents", new GameObject[0]),
+			O(h + "FollowCam", C("Camera"), C("HousingFollowCam", "InitialCameraPosition", new Vector3(0f, 4f, -15f))),   // made before the manager that holds its camera
+			O("PF_HS_House", C("HousingManager", "FollowCam", "@" + h + "FollowCam", "CustomFurnishings", slots, "BasicFurnishings", new GameObject[0], "BasicComponents", new GameObject[0]),
 				C("HousingInputController"), C("PrefabLevelEditorInfo", "Name", "House", "Tribe", TribeFilters.TribeType.General)),
 			O(h + "HousingCursor2", C("MeshRenderer")),
 			O(h + "HousingEditor", W("UIContainer", 0, 525, 800, 75, "Display", false), C("HousingEditor")),
