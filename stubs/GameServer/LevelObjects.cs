@@ -62,11 +62,14 @@ namespace GameServer
 		private static float F(JsonObject o, string key, float def = 0f) { return o[key] != null ? (float)o[key] : def; }
 
 		/// <summary>level.state: each object's init data (the data's own, then the state: a collectible taken is 0, a chest opened is
-		/// ChestState.Opened, a platform runs from the level's start on the receiver's room clock).</summary>
+		/// ChestState.Opened, a platform runs from the level's start on the receiver's room clock, a quest collectible is active only
+		/// while an accepted quest of the receiver has an open collect objective on it).</summary>
 		private static JsonArray LevelObjectStates(World w, Session s, string level)
 		{
 			JsonArray objects = w.Data["levelObjects"]?[level ?? ""] is JsonArray a ? (JsonArray)a.DeepClone() : new JsonArray();
 			if (level == null) return objects;
+			foreach (JsonObject o in objects.OfType<JsonObject>().Where(o => o["components"]?["QuestCollectibleController"] != null))
+				o["components"]["QuestCollectibleController"] = new JsonArray(CollectOpen(w, s, (string)o["id"]) ? "1" : "0");   // CollectibleState Active, NotActive
 			LevelObjectsState st = LevelStateOf(w, level);
 			foreach (JsonObject o in LevelItems(w, level))
 			{
@@ -82,6 +85,12 @@ namespace GameServer
 				else if (kind == "chest") objects.Add(new JsonObject { ["id"] = id, ["components"] = new JsonObject { ["ChestController"] = new JsonArray((o["loyalty"] != null ? LoyaltyOpenedToday(s, id) : st.Opened.Contains(id)) ? "0" : "1") } });
 			}
 			return objects;
+		}
+
+		/// <summary>The seed's objects of the level that are quests' lost things (QuestCollectibleController).</summary>
+		private static IEnumerable<string> QuestCollectibles(World w, string level)
+		{
+			return (w.Data["levelObjects"]?[level ?? ""] as JsonArray ?? new JsonArray()).OfType<JsonObject>().Where(o => o["components"]?["QuestCollectibleController"] != null).Select(o => (string)o["id"]);
 		}
 
 		private static int BreakableHealth(LevelObjectsState st, JsonObject o) { return st.Health.TryGetValue((string)o["id"], out int hp) ? hp : (int?)o["hp"] ?? 1; }

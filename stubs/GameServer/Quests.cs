@@ -72,6 +72,13 @@ namespace GameServer
 			foreach (JsonObject npc in Npcs(w, s.Level)) s.SendXt("npc.status", new JsonObject { ["goId"] = (string)npc["id"], ["status"] = NpcStatus(w, s, npc), ["descriptionId"] = 0 });
 		}
 
+		/// <summary>An accepted quest of the character has an open collect objective on the level object.</summary>
+		private static bool CollectOpen(World w, Session s, string target)
+		{
+			return Arr(s.Character, "quests").OfType<JsonObject>().Where(t => (int)t["status"] == QuestAccepted).Any(t => Arr(t, "objectives").OfType<JsonObject>().Any(m => !(bool)m["done"]
+				&& ((QuestData(w, (int)t["id"])?["objectives"] as JsonArray) ?? new JsonArray()).OfType<JsonObject>().Any(o => (int)o["id"] == (int)m["id"] && (string)o["kind"] == "collect" && (string)o["target"] == target)));
+		}
+
 		private static JsonObject QuestStatus(JsonObject q, int status)
 		{
 			return new JsonObject { ["id"] = (int)q["id"], ["status"] = status, ["objectives"] = Array(((q["objectives"] as JsonArray) ?? new JsonArray()).Select(o => new JsonObject { ["id"] = (int)o["id"], ["left"] = (int?)o["count"] ?? 1, ["done"] = false })) };
@@ -144,6 +151,8 @@ namespace GameServer
 			s.Character["activeQuest"] = id;
 			Console.WriteLine("GameServer: " + s.Name + " accepts quest " + id);
 			SendNpcStatus(w, s);
+			foreach (JsonObject o in ((q["objectives"] as JsonArray) ?? new JsonArray()).OfType<JsonObject>().Where(o => (string)o["kind"] == "collect" && QuestCollectibles(w, s.Level).Contains((string)o["target"])))
+				PushEvent(new[] { s }, (string)o["target"], TriggerEvent, true, s.Name, true);   // its lost thing becomes active for the taker (QuestCollectibleController)
 			return null;
 		}
 
@@ -183,6 +192,7 @@ namespace GameServer
 					if (left > 0) continue;
 					mine["done"] = true;
 					s.SendXt("quest.objectiveComplete", new JsonObject { ["questId"] = id, ["objectiveId"] = (int)o["id"] });
+					if (kind == "collect" && QuestCollectibles(w, s.Level).Contains(target)) PushEvent(new[] { s }, target, TriggerEvent, false, s.Name, true);   // gathered: no longer active for the gatherer
 				}
 				if ((int)t["status"] == QuestAccepted && Arr(t, "objectives").All(m => (bool)m["done"]))
 				{

@@ -1,4 +1,6 @@
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using A2m.Server;
 using Xunit;
@@ -85,6 +87,41 @@ namespace Game.Tests
                     npc.OnAllObjectivesComplete -= onDone;
                     npc.OnQuestComplete -= onComplete;
                     GameGlobals.CharacterHandler.OnUpdateCash -= onCash;
+                }
+            }
+        }
+
+        // The lost banana is each player's own: its level state (QuestCollectibleController's CollectibleState) is NotActive until the
+        // quest is taken, the accept makes it Active for the taker (Trigger success and activate), the gather ends it as collected
+        // (Trigger activate only), and the level entered again has it NotActive.
+        [Fact]
+        public void LostBananaIsActiveOnlyWhileItsQuestAsksForIt()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var events = new BlockingCollection<string>();
+                var states = new BlockingCollection<string>();
+                ExtLevelEditor.OnLevelUpdateDelegate onInit = store => states.Add(store["41"]["QuestCollectibleController"][0]);
+                GameGlobals.ExtLevelEditor.OnLevelInit += onInit;
+                Synchronizer sync = null;
+                try
+                {
+                    sync = CombatTests.EnterLevel(server, events);
+                    Assert.True(states.TryTake(out string state, ServerFixture.Wait));
+                    Assert.Equal("0", state);
+                    Trigger(sync, "40");
+                    GameGlobals.NpcHandler.AcceptQuest(1, false);
+                    Assert.Equal(new[] { "i1", "sZanana", "i1" }, CombatTests.Next(events, "41", 23).Skip(3));
+                    Trigger(sync, "41");
+                    Assert.Equal(new[] { "i0", "sZanana", "i1" }, CombatTests.Next(events, "41", 23).Skip(3));
+                    GameGlobals.ExtLevelEditor.RequestLevelState();
+                    Assert.True(states.TryTake(out state, ServerFixture.Wait));
+                    Assert.Equal("0", state);
+                }
+                finally
+                {
+                    GameGlobals.ExtLevelEditor.OnLevelInit -= onInit;
+                    sync?.Dispose();
                 }
             }
         }
