@@ -108,7 +108,7 @@ namespace GameServer
 			s.SendXt("minigame.podium", new JsonObject { ["goId"] = Str(p, "goId"), ["reward"] = "" });
 		}
 
-		/// <summary>{game, source (0 get, 1 increment up to max, 2 use one)}: daily plays, refilled at midnight UTC.</summary>
+		/// <summary>{game, source (0 get, 1 buy max plays for 1,000 bananas when none are left, 2 use one)}: daily plays, refilled at midnight UTC.</summary>
 		private static void MinigameTokens(World w, Session s, JsonObject p)
 		{
 			string game = Str(p, "game") ?? "";
@@ -118,7 +118,14 @@ namespace GameServer
 			if (((long?)t["resetOn"] ?? 0) <= now) { t["tokens"] = DailyTokens; t["resetOn"] = resetOn; }
 			int tokens = (int)t["tokens"];
 			string error = "";
-			if (source == 1) t["tokens"] = Math.Min(tokens + 1, Math.Max(tokens, Int(p, "max", DailyTokens)));
+			if (source == 1 && (tokens > 0 || Int(s.Character, "cash") < 1000)) error = tokens > 0 ? "plays left" : "not enough bananas";
+			else if (source == 1)
+			{
+				t["tokens"] = Int(p, "max", DailyTokens);
+				s.Character["cash"] = Int(s.Character, "cash") - 1000;
+				Console.WriteLine("GameServer: " + s.Name + " buys " + (int)t["tokens"] + " " + game + " plays, bananas " + (int)s.Character["cash"]);
+				SendCash(w, s);
+			}
 			else if (source == 2) { if (tokens > 0) t["tokens"] = tokens - 1; else error = "no plays left"; }
 			s.SendXt("minigame.tokens", new JsonObject { ["game"] = game, ["tokens"] = (int)t["tokens"], ["resetOn"] = (long)t["resetOn"], ["source"] = source, ["error"] = error });
 		}

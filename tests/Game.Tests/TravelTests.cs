@@ -260,6 +260,32 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void BoughtMonkeyBlastPlaysAreTheMaxForAThousandBananasWhenNoneAreLeft()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                JsonObject account;
+                lock (server.World.Lock) server.World.FindCharacter("Zanana", out account)["cash"] = 1100;
+                var handler = GameGlobals.MinigameHandler;
+                var answers = new List<string>();
+                MinigameHandler.OnGetAvailableGameTokensDelegate onTokens = (game, tokens, resetOn, success, source) => { lock (answers) answers.Add(source + " " + tokens + " " + success); };
+                handler.OnGetAvailableGameTokens += onTokens;
+                try
+                {
+                    handler.IncrementAvailableTokens("monkeyblast", MonkeyBlastManager.MAX_PLAYS);   // the day's 3 plays left: refused
+                    for (int i = 0; i < 3; i++) handler.UseAvailableTokens("monkeyblast");
+                    handler.IncrementAvailableTokens("monkeyblast", MonkeyBlastManager.MAX_PLAYS);
+                    Assert.True(WaitFor(() => { lock (answers) return answers.Count == 5; }));
+                }
+                finally { handler.OnGetAvailableGameTokens -= onTokens; }
+                Assert.Equal("Increment 3 False, Use 2 True, Use 1 True, Use 0 True, Increment 5 True", string.Join(", ", answers));
+                Assert.Equal(100, GameGlobals.Connection.ClientState.Player.Character.Cash);
+                Assert.Equal(100, (int)Zanana(server)["cash"]);
+            }
+        }
+
+        [Fact]
         public void TheHouseKeepsWhatWasSavedAndShowsItOnTheNextVisit()
         {
             using (var server = new ServerFixture("tester", "tester1"))
