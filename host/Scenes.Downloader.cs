@@ -31,15 +31,16 @@ static partial class Host
 				O("UI/Labels/Status", C("GUIText")), O("UI/Labels/Warning", C("GUIText")),
 				O("UI/Progress Bars/File Progress", C("GUITexture", "pixelInset", new Rect(340, 300, 105, 10))),
 				O("UI/Progress Bars/Bytes Progress", C("GUITexture", "pixelInset", new Rect(340, 320, 105, 10))),
-				O("UI/ConfirmationMsg", W("UIContainer", 250, 200, 300, 150), C("UIConfirmation")),
+				// the confirmation: hidden until DownloaderGUI opens it (a refused log-in never does), in front of the warning popup, which tells of a lost bundle too
+				O("UI/ConfirmationMsg", W("UIContainer", 250, 200, 300, 150, "Display", false, "Depth", 0), C("UIConfirmation")),
 				O("UI/ConfirmationMsg/Background", W("UILabel", 0, 0, 300, 150, "Content", new GUIContent(""))),
 				O("UI/ConfirmationMsg/Title", W("UIText", 10, 10, 280, 80, "Content", new GUIContent(""))),
 				O("UI/ConfirmationMsg/Yes", W("UIButton", 40, 100, 100, 30, "MessageOnClick", "Confirmation", "MessageDataOnClick", "true")),
 				O("UI/ConfirmationMsg/No", W("UIButton", 160, 100, 100, 30, "MessageOnClick", "Confirmation", "MessageDataOnClick", "false")),
 			}
-			// the client's managers (log-in, XML bundles, loading screen, tools), not its SceneData and download managers (the downloader holds its own)
-			// nor its warning popup: DownloadFailureHandler tells of a lost bundle only where one exists (its reset quits), the downloader shows its own warning
-			.Concat(Managers.Where(o => !new[] { "ErrorMessages", "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path) && !o.Path.StartsWith("WarningMsg")))
+			// the client's managers (log-in, XML bundles, loading screen, warning popup, tools), not its SceneData and download managers (the downloader holds its own):
+			// the notifier shows a refused log-in on the popup; a lost bundle is retried, then told to the downloader's confirmation and to the popup
+			.Concat(Managers.Where(o => !new[] { "ErrorMessages", "SceneData", "DownloadManager", "BackgroundDownloadManager", "DownloadFailureHandler" }.Contains(o.Path)))
 			.Concat(LoadingScreenTemplate()).Concat(Enumerable.Range(0, 16).Select(i => O("UI/Monkey Animation/V2_MonkeyRun_" + i.ToString("00"), C("GUITexture", "pixelInset", new Rect(370, 220, 64, 64))))).ToArray(),
 		}) scenes.Add(scene.Key, scene.Value);
 	}
