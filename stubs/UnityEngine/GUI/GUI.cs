@@ -246,7 +246,7 @@ namespace UnityEngine
 			else if (e.type == EventType.MouseUp && GUIUtility.hotControl == id) { GUIUtility.hotControl = 0; e.Use(); }
 			if (set)
 			{
-				Vector2 m = e.mousePosition;
+				Vector2 m = GUIUtility.ScreenToGUIPoint(e.screenMouse); // unclipped: a held drag follows the mouse outside the group
 				float t = Mathf.Clamp01(horizontal ? (m.x - r.x) / r.width : (m.y - r.y) / r.height);
 				value = a + t * (b - a) - size * 0.5f * Math.Sign(b - a);
 				e.Use();
