@@ -25,8 +25,10 @@ static partial class Host
 		yield return O(p + "BackgroundFreeChat", W("UILabel", 0, 415, 276, 35));
 		yield return O(p + "BackgroundMinimized", W("UILabel", 0, 440, 276, 50));
 		yield return O(p + "0_BarScrollView", W("UIContainer", 0, 0, 300, 120));
-		yield return O(p + "0_BarScrollView/ScrollViewList", W("UIContainer", 23, 0, 252, 101));
-		yield return O(p + "0_BarScrollView/ScrollViewList/TextChat", W("UILabel", 0, 0, 252, 101));
+		// the log view has the small window's height, in which the window opens, since the code places the log's text by it before
+		// sizing the view; its text keeps the log's own line breaks
+		yield return O(p + "0_BarScrollView/ScrollViewList", W("UIContainer", 23, 0, 252, 52));
+		yield return O(p + "0_BarScrollView/ScrollViewList/TextChat", W("UILabel", 0, 0, 252, 101, "NoEndLine", true));
 		yield return O(p + "0_BarScrollView/UpCanButton", Button(277, 0, 20, 20, "^", "ScrollChat", "Up"));
 		yield return O(p + "0_BarScrollView/DownCanButton", Button(277, 80, 20, 20, "v", "ScrollChat", "Down"));
 		// the channel buttons beside the log: map, party, whisper (its flash is a flip book) and trade; the guild channel has none
