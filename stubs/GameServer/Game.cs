@@ -178,7 +178,7 @@ namespace GameServer
 				case "/changelevel" when a.Length > 1: s.SendXt("command.slash", new JsonObject { ["result"] = "changing level to " + a[1] }); StartLevel(w, s, a[1]); return;
 				// membership is billing: the subscription stays as billing has it (unpaid)
 				case "/setewsubscribed": s.SendXt("character.subscription", new JsonObject { ["subscribed"] = w.Paid(s.Account).Member }); s.SendXt("command.slash", Error("membership is billing's: not changed")); return;
-				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): Change(w, s, "command.slash", new Dictionary<int, int>(), n); break;
+				case "/givecash" when a.Length > 1 && int.TryParse(a[1], out n): if (!Change(w, s, "command.slash", new Dictionary<int, int>(), n)) return; break;
 				case "/giveitem" when a.Length > 1 && int.TryParse(a[1], out n) && (a.Length < 3 || int.TryParse(a[2], out c) && c > 0): if (!GiveItem(w, s, n, c)) return; break;
 				case "/xp" when a.Length > 1 && int.TryParse(a[1], out n): AddXp(w, s, n); break;
 				default: s.SendXt("command.slash", Error("unknown command")); return;

@@ -180,7 +180,7 @@ namespace GameServer
 			CharacterSelect(w, s, new JsonObject { ["name"] = name });
 		}
 
-		/// <summary>{name, tribe}: character.data and the lists to the owner, friends.online to its friends, the shop news, then level.start of its last level.</summary>
+		/// <summary>{name, tribe}: the completed events, character.data and the lists to the owner, friends.online to its friends, the shop news, then level.start of its last level.</summary>
 		private static void CharacterSelect(World w, Session s, JsonObject p)
 		{
 			JsonObject c = OwnCharacter(s, Str(p, "name"));
@@ -189,6 +189,7 @@ namespace GameServer
 			if (c["forceTribe"] != null && (bool)c["forceTribe"] && p["tribe"] != null) { c["tribe"] = p["tribe"].DeepClone(); c["forceTribe"] = false; }
 			s.Character = c;
 			s.Account["lastCharacter"] = Name(c);
+			s.SendXt("character.events", new JsonObject { ["events"] = Arr(c, "events").DeepClone() });   // its completed events (seen tutorials), read as its data arrives
 			SendCharacterData(w, s, s);
 			AfterCharacterData(w, s);
 			// the shop news (when the seed data has a release): the client shows them as the next level's loading screen closes, reading the level's room clock

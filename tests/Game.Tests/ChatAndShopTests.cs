@@ -66,6 +66,31 @@ namespace Game.Tests
             }
         }
 
+        // an admin's /givecash that would take more bananas than the character has answers its refusal alone; one it has takes
+        // them; one without an amount is a wrong command
+        [Fact]
+        public void GiveCashRefusalIsTheOnlyAnswer()
+        {
+            using (var server = new ServerFixture("admin", "admin1"))
+            {
+                server.LoginAndChoose("Mobo");
+                var answers = new List<string>();
+                var answered = new CountdownEvent(3);
+                GameCommandHandler.OnSlashCommandResultDelegate onResult = r => { lock (answers) answers.Add(r); if (!answered.IsSet) answered.Signal(); };
+                GameGlobals.CommandHandler.OnSlashCommandResult += onResult;
+                try
+                {
+                    GameGlobals.CommandHandler.SlashCommand("/givecash -500");
+                    GameGlobals.CommandHandler.SlashCommand("/givecash -20");
+                    GameGlobals.CommandHandler.SlashCommand("/givecash");
+                    Assert.True(answered.Wait(ServerFixture.Wait));
+                }
+                finally { GameGlobals.CommandHandler.OnSlashCommandResult -= onResult; }
+                lock (answers) Assert.Equal(new[] { "not enough bananas", "ok", "unknown command" }, answers.GetRange(0, 3));
+                lock (server.World.Lock) Assert.Equal(80, (int)server.World.FindCharacter("Mobo", out _)["cash"]);
+            }
+        }
+
         // an admin's /giveitem of an item sold for premium currency is refused as the shop refuses it while unpaid, also where the
         // count's price passes the int range; a count below 1 is a wrong command; one sold for bananas is given
         [Fact]

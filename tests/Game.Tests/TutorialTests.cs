@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using A2m.Server;
 using UnityEngine;
@@ -55,6 +57,19 @@ namespace Game.Tests
             {
                 GameGlobals.CharacterHandler.OnEventCompleted -= onSaved;
                 foreach (Component c in new Component[] { events, tutorials, messages, trigger }) UnityEngine.Object.DestroyImmediate(c.gameObject);
+            }
+        }
+
+        // a new login hands the character's completed events back, so a tutorial seen in an earlier session does not start again
+        [Fact]
+        public void CompletedEventsComeBackAtTheNextLogin()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                lock (server.World.Lock) server.World.FindCharacter("Zanana", out _)["events"] = new JsonArray(1);
+                GameGlobals.CharacterInfos.CompletedEvents = new List<int>();   // the game started again
+                server.LoginAndChoose("Zanana");
+                Assert.True(GameGlobals.CharacterInfos.IsEventCompleted(1));
             }
         }
 
