@@ -8,14 +8,15 @@ using UnityEngine;
 
 static partial class Host
 {
-	// The tribe tabs of the world map: the tribe values (tab index) of the world graph's levels, and the dream tab (Unknown).
-	static readonly TribeType[] MapTabs = { TribeType.None, TribeType.Wild, TribeType.Unknown };
+	// The tribe tabs of the world map: the tribe values (tab index) of the world graph's levels (its Crossroads read as GuardianKnight),
+	// and the dream tab (Unknown).
+	static readonly TribeType[] MapTabs = { TribeType.GuardianKnight, TribeType.Wild, TribeType.Unknown };
 
 	// A portal point of the map: from a level's portal (level id, portal goId) to the level it leads to, its button named as the level.
 	static readonly object[][] MapPoints =
 	{
-		new object[] { TribeType.None, 1, 2, 42, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.None, 2, 1, 20, "Town Square", 260f, 120f },
-		new object[] { TribeType.None, 2, 4, 25, "Treehouse", 260f, 200f }, new object[] { TribeType.None, 2, 3, 21, "Wild Trail", 260f, 280f },
+		new object[] { TribeType.GuardianKnight, 1, 2, 42, "Crossroads Trail", 60f, 120f }, new object[] { TribeType.GuardianKnight, 2, 1, 20, "Town Square", 260f, 120f },
+		new object[] { TribeType.GuardianKnight, 2, 4, 25, "Treehouse", 260f, 200f }, new object[] { TribeType.GuardianKnight, 2, 3, 21, "Wild Trail", 260f, 280f },
 		new object[] { TribeType.Wild, 3, 2, 20, "Crossroads Trail", 60f, 120f },
 	};
 

@@ -328,8 +328,9 @@ public partial class HUDWindow
 		});
 	}
 
-	// Without membership, a guest pass that has ended or a tribe area (members only) shows the
-	// guest pass window, its data telling whether the pass has just ended.
+	// Without membership, a guest pass that has ended or a tribe area (members only; not the
+	// Crossroads, which the world graph reads as GuardianKnight) shows the guest pass window, its
+	// data telling whether the pass has just ended.
 	public bool HandleNonmembersInTribeAreas()
 	{
 		if (GameFlow.Subscribe)
@@ -337,7 +338,7 @@ public partial class HUDWindow
 		CharacterData character = GameGlobals.CharacterInfos.PlayerInfos != null ? GameGlobals.CharacterInfos.PlayerInfos.Character : null;
 		bool passEnded = character != null && character.ShouldExpireGuestPass;
 		WorldGraphDefines.LevelInfo level = GameFlow.WorldGraph.GetInfoLevel(GameFlow.LevelName);
-		if (!passEnded && (GameFlow.HasGuestPass || level == null || level.Tribe == TribeType.None))
+		if (!passEnded && (GameFlow.HasGuestPass || level == null || level.Tribe == TribeType.None || level.Tribe == TribeType.GuardianKnight))
 			return false;
 		if (passEnded)
 			character.ShouldExpireGuestPass = false;

@@ -1,4 +1,6 @@
+using System.IO;
 using System.Linq;
+using A2m.Server;
 using UnityEngine;
 using Xunit;
 
@@ -31,6 +33,40 @@ namespace Game.Tests
 
             Assert.Equal(expected, route == null ? null : string.Join(" ", route.Select(n => n.ToLevelID + ":" + n.PortalID)));
             Object.DestroyImmediate(graph.gameObject);
+        }
+
+        // The shipped world graph's Crossroads levels stand under the tribe that the map's Crossroads tab has (the code reads
+        // "Crossroads" as GuardianKnight, a tab that the map's lock leaves enabled), and a nonmember enters them without the
+        // members-only window.
+        [Fact]
+        public void CrossroadsLevelsHaveTheMapsCrossroadsTribeAndAreOpenToNonmembers()
+        {
+            var graph = new GameObject("WorldGraph").AddComponent<WorldGraphXML>();
+            graph.ReadDescriptionXml(File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "run", "Resources", "XML", "world_graph.xml")));
+            GameGlobals.ConnectionManager.Logout();   // the client's handlers, which the HUD's toasters subscribe to
+            var hud = new GameObject("HUD");
+            hud.SetActive(false);
+            HUDWindow window = hud.AddComponent<HUDWindow>();
+            WorldGraphXML graphBefore = GameFlow.WorldGraph;
+            string levelBefore = GameFlow.LevelName;
+            try
+            {
+                GameFlow.WorldGraph = graph;
+                foreach (string level in new[] { "LV_CRS_townsquare01", "LV_CRS_highway01", "LV_OUT_House01" })
+                {
+                    Assert.Equal(TribeType.GuardianKnight, graph.GetInfoLevel(level).Tribe);
+                    GameFlow.LevelName = level;
+                    Assert.False(window.HandleNonmembersInTribeAreas());
+                }
+            }
+            finally
+            {
+                GameFlow.WorldGraph = graphBefore;
+                GameFlow.LevelName = levelBefore;
+                ConfirmationWindowTests.Unsubscribe(window.ToasterEventsProxy);
+                Object.DestroyImmediate(hud);
+                Object.DestroyImmediate(graph.gameObject);
+            }
         }
     }
 }
