@@ -134,7 +134,9 @@ namespace GameServer
 				// read by the quests' statistics
 				["UPN"] = (string)s.Account["name"], ["LoginId"] = s.Account["id"].ToString(), ["RelayStatsClass"] = "", ["RelayStatsRace"] = "",
 				// read by the crafting and shop statistics
-				["Name"] = (string)s.Account["name"], ["Tribe"] = "", ["Gender"] = "", ["VisitorName"] = (string)s.Account["name"], ["UserID"] = s.Account["id"].ToString(), ["DOB"] = ""
+				["Name"] = (string)s.Account["name"], ["Tribe"] = "", ["Gender"] = "", ["VisitorName"] = (string)s.Account["name"], ["UserID"] = s.Account["id"].ToString(), ["DOB"] = "",
+				// read by the inventory's trash statistics
+				["AccessID"] = s.Account["id"].ToString(), ["CharacterID"] = "", ["languageText"] = "en"
 			};
 			// the user's age where the account has one (the bug report asks a user under 13, or of no known age, for a contact e-mail)
 			if (s.Account["age"] != null) ext["AGE"] = s.Account["age"].ToString();
