@@ -227,7 +227,7 @@ public class AIController : ICallbackInterpreter {
 				ProcessSyncEvent( new AIDo_SyncEvent( syncEvent ) );
 				break;
 			case SyncEvent.EventType.AIDie:
-				ProcessSyncEvent( new AIDie_SyncEvent( syncEvent ) );
+				SyncAiDie( new AIDie_SyncEvent( syncEvent ) );
 				break;
 			default:
 				Debug.Log("unexpected SyncEvent");
@@ -414,7 +414,7 @@ public class AIController : ICallbackInterpreter {
 	/// </summary>
 	public override string GetAssociatedAssetName( string callbackName ) {
 		string name = callbackName;
-		if( behaviorHasAbilityResource( _currentBehavior ) ) {
+		if( _currentBehavior != null && behaviorHasAbilityResource( _currentBehavior ) ) {
 			name = MangleName( _currentBehavior.Idx, callbackName );
 		}
 		return name;	
