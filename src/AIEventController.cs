@@ -90,6 +90,7 @@ public class AIEventController : EventController {
 	}
 
 	private void ProcessStatusEffectEvent(StatusEffect_SyncEvent syncEvent) {
+		Init();
 		_enemyController.StatusEffectsManager.ApplyStatusEffect( syncEvent );
 	}
 
@@ -125,6 +126,7 @@ public class AIEventController : EventController {
 	}
 
 	private void ProcessAIObjectScaledEvent(AIObjectScaled_SyncEvent syncEvent){
+		Init();
 		_enemyController.ProcessAIObjectScaledEvent(syncEvent);
 	}
 	
