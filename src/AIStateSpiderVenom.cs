@@ -48,7 +48,7 @@ public class AIStateSpiderVenom : AIState
         State = new AI_State(events);
         State.Observers += this;
 
-        _animationController.AddAnim(AnimIn, "VenomIn", WrapMode.Loop);
+        _animationController.AddAnim(AnimIn, "VenomIn", WrapMode.Once);
         _animationController.AddAnim(AnimLoop, "VenomLoop", WrapMode.Once);
         _animationController.AddAnim(AnimOut, "VenomOut", WrapMode.Loop);
 
