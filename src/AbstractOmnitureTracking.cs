@@ -89,6 +89,13 @@ public abstract class AbstractOmnitureTracking
 
     protected void TrackOmnitureLink(string linkName, string linkType, string events)
     {
+        if(String.IsNullOrEmpty(visitorId))
+        {
+            if(debug)
+                Debug.Log("Visitor id is not set. No analytics will be sent");
+            return;
+        }
+
         Dictionary<string, object> p = new Dictionary<string, object>();
         PutEvents(ref p, events);
         p["linkName"] = linkName;
@@ -102,6 +109,13 @@ public abstract class AbstractOmnitureTracking
 
     protected void TrackOmnitureLink(string linkName, string linkType, string events, string event66)
     {
+        if(String.IsNullOrEmpty(visitorId))
+        {
+            if(debug)
+                Debug.Log("Visitor id is not set. No analytics will be sent");
+            return;
+        }
+
         Dictionary<string, object> p = new Dictionary<string, object>();
         PutEvents(ref p, events);
         p["linkName"] = linkName;
