@@ -316,9 +316,28 @@ class ActivationController : DataComponentAccessor
 	}
 	
 	/// <summary>
-	/// Handlers are removed on disable but only added in Start, so re-enabling the component does
-	/// not subscribe them again.
+	/// Handlers are created and first added in Start; re-enabling the component subscribes them
+	/// again.
 	/// </summary>
+	void OnEnable()
+	{
+		if(_onItemAdded == null)
+		{
+			return;
+		}
+		if(GameFlow.InventoryManager != null)
+		{
+			GameFlow.InventoryManager.OnItemAddedNotifier += _onItemAdded;
+		}
+		if(GameFlow.QuestManager != null)
+		{
+			GameFlow.QuestManager.OnQuestCompleted += _onQuestCompleted;
+			GameFlow.QuestManager.OnQuestAddedNotify += _onQuestAdded;
+			GameFlow.QuestManager.OnQuestObjectiveCompleted += _onQuestObjectiveComplete;
+		}
+		UILoading.OnLoadingScreenFade += _onLoadingScreenFace;
+	}
+	
 	void OnDisable()
 	{
 		if(GameFlow.InventoryManager != null)
@@ -517,9 +536,12 @@ class ActivationController : DataComponentAccessor
 		else
 		{
 			// _currentVisibilityIndex is NONE (5) until the first stage change, which is past the
-			// five list entries and would throw if the override is cleared before then.
-			VisibilityController data = _visibilityList[(int)_currentVisibilityIndex];
-			_currentlyVisible = data.Visible;
+			// five list entries, so the stage value is only read once a stage has been applied.
+			if(_currentVisibilityIndex != VisibilityTimingIndex.NONE)
+			{
+				VisibilityController data = _visibilityList[(int)_currentVisibilityIndex];
+				_currentlyVisible = data.Visible;
+			}
 		}
 	}
 	
@@ -547,6 +569,11 @@ class ActivationController : DataComponentAccessor
 					}
 				}
 			}
+			else if(visibilityObj.AppearingAnim == null)
+			{
+				_currentStateAnim = null;
+				_currentAnimIsNotFinished = false;
+			}
 			
 			if(_particlesController != null && !string.IsNullOrEmpty(visibilityObj.ParticleFx))
 			{
@@ -555,10 +582,9 @@ class ActivationController : DataComponentAccessor
 			}
 			
 			//Play the sound
-			if(!string.IsNullOrEmpty(visibilityObj.AppearingSound))
+			if(_soundController != null && !string.IsNullOrEmpty(visibilityObj.AppearingSound))
 			{
-				// Assumes a SoundController is present whenever a stage has a sound name; there is
-				// no null check here.
+				// The sound plays only when a SoundController is present and the stage has a sound name.
 				_soundController.PlaySound(visibilityObj.AppearingSound, transform, -1, false, 1.0f);
 			}
 			
