@@ -154,8 +154,11 @@ public class ActivityQuestProxy : MonoBehaviour
 
     private IEnumerator DisplayFirstAvailableActivityQuestToUser()
     {
-        yield return new WaitForSeconds(WAIT_FOR_SECONDS);
-        FindAvailableActivityQuests();
+        while (true)
+        {
+            yield return new WaitForSeconds(WAIT_FOR_SECONDS);
+            FindAvailableActivityQuests();
+        }
     }
 
     private bool ManuallyAcceptTribeQuestIfNotStarted()
