@@ -50,9 +50,9 @@ public class AggroProperties : AiProperties
     // Return the format of a string for AggroProperties
     override public string ToString()
     {
-        // Append(float) uses the current culture, while parsing uses the invariant one, so under a
-        // comma-decimal culture "1.5" is written as "1,5" and fails to parse back.
-        return new StringBuilder().Append(aggro_AttackSpeed).Append(PROPERTIES_DELIMITER).Append(aggro_MoveBeyondTargetDistance).Append(PROPERTIES_DELIMITER).Append(aggro_StayOnPatrolPath ? 1 : 0).Append(PROPERTIES_DELIMITER).Append(aggro_AttackBeyondPatrolLine).Append(PROPERTIES_DELIMITER).Append(aggro_UseAttackBeyondPatrolLine ? 1 : 0).Append(PROPERTIES_DELIMITER).Append(aggro_DetectionRangeUpY).Append(PROPERTIES_DELIMITER).Append(aggro_DetectionRangeDownY).ToString();
+        // Floats are written with the invariant culture, matching the parser, so under a
+        // comma-decimal culture "1.5" is still written as "1.5" and parses back.
+        return new StringBuilder().Append(aggro_AttackSpeed.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER).Append(aggro_MoveBeyondTargetDistance.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER).Append(aggro_StayOnPatrolPath ? 1 : 0).Append(PROPERTIES_DELIMITER).Append(aggro_AttackBeyondPatrolLine.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER).Append(aggro_UseAttackBeyondPatrolLine ? 1 : 0).Append(PROPERTIES_DELIMITER).Append(aggro_DetectionRangeUpY.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER).Append(aggro_DetectionRangeDownY.ToString(CultureInfo.InvariantCulture)).ToString();
     }
 
 }
