@@ -70,7 +70,7 @@ public class AirFlowFXController : DataComponentAccessor
             ParticleEmitter[] emitters = GetComponentsInChildren<ParticleEmitter>();
             foreach (ParticleEmitter emitter in emitters) {
                 emitter.localVelocity = new Vector3(Velocity, 0, 0);
-                emitter.minEmission = Energy;
+                emitter.minEnergy = Energy;
                 emitter.maxEnergy = Energy; 
             }
         }
@@ -89,7 +89,7 @@ public class AirFlowFXController : DataComponentAccessor
         } else {
             float ratio = _airFlowController.CurrentFlowRatio;
 
-            bool play = (_airFlowController.Active) && (ratio < CUTOFF_RATIO_FLOW && PlayOnFlow1) || (ratio > 1.0f - CUTOFF_RATIO_FLOW && PlayOnFlow2);
+            bool play = (_airFlowController.Active) && ((ratio < CUTOFF_RATIO_FLOW && PlayOnFlow1) || (ratio > 1.0f - CUTOFF_RATIO_FLOW && PlayOnFlow2));
 
             if (play) {
                 if (PlayOnFlow1) {
