@@ -81,7 +81,7 @@ public class Analytics
             if (errorData.Reset)
             {
                 errType = "Fatal-" + errType;
-                if (errType.Equals("2306"))
+                if (errorData.ToString().Equals("2306"))
                 {
                     bool hasLzmaContent = !string.IsNullOrEmpty(errorData.Text)
                         ? errorData.Text.Contains("LZMA")
