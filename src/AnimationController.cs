@@ -868,7 +868,7 @@ public class AnimationController : MonoBehaviour
 			{
 				string associatedAssetName = _callbackInterpreter.GetAssociatedAssetName( effectID );
 
-				if ( _particlesController.HasFx( associatedAssetName ) )
+				if ( _particlesController != null && _particlesController.HasFx( associatedAssetName ) )
 				{
 					effectID = associatedAssetName;
 				}

@@ -43,5 +43,17 @@ namespace Game.Tests
 			Assert.Equal(string.Empty, controller.CurrentlyPlayingAnimationName);
 			Object.DestroyImmediate(avatar);
 		}
+
+		[Fact]
+		public void EnemyParticleCallbackBeforeItsInitIsPassedOn()
+		{
+			// an enemy without a ParticlesController whose clip fires a particle callback before the server's init event
+			GameObject enemy = new GameObject("ENM_Rock");
+			enemy.AddComponent<AIController>();
+			AnimationController controller = enemy.AddComponent<AnimationController>();
+
+			controller.PlayCallbackParticles(new AnimationEvent { functionName = "PlayCallbackParticles", stringParameter = "FX_Hit" });
+			Object.DestroyImmediate(enemy);
+		}
 	}
 }
