@@ -41,6 +41,11 @@ public class AttributeArray : AttributeBase<System.Array>
         		XmlAttribute typeAttribute0 = doc.CreateAttribute("type");
         		// Each entry records its own runtime type, so mixed element types can be written.
         		typeAttribute0.Value = go.GetType().ToString();
+        		// Unity types get ", UnityEngine" appended, as AttributeBase writes them, so that
+        		// Type.GetType finds them on load.
+        		if(typeAttribute0.Value.Contains("UnityEngine.")) {
+        			typeAttribute0.Value += ", UnityEngine";
+        		}
         		subEntityElement.Attributes.Append(typeAttribute0);
 
         		// Entries are written with ToString(), so on load only types that AttributeFactory
