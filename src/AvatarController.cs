@@ -367,10 +367,13 @@ public class AvatarController : DataComponentAccessor
 
             SetVisual(go, false);
 
-            // Assumes a default visual exists. An avatar built without AvatarVisualPrefab has no
+            // An avatar built without AvatarVisualPrefab may have no
             // _defaultVisual.
-            _defaultVisual.active = false;
-            _defaultVisual.SetActiveRecursively(false);
+            if(_defaultVisual != null)
+            {
+                _defaultVisual.active = false;
+                _defaultVisual.SetActiveRecursively(false);
+            }
 
             _visual.name = _visual.name + "_" + this.name;
         }
@@ -379,6 +382,8 @@ public class AvatarController : DataComponentAccessor
             _currentMorphForm = "None";
 
             AvatarMorphForm = null;
+            if(_defaultVisual == null)
+                _defaultVisual = (GameObject)Instantiate(AvatarVisualPrefab, Vector3.zero, Quaternion.identity);
             _defaultVisual.SetActiveRecursively(true);
             SetVisual(_defaultVisual, true);
             _defaultVisual.active = true;
