@@ -412,7 +412,7 @@ public class AvatarSyncEventGenerator : EventController
 
         Vector3 positionDiffFromSynchronized =  transform.position - lastSynchronizedPosition;
         // This counts down every frame while basic physics is generated. Position drift alone
-        // triggers a send once it drops below 0.5, which is right after a 0.5 reset or 0.25 s
+        // triggers a send once it drops below 0, which is 0.5 s after a 0.5 reset or 0.25 s
         // after a 0.25 reset.
         _positionUpdateDelay -= Time.deltaTime;
 
@@ -433,7 +433,7 @@ public class AvatarSyncEventGenerator : EventController
         // than 0.1 units, since 0.01 is a squared distance), a jump start, a sudden velocity
         // change or stop, a ground-contact change, or any force flag.
         if (_lastPhysicBasicSyncEvent == null ||
-            (_positionUpdateDelay < 0.5f && positionDiffFromSynchronized.sqrMagnitude > 0.01f) ||
+            (_positionUpdateDelay < 0.0f && positionDiffFromSynchronized.sqrMagnitude > 0.01f) ||
             (_lastPhysicBasicSyncEvent.VelocityY <= 0.1f && velocity.y > 1.0f) ||
             (Mathf.Abs(_lastPhysicBasicSyncEvent.VelocityX - velocity.x) > 2.0f) ||
             (Mathf.Abs(_lastPhysicBasicSyncEvent.VelocityZ - velocity.z) > 2.0f) ||
