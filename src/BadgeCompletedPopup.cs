@@ -46,8 +46,9 @@ public partial class BadgeCompletedPopup : MonoBehaviour {
     {
         if (_dataList.Count > 0)
         {
-            SetPopupData(_dataList[0]);
+            BadgeCompletedPopupData next = _dataList[0];
             _dataList.RemoveAt(0);
+            SetPopupData(next);
         }
         else
         {
