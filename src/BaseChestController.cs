@@ -329,9 +329,13 @@ public abstract class BaseChestController : CollectibleController, IInspectable
             // Expires is in milliseconds, unlike the activation periods, which are in seconds.
             DateTime expireDate = time.AddMilliseconds(syncEvent.Expires);
             _expires = (float)Clock.DateTimeToRoomTime(expireDate);
-            // The last category is the final day's reward; an empty last entry makes int.Parse
-            // throw.
-            _lastCategoryID = (categoryStrings.Length > 0) ? int.Parse(categoryStrings[categoryStrings.Length - 1], CultureInfo.InvariantCulture) : 0;
+            // The last non-empty category is the final day's reward; empty entries are skipped.
+            int lastCategoryIndex = categoryStrings.Length - 1;
+            while (lastCategoryIndex >= 0 && categoryStrings[lastCategoryIndex] == string.Empty)
+            {
+                --lastCategoryIndex;
+            }
+            _lastCategoryID = (lastCategoryIndex >= 0) ? int.Parse(categoryStrings[lastCategoryIndex], CultureInfo.InvariantCulture) : 0;
         }
     }
 
