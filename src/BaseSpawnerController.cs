@@ -10,6 +10,7 @@ public class BaseSpawnerController : EventController
     private List<GameObject> _prefabToSpawn = new List<GameObject>();
     private List<GameObject> _spawneeList = new List<GameObject>();    
     private List<string> _templatePrefabNames = new List<string>();
+    private List<string> _spawnTemplateNames = new List<string>();
     private Queue<Spawn_SyncEvent> _spawnEvents = new Queue<Spawn_SyncEvent>();
     /// <summary>
     /// Declared but not read anywhere in this class.
@@ -273,11 +274,12 @@ public class BaseSpawnerController : EventController
         if (receivedSyncEvent.Type == SyncEvent.EventType.Spawn)
         {
             Spawn_SyncEvent spawnInfo = new Spawn_SyncEvent(receivedSyncEvent);
-            // A Spawn that arrives before any prefab has downloaded is logged and dropped, not
-            // queued.
+            // A Spawn that arrives before any prefab has downloaded is logged and queued until a
+            // prefab is ready.
             if (_prefabToSpawn.Count == 0)
             {
                 GameFlow.Log("No prefab to spawn " + name + " " + PrefabNameToSpawn1);
+                _spawnEvents.Enqueue(spawnInfo);
             }
             else
             {
@@ -369,9 +371,9 @@ public class BaseSpawnerController : EventController
 
                 SceneData sceneData = SceneData.Get();
                 Dictionary<string, SelectedObject> templateObject = sceneData.LevelData.GetAllObjectsInPlaneDictionary(LEData.TemplatePlaneId);
-                if (templateObject.ContainsKey(_templatePrefabNames[prefabIndex]))
+                if (templateObject.ContainsKey(_spawnTemplateNames[prefabIndex]))
                 {
-                    SelectedObject temp = templateObject[_templatePrefabNames[prefabIndex]];
+                    SelectedObject temp = templateObject[_spawnTemplateNames[prefabIndex]];
                     temp.Obj.ApplyAttributesToObject(ref prefabObj);
                 }
             
@@ -495,11 +497,29 @@ public class BaseSpawnerController : EventController
         if (prefabObject != null)
         {
             _prefabToSpawn.Add(prefabObject);
+            _spawnTemplateNames.Add(GetTemplateNameForPrefab(prefabName));
             if (!GameFlow.SceneBuilder.PrefabNamesDownloadedForLevel.Contains(prefabName))
             {
                 GameFlow.SceneBuilder.PrefabNamesDownloadedForLevel.Add(prefabName);
             }
+            while (_spawnEvents.Count > 0)
+            {
+                CreateSpawnedObject();
+            }
         }
+    }
+
+    private string GetTemplateNameForPrefab(string prefabName)
+    {
+        string[] names = { PrefabNameToSpawn1, PrefabNameToSpawn2, PrefabNameToSpawn3, PrefabNameToSpawn4, PrefabNameToSpawn5 };
+        for (int i = 0; i < names.Length && i < _templatePrefabNames.Count; i++)
+        {
+            if (names[i] == prefabName)
+            {
+                return _templatePrefabNames[i];
+            }
+        }
+        return string.Empty;
     }
 
     public void ForceSpawn(int index, SyncEvent AIInit, SyncEvent AIDo)
