@@ -29,7 +29,7 @@ public class BomberProperties : AiProperties
 
     override public string ToString()
     {
-        return (new StringBuilder()).Append(inTime).Append(PROPERTIES_DELIMITER).Append(loopTime).Append(PROPERTIES_DELIMITER)
-                .Append(bombRadius).Append(PROPERTIES_DELIMITER).ToString();
+        return (new StringBuilder()).Append(inTime.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER).Append(loopTime.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER)
+                .Append(bombRadius.ToString(CultureInfo.InvariantCulture)).Append(PROPERTIES_DELIMITER).ToString();
     }
 }
