@@ -330,7 +330,7 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 	/// </summary>
 	private int GetHurtState()
 	{
-		int num = MaxHealth / AnimationsHurt.Count;
+		int num = Mathf.Max(1, MaxHealth / AnimationsHurt.Count);
 		int num2 = AnimationsHurt.Count - Health / num;
 		return num2 - 1;
 	}
