@@ -159,12 +159,12 @@ public class BrushToolModeDataList
         {
             if ( s.MouseWasDown )
             {
-                // A repeated down tile skips the whole step, including its up tile.
-                if ( s.MouseDownPos.X == lastPosition.X && s.MouseDownPos.Y == lastPosition.Y )
-                    continue;
-
-                lastPosition = new ScenePosition(s.MouseDownPos);
-                list.Add(new ScenePosition(lastPosition));
+                // A repeated down tile is not added again; its up tile is still considered.
+                if ( s.MouseDownPos.X != lastPosition.X || s.MouseDownPos.Y != lastPosition.Y )
+                {
+                    lastPosition = new ScenePosition(s.MouseDownPos);
+                    list.Add(new ScenePosition(lastPosition));
+                }
 
                 if ( s.MouseWasUp )
                 {
