@@ -415,6 +415,7 @@ public class BubbleManager
 
 	private void CalculateBubbleOptimalPosition()
 	{
+		bool updateMoving = _lastMovingUpdate + UPDATE_MOVING_TIME <= Time.time;
 		for(int i = 0; i < _activeBubbleList.Count; ++i)
 		{
 			Vector3 monkeyPosition = _activeBubbleList[i].MonkeyCustomAvatarController.transform.position;
@@ -447,16 +448,18 @@ public class BubbleManager
 			}
 			_bubbleCollisionHandler.SetTargetPosition(_activeBubbleList[i].name, _activeBubbleList[i].DestinationPosition);
 			
-			// Once one bubble refreshes its flag, the timer resets, so the bubbles after it in the
-			// list keep their previous flag until the next interval.
-			if(_lastMovingUpdate + UPDATE_MOVING_TIME <= Time.time)
+			// All bubbles refresh their flag in the same frame; the timer resets after the loop.
+			if(updateMoving)
 			{
 				_bubbleCollisionHandler.SetIsMoving(_activeBubbleList[i].name, Mathf.Abs(monkeyPosition.x - _activeBubbleList[i].LastMonkeyPosition.x) > 0.001f ||
 				                                    Mathf.Abs(monkeyPosition.y - _activeBubbleList[i].LastMonkeyPosition.y) > 0.001f ||
 				                                    Mathf.Abs(monkeyPosition.z - _activeBubbleList[i].LastMonkeyPosition.z) > 0.001f);
-				_lastMovingUpdate = Time.time;
 			}
 			_activeBubbleList[i].LastMonkeyPosition = monkeyPosition;
+		}
+		if(updateMoving)
+		{
+			_lastMovingUpdate = Time.time;
 		}
 		
 		if (GameFlow.Slave != null)
