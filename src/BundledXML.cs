@@ -173,14 +173,19 @@ public class BundledXML : MonoBehaviour, IDownloadableXML
 			// follow up on the heels!
 			if (_hasLocalizationDict == true && name == XMLDictionaryName)
             {				
-				// The description is chained after the dictionary here; the JBOSSSERVER branch has
-				// no such chain.
+				// The description is chained after the dictionary here, as in the JBOSSSERVER
+				// branch.
 				yield return StartCoroutine (Download (XMLName, ReadDescriptionXmlPriv));
 			}
         }
         else if (DownloadingMode == DownloadMode.JBOSSSERVER)
         {
             yield return StartCoroutine(XMLBundleManager.DownloadAndParseXML(GetJbossDownloadPath(name), parser));
+
+            if (_hasLocalizationDict == true && name == XMLDictionaryName)
+            {
+                yield return StartCoroutine(Download(XMLName, ReadDescriptionXmlPriv));
+            }
         }
     }
 
