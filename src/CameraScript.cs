@@ -167,13 +167,19 @@ public class CameraScript : DataComponentAccessor
         {
             _initialized = true;
             _cameraScriptDuration = 0.0f;
-            // Durations stay indexed by slot while _cameraZones is compacted, so if slot 1 is
-            // empty, zone 0 is timed by CamZoneDuration1 rather than CamZoneDuration2.
-            _camZoneDurations = new float[] { CamZoneDuration1, CamZoneDuration2, CamZoneDuration3, CamZoneDuration4, CamZoneDuration5, CamZoneDuration6, CamZoneDuration7, CamZoneDuration8, CamZoneDuration9, CamZoneDuration10, CamZoneDuration11, CamZoneDuration12, CamZoneDuration13, CamZoneDuration14, CamZoneDuration15 };
+            // Durations are compacted alongside _cameraZones, so each zone keeps its own slot's
+            // duration.
+            float[] slotDurations = new float[] { CamZoneDuration1, CamZoneDuration2, CamZoneDuration3, CamZoneDuration4, CamZoneDuration5, CamZoneDuration6, CamZoneDuration7, CamZoneDuration8, CamZoneDuration9, CamZoneDuration10, CamZoneDuration11, CamZoneDuration12, CamZoneDuration13, CamZoneDuration14, CamZoneDuration15 };
+            _camZoneDurations = new float[slotDurations.Length];
             string[] camZones = new string[] { CamZone1, CamZone2, CamZone3, CamZone4, CamZone5, CamZone6, CamZone7, CamZone8, CamZone9, CamZone10, CamZone11, CamZone12, CamZone13, CamZone14, CamZone15 };
             for(int index = 0; index < camZones.Length; ++index)
             {
-                AddCamera(camZones[index], _camZoneDurations[index]);
+                int count = _cameraZones.Count;
+                AddCamera(camZones[index], slotDurations[index]);
+                if(_cameraZones.Count > count)
+                {
+                    _camZoneDurations[count] = slotDurations[index];
+                }
             }
 
             if(!string.IsNullOrEmpty(TriggerZoneId))
