@@ -62,6 +62,10 @@ public class CannedChatXML : DownloadLocalizationXml
                             }
                         }
                     }
+                    else
+                    {
+                        continue;
+                    }
 
                     string value = n.InnerText;
                     // Add throws on a repeated id, unlike the base reader, which keeps the first
