@@ -257,8 +257,10 @@ public partial class CharacterStatsManager
   public List<ItemDescription> GetEquipement() {
     List<ItemDescription> equipedItems    = new List<ItemDescription>();
     // Requires light data for the character; if it is absent, GetCharacterLightData returns null
-    // and this line throws.
-    foreach (KeyValuePair<ItemSubCategory, ItemDescription> itempair in GetCharacterLightData().Equipment.EquipedItems){
+    // and the list stays empty.
+    CharacterLightData lightData = GetCharacterLightData();
+    if (lightData != null)
+    foreach (KeyValuePair<ItemSubCategory, ItemDescription> itempair in lightData.Equipment.EquipedItems){
       equipedItems.Add(itempair.Value);
     }
     return equipedItems;
