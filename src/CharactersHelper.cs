@@ -96,6 +96,7 @@ public static class CharactersHelper
         offsetY = (height - textTexture.height) / 2;
         nameTagTexture.SetPixels(offsetX, offsetY, textTexture.width, textTexture.height, textTexture.GetPixels());
         offsetX += textTexture.width + 2;
+        Object.Destroy(textTexture);
         if (hasThirdIcon)
         {
             offsetY = (height - thirdIcon.height) / 2;
@@ -177,8 +178,7 @@ public static class CharactersHelper
 
 
     /// <summary>
-    /// Differs from AddNameTagMesh: the text texture is destroyed once it has been copied, and the
-    /// quad mesh is shared through _tagMesh.
+    /// Differs from AddNameTagMesh: the quad mesh is shared through _tagMesh.
     /// </summary>
     public static GameObject AddNameTagMeshDebug(GameObject gameObject, Material nameTagMaterial, string name, Color fontColor,
         int fontSizeIndex, Vector3 nameTagOffset, Texture2D firstIcon, Texture2D secondIcon, Texture2D thirdIcon)
