@@ -5,7 +5,7 @@ public class Charm_SyncEvent : SyncEvent
     /// <summary>
     /// Payload layout: charm flag as 0/1, then the item id.
     /// </summary>
-    public Charm_SyncEvent(string targetID, float triggerTime, bool charm, int itemId) : base(targetID, SyncEvent.EventType.Bounce, triggerTime)
+    public Charm_SyncEvent(string targetID, float triggerTime, bool charm, int itemId) : base(targetID, SyncEvent.EventType.Charm, triggerTime)
     {
         _eventDataList.Add(charm ? 1 : 0);
         _eventDataList.Add(itemId);
