@@ -7,6 +7,8 @@ public class ColorTonicStatusEffect : StatusEffectController
 	private Renderer[] _renderers;
 	private Material[] _lastMaterials;
 	private bool ColorTonicApplied = false;
+	private static int _reapplyCount = 0;
+	private int _reapplySeen = _reapplyCount;
 	private Material _useMaterial = null;
 	private Material _lastMaterial = null;
 	private Dictionary<Renderer, Material[]> _materialsDict = new Dictionary<Renderer, Material[]>();
@@ -15,7 +17,7 @@ public class ColorTonicStatusEffect : StatusEffectController
 	{
 		if(PrefabFrom == null)
 		{
-			GameFlow.ColorTonicManager.SetCurrentTonicMaterial(this, _attachedTo, "ColorTonic01");
+			_useMaterial = GameFlow.ColorTonicManager.SetCurrentTonicMaterial(this, _attachedTo, "ColorTonic01");
 			return;
 		}
 
@@ -33,12 +35,17 @@ public class ColorTonicStatusEffect : StatusEffectController
 	{
 		if(GameFlow.ColorTonicManager.Reapply)
 		{
-			ColorTonicApplied = false;
+			_reapplyCount++;
 			GameFlow.ColorTonicManager.Reapply = false;
+		}
+		if(_reapplySeen != _reapplyCount)
+		{
+			ColorTonicApplied = false;
+			_reapplySeen = _reapplyCount;
 		}
 
 		SlaveController slave = _attachedTo.GetComponent<SlaveController>();
-		if(slave.ReapplyColor())
+		if(slave != null && slave.ReapplyColor())
 		{
 			ColorTonicApplied = false;	
 			slave.ColorReapplied();
@@ -135,12 +142,17 @@ public class ColorTonicStatusEffect : StatusEffectController
 
 			            if(_materialsDict.ContainsKey(r))
 			            {
-			                // Skip renderers whose saved entry is this same array; otherwise
-			                // replace the stale entry.
+			                // Skip renderers whose saved entry is this same array; a renderer
+			                // still showing the tint keeps its saved pre-tint entry, otherwise
+			                // the stale entry is replaced.
 			                if(_materialsDict[r] == currMats)
 			                    continue;
 			                else
+			                {
+			                    if(currMats.Length > 0 && currMats[0] == _lastMaterial)
+			                        currMats = _materialsDict[r];
 			                    _materialsDict.Remove(r);
+			                }
 			            }
 
                         _materialsDict.Add(r, currMats);

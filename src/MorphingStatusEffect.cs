@@ -39,7 +39,7 @@ public class MorphingStatusEffect : StatusEffectController
         SlaveController slave = _attachedTo.GetComponent<SlaveController>();
         // The avatar can ask for its morph to be reapplied, for instance after its visual is
         // rebuilt.
-        if(slave.ReapplyMorph())
+        if(slave != null && slave.ReapplyMorph())
 		{
 			MorphApplied = false;	
             slave.MorphReapplied();
