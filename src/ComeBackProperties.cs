@@ -26,7 +26,7 @@ public class ComeBackProperties : AiProperties
     {
         // Single field, so no delimiter is written.
         return (new StringBuilder())
-        .Append(comeBack_MoveSpeed).ToString();
+        .Append(comeBack_MoveSpeed.ToString(CultureInfo.InvariantCulture)).ToString();
     }
     
 }
