@@ -225,7 +225,7 @@ public class CommandPasteSelectedObjects : Command
     }
 
     /// <summary>
-    /// A cut-then-paste reports nothing as created, because the objects only move.
+    /// A cut-then-paste reports only the restored overwritten objects as created on undo, because the pasted objects only move.
     /// </summary>
     public override List<SelectedObject> GetObjectsCreatedByCommand(bool bExecute)
     {
@@ -233,7 +233,11 @@ public class CommandPasteSelectedObjects : Command
 
         if (_clipBoardWasCutting)
         {
-            // do nothing, since pasting after cutting should have no effect on the lists
+            // pasted objects only move after cutting; only overwritten objects come back on undo
+            if (!bExecute)
+            {
+                list.AddRange(_objectsDestroyed);
+            }
         }
         else
         {
