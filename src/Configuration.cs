@@ -124,7 +124,7 @@ public static class Configuration
                     string tempQuery = absoluteUri.Query;
                     if (!string.IsNullOrEmpty(tempQuery))
                     {
-                        LogFacade.debug(LogFacade.Context.Configuration, "=== Configuration.cs: loading config: Query string in base URL="+ tempQuery);
+                        LogFacade.debug(LogFacade.Context.Configuration, "=== Configuration.cs: loading config: Query string in base URL");
                         LoadWebPlayerConfig(tempQuery.Substring(1));
                     }
                 }
@@ -755,7 +755,7 @@ public static class Configuration
 
     public static void LoadWebPlayerConfig(string configData)
     {
-        LogFacade.debug(LogFacade.Context.Configuration, "=== Configuring from WebPlayer "+configData);
+        LogFacade.debug(LogFacade.Context.Configuration, "=== Configuring from WebPlayer");
         if (IsConfigured)
         {
             Debug.LogWarning("Configuration has already been configured.");

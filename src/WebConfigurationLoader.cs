@@ -92,10 +92,7 @@ public class WebConfigurationLoader : MonoBehaviour {
 		{
 			// Split at most once so any further '=' signs stay inside the value.
 			string[] bits = variable.Split(new char[] { '=' }, 2);
-			foreach (string logLine in bits)
-			{
-				LogFacade.debug(LogFacade.Context.WebConfigurationLoader, this.gameObject.name+" ReceiveVariable: " + logLine);
-			}			
+			LogFacade.debug(LogFacade.Context.WebConfigurationLoader, this.gameObject.name+" ReceiveVariable: " + bits[0]);
 			if (bits[0] == "query_string")
 			{
 				// The first character of the value is dropped before parsing, e.g. a leading "?"
