@@ -203,10 +203,9 @@ public class CustomAvatarController : MonoBehaviour
                     StartCoroutine(CombineNewMesh());
 
                 }
-                else if (_callbackObj != null)
+                else
                 {
-                    _callbackObj.SendMessage("OnCustomizationDone", SendMessageOptions.DontRequireReceiver);
-                    _callbackObj = null;
+                    PostCombineNewMesh();
                 }
             }
             else
@@ -389,6 +388,7 @@ public class CustomAvatarController : MonoBehaviour
         else
         {
             GameFlow.LogError("AddItemEquip: No AssetInfo for:" + prefabName);
+            _nbSetEquipments++;
         }
 
     }
@@ -524,8 +524,8 @@ public class CustomAvatarController : MonoBehaviour
 
     public void SetCustomization(CharacterLightData character, bool snapShotRequested)
     {
-        // Ignored while an earlier customization still holds parts.
-        if (_bodyParts.Count > 0)
+        // Ignored while an earlier customization still holds or awaits parts.
+        if (_bodyParts.Count > 0 || _bodyPartNeeded > 0 || (_nbSetEquipments > 0 && _nbSetEquipments < 10))
         {
             return;
         }
@@ -605,13 +605,13 @@ public class CustomAvatarController : MonoBehaviour
         {
             // Hair is skipped under a hat or face mask and when the index is out of range; head
             // shape is skipped only under a hat.
-            if (_bodyPartsDic.HairMale.Length > hairIndex && _characterData.Equipment.getSlot(ItemSubCategory.HeadWearHats) == null
-                && _characterData.Equipment.getSlot(ItemSubCategory.HeadWearFaceMask) == null)
+            if (_bodyPartsDic.HairMale.Length > hairIndex && (_characterData == null || (_characterData.Equipment.getSlot(ItemSubCategory.HeadWearHats) == null
+                && _characterData.Equipment.getSlot(ItemSubCategory.HeadWearFaceMask) == null)))
             {
                 DownloadBodyPart(_bodyPartsDic.HairMale[hairIndex]);
             }
 
-            if (_characterData.Equipment.getSlot(ItemSubCategory.HeadWearHats) == null)
+            if (_characterData == null || _characterData.Equipment.getSlot(ItemSubCategory.HeadWearHats) == null)
             {
                 // Head shape index is not range-checked, unlike hair.
                 DownloadBodyPart(_bodyPartsDic.HeadShapeMale[headShapeIndex]);
@@ -651,8 +651,9 @@ public class CustomAvatarController : MonoBehaviour
         DownloadBodyPart(_bodyPartsDic.LegsDefault);
         DownloadBodyPart(_bodyPartsDic.TorsoDefault);
         AddBodyPartsForGender(gender, 0, 0);
-        // Calling the coroutine method without StartCoroutine does not run its body.
-        CombineNewMesh();
+        // No equipment is loaded for the default look, so all slots count as settled and Update
+        // combines once the parts arrive.
+        _nbSetEquipments = 10;
     }
 
     public void PlayCallbackSound(AnimationEvent animEvent)
