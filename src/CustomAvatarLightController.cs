@@ -205,12 +205,11 @@ public class CustomAvatarLightController : MonoBehaviour
                 {
                     StartCoroutine(CombineNewMesh());
                 }
-                else if(_callbackObj != null)
+                else
                 {
-                    // With combining turned off, the caller is still notified. In this branch the
-                    // busy flag stays set and _bodyParts is not cleared.
-                    _callbackObj.SendMessage("OnCustomizationDone", SendMessageOptions.DontRequireReceiver);
-    	            _callbackObj = null;
+                    // With combining turned off, the caller is still notified, the busy flag
+                    // cleared and _bodyParts released.
+                    PostCombineNewMesh();
                 }
             }
         }
@@ -342,6 +341,7 @@ public class CustomAvatarLightController : MonoBehaviour
         else
         {
             GameFlow.LogError("AddItemEquip: No AssetInfo for:" + prefabName);
+            _nbSetEquipments++;
         }
     }
 
@@ -492,8 +492,8 @@ public class CustomAvatarLightController : MonoBehaviour
 
     public void SetCustomization(CharacterLightData character, bool snapShotRequested)
     {
-        // A non-empty parts list means a build is still in progress, so the request is dropped.
-        if(_bodyParts.Count > 0) // Don't apply customization twice we are already computing it
+        // A non-empty parts list or parts still expected means a build is still in progress, so the request is dropped.
+        if(_bodyParts.Count > 0 || _bodyPartNeeded > 0) // Don't apply customization twice we are already computing it
             return;
 
         // A null character keeps the previous data, which is what ChangeColor relies on.
@@ -565,11 +565,11 @@ public class CustomAvatarLightController : MonoBehaviour
         {
             // Hair is left off when head or glasses equipment is worn. An out-of-range hair index
             // is skipped, but the head shape index is not range-checked.
-            if (_bodyPartsDic.HairMale.Length > hairIndex && _characterData.Equipment.getSlot(ItemSubCategory.Head) == null && _characterData.Equipment.getSlot(ItemSubCategory.Glasses) == null)
+            if (_bodyPartsDic.HairMale.Length > hairIndex && (_characterData == null || (_characterData.Equipment.getSlot(ItemSubCategory.Head) == null && _characterData.Equipment.getSlot(ItemSubCategory.Glasses) == null)))
             {
                 DownloadBodyPart(_bodyPartsDic.HairMale[hairIndex]);
             }
-            if (_characterData.Equipment.getSlot(ItemSubCategory.Head) == null)
+            if (_characterData == null || _characterData.Equipment.getSlot(ItemSubCategory.Head) == null)
             {
                 DownloadBodyPart(_bodyPartsDic.HeadShapeMale[headShapeIndex]);
             }
@@ -606,8 +606,9 @@ public class CustomAvatarLightController : MonoBehaviour
         DownloadBodyPart(_bodyPartsDic.TorsoDefault);
         AddBodyPartsForGender(gender, 0, 0);
 
-        // Calling the iterator without StartCoroutine runs none of its body.
-        CombineNewMesh();
+        // No equipment is loaded for the default look, so all slots count as settled and Update
+        // combines once the parts arrive.
+        _nbSetEquipments = 10;
     }
 
     public void PlayCallbackSound(AnimationEvent animEvent)
