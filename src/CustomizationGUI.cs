@@ -537,12 +537,12 @@ public class CustomizationGUI : MonoBehaviour
 		{
 			if (rotateRight)
 			{
-				if( _aimedRotation > 0.0f ) _aimedRotation = 0.0f;
+				if( _aimedRotation < 0.0f ) _aimedRotation = 0.0f;
 				_aimedRotation+= _rotationSpeed/3.0f;
 			}
 			else
 			{
-				if( _aimedRotation < 0 ) _aimedRotation = 0.0f;
+				if( _aimedRotation > 0 ) _aimedRotation = 0.0f;
 				_aimedRotation-= _rotationSpeed/3.0f;
 			}
 			
