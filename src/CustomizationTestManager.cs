@@ -69,6 +69,7 @@ public class CustomizationTestManager : MonoBehaviour
 			if( tGO!= null )
 			{							
 				_addOnPrefabs.Push(tGO);
+				enabled = true;
 			}
 		}
 	}
@@ -88,8 +89,8 @@ public class CustomizationTestManager : MonoBehaviour
 			}
 			else if( _addOnPrefabs.Count <= 0 )
 			{
-				// Disabling when the stack is empty can happen before any download arrives, which
-				// stops the test early.
+				// Disabling when the stack is empty can happen before any download arrives; the next
+				// completed download enables the component again.
 				GetComponent<CustomizationTestManager>().enabled = false;
 			}
 		}
