@@ -184,11 +184,12 @@ public class CutsceneAction {
 		Transform actorTransform = _actorGameObj.transform;
 		Vector3 lerpedTranslation = actorTransform.position;
 		float journeyLength = Vector3.Distance(lerpedTranslation, newPosition);
-		// A zero duration or zero distance gives a division by zero and NaN fractions here.
+		// A zero duration or zero distance gives a division by zero here; a zero distance uses the
+		// frame's deltaTime as its fraction.
 		float speed = journeyLength/deltaTime;
 		float startTime = Time.time + deltaTime;
 		float distCovered = deltaTime * speed * Time.deltaTime;
-		float fracJourney = distCovered/journeyLength;
+		float fracJourney = journeyLength > 0.0f ? distCovered/journeyLength : Time.deltaTime;
 		while (deltaTime > 0.0f) {
 			deltaTime = startTime - Time.time;
 			// Rounding to three decimals each frame keeps the repeated lerp from drifting on float
@@ -211,7 +212,7 @@ public class CutsceneAction {
 		float speed = journeyLength/deltaTime;
 		float startTime = Time.time + deltaTime;
 		float distCovered = deltaTime * speed * Time.deltaTime;
-		float fracJourney = Mathf.Round((distCovered/journeyLength) * 1000.0f)/1000.0f;
+		float fracJourney = Mathf.Round((journeyLength > 0.0f ? distCovered/journeyLength : Time.deltaTime) * 1000.0f)/1000.0f;
 		while (deltaTime > 0.0f) {
 			deltaTime = startTime - Time.time;
 			Vector3 roundedCurrentRotation = new Vector3(Mathf.Round(lerpedRotation.x * 1000.0f)/1000.0f, Mathf.Round(lerpedRotation.y * 1000.0f)/1000.0f, Mathf.Round(lerpedRotation.z * 1000.0f)/1000.0f);
@@ -241,7 +242,7 @@ public class CutsceneAction {
 		Vector3 lerpedTranslation = actorTransform.position;
 		
 		// Each quantity uses the same per-frame fraction scheme as TranslateActor; a zero gap
-		// makes its fraction NaN.
+		// uses the frame's deltaTime as its fraction.
 		float journeyDistance = Mathf.Abs(lerpedDistance - newDistance);
 		float journeyPitch = Mathf.Abs(lerpedPitch - newPitch);
 		float journeyYaw = Mathf.Abs(lerpedYaw - newYaw);
@@ -255,10 +256,10 @@ public class CutsceneAction {
 		float coveredPitch = deltaTime * speedPitch * Time.deltaTime;
 		float coveredYaw = deltaTime * speedYaw * Time.deltaTime;
 		float coveredTranslation = deltaTime * speedTranslation * Time.deltaTime;
-		float fracJourneyDistance = Mathf.Round((coveredDistance/journeyDistance) * 1000.0f)/1000.0f;
-		float fracJourneyPitch = Mathf.Round((coveredPitch/journeyPitch) * 1000.0f)/1000.0f;
-		float fracJourneyYaw = Mathf.Round((coveredYaw/journeyYaw) * 1000.0f)/1000.0f;
-		float fracJourneyTranslation = Mathf.Round((coveredTranslation/journeyTranslation) * 1000.0f)/1000.0f;
+		float fracJourneyDistance = Mathf.Round((journeyDistance > 0.0f ? coveredDistance/journeyDistance : Time.deltaTime) * 1000.0f)/1000.0f;
+		float fracJourneyPitch = Mathf.Round((journeyPitch > 0.0f ? coveredPitch/journeyPitch : Time.deltaTime) * 1000.0f)/1000.0f;
+		float fracJourneyYaw = Mathf.Round((journeyYaw > 0.0f ? coveredYaw/journeyYaw : Time.deltaTime) * 1000.0f)/1000.0f;
+		float fracJourneyTranslation = Mathf.Round((journeyTranslation > 0.0f ? coveredTranslation/journeyTranslation : Time.deltaTime) * 1000.0f)/1000.0f;
 		while (deltaTime > 0.0f) {
 			deltaTime = startTime - Time.time;
 			float currentDistance = lerpedDistance;
