@@ -91,9 +91,9 @@ public class CutsceneController : MonoBehaviour {
 		_count += 1;
 		
 		if (_count == _sortedKeyframes.Count) {
-			// Input is restored after the last keyframe's duration, not after the longest keyframe
-			// or the timeline Duration.
-			StartCoroutine(EnableDisabledPlayer(_delta));
+			// Input is restored once the latest-ending keyframe has finished, not after the
+			// timeline Duration.
+			StartCoroutine(EnableDisabledPlayer(_sortedKeyframes.Max(k => k.EndTime) - _startTime));
 			StopCoroutine("PlayCutscene");
 			Debug.Log ("stopping all coroutines");
 		}
