@@ -217,7 +217,10 @@ public class CutsceneManager : TriggerCoopController
 		_cutsceneEndedTime = Time.time;
 
 		// Unsubscribes so a replayed camera script does not call this again.
-		_cutsceneCameraScript.CameraScriptDone -= CameraScriptDone;
+		if (_cutsceneCameraScript != null)
+		{
+			_cutsceneCameraScript.CameraScriptDone -= CameraScriptDone;
+		}
 
 		if (ArenaHUD)
 		{
