@@ -41,5 +41,46 @@ namespace Game.Tests
                 Object.DestroyImmediate(wall);
             }
         }
+
+        // The cutscene trigger box (TRG_Cutscene) plays its cutscene once, when the player first walks in; another
+        // walker's entry and the player's second entry start none.
+        [Fact]
+        public void CutsceneTriggerPlaysOnceForThePlayer()
+        {
+            var trigger = new GameObject("TRG_Cutscene");
+            trigger.transform.position = new Vector3(5f, 0f, 0f);
+            trigger.AddComponent<BoxCollider>().isTrigger = true;
+            trigger.AddComponent<CutsceneTrigger>();
+            trigger.AddComponent<Cutscene>().Timeline = new Timeline(new System.Collections.Generic.List<Keyframe> { new Keyframe(0f, 1f, new System.Collections.Generic.List<CutsceneAction>()) }, 1f);
+            var other = new GameObject("Walker");
+            other.transform.position = new Vector3(2f, 0f, 0f);
+            CharacterController otherController = other.AddComponent<CharacterController>();
+            var player = new GameObject("Player");
+            player.tag = "Player";
+            player.transform.position = new Vector3(2f, 0f, 0f);
+            CharacterController playerController = player.AddComponent<CharacterController>();
+            try
+            {
+                Player.Step();
+                otherController.Move(new Vector3(3f, 0f, 0f));
+                Player.Step();
+                Assert.Empty(trigger.GetComponents<CutsceneController>());
+                otherController.Move(new Vector3(-3f, 0f, 0f));
+                Player.Step();
+                playerController.Move(new Vector3(3f, 0f, 0f));
+                Player.Step();
+                playerController.Move(new Vector3(-3f, 0f, 0f));
+                Player.Step();
+                playerController.Move(new Vector3(3f, 0f, 0f));
+                Player.Step();
+                Assert.Single(trigger.GetComponents<CutsceneController>());
+            }
+            finally
+            {
+                Object.DestroyImmediate(trigger);
+                Object.DestroyImmediate(other);
+                Object.DestroyImmediate(player);
+            }
+        }
     }
 }
