@@ -243,7 +243,7 @@ public abstract class DataComponentAccessor: MonoBehaviour {
                     IComponentAttribute att = AttributeFactory.CreateAttribute(curAttrName, attrType);
                     att.FromXmlNode(dbxAttr);
                     att.DataComponentAccessor = pd;
-                    pd.SetMQAttribute(curAttrName, att);
+                    pd.SetMQAttribute(curAttrName, att.Data);
                 }
             }
 
