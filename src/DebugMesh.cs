@@ -33,7 +33,7 @@ public class DebugMesh : MonoBehaviour
 
 			Mesh m = mf.sharedMesh;
 			Vector3[]ov = m.normals;
-			Vector3[]nm = new Vector3[m.normals.Length];
+			Vector3[]nm = m.normals;
 
 			foreach (var submesh in SubMeshesToDebug)
 			{
@@ -46,7 +46,7 @@ public class DebugMesh : MonoBehaviour
 						{
 							Vector3 norm = ov[tris[i]];
 							norm = norm.normalized*NormalScaling;
-							nm[i] = norm;
+							nm[tris[i]] = norm;
 						}
 					}
 				}
