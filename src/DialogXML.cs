@@ -81,11 +81,13 @@ public class DialogXML : BundledXML
                                     }
                                 }
 
-                                // Every child node becomes a line, whatever its name, and comment
-                                // or text nodes are included too. A line with no textid keeps the
+                                // Every child element becomes a line, whatever its name; comment
+                                // or text nodes are skipped. A line with no textid keeps the
                                 // default TextId and Text.
                                 foreach (XmlNode conversationline in conversation)
                                 {
+                                    if (conversationline.Attributes == null)
+                                        continue;
                                     ConversationLine line = new ConversationLine();
                                     foreach (XmlAttribute attr in conversationline.Attributes)
                                     {

@@ -80,5 +80,27 @@ namespace Game.Tests
             Assert.Null(badges.GetBadgeRewardInfo(A2m.Server.TribeType.Bone, 3));
             UnityEngine.Object.DestroyImmediate(badges.gameObject);
         }
+
+        // A comment between a conversation's lines is no line: the dialogs are read as without it.
+        [Fact]
+        public void CommentInAConversationIsNoLine()
+        {
+            DialogXML previous = GameFlow.DialogXML;
+            var dialogs = new GameObject("Dialogs").AddComponent<DialogXML>();
+            try
+            {
+                dialogs.ReadLocalizationXml(Shipped("DialogDict_en-US"));
+
+                dialogs.ReadDescriptionXml(Shipped("Dialog").Replace("<line textid=\"2\"", "<!-- the warning --><line textid=\"2\""));
+
+                Assert.Equal(new[] { "Welcome to the town square!", "Watch out for the hamster." }, dialogs.GetDialog(1, 1).Select(l => l.Text));
+                Assert.Equal("Come back soon!", dialogs.GetDialog(181, 2).Single().Text);
+            }
+            finally
+            {
+                GameFlow.DialogXML = previous;
+                UnityEngine.Object.DestroyImmediate(dialogs.gameObject);
+            }
+        }
     }
 }
