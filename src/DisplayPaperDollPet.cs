@@ -118,11 +118,12 @@ public class DisplayPaperDollPet
 			GameObject standardPetGO = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset( prefabName );
 		
 			_petInformation = standardPetGO.GetComponent<PetInformation>();
-			// For battle pets this starts as the prefab's component; a successful build replaces
-			// it with the built pet's instance.
-			_petBattleInformation = standardPetGO.GetComponent<PetBattleInformation>();
+			// For battle pets this stays empty until a successful build sets it to the built
+			// pet's instance.
+			PetBattleInformation prefabBattleInformation = standardPetGO.GetComponent<PetBattleInformation>();
+			_petBattleInformation = null;
 			
-			if(_petBattleInformation != null)
+			if(prefabBattleInformation != null)
 			{
 				PetBattleBuilder builder = new PetBattleBuilder(PAPER_DOLL_GAME_OBJECT, standardPetGO.GetComponent<PetBattleInformation>(), PetBattleReadyCB);
 			}
