@@ -231,7 +231,7 @@ public class DynamicInteractiveObjectsCreator : MonoBehaviour
             }
         }
 
-        if (nextIndex == hazardsArray.Length - 1) // Could not find the next available spawning hazard
+        if (!hazardsArray[nextIndex].GetComponent<DelayBeforeNextSpawn>().IsReadyForRespawn()) // Could not find the next available spawning hazard
         {
             nextIndex = -1; // Don't launch any hazard
         }
