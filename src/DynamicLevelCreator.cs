@@ -38,7 +38,7 @@ public class DynamicLevelCreator : MonoBehaviour
         }
         else
         {
-            distToCreateObject = Screen.width;   
+            distToCreateObject = _sizeOfGroundBlock;   
         }
         
         // Trigger x = |template x| + size * (1 - factor). For example, 0 + 25 * (1 - 1.5) = -12.5,
