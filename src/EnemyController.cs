@@ -379,6 +379,15 @@ public class EnemyController : AvatarController
                     transform.localScale = scale;
                 }
             }
+            else
+            {
+                if (_spawner != null)
+                {
+                    _spawner.SendMessage("SpawnedObjectKilled", this.gameObject, SendMessageOptions.DontRequireReceiver);
+                }
+                SendMessage("OnEnemyDead", SendMessageOptions.DontRequireReceiver);
+                _timeBeforeKill = -1;
+            }
         }
 
         if (_avatarStatus != null && _avatarStatus.Dead() && _timeBeforeKill == -1)
