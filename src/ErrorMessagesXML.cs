@@ -115,10 +115,9 @@ public class ErrorMessagesXML : BundledXML
                             Debug.LogError(e.Message);
                         }
 
-                        // The duplicate check uses the two-digit code, but the key is the
-                        // three-digit form. A second type sharing the same last two digits, such
-                        // as 312 after 412, is dropped.
-                        if(!_errorNodes.ContainsKey(errorCode)) 
+                        // The duplicate check uses the three-digit form, matching the key, so a
+                        // repeated code keeps its first row.
+                        if(!_errorNodes.ContainsKey(errorType * 100 + errorCode)) 
 						{
 
                             ErrorData error = new ErrorData((TNNWCode.ErrorType)errorType, errorCode, TNNWCode.When.Unknown, windowType, resetAfterClosed, text);
