@@ -96,8 +96,8 @@ public class FollowCam : MonoBehaviour
 
     public float GetHeightOffset()
     {
-        // Compares the camera's Z against the target's Y, and returns 0 when there is no target.
-        return _target ? transform.position.z - _target.position.y : 0f;
+        // Compares the camera's Y against the target's Y, and returns 0 when there is no target.
+        return _target ? transform.position.y - _target.position.y : 0f;
     }
     public void SetCamOffset(Vector3 v)
     {
