@@ -77,6 +77,8 @@ public class GameObjectDebugInfoGizmo : MonoBehaviour
 	
 	void UpdateOutput()
     {
+		if (debugText == null)
+			return;
 		debugText.text = GenerateOutputString(fields);
     }
     	
