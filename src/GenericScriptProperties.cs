@@ -57,11 +57,11 @@ public class GenericScriptProperties : AiProperties
 
     public override string ToString()
     {
-        // The numbers are appended with the current culture, so under a culture using ',' decimals
-        // the float comes out as "1,5" and float.Parse with invariant culture will not read it
-        // back as 1.5. The trailing ';' adds an empty last field, which the parser ignores.
+        // The numbers are appended with invariant culture, so the float comes out as "1.5" under any
+        // culture and float.Parse with invariant culture reads it back as 1.5.
+        // The trailing ';' adds an empty last field, which the parser ignores.
         return new StringBuilder().Append( genericScript_AttackBehavior ).Append( ';' ).Append( genericScript_AwareBehavior ).Append( ';' ).Append( genericScript_UnawareBehavior ).Append( ';' )
-            .Append( genericScript_AwareBehaviorDuration ).Append( ';' ).Append( genericScript_HealthRegenerationAmount ).Append( ';' ).Append( genericScript_HealthRegenerationFrequency ).Append( ';' )
+            .Append( genericScript_AwareBehaviorDuration.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( genericScript_HealthRegenerationAmount.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( genericScript_HealthRegenerationFrequency.ToString( CultureInfo.InvariantCulture ) ).Append( ';' )
             .ToString();
     }
 }
