@@ -92,11 +92,11 @@ public class GlobalProperties : AiProperties
 
     public override string ToString()
     {
-        // Booleans are written as 1/0 to match the parser. Floats are formatted with the current
-        // culture, which can give ',' decimals that the invariant parser does not read back.
-        return new StringBuilder().Append( Global_DetectionLimitedByPatrolLine ? 1 : 0 ).Append( ';' ).Append( Global_BackDetectionRangeX ).Append( ';' ).Append( Global_ViewOffsetY ).Append( ';' )
-            .Append( Global_BackDetectionRangeUpY ).Append( ';' ).Append( Global_BackDetectionRangeDownY ).Append( ';' ).Append( Global_ShootOffsetX ).Append( ';' ).Append( Global_ShootOffsetY ).Append( ';' )
-            .Append( Global_FrontDetectionRangeX ).Append( ';' ).Append( Global_FrontDetectionRangeUpY ).Append( ';' ).Append( Global_FrontDetectionRangeDownY ).Append( ';' ).Append( Global_Script ).Append( ';' )
-            .Append( Global_ShootingProjectilePrefabName ).Append( ';' ).Append( Global_DisableCollision ? 1 : 0 ).Append( ';' ).Append( Global_DetectionSourceOnPatrolLine ? 1 : 0 ).Append( ';' ).Append( Aggro_AttackBeyondPatrolLine ).Append( ';' ).ToString();
+        // Booleans are written as 1/0 to match the parser. Floats are formatted with the invariant
+        // culture, so they are read back by the invariant parser.
+        return new StringBuilder().Append( Global_DetectionLimitedByPatrolLine ? 1 : 0 ).Append( ';' ).Append( Global_BackDetectionRangeX.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_ViewOffsetY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' )
+            .Append( Global_BackDetectionRangeUpY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_BackDetectionRangeDownY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_ShootOffsetX.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_ShootOffsetY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' )
+            .Append( Global_FrontDetectionRangeX.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_FrontDetectionRangeUpY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_FrontDetectionRangeDownY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( Global_Script ).Append( ';' )
+            .Append( Global_ShootingProjectilePrefabName ).Append( ';' ).Append( Global_DisableCollision ? 1 : 0 ).Append( ';' ).Append( Global_DetectionSourceOnPatrolLine ? 1 : 0 ).Append( ';' ).Append( Aggro_AttackBeyondPatrolLine.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).ToString();
     }
 }
