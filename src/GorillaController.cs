@@ -189,6 +189,9 @@ public class GorillaController : MonoBehaviour
         {
             GameGlobals.ResetInspector();
         }
-        _playerIn = false;
+        if (hit.gameObject.tag == "Player")
+        {
+            _playerIn = false;
+        }
     }
 }

@@ -645,7 +645,7 @@ public class PortalController : DataComponentAccessor
 
     void OnTriggerExit(Collider hit)
     {
-        if (GameFlow.HUDWindow.PortalInfosContainer != null)
+        if (hit.gameObject.tag == "Player" && GameFlow.HUDWindow.PortalInfosContainer != null)
         {
             FadePortalInfosContainer(false);
             _playerIsInTrigger = false;
