@@ -55,7 +55,7 @@ public class GrenadierProperties : AiProperties
     public override string ToString()
     {
         // isTracking is left out so the output matches the six-field parser above.
-        return new StringBuilder().Append( inTime ).Append( ';' ).Append( loopTime ).Append( ';' ).Append( outTime ).Append( ';' ).Append( projCount ).Append( ';' )
-            .Append( projSpeed ).Append( ';' ).Append( maxHeight ).Append( ';' ).ToString();
+        return new StringBuilder().Append( inTime.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( loopTime.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( outTime.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( projCount.ToString( CultureInfo.InvariantCulture ) ).Append( ';' )
+            .Append( projSpeed.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( maxHeight.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).ToString();
     }
 }
