@@ -257,6 +257,7 @@ public class HazardController : DataComponentAccessor
         if (_listCollidingID.Contains(playerHitten)) {
 
             _listCollidingID.Remove(playerHitten);
+            _listWarningID.Remove(playerHitten);
 
             // Returns to Idle only when the last avatar leaves.
             if (_listCollidingID.Count <= 0 && _currentState != HazardState.Idle) {
@@ -326,7 +327,7 @@ public class HazardController : DataComponentAccessor
     {
         GameObject theOtherGO = GameFlow.GetSceneObject(syncEvent.TargetID);
 
-        // While the hazard is inactive, both entries and exits are ignored.
+        // While the hazard is inactive, entries are ignored.
         if (_isActive &&
             theOtherGO != null) {
 
@@ -342,8 +343,7 @@ public class HazardController : DataComponentAccessor
 
         GameObject theOtherGO = GameFlow.GetSceneObject(syncEvent.TargetID);
 
-        if (_isActive &&
-            theOtherGO != null) {
+        if (theOtherGO != null) {
 
             AvatarController avController = theOtherGO.GetComponent<AvatarController>();
 
