@@ -96,9 +96,12 @@ public class HealerController : DataComponentAccessor
 
                 // If no scene object matches HealTargetId, _targetedObject is still null at this
                 // point.
-                _targetedObject.LifeBar.SendMessage("UpdateShard",
-                                                    GetComponent<ObjectUniqueId>().ObjectId,
-                                                    SendMessageOptions.DontRequireReceiver);
+                if (_targetedObject != null)
+                {
+                    _targetedObject.LifeBar.SendMessage("UpdateShard",
+                                                        GetComponent<ObjectUniqueId>().ObjectId,
+                                                        SendMessageOptions.DontRequireReceiver);
+                }
             }
         }
 
