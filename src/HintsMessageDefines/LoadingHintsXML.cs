@@ -108,6 +108,10 @@ public class LoadingHintsXML : BundledXML
 						// <excluded_level level_id="134" />
 						foreach(XmlNode childNode in hintNode.ChildNodes)
 						{
+							if(childNode.Attributes == null)
+							{
+								continue;
+							}
 							// Only included_level and excluded_level children holding a level_id
 							// are read; any other child or attribute is ignored.
 							foreach(XmlAttribute atribute in childNode.Attributes)
