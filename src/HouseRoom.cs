@@ -185,12 +185,11 @@ public class HouseRoom : MonoBehaviour {
 				case (int)WallTypes.Wall_Left:
 					boxColliderSize.x = BOX_COLLIDER_DEFAULT_DEPTH;
 					wallScale.x=BOX_COLLIDER_DEFAULT_DEPTH;
-					// The collider ratio is bounds over room, the inverse of the scale ratio
-					// beside it; with the scale applied the collider ends up at bounds squared
-					// over room.
-					boxColliderSize.y = wallBounds.size.y/roomSize.y;
+					// The collider takes the mesh-space size; the scale beside it stretches
+					// both to the room.
+					boxColliderSize.y = wallBounds.size.y;
 					wallScale.y = roomSize.y/wallBounds.size.y;
-					boxColliderSize.z = wallBounds.size.z/roomSize.z;	
+					boxColliderSize.z = wallBounds.size.z;	
 					wallScale.z = roomSize.z/wallBounds.size.z;
 					wallPosition.y+=roomSize.y/2.0f;
 					wallPosition.x-=roomSize.x/2.0f;
@@ -205,7 +204,7 @@ public class HouseRoom : MonoBehaviour {
 					// Overwrites the depth scale set two lines up, so this wall's z scale becomes
 					// the room width over the mesh depth.
 					wallScale.z = roomSize.x/wallBounds.size.z;
-					boxColliderSize.y = wallBounds.size.y/roomSize.y;	
+					boxColliderSize.y = wallBounds.size.y;	
 					wallScale.y = roomSize.y/wallBounds.size.y;
 					wallPosition.z+=roomSize.z/2.0f;
 					wallPosition.y+=roomSize.y/2f;
@@ -218,9 +217,9 @@ public class HouseRoom : MonoBehaviour {
 				case (int) WallTypes.Wall_Right:
 					boxColliderSize.x = BOX_COLLIDER_DEFAULT_DEPTH;
 					wallScale.x=BOX_COLLIDER_DEFAULT_DEPTH;
-					boxColliderSize.y = wallBounds.size.y/roomSize.y;
+					boxColliderSize.y = wallBounds.size.y;
 					wallScale.y = roomSize.y/wallBounds.size.y;
-					boxColliderSize.z = wallBounds.size.z/roomSize.z;	
+					boxColliderSize.z = wallBounds.size.z;	
 					wallScale.z = roomSize.z/wallBounds.size.z;
 					wallPosition.y+=roomSize.y/2.0f;
 					wallPosition.x+=roomSize.x/2.0f;
