@@ -50,7 +50,7 @@ public class HousingDetector : DataComponentAccessor, IHousingAssignable
     /// </summary>
     public float GetSqrRadius() 
     {
-        return _boxCollider.extents.SqrMagnitude();
+        return _boxCollider.extents.sqrMagnitude;
     }
     
     public float GetRadius() 
