@@ -346,9 +346,9 @@ public class HousingEditor : MonoBehaviour
                     anchorPoint = anchorTransform.GetComponent<AnchorPoint>();
                 }
                 
-                // Dropping away from any anchor notifies the current anchor and then destroys the
-                // object.
-                if (!anchorPoint)
+                // Dropping away from any anchor, or while hover chose none, notifies the current
+                // anchor and then destroys the object.
+                if (!anchorPoint || !_draggedObjectAnchor)
                 {
                     _draggedObjectAnchor = housingObject.GetAnchor();
                     if (_draggedObjectAnchor)
