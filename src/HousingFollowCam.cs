@@ -127,8 +127,9 @@ public class HousingFollowCam : MonoBehaviour {
 		}
 		else
 		{
-			// Reached for Mode_Camera and Mode_Object; _followCam is only set by a play or hybrid
-			// switch, so it must have run before.
+			// Reached for Mode_Camera and Mode_Object; _followCam is fetched here as well, since no
+			// play or hybrid switch may have run before.
+			_followCam = GameFlow.CameraManager.GetFollowCam();
 			_followCam.gameObject.active = false;
 			_housingFollowCam.gameObject.active = true;
 		}
