@@ -16,7 +16,7 @@ public class HousingObject : MonoBehaviour
 	private AnchorPoint _anchor;
 	Dictionary<Renderer,Material[]> _originalMaterials = new Dictionary<Renderer,Material[]>();
 
-	private void Awake()
+	protected void Awake()
 	{
 		// Renderers are collected once in Awake, so any added later are never made transparent or
 		// restored.

@@ -15,6 +15,7 @@ public class HousingPaint : HousingObject
 
 	private void Awake()
 	{
+		base.Awake();
 	}
 
 	private void Start()
