@@ -161,6 +161,9 @@ public class HousingRoom : MonoBehaviour
 		// EnabledNode and DisabledNode always end up in opposite states.
 		SetEnabledNode(isActive);
 		SetDisabledNode(!isActive);
+
+		foreach(var s in StaticObjects)
+			s.active = true;
 	}
 
 	// for debugging...tells you the state of a given nod eand it's children
