@@ -55,8 +55,8 @@ public class HudInteraction : UIBaseTurorialInteraction
                 // Both notebook names map to the friends button on the side bar.
                 if (HudInteractionItem == "SocialNoteBook" || HudInteractionItem == "SocialNotebookVersion2")
                 {
-                    // The last three items come from the activity hub bar, though this branch is
-                    // entered only when the side bar exists.
+                    // The last three items come from the activity hub bar and are resolved
+                    // whether or not the side bar exists.
                     UIItem = GameFlow.HUDWindow.GetSideMenuBar().MenuItems[UIMenuBar.Menus.MB_FriendsButton].InteractionButton;
                 }
                 else if (HudInteractionItem == "Inventory")
@@ -68,20 +68,20 @@ public class HudInteraction : UIBaseTurorialInteraction
                     UIButton mapButton = GameFlow.HUDWindow.transform.FindChild("19_MapAndNotificationIcon/MapButton").GetComponent<UIButton>();
                     UIItem = mapButton;
                 }
+            }
 
-                // NEW MENU BAR
-                else if (HudInteractionItem == "QuestJournal")
-                {
-                    UIItem = GameFlow.HUDWindow.GetActivityHubBar().MenuItems[UIMenuBar.Menus.MB_QuestJournalButton].InteractionButton;
-                }
-                else if (HudInteractionItem == "ShoppingGridMenu")
-                {
-                    UIItem = GameFlow.HUDWindow.GetActivityHubBar().MenuItems[UIMenuBar.Menus.MB_ShoppingButton].InteractionButton;
-                }
-                else if (HudInteractionItem == "HomeButtonMenu")
-                {
-                    UIItem = GameFlow.HUDWindow.GetActivityHubBar().MenuItems[UIMenuBar.Menus.MB_SocialButton].InteractionButton;
-                }
+            // NEW MENU BAR
+            if (HudInteractionItem == "QuestJournal")
+            {
+                UIItem = GameFlow.HUDWindow.GetActivityHubBar().MenuItems[UIMenuBar.Menus.MB_QuestJournalButton].InteractionButton;
+            }
+            else if (HudInteractionItem == "ShoppingGridMenu")
+            {
+                UIItem = GameFlow.HUDWindow.GetActivityHubBar().MenuItems[UIMenuBar.Menus.MB_ShoppingButton].InteractionButton;
+            }
+            else if (HudInteractionItem == "HomeButtonMenu")
+            {
+                UIItem = GameFlow.HUDWindow.GetActivityHubBar().MenuItems[UIMenuBar.Menus.MB_SocialButton].InteractionButton;
             }
         }
         else if (HudInteractionType == UIHudInteractionType.QuickSlot)
