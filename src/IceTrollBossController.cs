@@ -135,8 +135,7 @@ public class IceTrollBossController : AIStateMachine, IFlashableObject, IParticl
 	}
 	/// <summary>
 	/// Sorts avatar ids and uses the local player's rank to pick one of the four spawn points. If
-	/// the player is missing, i equals the count, and with more than four avatars the index goes
-	/// past the array.
+	/// the player is missing, i equals the count; ranks past the last spawn point wrap around.
 	/// </summary>
 	public Vector3 GetCutscenePosition()
 	{
@@ -154,7 +153,7 @@ public class IceTrollBossController : AIStateMachine, IFlashableObject, IParticl
 				break;
 			}
 		}
-		return this.spawnPos[i];
+		return this.spawnPos[i % this.spawnPos.Length];
 	}
 	public void ISetColor(Color color)
 	{

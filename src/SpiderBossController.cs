@@ -317,8 +317,8 @@ public class SpiderBossController : AIStateMachine, IFlashableObject
         avatarIDs.Sort();
 
         int avatarOffset = 0;
-        // If the local ID is missing, avatarOffset ends at Count, and more than four avatars
-        // overruns spawnPos.
+        // If the local ID is missing, avatarOffset ends at Count; ranks past the last spawn point
+        // wrap around.
         for (; avatarOffset < avatarIDs.Count; avatarOffset++)
         {
             if (avatarIDs[avatarOffset] == GameGlobals.CharacterInfos.PlayerInfos.User.GetId())
@@ -327,7 +327,7 @@ public class SpiderBossController : AIStateMachine, IFlashableObject
             }
         }
 
-        return spawnPos[avatarOffset];
+        return spawnPos[avatarOffset % spawnPos.Length];
     }
 
     // Impact VFX
