@@ -99,7 +99,7 @@ public class Installer {
         }
 
         Debug.Log("Executed '" + postInstallCommand + "', exit code: " + exitCode + ", output: " + output);
-        return true;
+        return dryRun || exitCode == 0;
     }
 
     private bool PrepareInstallationLocation(string path, bool additive, bool dryRun = false) {
@@ -189,7 +189,7 @@ public class Installer {
         Debug.Log(message);
         updateDelegate(0f);
         failedDelegate(message);
-        return true;
+        return false;
     }
 
     private void Start() {
