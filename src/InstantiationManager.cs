@@ -85,8 +85,8 @@ public static class InstantiationManager
             }
             if (_mActiveThread == null) // If it is still null, it was our own thread so we got to throw it
             {
-                _mActiveThread = new Thread(InstantiationThreadMethod);
-                _mActiveThread.Start();
+                _mActiveThread = Thread.CurrentThread;
+                InstantiationThreadMethod();
             }
 
             // Wait until the thread job is fully executed
