@@ -71,6 +71,11 @@ public class Interactible : MonoBehaviour {
 	{
 		_playerIn=false;
 		GameFlow.HUDWindow.InteractionKey.DisplayKey(false,this );
+		if (_interactionRequested==InteractionState.Requested){
+			_interactionRequested=InteractionState.Idle;
+			GameFlow.StateActEmote.EmotePlaying="StopEmote";
+			GameFlow.HUDWindow.QuitMenu(GameFlow.HUDWindow.Meter);
+		}
 		
 		
 	}
