@@ -892,10 +892,11 @@ public class LEData
 	            return;
 	        }
 	        
-	        // This index comes from the grid position divided by the screen size, without the
-	        // minX/minY offset that Add uses. Both agree only while the origin is 0,0.
-	        int xIndex = (int) (obj.Obj.PositionInGridAsVector3.x / LevelScreenSizeX);
-	        int yIndex = (int) (obj.Obj.PositionInGridAsVector3.y / LevelScreenSizeY);
+	        // This index is found the same way Add finds it, from the world position over the
+	        // minX/minY origin.
+	        ScenePosition luPos = GetLoadUnitNumberForObjectPosition(obj.Obj.Position);
+	        int xIndex = luPos.X;
+	        int yIndex = luPos.Y;
 	        
 	        //stop the index from overflowing on the last block.
 	        xIndex = Mathf.Clamp(xIndex, 0, NumberOfLoadUnitsX - 1);
@@ -1265,8 +1266,8 @@ public class LEData
 						// If minx or miny is missing or unreadable, the origin falls back to 0,0
 						// and the load still goes on.
 						try { // new fields in version 1.01
-							_minX = Convert.ToSingle(item.Attributes.GetNamedItem("minx").Value);
-							_minY = Convert.ToSingle(item.Attributes.GetNamedItem("miny").Value);
+							_minX = Convert.ToSingle(item.Attributes.GetNamedItem("minx").Value, NumberFormatInfo.InvariantInfo);
+							_minY = Convert.ToSingle(item.Attributes.GetNamedItem("miny").Value, NumberFormatInfo.InvariantInfo);
 						} catch (Exception e) {
 							GameFlow.Log("Node Attribute error " + e.Message);
 							_minX = 0;
@@ -1928,6 +1929,7 @@ public class LEData
         }
         catch (Exception exp) {
             UnityEngine.Debug.LogError(("Error: " + exp.Message + exp.StackTrace));
+            throw;
         }
         
         return doc;
@@ -3121,6 +3123,7 @@ public class LEData
             for (int k = 0; k < NumberOfPlanes; k++) {
                 objectsFound.AddRange(GetObjectsOfTypePrefabInPlane(ptype, k));
             }
+            break;
         }
 
         return objectsFound;
@@ -3359,6 +3362,7 @@ public class LEData
                             o.Obj.AddToPosition(new Vector3(0f, 0f, -prefabplaneoffset));
                             found = true;
                             Add(o);
+                            break;
                         }
                     }
                     if (!found) {

@@ -71,6 +71,21 @@ namespace Game.Tests
             }
         }
 
+        // a level saved with blocks left of x 0 keeps its negative origin (minx); the editor's Delete takes a selected object
+        // out of the load unit that Add filed it in
+        [Fact]
+        public void DeleteTakesTheSelectedObjectOutOfALevelWithANegativeOrigin()
+        {
+            var level = new LEData();
+            level.LoadXml("<?xml version=\"1.0\" encoding=\"utf-8\"?><tilemap version=\"1.02\"><item name=\"Map Num Screens\" x=\"3\" y=\"1\" minx=\"-10\" miny=\"0\" /></tilemap>");
+            Assert.Equal(-10f, level.MinX);
+            var placed = new ObjectInfo(new PrefabInfo("Spawn point")) { Position = new Vector3(15f, 1f, 0f), Selected = true };
+            level.Add(new SelectedObject(placed, "Spawn point", LEData.Plane0Id));
+            Assert.Single(level.GetAllObjectsOfPrefabNameInAllPlanes("Spawn point"));
+            level.DeleteSelected();
+            Assert.Empty(level.GetAllObjectsOfPrefabNameInAllPlanes("Spawn point"));
+        }
+
         // SceneData with its two download managers and failure handler, as the editor's first scene holds them
         internal static SceneData AddSceneData(List<GameObject> made)
         {
