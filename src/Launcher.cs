@@ -37,9 +37,9 @@ public class Launcher : MonoBehaviour {
 	public string winArguments = "%args%";
 
 	public string osxExe = "open";
-	public string osxArguments = "%gamePath% --args %args%";
+	public string osxArguments = "\"%gamePath%\" --args %args%";
 
-	public string arguments = "+autologin +pk=%pk% +host=%host%";
+	public string arguments = "+autologin +pk=%loginPk% +host=%host%";
 	public string backgroundScene = "Scenes/DLC/DLC_CRS_Temple01";
 	public string resolution = "1024x768";
 	public bool fullscreen = true;
