@@ -304,6 +304,7 @@ public class LauncherController : DataComponentAccessor {
     {
         _objInLauncher = objInLauncher;
         _inputController = _objInLauncher.GetComponent<InputController>();
+        spacebarPressedDown = false;
         InteractionKeyTrigger trigger = transform.GetComponentInChildren<InteractionKeyTrigger>() as InteractionKeyTrigger;
         if (trigger != null)
         {
