@@ -31,9 +31,9 @@ public class LauncherEventController : EventController
     {
         Vector3 euler = _launcherController.LauncherRotator.rotation.eulerAngles;
 
-        // eulerAngles.z is in 0..360 while the aimed angle may be negative, so a full turn is
-        // removed before testing for arrival.
-        float diffAngle = Mathf.Abs(_aimedAngle - euler.z);
+        // eulerAngles.z is in 0..360 while the aimed angle may be negative, so the difference is
+        // wrapped to the shortest turn before testing for arrival.
+        float diffAngle = Mathf.Abs(Mathf.DeltaAngle(euler.z, _aimedAngle));
         if (diffAngle >= 360.0f)
             diffAngle -= 360.0f;
 
