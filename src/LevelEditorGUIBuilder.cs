@@ -64,7 +64,7 @@ public class LevelEditorGUIBuilder : MonoBehaviour {
 	}
 	
     /// <summary>
-    /// Always returns true, whether or not the name is in the available list.
+    /// Returns true when no available list is set, or when the name is in the available list.
     /// </summary>
     public bool PrefabIsAvailableToUser(string prefabName)
     {
@@ -80,7 +80,7 @@ public class LevelEditorGUIBuilder : MonoBehaviour {
                 return true;   
             }
         }
-        return true;
+        return false;
     }
     
     
