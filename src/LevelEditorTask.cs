@@ -30,8 +30,8 @@ public class GatherPrefabDownloadedByComponentsWalker : IObjectInfoWalker
             foreach (KeyValuePair<string, IComponentAttribute> attr in c.Value)
             {
                 // ToString is called before the type check, so an attribute whose Data is null
-                // throws here.
-                string name = attr.Value.Data.ToString();
+                // is read as an empty name and skipped.
+                string name = attr.Value.Data == null ? string.Empty : attr.Value.Data.ToString();
 
                 if (attr.Value.AttributeType == typeof(MQAttributePrefabDownload))
                 {
