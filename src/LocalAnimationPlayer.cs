@@ -107,6 +107,9 @@ public class LocalAnimationPlayer : DataComponentAccessor
             {
                 SkinnedMeshRenderer tmpRenderer = GetComponentInChildren<SkinnedMeshRenderer>();
                 tmpRenderer.enabled = false;
+
+                GameObject tmpReplaced = GameFlow.GetSceneObject(ReplacingObjectId.ToString());
+                tmpReplaced.GetComponentInChildren<SkinnedMeshRenderer>().enabled = true;
             }
 
             if (GameFlow.CameraManager != null)
