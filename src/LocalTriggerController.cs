@@ -19,6 +19,7 @@ public class LocalTriggerController : DataComponentAccessor
 	void Start()
 	{
 		GameFlow.PlayerInstantiated += PlayerInstantiated;
+		GameFlow.HUDWindow.MenuDestroyedDone -= OnMenuUpdate;
 		GameFlow.HUDWindow.MenuDestroyedDone += OnMenuUpdate;
 	}
 	
@@ -141,6 +142,15 @@ public class LocalTriggerController : DataComponentAccessor
 			obj = GameFlow.GetSceneObject(OnEndObjectToEnable.ToString());
 			if (obj != null)
 				obj.active = false;
+        }
+    }
+
+    private void OnEnable()
+    {
+        if(GameFlow.HUDWindow != null)
+        {
+            GameFlow.HUDWindow.MenuDestroyedDone -= OnMenuUpdate;
+            GameFlow.HUDWindow.MenuDestroyedDone += OnMenuUpdate;
         }
     }
 
