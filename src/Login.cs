@@ -137,6 +137,7 @@ public class Login : MonoBehaviour
 	{
 		string json = string.Empty;
 		bool ret = true;
+		httpFailure = false;
 
 		try
 		{ 
@@ -156,7 +157,7 @@ public class Login : MonoBehaviour
 					if(parms[i].Contains("login.sid"))
 					{
 						string[] mini = parms[i].Split(':');
-						string sid = mini[1];
+						string sid = mini[1].Trim(' ', '"', '{', '}', '\r', '\n', '\t');
 						if(Configuration.LoginPasskey != null)
 						{
 					    	sid = Configuration.LoginPasskey;
