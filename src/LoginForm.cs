@@ -223,6 +223,7 @@ public class LoginForm : UiForm {
 
       JsonData status = json["status"];
       if(status == null || !status.IsBoolean || !(bool)status) {
+        EnableLoginButton();
         ErrorMessage("Login service down. Please try again later");
       } else {
         CompleteLogin(json);
