@@ -45,9 +45,9 @@ public class LookAroundProperties : AiProperties
 
     public override string ToString()
     {
-        // Floats are written with the current culture but read back with the invariant one, so a
-        // ',' decimal separator breaks round trips.
-        return new StringBuilder().Append( lookAround_LookTime ).Append( ';' ).Append( lookAround_StartDirection ).Append( ';' ).Append( lookAround_ForceDirection ).Append( ';' )
-            .Append( lookAround_InitialProgressRatio ).Append( ';' ).Append( lookAround_SnapOnGround ? 1 : 0 ).Append( ';' ).ToString();
+        // Floats are written and read back with the invariant culture, so round trips do not
+        // depend on the current culture.
+        return new StringBuilder().Append( lookAround_LookTime.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( lookAround_StartDirection ).Append( ';' ).Append( lookAround_ForceDirection ).Append( ';' )
+            .Append( lookAround_InitialProgressRatio.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( lookAround_SnapOnGround ? 1 : 0 ).Append( ';' ).ToString();
     }
 }
