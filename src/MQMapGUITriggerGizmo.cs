@@ -129,7 +129,7 @@ public class MQMapGUITriggerGizmo
     /// </summary>
     public void SetUsedTextureIndex(int i)
     {
-        if (i > 0 && i < _textures.Count)
+        if (i >= 0 && i < _textures.Count)
         {
             _itexture = i;
         }
@@ -142,7 +142,7 @@ public class MQMapGUITriggerGizmo
     {
         get
         {
-            if (_textures.Count > 0 && _itexture < _textures.Count && _itexture > 0)
+            if (_textures.Count > 0 && _itexture < _textures.Count && _itexture >= 0)
             {
                 return _textures[_itexture];
             }
