@@ -995,7 +995,7 @@ public class MQStats
 
     private static string GetTimestamp()
     {
-        var now = new DateTimeOffset(new DateTime(), TimeSpan.Zero);
+        var now = DateTimeOffset.UtcNow;
         return now.ToString(TIME_FORMAT);
     }
 
