@@ -66,6 +66,7 @@ public class MailUIController : MonoBehaviour
     private void AttachMailCallback()
     {
         // The inbox stats request is answered through OnGetHeadersCB, which fills page 0.
+        DetachMailCallback();
         _mailHandler.OnDeleteMessage += OnDeleteMessageCB;
         _mailHandler.OnGetInboxStats += OnGetHeadersCB;
         _mailHandler.OnSendMessage += OnSentMessageCB;
@@ -204,8 +205,13 @@ public class MailUIController : MonoBehaviour
         _inboxPaneContainer.SetDisplay(false);
     }
 
+    void OnEnable()
+    {
+        AttachMailCallback();
+    }
+
     /// <summary>
-    /// Callbacks are attached only in Start, so a re-enabled object does not get them back.
+    /// Callbacks are attached again in OnEnable, so a re-enabled object gets them back.
     /// </summary>
     void OnDisable()
     {
