@@ -332,8 +332,14 @@ public class MonkeyBlastManager : MonoBehaviour
 	public void ShutdownJetpack()
 	{
 		JetPackFX.SetActiveRecursively(false);
-		JetPackOffFX.SetActiveRecursively(false);
-		JetBoostFX.SetActiveRecursively(false);
+		if(JetPackOffFX != null)
+		{
+			JetPackOffFX.SetActiveRecursively(false);
+		}
+		if(JetBoostFX != null)
+		{
+			JetBoostFX.SetActiveRecursively(false);
+		}
 	}
 	
 	public void EnableJetpack(bool enable)
@@ -362,7 +368,10 @@ public class MonkeyBlastManager : MonoBehaviour
 			//Sound should be controlled by the state machine state. Either monkeyJetpackActiveLaunch or monkeyActiveState.
 			JetPackFX.SetActiveRecursively(enable);
 			// The on and off effects are always opposite each other.
-			JetPackOffFX.SetActiveRecursively(!enable);
+			if(JetPackOffFX != null)
+			{
+				JetPackOffFX.SetActiveRecursively(!enable);
+			}
 		}
 		
 		if(JetBoostFX != null)
