@@ -11,8 +11,13 @@ public class MonkeyBlasterCamera : MonoBehaviour
         // its own z.
         if (!_monkeyBlasterManager)
         {
-            _monkeyBlasterManager = GameObject.Find("MonkeyBlasterManager").GetComponent<MonkeyBlasterManager>();
-            GameObject cachedDollMonkey = _monkeyBlasterManager.PaperDollMonkey;
+            MonkeyBlasterManager foundManager = GameObject.Find("MonkeyBlasterManager").GetComponent<MonkeyBlasterManager>();
+            GameObject cachedDollMonkey = foundManager.PaperDollMonkey;
+            if (cachedDollMonkey == null)
+            {
+                return;
+            }
+            _monkeyBlasterManager = foundManager;
             _cameraPosition = new Vector3(cachedDollMonkey.transform.position.x, cachedDollMonkey.transform.position.y, transform.position.z);
         }
 
