@@ -108,7 +108,7 @@ public class MorphingStatusEffect : StatusEffectController
             if (notify && sc != null)
             {
                 AvatarSyncEventGenerator generator = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
-                generator.GenerateMorphingEvent(0f, _morphName, sc.CharacterName);
+                generator.GenerateMorphingEvent(0f, string.Empty, sc.CharacterName);
             }
             return;
         }
