@@ -61,9 +61,9 @@ public class NCPremiumBrowserInteraction : MonoBehaviour
 
     public static string GetNcHubAutoLoginUrl(string url)
     {
-        // The auth token and url are put into the query string without escaping.
+        // The auth token is put into the query string without escaping; the url is escaped.
         return string.Format("{0}en/dlc/redirect?username={1}&authToken={2}&url={3}",
-                Configuration.WebsiteRootUrl, Configuration.Username, Configuration.LoginAuthToken, url);
+                Configuration.WebsiteRootUrl, Configuration.Username, Configuration.LoginAuthToken, System.Uri.EscapeDataString(url ?? string.Empty));
     }
     
     public static void OpenNcHubUrlWithAutoLogin(string url, bool showLostFocusPopup = false)
