@@ -25,6 +25,7 @@ public class NamegenSyllablesXML
 		foreach( XmlNode nodelvl1 in doc.ChildNodes ) {
 			if(nodelvl1.Name=="NameGeneratorSyllabes") {
 				foreach( XmlNode nodelvl2 in nodelvl1.ChildNodes ) {
+					if(nodelvl2.NodeType != XmlNodeType.Element) continue;
 					// Stays 0 when the element has no number attribute.
 					int numberSyllables = 0;
 					foreach( XmlAttribute att in nodelvl2.Attributes ) {
@@ -36,6 +37,7 @@ public class NamegenSyllablesXML
 						}
 					}
 					foreach( XmlNode nodelvl3 in nodelvl2.ChildNodes ) {
+						if(nodelvl3.NodeType != XmlNodeType.Element) continue;
 						foreach( XmlAttribute att in nodelvl3.Attributes ) {
 							if(att.Name=="name") {
 								_nameSyllables[numberSyllables].Add(att.Value);
