@@ -753,10 +753,15 @@ public class NavMesh : MonoBehaviour
         while (target == null && limitLenght < _nodeList.Count)
         {
             limitLenght++;
+            _searchBudget.Clear();
             target = RecursiveBreadthFirstSearch(go, currentNode, limitLenght);
         }
         return target;
     }
+    /// <summary>
+    /// Largest depth budget each Node has already been searched with during the current pass.
+    /// </summary>
+    private Dictionary<NavMesh.Node, int> _searchBudget = new Dictionary<NavMesh.Node, int>();
     /// <summary>
     /// Returns the target itself if it lies in currentNode's area. Otherwise it returns the first
     /// bridge or portal object to cross toward it, or null.
@@ -770,6 +775,11 @@ public class NavMesh : MonoBehaviour
         // search.
         if (limitLenght < 0)
             return null;
+
+        int bestBudget;
+        if (_searchBudget.TryGetValue(currentNode, out bestBudget) && bestBudget >= limitLenght)
+            return null;
+        _searchBudget[currentNode] = limitLenght;
 
         List<KeyValuePair<NavMesh.Node, GameObject>> newNodeToSearch = currentNode.GetNeightboursNode(_nodeList);
         if (newNodeToSearch.Count == 0)
