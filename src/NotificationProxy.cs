@@ -551,8 +551,8 @@ public class NotificationProxy : MonoBehaviour
     /// </summary>
     private void UpdateNewNotificationsLabel(bool ignorePermanentMail = false)
     {
-        // The placeholder added below is itself counted in later totals. The next plain recount
-        // therefore reports at least 1.
+        // The placeholder is dropped before counting so that it never counts as a notification.
+        ClearNotificationAssetList(NotificationEventType.NoType);
         int totalNotifications = CalculateTotalNumberOfNotifications(ignorePermanentMail);
 		
         if (_newNotificationLabel != null)
