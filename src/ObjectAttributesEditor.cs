@@ -12,6 +12,7 @@ public class ObjectAttributesEditor : GUIBase
 
 	public Color MainBGColor;
 	private Texture2D _mainBGTexture;
+	private Texture2D _focusedBGTexture;
 	public Color MainFGColor;
 
 	public Color OddComponentBGColor1;
@@ -145,7 +146,8 @@ public class ObjectAttributesEditor : GUIBase
 					&& _currentComponentTranslation != null
 					&& _componentAttributeNameTranslationDict.ContainsKey(_currentComponentTranslation) 
 					&& _componentAttributeNameTranslationDict[_currentComponentTranslation] != null
-					&& _componentAttributeNameTranslationDict[_currentComponentTranslation].ContainsKey(attrName))
+					&& _componentAttributeNameTranslationDict[_currentComponentTranslation].ContainsKey(attrName)
+					&& _editableStringAttributes[_currentComponentTranslation].ContainsKey(attrName))
 				{
 					_editableStringAttributes[_currentComponentTranslation][attrName].TranslatedName = kvp.Value;
 				}
@@ -418,7 +420,9 @@ public class ObjectAttributesEditor : GUIBase
 		GUIStyle varName = new GUIStyle();
 		varName.normal.textColor = LineFgColor(_bEvenOrOddColor, false);
 		varName.normal.background = LineBGTexture(_bEvenOrOddColor, false);
-		varName.focused.background = TextureFromColor(Color.blue);
+		if (_focusedBGTexture == null)
+			_focusedBGTexture = TextureFromColor(Color.blue);
+		varName.focused.background = _focusedBGTexture;
 		varName.focused.textColor = Color.white;
 		varName.fixedHeight = 24.0f;
 		// 0 lets layout decide the width. The attribute rows set fixed column widths themselves.
