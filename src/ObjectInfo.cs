@@ -340,7 +340,7 @@ public class ObjectInfo : IDisposable, ICloneable
 		if (!Attributes.ContainsKey(currentType))
 		{ 
 			GameFlow.Log("\tAdding component " + currentType.ToString() + " to " + gobj.name);
-			Attributes[currentType] = currentComponent.Attributes;			 			
+			Attributes[currentType] = new Dictionary<string,IComponentAttribute>();
 		}	
 		
 		foreach(KeyValuePair<string, IComponentAttribute> currentKeyValuePair in currentComponent.Attributes)
