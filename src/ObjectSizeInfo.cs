@@ -101,9 +101,9 @@ public class ObjectSizeInfo : DataComponentAccessor, IBoundingBox
 	
 	public static void UpdateBoxIfDifferent(Vector3 vsize, Vector3 voffset, float ffloor, GameObject goTo, bool forceUpdate)
 	{
-		// Adds the component if missing; GetComponent here may also return a subclass, which is
-		// why the exact-type lookup follows.
-		var osi = goTo.GetComponent<ObjectSizeInfo>();
+		// Adds the component if missing; the exact-type lookup skips subclasses, so one of those
+		// alone counts as missing.
+		var osi = ObjectSizeInfo.GetComponent(goTo);
 		if (osi==null)
 		{
 			goTo.AddComponent(typeof(ObjectSizeInfo));
