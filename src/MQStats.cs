@@ -79,7 +79,7 @@ public class MQStats
 	{
         var props = new Dictionary<string, object> { };
         PutHier(ref props, userCountry + "/" + userGender + "/" + userAge + "/Deleted " + itemID + "/" + region + "/" + area);
-        PutEvents(ref props, "events47");
+        PutEvents(ref props, "event47");
         PutUserStats(ref props);
         TrackOmniture(ref props, "/Deleted " + itemID + "/" + region + "/" + area);
     }

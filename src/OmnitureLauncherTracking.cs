@@ -14,7 +14,7 @@ public class OmnitureLauncherTracking : AbstractOmnitureTracking
 		Dictionary<string, object> p = new Dictionary<string, object>();
         PutChannel(ref p, "Application");
 
-		string events = "events47,event16";
+		string events = "event47,event16";
 
         PutProp(ref p, 33, "game");
 
