@@ -12,6 +12,7 @@ public class PaperDollCloner : MonoBehaviour
     private Camera _cam;
     private GUILayer _guiLayer;
     private GameObject _paperDollBackground;
+    private GameObject _paperDollMonkey;
 
     public GameObject PaperDollBackground
     {
@@ -57,6 +58,7 @@ public class PaperDollCloner : MonoBehaviour
         paperDollMonkey.transform.Rotate(0f, 270f, 0f);
         paperDollMonkey.name = CloneName;
 
+        _paperDollMonkey = paperDollMonkey;
         GameFlow.PaperDollMonkey = paperDollMonkey;
 
         if (AnimToPlay != null)
@@ -105,6 +107,10 @@ public class PaperDollCloner : MonoBehaviour
 
     private void OnEnable()
     {
+        if (_paperDollMonkey != null)
+        {
+            GameFlow.PaperDollMonkey = _paperDollMonkey;
+        }
         if (transform.parent != null && transform.parent.FindChild("PaperDollCam") != null)
         {
             GameFlow.PaperDollCam = transform.parent.FindChild("PaperDollCam").GetComponent<Camera>();
