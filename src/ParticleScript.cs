@@ -187,6 +187,7 @@ public class ParticleScript : PoolObject
         }
 
         gameObject.active = true;
+        _fading = false;
 
         _startTime = Time.time;
         // Deactivate unsubscribes, so each activation adds exactly one handler when it follows a
@@ -368,7 +369,7 @@ public class ParticleScript : PoolObject
     public void StopEmit()
     {
         // Setting _fading blocks StartEmit, EnableEmitter and calibration from restarting a
-        // one-shot effect; nothing shown here clears it.
+        // one-shot effect until the next Activate clears it.
         _fading = true;
 
         foreach (ParticleEmitter emitter in _particlesEmitters)
