@@ -131,7 +131,8 @@ public class ParticlesController : MonoBehaviour, IPrefabDependencies
 				// completion.
 				_fxList[prefabObject.name.ToLowerInvariant()] = prefabObject;
 				ParticleScript ps = prefabObject.GetComponent<ParticleScript>();
-				if(ps == null) return;
+				if(ps != null)
+				{
 
 				// A pool size of 0 is read as 1; -1 means never pooled, so each play makes a fresh
 				// instance.
@@ -146,7 +147,8 @@ public class ParticlesController : MonoBehaviour, IPrefabDependencies
 					GameFlow.PoolManager.RequestInstance(prefabObject, this.gameObject, ps.PoolMaxInstance);
 				}
 
-				if(ps.PlayFromStart)
+				}
+				if(ps != null && ps.PlayFromStart)
 				{
 					bool isIncluded = false;
 					PrefabQualitySetting qualitySetting = GetComponent<PrefabQualitySetting>();
@@ -210,6 +212,10 @@ public class ParticlesController : MonoBehaviour, IPrefabDependencies
 	// Update is called once per frame
 	private void Update () 
 	{
+		if(_init && _onAvatar && !_monkeyVisualFound)
+		{
+			GetVisual();
+		}
 		if(!_init && GameFlow.Player != null)
 		{
 			_init = true;
@@ -268,7 +274,7 @@ public class ParticlesController : MonoBehaviour, IPrefabDependencies
 				_playingFx[toDestroy[i]].Deactivate();
 				if(_playingFx.ContainsKey(toDestroy[i]) && _playingFx[toDestroy[i]].DynamicInstance) 
 				{
-					Destroy(_playingFx[toDestroy[i]]);
+					Destroy(_playingFx[toDestroy[i]].gameObject);
 					_playingFx.Remove(toDestroy[i]);
 				}
 			}
@@ -413,7 +419,7 @@ public class ParticlesController : MonoBehaviour, IPrefabDependencies
 			}
 		}
 		
-		if(Apply90DegreeRotationToParent)
+		if(Apply90DegreeRotationToParent && target != null)
 		{
 			// Rotates the target each time it is called, so repeated plays add up: two plays give
 			// -180 degrees.
