@@ -53,9 +53,9 @@ public class PatrolProperties : AiProperties
 
     public override string ToString()
     {
-        // Floats are written with the current culture, so the text round-trips only where '.' is
-        // the decimal separator.
-        return new StringBuilder().Append( patrol_MoveSpeed ).Append( ';' ).Append( patrol_SmoothMove ? 1 : 0 ).Append( ';' ).Append( patrol_EndPathWaitTime ).Append( ';' ).Append( patrolDistanceX ).Append( ';' )
-            .Append( patrolDistanceY ).Append( ';' ).Append( patrolForceDirectionX ).Append( ';' ).Append( patrolInitialProgressRatio ).Append( ';' ).ToString();
+        // Floats are written with the invariant culture, so the text round-trips whatever the
+        // machine's decimal separator.
+        return new StringBuilder().Append( patrol_MoveSpeed.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( patrol_SmoothMove ? 1 : 0 ).Append( ';' ).Append( patrol_EndPathWaitTime.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( patrolDistanceX.ToString( CultureInfo.InvariantCulture ) ).Append( ';' )
+            .Append( patrolDistanceY.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( patrolForceDirectionX.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).Append( patrolInitialProgressRatio.ToString( CultureInfo.InvariantCulture ) ).Append( ';' ).ToString();
     }
 }
