@@ -505,6 +505,10 @@ public class PerformanceToolsManager : MonoBehaviourExt
     {
         // Frame time with time scale divided out. For example, deltaTime 0.01 at timeScale 0.5
         // counts as 0.02 s.
+        if (Time.timeScale == 0f)
+        {
+            return;
+        }
         double fpsRate = (double)Time.deltaTime / (double)Time.timeScale;
         _fps_cur_time += fpsRate;
 
@@ -1186,6 +1190,14 @@ public class PerformanceToolsManager : MonoBehaviourExt
         {
             _navMeshSpheres = new List<GameObject>();
         }
+        foreach (GameObject obj in _navMeshSpheres)
+        {
+            if (obj != null)
+            {
+                GameObject.Destroy(obj);
+            }
+        }
+        _navMeshSpheres.Clear();
         _navMeshText = "Hide NavMesh";
         _navPoints = GameFlow.NavMesh.NavPoints;
         for (int i = 0; i < _navPoints.Count; i++)
@@ -1376,6 +1388,7 @@ public class PerformanceToolsManager : MonoBehaviourExt
 
         _benchmarkLevel = GameFlow.LevelName;
         _benchmarkStartIndex = startat;
+        _navPointIndex = startat;
 
         // Marks a full test as running. This switches all stats to ';' form and enables arrow-key
         // movement.
@@ -1569,6 +1582,7 @@ public class PerformanceToolsManager : MonoBehaviourExt
         // Cleanup anything that we were doing with the followcam
         GameFlow.CameraManager.RemoveFollowCamInfo(this);
 
+        _benchmarkTest = 0;
         _benchmarkActive = false;
         _benchmarkState = BenchmarkState.Off;
 
@@ -2129,6 +2143,7 @@ public class PerformanceToolsManager : MonoBehaviourExt
         snapshotcounter = 0;
         snapshotlines.Clear();
         _isSnapshot = true;
+        _isModified = false;
         ListGameObjects();
 
         snapshotlines.Sort();
