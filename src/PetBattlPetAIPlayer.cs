@@ -339,8 +339,8 @@ public class PetBattlPetAIPlayer
     private void DetermineSelectedAbilityIndex()
     {
         int abilitiesPerPet = 3;
-        int abilityIndex = this._selectedAbilityIndex / abilitiesPerPet;
-        int cardIndex = _selectedAbilityIndex - (abilityIndex * abilitiesPerPet);
+        int cardIndex = this._selectedAbilityIndex / abilitiesPerPet;
+        int abilityIndex = _selectedAbilityIndex - (cardIndex * abilitiesPerPet);
 
         SelectedAbilityObj.CardIndex = cardIndex;
         SelectedAbilityObj.AbilityIndex = abilityIndex;
