@@ -786,7 +786,7 @@ public class PetBattleArena
 
     private void AddOutOfSequence(int pet, int val)
     {
-        outOfSequenceMap.Add(pet, val);
+        outOfSequenceMap[pet] = outOfSequenceMap.ContainsKey(pet) ? outOfSequenceMap[pet] + val : val;
     }
     
     private void OnPetBattleCooldown(int pet, int target, int cooldownRounds)
@@ -847,6 +847,10 @@ public class PetBattleArena
     private void MakePetActive(int pet)
     {
         PetInfoState info = GetPetInfoState(pet);
+        if(!info.inactive)
+        {
+            return;
+        }
         info.inactive = false;
         Vector3 offset = info.itemDescription.InInventoryOffset;
         _petInformation[pet].PrefabObj.transform.Translate(new Vector3(-offset.x,-offset.y,-offset.z));
@@ -1271,8 +1275,8 @@ public class PetBattleArena
                         --info.cooldown;
                         
                         // Reaching 0 undoes the inactive offset and removes the cooldown effect.
-                        // MakePetActive must pair with an earlier MakePetInactive or the pet
-                        // drifts off its pedestal.
+                        // MakePetActive only undoes an offset applied by an earlier
+                        // MakePetInactive.
                         if(info.cooldown == 0)
                         {
                             MakePetActive(index);
