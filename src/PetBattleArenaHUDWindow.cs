@@ -939,7 +939,7 @@ public class PetBattleArenaHUDWindow : MonoBehaviour
                     RemoveRentalPet(GameGlobals.PetBattleArena.PetInformation[_petSelectDragOffIndex].ItemId);
                     DestroyImmediate(GameGlobals.PetBattleArena.PetInformation[_petSelectDragOffIndex].PrefabObj);
                     GameGlobals.PetBattleArena.PetInformation[_petSelectDragOffIndex] = null;
-                    _petSelectionSelectedPets[_petSelectDragOffIndex] = null;
+                    _petSelectionSelectedPets[_petSelectDragOffIndex < NUM_PETS ? _petSelectDragOffIndex : _petSelectDragOffIndex - NUM_PETS] = null;
                     // Page count and icons are recomputed because the removed pet returns to the
                     // available list.
                     calculateMaxPetArrayIndex();
