@@ -25,6 +25,7 @@ public class PetBattlePetAICardComponent : MonoBehaviour
         }
         // The cooldown is set before the accuracy roll, so a missed ability still goes on
         // cooldown.
+        int cooldownRoundsLeft = _petBattlePet.cooldownRoundsLeft;
         if (abilityUsed.cooldownRounds > 0)
             _petBattlePet.cooldownRoundsLeft = abilityUsed.cooldownRounds;
 
@@ -72,7 +73,7 @@ public class PetBattlePetAICardComponent : MonoBehaviour
             }
             appliedOnPet.health -= abilityUsed.damageValue;
         }
-        else if (_petBattlePet.cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.DIRECT_HEAL)
+        else if (cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.DIRECT_HEAL)
         {
             // Healing is only gated on being below max, so a heal can take health past maxHealth.
             if (_petBattlePet.health < _petBattlePet.maxHealth)
@@ -80,7 +81,7 @@ public class PetBattlePetAICardComponent : MonoBehaviour
                 _petBattlePet.health += abilityUsed.healthValue;
             }
         }
-        else if (_petBattlePet.cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.HEAL_OVER_TIME)
+        else if (cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.HEAL_OVER_TIME)
         {
             if (_petBattlePet.health < _petBattlePet.maxHealth)
             {
@@ -91,7 +92,7 @@ public class PetBattlePetAICardComponent : MonoBehaviour
         {
             for (int i = 0; i < friendlyCards.Count; i++)
             {
-                if (_petBattlePet.cooldownRoundsLeft > 0)
+                if (cooldownRoundsLeft > 0)
                 {
                     continue;
                 }
@@ -102,6 +103,7 @@ public class PetBattlePetAICardComponent : MonoBehaviour
                     Debug.Log("DAMAGE_SHIELD_AOE miss on " + friendlyCards[i].GetPetBattlePet().petName);
                     continue;
                 }
+                friendlyCards[i].GetPetBattlePet().damageShieldOnDuration = abilityUsed.durationRounds;
             }
         }
         else if (appliedOnPet.hidingDuration <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.HIDE)
@@ -112,11 +114,11 @@ public class PetBattlePetAICardComponent : MonoBehaviour
         {
             appliedOnPet.shieldOnDuration = abilityUsed.durationRounds;
         }
-        else if (_petBattlePet.cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.STUN)
+        else if (cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.STUN)
         {
             appliedOnPet.stunnedDuration = abilityUsed.durationRounds;
         }
-        else if (_petBattlePet.cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.AOE_STUN)
+        else if (cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.AOE_STUN)
         {
             for (int i = 0; i < opponentCards.Count; i++)
             {                
@@ -126,9 +128,10 @@ public class PetBattlePetAICardComponent : MonoBehaviour
                     Debug.Log("AOE STUN miss on " + opponentCards[i].GetPetBattlePet().petName);
                     continue;
                 }
+                opponentCards[i].GetPetBattlePet().stunnedDuration = abilityUsed.durationRounds;
             }
         }
-        else if (_petBattlePet.cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.DAMAGE_PLUS_STUN)
+        else if (cooldownRoundsLeft <= 0 && abilityUsed.abilityTypeId == PetBattlePetAIConstants.DAMAGE_PLUS_STUN)
         {
             for (int i = 0; i < opponentCards.Count; i++)
             {
@@ -138,9 +141,11 @@ public class PetBattlePetAICardComponent : MonoBehaviour
                     Debug.Log("DAMAGE_PLUS_STUN miss on " + opponentCards[i].GetPetBattlePet().petName);
                     continue;
                 }                
+                opponentCards[i].GetPetBattlePet().health -= abilityUsed.damageValue;
+                opponentCards[i].GetPetBattlePet().stunnedDuration = abilityUsed.durationRounds;
             }
         }
-        else if (_petBattlePet.cooldownRoundsLeft <= 0 && (abilityUsed.abilityTypeId == PetBattlePetAIConstants.AOE_DAMAGE || abilityUsed.abilityTypeId == PetBattlePetAIConstants.AOE_DMG))
+        else if (cooldownRoundsLeft <= 0 && (abilityUsed.abilityTypeId == PetBattlePetAIConstants.AOE_DAMAGE || abilityUsed.abilityTypeId == PetBattlePetAIConstants.AOE_DMG))
         {
             for (int i = 0; i < opponentCards.Count; i++)
             {
@@ -150,6 +155,7 @@ public class PetBattlePetAICardComponent : MonoBehaviour
                     Debug.Log("AOE_DAMAGE miss on " + opponentCards[i].GetPetBattlePet().petName);
                     continue;
                 }  
+                opponentCards[i].GetPetBattlePet().health -= abilityUsed.damageValue;
             }
         }
         // Runs for every ability that reaches this point, including misses inside area branches,
