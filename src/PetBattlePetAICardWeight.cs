@@ -132,7 +132,7 @@ public class PetBattlePetAICardWeight
             if (abilityUsed.abilityTypeId == PetBattlePetAIConstants.HEAL_OVER_TIME || abilityUsed.abilityTypeId == PetBattlePetAIConstants.DIRECT_HEAL)
             {
                 // If the target is at or above its full health, healing it is worth nothing.
-                if (appliedOnPet.health >= appliedOnPetInfoState.health)
+                if (appliedOnPetInfoState.health >= appliedOnPet.health)
                 {
                     //oponents not damage  then cares not about healing inflicted 
                         return 0;
@@ -152,7 +152,7 @@ public class PetBattlePetAICardWeight
             {
                 ++abilityWeigth;
             }
-            int wellNow = petBattlePet.health - petOtherAbilityMaxDemage;
+            int wellNow = petInfoState.health - petOtherAbilityMaxDemage;
             if (wellNow <= 0)
             {
                 //needs healing heals has priority and decides alone

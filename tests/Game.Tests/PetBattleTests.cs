@@ -121,6 +121,18 @@ namespace Game.Tests
             }
         }
 
+        // The arena's AI weighs a heal by the hurt pet's health in the battle against its full health: a pet of 100 down to 20
+        // scores its own heal 1 for healing and 2 more for being one hit from a knockout.
+        [Fact]
+        public void TheAiWeighsItsHurtPetsHealByItsHealthInTheBattle()
+        {
+            var pet = new PetBattlePetsXML.PetBattlePet { health = 100 };
+            var heal = new PetBattlePetsXML.PetBattlePetAbility { abilityTypeId = PetBattlePetAIConstants.DIRECT_HEAL, abilityTargetId = PetBattlePetAIConstants.SINGLE_FRIENDLY_PET, healthValue = 30 };
+            var state = new PetInfoState(null, 20, 3);
+
+            Assert.Equal(3, PetBattlePetAICardWeight.CalculateAbilityWeightForRoundInArena(pet, pet, heal, state, state));
+        }
+
         [Fact]
         public void BattleAgainstTheAiRunsToItsWinner()
         {
