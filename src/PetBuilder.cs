@@ -513,12 +513,12 @@ public class PetBuilder
             {
                 Dictionary<VFXInfo.VFXType, List<UnityEngine.Object>> VFXsDict = new Dictionary<VFXInfo.VFXType, List<UnityEngine.Object>>();
 
-                if (string.IsNullOrEmpty(_petInformation.VFXBankNameGlobal) ||
-                    (FillVFXDict(VFXsDict, GameFlow.VFXBankManager.GetBank(_petInformation.VFXBankNameGlobal)) &&
+                if ((string.IsNullOrEmpty(_petInformation.VFXBankNameGlobal) ||
+                    FillVFXDict(VFXsDict, GameFlow.VFXBankManager.GetBank(_petInformation.VFXBankNameGlobal))) &&
                     (string.IsNullOrEmpty(_petInformation.VFXBankNameAbility) ||
                     FillAbilityVFXDict(VFXsDict, GameFlow.VFXBankManager.GetBank(_petInformation.VFXBankNameAbility))) &&
                     (string.IsNullOrEmpty(_petInformation.VFXBankNameSpecific) ||
-                    FillVFXDict(VFXsDict, GameFlow.VFXBankManager.GetBank(_petInformation.VFXBankNameSpecific)))))
+                    FillVFXDict(VFXsDict, GameFlow.VFXBankManager.GetBank(_petInformation.VFXBankNameSpecific))))
                 {
                     foreach (VFXInfo.VFXType vfxType in VFXsDict.Keys)
                     {
@@ -628,12 +628,12 @@ public class PetBuilder
         {
             Dictionary<SFXInfo.SFXType, List<UnityEngine.Object>> sfxDict = new Dictionary<SFXInfo.SFXType, List<UnityEngine.Object>>();
 
-            if (string.IsNullOrEmpty(_petInformation.SFXBankNameGlobal) ||
-                (FillSFXDict(sfxDict, GameFlow.SFXBankManager.GetBank(_petInformation.SFXBankNameGlobal)) &&
+            if ((string.IsNullOrEmpty(_petInformation.SFXBankNameGlobal) ||
+                FillSFXDict(sfxDict, GameFlow.SFXBankManager.GetBank(_petInformation.SFXBankNameGlobal))) &&
                 (string.IsNullOrEmpty(_petInformation.SFXBankNameAbility) ||
                 FillSFXAbilityDict(sfxDict, GameFlow.SFXBankManager.GetBank(_petInformation.SFXBankNameAbility))) &&
                 (string.IsNullOrEmpty(_petInformation.SFXBankNameSpecific) ||
-                FillSFXDict(sfxDict, GameFlow.SFXBankManager.GetBank(_petInformation.SFXBankNameSpecific)))))
+                FillSFXDict(sfxDict, GameFlow.SFXBankManager.GetBank(_petInformation.SFXBankNameSpecific))))
             {
                 foreach (SFXInfo.SFXType sfxType in sfxDict.Keys)
                 {
