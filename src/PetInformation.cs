@@ -649,9 +649,9 @@ public class PetInformation : MonoBehaviour, IParticleCallbackHandler
         // above Unknown are ignored.
         if (tmpSplit.Length >= 2)
         {
-            // int.Parse throws if the first field is not a number.
-            var type = int.Parse(tmpSplit[0]);
-            if (type < (int)StateSyncType.Unknown)
+            // A first field that is not a number is ignored.
+            int type;
+            if (int.TryParse(tmpSplit[0], out type) && type < (int)StateSyncType.Unknown)
             {
                 Sync(new PetState_SyncEvent(string.Empty, Clock.time, (StateSyncType)type, tmpSplit[1]));
             }
