@@ -90,7 +90,11 @@ public class PetStateAbilityDamageZone : PetState {
         // Names not defined in VFXType are rejected before Enum.Parse, which would throw on them.
         if (_petInformation != null && Enum.IsDefined(typeof(VFXInfo.VFXType), fxName) && (VFXInfo.VFXType)Enum.Parse(typeof(VFXInfo.VFXType), fxName) == VFXInfo.VFXType.AbilityOnTarget) {
             if (_particlesController != null) { //Everytime we play, we need to reset the base again.
-                _particlesController.PlayParticles(fxName, _petInformation.SlaveToFollow.transform, -1, Vector3.zero);
+                if (play) {
+                    _particlesController.PlayParticles(fxName, _petInformation.SlaveToFollow.transform, -1, Vector3.zero);
+                } else {
+                    _particlesController.FadeParticles(fxName);
+                }
             }
             return true;
         }
