@@ -65,12 +65,11 @@ public class PetStateAbilityDefensiveBarrier : PetState {
     }
 
     public override void UpdateEffect(EffectDefines.AppliedStatusEffect effect) {
-        // Ticks of 3 or more are ignored; with 3 entries, ticks 1 gives index 2 and ticks 2 gives
+        // Ticks of 0 or of 3 or more are ignored; with 3 entries, ticks 1 gives index 2 and ticks 2 gives
         // index 1.
-        if (effect.ticks < _fxNames.Length) {
+        if (effect.ticks > 0 && effect.ticks < _fxNames.Length) {
             ParticlesController activePetParticlesController = _petInformation.SlaveToFollow.GetComponent<ParticlesController>();
             _particlesController.StopParticles(_shieldFx, null, -1);
-            // A ticks value of 0 would give index 3, past the end of the array.
             _shieldFx = _fxNames[_fxNames.Length - effect.ticks];
             _particlesController.PlayParticles(_shieldFx, null, -1, activePetParticlesController.DefaultParticlesJoints.position);
         }
