@@ -49,6 +49,7 @@ public class PlayButton : UiForm {
 
     JsonData status = json["status"];
     if(status == null || !status.IsBoolean || !(bool)status) {
+      shardingUser = false;
       ErrorMessage("Login service down. Please try again later");
     } else {
       //Read the sid and host values.
