@@ -154,7 +154,12 @@ public class PlayerStatus : InterObjStatus
     {
         // This comes from the server-side hotbar, not from HotbarPrefabName. The method returns
         // null whenever the two disagree on the prefab in the selected slot.
-        A2m.Server.ItemDescription itemDescription = GameGlobals.CharacterInfos.PlayerInfos.Character.Hotbar.getItem(_selectedHotbarIndex).ItemDescription;
+        if (_selectedHotbarIndex == -1)
+        {
+            return null;
+        }
+        A2m.Server.Item hotbarItem = GameGlobals.CharacterInfos.PlayerInfos.Character.Hotbar.getItem(_selectedHotbarIndex);
+        A2m.Server.ItemDescription itemDescription = hotbarItem != null ? hotbarItem.ItemDescription : null;
 
         if (itemDescription != null)
         {
@@ -953,7 +958,7 @@ public class PlayerStatus : InterObjStatus
 				{
 					A2m.Server.ItemDescription item = GameGlobals.ItemHandler.GetItemFromId(GameFlow.Pet.ItemId);
 					// Pet mode can only be toggled in trail levels that are not mini-games.
-					if (item != null && IsInATrail() && !GameFlow.InfoLevel.IsAMiniGame())
+					if (item != null && IsInATrail() && (GameFlow.InfoLevel == null || !GameFlow.InfoLevel.IsAMiniGame()))
 					{
 						GameGlobals.PetHandler.RequestPetModeToggle();
 					}

@@ -94,7 +94,7 @@ public class UIPetHotkey : UIHotkey
              bool isInTrail = PlayerStatus.IsInATrail();
 	         // Outside a trail, or inside a mini game, the slot is drawn gray and autonomy is
 	         // forced off.
-	         if(GameFlow.PlayerStatus != null && isInTrail && !GameFlow.InfoLevel.IsAMiniGame())
+	         if(GameFlow.PlayerStatus != null && isInTrail && (GameFlow.InfoLevel == null || !GameFlow.InfoLevel.IsAMiniGame()))
 	         {
 		         isAutonomous = GameGlobals.CharacterInfos.PlayerInfos.Character.PetAutonomous;
 		         canUseColor  = Color.white;
