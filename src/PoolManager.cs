@@ -443,6 +443,7 @@ public class PoolManager : MonoBehaviour {
 				}
 			}
 			_instantiatedPoolObjects.Remove(objectName.ToLower());
+			_poolObjectToDestroy.Remove(objectName.ToLower());
 		}
 	}
 	
@@ -469,8 +470,8 @@ public class PoolManager : MonoBehaviour {
 		
 		// The FX parents are rebuilt empty, and AvatarFXParent and MainFXParent are repointed to
 		// them so new instances land under the fresh folders.
-		GameObject certified=(GameObject) Instantiate(new GameObject("AvatarFX"));
-		GameObject caFX=(GameObject) Instantiate(new GameObject("OtherFX"));
+		GameObject certified=new GameObject("AvatarFX");
+		GameObject caFX=new GameObject("OtherFX");
 		
 		certified.transform.parent=transform;
 		caFX.transform.parent=transform;
