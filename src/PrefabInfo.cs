@@ -11,8 +11,7 @@ public class PrefabInfo : IDisposable
 {
     public const string SpawnPointName = "Spawn point";
     /// <summary>
-    /// Static, so switching it changes OffsetInstantiation, PivotRelativeToBBox and
-    /// CenterPointLocal for every instance at once.
+    /// Static, so switching it changes OffsetInstantiation for every instance at once.
     /// </summary>
     public static bool EnableFloorHandling = true;
 
@@ -225,10 +224,9 @@ public class PrefabInfo : IDisposable
         get
         {
             ThrowIfUnknown("PivotRelativeToBBox");
-            // OffsetInstantiation already includes floor height when EnableFloorHandling is on,
-            // and the floor is added again below: offset.y 0.5 and floor 0.3 give 0.8 here and 1.1
-            // in the result.
-            Vector3 offsetInstantiationWithoutFloorHeight = OffsetInstantiation;
+            // The raw offset is taken here and the floor is added once below: offset.y 0.5 and
+            // floor 0.3 give 0.8 in the result.
+            Vector3 offsetInstantiationWithoutFloorHeight = OffsetInstantiationWithoutFloorHeight;
 
             return new Vector3(offsetInstantiationWithoutFloorHeight.x,
                       offsetInstantiationWithoutFloorHeight.y + ObjectFloorHeight,
@@ -263,7 +261,7 @@ public class PrefabInfo : IDisposable
             Vector3 centerPointLocal = new Vector3(ObjectSize.x / 2f, ObjectSize.y / 2f, ObjectSize.z / 2f);
             // Size (2,2,1), offset (0.5,0,0), floor 0 with floor handling off gives (0.5,1,0).
             Vector3 localPosition = new Vector3(centerPointLocal.x - OffsetInstantiation.x, 
-                                                centerPointLocal.y - OffsetInstantiation.y - ObjectFloorHeight, 
+                                                centerPointLocal.y - OffsetInstantiationWithoutFloorHeight.y - ObjectFloorHeight, 
                                                 - OffsetInstantiation.z);
             return localPosition;
         }
