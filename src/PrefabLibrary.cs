@@ -587,7 +587,7 @@ public class PrefabLibrary
 				}
 				// Sizes are in kilobytes; an empty size attribute converts to 0 and is later
 				// logged by the size sum.
-				int size = Convert.ToInt32 (assetElement.GetAttribute ("size"));
+				int size = string.IsNullOrEmpty(assetElement.GetAttribute ("size")) ? 0 : Convert.ToInt32 (assetElement.GetAttribute ("size"));
 				// Language tags are mapped to enum names by swapping "-" for "_".
 				RFC1766Locales.LanguageCodes locales = (RFC1766Locales.LanguageCodes) Enum.Parse(typeof(RFC1766Locales.LanguageCodes),assetElement.GetAttribute ("language").Replace ("-", "_"));
 				AssetInfo ainfo = new AssetInfo(assetElement.GetAttribute ("name"),
