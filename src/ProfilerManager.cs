@@ -331,10 +331,10 @@ public class ProfilerManager : MonoBehaviour
 					}
 					break;
 				case ProfilingState.TerminateProfiling:
-					// There is no transition out of TerminateProfiling, so the completion event is
-					// sent again on every frame.
+					// The completion event is sent once, then the machine returns to Idle.
 					_isSessionCreated = false;
 					ReportTerminateProfiling();
+					_profilingState = ProfilingState.Idle;
 					break;
 			}
 		}
