@@ -135,8 +135,8 @@ public class Profiling
 
 		foreach (string line in lines)
 		{
-			// Console.Write adds no line breaks, so the lines come out joined together.
-			Console.Write(line);
+			// Console.WriteLine puts each line of the report on its own line.
+			Console.WriteLine(line);
 		}
 	}
 
