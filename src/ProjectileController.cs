@@ -153,9 +153,9 @@ public class ProjectileController : DataComponentAccessor
         {
             if (_speed.magnitude == 0)
                 _meshRenderer.enabled = true;
-            else if(_avatarSource == null || Mathf.Abs(newPos.x - _avatarSource.transform.position.x) > 0.75f || _speed.magnitude == 0)
+            else if(_avatarSource != null && (Mathf.Abs(newPos.x - _avatarSource.transform.position.x) > 0.75f || _speed.magnitude == 0))
                 _meshRenderer.enabled = true;
-            else if(_customAvatarSource == null || Mathf.Abs(newPos.x - _customAvatarSource.transform.position.x) > 0.75f)
+            else if(_avatarSource == null && (_customAvatarSource == null || Mathf.Abs(newPos.x - _customAvatarSource.transform.position.x) > 0.75f))
                 _meshRenderer.enabled = true;
             
         }
