@@ -53,12 +53,12 @@ public class ProjectileProperties : AiProperties
 		// be read into the wrong fields.
 		return new StringBuilder()
             .Append(projectilePrefabName).Append(';')
-            .Append(projectileSpeed).Append(';')
-			.Append(projectileAngle).Append(';')
+            .Append(projectileSpeed.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(projectileAngle.ToString(CultureInfo.InvariantCulture)).Append(';')
 			.Append(projectileCntPerRound).Append(';')
-			.Append(delayPerShot).Append(';')
-			.Append(delayBetweenFireRounds).Append(';')
-            .Append(gravity).Append(';')
+			.Append(delayPerShot.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(delayBetweenFireRounds.ToString(CultureInfo.InvariantCulture)).Append(';')
+            .Append(gravity.ToString(CultureInfo.InvariantCulture)).Append(';')
             .Append(isTracking ? 1 : 0).Append(';')
             .ToString();
 	}

@@ -86,6 +86,25 @@ namespace Game.Tests
             Assert.Empty(level.GetAllObjectsOfPrefabNameInAllPlanes("Spawn point"));
         }
 
+        // An enemy's projectile and shooting settings, saved as text by the editor on a machine whose decimal
+        // separator is a comma, are read back with the same values.
+        [Fact]
+        public void EnemyShotSettingsAreReadBackOnACommaDecimalMachine()
+        {
+            System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("fr-FR");
+            try
+            {
+                var projectile = new ProjectileProperties(new ProjectileProperties("Bullet", 1.5f, 30.25f, 3, 0.2f, 2.5f, 9.8f, true).ToString());
+                Assert.Equal(1.5f, projectile.projectileSpeed);
+                Assert.Equal(9.8f, projectile.gravity);
+                var shooting = new ShootingProperties(new ShootingProperties(2, 45.5f, 0.25f, 0.5f, 3, 1.5f, 0.75f, 1.25f, 12.5f, true, 10.5f).ToString());
+                Assert.Equal(45.5f, shooting.shooting_FireSpreadAngle);
+                Assert.Equal(10.5f, shooting.shooting_FireSpreadStartAngle);
+            }
+            finally { System.Globalization.CultureInfo.CurrentCulture = culture; }
+        }
+
         // SceneData with its two download managers and failure handler, as the editor's first scene holds them
         internal static SceneData AddSceneData(List<GameObject> made)
         {
