@@ -299,10 +299,10 @@ public class QuestCatalogXML : BundledXML
 	        {
 				if(ValidPreviousQuest(quest, entry.Value))
 				{
-		            // A previous-quest id missing from the catalog makes prevQuest null and throws
-		            // on the next line.
+		            // A previous-quest id missing from the catalog makes prevQuest null, and the
+		            // entry is skipped.
 		            QuestDescription prevQuest = GameFlow.QuestCatalog.GetQuestData(entry.Key);
-					QuestLineDescription prevQuestLine = GameFlow.QuestCatalog.GetQuestLineData(prevQuest.QuestLineId);
+					QuestLineDescription prevQuestLine = prevQuest != null ? GameFlow.QuestCatalog.GetQuestLineData(prevQuest.QuestLineId) : null;
 					
 					if (prevQuestLine != null)
 		            {	
@@ -335,7 +335,7 @@ public class QuestCatalogXML : BundledXML
 				if(ValidPreviousQuest(firstQuestToDisplay, entry.Value))
 				{
 		            QuestDescription prevQuest = GameFlow.QuestCatalog.GetQuestData(entry.Key);
-					QuestLineDescription prevQuestLine = GameFlow.QuestCatalog.GetQuestLineData(prevQuest.QuestLineId);
+					QuestLineDescription prevQuestLine = prevQuest != null ? GameFlow.QuestCatalog.GetQuestLineData(prevQuest.QuestLineId) : null;
 						
 					if ((prevQuestLine != null) && (prevQuestLine.ShowInJournal == true) && (prevQuestLine.TribeType == questLine.TribeType))
 					{
