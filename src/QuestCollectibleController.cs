@@ -69,8 +69,9 @@ public class QuestCollectibleController : CollectibleController
 			else
 			{
 				_playingParticles = true;
-				// PrefabParticles[0] is read without a count check, unlike the other call sites.
-				_particleController.PlayParticles(_particleController.PrefabParticles[0], transform, -1, transform.position);
+				// PrefabParticles[0] is read only when the list is not empty, as at the other call sites.
+				if(_particleController.PrefabParticles.Count > 0)
+					_particleController.PlayParticles(_particleController.PrefabParticles[0], transform, -1, transform.position);
 			}
 		}	
     }
