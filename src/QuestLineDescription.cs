@@ -1177,8 +1177,9 @@ public class SoundTheme
         GameFlow.SceneData.UnloadBundle(_ambientSound);
         GameFlow.SceneData.UnloadBundle(_underwaterAmbientSound);
         GameFlow.SceneData.UnloadBundle(_musicTheme);
-        foreach (string ma in _musicAmbient)
-            GameFlow.SceneData.UnloadBundle(ma);
+        if (_musicAmbient != null)
+            foreach (string ma in _musicAmbient)
+                GameFlow.SceneData.UnloadBundle(ma);
         GameFlow.SceneData.UnloadBundle(_musicBattle);
         GameFlow.SceneData.UnloadBundle(_musicBattleEndVictory);
         GameFlow.SceneData.UnloadBundle(_musicBattleEndLose);
