@@ -147,8 +147,8 @@ public class SpawnerController : MonoBehaviour {
         if (GetSceneBuilder())
         {
             _sceneBuilder.SendMessage("ChangeSpawnPoint", spawnPoint);
-            // If no SpawnPoint exists, spawnPoint is null here and PositionToString throws.
-            Debug.Log(string.Format("SpawnerController.ChangeSpawnPoint({0}): {1}", dir, spawnPoint.PositionToString()));
+            // If no SpawnPoint exists, spawnPoint is null here and is logged as "null".
+            Debug.Log(string.Format("SpawnerController.ChangeSpawnPoint({0}): {1}", dir, spawnPoint ? spawnPoint.PositionToString() : "null"));
         }
 
         return spawnPoint;
@@ -214,7 +214,7 @@ public class SpawnerController : MonoBehaviour {
         if (GetSceneBuilder())
         {
             _sceneBuilder.SendMessage("ChangeSpawnPoint", spawnPoint);
-            Debug.Log(string.Format("SpawnerController.ChangeSpawnPointByX({0}, ({1}, {2}, {3})): {4}", dir, position.x, position.y, position.z > 1.0f ? 1 : 0, spawnPoint.PositionToString()));
+            Debug.Log(string.Format("SpawnerController.ChangeSpawnPointByX({0}, ({1}, {2}, {3})): {4}", dir, position.x, position.y, position.z > 1.0f ? 1 : 0, spawnPoint ? spawnPoint.PositionToString() : "null"));
         }
 
         return spawnPoint;
