@@ -301,6 +301,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
     private void OnEnable()
     {
         GameFlow.RoomManager = this;
+        GameGlobals.RoomHandler.OnCreateGameObject -= new A2m.Server.RoomHandler.OnCreateGameObjectDelegate(OnCreateGameObject);
+        GameGlobals.RoomHandler.OnCreateGameObject += new A2m.Server.RoomHandler.OnCreateGameObjectDelegate(OnCreateGameObject);
     }
 
     /// <summary>
@@ -562,7 +564,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
                         catch (System.Exception ex)
                         {
                             LogFacade.warn(LogFacade.Context.RoomManager, "Could not parse init data of game object " + current.Key + " of its component " + current2.Key, sceneObject);
-                            LogFacade.warn(ex.InnerException.Message + "\n" + ex.InnerException.StackTrace + "\n\n");
+                            System.Exception inner = ex.InnerException ?? ex;
+                            LogFacade.warn(inner.Message + "\n" + inner.StackTrace + "\n\n");
                         }
                         // Every component that was not delayed is marked done, including one whose
                         // init threw or that has no matching component, so a failing entry is not
@@ -645,6 +648,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
         GameGlobals.FriendsHandler.OnAcceptInvite -= new A2m.Server.FriendsHandler.OnAcceptInviteDelegate(this.OnAcceptInvite);
         GameGlobals.FriendsHandler.OnDeleteFriend -= new A2m.Server.FriendsHandler.OnDeleteFriendDelegate(this.OnDeleteFriend);
         GameGlobals.FriendsHandler.OnBlockCharacter -= new A2m.Server.FriendsHandler.OnBlockCharacterDelegate(this.OnBlockCharacter);
+        GameGlobals.RoomHandler.OnCreateGameObject -= new A2m.Server.RoomHandler.OnCreateGameObjectDelegate(OnCreateGameObject);
         this._eventQueues = null;
     }
 
@@ -1408,7 +1412,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
         {
             GameFlow.SceneObjects.Add(gameObject.name, gameObject);
         }
-        UnityEngine.GameObject gameObject2 = GameFlow.HUDWindow.transform.FindChild("9_loginInfoTemp").gameObject;
+        UnityEngine.Transform loginInfoTransform = GameFlow.HUDWindow.transform.FindChild("9_loginInfoTemp");
+        UnityEngine.GameObject gameObject2 = loginInfoTransform != null ? loginInfoTransform.gameObject : null;
         if (gameObject2 != null && GameGlobals.Connection.ClientState.Player != null)
         {
             this._uiLoginInfo = gameObject2.GetComponent<UILabel>();
