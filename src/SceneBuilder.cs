@@ -1375,10 +1375,10 @@ public class SceneBuilder : MonoBehaviour
 		{
 			AssetBundleDownload assetBundle = prefabCurrentlyInstantiating.AssetBundleDownload;
 			
-			// Objects stay as real instances when combining is off, when the prefab keeps its
-			// objects after combining, or for bridges (which need plane switch triggers). All
-			// other objects only contribute meshes.
-			if (!_enableMeshCombine || !prefab.DestroyGameObjectAfterMeshCombine  || prefab.PrefabType == PrefabInfo.TypePrefab.Bridge)
+			// Objects stay as real instances when combining is off, when the prefab has no combine
+			// type, when the prefab keeps its objects after combining, or for bridges (which need
+			// plane switch triggers). All other objects only contribute meshes.
+			if (!_enableMeshCombine || prefab.MeshCombineType == MeshCombinePrefab.MeshcombineType.None || !prefab.DestroyGameObjectAfterMeshCombine  || prefab.PrefabType == PrefabInfo.TypePrefab.Bridge)
 			{
 				foreach (ScenePosition loadUnit in loadUnits)
 				{
@@ -1694,13 +1694,13 @@ public class SceneBuilder : MonoBehaviour
 							size.x = interactiveObject.KeyInteractionTriggerRadiusX*2f;
 							size.y = interactiveObject.KeyInteractionTriggerRadiusY*2f;
 						}
-						else
+						else if (instBox != null)
 						{
 							size.x = instBox.size.x;
 							size.y = instBox.size.y;
 						}
 					}
-					else
+					else if (instBox != null)
 					{
 						size.x = instBox.size.x;
 						size.y = instBox.size.y;
