@@ -226,8 +226,7 @@ public class ServerManager : MonoBehaviour
 
 
             // Every test below matches substrings, not exact keys, so one argument can hit several
-            // branches. "+sid" and "+user" both add "login.user", and SortedDictionary.Add throws
-            // ArgumentException on a duplicate key.
+            // branches. "+sid" and "+user" both set "login.user", and the "+user" value is kept.
             if (str.Contains(findarg))
 			{
 				found = true;
@@ -248,7 +247,7 @@ public class ServerManager : MonoBehaviour
 
             if (str.Contains("user"))
 			{
-                argdict.Add("login.user", pair[1]);
+                argdict["login.user"] = pair[1];
             }
 
             if (str.Contains("puid"))
@@ -292,7 +291,8 @@ public class ServerManager : MonoBehaviour
             {
                 Debug.Log("sid found");  
                 argdict.Add("login.sid", pair[1]);
-                argdict.Add("login.user", ".");
+                if (!argdict.ContainsKey("login.user"))
+                    argdict.Add("login.user", ".");
             }
 
             if (args[i].Contains("screen-width"))
@@ -579,8 +579,8 @@ public class ServerManager : MonoBehaviour
 
 			if (hostport.Length >= 1)
 			{
-				// Only the first DNS address is used. A failed lookup throws an exception that the
-				// ConnectionManagerError catch does not handle.
+				// Only the first DNS address is used. A failed lookup is handled by the
+				// SocketException catch below.
 				IPHostEntry ipHE = Dns.GetHostEntry(hostport[0]);
 				IPAddress ipAdd = (IPAddress)ipHE.AddressList[0];
 				_connManager.socketHost = ipAdd.ToString();
@@ -601,6 +601,11 @@ public class ServerManager : MonoBehaviour
 		catch (ConnectionManagerError e)
 		{
 			GameFlow.LogError("ConnectionManager: " + e.Message);
+		}
+		catch (SocketException e)
+		{
+			GameFlow.LogError("host lookup failed: " + loginHost + ": " + e.Message);
+			GameGlobals.Notifier.Notify(new Error(Error.Severity.FATAL, Error.Code.DATA_BAD, "Host lookup failed: " + loginHost));
 		}
 	}
 
