@@ -24,7 +24,7 @@ public class LauncherPatcher : MonoBehaviour {
 	public string launcherExePathWin = "/launcher/launcher.exe";
 	public string launcherExePathOsx = "/launcher.app";
 
-	public string commandlinPath = Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor ? "." : System.IO.Path.GetDirectoryName(System.Environment.CommandLine) + '/';
+	public string commandlinPath = Application.platform == RuntimePlatform.WindowsEditor || Application.platform == RuntimePlatform.OSXEditor ? "." : System.IO.Path.GetDirectoryName(System.Environment.GetCommandLineArgs()[0]) + '/';
 
 	public Patcher.Environment environment;
 

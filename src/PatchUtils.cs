@@ -12,7 +12,7 @@ class PatchUtils {
 	public string winCurrentVersionInfoPath = "/../current.txt";
 	public string osxCurrentVersionInfoPath = "/../../../current.txt";
 
-	public string commandlinPath = System.IO.Path.GetDirectoryName(System.Environment.CommandLine);
+	public string commandlinPath = System.IO.Path.GetDirectoryName(System.Environment.GetCommandLineArgs()[0]);
 
 	private WWW patchGetter;
 	private Versioning.VersionManager versionManager;

@@ -40,7 +40,7 @@ public class Patcher : MonoBehaviour {
 	public string onErrorStatus       = "An error occurred";
 	
 	private string commandlinPath = Path.GetDirectoryName(
-            System.Environment.CommandLine
+            System.Environment.GetCommandLineArgs()[0]
             );
 
 

@@ -27,7 +27,7 @@ public class Settings : MonoBehaviour {
 	//Guards access to cached, so we don't read and write it from two different threads
 	private object cacheLock = new object();
 
-	private string commandlinePath = System.IO.Path.GetDirectoryName(System.Environment.CommandLine);
+	private string commandlinePath = System.IO.Path.GetDirectoryName(System.Environment.GetCommandLineArgs()[0]);
 
 	public class LauncherSettings {
 		public string baseUrl = "http://www.game-qa.example";
