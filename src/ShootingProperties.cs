@@ -64,16 +64,16 @@ public class ShootingProperties : AiProperties
 		// written as 1 or 0 so it can be read back.
 		return new StringBuilder()
 			.Append(shooting_NbBulletsPerRound).Append(';')
-			.Append(shooting_FireSpreadAngle).Append(';')
-			.Append(shooting_DelayBetweenBullet).Append(';')
-			.Append(shooting_DelayShoot_Anim).Append(';')
+			.Append(shooting_FireSpreadAngle.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(shooting_DelayBetweenBullet.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(shooting_DelayShoot_Anim.ToString(CultureInfo.InvariantCulture)).Append(';')
 			.Append(shooting_NbFireRounds).Append(';')
-			.Append(shooting_DelayBetweenFireRound).Append(';')
-			.Append(shooting_StartCoolDownTime).Append(';')
-			.Append(shooting_EndCoolDownTime).Append(';')
-			.Append(shooting_ProjectileSpeed).Append(';')
+			.Append(shooting_DelayBetweenFireRound.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(shooting_StartCoolDownTime.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(shooting_EndCoolDownTime.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(shooting_ProjectileSpeed.ToString(CultureInfo.InvariantCulture)).Append(';')
             .Append(shooting_FireSpreadClockwise ? 1 : 0).Append(';')
-            .Append(shooting_FireSpreadStartAngle).Append(';')
+            .Append(shooting_FireSpreadStartAngle.ToString(CultureInfo.InvariantCulture)).Append(';')
 			.ToString();
 	}
 }
