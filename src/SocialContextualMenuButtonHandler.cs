@@ -296,6 +296,10 @@ public class SocialContextualMenuButtonHandler : MonoBehaviour
 
     private void OnAchievementsButton()
     {
+        if (string.IsNullOrEmpty(CurrentMonkeySelected) || !GameGlobals.CharacterInfos.AvatarsInfos.ContainsKey(CurrentMonkeySelected))
+        {
+            return;
+        }
         GameFlow.HUDWindow.MenuInstantiateDone += OpenMenuLoadedAchievementShowCase;
         GameFlow.HUDWindow.OpenMenu(GameFlow.HUDWindow.AchievementShowCase);
     }
