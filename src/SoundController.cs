@@ -114,9 +114,9 @@ public class SoundController : MonoBehaviour, IPrefabDependencies
             foreach (string soundName in SoundName)
             {
                 // Empty entries are skipped. The first name the SoundBank can't supply yet stops
-                // the pass, and the whole list is retried next frame, which re-requests the names
-                // that already succeeded.
-                if (!string.IsNullOrEmpty(soundName) && !RequestSound(soundName))
+                // the pass, and the list is retried next frame, skipping the names that were
+                // already requested.
+                if (!string.IsNullOrEmpty(soundName) && !_requestedSoundName.Contains(soundName) && !RequestSound(soundName))
                 {
                     _poolingSystemCompleted = false;
                     break;
@@ -365,8 +365,8 @@ public class SoundController : MonoBehaviour, IPrefabDependencies
                 {
                     GameObject tempObj = (GameObject)Instantiate(soundToPlay);
                     soundScript = tempObj.GetComponent<SoundScript>();
-                    // parentTransform is dereferenced here even when it is null.
-                    tempObj.transform.position = parentTransform.position;
+                    // Without a parent, the sound is placed at this controller's position.
+                    tempObj.transform.position = parentTransform != null ? parentTransform.position : transform.position;
 
                     if (parentToTransform)
                     {
@@ -387,7 +387,7 @@ public class SoundController : MonoBehaviour, IPrefabDependencies
                 bool existSoundInfo = false;
                 foreach (QueueSoundInfo soundInfo in _queuedSoundList)
                 {
-                    if (soundInfo.SoundName == soundName)
+                    if (soundInfo.SoundName == saveSoundName)
                     {
                         existSoundInfo = true;
                         break;
@@ -397,7 +397,7 @@ public class SoundController : MonoBehaviour, IPrefabDependencies
                 //the sound isn't queued already, let's queue it up
                 if (!existSoundInfo)
                 {
-                    _queuedSoundList.Add(new QueueSoundInfo(soundName, parentTransform, animationID, parentToTransform, pitchModifier));
+                    _queuedSoundList.Add(new QueueSoundInfo(saveSoundName, parentTransform, animationID, parentToTransform, pitchModifier));
                 }
             }
         }
