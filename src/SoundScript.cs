@@ -40,6 +40,7 @@ public class SoundScript : PoolObject
     private bool _fadeOut;
     private float _forcedAudioVolume = -1;
     private AudioClip _lastClipPlayed;
+    private float[] _configuredPercentages;
     public int PoolMaxInstance = 1;
 #pragma warning restore 0649
 
@@ -271,8 +272,15 @@ public class SoundScript : PoolObject
     private void VerifyPercentages()
     {
         float allPct = 0;
-        foreach (RandomAudioClip clip in AudioClips)
+        if (null == _configuredPercentages || _configuredPercentages.Length != AudioClips.Length)
         {
+            _configuredPercentages = new float[AudioClips.Length];
+            for (int j = 0; j < AudioClips.Length; j++)
+                _configuredPercentages[j] = AudioClips[j].Percentage;
+        }
+        for (int i = 0; i < AudioClips.Length; i++)
+        {
+            RandomAudioClip clip = AudioClips[i];
             if (AudioClips.Length > 1 && null != _lastClipPlayed && clip.Sound.name == _lastClipPlayed.name)
             {
                 // The clip played last gets a weight of 0, so a multi-clip sound never repeats the
@@ -281,6 +289,7 @@ public class SoundScript : PoolObject
             }
             else
             {
+                clip.Percentage = _configuredPercentages[i];
                 if (clip.Percentage <= 0)
                 {
                     // Non-positive weights are raised to 0.01, so every other clip keeps a small
