@@ -58,16 +58,16 @@ public class SpikeProperties : AiProperties
 		// The append order must match the parse order in the string constructor, which reads
 		// positions only and no names.
 		return new StringBuilder()
-		    .Append(speedForward).Append(';')
-            .Append(speedBackward).Append(';')
-			.Append(inDurationForward).Append(';')
-			.Append(attackDuration).Append(';')
-			.Append(attackShootTime).Append(';')
-			.Append(inDurationBackward).Append(';')
-            .Append(spreadAngle).Append(';')
-            .Append(detectionRadius).Append(';')
+		    .Append(speedForward.ToString(CultureInfo.InvariantCulture)).Append(';')
+            .Append(speedBackward.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(inDurationForward.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(attackDuration.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(attackShootTime.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(inDurationBackward.ToString(CultureInfo.InvariantCulture)).Append(';')
+            .Append(spreadAngle.ToString(CultureInfo.InvariantCulture)).Append(';')
+            .Append(detectionRadius.ToString(CultureInfo.InvariantCulture)).Append(';')
             .Append(targettedProjectileCount).Append(';')
             .Append(randomProjectileCount).Append(';')
-            .Append(projectileSpeed).Append(';').ToString();
+            .Append(projectileSpeed.ToString(CultureInfo.InvariantCulture)).Append(';').ToString();
 	}
 }
