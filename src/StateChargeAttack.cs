@@ -23,7 +23,7 @@ public class StateChargeAttack : State
 	bool         _serverOut = false;
 	bool         _stomping=false;
 	ChargeAttackZone _chargeAttackZone=null;
-	string 		 _hitId = string.Empty;
+	string 		 _hitId = "-1";
 	const float  FORCE_STOP_DELAY = 0.5f;
 	const float  CHARGE_REQUEST_TIMEOUT = 2f;
 	const float MAX_CHARGE_RESIDUAL_SPEED=12f;
@@ -53,6 +53,7 @@ public class StateChargeAttack : State
 	{
 		_serverOut = false;
 		_stopTime = -1;
+		_hitId = "-1";
 		_started = false;
 		_clientSideStopped = -1;
 		_inStateTime = 	Time.time;
@@ -453,10 +454,10 @@ public class StateChargeAttack : State
 	{
 		_started = true;
 		_startTime = startTime;
-		// Start and target are reset to where the avatar actually is when the server starts the
-		// charge. This discards the ray-checked target.
-		_chargeAttackInfos.ChargingStartPosition = (Vector2)transform.position;
-		_chargeAttackInfos.ChargePositionTarget = _chargeAttackInfos.ChargingStartPosition + _chargeAttackInfos.ChargingMaxDistance;
+		// For free charges the start is reset to where the avatar actually is when the server starts
+		// the charge. Zone starts and the ray-checked target are kept.
+		if (_chargeAttackInfos.ZoneId == -1)
+			_chargeAttackInfos.ChargingStartPosition = (Vector2)transform.position;
 		foreach (string fx in _chargeAttackInfos.ChargeLoopFXs)
 		{
 			_avatarSyncEventGenerator.GenerateFXEvent(fx, transform.position.x, transform.position.y, true);
