@@ -63,11 +63,10 @@ public class StateInLauncher : State
 			return;
 		}
 		
-		if(_waitingForAnswer)
+		if(_waitingForAnswer && tiggeredByID == GameFlow.Slave.name)
 		{
 			_waitingForAnswer = false;
-			// Replies triggered by another player only clear the wait flag, and this state then
-			// carries on as confirmed.
+			// Replies triggered by another player are ignored, and this state keeps waiting.
 			if (tiggeredByID == GameFlow.Slave.name 
 			    && syncEvent.Activate) 
 			{
