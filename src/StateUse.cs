@@ -73,6 +73,8 @@ public class StateUse : State
 	{	
 		_recipeId = -1;
 		_gadgetPrefabName = string.Empty;
+		_gadgetAppearTime = -1f;
+		_gadgetDisappearTime = -1f;
 		_gadgetController = null;
 		_usedItem = null;
 		
@@ -202,7 +204,7 @@ public class StateUse : State
 		
 		// Hides the gadget for other players when the use ended early and no hide has been sent
 		// yet.
-		if (_interupted)
+		if (_interupted || _animationController.IsPlaying(_playingAnim))
 		{
 			if (!string.IsNullOrEmpty(_gadgetPrefabName))
 			{
