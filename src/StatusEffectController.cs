@@ -147,7 +147,7 @@ public class StatusEffectController : MonoBehaviour
 		UpdateNow();
 
         // ensure proper destruction
-        if (_enemyController != null && _enemyController.IsDead)
+        if (!alreadyDestroyed && _enemyController != null && _enemyController.IsDead)
             OnDestroy();
     }
 	
@@ -161,11 +161,11 @@ public class StatusEffectController : MonoBehaviour
 			{
 				transform.position = _linkedToJoint.position;
 			}
-			
-			// Destroy this controller
-			if (_destroyStartTime > 0 && Time.time - _destroyStartTime > 5f)
-				Destroy(this.gameObject);
 		}
+			
+		// Destroy this controller
+		if (_destroyStartTime > 0 && Time.time - _destroyStartTime > 5f)
+			Destroy(this.gameObject);
 	}
 	
 	protected virtual void StatusEffectIn ()
