@@ -363,7 +363,8 @@ public class StatusEffects
 		
 		// Category
 		if (effect == ItemEffectType.BluntDamage || effect == ItemEffectType.EarthDamage || effect == ItemEffectType.FireDamage ||
-		    effect == ItemEffectType.AirDamage || effect == ItemEffectType.IceDamage || effect == ItemEffectType.LightningDamage)
+		    effect == ItemEffectType.AirDamage || effect == ItemEffectType.IceDamage || effect == ItemEffectType.LightningDamage ||
+		    effect == ItemEffectType.PoisonDamage || effect == ItemEffectType.WaterDamage || effect == ItemEffectType.ArmorPiercingDamage)
 			effectInfos.ItemEffectCategory = ItemEffectCategory.Attack;
 		else if (effect == ItemEffectType.Defence || effect == ItemEffectType.EarthDefence || effect == ItemEffectType.FireDefence ||
 		         effect == ItemEffectType.AirDefence || effect == ItemEffectType.IceDefence || effect == ItemEffectType.ResistLightning)
