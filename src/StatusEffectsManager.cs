@@ -174,9 +174,9 @@ public class StatusEffectsManager : CharacterStatsManager
                     // The effect is associated with a buff item, put data in.
                     A2m.Server.ItemEffect itemEffect = item.ItemEffects.Find(e => e.Type == syncEvent.EffectType);
 
-                    // Find returns null if the item has no effect of this type, and reading
-                    // Duration would then throw.
-                    duration = itemEffect.Duration;
+                    // Find returns null if the item has no effect of this type; the synced
+                    // duration is then used.
+                    duration = (itemEffect != null) ? itemEffect.Duration : syncEvent.Duration;
                 }
                 effectToApply.duration = duration;
                 // The server sends the time left, so the start is moved back by the time already
@@ -235,7 +235,7 @@ public class StatusEffectsManager : CharacterStatsManager
                     // **** same prefab = same effect -> refresh the running one
                     if (effect.prefabFrom == syncEvent.PrefabFrom)
                     {
-                        effect.duration = syncEvent.Duration;
+                        effect.duration = effectToApply.duration;
                         // This uses the new effect's full duration, so for an item effect the
                         // start is moved back as on line 165.
                         effect.startTime = Clock.time - (effectToApply.duration - syncEvent.Duration);
@@ -262,9 +262,8 @@ public class StatusEffectsManager : CharacterStatsManager
                         {
                             A2m.Server.ItemDescription itemDescription = GameGlobals.ItemHandler.GetItemFromPrefabName(effect.prefabFrom);
 
-                            // This cast assumes the owner is a SlaveController; any other
-                            // AvatarController throws here.
-                            PetInformation pi = ((SlaveController)_avatarController).PetInformation;
+                            // Only a SlaveController owner carries pet information.
+                            PetInformation pi = (_avatarController is SlaveController) ? ((SlaveController)_avatarController).PetInformation : null;
 
                             if (pi != null && itemDescription != null && itemDescription.ItemId == pi.ItemId)
                             {
@@ -380,7 +379,7 @@ public class StatusEffectsManager : CharacterStatsManager
                     // The effect is associated with a buff item, put data in.
                     A2m.Server.ItemEffect itemEffect = item.ItemEffects.Find(e => e.Type == syncEvent.EffectType);
 
-                    duration = itemEffect.Duration;
+                    duration = (itemEffect != null) ? itemEffect.Duration : syncEvent.Duration;
                 }
                 effectToApply.duration = duration;
                 effectToApply.startTime = Clock.time - (duration - syncEvent.Duration);
@@ -567,7 +566,7 @@ public class StatusEffectsManager : CharacterStatsManager
                 }
                 else if (petAbility != null)
                 {
-                    PetInformation pi = ((SlaveController)_avatarController).PetInformation;
+                    PetInformation pi = (_avatarController is SlaveController) ? ((SlaveController)_avatarController).PetInformation : null;
                     if (pi != null)
                     {
                         pi.HandleParticleCallback(VFXInfo.VFXType.AbilityOnTarget.ToString(), true);
@@ -794,7 +793,7 @@ public class StatusEffectsManager : CharacterStatsManager
                  
                 if (item != null && item.CategoryId == ItemCategory.Pet)
                 {
-                    PetInformation pi = ((SlaveController)_avatarController).PetInformation;
+                    PetInformation pi = (_avatarController is SlaveController) ? ((SlaveController)_avatarController).PetInformation : null;
 
                     if (pi != null && pi.ItemId == item.ItemId)
                     {
