@@ -45,11 +45,11 @@ public class StingerProperties : AiProperties
 	{
 		// Writes six fields in the order the string constructor reads them.
 		return new StringBuilder()
-		    .Append(speedForward).Append(';')
-            .Append(speedBackward).Append(';')
-			.Append(inDurationForward).Append(';')
-			.Append(attackDuration).Append(';')
-			.Append(damageAttackTimeOffset).Append(';')
-			.Append(inDurationBackward).Append(';').ToString();
+		    .Append(speedForward.ToString(CultureInfo.InvariantCulture)).Append(';')
+            .Append(speedBackward.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(inDurationForward.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(attackDuration.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(damageAttackTimeOffset.ToString(CultureInfo.InvariantCulture)).Append(';')
+			.Append(inDurationBackward.ToString(CultureInfo.InvariantCulture)).Append(';').ToString();
 	}
 }
