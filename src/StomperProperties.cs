@@ -32,7 +32,7 @@ public class StomperProperties : AiProperties
 	public override string ToString()
 	{
 		return new StringBuilder()
-			.Append(attackDuration).Append(';')
+			.Append(attackDuration.ToString(CultureInfo.InvariantCulture)).Append(';')
 			.ToString();
 	}
 }
