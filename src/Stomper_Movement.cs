@@ -186,9 +186,9 @@ public class Stomper_Movement : IMovement
 	    }
 	    else
 	    {
-		    // While untriggered, it only keeps running through the second half, ending back at the
+		    // While untriggered, it only keeps running until the cycle ends back at the
 		    // up wait.
-		    if (_currentStep == StomperState.WaitUp || ComputeRatio(time) < _secondStepRatio)
+		    if (_currentStep == StomperState.WaitUp || ComputeRatio(time) <= _firstStepRatio)
 		    {
 			    return false; // the behavior is currently at the beginning or already reach the end point 
 		    }
