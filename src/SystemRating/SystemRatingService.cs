@@ -134,9 +134,9 @@ namespace SystemRating
                 return Rating.BELOW_MIN;
             }
 
-            // With at least the minimum core count the CPU is judged against the recommended
+            // With more than the minimum core count the CPU is judged against the recommended
             // frequency, otherwise against the minimum frequency.
-            if (info.cores >= RatingCriteria.CPU_MIN.cores)
+            if (info.cores > RatingCriteria.CPU_MIN.cores)
             {
                 return info.frequency >= RatingCriteria.CPU_REC.frequency ? Rating.RECOMMENDED : Rating.MEETS_MIN;
             }
