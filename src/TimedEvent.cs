@@ -84,6 +84,7 @@ public class TimedEvent : AbstractModel
 			{
 				partyStartAndEndTime.StartTime = TimeSpan.Zero;
 				partyStartAndEndTime.EndTime = itemTime2.TimeOfDay;
+				break;
 			}
 			else
 			{
