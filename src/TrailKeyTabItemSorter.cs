@@ -13,8 +13,7 @@ public class TrailKeyTabItemSorter : Trade2NPCVendorItemSorter
     }
 
     /// <summary>
-    /// Two non-trail, non-kit items return 1 both ways round, so their relative order is not
-    /// defined by this comparer.
+    /// For two non-trail, non-kit items, the base comparison decides their relative order.
     /// </summary>
     public override int Compare(ItemDescription a, ItemDescription b)
     {
@@ -40,8 +39,8 @@ public class TrailKeyTabItemSorter : Trade2NPCVendorItemSorter
         // We make sure that all trails come before the other items
         else if (a.SubCategoryId != ItemSubCategory.TRAIL_ACCESS && b.SubCategoryId != ItemSubCategory.TRAIL_ACCESS)
         {
-            // None of the items are trails, return 1
-            compareValue = 1;
+            // None of the items are trails, the base comparison decides.
+            compareValue = base.Compare(a, b);
         }
         else if (a.SubCategoryId != ItemSubCategory.TRAIL_ACCESS)
         {
