@@ -11,8 +11,7 @@ public class TrailKeyTabItemSorterOld : Trade2NPCVendorItemSorter
     }
 
     /// <summary>
-    /// Two items that are neither kits nor trails return 1 in both orders, so they have no
-    /// consistent relative order.
+    /// Two items that are neither kits nor trails are ordered by the base comparison.
     /// </summary>
     public override int Compare(ItemDescription a, ItemDescription b)
     {
@@ -38,8 +37,8 @@ public class TrailKeyTabItemSorterOld : Trade2NPCVendorItemSorter
         // We make sure that all trails come before the other items
         else if (a.SubCategoryId != ItemSubCategory.TRAIL_ACCESS && b.SubCategoryId != ItemSubCategory.TRAIL_ACCESS)
         {
-            // None of the items are trails, return 1
-            compareValue = 1;
+            // None of the items are trails, the base comparison decides.
+            compareValue = base.Compare(a, b);
         }
         else if (a.SubCategoryId != ItemSubCategory.TRAIL_ACCESS)
         {
