@@ -106,7 +106,8 @@ public class TriggerArena : TriggerStatue
 		
 		_outroStartTime = Time.time;
         _outroDelay = 0.01f;
-        GameObject finalCameraZoneObject = transform.FindChild("ArenaAltarCZ_End_" + _objectID).gameObject;
+        Transform finalCameraZoneTransform = transform.FindChild("ArenaAltarCZ_End_" + _objectID);
+        GameObject finalCameraZoneObject = finalCameraZoneTransform != null ? finalCameraZoneTransform.gameObject : null;
 
         if(finalCameraZoneObject != null)
         {
@@ -156,6 +157,7 @@ public class TriggerArena : TriggerStatue
         if (_intState == 1 && Time.time - _initTime > 3.0f)
         {
             _intState = -1;
+            _arenaSpawners.Clear();
             GetArenaSpawners();
             bool areAllSpawnersDead = true;
             if (_arenaSpawners.Count > 0)
