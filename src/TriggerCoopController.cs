@@ -324,9 +324,10 @@ public class TriggerCoopController:EventController
     {
         LogFacade.debug(LogFacade.Context.Trigger, "TriggerCoopController.Activate ActivateMessage " + ActiveMessage,this.gameObject);
 
-        // The timer starts locally as soon as the request is made. OnActivation restarts it when
+        // The timer starts locally as soon as an activation is requested. OnActivation restarts it when
         // the server confirms.
-        ActivateSoundTimer();
+        if (activate)
+            ActivateSoundTimer();
 
         // State is never changed directly. The request is queued for the server, and _active
         // changes only in ProcessSyncEvent.
