@@ -1346,7 +1346,7 @@ public class TriggerRace : TriggerStatue
 
                     GameGlobals.MinigameHandler.SendFinishedCutscene(ObjectID);
 				}
-				else if(_currentIntroPhase < 3)
+				else if(_currentIntroPhase >= 0 && _currentIntroPhase < 3)
 				{
 					_currentIntroPhase = 4;
 					StartStatueAnimation(false);
