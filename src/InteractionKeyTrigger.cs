@@ -341,8 +341,8 @@ public class InteractionKeyTrigger : DataComponentAccessor
 
                 GameFlow.HUDWindow.OpenLoadingTimer(false);
 
-                // Unblocks only if the HUD does not still report blocked input.
-                if (!GameFlow.HUDWindow.IsInputBlocked())
+                // Unblocks only if the HUD still reports blocked input.
+                if (GameFlow.HUDWindow.IsInputBlocked())
                 {
                     GameFlow.HUDWindow.BlockPlayerInput(false);
                 }

@@ -336,7 +336,7 @@ public class TriggerWowManager : DataComponentAccessor
         {
             Debug.LogError("We unlocked inputs because the server interaction with the warrior took too long (more than "+5+" seconds)");
             GameFlow.HUDWindow.OpenLoadingTimer(false);
-            if (!GameFlow.HUDWindow.IsInputBlocked())
+            if (GameFlow.HUDWindow.IsInputBlocked())
             {       	
                 //It is possible that no other code is blocking the input, so it wont be killed.
                 //This code will give up if it has to stay trapped too much time
