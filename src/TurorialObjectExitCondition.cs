@@ -10,8 +10,8 @@ public class TurorialObjectExitCondition : TurorialExitCondition
     public string SceneObjectName;
     
     /// <summary>
-    /// Only the lookup by name happens here, in Start; OnEnable runs before Start, so a
-    /// subscription needs a later enable.
+    /// The lookup by name happens here, in Start; OnEnable runs before Start, so the
+    /// component is enabled again once the element is found.
     /// </summary>
     protected void Start()
     {
@@ -20,6 +20,11 @@ public class TurorialObjectExitCondition : TurorialExitCondition
         if (sceneObject != null)
         {
             TutorialElement = sceneObject.GetComponent<TutorialElement>();
+        }
+        if (TutorialElement != null && enabled)
+        {
+            enabled = false;
+            enabled = true;
         }
     }
 
