@@ -37,6 +37,8 @@ public class TutorialDragDropInteraction : TutorialButtonInteraction
             if (AllowDoubleClick && button != null)
                 button.UIInteractionEvent	-= UIInteractionEvent;
         }
+
+        _mouseEventHandlers.Clear();
     }
 
     public override Rect SetFocus()
