@@ -23,6 +23,11 @@ public class TutorialFlash : MonoBehaviour, IFlashableObject
     List<Material> _materials = new List<Material>();
 
     /// <summary>
+    /// Whether the flash copies are currently on the renderer.
+    /// </summary>
+    bool _flashMaterialsApplied = false;
+
+    /// <summary>
     /// Start this instance.
     /// </summary>
     public void Start()
@@ -43,6 +48,7 @@ public class TutorialFlash : MonoBehaviour, IFlashableObject
         }
 
         _renderer.materials = materials;
+        _flashMaterialsApplied = true;
 
         _flashableObject = new FlashableObject();
         // int.MaxValue cycles makes it flash for as long as the object is enabled.
@@ -63,6 +69,10 @@ public class TutorialFlash : MonoBehaviour, IFlashableObject
     /// </summary>
     public void OnDisable()
     {
+        if (!_flashMaterialsApplied)
+            return;
+        _flashMaterialsApplied = false;
+
         // Destroys the flash copies before restoring the originals so they are not left behind on
         // each disable.
         for (int i = 0; i < _materials.Count; i++)
