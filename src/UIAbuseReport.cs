@@ -60,10 +60,13 @@ public class UIAbuseReport : UIBaseReport
             _categoryLabel.SetText(_localizedCategorySymbols[_abuseCategories[(int)_currentAbuseCategory]]);
 		}
 		
+		_reportText.ForceFocus(true);
+    }
+
+    private void OnEnable()
+    {
         // Unsubscribed in OnDisable, so a disabled form never receives the server reply.
         GameGlobals.ReportMessageHandler.OnReportAbuse += OnReportAbuse;
-		
-		_reportText.ForceFocus(true);
     }
 
     private void OnDisable()

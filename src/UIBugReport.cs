@@ -59,7 +59,10 @@ public class UIBugReport : UIBaseReport
         formatTextInput();
 
         _reportText.ForceFocus(true);
+    }
 
+    void OnEnable()
+    {
         // Unsubscribed in OnDisable so a closed dialog does not get server replies.
         GameGlobals.ReportMessageHandler.OnReportBug += OnReportBug;
     }
