@@ -40,6 +40,8 @@ public class UIAchievementCompleteNotification : MonoBehaviour
 
 	private bool _showingNotification = false;
 
+	private int _shownNotificationIndex;
+
 	// Use this for initialization
 	private void Start() 
 	{
@@ -61,7 +63,7 @@ public class UIAchievementCompleteNotification : MonoBehaviour
 				// Quit the window
 				_showingNotification = false;
 				// Items are taken from the end, so the most recently queued medal is shown first.
-				_notificationQueue.RemoveAt(_notificationQueue.Count - 1);
+				_notificationQueue.RemoveAt(_shownNotificationIndex);
 				TransitionHandler.ResetTransition();
 
 				// The window is closed only after the last queued notification has finished.
@@ -83,7 +85,8 @@ public class UIAchievementCompleteNotification : MonoBehaviour
 			{
 				// Shows the newest entry but does not remove it; removal happens when its display
 				// time runs out.
-				ShowNotification(_notificationQueue[_notificationQueue.Count - 1]);
+				_shownNotificationIndex = _notificationQueue.Count - 1;
+				ShowNotification(_notificationQueue[_shownNotificationIndex]);
 			}
 		}
 	}
@@ -108,11 +111,16 @@ public class UIAchievementCompleteNotification : MonoBehaviour
 	/// <param name="valueObject">The notification which should be shown</param>
 	private void ShowNotification(AchievementValueObject valueObject)
 	{
-		// An entry with no title closes the window at once and stays at the end of the queue, so
-		// the next Update tries it again.
+		// An entry with no title is dropped from the queue; the window closes if nothing else is
+		// waiting.
 		if (valueObject == null || string.IsNullOrEmpty(valueObject.Title))
 		{
-			GameFlow.HUDWindow.QuitMenu(GameFlow.HUDWindow.AchievementCompleteNotification);
+			_notificationQueue.RemoveAt(_notificationQueue.Count - 1);
+			if (_notificationQueue.Count == 0)
+			{
+				_notificationQueue = null;
+				GameFlow.HUDWindow.QuitMenu(GameFlow.HUDWindow.AchievementCompleteNotification);
+			}
 			return;
 		}
 

@@ -8,6 +8,7 @@ using System.Net.Sockets;
 using System.Threading;
 using A2m.Server;
 using UnityEngine;
+using UnityEngine.StandIn;
 using Xunit;
 
 namespace Game.Tests
@@ -69,6 +70,43 @@ namespace Game.Tests
                     UnityEngine.Object.DestroyImmediate(statics.gameObject);
                     UnityEngine.Object.DestroyImmediate(character.gameObject);
                 }
+            }
+        }
+
+        // A medal completed while another's banner shows (UIAchievementCompleteNotification) gets its own banner once that
+        // one's time is up, instead of the first banner shown again.
+        [Fact]
+        public void MedalCompletedDuringABannerIsShownAfterIt()
+        {
+            var level = GameFlow.InfoLevel;
+            var icons = GameFlow.IconBankManager;
+            GameFlow.InfoLevel = new WorldGraphDefines.LevelInfo();
+            var bank = new GameObject("IconBank").AddComponent<IconBankManager>();
+            var notice = new GameObject("AchievementCompleteNotification");
+            notice.SetActive(false);   // its widgets wake with their windows set, as a scene's do
+            try
+            {
+                var banner = notice.AddComponent<UIAchievementCompleteNotification>();
+                banner.ParentContainer = ConfirmationWindowTests.Widget<UIContainer>(notice);
+                banner.TransitionHandler = notice.AddComponent<UITransitionHandler>();
+                UILabel[] labels = new UILabel[5];
+                for (int i = 0; i < labels.Length; i++)
+                    labels[i] = ConfirmationWindowTests.Widget<UILabel>(new GameObject("Label" + i) { transform = { parent = notice.transform } });
+                banner.TitleLabel = labels[0]; banner.TitleShadowLabel = labels[1]; banner.IconLabel = labels[2];
+                banner.AchievementCompletedLabel = labels[3]; banner.BackgroundSparklesLabel = labels[4];
+                notice.SetActive(true);
+                banner.QueueAchievementCompleteNotification(new AchievementValueObject(new Achievement.StaticData.AchievementStaticData { title = "Apprentice" }, 1, null));
+                Player.Step();
+                banner.QueueAchievementCompleteNotification(new AchievementValueObject(new Achievement.StaticData.AchievementStaticData { title = "Master" }, 1, null));
+                for (float end = Time.time + 6.5f; Time.time < end; ) Player.Step();
+                Assert.Equal("Master", banner.TitleLabel.Content.text.Trim());
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(notice);
+                UnityEngine.Object.DestroyImmediate(bank.gameObject);
+                GameFlow.InfoLevel = level;
+                GameFlow.IconBankManager = icons;
             }
         }
     }
