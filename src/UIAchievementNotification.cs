@@ -56,6 +56,9 @@ public class UIAchievementNotification : MonoBehaviour
 	// Is showing any notification
 	private bool _showingNotification;
 
+	// The entry currently being displayed
+	private AchievementValueObject _currentNotification;
+
 	/// <summary>
 	/// Step counter for the glow scale animation; -1 means no animation is running.
 	/// </summary>
@@ -87,7 +90,7 @@ public class UIAchievementNotification : MonoBehaviour
 			if (Time.time > _totalTimeToStayVisible)
 			{
 				// Remove the notification from the queue
-				_achievementNotificationQueue.RemoveAt(_achievementNotificationQueue.Count - 1);
+				_achievementNotificationQueue.Remove(_currentNotification);
 				ResetAllTransitions();
 				_showingNotification = false;
 				_transitionHandler.Fade = true;
@@ -146,6 +149,7 @@ public class UIAchievementNotification : MonoBehaviour
 	/// <param name="valueObject">Holds all the data which needs to be displayed</param>
 	private void QueueAchievementNotification(AchievementValueObject valueObject)
 	{
+		_currentNotification = valueObject;
 		// Set Display
 		_parentContainer.SetDisplay(true);
 		// Reset all the active transitions
