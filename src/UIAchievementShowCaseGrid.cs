@@ -41,6 +41,7 @@ public class UIAchievementShowCaseGrid : MonoBehaviour
 		
 		_scrollBarScrollValue 	= 0;
 		_totalAchievementsLoaded = 0;
+		_numberOfColsFilled = 0;
 
 		if (_achievementValueObjects != null) _achievementValueObjects.Clear(); 
 
@@ -74,8 +75,8 @@ public class UIAchievementShowCaseGrid : MonoBehaviour
 		UIContainer achievementRowUIContainer     = _achievementRowGameObject.GetComponent<UIContainer>();
 		
 		totalWidthOfScrollableObject = achievementRowUIContainer.GetScale().x;
-		// Integer division drops a partial last row: 50 achievements give 8 rows of height, not 9.
-		int totalNumberOfBatches = GameFlow.AchievementStaticJson.GetAllStaticData().Count / NUMBER_OF_ACH_PER_ROW;
+		// Rounds up so a partial last row counts: 50 achievements give 9 rows of height.
+		int totalNumberOfBatches = (GameFlow.AchievementStaticJson.GetAllStaticData().Count + NUMBER_OF_ACH_PER_ROW - 1) / NUMBER_OF_ACH_PER_ROW;
 		// Example: row height 40 gives (40 + 3) * 1.04 * 8 = 357.76 for the scroll height.
 		totalHeightOfScrollableObject = (achievementRowUIContainer.GetScale().y + SPACING_BETWEEN_ROWS) * SCROLLBAR_MULTIPLIER * totalNumberOfBatches;
 
