@@ -56,10 +56,10 @@ public class UIAutoGroupGamesMenu : MonoBehaviour
         _quitQueueMenu.SetDisplay(false);
         _timedOutMenu.SetDisplay(false);
 
-        // Hiding the menus still leaves the join and leave buttons visible, while
+        // Hiding the menus also hides the join and leave buttons, while
         // _leaveGroupFindPlayers is left unchanged.
-        _joinGroupPlay.SetDisplay(true);
-        _leaveGroupPlay.SetDisplay(true);
+        _joinGroupPlay.SetDisplay(false);
+        _leaveGroupPlay.SetDisplay(false);
     }
 
     public void ShowWaitingMenu(int timeleft, string gameName)
