@@ -226,6 +226,10 @@ public abstract class UIBaseComponent : UIBase, IFlashableObject, IScaleableObje
 
 			// Add self to container if has one
 			UpdateUIParents();
+
+			// Recheck against the parents now that the list is filled
+			CheckComponentUIEnabled();
+			CheckComponentEnabled();
 		}		
 	}
 	
