@@ -366,7 +366,7 @@ public abstract class UIBaseInventory : TutorialElement
     {
         GameGlobals.CharacterHandler.OnUpdateCash += new CharacterInfoHandler.OnUpdateCashDelegate(this.OnUpdateCash);
         // Each Start adds one listener of each kind, and OnDisable removes them. If the component
-        // is disabled and re-enabled, nothing shown here subscribes again.
+        // is disabled and re-enabled after Start, OnEnable subscribes again.
         GameGlobals.InventoryHandlerInfo.OnInventoryUpdate += OnInventoryUpdate;
     }
 
@@ -379,6 +379,17 @@ public abstract class UIBaseInventory : TutorialElement
         // still detaches the one added in AddDelegateListener.
         GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= new InventoryHandler.OnInventoryUpdateDelegate(OnInventoryUpdate);
         GameGlobals.CharacterHandler.OnUpdateCash -= new CharacterInfoHandler.OnUpdateCashDelegate(this.OnUpdateCash);
+    }
+
+    /// <summary>
+    /// Adds the listeners again when the component is re-enabled after Start.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (_inventoryBtnArray != null)
+        {
+            AddDelegateListener();
+        }
     }
     /// <summary>
     /// Called wheneher the player's cash status gets updated.
@@ -702,8 +713,13 @@ public abstract class UIBaseInventory : TutorialElement
         if (_selectedItemIndex != -1)
         {
             // The slot's double-click data is "prefab_quantity", which is not a bare prefab name.
-            // This lookup uses the whole string as the key.
+            // The quantity suffix is dropped before the lookup.
             string itemToDisplay = _inventoryBtnArray[_selectedItemIndex].MessageDataOnDoubleClick;
+            int separatorIndex = itemToDisplay.LastIndexOf('_');
+            if (separatorIndex >= 0)
+            {
+                itemToDisplay = itemToDisplay.Substring(0, separatorIndex);
+            }
             ItemDescription iDescFromInventory = GameFlow.InventoryManager.GetItemInfoFromInventory(itemToDisplay);
             if (iDescFromInventory != null)
             {
@@ -895,7 +911,7 @@ public abstract class UIBaseInventory : TutorialElement
     /// <param name="answer">Answer of the trash confirmation</param>
     protected void OnConfirmTrash(ConfirmationDefines.ConfirmationAnswer answer)
     {
-        if (answer.IsAccepted)
+        if (answer.IsAccepted && _selectedItemIndex >= 0)
         {
             // Get index and amount from button's message
             string MessageDataOnDoubleClick = _inventoryBtnArray[_selectedItemIndex].MessageDataOnDoubleClick;
@@ -940,8 +956,7 @@ public abstract class UIBaseInventory : TutorialElement
     }
     
     /// <summary>
-    /// Sends the accumulated trash counts to the inventory handler. _trashItems is not cleared
-    /// here, so a second call sends the same amounts again.
+    /// Sends the accumulated trash counts to the inventory handler, then clears _trashItems.
     /// </summary>
     public void OnQuitMenu()
     {
@@ -949,6 +964,7 @@ public abstract class UIBaseInventory : TutorialElement
         {
             GameGlobals.InventoryHandlerInfo.RemoveItem(trashedItem.Key, trashedItem.Value);
         }
+        _trashItems.Clear();
     }
     /// <summary>
     /// Method called on every item selection
