@@ -389,6 +389,7 @@ public class UICanChat : MonoBehaviour
 			this._listButton[num].MessageDataOnClick = keyValuePair.Key.ToString();
 			num++;
 		}
+		this._canChatContainer.RenderWindow.WindowParams.height = posY + 10f;
 		if (indexTab > this._indexTab)
 		{
 			this._transition.SetTransitionSlide(new Vector2(-this._canChatMask.RenderWindow.WindowParams.width, 0f), new Vector2(0f, 0f));
@@ -633,7 +634,7 @@ public class UICanChat : MonoBehaviour
 
 	public void SendMessage()
 	{
-		if (this._readyToSend && this._halfReady)
+		if (this._readyToSend || this._halfReady)
 		{
 			// A whisper needs a chosen recipient. The prompt text also counts as none, and in that
 			// case the prompt is shown in red for 3 seconds, as handled in Update.
@@ -688,6 +689,12 @@ public class UICanChat : MonoBehaviour
 
 	private void SendFavorite()
 	{
+		// While the favourite list is shown, the slot is a row position, so the key is read from
+		// that row's button.
+		if (this._indexTab == 4 && this._indexSelectedByTab[4] >= 0 && this._listButton.Count > this._indexSelectedByTab[4])
+		{
+			this._indexSelectedByTab[4] = int.Parse(this._listButton[this._indexSelectedByTab[4]].MessageDataOnClick, CultureInfo.InvariantCulture);
+		}
 		this.SendFavorite(this._indexSelectedByTab[4].ToString());
 	}
 
