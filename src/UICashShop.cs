@@ -112,7 +112,9 @@ public class UICashShop : UITrade2NPC
     /// <param name="itemIDToOpenAt">Item to open cash shop menu at</param>
     public void SetItemToOpenAt(int itemIDToOpenAt)
     {
-        SetItemToOpenAt(itemIDToOpenAt, GetItemFilterType(GameGlobals.ItemHandler.GetItemFromId(itemIDToOpenAt)));
+        // If the item has no main tab (COUNT, which has no list), the current starting tab is kept.
+        CashShopFilterType itemTab = GetItemFilterType(GameGlobals.ItemHandler.GetItemFromId(itemIDToOpenAt));
+        SetItemToOpenAt(itemIDToOpenAt, itemTab != CashShopFilterType.COUNT ? itemTab : _startingTab);
     }
 
     /// <summary>

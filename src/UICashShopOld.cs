@@ -87,8 +87,9 @@ public class UICashShopOld : UITrade2NPCOld
     /// <param name="itemIDToOpenAt">The Item Id of the Item to open the Cash Shop at.</param>
     public void SetItemToOpenAt(int itemIDToOpenAt)
     {
-		// If the item has no tab, COUNT is passed as the starting tab.
-		SetItemToOpenAt(itemIDToOpenAt, GetItemFilterType(GameGlobals.ItemHandler.GetItemFromId(itemIDToOpenAt)));
+		// If the item has no tab, the current starting tab is kept.
+		CashShopFilterType itemTab = GetItemFilterType(GameGlobals.ItemHandler.GetItemFromId(itemIDToOpenAt));
+		SetItemToOpenAt(itemIDToOpenAt, itemTab != CashShopFilterType.COUNT ? itemTab : _startingTab);
     }
 
     /// <summary>
