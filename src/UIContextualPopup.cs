@@ -18,6 +18,8 @@ public class UIContextualPopup : MonoBehaviour
 
     public void AcceptButtonClick(string target)
     {
+        TrackTarget( target );
+
         // Popups opened outside the HUD menu system have no menu to close, so their parent
         // container is hidden instead.
         if( GameFlow.ContextualPopup.IsShowingHudWindowPopup() )
