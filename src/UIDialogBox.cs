@@ -265,6 +265,7 @@ public class UIDialogBox : MonoBehaviour
 		{
 			message = message.Trim();
 			_lineConversation.Clear();
+			_lineConversation.Add(message);
 			_uiText = transform.FindChild("DialogText").GetComponent<UIText>();
 			_uiText.SetText(message);
 		}
