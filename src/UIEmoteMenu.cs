@@ -67,9 +67,16 @@ public class UIEmoteMenu : MonoBehaviour
         _backgroundContainer.ChangeNormalBackground(Backgrounds[subscribed ? 0 : 1]);
     }
 
+	private void OnEnable() {
+		// On the first enable Start has not run yet and subscribes by itself.
+		if (_backgroundContainer != null) {
+			SubscribeStatusUpdated(GameFlow.Subscribe);
+			GameFlow.SubscribeStatusUpdated += SubscribeStatusUpdated;
+		}
+	}
+
 	/// <summary>
-	/// Unsubscribing in OnDisable while subscribing in Start means a re-enabled menu stops
-	/// following subscription changes.
+	/// Unsubscribes while the menu is disabled; OnEnable subscribes again once Start has run.
 	/// </summary>
 	private void OnDisable() {
 		GameFlow.SubscribeStatusUpdated -= SubscribeStatusUpdated;
