@@ -291,12 +291,12 @@ public class FriendInformation
 				List<DestNode> destinationListHigway02 = GameFlow.WorldGraph.Search(currentLevelID, GameFlow.WorldGraph.LevelIDFromName("LV_OOK_Highway02"));
 				List<DestNode> destinationListHigway03 = GameFlow.WorldGraph.Search(currentLevelID, GameFlow.WorldGraph.LevelIDFromName("LV_OOK_Highway03"));
 				
-				if(destinationListHigway02.Count < destinationList.Count && destinationListHigway02[0].PortalID != -1 && destinationList.Count == 1)
+				if(destinationList != null && destinationListHigway02 != null && destinationListHigway02.Count > 0 && destinationListHigway02.Count < destinationList.Count && destinationListHigway02[0].PortalID != -1 && destinationList.Count == 1)
 				{
 					destinationList = destinationListHigway02;
 				}
 				
-				if(destinationListHigway03.Count < destinationList.Count && destinationListHigway03[0].PortalID != -1 && destinationList.Count == 1)
+				if(destinationList != null && destinationListHigway03 != null && destinationListHigway03.Count > 0 && destinationListHigway03.Count < destinationList.Count && destinationListHigway03[0].PortalID != -1 && destinationList.Count == 1)
 				{
 					destinationList = destinationListHigway03;
 				}
@@ -343,12 +343,12 @@ public class FriendInformation
 					List<DestNode> destinationListHigway02 = GameFlow.WorldGraph.Search(GameFlow.WorldGraph.LevelIDFromName("LV_OOK_Highway02"), currentLevelID);
 					List<DestNode> destinationListHigway03 = GameFlow.WorldGraph.Search(GameFlow.WorldGraph.LevelIDFromName("LV_OOK_Highway03"), currentLevelID);
 					
-					if(destinationListHigway02.Count < destinationList.Count && destinationListHigway02[0].PortalID != -1 && destinationList.Count == 1)
+					if(destinationList != null && destinationListHigway02 != null && destinationListHigway02.Count > 0 && destinationListHigway02.Count < destinationList.Count && destinationListHigway02[0].PortalID != -1 && destinationList.Count == 1)
 					{
 						destinationList = destinationListHigway02;
 					}
 					
-					if(destinationListHigway03.Count < destinationList.Count && destinationListHigway03[0].PortalID != -1 && destinationList.Count == 1)
+					if(destinationList != null && destinationListHigway03 != null && destinationListHigway03.Count > 0 && destinationListHigway03.Count < destinationList.Count && destinationListHigway03[0].PortalID != -1 && destinationList.Count == 1)
 					{
 						destinationList = destinationListHigway03;
 					}
