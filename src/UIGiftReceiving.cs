@@ -229,14 +229,15 @@ public class UIGiftReceiving : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Needs _giftInfos and _cardSettings to be set, and BackgroundId must index _cardSettings; the
-	/// first lookup runs before the range check further down.
+	/// Needs _giftInfos and _cardSettings to be set; a BackgroundId outside _cardSettings shows the
+	/// card with its texts cleared.
 	/// </summary>
 	public void DisplaySelectedGiftCard()
 	{
 		_uiCompanionIntro.SetDisplay(false);
 		
-		if(!_cardSettings[_giftInfos.BackgroundId].BackgroundWithoutMessage)
+		if(_giftInfos.BackgroundId >= 0 && _giftInfos.BackgroundId < _cardSettings.Count
+			&& !_cardSettings[_giftInfos.BackgroundId].BackgroundWithoutMessage)
 		{
 			if(Debug.isDebugBuild)
 				Debug.Log("_cardSettings[_giftInfos.BackgroundId].BackgroundWithoutMessage : " + _giftInfos.BackgroundId);
@@ -308,10 +309,11 @@ public class UIGiftReceiving : MonoBehaviour
 		if(_giftInfos.BackgroundId < _cardSettings.Count 
 			&& _giftInfos.BackgroundId != -1)
 		{
-			int msgBody = int.Parse(_giftInfos.Body);
+			int msgBody;
+			bool bodyIsIndex = int.TryParse(_giftInfos.Body, out msgBody);
 
 			List<string>	cardMsgList = GameFlow.GiftCardMessages.GetCardMessages(_giftInfos.BackgroundId);
-			if (cardMsgList.Count > msgBody)
+			if (bodyIsIndex && cardMsgList.Count > msgBody)
 			{
 				string bodyMsg = cardMsgList[msgBody];
 				_giftCardMessage.SetText(bodyMsg);
