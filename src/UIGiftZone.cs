@@ -151,7 +151,11 @@ public class UIGiftZone : MonoBehaviour
 					// Gift packs go to the front, so index 0 stays the gift shown in the zone;
 					// guest passes and inbox mails go to the back.
 					if(header.CategoryId == EmailCategory.GiftPack)
+					{
 						_giftInfos.Insert(0, header);
+						if(_newGiftIndex >= 0)
+							_newGiftIndex++;
+					}
 					else
 						_giftInfos.Add(header);
 
@@ -160,8 +164,7 @@ public class UIGiftZone : MonoBehaviour
 			}
 		}
 		
-		// This is _messageIds rather than _giftInfos, so hidden gifts still in _giftInfos are not
-		// counted.
+		// This is _messageIds, which leaves out hidden gifts.
 		if(_messageIds.Count > 0)
 			GameGlobals.EmailHandler.GetMessageDetail(_giftInfos[0].MessageId);
 	}
@@ -219,7 +222,7 @@ public class UIGiftZone : MonoBehaviour
 				
 				GameFlow.HUDWindow.UpdateNotificationDisplay();
 			}
-			else if(_giftInfos[_newGiftIndex].MessageId == messageId)
+			else if(_newGiftIndex >= 0 && _newGiftIndex < _giftInfos.Count && _giftInfos[_newGiftIndex].MessageId == messageId)
 			{
 				if (_giftWrapsTextures.ContainsKey(message.Package.PrefabName))
 				{
@@ -292,9 +295,15 @@ public class UIGiftZone : MonoBehaviour
 				info.SetTime(seconds);
 			}
 
-			// The header stays in _giftInfos but its id leaves _messageIds, so GetEmailCount
+			// The header leaves _giftInfos and its id leaves _messageIds, so GetEmailCount
 			// leaves it out; when it expires, OnNewMessageReceived adds it back.
+			int index = _giftInfos.IndexOf(email);
+			_giftInfos.RemoveAt(index);
+			OnGiftRemovedAt(index);
 			_messageIds.Remove(giftMailId);
+
+			if(_messageIds.Count > 0)
+				GameGlobals.EmailHandler.GetMessageDetail(_giftInfos[0].MessageId);
 		}
 	}
 
@@ -305,6 +314,7 @@ public class UIGiftZone : MonoBehaviour
 			if(_giftInfos[i].MessageId == GiftMailId)
 			{
 				_giftInfos.RemoveAt(i);
+				OnGiftRemovedAt(i);
 				break;
 			}
 		}
@@ -316,6 +326,14 @@ public class UIGiftZone : MonoBehaviour
 
 		if(_messageIds.Count > 0)
 			GameGlobals.EmailHandler.GetMessageDetail(_giftInfos[0].MessageId);
+	}
+
+	private void OnGiftRemovedAt(int index)
+	{
+		if(index < _newGiftIndex)
+			_newGiftIndex--;
+		else if(index == _newGiftIndex)
+			_newGiftIndex = -1;
 	}
 
 	void Update()
