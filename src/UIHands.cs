@@ -55,10 +55,12 @@ public class UIHands :  MonoBehaviour
         if(_leftHandTransition == null)
             return;
             
-        // Reset every frame, so isFinished is never true after Update runs.
+        // Reset every frame; set true again once the fade-out has ended.
         _isFinished = false;
-        if(_stepLeft < 0)
+        if(_stepLeft < 0){
+            _isFinished = !_containerTransition.IsInTransition();
             return;
+        }
         
         if(!_leftHandTransition.IsInTransition() && _stepLeft <= 20){
             // Integer division, so the scale argument climbs 0,0,0,0,0,1,... up to 4 at step 20.
