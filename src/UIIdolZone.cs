@@ -98,7 +98,7 @@ public class UIIdolZone : MonoBehaviour
 
 
             // Showing starts a slide in from the hidden to the shown position.
-            if (!_uiIdolContainer.GetDisplay())
+            if (!_uiIdolContainer.GetDisplay() || (!_idolShowing && _flashUpdateCount == 0))
             {
                 _uiIdolContainer.SetDisplay(true);
                 _uiIdolTransHandler.SetTransitionSlide(_hiddenPosition, _shownPosition);
