@@ -54,8 +54,9 @@ public class UIInstantTribePackBuy : UIInstantPassBuy {
 		int finalPrice = _specialItemInfos.GetPrice();
 
 		// update price
-		GameGlobals.LocalizationHandler.GetUIText(_priceOfStarterPack, out _priceOfStarterPack);
-		_priceLabel.Content.text = string.Format(_priceOfStarterPack, GameFlow.GetFormattedCount(finalPrice));
+		string priceText;
+		GameGlobals.LocalizationHandler.GetUIText(_priceOfStarterPack, out priceText);
+		_priceLabel.Content.text = string.Format(priceText, GameFlow.GetFormattedCount(finalPrice));
 	}
 
 	protected override void BuyKey(string callBack) {
