@@ -133,10 +133,10 @@ public class UILabel : UIBaseComponent
 					float scaledHeight = RenderWindow.WindowParams.height * pixelScaleY;
 					Vector3 translate = new Vector3( RenderWindow.WindowParams.x * pixelScaleX + scaledWidth / 2f, RenderWindow.WindowParams.y * pixelScaleY + scaledHeight / 2f, 0f );
 					Quaternion rotate = new Quaternion( 0f, 0f, 0f, 1f );
-					// The unit rect drawn below is stretched by this scale. The scale multiplies
-					// by the pixel ratio a second time, so at 1600×1200 a 100 px width becomes
-					// 400.
-					Vector3 scale = new Vector3( scaledWidth * pixelScaleX, scaledHeight * pixelScaleY, 1.0f );
+					// The unit rect drawn below is stretched by this scale. The scale is the
+					// already scaled size, so at 1600×1200 a 100 px width becomes
+					// 200.
+					Vector3 scale = new Vector3( scaledWidth, scaledHeight, 1.0f );
 					GUI.matrix = Matrix4x4.TRS( translate, rotate, scale );
 					
 					GUI.Label( new Rect( 0f, 0f, 1f, 1f ), Content, Style );
