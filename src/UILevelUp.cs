@@ -156,7 +156,9 @@ public class UILevelUp : MonoBehaviour
 
                     if (_unblockTime > 0.5f)
                     {
+                        bool pendingLevelUp = _playLevelUp;
                         ResetParams();
+                        _playLevelUp = pendingLevelUp;
                         _currentState = UILevelUpState.WaitForAck;
                         GameFlow.InputController.BlockInput(true, this);
                         // The server's invincibility acknowledgement is awaited for at most 10 s
@@ -185,7 +187,9 @@ public class UILevelUp : MonoBehaviour
                 case UILevelUpState.WaitForAck:
                     if (_isInvicible == true || Time.time > _unblockTimer)
                     {
+                        bool keepLevelUp = _playLevelUp;
                         ResetSequence();
+                        _playLevelUp = keepLevelUp;
                         if (_isPlayingLevelUp == true)
                         {
                             _currentState = UILevelUpState.MonkeyAnim;
