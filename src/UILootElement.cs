@@ -228,7 +228,7 @@ public class UILootElement : MonoBehaviour
 			updateIconPosition(TIME_ICON_SHOWED_PER_TURN * (1 + (currentIndexNumber + 1) / (winningIndex + 1)));
 			// The winner entered as the current item on the previous step; once passed, the wheel
 			// stops with it in front.
-			if (getPreviousIndex() == winningIndex)
+			if (currentTurn > NUMBER_OF_TURNS && getPreviousIndex() == winningIndex)
 			{
 				IconContainer[1].RenderWindow.WindowParams = _startPositionContainer[1];
 				IconLabels[1].RenderWindow.WindowParams = _startPositionItemIcon[1];
