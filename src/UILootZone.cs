@@ -52,9 +52,9 @@ public class UILootZone : MonoBehaviour
         _lootZoneContainer = GetComponent<UIContainer>();
         
         GameObject element = (GameObject)Instantiate(LootElement, Vector3.zero, Quaternion.identity);
-        // Names take the current count as a suffix; after a removal a new element can reuse a name
-        // still held by another, and RemoveLootItem then matches the first one found.
-        element.name = name+_lootElements.Count;
+        // Names take the instance id as a suffix so each element keeps a distinct name, which
+        // RemoveLootItem matches on.
+        element.name = name+element.GetInstanceID();
         element.transform.parent = transform;
         
         UIContainer container = element.GetComponent<UIContainer>();
