@@ -33,7 +33,7 @@ public class UIMailTextField : UITextField {
 	protected override void OnTextChange(string oldText) {
 		//Prevent newline input
 		if(Text.EndsWith("\n"))
-			Text = string.Empty;
+			Text = Text.Substring(0, Text.Length - 1);
 		
 		//Prevent expansion of text
 		if(Text.Length == MaxTextLength) 
