@@ -55,15 +55,16 @@ public class UIMeter : MonoBehaviour
     }
     
     /// <summary>
-    /// endTime is an absolute Time.time value; the current back width is saved as the full width
-    /// before being set to zero.
+    /// endTime is an absolute Time.time value; the back width seen on the first call is saved as
+    /// the full width, then the back is set to zero.
     /// </summary>
     public void ShowMeter(float endTime, Transform attachTo, Vector2 offset)
     {
         _meterLength = endTime - Time.time;
         _meterStartTime = Time.time;
         _showMeter = true;
-        _referenceWidth = _meterBack.RenderWindow.WindowParams.width;
+        if(_referenceWidth <= 0)
+            _referenceWidth = _meterBack.RenderWindow.WindowParams.width;
         _meterBack.RenderWindow.WindowParams.width = 0;
         _meterOffset = offset;
         _meterAttachTo = attachTo;
