@@ -89,8 +89,8 @@ public class UINameGenerator : MonoBehaviour {
     private UIContainer parentContainer;
 
     /// <summary>
-    /// Wiring runs only on the first call; every call reshows the screen, asks the server for a
-    /// random name and clears the static selection left by an earlier creation.
+    /// Wiring runs only on the first call; every call subscribes to the server replies, reshows the
+    /// screen, asks the server for a random name and clears the static selection left by an earlier creation.
     /// </summary>
     public void StartNameGenerator()
 	{
@@ -139,12 +139,15 @@ public class UINameGenerator : MonoBehaviour {
 			GameGlobals.LocalizationHandler.GetUIText(_informationUnavailable, out _informationUnavailable);
 			GameGlobals.LocalizationHandler.GetUIText(_textConfirmation, out _textConfirmation);
 			
-            GameGlobals.CharacterHandler.OnRandomCharacterNameReceived += OnRandomCharacterNameReceived;
-            GameGlobals.CharacterHandler.OnCharacterNameReserved += OnCharacterNameReserved;
-            GameGlobals.CharacterHandler.OnNameReservationFailed += OnNameReservationFailed;
-
             parentContainer = transform.parent.GetComponent<UIContainer>();            
         }
+		
+        GameGlobals.CharacterHandler.OnRandomCharacterNameReceived -= OnRandomCharacterNameReceived;
+        GameGlobals.CharacterHandler.OnCharacterNameReserved -= OnCharacterNameReserved;
+        GameGlobals.CharacterHandler.OnNameReservationFailed -= OnNameReservationFailed;
+        GameGlobals.CharacterHandler.OnRandomCharacterNameReceived += OnRandomCharacterNameReceived;
+        GameGlobals.CharacterHandler.OnCharacterNameReserved += OnCharacterNameReserved;
+        GameGlobals.CharacterHandler.OnNameReservationFailed += OnNameReservationFailed;
 		
         _mainContainer.SetDisplay(true);
         Randomize();
@@ -823,8 +826,8 @@ public class UINameGenerator : MonoBehaviour {
 	}
 	
 	/// <summary>
-	/// Handlers come off when the screen is disabled, but are only added on the first
-	/// StartNameGenerator call, so a re-enabled screen no longer receives server replies.
+	/// Handlers come off when the screen is disabled, and are added again on each
+	/// StartNameGenerator call, so a reshown screen receives server replies.
 	/// </summary>
 	private void OnDisable()
 	{
