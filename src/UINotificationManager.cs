@@ -654,8 +654,8 @@ class UINotificationManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Only the icons inside the current 4-slot window are fetched. The displayed position is
-    /// passed as callback data so that OnEventPopupIcon can find the icon again.
+    /// Only the icons inside the current 4-slot window are fetched. The icon itself is passed as
+    /// callback data so that OnEventPopupIcon can find it again.
     /// </summary>
     private void CheckForDownloads()
     {
@@ -663,7 +663,7 @@ class UINotificationManager : MonoBehaviour
         {
             if (_notificationsIcons[_iconsToBeDisplayed[i]].DownloadIsNeeded())
             {
-                GameFlow.SceneData.AssetBundleDownloadManager.StartDownloadOfThisBundle(OnEventPopupIcon, _iconsToBeDisplayed[i], _notificationsIcons[_iconsToBeDisplayed[i]].PrefabName, true);
+                GameFlow.SceneData.AssetBundleDownloadManager.StartDownloadOfThisBundle(OnEventPopupIcon, _notificationsIcons[_iconsToBeDisplayed[i]], _notificationsIcons[_iconsToBeDisplayed[i]].PrefabName, true);
             }
         }
     }
@@ -687,9 +687,12 @@ class UINotificationManager : MonoBehaviour
 
     public void OnEventPopupIcon(string assetName, object data)
     {
-        // data is the list index captured when the download started. If the list changes before
-        // the callback arrives, this may point at another icon.
-        _notificationsIcons[(int)data].OnDownload(assetName, this.gameObject, _eventPopupContainer);
+        // data is the icon captured when the download started. An icon removed since then is
+        // skipped.
+        NotificationIconInfo iconInfo = (NotificationIconInfo)data;
+        if (!_notificationsIcons.Contains(iconInfo))
+            return;
+        iconInfo.OnDownload(assetName, this.gameObject, _eventPopupContainer);
         SetDisplayAndPositions();
     }
 
@@ -995,8 +998,8 @@ class UINotificationManager : MonoBehaviour
 
     public void ShowEventPopups(bool show)
     {
-        // The show argument is not used here, so this call always hides the container.
-        _eventPopupContainer.SetDisplay(false);
+        // Shows or hides the container as requested.
+        _eventPopupContainer.SetDisplay(show);
     }
 
     /// <summary>
@@ -1070,7 +1073,7 @@ class UINotificationManager : MonoBehaviour
                 int count = GameFlow.HUDWindow.GiftZone.GetEmailCount();
                 if (count > iconInfo.NotificationCount)
                 {
-                    _cyclingIndex = iconInfo.Index;
+                    _cyclingIndex = _iconsToBeDisplayed.IndexOf(iconInfo.Index);
                     _mustCycleToNewEvent = true;
                 }
                 iconInfo.NotificationCount = count;
@@ -1079,7 +1082,7 @@ class UINotificationManager : MonoBehaviour
                 int count1 = _levelUpList.Count;
                 if (count1 > iconInfo.NotificationCount)
                 {
-                    _cyclingIndex = iconInfo.Index;
+                    _cyclingIndex = _iconsToBeDisplayed.IndexOf(iconInfo.Index);
                     _mustCycleToNewEvent = true;
                 }
                 iconInfo.NotificationCount = count1;
@@ -1088,7 +1091,7 @@ class UINotificationManager : MonoBehaviour
                 int count2 = _specialItemsList.Count;
                 if (count2 > iconInfo.NotificationCount)
                 {
-                    _cyclingIndex = iconInfo.Index;
+                    _cyclingIndex = _iconsToBeDisplayed.IndexOf(iconInfo.Index);
                     _mustCycleToNewEvent = true;
                 }
                 iconInfo.NotificationCount = count2;
