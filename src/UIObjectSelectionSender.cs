@@ -20,13 +20,13 @@ public class UIObjectSelectionSender : UISelectionSender
 	{
 		if( SendObject && Index < ObjectToSend.Length)
 		{
-			// Sends the entry for _lastIndex, which PostDraw sets to Index on each layout pass,
-			// while the bounds check uses Index; the two can differ between passes.
-			SendMessageUpwards(MessageOnClick,ObjectToSend[_lastIndex],SendMessageOptions.DontRequireReceiver);
+			// Sends the entry for Index, the same index the bounds check uses,
+			// rather than _lastIndex, which PostDraw only updates on each layout pass.
+			SendMessageUpwards(MessageOnClick,ObjectToSend[Index],SendMessageOptions.DontRequireReceiver);
 		}
 		if( SendColor && Index < ColorToSend.Length)
 		{
-			SendMessageUpwards(MessageOnClick,ColorToSend[_lastIndex],SendMessageOptions.DontRequireReceiver);
+			SendMessageUpwards(MessageOnClick,ColorToSend[Index],SendMessageOptions.DontRequireReceiver);
 		}
 	}
 	
