@@ -237,6 +237,7 @@ public class UIObjectiveTrackingZone : MonoBehaviour, IInspectable
             else if (_updateObjectiveTextNeeded)
             {
                 UpdateTrackedObjectiveText();
+                _updateObjectiveTextNeeded = false;
             }
 
             if (_questTitleMustFade)
