@@ -582,7 +582,15 @@ public class UIPaperDoll : TutorialElement
 			_monkey.transform.rotation = Quaternion.Euler(_paperdollDefaultEulerAngles);
 			
 		    if(_paperPet != null)
+		    {
 		        Object.DestroyImmediate(_paperPet);
+		        GameFlow.PaperDollMonkey.GetComponentInChildren<Renderer>().enabled = true;
+		        if(_monkeyLabel != null)
+		        {
+		            _monkeyLabel.SetDisplay(false);
+		            _monkeyBackground.SetDisplay(false);
+		        }
+		    }
 		}
 	}
 
@@ -745,7 +753,7 @@ public class UIPaperDoll : TutorialElement
 				    // above their shared base. A value at or below the base shows 0 and is hidden
 				    // by RepositionStats. HealAp and BaseAttack themselves show their raw item
 				    // total.
-				    stats[i] = (curStatValueFromItems > statBase) ? Mathf.Max(0, curStatValueFromItems) : 0;
+				    stats[i] = (curStatValueFromItems > statBase) ? Mathf.Max(0, curStatValueFromItems - statBase) : 0;
                 }
 			}
 		}
