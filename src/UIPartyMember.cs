@@ -760,10 +760,10 @@ public class UIPartyMember : MonoBehaviour
         // new damage.
         if ((forceCompute || hasPlayerHealthChanged) || _isPlayerInLowHealthState)
         {
-            _isPlayerInUltraLowHealthState = _finalRatio + 1f <= _ultraLowHealthRatio && _finalRatio + 1f > 0.0f;
+            _isPlayerInUltraLowHealthState = _finalRatio <= _ultraLowHealthRatio && _finalRatio > 0.0f;
 
             _isPlayerInLowHealthState = _isPlayerInUltraLowHealthState ||
-                                        (_finalRatio + 1f <= _lowHealthRatio && _finalRatio + 1f > 0.0f);
+                                        (_finalRatio <= _lowHealthRatio && _finalRatio > 0.0f);
         }
 
         return hasPlayerHealthChanged;
