@@ -290,7 +290,7 @@ public class UIPetBattleArenaAbilityInspect : MonoBehaviour
     }
 
     /// <summary>
-    /// Moves the info block right when a secondary row is shown, to x 126 instead of 77.
+    /// Moves the info block right when a secondary row is shown, to x 126 instead of 101.
     /// </summary>
     private void AdjustAbilityInfoPosition(bool hasSecondaryAbility)
     {
@@ -302,7 +302,7 @@ public class UIPetBattleArenaAbilityInspect : MonoBehaviour
         else
         {
             _secondaryAbilitiesContainer.SetDisplay(false);
-            _abilityInfoContainer.SetPosition(77f, 37f);
+            _abilityInfoContainer.SetPosition(ABILITIES_SLOT_POSITION_NO_SECONDARY.x, ABILITIES_SLOT_POSITION_NO_SECONDARY.y);
         }
     }
 
