@@ -108,6 +108,7 @@ public class UIPetBattlePetAbility : MonoBehaviour
         {
             this._coolDownRestTextLabel.SetText("rest");
             this._coolDownRoundsLabel.SetText(this._ability.cooldownRounds.ToString());
+            this._coolDownRoundsLabel.SetDisplay(true);
             this._cooldownIconLabel.ChangeNormalBackground(this._cooldownIcon);
         }
 
