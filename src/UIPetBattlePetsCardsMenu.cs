@@ -122,7 +122,7 @@ public class UIPetBattlePetsCardsMenu : MonoBehaviour
     {
         GameFlow.HUDWindow.PlayUISound("PetArenaOnTargetSelect");
         // Consumed by the next ShowCardDetails, which resets it after one use.
-        this._newlyEvolved = true;
+        this._newlyEvolved = _lastEvolvedPetItemId != 0;
         Init();
     }
     
@@ -167,10 +167,18 @@ public class UIPetBattlePetsCardsMenu : MonoBehaviour
         }
         else
         {
-            itemIdForShowingCardDetail = _lastEvolvedPetItemId.ToString();
-            // The page saved before an evolve is kept unless it now lies past the total. The
-            // comparison is <=, so a saved page equal to the total is still kept.
-            if (this._jumpToPage <= this._totalNumberOfPages)
+            if (_lastEvolvedPetItemId != 0)
+            {
+                itemIdForShowingCardDetail = _lastEvolvedPetItemId.ToString();
+                _lastEvolvedPetItemId = 0;
+            }
+            else
+            {
+                itemIdForShowingCardDetail = _petBattlePetsList[0].itemId.ToString();
+                this._jumpToPage = this._currentPage;
+            }
+            // The page saved before an evolve is kept unless it now lies past the last page.
+            if (this._jumpToPage < this._totalNumberOfPages)
             {
                 _currentPage = this._jumpToPage;
             }
