@@ -223,7 +223,7 @@ public class UIPetBattleResults : MonoBehaviour
 				_petResultsUIRewardEggXPTotal.SetText(totalXP.ToString());
 				_petResultsUIRewardEggBPTotal.SetText(totalBP.ToString());
 				_petResultsUIRewardEggTrophyTotal.SetText((totTrophy - trophy).ToString());
-				totalTrophy = totTrophy;
+				totalTrophy = totTrophy - trophy;
 				bananas = 0;
 				eggReward = true;
 			}
@@ -240,7 +240,7 @@ public class UIPetBattleResults : MonoBehaviour
 				_petResultsUIRewardBanXPTotal.SetText(totalXP.ToString());
 				_petResultsUIRewardBanBPTotal.SetText(totalBP.ToString());
 				_petResultsUIRewardBanTrophyTotal.SetText((totTrophy - trophy).ToString());
-				totalTrophy = totTrophy;
+				totalTrophy = totTrophy - trophy;
 			}
 		}
 		else
