@@ -139,7 +139,7 @@ public class UIQuestFinder : MonoBehaviour
 
 		int indexElement = 0;
 
-		if (_NPCQuestInformationList.Count > 0)
+		if (_displayType != DisplayTypes.DisplayNothing && _NPCQuestInformationList.Count > 0)
 		{
 			for (int i=0; i < _NPCQuestInformationList.Count; i++)
 			{
@@ -287,7 +287,7 @@ public class UIQuestFinder : MonoBehaviour
 	public void HideQuestFinderArrow()
 	{
 		// Only the mode changes here; the container is hidden either way until SortNPCList shows
-		// it again.
+		// it again, which it does only outside DisplayNothing.
 		_displayType = GameFlow.HUDWindow.PlayerInTheNewNewbZone ?
 					   DisplayTypes.DisplayNothing : DisplayTypes.DisplayAllAvailableQuests;
 		_mainContainer.SetDisplay(false);
