@@ -101,6 +101,7 @@ public class UIQuestItem : UIContainer
 
   public void SetMonkeyNeeded(Texture2D monkeysNeeded)
   {
+    Initialize();
     _monkeysNeeded.Style.normal.background = monkeysNeeded;
   }
 
@@ -141,6 +142,7 @@ public class UIQuestItem : UIContainer
   {
     // DetailHighlight is indexed as regular flash 0, regular hover 1, premium flash 2, premium
     // hover 3, so it needs at least four entries. ActivateButtonHighlight uses the same layout.
+    Initialize();
     DetailsButton.FlashOnClick = DetailHighlight[aIsPremium ? 2 : 0];
     DetailsButton.HoverFX = DetailHighlight[aIsPremium ? 3 : 1];
   }
