@@ -58,11 +58,16 @@ public class UIQuestMapList : MonoBehaviour, IInspectable
 		if(int.TryParse(inspectorInfos.InspectedObject.name, out questId))
 		{
 			QuestDescription questDesc = GameFlow.QuestCatalog.GetQuestData(questId);
+			if(questDesc == null)
+				return;
 			QuestLineDescription questLine = GameFlow.QuestCatalog.GetQuestLineData(questDesc.QuestLineId);
 				
 			// GetQuestNode returns null when the quest or its line is not on the map, so the
 			// background comparisons below need the node to exist.
-			UILabel questNode = GetQuestNode(questId).Node;
+			UIQuestNode uiQuestNode = GetQuestNode(questId);
+			if(uiQuestNode == null)
+				return;
+			UILabel questNode = uiQuestNode.Node;
 			
 			inspectorInfos.InspectedName = questDesc.Title;
 			// The order of these branches sets the priority: completed-but-not-validated wins over
