@@ -569,10 +569,12 @@ public class UIScreenObjectInfos : MonoBehaviour
 
     private Vector2 GetObjectPositionAsScreenCoordinates(GameObject gobj)
     {
-        // Only y is flipped here; unlike the mouse path the result stays in real screen pixels and
-        // is not scaled to 800x600.
+        // y is flipped, then like the mouse path the result is scaled from real screen pixels to
+        // 800x600.
         Vector3 pos = GameFlow.SceneCamera.WorldToScreenPoint(gobj.transform.position);
         pos.y = Screen.height - pos.y;
+        pos.x = pos.x * (800.0f / Screen.width);
+        pos.y = pos.y * (600.0f / Screen.height);
 
         return pos;
     }
