@@ -393,11 +393,11 @@ public class UISelectionPlayer : MonoBehaviour
 		}
 
 		// No match leaves slot 0 selected; its play button is shown only when slot 0 holds a
-		// model.
+		// real character.
 		if (monkeyIndex == -1)
 		{
 			//Case if there are no characters on this account
-			if (_monkeys[0] == null)
+			if (_monkeys[0] == null || _monkeys[0].animation.GetClip("selected") == null)
 			{
 				_selectedCharacter = 0;
 			}
