@@ -287,8 +287,8 @@ public class UISell2NPC : UIBaseInventory
             _buyIconArray[i].SetPosition(8, 8);
         }
 
-        // The quantity is padded to two digits because the parsers read the last two characters: 5
-        // gives "_05", 12 gives "_12". Quantities above 99 would not fit that format.
+        // The quantity is padded to at least two digits: 5 gives "_05", 12 gives "_12". The parser
+        // reads everything after the last underscore.
         string buyMessageData;
         if (quantity > 9)
         {
@@ -312,9 +312,10 @@ public class UISell2NPC : UIBaseInventory
 
     public void UseBuyInventoryItem(string msg)
     {
-        // Expects "Trade2NPC_<prefab>_NN"; removing the last 3 characters drops "_NN".
-        int quantity = int.Parse(msg.Substring(msg.Length - 2, 2));
-        string prefabName = msg.Remove(msg.Length - 3, 3);
+        // Expects "Trade2NPC_<prefab>_NN"; removing from the last underscore drops "_NN".
+        int quantitySeparator = msg.LastIndexOf('_');
+        int quantity = int.Parse(msg.Substring(quantitySeparator + 1));
+        string prefabName = msg.Remove(quantitySeparator);
         prefabName = prefabName.Replace("Trade2NPC_", string.Empty);
 
         GameFlow.HUDWindow.PlayUISound("OnSelect");
@@ -422,8 +423,9 @@ public class UISell2NPC : UIBaseInventory
         {
             return;
         }
-        int quantity = int.Parse(msg.Substring(msg.Length - 2, 2));
-        string prefabName = msg.Remove(msg.Length - 3, 3);
+        int quantitySeparator = msg.LastIndexOf('_');
+        int quantity = int.Parse(msg.Substring(quantitySeparator + 1));
+        string prefabName = msg.Remove(quantitySeparator);
 
         GameFlow.HUDWindow.PlayUISound("OnSelect");
         ItemDescription item = new ItemDescription(GameFlow.InventoryManager.GetItemInfoFromInventory(prefabName));
@@ -503,7 +505,7 @@ public class UISell2NPC : UIBaseInventory
                 {
                     if (toBuy.ContainsKey(_buyList[i].ItemId))
                     {
-                        toBuy[_buyList[i].ItemId]++;
+                        toBuy[_buyList[i].ItemId] += _buyList[i].ItemNumber;
                     }
                     else
                     {
