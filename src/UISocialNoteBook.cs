@@ -73,6 +73,8 @@ public class UISocialNoteBook: TutorialElement, IInspectable
     private int _lastSearchCharCount = 0;
     private int _lastIntelliSearchCharCount = 0;
     private bool _lockForTrade = false;
+    private string _blockTarget = string.Empty;
+    private bool _blockTargetIsBlocked = false;
 
     /// <summary>
     /// Element 0 holds the key and element 1 starts empty; both are overwritten through ref during
@@ -1168,6 +1170,8 @@ public class UISocialNoteBook: TutorialElement, IInspectable
 
     private void OnBlockButton()
     {
+        _blockTarget = _currentMonkeySelected;
+        _blockTargetIsBlocked = false;
         GameFlow.HUDWindow.ConfirmationManager.OpenConfirmationWindow(ConfirmationDefines.ConfirmationTypes.Block, gameObject, string.Format(_blockConfirmation, _currentMonkeySelected));
         
     }
@@ -1175,7 +1179,9 @@ public class UISocialNoteBook: TutorialElement, IInspectable
     private void OnUnblockButton()
     {
         // Unblock uses the Block confirmation type too. OnConfirmation picks block or unblock from
-        // the player's current blocked flag.
+        // the player's blocked flag stored when the window opened.
+        _blockTarget = _currentMonkeySelected;
+        _blockTargetIsBlocked = true;
         GameFlow.HUDWindow.ConfirmationManager.OpenConfirmationWindow(ConfirmationDefines.ConfirmationTypes.Block, gameObject, string.Format(_unblockConfirmation, _currentMonkeySelected));
     }
 
@@ -1343,15 +1349,15 @@ public class UISocialNoteBook: TutorialElement, IInspectable
         {
             if (answer.IsAccepted)
             {
-                // The selection must still be in the shown list at this point, or the lookup
-                // returns null.
-                if (GetCharacterInfoByName(_currentMonkeySelected).IsBlocked)
+                // The target and its blocked flag were stored when the window opened, so a
+                // redraw in between does not change them.
+                if (_blockTargetIsBlocked)
                 {
-                    GameGlobals.FriendsHandler.SendUnblockPlayerRequest(_currentMonkeySelected);
+                    GameGlobals.FriendsHandler.SendUnblockPlayerRequest(_blockTarget);
                 }
                 else
                 {
-                    GameGlobals.FriendsHandler.SendBlockPlayerRequest(_currentMonkeySelected);
+                    GameGlobals.FriendsHandler.SendBlockPlayerRequest(_blockTarget);
                 }
             }
         }
