@@ -85,6 +85,7 @@ public class UISocialNoteBookVersion2 : TutorialElement, IInspectable
 	private List<GameObject> _gameObjectsMonkeyListToDelete = new List<GameObject>();
 	private SocialTabs _currentTab = SocialTabs.Friends; // CURRRENTLY SHOWN TAB
 	private string _currentMonkeySelected = string.Empty;
+	private string _blockConfirmationTarget = string.Empty;
 
 	private bool _showOfflineFilter = false;
 	private UIScrollViewContainer _socialMonkeyScrollView;
@@ -1233,6 +1234,7 @@ public class UISocialNoteBookVersion2 : TutorialElement, IInspectable
 	
 	private void OnBlockButton()
 	{
+		_blockConfirmationTarget = _currentMonkeySelected;
 		GameFlow.HUDWindow.ConfirmationManager.OpenConfirmationWindow(
 			ConfirmationDefines.ConfirmationTypes.Block,
 			this.gameObject,
@@ -1242,7 +1244,8 @@ public class UISocialNoteBookVersion2 : TutorialElement, IInspectable
 	private void OnUnblockButton()
 	{
 		// Unblock reuses the Block confirmation type. OnConfirmation decides between block and
-		// unblock from the row's current blocked state at the moment the answer arrives.
+		// unblock from the player's current block list at the moment the answer arrives.
+		_blockConfirmationTarget = _currentMonkeySelected;
 		GameFlow.HUDWindow.ConfirmationManager.OpenConfirmationWindow(
 			ConfirmationDefines.ConfirmationTypes.Block,
 			this.gameObject,
@@ -1509,13 +1512,13 @@ public class UISocialNoteBookVersion2 : TutorialElement, IInspectable
 		{
 			if (answer.IsAccepted)
 			{
-				if (GetCharacterInfoByName(_currentMonkeySelected).IsBlocked)
+				if (GameGlobals.CharacterInfos.PlayerInfos.Character.BlockList.List.ContainsKey(_blockConfirmationTarget))
 				{
-					GameGlobals.FriendsHandler.SendUnblockPlayerRequest(_currentMonkeySelected);
+					GameGlobals.FriendsHandler.SendUnblockPlayerRequest(_blockConfirmationTarget);
 				}
 				else
 				{
-					GameGlobals.FriendsHandler.SendBlockPlayerRequest(_currentMonkeySelected);
+					GameGlobals.FriendsHandler.SendBlockPlayerRequest(_blockConfirmationTarget);
 				}
 			}
 		}
