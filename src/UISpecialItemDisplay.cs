@@ -237,7 +237,7 @@ public class UISpecialItemDisplay : MonoBehaviour
 		this._prefabToDownload = string.Empty;
 		this._itemIconTexture = null;
 		this._itemToDisplay = null;
-		this._currentState = UISpecialItemDisplay.currentState.GiveItemToPlayer;
+		this._currentState = UISpecialItemDisplay.currentState.Waiting;
 		this._itemGlowLabel.StopFlashing();
 		this._downloadedSpecialDisplayContent = null;
 		this._close = null;
