@@ -95,9 +95,9 @@ public class UIStatusEffectZone : MonoBehaviour
 				}
 				if (num >= 0)
 				{
-					// Only the x position depends on the slot; SpaceYBetweenSEUI is not applied
-					// here.
+					// The x position depends on the column and the y position on the row.
 					this._uiStatusEffectList[i].StatusEffectContainer.RenderWindow.WindowParams.x = (float)(num % this.XCount) * this.SpaceXBetweenSEUI;
+					this._uiStatusEffectList[i].StatusEffectContainer.RenderWindow.WindowParams.y = (float)(num / this.XCount) * this.SpaceYBetweenSEUI;
 					this._uiStatusEffectList[i].StatusEffectContainer.SetDisplay(true);
 				}
 				else
