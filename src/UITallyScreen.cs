@@ -486,6 +486,7 @@ class UITallyScreen : MonoBehaviour
             {
                 item.Value.UpdateToPosition(playerposition);
                 _instanciatedRow[GameGlobals.CharacterInfos.PlayerInfos.Character.Name].UpdateToPosition(0);
+                _instanciatedRow[GameGlobals.CharacterInfos.PlayerInfos.Character.Name].MoveToPosition();
             }
             item.Value.MoveToPosition();
         }
