@@ -178,7 +178,7 @@ public partial class UIText : UILabel
 		int computedLinesCount = 0;
 		string computedResult = string.Empty;
 
-		// Maps each position in the tag-free text to the length of the tag removed just after it,
+		// Maps each position in the tag-free text to the length of the tags removed just after it,
 		// so a page length counted without tags can be turned back into a length in the full text;
 		// e.g. "a<b>c" stores 0 -> 3.
 		Dictionary<int, int> htmlTagIncreseSizeByIndex = new Dictionary<int, int>();
@@ -189,6 +189,7 @@ public partial class UIText : UILabel
 		int tagStartIndex = -1;
 		int tagEndIndex = -1;
 		int lineStartIndex = 0;
+		int onlyTextStartIndex = 0;
 
 		string tempOnlyText = string.Copy(text);
 
@@ -209,6 +210,10 @@ public partial class UIText : UILabel
 			if(!htmlTagIncreseSizeByIndex.ContainsKey(tagStartIndex - 1))
 			{
 				htmlTagIncreseSizeByIndex.Add (tagStartIndex - 1, (tagEndIndex - tagStartIndex + 1));
+			}
+			else
+			{
+				htmlTagIncreseSizeByIndex[tagStartIndex - 1] += (tagEndIndex - tagStartIndex + 1);
 			}
 			
 			tempOnlyText = tempOnlyText.Remove(tagStartIndex, tagEndIndex - tagStartIndex + 1);
@@ -243,7 +248,7 @@ public partial class UIText : UILabel
 					int indexToUse = finalString.Length - 1; 
 					int completeStringWithHTagsLength = indexToUse;
 
-					for(int i = 0; i < indexToUse; ++i)
+					for(int i = onlyTextStartIndex - 1; i < onlyTextStartIndex + indexToUse; ++i)
 					{
 						if(htmlTagIncreseSizeByIndex.ContainsKey(i))
 						{
@@ -262,6 +267,7 @@ public partial class UIText : UILabel
 					newLine = newLine.Replace(GameGlobals.CharacterInfos.PlayerInfos.Character.Name, "<PlayerName>");
 					texts.Add( newLine.Replace(CompanionEventsXML.END_CONVERSATION_LINE, string.Empty));
 					lineStartIndex += completeStringWithHTagsLength;
+					onlyTextStartIndex += finalString.Length;
 
 					computedLinesCount = 0;
 					computedResult = string.Empty;
@@ -590,15 +596,15 @@ public partial class UIText : UILabel
 						case "t":
 							string tabulationChar = text.Substring(startTextIndex + 3, 1).ToLower();
 							
-							// <t.*> mean to set a tabulation at * on the screen * is the number of screen division * can be from 1 to 4
+							// <t:.*> mean to set a tabulation at * on the screen * is the number of screen division * can be from 1 to 4
 							if (tabulationChar == ".")
 							{
 								int divisionNumber = int.Parse(text.Substring(startTextIndex + 4, 1), CultureInfo.InvariantCulture);
-								// "<t.N>" jumps to the start of the last Nth of the width: with
+								// "<t:.N>" jumps to the start of the last Nth of the width: with
 								// xMax 400 and N 4 the x becomes 300. Tabs only move forward.
 								float calculatedXPosition = areaRect.xMax - (areaRect.xMax / divisionNumber);
 								
-								// <t.*> The tab can only go forward not backward if the current x has passed the place where the tab should be
+								// <t:.*> The tab can only go forward not backward if the current x has passed the place where the tab should be
 								if (this._currentX < calculatedXPosition)
 								{
 									this._currentX = calculatedXPosition;
@@ -722,7 +728,7 @@ public partial class UIText : UILabel
 										int iconIndex = int.Parse(text.Substring(startTextIndex + 8, 2), CultureInfo.InvariantCulture) - 1;
 										this.SetIcon((Texture2D) this.IconTextures[iconIndex], this._iconSizeX, this._iconSizeY, areaRect);
 										
-										if (this._currentScrollingCharacters >= (int) this._scrollLength)
+										if (this._firstPassDone && this._currentScrollingCharacters >= (int) this._scrollLength)
 										{
 											return;
 										}
@@ -807,7 +813,7 @@ public partial class UIText : UILabel
 											
 											this._currentScrollingCharacters++;
 											
-											if (this._currentScrollingCharacters >= (int) this._scrollLength)
+											if (this._firstPassDone && this._currentScrollingCharacters >= (int) this._scrollLength)
 											{
 												return;
 											}
@@ -816,7 +822,7 @@ public partial class UIText : UILabel
 										{
 											this.SetIcon((Texture2D) this.IconTextures[texIndex], customIconSizeX, customIconSizeY, areaRect);
 											
-											if (this._currentScrollingCharacters >= (int) this._scrollLength)
+											if (this._firstPassDone && this._currentScrollingCharacters >= (int) this._scrollLength)
 											{
 												return;
 											}
@@ -842,7 +848,7 @@ public partial class UIText : UILabel
 										{
 											this.SetIcon(GameFlow.IconBankManager.GetItemIcon(iconPath), iconSizeX, iconSizeY, areaRect);
 											
-											if (this._currentScrollingCharacters >= (int) this._scrollLength)
+											if (this._firstPassDone && this._currentScrollingCharacters >= (int) this._scrollLength)
 											{
 												return;
 											}
@@ -1175,11 +1181,11 @@ public partial class UIText : UILabel
 		// Height covers the last line too: a single line drawn from yMin gives exactly LineHeight.
 		this._textHeight = this._currentY - areaRect.yMin + LineHeight;
 
-		// Vertical centring shifts the window once per content, on the measuring pass; Draw resets
-		// y to _initialY when the content changes so the shift does not add up across texts.
+		// Vertical centring places the window on the measuring pass, counted from _initialY so the
+		// shift does not add up across passes or texts.
 		if(!_firstPassDone && AlignmentInMiddle)
 		{
-			this.RenderWindow.WindowParams.y += (this.RenderWindow.WindowParams.height / 2) - (this._textHeight / 2);
+			this.RenderWindow.WindowParams.y = _initialY + (this.RenderWindow.WindowParams.height / 2) - (this._textHeight / 2);
 		}
 
 		this._firstPassDone = true;

@@ -73,6 +73,27 @@ namespace Game.Tests
             }
         }
 
+        // the companion dialog (UIDialogBox) splits its message into pages with UIText.DispatchTextLineByLine: each page keeps
+        // its own tags whole, two tags side by side at the start as well as a tag inside a word of a later page
+        [Fact]
+        public void DialogPagesKeepTheirTagsWhole()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                server.LoginAndChoose("Zanana");   // a page turns the player's name back into its tag
+                var go = new GameObject("DialogText");
+                try
+                {
+                    UIText text = ConfirmationWindowTests.Widget<UIText>(go);
+                    text.RenderWindow.WindowParams = new Rect(0, 0, 60, 100);   // one 4-letter word a line (7 pixels a letter)
+                    bool endFound = false;
+                    List<string> pages = text.DispatchTextLineByLine("<b><i>aaaa bb</i>bb cccc", 1, ref endFound);
+                    Assert.Equal(new[] { "<b><i>aaaa", "bb</i>bb", " cccc" }, pages);
+                }
+                finally { UnityEngine.Object.DestroyImmediate(go); }
+            }
+        }
+
         // the Welcome tutorial's validator answers its companion trigger's zone, not the tutorial check that a pet's daily boost makes
         [Fact]
         public void TheWelcomeValidatorAnswersItsZoneOnly()
