@@ -26,6 +26,8 @@ public class UITradeP2P : UIBaseInventory, IInspectable
 
 	private float _tradeSuccessfulTime = -1f;
 
+	private RenderTexture _friendRenderTexture;
+
 	private string[] _submitTextInspector = {"INSP_Trade_Submit", string.Empty};
 	private string[] _dealTextInspector = {"INSP_Trade_Accept", string.Empty};
 	
@@ -771,9 +773,13 @@ public class UITradeP2P : UIBaseInventory, IInspectable
 		Color oldbackgroundColor = cam.backgroundColor;
 
 		UITexture uiTexture = _picture[1];
-		// Assumes the friend picture still holds a RenderTexture; after the first snapshot it
-		// holds a Texture2D, so this cast would fail.
-		RenderTexture renderTextureUI = (RenderTexture)uiTexture.Texture;
+		// The friend picture's original RenderTexture is kept on first use, since after a snapshot
+		// the picture holds a Texture2D.
+		if (_friendRenderTexture == null)
+		{
+			_friendRenderTexture = (RenderTexture)uiTexture.Texture;
+		}
+		RenderTexture renderTextureUI = _friendRenderTexture;
 
 		//Put RenderTarget in ui target
 		cam.targetTexture = renderTextureUI;
