@@ -174,6 +174,7 @@ public class UITransitionHandler : MonoBehaviour
         {
             _transitionState = transitionState ;
             _updateTransition = true ;    
+            _transitionTime = 0.0f ;
             
             SetTransitionSlide( transitionIn ) ;
             SetTransitionFade( transitionIn ) ;
@@ -354,7 +355,7 @@ public class UITransitionHandler : MonoBehaviour
             SendMessage( "SetAlpha" , 1.0f - _initialFade );
             
         }        
-        if( CloseWindowFade == true )
+        if( CloseWindowFade == true && Fade == true && _initialFade == 1.0f )
         {
             SendMessageUpwards("QuitMenu", name, SendMessageOptions.DontRequireReceiver);
         }
