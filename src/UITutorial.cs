@@ -128,7 +128,7 @@ public class UITutorial : MonoBehaviour
                         {
                             // A failed entry condition ends the tutorial normally, with its
                             // FailedMessage as the end dialog; any other failed entry task aborts.
-                            // The loop keeps running after a failure.
+                            // Update returns after a failure.
                             if (tutorial is UIBaseTurorialEntryCondition)
                             {
                                 DialogEnd = ((UIBaseTurorialEntryCondition)tutorial).FailedMessage;
@@ -138,6 +138,7 @@ public class UITutorial : MonoBehaviour
                             {
                                 GameFlow.TutorialManager.AbortTutorial(string.Format("Entry task failed, leading to tutorial termination {0}", tutorial.name));
                             }
+                            return;
                         }
                     }
                 }
