@@ -204,8 +204,8 @@ public static class UIUtilities
 	}
 
     /// <summary>
-    /// Hue is in degrees 0..360 and is split into six 60-degree sectors; 360 falls into the default
-    /// case, giving the same colour as 0.
+    /// Hue is in degrees 0..360 and is split into six 60-degree sectors; 360 wraps to 0, giving the
+    /// same colour as 0.
     /// </summary>
     public static Color ColorFromHSV(float h, float s, float v)
     {
@@ -213,7 +213,7 @@ public static class UIUtilities
         s = Mathf.Clamp01(s);
         v = Mathf.Clamp01(v);
 
-        h /= 60.0f;
+        h = (h % 360.0f) / 60.0f;
 
         int i = (int)Math.Floor(h); 
         float f = h - i;
@@ -248,8 +248,14 @@ public static class UIUtilities
         
         s = delta/ max;
         
-        // When all three channels are equal, delta is zero and this divides 0 by 0, giving NaN for
-        // h.
+        // When all three channels are equal, delta is zero; like black, grey has no hue, so -1 is
+        // returned as h.
+        if (delta == 0)
+        {
+            h = -1;
+            return;
+        }
+
         if (r == max)
         {
             h = (g - b) / delta; 
