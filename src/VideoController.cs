@@ -71,7 +71,12 @@ public class VideoController : MonoBehaviour
         }
 
         // Override
-        if (Input.GetKeyDown(KeyCode.Q))
+        if (Input.GetKeyDown(KeyCode.Q) && _playTimer > 0)
+        {
+            _playTimer = 0;
+            VideoComplete();
+        }
+        else if (Input.GetKeyDown(KeyCode.Q))
         {
             renderer.enabled = false;
             gameObject.active = false;
