@@ -29,6 +29,7 @@ public class WorldMapPortalPointInfo : UIContainer, IInspectable
     private bool _portalInfoFetched = false;
     private PortalInfoProvider _imagePortalInfoProvider ;
     private PortalInfoProvider _portalPortalInfoProvider ;
+    private PortalInfos _portalInfos ;
 	
     private UIButton _imageButton ;
     private UIButton _portalButton ;
@@ -142,6 +143,7 @@ public class WorldMapPortalPointInfo : UIContainer, IInspectable
     private void OnPortalInfos(PortalInfos portalInfos )
     {
         _portalInfoFetched = true;
+        _portalInfos = portalInfos;
         if (_imagePortalInfoProvider != null)
         { 
             _imagePortalInfoProvider.PortalInfos = portalInfos;
@@ -198,9 +200,8 @@ public class WorldMapPortalPointInfo : UIContainer, IInspectable
                 //check subscribe status and only let town square can allow to be accessed
                 if (GameFlow.Subscribe || _toLevelInfo.Name == "LV_CRS_townsquare01")
                 {
-                    // Uses the portal button's provider, so this throws when that button is
-                    // missing or has hover messages off.
-                    _parentWorldMap.FastTravelClicked(_toLevelInfo, _portalPortalInfoProvider.PortalInfos, _imageButton == null ? null : ImageTextures[0]);
+                    // Uses the details kept from the last OnPortalInfos reply.
+                    _parentWorldMap.FastTravelClicked(_toLevelInfo, _portalInfos, _imageButton == null ? null : ImageTextures[0]);
                 }
 			}
     }
