@@ -67,6 +67,7 @@ class XMLExtractor : MonoBehaviour
 			}
 			
 			LogFacade.debug(LogFacade.Context.XMLExtractor, objAsset.GetType().ToString());
+			www.assetBundle.Unload(false);
 		}
 		else 
 		{
