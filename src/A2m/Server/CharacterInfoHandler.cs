@@ -269,11 +269,11 @@ namespace A2m.Server
 		public void SendAssignBadges(Dictionary<TribeType, TribeData> badges)
 		{
 			ArrayList list = new ArrayList();
-			foreach (KeyValuePair<TribeType, TribeData> b in badges)
+			foreach (KeyValuePair<TribeType, TribeData> tribeBadges in badges)
 			{
 				Hashtable entry = new Hashtable();
-				entry["tribe"] = (int)b.Key;
-				entry["badges"] = b.Value.BadgePoints;
+				entry["tribe"] = (int)tribeBadges.Key;
+				entry["badges"] = tribeBadges.Value.BadgePoints;
 				list.Add(entry);
 			}
 			Send(Commands.CharacterAssignBadges, "badges", list);
