@@ -294,10 +294,10 @@ namespace A2m.Server.Jabber
 
 		private void Fall(string reason)
 		{
-			bool current;
-			lock (_lock) current = _tcp != null;
+			bool wasConnected;
+			lock (_lock) wasConnected = _tcp != null;
 			CloseSocket();
-			if (!current) return;
+			if (!wasConnected) return;
 			Debug("Jabber: " + reason);
 			Raise(() => { if (OnConnectionFall != null) OnConnectionFall(); });
 		}
