@@ -69,15 +69,15 @@ public class AIStateSpiderDrop : AIState
         // 1. Set the position 
         vector3 current = new vector3(gameObject.transform.position.x, gameObject.transform.position.y, gameObject.transform.position.z);
         vector3 target = State.CurrentPosition;
-        vector3 val = new vector3(0.0f, 0.0f, 0.0f);
-        // Same smoothing time on every axis; the spring writes the new position into val and
+        vector3 newPosition = new vector3(0.0f, 0.0f, 0.0f);
+        // Same smoothing time on every axis; the spring writes the new position into newPosition and
         // carries per-axis velocity in _dampingVelocity between frames.
         const float smoothTime = 200.0f;
 
-        MathUtils.CriticallyDampedSpring1D(smoothTime, current.x, target.x, ref _dampingVelocity.x, ref val.x, Time.deltaTime);
-        MathUtils.CriticallyDampedSpring1D(smoothTime, current.y, target.y, ref _dampingVelocity.y, ref val.y, Time.deltaTime);
-        MathUtils.CriticallyDampedSpring1D(smoothTime, current.z, target.z, ref _dampingVelocity.z, ref val.z, Time.deltaTime);
-        gameObject.transform.position = new Vector3(val.x, val.y, val.z);
+        MathUtils.CriticallyDampedSpring1D(smoothTime, current.x, target.x, ref _dampingVelocity.x, ref newPosition.x, Time.deltaTime);
+        MathUtils.CriticallyDampedSpring1D(smoothTime, current.y, target.y, ref _dampingVelocity.y, ref newPosition.y, Time.deltaTime);
+        MathUtils.CriticallyDampedSpring1D(smoothTime, current.z, target.z, ref _dampingVelocity.z, ref newPosition.z, Time.deltaTime);
+        gameObject.transform.position = new Vector3(newPosition.x, newPosition.y, newPosition.z);
 
         // do not add twitching to the rod animation
         if(!_animationController.IsPlaying("DropIn") && 
