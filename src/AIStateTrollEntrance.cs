@@ -49,10 +49,10 @@ public class AIStateTrollEntrance : AIState
         // Moved and hidden before base.In so the troll is not seen at its end spot.
         this._entranceStartPosition = this._entranceEndPosition + new Vector3(10f, 0f, 0f);
 		base.gameObject.transform.position = this._entranceStartPosition;
-		SkinnedMeshRenderer[] renderer = this._renderer;
-		for (int i = 0; i < renderer.Length; i++)
+		SkinnedMeshRenderer[] renderers = this._renderer;
+		for (int i = 0; i < renderers.Length; i++)
 		{
-			SkinnedMeshRenderer skinnedMeshRenderer = renderer[i];
+			SkinnedMeshRenderer skinnedMeshRenderer = renderers[i];
 			skinnedMeshRenderer.enabled = false;
 		}
 		base.In(startTime, args);
@@ -60,14 +60,14 @@ public class AIStateTrollEntrance : AIState
 
 	public override void Execute()
 	{
-		Vector3 a = this._entranceEndPosition - this._entranceStartPosition;
+		Vector3 entranceOffset = this._entranceEndPosition - this._entranceStartPosition;
 		// Progress is 0..1 across the entrance step and is clamped at 1; it is negative during the
 		// delay.
-		float num = (Clock.time - this._stateStartTime - this.DelayBeforeEntranceDuration) / this.EntranceDuration;
-		num = ((num <= 1f) ? num : 1f);
+		float progress = (Clock.time - this._stateStartTime - this.DelayBeforeEntranceDuration) / this.EntranceDuration;
+		progress = ((progress <= 1f) ? progress : 1f);
 		// The factor is 0 until Entrance sets it to 1, so the troll stays at the start point
 		// during the delay instead of moving backwards.
-		Vector3 position = this._entranceStartPosition + a * num * this._moveFactorHack;
+		Vector3 position = this._entranceStartPosition + entranceOffset * progress * this._moveFactorHack;
 		base.gameObject.transform.position = position;
 	}
 
