@@ -568,10 +568,10 @@ public class AssetBundleDownloadManager : MonoBehaviour
 	/// </summary>
 	private void NotifyPrefabBundleDownloadComplete(string bundleName)
 	{
-		List<IPrefabDownloader> list = null;
-		if(_prefabDownloadersToNotifyByPrefab.TryGetValue(bundleName,out list))
+		List<IPrefabDownloader> downloaders = null;
+		if(_prefabDownloadersToNotifyByPrefab.TryGetValue(bundleName,out downloaders))
 		{
-			foreach(IPrefabDownloader notify in list)
+			foreach(IPrefabDownloader notify in downloaders)
 			{
 				
 				if(HeavyDebugging)
@@ -601,10 +601,10 @@ public class AssetBundleDownloadManager : MonoBehaviour
 			_prefabDownloadersToNotifyByPrefab.Remove(bundleName);
 		}
 			
-		List<IPrefabDownloaderNotify> list2 = null;
-		if(_prefabDownloadersToCallbackNotifyByPrefab.TryGetValue(bundleName,out list2))
+		List<IPrefabDownloaderNotify> callbacks = null;
+		if(_prefabDownloadersToCallbackNotifyByPrefab.TryGetValue(bundleName,out callbacks))
 		{
-			foreach(IPrefabDownloaderNotify notify in list2)
+			foreach(IPrefabDownloaderNotify notify in callbacks)
 			{
 				try
 				{
