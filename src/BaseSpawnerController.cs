@@ -192,7 +192,7 @@ public class BaseSpawnerController : EventController
         // download.
         for (int i = 0; i < prefabNamesToLoad.Count; i++)
         {
-            string name = (string)prefabNamesToLoad[i];
+            string name = prefabNamesToLoad[i];
             if (name != string.Empty)
             {
                 namesToDownload.Add(name);
@@ -370,11 +370,11 @@ public class BaseSpawnerController : EventController
                 GameObject prefabObj = (GameObject)UnityEngine.Object.Instantiate(_prefabToSpawn[prefabIndex], spawnLocation, Quaternion.identity);
 
                 SceneData sceneData = SceneData.Get();
-                Dictionary<string, SelectedObject> templateObject = sceneData.LevelData.GetAllObjectsInPlaneDictionary(LEData.TemplatePlaneId);
-                if (templateObject.ContainsKey(_spawnTemplateNames[prefabIndex]))
+                Dictionary<string, SelectedObject> templateObjects = sceneData.LevelData.GetAllObjectsInPlaneDictionary(LEData.TemplatePlaneId);
+                if (templateObjects.ContainsKey(_spawnTemplateNames[prefabIndex]))
                 {
-                    SelectedObject temp = templateObject[_spawnTemplateNames[prefabIndex]];
-                    temp.Obj.ApplyAttributesToObject(ref prefabObj);
+                    SelectedObject template = templateObjects[_spawnTemplateNames[prefabIndex]];
+                    template.Obj.ApplyAttributesToObject(ref prefabObj);
                 }
             
                 // The name "<spawnerId>_<count>" is the creature's network id; pending events and
@@ -437,9 +437,9 @@ public class BaseSpawnerController : EventController
     /// </summary>
     public void ForceKillAllSpawnees()
     {
-        foreach (GameObject obj in _spawneeList)
+        foreach (GameObject spawnee in _spawneeList)
         {
-            Destroy(obj);
+            Destroy(spawnee);
         }
         _spawneeList.Clear();
     }
