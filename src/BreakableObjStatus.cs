@@ -74,7 +74,7 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 		{
 			return;
 		}
-		int num = int.Parse(args[0], CultureInfo.InvariantCulture);
+		int health = int.Parse(args[0], CultureInfo.InvariantCulture);
 		MaxHealth = int.Parse(args[1], CultureInfo.InvariantCulture);
 		GenericLevel = int.Parse(args[2], CultureInfo.InvariantCulture);
 		if (_enemyLifeBar != null)
@@ -83,11 +83,11 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 		}
 		// Damage is passed as MaxHealth minus health, e.g. health 3 of 8 gives damage 5. The
 		// "Init" origin skips hurt and resist effects after the first call.
-		SetHealth("Init", num, MaxHealth - num);
-		ObjectUniqueId component = GetComponent<ObjectUniqueId>();
-		if (component != null)
+		SetHealth("Init", health, MaxHealth - health);
+		ObjectUniqueId objectUniqueId = GetComponent<ObjectUniqueId>();
+		if (objectUniqueId != null)
 		{
-			GameFlow.RoomManager.PushEventInLocalQueue(new AiHealth_SyncEvent(component.ObjectId, 0f, num, 0, -1, -1, "Init", false, true));
+			GameFlow.RoomManager.PushEventInLocalQueue(new AiHealth_SyncEvent(objectUniqueId.ObjectId, 0f, health, 0, -1, -1, "Init", false, true));
 		}
 	}
 
@@ -155,7 +155,7 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 	/// </summary>
 	public void SetHealth(string origin, int health, int damage)
 	{
-		int health2 = Health;
+		int previousHealth = Health;
 		Health = health;
 		Damage = damage;
 		if (!_initialized)
@@ -165,7 +165,7 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 		else if (origin != "Init")
 		{
 			// Checked first, so a hit that leaves health unchanged never counts as hurt or death.
-			if (health2 == Health)
+			if (previousHealth == Health)
 			{
 				Resist();
 			}
@@ -173,11 +173,11 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 			{
 				Break();
 			}
-			else if (Health < health2)
+			else if (Health < previousHealth)
 			{
 				Hurt();
 			}
-			else if (health2 < Health && health2 == 0)
+			else if (previousHealth < Health && previousHealth == 0)
 			{
 				Revive();
 			}
@@ -267,13 +267,13 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 		}
 		else if (AnimationsHurt.Count > 0)
 		{
-			int num = GetHurtState();
+			int hurtState = GetHurtState();
 			// Both lists must hold an entry for the index, since a hurt clip is always followed by
 			// its matching damaged loop.
-			if (num < AnimationsHurt.Count && num < AnimationsDamaged.Count)
+			if (hurtState < AnimationsHurt.Count && hurtState < AnimationsDamaged.Count)
 			{
-				_animationController.CrossFade("Hurt" + num, 0.1f);
-				_animationController.CrossFadeQueued("Damaged" + num, 0.1f);
+				_animationController.CrossFade("Hurt" + hurtState, 0.1f);
+				_animationController.CrossFadeQueued("Damaged" + hurtState, 0.1f);
 			}
 		}
 		if (OnHurt != null)
@@ -300,12 +300,12 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 			_cameraScript.StartCameraScript();
 		}
 		GameObject[] spawningPrefabs = SpawningPrefabs;
-		foreach (GameObject original in spawningPrefabs)
+		foreach (GameObject prefab in spawningPrefabs)
 		{
 			// Leftovers are created at the origin and then parented, so their position comes from
 			// the prefab relative to the world, not this object.
-			GameObject gameObject = (GameObject)UnityEngine.Object.Instantiate(original, Vector3.zero, Quaternion.identity);
-			gameObject.transform.parent = base.gameObject.transform;
+			GameObject leftover = (GameObject)UnityEngine.Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
+			leftover.transform.parent = base.gameObject.transform;
 		}
 		// Destroying takes priority; HideOnDeath only applies when DestroyOnDeath is false.
 		if (DestroyOnDeath)
@@ -320,8 +320,7 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 
 	private bool AtHalfHealth()
 	{
-		float num = (float)Health / (float)MaxHealth;
-		return num <= 0.5f;
+		return (float)Health / MaxHealth <= 0.5f;
 	}
 
 	/// <summary>
@@ -330,9 +329,8 @@ public class BreakableObjStatus : InterObjStatus, IFlashableObject
 	/// </summary>
 	private int GetHurtState()
 	{
-		int num = Mathf.Max(1, MaxHealth / AnimationsHurt.Count);
-		int num2 = AnimationsHurt.Count - Health / num;
-		return num2 - 1;
+		int bandSize = Mathf.Max(1, MaxHealth / AnimationsHurt.Count);
+		return AnimationsHurt.Count - Health / bandSize - 1;
 	}
 
 	private void DisplayObject(bool display)
