@@ -567,9 +567,9 @@ public class BubbleManager
 			vector3 CurrentPositionSpring = new vector3(0,0,0);
 			if(!_activeBubbleList[i].FirstPositionSet || _snapBubblePosition)
 			{
-				CurrentPositionSpring.x = (float)_activeBubbleList[i].DestinationPosition.x;
-				CurrentPositionSpring.y = (float)_activeBubbleList[i].DestinationPosition.y;
-				CurrentPositionSpring.z = (float)_activeBubbleList[i].DestinationPosition.z;
+				CurrentPositionSpring.x = _activeBubbleList[i].DestinationPosition.x;
+				CurrentPositionSpring.y = _activeBubbleList[i].DestinationPosition.y;
+				CurrentPositionSpring.z = _activeBubbleList[i].DestinationPosition.z;
 				_activeBubbleList[i].FirstPositionSet = true;
 			}
 			else
