@@ -33,24 +33,24 @@ public class BubbleTriangle : MonoBehaviour {
 			CreateLineMaterial();
 			GL.LoadPixelMatrix();
 			
-			foreach( Bubble current in GameFlow.ChatManager.BubbleManager.ActiveBubbleList ){
+			foreach( Bubble bubble in GameFlow.ChatManager.BubbleManager.ActiveBubbleList ){
 				GL.Begin(GL.TRIANGLES);
 				// Uses the bubble's alpha so the pointer fades together with the bubble.
-				GL.Color(new Color(current.TriangleColor.r,current.TriangleColor.g,current.TriangleColor.b, current.MainContainer.GetColor().a));
+				GL.Color(new Color(bubble.TriangleColor.r,bubble.TriangleColor.g,bubble.TriangleColor.b, bubble.MainContainer.GetColor().a));
 				
-				if(current.MonkeyCustomAvatarController != null)
+				if(bubble.MonkeyCustomAvatarController != null)
 				{
-					Vector3 screenPosition = UIUtilities.CalculateScreenPosition(current.MonkeyCustomAvatarController.transform.position, current.TriangleOffset + current.AnimOffsetValue);
+					Vector3 screenPosition = UIUtilities.CalculateScreenPosition(bubble.MonkeyCustomAvatarController.transform.position, bubble.TriangleOffset + bubble.AnimOffsetValue);
 					//vertex p1 : center of the head
 					float x1 = screenPosition.x;
 					float y1 = 600 - screenPosition.y - 3;
 					//vertex p2 : left of bubble rect
-					float triangleStartPosition = current.TriangleStartingPosition;
-					float triangleEndPosition = current.TriangleStartingPosition + current.TriangleWidthRatio;
-					float x2 = (float)current.MainContainer.GetPosition().x + triangleStartPosition * current.MainContainer.GetScale().x;
+					float triangleStartPosition = bubble.TriangleStartingPosition;
+					float triangleEndPosition = bubble.TriangleStartingPosition + bubble.TriangleWidthRatio;
+					float x2 = bubble.MainContainer.GetPosition().x + triangleStartPosition * bubble.MainContainer.GetScale().x;
 					//vertex p3 : right of bubble rect
-					float x3 = (float)current.MainContainer.GetPosition().x + triangleEndPosition * current.MainContainer.GetScale().x;
-					float y2 = 600 - ((float)current.MainContainer.GetPosition().y + current.MainContainer.GetScale().y - 3);
+					float x3 = bubble.MainContainer.GetPosition().x + triangleEndPosition * bubble.MainContainer.GetScale().x;
+					float y2 = 600 - (bubble.MainContainer.GetPosition().y + bubble.MainContainer.GetScale().y - 3);
 					
 					float widthStartRatio = (float)Screen.width/800;
 					float heightStartRatio = (float)Screen.height/600;
@@ -65,8 +65,8 @@ public class BubbleTriangle : MonoBehaviour {
 						float tempStartPosition = triangleStartPosition;
 						triangleStartPosition = 1 - triangleEndPosition;
 						triangleEndPosition = 1 - tempStartPosition;
-						x2 = (float)current.MainContainer.GetPosition().x + triangleStartPosition * current.MainContainer.GetScale().x;
-						x3 = (float)current.MainContainer.GetPosition().x + triangleEndPosition * current.MainContainer.GetScale().x;
+						x2 = bubble.MainContainer.GetPosition().x + triangleStartPosition * bubble.MainContainer.GetScale().x;
+						x3 = bubble.MainContainer.GetPosition().x + triangleEndPosition * bubble.MainContainer.GetScale().x;
 					}
 	
 					// Scales from the 800x600 reference space to the real screen.
