@@ -45,7 +45,7 @@ public class CharacterInfosManager : IDisposable
 				if (abilityData != null && petMaximumEnergy != 0)
 				{
 					// Energy per ability use, rounded: max 10 with 3 uses gives 3.
-					result = Mathf.RoundToInt((float)petMaximumEnergy / (float)abilityData.UseCount);
+					result = Mathf.RoundToInt((float)petMaximumEnergy / abilityData.UseCount);
 				}
 			}
 			return result;
@@ -181,10 +181,10 @@ public class CharacterInfosManager : IDisposable
 				float globalStat = GameFlow.StatisticData.GetGlobalStat(Globals.PetRegainTime);
 				// PetRegainTime is in minutes for a full bar. At 30 minutes and max energy 10, one
 				// point comes every 180 s.
-				float num = globalStat * 60f / (float)petMaximumEnergy;
+				float secondsPerPoint = globalStat * 60f / petMaximumEnergy;
 				// Subtracting the overshoot keeps the regain rhythm from drifting when a frame
 				// lands late.
-				_NextPetEnergyRegainTick = Time.time + num - deltaTime;
+				_NextPetEnergyRegainTick = Time.time + secondsPerPoint - deltaTime;
 			}
 			else
 			{
@@ -247,27 +247,27 @@ public class CharacterInfosManager : IDisposable
 	private void OnLoadLevel(string levelName)
 	{
 		// Keys are copied first because entries are removed while looping.
-		List<string> list = new List<string>();
-		list.AddRange(AvatarsInfos.Keys);
-		for (int i = 0; i < list.Count; i++)
+		List<string> avatarNames = new List<string>();
+		avatarNames.AddRange(AvatarsInfos.Keys);
+		for (int i = 0; i < avatarNames.Count; i++)
 		{
 			// Every avatar except the local player is forgotten on level load, together with its
 			// user id mapping.
-			if (PlayerInfos == null || list[i] != PlayerInfos.Character.Name)
+			if (PlayerInfos == null || avatarNames[i] != PlayerInfos.Character.Name)
 			{
-				AvatarsInfos.Remove(list[i]);
-				int num = -1;
+				AvatarsInfos.Remove(avatarNames[i]);
+				int userIdToRemove = -1;
 				foreach (int key in UserIds.Keys)
 				{
-					if (UserIds[key] == list[i])
+					if (UserIds[key] == avatarNames[i])
 					{
-						num = key;
+						userIdToRemove = key;
 						break;
 					}
 				}
-				if (num != -1)
+				if (userIdToRemove != -1)
 				{
-					UserIds.Remove(num);
+					UserIds.Remove(userIdToRemove);
 				}
 			}
 		}
@@ -296,9 +296,9 @@ public class CharacterInfosManager : IDisposable
 	public bool HasItemInEquipment(string prefabName)
 	{
 		CharacterData character = PlayerInfos.Character;
-		foreach (ItemDescription value in character.Equipment.EquipedItems.Values)
+		foreach (ItemDescription equippedItem in character.Equipment.EquipedItems.Values)
 		{
-			if (value != null && value.PrefabName == prefabName)
+			if (equippedItem != null && equippedItem.PrefabName == prefabName)
 			{
 				return true;
 			}
