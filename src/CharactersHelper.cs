@@ -59,15 +59,15 @@ public static class CharactersHelper
                          (hasSecondIcon ? (secondIcon.width + 2) : 0) +
                          (hasThirdIcon ? (thirdIcon.width + 2) : 0);
         // finding max height
-        List<int> icons = new List<int>();
+        List<int> heights = new List<int>();
         // The tallest of the text and icon heights sets the texture height, with 0 standing in for
         // a missing icon.
-        icons.Add(textTexture.height);
-        icons.Add(hasFirstIcon ? firstIcon.height : 0);
-        icons.Add(hasSecondIcon ? secondIcon.height : 0);
-        icons.Add(hasThirdIcon ? thirdIcon.height : 0);
-        icons.Sort();
-        int height = icons[icons.Count - 1];
+        heights.Add(textTexture.height);
+        heights.Add(hasFirstIcon ? firstIcon.height : 0);
+        heights.Add(hasSecondIcon ? secondIcon.height : 0);
+        heights.Add(hasThirdIcon ? thirdIcon.height : 0);
+        heights.Sort();
+        int height = heights[heights.Count - 1];
         // adding 2 pixels to height for top and bottom borders
         height += 2;
 
@@ -107,7 +107,7 @@ public static class CharactersHelper
 		
 		// scale 
         float spriteScale = (nameTagTexture.width << 1) * _textureToMeshScale;
-        float height1 = (nameTagTexture.height << 1) * _textureToMeshScale;
+        float spriteHeight = (nameTagTexture.height << 1) * _textureToMeshScale;
 
         // vertices
         var vertices = new Vector3[4];
@@ -117,10 +117,10 @@ public static class CharactersHelper
 
         // The corners go bottom left, top left, bottom right, top right; the uv and triangle
         // indices rely on this order.
-        vertices[0] = new Vector3(-spriteScale, -height1, 0f);
-        vertices[1] = new Vector3(-spriteScale, height1, 0f);
-        vertices[2] = new Vector3(spriteScale, -height1, 0f);
-        vertices[3] = new Vector3(spriteScale, height1, 0f);
+        vertices[0] = new Vector3(-spriteScale, -spriteHeight, 0f);
+        vertices[1] = new Vector3(-spriteScale, spriteHeight, 0f);
+        vertices[2] = new Vector3(spriteScale, -spriteHeight, 0f);
+        vertices[3] = new Vector3(spriteScale, spriteHeight, 0f);
 
 
         // Triangles 0-1-3 and 0-3-2 wind clockwise as seen from -Z, which is the side the normals
@@ -201,13 +201,13 @@ public static class CharactersHelper
                          (hasSecondIcon ? (secondIcon.width + 2) : 0) +
                          (hasThirdIcon ? (thirdIcon.width + 2) : 0);
         // finding max height
-        List<int> icons = new List<int>();
-        icons.Add(textTexture.height);
-        icons.Add(hasFirstIcon ? firstIcon.height : 0);
-        icons.Add(hasSecondIcon ? secondIcon.height : 0);
-        icons.Add(hasThirdIcon ? thirdIcon.height : 0);
-        icons.Sort();
-        int height = icons[icons.Count - 1];
+        List<int> heights = new List<int>();
+        heights.Add(textTexture.height);
+        heights.Add(hasFirstIcon ? firstIcon.height : 0);
+        heights.Add(hasSecondIcon ? secondIcon.height : 0);
+        heights.Add(hasThirdIcon ? thirdIcon.height : 0);
+        heights.Sort();
+        int height = heights[heights.Count - 1];
         // adding 2 pixels to height for top and bottom borders
         height += 2;
 
@@ -247,7 +247,7 @@ public static class CharactersHelper
         {
 			// scale 
 	        float spriteScale = (nameTagTexture.width << 1) * _textureToMeshScale;
-	        float height1 = (nameTagTexture.height << 1) * _textureToMeshScale;
+	        float spriteHeight = (nameTagTexture.height << 1) * _textureToMeshScale;
 	
 	        // vertices
 	        var vertices = new Vector3[4];
@@ -255,10 +255,10 @@ public static class CharactersHelper
 	        var uv = new Vector2[4];
 	        var tri = new int[6];
 	
-	        vertices[0] = new Vector3(-spriteScale, -height1, 0f);
-	        vertices[1] = new Vector3(-spriteScale, height1, 0f);
-	        vertices[2] = new Vector3(spriteScale, -height1, 0f);
-	        vertices[3] = new Vector3(spriteScale, height1, 0f);
+	        vertices[0] = new Vector3(-spriteScale, -spriteHeight, 0f);
+	        vertices[1] = new Vector3(-spriteScale, spriteHeight, 0f);
+	        vertices[2] = new Vector3(spriteScale, -spriteHeight, 0f);
+	        vertices[3] = new Vector3(spriteScale, spriteHeight, 0f);
 
 
 	        tri[0] = 0;
