@@ -230,9 +230,9 @@ public class ChatManager : MonoBehaviour
 
 	public void DebugMessage(string source, string text)
 	{
-		string text2 = source + ": " + text;
-		this.SetServerMessage(text2, false);
-		Debug.Log(text2);
+		string message = source + ": " + text;
+		this.SetServerMessage(message, false);
+		Debug.Log(message);
 	}
 
 	/// <summary>
@@ -245,14 +245,14 @@ public class ChatManager : MonoBehaviour
 		{
 			CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
 			// Do-not-disturb does not apply to members of the player's own group.
-			bool flag = character.IsInteractionActive(CharacterLightData.InteractionStatus.DND) && (character.Group == null || !character.Group.GetGroupMembers().ContainsKey(slaveName));
-			if (flag || !GameGlobals.CharacterInfos.PlayerInfos.Character.Registered)
+			bool isDndBlocking = character.IsInteractionActive(CharacterLightData.InteractionStatus.DND) && (character.Group == null || !character.Group.GetGroupMembers().ContainsKey(slaveName));
+			if (isDndBlocking || !GameGlobals.CharacterInfos.PlayerInfos.Character.Registered)
 			{
-				bool flag2 = slaveName == character.Name;
+				bool isFromSelf = slaveName == character.Name;
 				// Detects an incoming DND auto reply, so two players in DND do not answer each
 				// other's auto replies in a loop.
-				bool flag3 = text.Contains(string.Format(this._msgIsDND, slaveName));
-				if (!flag2 && !flag3)
+				bool isDndReply = text.Contains(string.Format(this._msgIsDND, slaveName));
+				if (!isFromSelf && !isDndReply)
 				{
 					// Sends the DND auto reply back to the sender, and the incoming whisper is not
 					// logged.
@@ -261,7 +261,7 @@ public class ChatManager : MonoBehaviour
 				}
 				// An auto reply carrying the player's own name is dropped. Any other case falls
 				// through and is logged.
-				if (flag2 && flag3)
+				if (isFromSelf && isDndReply)
 				{
 					return;
 				}
@@ -488,8 +488,8 @@ public class ChatManager : MonoBehaviour
 			return;
 		}
 		GameFlow.HUDWindow.MenuInstantiateDone -= this.OpenCChat;
-		UICanChat component = GameFlow.HUDWindow.Chat.Menu.GetComponent<UICanChat>();
-		component.DefaultOpen = this._defaultOpen;
+		UICanChat canChat = GameFlow.HUDWindow.Chat.Menu.GetComponent<UICanChat>();
+		canChat.DefaultOpen = this._defaultOpen;
 		Debug.Log(string.Concat(new object[]
 		{
 			"#################### %%%%%%%%%% -----> FreeChatActive : ",
@@ -501,8 +501,8 @@ public class ChatManager : MonoBehaviour
 		}));
 		// The canned chat opens expanded only when free chat is off, minimizing is not allowed and
 		// it was not opened by default.
-		component.OpenCanChat(!this.FreeChatActive && !this.CanChatMinimized && !this._defaultOpen);
-		component.GetComponent<UIChatLog>().DefaultOpen = this._defaultOpen;
+		canChat.OpenCanChat(!this.FreeChatActive && !this.CanChatMinimized && !this._defaultOpen);
+		canChat.GetComponent<UIChatLog>().DefaultOpen = this._defaultOpen;
 	}
 
 	private void OnChatServerStatus(bool chatServerAvailable)
