@@ -102,7 +102,7 @@ public class CommandPasteSelectedObjects : Command
             PrefabInfo prefabObjClipboard = obj.Prefab;
 
             List<Vector3> objClipboardBody = obj.Obj.GetObjectBodyPositions(prefabObjClipboard.ObjectBodyPositions);
-            DraraRexMapGUI.ObjectLayer objClipBoayrd = DraraRexMapGUI.GetObjectLayer(obj.Name);
+            DraraRexMapGUI.ObjectLayer objClipboardLayer = DraraRexMapGUI.GetObjectLayer(obj.Name);
 
             foreach (Vector3 pos in objClipboardBody)
             {
@@ -122,7 +122,7 @@ public class CommandPasteSelectedObjects : Command
                         DraraRexMapGUI.ObjectLayer currObjectInGridMapGuiLayerType = DraraRexMapGUI.GetObjectLayer(currObject.Name);
 
                         //then we remove accordingly to policy when pasting
-                        if (DraraRexMapGUI.DoOverwriteObjectPolicy(currObjectInGridMapGuiLayerType, objClipBoayrd, _mapGuiEditMode))
+                        if (DraraRexMapGUI.DoOverwriteObjectPolicy(currObjectInGridMapGuiLayerType, objClipboardLayer, _mapGuiEditMode))
                         {
                             objectsDestroyed.Add(currObject);
                         }
