@@ -140,16 +140,16 @@ public class CommandSelectObjects : Command
 
                 List<SelectedObject> objectsOnTile = _data.GetLEObjectsContainingThisTile(objPos, _planeID);
                 
-                foreach (var obj in objectsOnTile)
+                foreach (var selectedObject in objectsOnTile)
                 {
-                    if (obj != null)
+                    if (selectedObject != null)
                     {
-                        bool solidObject = DraraRexMapGUI.IsSolidObject(obj.Name);
+                        bool solidObject = DraraRexMapGUI.IsSolidObject(selectedObject.Name);
                         if ( (_objectLayerToSelect == DraraRexMapGUI.ObjectLayer.Solid && solidObject) ||
                               (_objectLayerToSelect == DraraRexMapGUI.ObjectLayer.Transparent && !solidObject) ||
                               (_objectLayerToSelect == DraraRexMapGUI.ObjectLayer.SolidAndTransparent))
                         {
-                            selectionNew.Add(obj);
+                            selectionNew.Add(selectedObject);
                         }
                     }
                 }
