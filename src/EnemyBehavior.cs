@@ -36,14 +36,14 @@ public class EnemyBehavior
             Properties = (split.Length > i) ? AiPropertiesFactory.create(TypeName, split[i++]) : null;
             // With exactly three sections this reads the third slot, which is the resource list,
             // since properties are always present when the length check passes.
-            string str2 = split[i++];
-            string[] split2 = str2.Split(RESOURCELIST_DELIMITER);
-            foreach (String str3 in split2)
+            string resourceList = split[i++];
+            string[] resourceEntries = resourceList.Split(RESOURCELIST_DELIMITER);
+            foreach (String resourceEntry in resourceEntries)
             {
                 // Skips the empty entry left by the trailing '+' after each resource.
-                if (str3 != string.Empty)
+                if (resourceEntry != string.Empty)
                 {
-                    Resources.Add(new EnemyBehaviorResource(str3));
+                    Resources.Add(new EnemyBehaviorResource(resourceEntry));
                 }
             }
         }
