@@ -21,13 +21,13 @@ public class EnemyBehaviorResource
     /// </summary>
     public EnemyBehaviorResource( string str )
     {
-        string[] array = str.Split( EnemyBehaviorResource.DELIMITER );
+        string[] parts = str.Split( EnemyBehaviorResource.DELIMITER );
 
         int i = 0;
 
-        _typeName = array[i++];
+        _typeName = parts[i++];
 
-        _prefabName = array[i++];
+        _prefabName = parts[i++];
     }
 
     public string getTypeName()
