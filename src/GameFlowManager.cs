@@ -272,8 +272,8 @@ public class GameFlowManager : MonoBehaviour {
         AssetInfo ainfo = GameFlow.SceneData.LevelData.PrefabLibs.AssetObjects[prefabName];
         if (ainfo != null) {
             AssetBundleDownload assetBundle = GameFlow.SceneData.AssetBundleObjects[prefabName];
-            GameObject obj = ((GameObject)assetBundle.GetMainAsset());
-            if (obj == null) {
+            GameObject mainAsset = ((GameObject)assetBundle.GetMainAsset());
+            if (mainAsset == null) {
                 yield return StartCoroutine(GameFlow.SceneData.AssetBundleDownloadManager.BlockingDownLoadOfThisBundle(prefabName, false));
             }
         }
