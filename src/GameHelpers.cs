@@ -50,11 +50,11 @@ public static class GameHelpers
 
 	public static void CopyTo(this Stream input, Stream output)
 	{
-		byte[] array = new byte[32768];
+		byte[] buffer = new byte[32768];
 		int count;
-		while ((count = input.Read(array, 0, array.Length)) > 0)
+		while ((count = input.Read(buffer, 0, buffer.Length)) > 0)
 		{
-			output.Write(array, 0, count);
+			output.Write(buffer, 0, count);
 		}
 	}
 
@@ -77,15 +77,15 @@ public static class GameHelpers
 		}
 		// Base64 needs 4 chars per 3 bytes rounded up to a multiple of 4: 10 bytes gives 13,
 		// padded to 16.
-		long num = (long)(4.0 / 3.0 * inArray.Length);
-		if (num % 4 != 0)
+		long charCount = (long)(4.0 / 3.0 * inArray.Length);
+		if (charCount % 4 != 0)
 		{
-			num += 4 - num % 4;
+			charCount += 4 - charCount % 4;
 		}
-		char[] array = new char[num];
+		char[] base64Chars = new char[charCount];
 		try
 		{
-			Convert.ToBase64CharArray(inArray, 0, inArray.Length, array, 0);
+			Convert.ToBase64CharArray(inArray, 0, inArray.Length, base64Chars, 0);
 		}
 		catch (ArgumentNullException)
 		{
@@ -100,12 +100,12 @@ public static class GameHelpers
 		try
 		{
 			StreamWriter streamWriter = new StreamWriter(outputFileName, false, Encoding.ASCII);
-			streamWriter.Write(array);
+			streamWriter.Write(base64Chars);
 			streamWriter.Close();
 		}
-		catch (Exception ex2)
+		catch (Exception ex)
 		{
-			UnityEngine.Debug.LogWarning(ex2.Message);
+			UnityEngine.Debug.LogWarning(ex.Message);
 		}
 	}
 }
