@@ -37,22 +37,22 @@ public class GenericScriptProperties : AiProperties
     /// </summary>
     public GenericScriptProperties( string str )
     {
-        string[] array = str.Split( ';' );
+        string[] fields = str.Split( ';' );
 
         int i = 0;
 
-        genericScript_AttackBehavior = array[i++];
+        genericScript_AttackBehavior = fields[i++];
 
-        genericScript_AwareBehavior = array[i++];
+        genericScript_AwareBehavior = fields[i++];
 
-        genericScript_UnawareBehavior = array[i++];
+        genericScript_UnawareBehavior = fields[i++];
 
         // Invariant culture expects '.' as the decimal separator, for example "1.5".
-        genericScript_AwareBehaviorDuration = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        genericScript_AwareBehaviorDuration = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        genericScript_HealthRegenerationAmount = int.Parse( array[i++], CultureInfo.InvariantCulture );
+        genericScript_HealthRegenerationAmount = int.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        genericScript_HealthRegenerationFrequency = int.Parse( array[i++], CultureInfo.InvariantCulture );
+        genericScript_HealthRegenerationFrequency = int.Parse( fields[i++], CultureInfo.InvariantCulture );
     }
 
     public override string ToString()
