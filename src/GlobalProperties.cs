@@ -51,43 +51,43 @@ public class GlobalProperties : AiProperties
     /// </summary>
     public GlobalProperties( string str ) 
     {
-        string[] array = str.Split( ';' );
+        string[] fields = str.Split( ';' );
 
         int i = 0;
 
         // A non-integer such as "true" throws FormatException here.
-        Global_DetectionLimitedByPatrolLine = int.Parse( array[i++], CultureInfo.InvariantCulture ) == 1;
+        Global_DetectionLimitedByPatrolLine = int.Parse( fields[i++], CultureInfo.InvariantCulture ) == 1;
 
-        Global_BackDetectionRangeX = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_BackDetectionRangeX = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_ViewOffsetY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_ViewOffsetY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_BackDetectionRangeUpY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_BackDetectionRangeUpY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_BackDetectionRangeDownY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_BackDetectionRangeDownY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_ShootOffsetX = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_ShootOffsetX = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_ShootOffsetY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_ShootOffsetY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_FrontDetectionRangeX = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_FrontDetectionRangeX = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_FrontDetectionRangeUpY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_FrontDetectionRangeUpY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        Global_FrontDetectionRangeDownY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Global_FrontDetectionRangeDownY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
         // The script and prefab names are taken as written; a name containing ';' would shift
         // every later field.
-        Global_Script = array[i++];
+        Global_Script = fields[i++];
 
-        Global_ShootingProjectilePrefabName = array[i++];
+        Global_ShootingProjectilePrefabName = fields[i++];
 
-        Global_DisableCollision = int.Parse( array[i++], CultureInfo.InvariantCulture ) == 1;
+        Global_DisableCollision = int.Parse( fields[i++], CultureInfo.InvariantCulture ) == 1;
 
-        Global_DetectionSourceOnPatrolLine = int.Parse( array[i++], CultureInfo.InvariantCulture ) == 1;
+        Global_DetectionSourceOnPatrolLine = int.Parse( fields[i++], CultureInfo.InvariantCulture ) == 1;
 
         // This is a float, unlike the other flags, which are stored as 0/1 integers.
-        Aggro_AttackBeyondPatrolLine = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        Aggro_AttackBeyondPatrolLine = float.Parse( fields[i++], CultureInfo.InvariantCulture );
     }
 
     public override string ToString()
