@@ -562,10 +562,10 @@ public class GrapplingHookUtility {
 						Mathf.Sign( _swingerObj.transform.forward.x ) )
 						
 					{
-						float temp = ( 1f - _ropeAngle/GRAPPLINGHOOK_ANGULAR_MAXANGLE );
-						if( temp < accelVal )
+						float angleFactor = ( 1f - _ropeAngle/GRAPPLINGHOOK_ANGULAR_MAXANGLE );
+						if( angleFactor < accelVal )
 						{
-							accelVal = temp;
+							accelVal = angleFactor;
 						}					
 					}
 
@@ -725,16 +725,16 @@ public class GrapplingHookUtility {
 				(  x < 0f && !IsDeployingForward() && dot >= 0f ) ||
 				(  x > 0f && !IsDeployingForward() && dot <= 0f ) )
 			{
-				float idk = (float)deploySwingDirection * GRAPPLINGHOOK_ANGULAR_SPEEDUP_ANALOGX * x * Time.deltaTime;
+				float swingInputDelta = (float)deploySwingDirection * GRAPPLINGHOOK_ANGULAR_SPEEDUP_ANALOGX * x * Time.deltaTime;
 				// Stick pushing in the swing direction adds speed until this half-swing's budget
 				// of 1.5 is used, then waits for the next reversal.
-				if( _swingInputVelocity + Mathf.Abs( idk ) > GRAPPLINGHOOK_SWINGINPUT_MAXVEL )
+				if( _swingInputVelocity + Mathf.Abs( swingInputDelta ) > GRAPPLINGHOOK_SWINGINPUT_MAXVEL )
 				{
-					idk = dot * ( GRAPPLINGHOOK_SWINGINPUT_MAXVEL - _swingInputVelocity );
+					swingInputDelta = dot * ( GRAPPLINGHOOK_SWINGINPUT_MAXVEL - _swingInputVelocity );
 					_newSwing = false;
 				}
-				_swingInputVelocity += Mathf.Abs(idk);
-				_angularVelocity += idk;
+				_swingInputVelocity += Mathf.Abs(swingInputDelta);
+				_angularVelocity += swingInputDelta;
 			}		
 			//direction backward
 			else if( Mathf.Abs(x) > 0f )
@@ -828,7 +828,7 @@ public class GrapplingHookUtility {
 			
 			Vector3 fwdVec = _swingerObj.transform.forward;
 			
-			Vector3 swingTo = new Vector3( (float) 1.0f * swingDir * Mathf.Sign(fwdVec.x), 0f, 0f );
+			Vector3 swingTo = new Vector3( 1.0f * swingDir * Mathf.Sign(fwdVec.x), 0f, 0f );
 
 			_ropeDir = Vector3.RotateTowards(_ropeDir, swingTo, Mathf.Abs(tAngVel), 1f);
 			_ropeDir.z = 0f;
