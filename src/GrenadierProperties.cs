@@ -32,24 +32,24 @@ public class GrenadierProperties : AiProperties
     /// </summary>
     public GrenadierProperties( string str )
     {
-        string[] array = str.Split( ';' );
+        string[] fields = str.Split( ';' );
 
         int i = 0;
 
-        inTime = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        inTime = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        loopTime = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        loopTime = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        outTime = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        outTime = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
         // No field is read for this, so the index is not advanced and the next field is projCount.
         isTracking = false;
 
-        projCount = int.Parse( array[i++], CultureInfo.InvariantCulture );
+        projCount = int.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        projSpeed = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        projSpeed = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        maxHeight = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        maxHeight = float.Parse( fields[i++], CultureInfo.InvariantCulture );
     }
 
     public override string ToString()
