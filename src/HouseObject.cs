@@ -73,12 +73,12 @@ public class HouseObject : MonoBehaviour
             {
                 // One invisible material per slot, keeping the renderer's material count
                 // unchanged.
-                Material[] array = new Material[renderer.materials.Length];
+                Material[] invisibleMaterials = new Material[renderer.materials.Length];
                 for (int i = 0; i < renderer.materials.Length; i++)
                 {
-                    array[i] = GameFlow.HousingEditor.InvisibleItemMaterial;
+                    invisibleMaterials[i] = GameFlow.HousingEditor.InvisibleItemMaterial;
                 }
-                renderer.materials = array;
+                renderer.materials = invisibleMaterials;
             }
             else
             {
