@@ -205,9 +205,9 @@ public class HousingEditor : MonoBehaviour
         if (DisplayAnchorPointsBoxes || DisplayAnchorPointsSpheres)
         {
             GameObject[] anchors = GameObject.FindGameObjectsWithTag("Anchor");
-            foreach (GameObject obj in anchors)
+            foreach (GameObject anchorObj in anchors)
             {
-                AnchorPoint anchorPoint = obj.GetComponent<AnchorPoint>();
+                AnchorPoint anchorPoint = anchorObj.GetComponent<AnchorPoint>();
                 
                 if (DisplayAnchorPointsBoxes)
                 {
@@ -363,9 +363,9 @@ public class HousingEditor : MonoBehaviour
                 else
                 {
                     List<AnchorPoint> intersectingAnchors = GetIntersectingAnchors(housingObject);
-                    foreach (AnchorPoint anchorPoint2 in intersectingAnchors)
+                    foreach (AnchorPoint intersectingAnchor in intersectingAnchors)
                     {
-                        anchorPoint2.IncRef();
+                        intersectingAnchor.IncRef();
                     }
                     
                     // This is the anchor chosen by hover in UpdateItemPlacement, not necessarily
@@ -457,7 +457,7 @@ public class HousingEditor : MonoBehaviour
                 }
             }
 
-            List<AnchorPoint> availableAnchorPoints3 = new List<AnchorPoint>();
+            List<AnchorPoint> visibleAnchorPoints = new List<AnchorPoint>();
             foreach (AnchorPoint anchorPoint in availableAnchorPoints) 
             {
                 // Only anchors whose box is inside the view frustum count, and those hidden behind
@@ -477,12 +477,12 @@ public class HousingEditor : MonoBehaviour
                         continue;
                     }
                     
-                    availableAnchorPoints3.Add(anchorPoint);
+                    visibleAnchorPoints.Add(anchorPoint);
                 }
             }
             
             Dictionary<AnchorPoint, Vector2> dictAnchor2D = new Dictionary<AnchorPoint, Vector2>();
-            foreach (AnchorPoint anchorPoint in availableAnchorPoints3) 
+            foreach (AnchorPoint anchorPoint in visibleAnchorPoints) 
             {
                 Vector3 pos = _houseCameraComponent.WorldToScreenPoint(anchorPoint.transform.position);
                 dictAnchor2D.Add(anchorPoint, new Vector2(pos.x, pos.y));
