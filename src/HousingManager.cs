@@ -1934,7 +1934,7 @@ public class HousingManager : MonoBehaviour
                 for (int jnt = sd; jnt < ed; jnt++)
                 {
                     string o = cnt + "." + jnt;
-                    bool flag = true;
+                    bool cellAvailable = true;
                     m = "RM" + CurrentRoomID + "_" + o;
                     // The indexer throws KeyNotFoundException when the footprint reaches past the
                     // room edge or the band, because no block exists with that name.
@@ -1944,7 +1944,7 @@ public class HousingManager : MonoBehaviour
                     float fset = 0;
                     if (!IsNeighborLocationAvailable(ho, neighbor, m, out fset))
                     {
-                        flag = false;
+                        cellAvailable = false;
                         valid = false;
                     }
                     else
@@ -1956,7 +1956,7 @@ public class HousingManager : MonoBehaviour
                     }
                     if (color)
                     {
-                        if (flag)
+                        if (cellAvailable)
                         {
                             SetTintColor(neighbor, new Color(0f, 0.7f, 0f, 0.5f));
                         }
@@ -2133,11 +2133,11 @@ public class HousingManager : MonoBehaviour
                     // A hit child without a HouseObject is replaced by its topmost ancestor, which
                     // is assumed to carry the component.
                     GameObject par = higo.transform.parent.gameObject;
-                    bool flag = false;
+                    bool movedToAncestor = false;
                     while (par.transform.parent != null)
                     {
                         par = par.transform.parent.gameObject;
-                        flag = true;
+                        movedToAncestor = true;
                     }
                     if (par != null)
                     {
