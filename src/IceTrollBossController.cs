@@ -139,16 +139,16 @@ public class IceTrollBossController : AIStateMachine, IFlashableObject, IParticl
 	/// </summary>
 	public Vector3 GetCutscenePosition()
 	{
-		List<int> list = new List<int>();
-		foreach (int current in GameFlow.RoomManager.Avatars.Keys)
+		List<int> avatarIds = new List<int>();
+		foreach (int avatarId in GameFlow.RoomManager.Avatars.Keys)
 		{
-			list.Add(current);
+			avatarIds.Add(avatarId);
 		}
-		list.Sort();
+		avatarIds.Sort();
 		int i;
-		for (i = 0; i < list.Count; i++)
+		for (i = 0; i < avatarIds.Count; i++)
 		{
-			if (list[i] == GameGlobals.CharacterInfos.PlayerInfos.User.GetId())
+			if (avatarIds[i] == GameGlobals.CharacterInfos.PlayerInfos.User.GetId())
 			{
 				break;
 			}
