@@ -109,9 +109,9 @@ public class IceTrollIntroController : MonoBehaviour
 			GameFlow.HUDWindow.ShowHUD(false);
             GameFlow.HUDWindow.AllowPopup = false;
 			Vector3 cutscenePosition = this._iceTroll.GetCutscenePosition();
-			AvatarSyncEventGenerator component = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
+			AvatarSyncEventGenerator avatarSyncEventGenerator = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
 			// The third argument is true only when this object sits deeper than z = 10.
-			component.TeleportToPosition(cutscenePosition.x, cutscenePosition.y, base.transform.position.z > 10f, false);
+			avatarSyncEventGenerator.TeleportToPosition(cutscenePosition.x, cutscenePosition.y, base.transform.position.z > 10f, false);
 			GameFlow.PlayerController.ForceDirectionX = 1;
 			GameFlow.CameraManager.PlayCamFade(false, this, 0.5f);
 		}
@@ -157,15 +157,15 @@ public class IceTrollIntroController : MonoBehaviour
 		{
 			this._currentStepRemainingTime = 5f;
 		}
-		string str = string.Empty;
+		string dialogText = string.Empty;
 		A2m.Server.Conversation conversation = GameFlow.DialogXML.GetConversation(this.BossDialogID, this.BossConversationID);
 		if (conversation != null)
 		{
-			foreach (A2m.Server.ConversationLine current in conversation.Lines)
+			foreach (A2m.Server.ConversationLine line in conversation.Lines)
 			{
 				// All lines are joined with a trailing space into one text block for the single
 				// dialog window.
-				str = str + current.Text + " ";
+				dialogText = dialogText + line.Text + " ";
 			}
 		}
 		string inGameName = string.Empty;
@@ -179,7 +179,7 @@ public class IceTrollIntroController : MonoBehaviour
 		}
 		this._uiContainer.RenderWindow.WindowParams.x = this.introTrollTextPos.x;
 		this._uiContainer.RenderWindow.WindowParams.y = this.introTrollTextPos.y;
-		this.DialogMenu.DisplayDialogMenu(IceTrollDialogMenu.DialogMenuMode.Boss, "   " + inGameName, str);
+		this.DialogMenu.DisplayDialogMenu(IceTrollDialogMenu.DialogMenuMode.Boss, "   " + inGameName, dialogText);
 	}
 
 	private void StartCompanionDialog()
