@@ -94,8 +94,7 @@ public class IceTrollOutroController : MonoBehaviour
 			// Stops the contextual channel that the intro's fight music plays on.
 			GameFlow.MusicController.StopMusic(MusicDefines.MusicChannelType.Contextual);
 			Vector3 cutscenePosition = this._iceTroll.GetCutscenePosition();
-			AvatarSyncEventGenerator component = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
-			component.TeleportToPosition(cutscenePosition.x, cutscenePosition.y, base.transform.position.z > 10f, false);
+			GameFlow.Player.GetComponent<AvatarSyncEventGenerator>().TeleportToPosition(cutscenePosition.x, cutscenePosition.y, base.transform.position.z > 10f, false);
 			GameFlow.PlayerController.ForceDirectionX = 1;
 			GameFlow.CameraManager.PlayCamFade(false, this, 0.5f);
 		}
@@ -116,13 +115,13 @@ public class IceTrollOutroController : MonoBehaviour
 		{
 			this._currentStepRemainingTime = 5f;
 		}
-		string str = string.Empty;
+		string dialogText = string.Empty;
 		A2m.Server.Conversation conversation = GameFlow.DialogXML.GetConversation(this.BossDialogID, this.BossConversationID);
 		if (conversation != null)
 		{
-			foreach (A2m.Server.ConversationLine current in conversation.Lines)
+			foreach (A2m.Server.ConversationLine line in conversation.Lines)
 			{
-				str = str + current.Text + " ";
+				dialogText = dialogText + line.Text + " ";
 			}
 		}
 		string inGameName = string.Empty;
@@ -135,7 +134,7 @@ public class IceTrollOutroController : MonoBehaviour
 		}
 		this._uiContainer.RenderWindow.WindowParams.x = this.introTrollTextPos.x;
 		this._uiContainer.RenderWindow.WindowParams.y = this.introTrollTextPos.y;
-		this.DialogMenu.DisplayDialogMenu(IceTrollDialogMenu.DialogMenuMode.Boss, "   " + inGameName, str);
+		this.DialogMenu.DisplayDialogMenu(IceTrollDialogMenu.DialogMenuMode.Boss, "   " + inGameName, dialogText);
 	}
 
 	private void StartCompanionDialog()
