@@ -47,17 +47,17 @@ public class IceTrollStalactiteController : DataComponentAccessor
 		// Indexes match Stalactites; a missing scene object leaves a null slot, which Update
 		// skips.
 		this._stalactites = new DropController[this.Stalactites.Length];
-		int num = 0;
+		int slotIndex = 0;
 		int[] stalactites = this.Stalactites;
 		for (int i = 0; i < stalactites.Length; i++)
 		{
-			int num2 = stalactites[i];
-			GameObject sceneObject = GameFlow.GetSceneObject(num2.ToString());
+			int stalactiteId = stalactites[i];
+			GameObject sceneObject = GameFlow.GetSceneObject(stalactiteId.ToString());
 			if (sceneObject != null)
 			{
-				this._stalactites[num] = GameFlow.GetSceneObject(num2.ToString()).GetComponent<DropController>();
+				this._stalactites[slotIndex] = GameFlow.GetSceneObject(stalactiteId.ToString()).GetComponent<DropController>();
 			}
-			num++;
+			slotIndex++;
 		}
 	}
 
@@ -65,8 +65,8 @@ public class IceTrollStalactiteController : DataComponentAccessor
 	{
 		if (this._fallen)
 		{
-			bool flag = true;
-			// A dead enemy always clears the flag and stops the effect, whatever the stalactites
+			bool noneDown = true;
+			// A dead enemy always leaves noneDown set and stops the effect, whatever the stalactites
 			// are doing.
 			if (!this._enemyController.IsDead)
 			{
@@ -76,12 +76,12 @@ public class IceTrollStalactiteController : DataComponentAccessor
 					DropController dropController = stalactites[i];
 					if (dropController != null && (dropController.State == DropController.DropState.Fall || dropController.State == DropController.DropState.Fallen))
 					{
-						flag = false;
+						noneDown = false;
 						break;
 					}
 				}
 			}
-			if (flag)
+			if (noneDown)
 			{
 				this._fallen = false;
 				this._particlesController.StopParticles(this.EyeFX);
