@@ -53,24 +53,24 @@ public class IconBank : MonoBehaviour
 	/// </summary>
 	public bool AddIcon(string iconName, Texture2D iconTexture)
 	{
-		bool result = false;
+		bool replaced = false;
 		IconInfo item = new IconInfo(iconName, iconTexture);
 		if (m_IconMap.ContainsKey(iconName.ToLower()))
 		{
-			result = true;
+			replaced = true;
 			m_IconMap.Remove(iconName.ToLower());
 		}
 		// BinarySearch is only valid while Icons stays sorted by name, which the Sort below keeps.
-		int num = Icons.BinarySearch(item, new IconSorter());
-		if (num >= 0)
+		int index = Icons.BinarySearch(item, new IconSorter());
+		if (index >= 0)
 		{
-			result = true;
-			Icons.RemoveAt(num);
+			replaced = true;
+			Icons.RemoveAt(index);
 		}
 		m_IconMap.Add(iconName.ToLower(), iconTexture);
 		Icons.Add(item);
 		Icons.Sort(new IconSorter());
-		return result;
+		return replaced;
 	}
 
 	public void DestroyIfNotLoadedAtStartup()
