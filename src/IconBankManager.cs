@@ -42,24 +42,24 @@ public class IconBankManager : BankManager
 
 	public static string GetBankPath(string bankName)
 	{
-		string text = string.Empty;
+		string pathPrefix = string.Empty;
 		switch (bankName)
 		{
 		case "IconBank_VGMT":
-			text = "Assets/Prefabs/VGMT/Collectible/Icons/";
+			pathPrefix = "Assets/Prefabs/VGMT/Collectible/Icons/";
 			break;
 		case "IconBank_Pets":
-			text = "Assets/Prefabs/VGMT/Pets/Icons/";
+			pathPrefix = "Assets/Prefabs/VGMT/Pets/Icons/";
 			break;
 		case "IconBank_Main":
 		case "IconBank_Achievements":
 		// Main, Achievements and any unknown name share the main path, e.g. "IconBank_X" gives
 		// "Assets/Prefabs/Icons/IconBank_X.prefab".
 		default:
-			text = "Assets/Prefabs/Icons/";
+			pathPrefix = "Assets/Prefabs/Icons/";
 			break;
 		}
-		return text + bankName + ".prefab";
+		return pathPrefix + bankName + ".prefab";
 	}
 
 	public void RegisterBank(IconBank bank)
@@ -105,12 +105,12 @@ public class IconBankManager : BankManager
 				{
 					continue;
 				}
-				IconBank component = objectBank.Value.GetComponent<IconBank>();
-				if (!(component != null))
+				IconBank iconBank = objectBank.Value.GetComponent<IconBank>();
+				if (!(iconBank != null))
 				{
 					continue;
 				}
-				result = component.GetIcon(prefabName);
+				result = iconBank.GetIcon(prefabName);
 				if (result != null)
 				{
 					break;
