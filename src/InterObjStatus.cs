@@ -80,18 +80,18 @@ public class InterObjStatus : DataComponentAccessor
 
 	public virtual void OnEnemyLifeBarDownloaded(string prefabName, object data)
 	{
-		GameObject gameObject = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(prefabName);
-		if (!(gameObject == null))
+		GameObject lifeBarPrefab = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(prefabName);
+		if (!(lifeBarPrefab == null))
 		{
-			GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject);
+			GameObject lifeBarObject = (GameObject)UnityEngine.Object.Instantiate(lifeBarPrefab);
 			// The owner's name is appended to tell life bar instances apart.
-			gameObject2.name += base.transform.name;
-			if (gameObject2 == null)
+			lifeBarObject.name += base.transform.name;
+			if (lifeBarObject == null)
 			{
 				GameFlow.LogError("prefabInst is null");
 				return;
 			}
-			_enemyLifeBar = gameObject2.GetComponent<UIEnemyLifeBar>();
+			_enemyLifeBar = lifeBarObject.GetComponent<UIEnemyLifeBar>();
 			if (_enemyLifeBar == null)
 			{
 				return;
@@ -111,7 +111,7 @@ public class InterObjStatus : DataComponentAccessor
 			{
 				newIndex = 1;
 			}
-			GameFlow.HUDWindow.AddLifeBar(newIndex, gameObject2);
+			GameFlow.HUDWindow.AddLifeBar(newIndex, lifeBarObject);
 		}
 	}
 
@@ -165,10 +165,10 @@ public class InterObjStatus : DataComponentAccessor
 		Stars = syncEvent.Stars;
 		// Only standard, fire, ice and poison resistances are scaled; the others keep their prefab
 		// values.
-		StandardDamageResistPoints = (int)((float)syncEvent.Sync_ResistanceModifier * (float)StandardDamageResistPoints);
-		FireDamageResistPoints = (int)((float)syncEvent.Sync_ResistanceModifier * (float)FireDamageResistPoints);
-		IceDamageResistPoints = (int)((float)syncEvent.Sync_ResistanceModifier * (float)IceDamageResistPoints);
-		PoisonDamageResistPoints = (int)((float)syncEvent.Sync_ResistanceModifier * (float)PoisonDamageResistPoints);
+		StandardDamageResistPoints = (int)(syncEvent.Sync_ResistanceModifier * (float)StandardDamageResistPoints);
+		FireDamageResistPoints = (int)(syncEvent.Sync_ResistanceModifier * (float)FireDamageResistPoints);
+		IceDamageResistPoints = (int)(syncEvent.Sync_ResistanceModifier * (float)IceDamageResistPoints);
+		PoisonDamageResistPoints = (int)(syncEvent.Sync_ResistanceModifier * (float)PoisonDamageResistPoints);
 		StatusEffectUpOffset *= syncEvent.Sync_ScaleModifier;
 		UpdateLifeBar(GenericLevel);
 	}
@@ -201,35 +201,35 @@ public class InterObjStatus : DataComponentAccessor
 		// Picks the largest resistance; on a tie the earlier check wins. The default value means
 		// no icon.
 		ItemEffectType itemEffectType = default(ItemEffectType);
-		int num = 0;
-		if (StandardDamageResistPoints > num)
+		int highestResist = 0;
+		if (StandardDamageResistPoints > highestResist)
 		{
 			itemEffectType = ItemEffectType.ShieldResistance;
-			num = StandardDamageResistPoints;
+			highestResist = StandardDamageResistPoints;
 		}
-		if (IceDamageResistPoints > num)
+		if (IceDamageResistPoints > highestResist)
 		{
 			itemEffectType = ItemEffectType.IceResist;
-			num = IceDamageResistPoints;
+			highestResist = IceDamageResistPoints;
 		}
-		if (PoisonDamageResistPoints > num)
+		if (PoisonDamageResistPoints > highestResist)
 		{
 			itemEffectType = ItemEffectType.PoisonResist;
-			num = PoisonDamageResistPoints;
+			highestResist = PoisonDamageResistPoints;
 		}
-		if (FireDamageResistPoints > num)
+		if (FireDamageResistPoints > highestResist)
 		{
 			itemEffectType = ItemEffectType.FireResist;
-			num = FireDamageResistPoints;
+			highestResist = FireDamageResistPoints;
 		}
-		if (LightningDamageResistPoints > num)
+		if (LightningDamageResistPoints > highestResist)
 		{
 			itemEffectType = ItemEffectType.FireResist;
 		}
 		if (itemEffectType != 0)
 		{
 			int index = GameFlow.HUDWindow.ConvertEffectTypeToIconIndex(itemEffectType);
-			return (Texture2D)GameFlow.HUDWindow.EffectIconList[index];
+			return GameFlow.HUDWindow.EffectIconList[index];
 		}
 		return null;
 	}
