@@ -60,7 +60,7 @@ public class KitsuneBossController : BossController
 			if (this._runeSlave.MaxHealth - this._runeSlave.Health <= this._runeHealth)
 			{
 				Color color = this._runeSlaveRenderer.materials[0].GetColor("_TintColor");
-				color.a = (float)(this._runeHealth - (this._runeSlave.MaxHealth - this._runeSlave.Health)) * 21f / 255f;
+				color.a = (this._runeHealth - (this._runeSlave.MaxHealth - this._runeSlave.Health)) * 21f / 255f;
 				this._runeSlaveRenderer.materials[0].SetColor("_TintColor", new Color(color.r, color.g, color.b, color.a));
 			}
 			this._currentRuneHealth = this._runeSlave.Health;
@@ -70,8 +70,7 @@ public class KitsuneBossController : BossController
 		if (this._movingFXPositionTo != Vector3.zero & this._movingFXPositionFrom != Vector3.zero)
 		{
 			// The fraction is over 1 after _movingLenght (2) seconds.
-			Vector3 position = Vector3.Slerp(this._movingFXPositionFrom, this._movingFXPositionTo, (Clock.time - this._movingStartTime) / this._movingLenght);
-			this._movingEffect.transform.position = position;
+			this._movingEffect.transform.position = Vector3.Slerp(this._movingFXPositionFrom, this._movingFXPositionTo, (Clock.time - this._movingStartTime) / this._movingLenght);
 		}
 	}
 	public void EnergyBurst(int currentStep)
@@ -124,11 +123,10 @@ public class KitsuneBossController : BossController
 		{
 			// Hides the body and its particles while dashing; step 1 shows them again.
 			this._skinnedMeshRenderer.renderer.enabled = false;
-			ParticleRenderer[] componentsInChildren = base.transform.GetComponentsInChildren<ParticleRenderer>();
-			ParticleRenderer[] array = componentsInChildren;
-			for (int i = 0; i < array.Length; i++)
+			ParticleRenderer[] particleRenderers = base.transform.GetComponentsInChildren<ParticleRenderer>();
+			for (int i = 0; i < particleRenderers.Length; i++)
 			{
-				ParticleRenderer particleRenderer = array[i];
+				ParticleRenderer particleRenderer = particleRenderers[i];
 				particleRenderer.renderer.enabled = false;
 			}
 		}
@@ -140,11 +138,10 @@ public class KitsuneBossController : BossController
 		else if (currentStep == 1)
 		{
 			this._skinnedMeshRenderer.renderer.enabled = true;
-			ParticleRenderer[] componentsInChildren = base.transform.GetComponentsInChildren<ParticleRenderer>();
-			ParticleRenderer[] array = componentsInChildren;
-			for (int i = 0; i < array.Length; i++)
+			ParticleRenderer[] particleRenderers = base.transform.GetComponentsInChildren<ParticleRenderer>();
+			for (int i = 0; i < particleRenderers.Length; i++)
 			{
-				ParticleRenderer particleRenderer = array[i];
+				ParticleRenderer particleRenderer = particleRenderers[i];
 				particleRenderer.renderer.enabled = true;
 			}
 			if (this._movingEffect != null)
