@@ -109,9 +109,9 @@ public class LocalTriggerController : DataComponentAccessor
 			}
 		}
 		
-		GameObject obj = GameFlow.GetSceneObject(ObjectToEnable.ToString());
-		if (obj != null)
-			obj.active = _activated;
+		GameObject sceneObject = GameFlow.GetSceneObject(ObjectToEnable.ToString());
+		if (sceneObject != null)
+			sceneObject.active = _activated;
 	}
 	
     /// <summary>
@@ -135,13 +135,13 @@ public class LocalTriggerController : DataComponentAccessor
         if(isIntantiated)
         {
             GameFlow.PlayerInstantiated -= PlayerInstantiated;
-			GameObject obj = GameFlow.GetSceneObject(ObjectToEnable.ToString());
-			if (obj != null)
-				obj.active = false;
+			GameObject sceneObject = GameFlow.GetSceneObject(ObjectToEnable.ToString());
+			if (sceneObject != null)
+				sceneObject.active = false;
 			
-			obj = GameFlow.GetSceneObject(OnEndObjectToEnable.ToString());
-			if (obj != null)
-				obj.active = false;
+			sceneObject = GameFlow.GetSceneObject(OnEndObjectToEnable.ToString());
+			if (sceneObject != null)
+				sceneObject.active = false;
         }
     }
 
