@@ -28,19 +28,19 @@ public class LookAroundProperties : AiProperties
     /// </summary>
     public LookAroundProperties( string str )
     {
-        string[] array = str.Split( ';' );
+        string[] fields = str.Split( ';' );
 
         int i = 0;
 
-        lookAround_LookTime = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        lookAround_LookTime = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        lookAround_StartDirection = int.Parse( array[i++], CultureInfo.InvariantCulture );
+        lookAround_StartDirection = int.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        lookAround_ForceDirection = int.Parse( array[i++], CultureInfo.InvariantCulture );
+        lookAround_ForceDirection = int.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        lookAround_InitialProgressRatio = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        lookAround_InitialProgressRatio = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        lookAround_SnapOnGround = int.Parse( array[i++], CultureInfo.InvariantCulture ) == 1;
+        lookAround_SnapOnGround = int.Parse( fields[i++], CultureInfo.InvariantCulture ) == 1;
     }
 
     public override string ToString()
