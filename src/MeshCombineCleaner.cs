@@ -21,9 +21,9 @@ public class MeshCombineCleaner : MonoBehaviour {
 		// deferred to the end of the frame.
 		foreach (Transform t in transform)
         {
-          GameObject obj = t.gameObject;
+          GameObject child = t.gameObject;
 
-          MeshFilter[] meshFilters = obj.GetComponentsInChildren<MeshFilter>();
+          MeshFilter[] meshFilters = child.GetComponentsInChildren<MeshFilter>();
      
           foreach (MeshFilter meshFilter in meshFilters)
           {
