@@ -400,9 +400,9 @@ public class MeshInstance
                 Debug.Log("SplitIntoMeshInstancesMaxVertices: split at (" + start + "-" + i + ")/" + instances.Length);
 
                 int length = i - start;
-                MeshInstance[] array = new MeshInstance[length];
-                Array.Copy(instances, start, array, 0, length);
-                splits.Add(array);
+                MeshInstance[] split = new MeshInstance[length];
+                Array.Copy(instances, start, split, 0, length);
+                splits.Add(split);
                 vertexCount = extraVertices;
                 start = i;
             }
