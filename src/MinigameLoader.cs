@@ -19,8 +19,8 @@ public class MinigameLoader : MonoBehaviour
         if(responseObject != null)
         {
             AssetBundleDownload bundle = GameFlow.SceneData.AssetBundleObjects[responseObject.Name];
-            GameObject obj = (GameObject)bundle.GetMainAsset();
-            GameObject.Instantiate(obj);
+            GameObject minigamePrefab = (GameObject)bundle.GetMainAsset();
+            GameObject.Instantiate(minigamePrefab);
             Debug.Log("-----> " + responseObject.PrefabType);
         }
     }
