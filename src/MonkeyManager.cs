@@ -47,14 +47,14 @@ public class MonkeyManager : MonoBehaviour
 
 	public void EnableVfx(bool enabled)
 	{
-		var component = GetComponent<VfxTarget>();
+		var vfxTarget = GetComponent<VfxTarget>();
 
-		if (component == null)
+		if (vfxTarget == null)
 		{
 			return;
 		}
 
-		component.DisableInteract = !enabled;
+		vfxTarget.DisableInteract = !enabled;
 	}
 
 	private void LateUpdate()
