@@ -64,15 +64,15 @@ public class MorphingStatusEffect : StatusEffectController
         if(!MorphApplied && Time.time - _effectStartTime > 0.5f && _effectStartTime != -1)
 		{
 			SlaveController s = GetComponent<SlaveController>();
-			string md = PrefabFrom.ToString();
-            if(!md.Equals(_morphName))
+			string morphForm = PrefabFrom.ToString();
+            if(!morphForm.Equals(_morphName))
             {
 				// Reapply only when the morph object changed or the effect sits on another object
 				// than the morphed avatar.
 				if((_lastMorph != _useMorph) || (slave != s))
 				{
-					_morphName = md;
-					ApplyCurrentMorph(md);
+					_morphName = morphForm;
+					ApplyCurrentMorph(morphForm);
 				}
 				else
 				{
@@ -207,12 +207,12 @@ public class MorphingStatusEffect : StatusEffectController
                 return;
             GameFlow.MorphingManager.EnableMorphHelpDisplay();
 
-            GameObject obj = GameFlow.MorphingManager.GetMorphObject(morphForm);
+            GameObject morphObject = GameFlow.MorphingManager.GetMorphObject(morphForm);
             Texture2D[] icons = null;
             GameObject[] abilities = null;
-            if (obj != null)
+            if (morphObject != null)
             {
-                ToolBelt belt = obj.GetComponent<ToolBelt>();
+                ToolBelt belt = morphObject.GetComponent<ToolBelt>();
                 if (belt != null)
                 {
                     icons = belt.slotIcons;
