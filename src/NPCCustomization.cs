@@ -125,8 +125,8 @@ public class NPCCustomization : DataComponentAccessor
 
         if (prefab != null)
         {
-            AssetBundleDownload obj = GameFlow.SceneData.AssetBundleObjects[prefab.Name];
-            GameObject mainAsset = (GameObject)obj.GetMainAsset();
+            AssetBundleDownload bundle = GameFlow.SceneData.AssetBundleObjects[prefab.Name];
+            GameObject mainAsset = (GameObject)bundle.GetMainAsset();
             if (mainAsset != null)
             {
                 //Instantiate Particle Prefab for ClothFX that can't be combined
@@ -243,8 +243,8 @@ public class NPCCustomization : DataComponentAccessor
     /*----------------------------------------------------------------*/
     private void OnPrefabDownloadComplete(string prefabName, object data)
     {
-        AssetBundleDownload obj = GameFlow.SceneData.AssetBundleObjects[prefabName];
-        GameObject mainAsset = (GameObject)obj.GetMainAsset();
+        AssetBundleDownload bundle = GameFlow.SceneData.AssetBundleObjects[prefabName];
+        GameObject mainAsset = (GameObject)bundle.GetMainAsset();
         if (mainAsset != null)
         {
             _bodyParts.Add((GameObject)Object.Instantiate(mainAsset, _bodyPartPos, Quaternion.identity));
