@@ -1145,9 +1145,9 @@ public class NavMesh : MonoBehaviour
             }
 
             Gizmos.color = Color.white;
-            foreach(Vector2 vector in Cursors)
+            foreach(Vector2 cursor in Cursors)
             {
-                Gizmos.DrawWireCube(new Vector3(vector.x, vector.y + 1, (int)ShowPlane * 20), Vector3.one);
+                Gizmos.DrawWireCube(new Vector3(cursor.x, cursor.y + 1, (int)ShowPlane * 20), Vector3.one);
             }
         }
     }
@@ -1387,7 +1387,7 @@ public class NavMesh : MonoBehaviour
             toSpawnNode = FindNodeFromPosition(new Vector3(toSpawnPos.x, toSpawnPos.y - 1, toSpawnPos.z));
         }
 
-        if (portalNode != null && toSpawnNode != null && portalNode.nodeKey != toSpawnNode.nodeKey) // #103165 if pos offset is < 1.0f then the portal link could have the same node !
+        if (portalNode != null && toSpawnNode != null && portalNode.nodeKey != toSpawnNode.nodeKey) // if pos offset is < 1.0f then the portal link could have the same node !
         {
             // If the pair is already linked, the portal is added to the existing index in both
             // Nodes, keeping binaryLinkIds and binaryLinkGO aligned.
@@ -1489,19 +1489,19 @@ public class NavMesh : MonoBehaviour
     /// </summary>
     private BridgeDetector FindNearerBridgeDetector(Vector3 position, BridgeDetector[] bridgeDetectors)
     {
-        BridgeDetector tmp = bridgeDetectors[0];
+        BridgeDetector nearest = bridgeDetectors[0];
         Vector2 curPos = new Vector2(position.x, position.y);
         for (int i = 1; i < bridgeDetectors.Length; i++)
         {
-            Vector2 vec1 = new Vector2(tmp.transform.position.x, tmp.transform.position.y);
-            Vector2 vec2 = new Vector2(bridgeDetectors[i].transform.position.x, bridgeDetectors[i].transform.position.y);
-            if (Vector2.Distance(curPos, vec1) > Vector2.Distance(curPos, vec2))
+            Vector2 nearestPos = new Vector2(nearest.transform.position.x, nearest.transform.position.y);
+            Vector2 candidatePos = new Vector2(bridgeDetectors[i].transform.position.x, bridgeDetectors[i].transform.position.y);
+            if (Vector2.Distance(curPos, nearestPos) > Vector2.Distance(curPos, candidatePos))
             {
-                tmp = bridgeDetectors[i];
+                nearest = bridgeDetectors[i];
             }
         }
 
-        return tmp;
+        return nearest;
     }
 
     /////////////////////////////////////////////////
