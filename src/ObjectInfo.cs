@@ -84,8 +84,7 @@ public class ObjectInfo : IDisposable, ICloneable
 	public Vector3 PositionInGridAsVector3
 	{
 		get {
-			Vector3 convertVector = new Vector3(PositionInGrid.X, (float)PositionInGrid.Y, _position.z);
-			return convertVector;
+			return new Vector3(PositionInGrid.X, PositionInGrid.Y, _position.z);
 		}
 	}
 	
@@ -117,18 +116,18 @@ public class ObjectInfo : IDisposable, ICloneable
 	
 	public object Clone()
 	{
-		ObjectInfo obj = new ObjectInfo(_prefab);
+		ObjectInfo clone = new ObjectInfo(_prefab);
 		
-		obj.Position = this.Position;
-		obj.PositionInstantiate = this.PositionInstantiate;
-		obj.Rotation = this.Rotation;
-		obj.Scale = this.Scale;
-		obj.Selected = this.Selected;
-		obj.ObjectId = this.ObjectId;
-  	obj.NeighborHexCode = this.NeighborHexCode;
-		obj.NeighborDiagonalMissing = this.NeighborDiagonalMissing;
-		obj.NeighborGroupingIndex = this.NeighborGroupingIndex;
-		obj.SkipBecauseNeighborGrouping = this.SkipBecauseNeighborGrouping;
+		clone.Position = this.Position;
+		clone.PositionInstantiate = this.PositionInstantiate;
+		clone.Rotation = this.Rotation;
+		clone.Scale = this.Scale;
+		clone.Selected = this.Selected;
+		clone.ObjectId = this.ObjectId;
+  	clone.NeighborHexCode = this.NeighborHexCode;
+		clone.NeighborDiagonalMissing = this.NeighborDiagonalMissing;
+		clone.NeighborGroupingIndex = this.NeighborGroupingIndex;
+		clone.SkipBecauseNeighborGrouping = this.SkipBecauseNeighborGrouping;
 		
 		// Each attribute is cloned, so editing the copy leaves this instance's attributes
 		// untouched. The prefab itself is shared.
@@ -136,21 +135,21 @@ public class ObjectInfo : IDisposable, ICloneable
 		{
 			Type t = componentKeyValuePair.Key; 
 			
-			obj.Attributes.Add(t, new Dictionary<string,IComponentAttribute>());
+			clone.Attributes.Add(t, new Dictionary<string,IComponentAttribute>());
 			
 			foreach(KeyValuePair<string, IComponentAttribute> attributeKeyValuePair in componentKeyValuePair.Value)
 			{ 
-				obj.Attributes[t].Add(attributeKeyValuePair.Key, (IComponentAttribute)attributeKeyValuePair.Value.Clone());		
+				clone.Attributes[t].Add(attributeKeyValuePair.Key, (IComponentAttribute)attributeKeyValuePair.Value.Clone());		
 			}
 		}
 		
 		// Vector3 is a struct, so the copied list holds independent values.
 		foreach(Vector3 pos in _extendedObjectBodyPositions)
 		{
-			obj._extendedObjectBodyPositions.Add(pos);
+			clone._extendedObjectBodyPositions.Add(pos);
 		}
 		
-		return obj;
+		return clone;
 	}
 	
 	/// <summary>
@@ -159,19 +158,19 @@ public class ObjectInfo : IDisposable, ICloneable
 	/// </summary>
 	public List<Vector3> GetObjectBodyPositions(List<Vector3> prefabObjectBodyPositions)
 	{
-		List<Vector3> _objectBodyPositions = new List<Vector3>(); 
+		List<Vector3> objectBodyPositions = new List<Vector3>(); 
 		
 		foreach(Vector3 pos in prefabObjectBodyPositions)
 		{
-			_objectBodyPositions.Add(pos); 
+			objectBodyPositions.Add(pos); 
 		}
 		
 		foreach(Vector3 pos in _extendedObjectBodyPositions)
 		{
-		  _objectBodyPositions.Add(pos); 
+		  objectBodyPositions.Add(pos); 
 		}
 		
-		return _objectBodyPositions;
+		return objectBodyPositions;
 	}
 	
 	/// <summary>
@@ -266,11 +265,11 @@ public class ObjectInfo : IDisposable, ICloneable
   /// </summary>
   public void SetAttributesFromObject(GameObject gobj) 
   {  
-	Component[] d = gobj.GetComponents(typeof(DataComponentAccessor)); 
-	foreach(DataComponentAccessor da in d)
+	Component[] dataComponents = gobj.GetComponents(typeof(DataComponentAccessor)); 
+	foreach(DataComponentAccessor dataComponent in dataComponents)
 	{
-	   Type fulltypename = da.GetType();	   
-		Attributes[fulltypename] = da.Attributes;
+	   Type componentType = dataComponent.GetType();	   
+		Attributes[componentType] = dataComponent.Attributes;
 	}	
 	OnUpdateAttributes();
   }
@@ -411,7 +410,7 @@ public class ObjectInfo : IDisposable, ICloneable
 		DataComponentAccessor data = (DataComponentAccessor)gobj.GetComponent(kvpInfo.Key);
 		if (data != null)
 		{
-			foreach(KeyValuePair<string, IComponentAttribute> kvp2 in kvpInfo.Value)
+			foreach(KeyValuePair<string, IComponentAttribute> attributePair in kvpInfo.Value)
 			{
 				// Each attribute fails on its own, so one bad key does not stop the rest from
 				// being copied.
@@ -419,13 +418,13 @@ public class ObjectInfo : IDisposable, ICloneable
 				{ 
 					// Sets the attribute on the component that was created 
 					// Might not have found the attribute 
-			    	data.SetMQAttribute(kvp2.Key, Attributes[kvpInfo.Key][kvp2.Key].Data);
+			    	data.SetMQAttribute(attributePair.Key, Attributes[kvpInfo.Key][attributePair.Key].Data);
 				}
 				catch(Exception exc)
 				{
 					Debug.LogWarning(exc.Message);
 					Debug.LogWarning("SetAttribute Failed for component:" + data.GetType().ToString() + 
-					  " Attribute:" + kvp2.Key +
+					  " Attribute:" + attributePair.Key +
 					  ". Resave This Level to update the Attributes");
 				}
 			}
