@@ -31,24 +31,24 @@ public class PatrolProperties : AiProperties
     /// </summary>
     public PatrolProperties( string str )
     {
-        string[] array = str.Split( ';' );
+        string[] fields = str.Split( ';' );
 
         int i = 0;
 
-        patrol_MoveSpeed = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        patrol_MoveSpeed = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
         // Only 1 means true.
-        patrol_SmoothMove = int.Parse( array[i++], CultureInfo.InvariantCulture ) == 1;
+        patrol_SmoothMove = int.Parse( fields[i++], CultureInfo.InvariantCulture ) == 1;
 
-        patrol_EndPathWaitTime = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        patrol_EndPathWaitTime = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        patrolDistanceX = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        patrolDistanceX = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        patrolDistanceY = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        patrolDistanceY = float.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        patrolForceDirectionX = int.Parse( array[i++], CultureInfo.InvariantCulture );
+        patrolForceDirectionX = int.Parse( fields[i++], CultureInfo.InvariantCulture );
 
-        patrolInitialProgressRatio = float.Parse( array[i++], CultureInfo.InvariantCulture );
+        patrolInitialProgressRatio = float.Parse( fields[i++], CultureInfo.InvariantCulture );
     }
 
     public override string ToString()
