@@ -509,7 +509,7 @@ public class PerformanceToolsManager : MonoBehaviourExt
         {
             return;
         }
-        double fpsRate = (double)Time.deltaTime / (double)Time.timeScale;
+        double fpsRate = (double)Time.deltaTime / Time.timeScale;
         _fps_cur_time += fpsRate;
 
         // Stats are built once per 2 s window (_fps_max_time). Any overshoot carries into the next
@@ -1178,9 +1178,9 @@ public class PerformanceToolsManager : MonoBehaviourExt
             return;
         }
         _navMeshText = "Show NavMesh";
-        foreach (GameObject obj in _navMeshSpheres)
+        foreach (GameObject sphere in _navMeshSpheres)
         {
-            obj.active = false;
+            sphere.active = false;
         }
 
     }
@@ -1190,11 +1190,11 @@ public class PerformanceToolsManager : MonoBehaviourExt
         {
             _navMeshSpheres = new List<GameObject>();
         }
-        foreach (GameObject obj in _navMeshSpheres)
+        foreach (GameObject sphere in _navMeshSpheres)
         {
-            if (obj != null)
+            if (sphere != null)
             {
-                GameObject.Destroy(obj);
+                GameObject.Destroy(sphere);
             }
         }
         _navMeshSpheres.Clear();
