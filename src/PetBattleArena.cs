@@ -1709,13 +1709,13 @@ public class PetBattleArena
         
         AssetBundleDownload download = GameFlow.SceneData.AssetBundleObjects[prefabInfo.Name];
         
-        GameObject obj = (GameObject)download.GetMainAsset();
+        GameObject petObject = (GameObject)download.GetMainAsset();
         
-        obj = (GameObject)UnityEngine.Object.Instantiate(obj);
+        petObject = (GameObject)UnityEngine.Object.Instantiate(petObject);
 
-        obj.GetComponent<PetInformation>().enabled = false;
+        petObject.GetComponent<PetInformation>().enabled = false;
         
-        PetBattleInformation info = obj.GetComponent<PetBattleInformation>();
+        PetBattleInformation info = petObject.GetComponent<PetBattleInformation>();
         
         string theData = (string)data;
         
@@ -1731,29 +1731,29 @@ public class PetBattleArena
         
         if(index < Pets.Count)
         {
-            obj.name = "challenger_" + index;
+            petObject.name = "challenger_" + index;
         }
         else
         {
-            obj.name = "challenged_" + index;
+            petObject.name = "challenged_" + index;
         }
         
         
         // Layer 8 is the layer CheckUserPetSelection raycasts against.
-        obj.layer = 8;
+        petObject.layer = 8;
         
-        info.PrefabObj = obj;
+        info.PrefabObj = petObject;
         
         // The name may already be registered from an earlier spawn into the same slot. The check
         // keeps Add from throwing on a duplicate key.
-        if(GameFlow.SceneObjects.ContainsKey(obj.name) == false)
+        if(GameFlow.SceneObjects.ContainsKey(petObject.name) == false)
         {    
-            GameFlow.SceneObjects.Add(obj.name, obj);
+            GameFlow.SceneObjects.Add(petObject.name, petObject);
         }
         
         _petInformation[index] = info;
         
-        BoxCollider boxCollider = obj.AddComponent<BoxCollider>();
+        BoxCollider boxCollider = petObject.AddComponent<BoxCollider>();
         
         if(boxCollider != null)
         {
@@ -1764,7 +1764,7 @@ public class PetBattleArena
             boxCollider.center = new Vector3(0, 0.7f, 0);
         }
         
-        PetBattleBuilder petBuilder = new PetBattleBuilder(obj, info, petReadyCB);
+        PetBattleBuilder petBuilder = new PetBattleBuilder(petObject, info, petReadyCB);
     }
     
     private void petReadyCB(bool success, PetBattleInformation petInfo, 
