@@ -634,9 +634,9 @@ public class PetInformation : MonoBehaviour, IParticleCallbackHandler
         // Each argument is followed by "!", so an empty argument produces "!!". InitFromServer
         // turns that pair into "|" before splitting.
         _initState = string.Empty;
-        foreach (string str in args)
+        foreach (string arg in args)
         {
-            _initState += str;
+            _initState += arg;
             _initState += "!";
         }
     }
