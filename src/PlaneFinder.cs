@@ -28,8 +28,8 @@ public class PlaneFinder : MonoBehaviour
 			finder = new GameObject(typeof(PlaneFinder).ToString(), 
 				new System.Type[]{ typeof(PlaneFinder) });
 			
-			PlaneFinder component = finder.GetComponent<PlaneFinder>();
-			component.CreateAndReferPlaneGameObjects();
+			PlaneFinder planeFinder = finder.GetComponent<PlaneFinder>();
+			planeFinder.CreateAndReferPlaneGameObjects();
 		}
 		
 	}
@@ -39,10 +39,10 @@ public class PlaneFinder : MonoBehaviour
 		// The leading slash limits the search to active root objects named PlaneFinder.
 		GameObject finder = GameObject.Find("/" + typeof(PlaneFinder).ToString());
 		
-		PlaneFinder component = finder.GetComponent<PlaneFinder>();
+		PlaneFinder planeFinder = finder.GetComponent<PlaneFinder>();
 		
 		// Plane i matches LEData.PlaneNames[i].
-		return component.Planes[i];
+		return planeFinder.Planes[i];
 	}
 	
 	public static void RecursiveActivate(GameObject gobjFrom)
