@@ -393,7 +393,7 @@ public class PoolManager : MonoBehaviour {
 				{
 					// Pools are destroyed only when their asset bundle is no longer loaded; names
 					// not in AssetBundleDownloads make the indexer throw.
-					if(!GameFlow.SceneData.AssetBundleDownloadManager.AssetBundleDownloads[((string) s)].IsLoaded)
+					if(!GameFlow.SceneData.AssetBundleDownloadManager.AssetBundleDownloads[s].IsLoaded)
 					{
 					foreach(PoolObject p in po.poolObjects)
 					{
