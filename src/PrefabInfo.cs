@@ -634,22 +634,22 @@ public class PrefabInfo : IDisposable
     /// </summary>
     public void Init(UnityEngine.Object obj)
     {
-        GameObject obj2 = obj as GameObject;
+        GameObject prefabGameObject = obj as GameObject;
         // The "_FFFF" suffix is removed everywhere in the name, so "Rock_FFFF" becomes "Rock" and
         // that stripped name is the key IsLoaded looks up.
         _name = obj.name.Replace("_FFFF", string.Empty);
 
-        PrefabLevelEditorInfo prefabLevelEditorInfoComponent = obj2.GetComponent<PrefabLevelEditorInfo>();
-        PrefabMultipleBlocksInfo multipleBlocksInfoComponent = obj2.GetComponent<PrefabMultipleBlocksInfo>();
-        BridgeInfo bridgeInfo                                = obj2.GetComponent<BridgeInfo>();
-        ObjectSizeInfo objectSizeInfo                        = ObjectSizeInfo.GetComponent(obj2);
-        PrefabHouseBuilder houseBuilder                      = obj2.GetComponent<PrefabHouseBuilder>();
-        ServerObjectSizeInfo serverObjectSizeInfo            = obj2.GetComponent<ServerObjectSizeInfo>();
-        MeshCombinePrefab meshCombine                        = obj2.GetComponent<MeshCombinePrefab>();
+        PrefabLevelEditorInfo prefabLevelEditorInfoComponent = prefabGameObject.GetComponent<PrefabLevelEditorInfo>();
+        PrefabMultipleBlocksInfo multipleBlocksInfoComponent = prefabGameObject.GetComponent<PrefabMultipleBlocksInfo>();
+        BridgeInfo bridgeInfo                                = prefabGameObject.GetComponent<BridgeInfo>();
+        ObjectSizeInfo objectSizeInfo                        = ObjectSizeInfo.GetComponent(prefabGameObject);
+        PrefabHouseBuilder houseBuilder                      = prefabGameObject.GetComponent<PrefabHouseBuilder>();
+        ServerObjectSizeInfo serverObjectSizeInfo            = prefabGameObject.GetComponent<ServerObjectSizeInfo>();
+        MeshCombinePrefab meshCombine                        = prefabGameObject.GetComponent<MeshCombinePrefab>();
 
         // The type comes from the component checks in GetPrefabTypeFromGameObject, so a prefab
         // with a paralax controller is Paralax even if it also has PrefabMultipleBlocksInfo.
-        _prefabType = GetPrefabTypeFromGameObject(obj2);
+        _prefabType = GetPrefabTypeFromGameObject(prefabGameObject);
 
         #region Fill components from scene component list
         // fill component info
@@ -658,7 +658,7 @@ public class PrefabInfo : IDisposable
             _mutipleBlocksGroupingType = multipleBlocksInfoComponent.GroupingType;
             _objectRootName            = multipleBlocksInfoComponent.BlocksRootName;
             _solidObject               = multipleBlocksInfoComponent.SolidObject;
-            Component[] components     = obj2.GetComponents(typeof(DataComponentAccessor));
+            Component[] components     = prefabGameObject.GetComponents(typeof(DataComponentAccessor));
 
             bool haveAdditionalComponents = (components.Length > 0);
 
@@ -713,8 +713,8 @@ public class PrefabInfo : IDisposable
 
         // Rotation is stored as Euler angles in degrees, taken from the prefab's own local
         // transform.
-        _prefabInitialRotation = obj2.transform.localRotation.eulerAngles;
-        _prefabInitialScale = obj2.transform.localScale;
+        _prefabInitialRotation = prefabGameObject.transform.localRotation.eulerAngles;
+        _prefabInitialScale = prefabGameObject.transform.localScale;
         #endregion
 
         // size values
