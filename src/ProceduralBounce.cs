@@ -53,17 +53,17 @@ public class ProceduralBounce : MonoBehaviour
 		_amplitudeUpCoeff = AmplitudeUp / _amplitudeUpCoeff;
 	}
 	
-	private	bool	ScaleVariationWithTime(out double val)
+	private	bool	ScaleVariationWithTime(out double scale)
 	{
 		if (_normalizedTime < _normalizedTimePressure)
 		{
 			// Squash phase: scale dips to 1 - AmplitudeDown, e.g. 0.75, at half the pressure time.
-			val = 1 - AmplitudeDown * Math.Sin(Math.PI*_normalizedTime/(_normalizedTimePressure));
+			scale = 1 - AmplitudeDown * Math.Sin(Math.PI*_normalizedTime/(_normalizedTimePressure));
 		}
 		else
 		{
-			double	val2 = _normalizedTime - _normalizedTimePressure;
-			val =  1 + _amplitudeUpCoeff * Math.Sin(Math.PI*2.0*val2) * Math.Exp(-3*val2/_normalizedTimeAttenuation);
+			double	reboundTime = _normalizedTime - _normalizedTimePressure;
+			scale =  1 + _amplitudeUpCoeff * Math.Sin(Math.PI*2.0*reboundTime) * Math.Exp(-3*reboundTime/_normalizedTimeAttenuation);
 		}
 				
 		return _normalizedTime > _maxNormalizedTime;
@@ -76,8 +76,8 @@ public class ProceduralBounce : MonoBehaviour
 			// Advances so the full cycle lasts Duration seconds.
 			_normalizedTime += Time.deltaTime * _maxNormalizedTime / Duration;
 			
-			double	val;
-			bool	bounced = ScaleVariationWithTime(out val);
+			double	scale;
+			bool	bounced = ScaleVariationWithTime(out scale);
 			if (bounced)
 			{
 				Reset();
@@ -85,7 +85,7 @@ public class ProceduralBounce : MonoBehaviour
 			else
 			{
 				BounceJoint.transform.localScale = new Vector3(BounceJoint.transform.localScale.x,
-				                                               _startingScaleY * (float)val,
+				                                               _startingScaleY * (float)scale,
 				                                               BounceJoint.transform.localScale.z);
 			}
 		}
