@@ -391,17 +391,17 @@ public class QuestManager : MonoBehaviour {
     // A count of 0 is ignored here; completion arrives through OnQuestObjectiveComplete.
     if (currentCount != 0) {
       if (_questsLists.ContainsKey(questId) && _questsLists[questId].Objectives.ContainsKey(objectiveId)) {
-        ObjectiveDescription obj				= GameFlow.QuestCatalog.GetQuestData(questId).Objectives[objectiveId];
+        ObjectiveDescription objective				= GameFlow.QuestCatalog.GetQuestData(questId).Objectives[objectiveId];
         _questsLists[questId].Objectives[objectiveId].CountLeft			= currentCount;
 
         // Objectives whose text is empty or contains "None" update their count silently, with no
         // HUD feedback.
-        if (!string.IsNullOrEmpty(obj.DescriptionText) && !obj.DescriptionText.Contains("None")) {
-          message += obj.DescriptionText;
+        if (!string.IsNullOrEmpty(objective.DescriptionText) && !objective.DescriptionText.Contains("None")) {
+          message += objective.DescriptionText;
           // The progress suffix is skipped when no progress has been made. Example: total 5, left
           // 2 gives "3/5"; left 5 gives no suffix.
-          if (obj.TotalCount - currentCount != obj.TotalCount)
-            message += string.Format(": {0}/{1}", obj.TotalCount - currentCount, obj.TotalCount);
+          if (objective.TotalCount - currentCount != objective.TotalCount)
+            message += string.Format(": {0}/{1}", objective.TotalCount - currentCount, objective.TotalCount);
 
 					GameFlow.HUDWindow.QuestTracker.QuestObjectiveUpdate(questId, objectiveId, currentCount);
 					GameFlow.HUDWindow.PlayUISound("OnObjectiveCompleted");
@@ -435,9 +435,9 @@ public class QuestManager : MonoBehaviour {
 
       Analytics.Quests.OnObjectiveComplete( questDesc, questDesc.Objectives[objectiveId] );
 
-			ObjectiveDescription obj	= questDesc.Objectives[objectiveId];
+			ObjectiveDescription objective	= questDesc.Objectives[objectiveId];
       // The localized prefix is joined directly to the description, with no separator added.
-      message						= _completedText + obj.DescriptionText;
+      message						= _completedText + objective.DescriptionText;
 
       GameFlow.HUDWindow.PlayUISound("OnQuestCompleted");
       GameFlow.HUDWindow.QuestTracker.ObjectiveCompleted(questId, objectiveId);
@@ -497,28 +497,28 @@ public class QuestManager : MonoBehaviour {
 
     tempQuestObjective.Sort(new ObjectiveSorter());
 
-    foreach (QuestObjective obj1 in tempQuestObjective) {
+    foreach (QuestObjective sortedObjective in tempQuestObjective) {
       bool skipObjective							      = false;
 
       // Objectives with blank text are never shown, but they can still count as pending below.
-      if (!string.IsNullOrEmpty(obj1.Infos.DescriptionText.Trim())) {
-        if (obj1.Infos.DescriptionText.Contains("None") && obj1.Infos.Type != ObjectiveEnum.ENTER_COMBAT_WITH) {
+      if (!string.IsNullOrEmpty(sortedObjective.Infos.DescriptionText.Trim())) {
+        if (sortedObjective.Infos.DescriptionText.Contains("None") && sortedObjective.Infos.Type != ObjectiveEnum.ENTER_COMBAT_WITH) {
           skipObjective							          = true;
         }
 
         // SET_SCOPE objectives that share an Order merge into the first one shown. Later ones
         // lower its CountLeft or mark it completed instead of appearing on their own.
-        if (obj1.Infos.Type == ObjectiveEnum.SET_SCOPE) {
-          if (!setObjectives.Contains(obj1.Infos.Order)) {
-            setObjectives.Add(obj1.Infos.Order);
+        if (sortedObjective.Infos.Type == ObjectiveEnum.SET_SCOPE) {
+          if (!setObjectives.Contains(sortedObjective.Infos.Order)) {
+            setObjectives.Add(sortedObjective.Infos.Order);
           }
 					else {
-            if (obj1.Status.CountLeft != obj1.Infos.TotalCount) {
+            if (sortedObjective.Status.CountLeft != sortedObjective.Infos.TotalCount) {
               foreach (QuestObjective questObjective in questObjectives) {
-                if (questObjective.Infos.Type == ObjectiveEnum.SET_SCOPE && questObjective.Infos.Order == obj1.Infos.Order) {
-                  int status                    = obj1.Status.CountLeft;
-                  if (obj1.Status.Completed) {
-                    status                      = 0;
+                if (questObjective.Infos.Type == ObjectiveEnum.SET_SCOPE && questObjective.Infos.Order == sortedObjective.Infos.Order) {
+                  int countLeft                 = sortedObjective.Status.CountLeft;
+                  if (sortedObjective.Status.Completed) {
+                    countLeft                   = 0;
                     questObjective.Status.Completed = true;
                     // completedObjectives holds pending ids despite its name. A merged completion
                     // removes the first objective's id from it.
@@ -526,8 +526,8 @@ public class QuestManager : MonoBehaviour {
                       completedObjectives.Remove(questObjective.Infos.Id);
                   }
 
-                  if (status < questObjective.Status.CountLeft) {
-                    questObjective.Status.CountLeft = status;
+                  if (countLeft < questObjective.Status.CountLeft) {
+                    questObjective.Status.CountLeft = countLeft;
                   }
                 }
               }
@@ -537,15 +537,15 @@ public class QuestManager : MonoBehaviour {
         }
 
         if (!skipObjective) {
-          questObjectives.Add(obj1);
+          questObjectives.Add(sortedObjective);
         }
       }
 
       if (!skipObjective) {
         // An objective stays pending if it is not completed, or if its info says it cannot be set
         // as completed.
-        if (!obj1.Status.Completed || !obj1.Infos.CanBeSetAsCompleted())
-          completedObjectives.Add(obj1.Id);
+        if (!sortedObjective.Status.Completed || !sortedObjective.Infos.CanBeSetAsCompleted())
+          completedObjectives.Add(sortedObjective.Id);
       }
     }
 
