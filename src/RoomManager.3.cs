@@ -126,52 +126,52 @@ public class RoomManager : UnityEngine.MonoBehaviour
     /// </summary>
     public static UnityEngine.GameObject GetInstancedFolder()
     {
-        UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("_InstancedObjects");
-        if (gameObject == null)
+        UnityEngine.GameObject folder = UnityEngine.GameObject.Find("_InstancedObjects");
+        if (folder == null)
         {
-            gameObject = new UnityEngine.GameObject("_InstancedObjects");
+            folder = new UnityEngine.GameObject("_InstancedObjects");
         }
-        return gameObject;
+        return folder;
     }
 
     public static UnityEngine.GameObject GetLevelFolder()
     {
-        UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("_LevelObjects");
-        if (gameObject == null)
+        UnityEngine.GameObject folder = UnityEngine.GameObject.Find("_LevelObjects");
+        if (folder == null)
         {
-            gameObject = new UnityEngine.GameObject("_LevelObjects");
+            folder = new UnityEngine.GameObject("_LevelObjects");
         }
-        return gameObject;
+        return folder;
     }
 
     public static UnityEngine.GameObject GetSpawnPointsFolder()
     {
-        UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("_SpawnPoints");
-        if (gameObject == null)
+        UnityEngine.GameObject folder = UnityEngine.GameObject.Find("_SpawnPoints");
+        if (folder == null)
         {
-            gameObject = new UnityEngine.GameObject("_SpawnPoints");
+            folder = new UnityEngine.GameObject("_SpawnPoints");
         }
-        return gameObject;
+        return folder;
     }
 
     public static UnityEngine.GameObject GetMonkeysFolder()
     {
-        UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("_Monkeys");
-        if (gameObject == null)
+        UnityEngine.GameObject folder = UnityEngine.GameObject.Find("_Monkeys");
+        if (folder == null)
         {
-            gameObject = new UnityEngine.GameObject("_Monkeys");
+            folder = new UnityEngine.GameObject("_Monkeys");
         }
-        return gameObject;
+        return folder;
     }
 
     public static UnityEngine.GameObject GetPaperdollFolder()
     {
-        UnityEngine.GameObject gameObject = UnityEngine.GameObject.Find("_Paperdoll");
-        if (gameObject == null)
+        UnityEngine.GameObject folder = UnityEngine.GameObject.Find("_Paperdoll");
+        if (folder == null)
         {
-            gameObject = new UnityEngine.GameObject("_Paperdoll");
+            folder = new UnityEngine.GameObject("_Paperdoll");
         }
-        return gameObject;
+        return folder;
     }
 
     /// <summary>
@@ -243,19 +243,19 @@ public class RoomManager : UnityEngine.MonoBehaviour
         {
             this._createGameObjectInfos.Add(prefabName, new System.Collections.Generic.List<RoomManager.CreateGameObjectInfo>());
         }
-        System.Collections.Generic.List<RoomManager.CreateGameObjectInfo> list = this._createGameObjectInfos[prefabName];
-        foreach (RoomManager.CreateGameObjectInfo current in list)
+        System.Collections.Generic.List<RoomManager.CreateGameObjectInfo> createInfos = this._createGameObjectInfos[prefabName];
+        foreach (RoomManager.CreateGameObjectInfo createInfo in createInfos)
         {
-            if (current.goid == goid)
+            if (createInfo.goid == goid)
             {
                 UnityEngine.Debug.LogError("Why is there a second game object trying to get added to this list?");
                 return;
             }
         }
-        list.Add(new RoomManager.CreateGameObjectInfo(goid, x, y, z));
-        System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-        list2.Add(prefabName);
-        GameFlow.SceneData.AssetBundleDownloadManager.StartDownloadOfTheseBundles(new AssetBundleDownloadManager.OnPrefabReadyToInstantiateDelegate(this.OnPrefabReadyToInstantiate), null, list2, false);
+        createInfos.Add(new RoomManager.CreateGameObjectInfo(goid, x, y, z));
+        System.Collections.Generic.List<string> bundleNames = new System.Collections.Generic.List<string>();
+        bundleNames.Add(prefabName);
+        GameFlow.SceneData.AssetBundleDownloadManager.StartDownloadOfTheseBundles(new AssetBundleDownloadManager.OnPrefabReadyToInstantiateDelegate(this.OnPrefabReadyToInstantiate), null, bundleNames, false);
     }
 
     /// <summary>
@@ -265,31 +265,31 @@ public class RoomManager : UnityEngine.MonoBehaviour
     /// </summary>
     public void OnPrefabReadyToInstantiate(string prefabName, object data)
     {
-        UnityEngine.GameObject x = (UnityEngine.GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(prefabName);
-        if (x != null && this._createGameObjectInfos.ContainsKey(prefabName))
+        UnityEngine.GameObject prefab = (UnityEngine.GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(prefabName);
+        if (prefab != null && this._createGameObjectInfos.ContainsKey(prefabName))
         {
-            System.Collections.Generic.List<RoomManager.CreateGameObjectInfo> list = this._createGameObjectInfos[prefabName];
-            foreach (RoomManager.CreateGameObjectInfo current in list)
+            System.Collections.Generic.List<RoomManager.CreateGameObjectInfo> createInfos = this._createGameObjectInfos[prefabName];
+            foreach (RoomManager.CreateGameObjectInfo createInfo in createInfos)
             {
-                UnityEngine.GameObject gameObject = GameFlow.GetSceneObject(current.goid);
-                if (gameObject != null)
+                UnityEngine.GameObject existingObject = GameFlow.GetSceneObject(createInfo.goid);
+                if (existingObject != null)
                 {
                     UnityEngine.Debug.LogError("Why is there a second game object trying to get added to this list?");
                 }
                 else
                 {
-                    UnityEngine.GameObject gameObject2 = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(x, current.position, UnityEngine.Quaternion.identity);
-                    gameObject2.transform.parent = RoomManager.GetInstancedFolder().transform;
-                    gameObject2.name = current.goid;
+                    UnityEngine.GameObject instance = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(prefab, createInfo.position, UnityEngine.Quaternion.identity);
+                    instance.transform.parent = RoomManager.GetInstancedFolder().transform;
+                    instance.name = createInfo.goid;
                     // Replaces any stale registration under the same id instead of throwing on
                     // Add.
-                    if (GameFlow.SceneObjects.ContainsKey(current.goid))
+                    if (GameFlow.SceneObjects.ContainsKey(createInfo.goid))
                     {
-                        GameFlow.SceneObjects.Remove(current.goid);
+                        GameFlow.SceneObjects.Remove(createInfo.goid);
                     }
-                    GameFlow.SceneObjects.Add(current.goid, gameObject2);
-                    ObjectUniqueId objectUniqueId = (ObjectUniqueId)gameObject2.AddComponent(typeof(ObjectUniqueId));
-                    objectUniqueId.ObjectId = current.goid;
+                    GameFlow.SceneObjects.Add(createInfo.goid, instance);
+                    ObjectUniqueId objectUniqueId = (ObjectUniqueId)instance.AddComponent(typeof(ObjectUniqueId));
+                    objectUniqueId.ObjectId = createInfo.goid;
                 }
             }
         }
@@ -312,15 +312,15 @@ public class RoomManager : UnityEngine.MonoBehaviour
     /// </summary>
     private void ProcessSlaveAvatarDependencies()
     {
-        System.Collections.Generic.List<IPrefabDependencies> list = AssetBundleDownloadManager.GetIPrefabDependencies(this.slaveAvatarPrefab);
-        System.Collections.Generic.Dictionary<IPrefabDependenciesDefines.PrefabDependencyType, System.Collections.Generic.List<string>> dictionary;
-        foreach (IPrefabDependencies current in list)
+        System.Collections.Generic.List<IPrefabDependencies> dependencyHolders = AssetBundleDownloadManager.GetIPrefabDependencies(this.slaveAvatarPrefab);
+        System.Collections.Generic.Dictionary<IPrefabDependenciesDefines.PrefabDependencyType, System.Collections.Generic.List<string>> dependenciesByType;
+        foreach (IPrefabDependencies dependencyHolder in dependencyHolders)
         {
-            dictionary = current.GetPrefabDependencies();
-            foreach (System.Collections.Generic.KeyValuePair<IPrefabDependenciesDefines.PrefabDependencyType, System.Collections.Generic.List<string>> current2 in dictionary)
+            dependenciesByType = dependencyHolder.GetPrefabDependencies();
+            foreach (System.Collections.Generic.KeyValuePair<IPrefabDependenciesDefines.PrefabDependencyType, System.Collections.Generic.List<string>> dependency in dependenciesByType)
             {
-                System.Collections.Generic.List<string> prefabNames = AssetBundleDownloadManager.FilterOutEmptyStrings(current2.Value);
-                switch (current2.Key)
+                System.Collections.Generic.List<string> prefabNames = AssetBundleDownloadManager.FilterOutEmptyStrings(dependency.Value);
+                switch (dependency.Key)
                 {
                     case IPrefabDependenciesDefines.PrefabDependencyType.Particle:
                         GameFlow.SceneData.AssetBundleDownloadManager.RegisterForBatchOfDownloadsFinished(this.slaveAvatarPrefab.name + "_particles", new AssetBundleDownloadManager.OnBatchOfPrefabsReadyToInstantiateDelegate(this.OnBatchOfParticlesDependencies), prefabNames);
@@ -384,11 +384,11 @@ public class RoomManager : UnityEngine.MonoBehaviour
         GameGlobals.RoomHandler.OnCreateGameObject -= new A2m.Server.RoomHandler.OnCreateGameObjectDelegate(OnCreateGameObject);
         GameGlobals.RoomHandler.OnCreateGameObject += new A2m.Server.RoomHandler.OnCreateGameObjectDelegate(OnCreateGameObject);
 
-        UnityEngine.GameObject gameObject = GameFlow.SceneData.gameObject;
+        UnityEngine.GameObject sceneDataObject = GameFlow.SceneData.gameObject;
         SceneData sceneData = null;
-        if (gameObject != null)
+        if (sceneDataObject != null)
         {
-            sceneData = gameObject.GetComponent<SceneData>();
+            sceneData = sceneDataObject.GetComponent<SceneData>();
             strLevelEditorLevelFilename = sceneData.LevelNameInLevelEditor;
         }
         // The user-level flag is cleared so the level is sent only once. Houses keep their own
@@ -409,8 +409,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
         }
         // Without a SceneBuilder, nothing else would signal that the scene is built, so it is
         // signalled here.
-        UnityEngine.GameObject gameObject2 = UnityEngine.GameObject.Find("SceneBuilder");
-        if (gameObject2 == null)
+        UnityEngine.GameObject sceneBuilder = UnityEngine.GameObject.Find("SceneBuilder");
+        if (sceneBuilder == null)
         {
             this.OnSceneBuilt();
         }
@@ -439,23 +439,23 @@ public class RoomManager : UnityEngine.MonoBehaviour
     {
         // The stored player entry takes the level-up; the local player's also goes to the global
         // character data, and its max health from the stored entry to the slave and the global value.
-        bool flag = userID == GameGlobals.CharacterInfos.PlayerInfos.User.GetId();
+        bool isPlayer = userID == GameGlobals.CharacterInfos.PlayerInfos.User.GetId();
         if (this._players.ContainsKey(userID))
         {
             this._players[userID].ApplyLevelUpData(levelUpData);
         }
-        if (flag)
+        if (isPlayer)
         {
             GameGlobals.CharacterInfos.PlayerInfos.Character.ApplyLevelUpData(levelUpData);
             if (this.Avatars.ContainsKey(userID))
             {
-                SlaveController component = this.Avatars[userID].GetComponent<SlaveController>();
-                component.MaxHealth = this._players[userID].MaxLife;
-                GameGlobals.PlayerMaxHealth = component.MaxHealth;
+                SlaveController slaveController = this.Avatars[userID].GetComponent<SlaveController>();
+                slaveController.MaxHealth = this._players[userID].MaxLife;
+                GameGlobals.PlayerMaxHealth = slaveController.MaxHealth;
             }
         }
         this.UpdateNameTag(userID);
-        GameFlow.FireLevelUpUpdated(flag, levelUpData);
+        GameFlow.FireLevelUpUpdated(isPlayer, levelUpData);
     }
 
     private void Update()
@@ -522,22 +522,22 @@ public class RoomManager : UnityEngine.MonoBehaviour
     {
         if (this._pendingInitEvent.Count > 0)
         {
-            System.Collections.Generic.List<string> list = new System.Collections.Generic.List<string>();
-            foreach (System.Collections.Generic.KeyValuePair<string, A2m.Server.ExtLevelEditor.GameObjectComponents> current in this._pendingInitEvent)
+            System.Collections.Generic.List<string> completedObjectIds = new System.Collections.Generic.List<string>();
+            foreach (System.Collections.Generic.KeyValuePair<string, A2m.Server.ExtLevelEditor.GameObjectComponents> pendingEntry in this._pendingInitEvent)
             {
-                UnityEngine.GameObject sceneObject = GameFlow.GetSceneObject(current.Key);
+                UnityEngine.GameObject sceneObject = GameFlow.GetSceneObject(pendingEntry.Key);
                 if (sceneObject != null)
                 {
-                    A2m.Server.ExtLevelEditor.GameObjectComponents value = current.Value;
-                    System.Collections.Generic.List<string> list2 = new System.Collections.Generic.List<string>();
-                    foreach (System.Collections.Generic.KeyValuePair<string, A2m.Server.ExtLevelEditor.ComponentSettings> current2 in value)
+                    A2m.Server.ExtLevelEditor.GameObjectComponents objectComponents = pendingEntry.Value;
+                    System.Collections.Generic.List<string> handledComponents = new System.Collections.Generic.List<string>();
+                    foreach (System.Collections.Generic.KeyValuePair<string, A2m.Server.ExtLevelEditor.ComponentSettings> componentEntry in objectComponents)
                     {
                         try
                         {
                             // Components are found by type name. A "ChestController" entry falls
                             // back to a HarvestController component on the same object.
-                            UnityEngine.Component component = sceneObject.GetComponent(current2.Key);
-                            if (component == null && current2.Key == "ChestController")
+                            UnityEngine.Component component = sceneObject.GetComponent(componentEntry.Key);
+                            if (component == null && componentEntry.Key == "ChestController")
                             {
                                 component = sceneObject.GetComponent("HarvestController");
                             }
@@ -545,49 +545,49 @@ public class RoomManager : UnityEngine.MonoBehaviour
                             {
                                 // A component whose DelayInitData returns true is skipped and kept
                                 // pending, so it gets its data on a later frame.
-                                System.Reflection.MethodInfo method = component.GetType().GetMethod("DelayInitData");
-                                if (method != null)
+                                System.Reflection.MethodInfo delayInitMethod = component.GetType().GetMethod("DelayInitData");
+                                if (delayInitMethod != null)
                                 {
-                                    object obj = method.Invoke(component, null);
-                                    if (obj != null && obj.GetType() == typeof(bool) && (bool)obj)
+                                    object delayResult = delayInitMethod.Invoke(component, null);
+                                    if (delayResult != null && delayResult.GetType() == typeof(bool) && (bool)delayResult)
                                     {
                                         continue;
                                     }
                                 }
-                                System.Reflection.MethodInfo method2 = component.GetType().GetMethod("OnInitData", new System.Type[] {typeof(System.Collections.Generic.List<string>)});
-                                if (method2 != null)
+                                System.Reflection.MethodInfo initMethod = component.GetType().GetMethod("OnInitData", new System.Type[] {typeof(System.Collections.Generic.List<string>)});
+                                if (initMethod != null)
                                 {
-                                    method2.Invoke(component, new object[] {current2.Value});
+                                    initMethod.Invoke(component, new object[] {componentEntry.Value});
                                 }
                             }
                         }
                         catch (System.Exception ex)
                         {
-                            LogFacade.warn(LogFacade.Context.RoomManager, "Could not parse init data of game object " + current.Key + " of its component " + current2.Key, sceneObject);
+                            LogFacade.warn(LogFacade.Context.RoomManager, "Could not parse init data of game object " + pendingEntry.Key + " of its component " + componentEntry.Key, sceneObject);
                             System.Exception inner = ex.InnerException ?? ex;
                             LogFacade.warn(inner.Message + "\n" + inner.StackTrace + "\n\n");
                         }
                         // Every component that was not delayed is marked done, including one whose
                         // init threw or that has no matching component, so a failing entry is not
                         // retried each frame.
-                        list2.Add(current2.Key);
+                        handledComponents.Add(componentEntry.Key);
                     }
                     // Removal happens after the loop because the collection cannot change while it
                     // is being enumerated. The same reason applies to the outer list.
-                    foreach (string current3 in list2)
+                    foreach (string componentName in handledComponents)
                     {
-                        value.Remove(current3);
+                        objectComponents.Remove(componentName);
                     }
-                    if (value.Count == 0)
+                    if (objectComponents.Count == 0)
                     {
                         sceneObject.SendMessage("OnInitDataCompleted", UnityEngine.SendMessageOptions.DontRequireReceiver);
-                        list.Add(current.Key);
+                        completedObjectIds.Add(pendingEntry.Key);
                     }
                 }
             }
-            foreach (string current4 in list)
+            foreach (string objectId in completedObjectIds)
             {
-                this._pendingInitEvent.Remove(current4);
+                this._pendingInitEvent.Remove(objectId);
             }
         }
     }
@@ -772,10 +772,10 @@ public class RoomManager : UnityEngine.MonoBehaviour
     private void ReceiveEvent(string encodedEvent)
     {
         SyncEvent syncEvent = null;
-        string[] array = encodedEvent.Split(new char[] {'!'});
-        for (int i = 0; i < array.Length; i++)
+        string[] encodedEvents = encodedEvent.Split(new char[] {'!'});
+        for (int i = 0; i < encodedEvents.Length; i++)
         {
-            string text = array[i];
+            string text = encodedEvents[i];
             if (!(text == string.Empty))
             {
                 string[] fields = text.Split(new char[] {'&'});
@@ -806,10 +806,10 @@ public class RoomManager : UnityEngine.MonoBehaviour
                              int roomId,
                              string roomName)
     {
-        int num = roomName.IndexOf("_guest", 0);
-        if (num > 0)
+        int guestIndex = roomName.IndexOf("_guest", 0);
+        if (guestIndex > 0)
         {
-            this._roomInstance = roomName.Substring(0, num);
+            this._roomInstance = roomName.Substring(0, guestIndex);
             return;
         }
         this._roomInstance = roomName;
@@ -826,10 +826,10 @@ public class RoomManager : UnityEngine.MonoBehaviour
     private void OnLevelInit(A2m.Server.ExtLevelEditor.GameObjectsStore gameObjectStore)
     {
         GameFlow.ServerRoomReady = true;
-        foreach (System.Collections.Generic.KeyValuePair<string, A2m.Server.ExtLevelEditor.GameObjectComponents> current in gameObjectStore)
+        foreach (System.Collections.Generic.KeyValuePair<string, A2m.Server.ExtLevelEditor.GameObjectComponents> objectEntry in gameObjectStore)
         {
-            this._pendingInitEvent.Remove(current.Key);
-            this._pendingInitEvent.Add(current.Key, current.Value);
+            this._pendingInitEvent.Remove(objectEntry.Key);
+            this._pendingInitEvent.Add(objectEntry.Key, objectEntry.Value);
         }
     }
 
@@ -848,26 +848,26 @@ public class RoomManager : UnityEngine.MonoBehaviour
         {
             return;
         }
-        UnityEngine.GameObject gameObject = null;
+        UnityEngine.GameObject avatar = null;
         SlaveController slaveController = null;
         if (player != null)
         {
             UnityEngine.Debug.Log("RoomManager.OnSyncCharacterData: " + levelName);
             A2m.Server.CharacterData character = player.Character;
-            gameObject = this.InstantiateAvatar(this.monkeyAvatarPrefab, character.GoId, true);
+            avatar = this.InstantiateAvatar(this.monkeyAvatarPrefab, character.GoId, true);
             GameGlobals.MainCharacterID = userId;
-            AvatarController component = gameObject.GetComponent<AvatarController>();
-            component.SetCharacterName(characterLightData.Name);
-            AvatarSyncEventGenerator component2 = gameObject.GetComponent<AvatarSyncEventGenerator>();
+            AvatarController masterAvatarController = avatar.GetComponent<AvatarController>();
+            masterAvatarController.SetCharacterName(characterLightData.Name);
+            AvatarSyncEventGenerator avatarSyncEventGenerator = avatar.GetComponent<AvatarSyncEventGenerator>();
             // The master is teleported to the spawn point, while the slave created next is later
             // placed at the origin. Position is expected to come from synced events, not from
             // instantiation.
-            component2.TeleportToPosition(character.SpawnPositionX, character.SpawnPositionY, character.SpawnOnBackPlane, true);
-            gameObject = this.InstantiateAvatar(this.slaveAvatarPrefab, character.GoId, false);
-            this._avatars.Add(userId, gameObject);
+            avatarSyncEventGenerator.TeleportToPosition(character.SpawnPositionX, character.SpawnPositionY, character.SpawnOnBackPlane, true);
+            avatar = this.InstantiateAvatar(this.slaveAvatarPrefab, character.GoId, false);
+            this._avatars.Add(userId, avatar);
             this._players.Add(userId, character);
-            gameObject.BroadcastMessage("OnPlayerSlaveInit", UnityEngine.SendMessageOptions.DontRequireReceiver);
-            GameFlow.Slave = gameObject;
+            avatar.BroadcastMessage("OnPlayerSlaveInit", UnityEngine.SendMessageOptions.DontRequireReceiver);
+            GameFlow.Slave = avatar;
             // The name and id maps keep the first entry. A later character with the same name or
             // id does not overwrite it.
             if (!this._characterNameToID.ContainsKey(character.Name))
@@ -882,7 +882,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
             {
                 this._characterIDToName.Add(character.CharacterId, character.Name);
             }
-            slaveController = gameObject.GetComponent<SlaveController>();
+            slaveController = avatar.GetComponent<SlaveController>();
             // Health is taken from the server only the first time the flag is set. After that, the
             // globally kept values are reused, so health carries over when the avatar is rebuilt
             // in another level.
@@ -910,8 +910,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
                 UnityEngine.Debug.LogError(string.Format("The SyncCharactereData received ({0}) doesn't come from the actual level {1}", characterLightData.Name, GameFlow.DisplayLevelName));
                 return;
             }
-            gameObject = this.InstantiateAvatar(this.slaveAvatarPrefab, characterLightData.GoId, false);
-            this._avatars.Add(userId, gameObject);
+            avatar = this.InstantiateAvatar(this.slaveAvatarPrefab, characterLightData.GoId, false);
+            this._avatars.Add(userId, avatar);
             this._players.Add(userId, characterLightData);
             if (!this._characterNameToID.ContainsKey(characterLightData.Name))
             {
@@ -925,23 +925,23 @@ public class RoomManager : UnityEngine.MonoBehaviour
             {
                 this._characterIDToName.Add(characterLightData.CharacterId, characterLightData.Name);
             }
-            slaveController = gameObject.GetComponent<SlaveController>();
+            slaveController = avatar.GetComponent<SlaveController>();
             slaveController.MaxHealth = characterLightData.MaxLife;
             slaveController.Health = characterLightData.CurrentLife;
         }
-        AvatarController component3 = gameObject.GetComponent<AvatarController>();
-        component3.SetCharacterName(characterLightData.Name);
-        component3.GetVisual().GetComponent<CustomAvatarController>().SetCustomizationWithCB(characterLightData, true, base.gameObject);
+        AvatarController avatarController = avatar.GetComponent<AvatarController>();
+        avatarController.SetCharacterName(characterLightData.Name);
+        avatarController.GetVisual().GetComponent<CustomAvatarController>().SetCustomizationWithCB(characterLightData, true, base.gameObject);
         if (player != null)
         {
-            UnityEngine.GameObject gameObject2 = GameFlow.HUDWindow.GroupParty.transform.FindChild("PlayerZone_1").gameObject;
-            if (gameObject2 != null)
+            UnityEngine.GameObject playerZone = GameFlow.HUDWindow.GroupParty.transform.FindChild("PlayerZone_1").gameObject;
+            if (playerZone != null)
             {
-                UIPartyMember component4 = gameObject2.GetComponent<UIPartyMember>();
-                component4.SetName(characterLightData.Name);
-                component4.SetInRoomStatus(true);
-                component4.SetUserId(userId);
-                component4.SetZenveLin();
+                UIPartyMember partyMember = playerZone.GetComponent<UIPartyMember>();
+                partyMember.SetName(characterLightData.Name);
+                partyMember.SetInRoomStatus(true);
+                partyMember.SetUserId(userId);
+                partyMember.SetZenveLin();
                 this._uiParty.SetGroup(((A2m.Server.CharacterData)characterLightData).Group);
             }
         }
@@ -949,10 +949,10 @@ public class RoomManager : UnityEngine.MonoBehaviour
         {
             // A remote player who is in the local group gets its user id bound to the group
             // member, and the group is told that the member joined the level.
-            A2m.Server.CharacterData character2 = GameGlobals.CharacterInfos.PlayerInfos.Character;
-            if (character2.Group != null)
+            A2m.Server.CharacterData playerCharacter = GameGlobals.CharacterInfos.PlayerInfos.Character;
+            if (playerCharacter.Group != null)
             {
-                A2m.Server.GroupMember groupMemberByCharName = character2.Group.GetGroupMemberByCharName(characterLightData.Name);
+                A2m.Server.GroupMember groupMemberByCharName = playerCharacter.Group.GetGroupMemberByCharName(characterLightData.Name);
                 if (groupMemberByCharName != null)
                 {
                     groupMemberByCharName.UserId = userId;
@@ -961,13 +961,13 @@ public class RoomManager : UnityEngine.MonoBehaviour
             }
         }
         this.UpdateNameTag(userId);
-        gameObject.transform.position = UnityEngine.Vector3.zero;
+        avatar.transform.position = UnityEngine.Vector3.zero;
         // Forces the local player to resend its state so the newly spawned avatar gets current
         // data.
         if (GameFlow.Player != null)
         {
-            AvatarSyncEventGenerator component5 = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
-            component5.ForceSyncEvents();
+            AvatarSyncEventGenerator playerSyncEventGenerator = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
+            playerSyncEventGenerator.ForceSyncEvents();
         }
     }
 
@@ -1003,15 +1003,15 @@ public class RoomManager : UnityEngine.MonoBehaviour
     public void OnJoinGroup(string joiningMember)
     {
         A2m.Server.CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
-        foreach (System.Collections.Generic.KeyValuePair<int, A2m.Server.CharacterLightData> current in this._players)
+        foreach (System.Collections.Generic.KeyValuePair<int, A2m.Server.CharacterLightData> playerEntry in this._players)
         {
-            int key = current.Key;
-            A2m.Server.CharacterLightData value = current.Value;
-            A2m.Server.GroupMember groupMemberByCharName = character.Group.GetGroupMemberByCharName(value.Name);
+            int userId = playerEntry.Key;
+            A2m.Server.CharacterLightData characterLightData = playerEntry.Value;
+            A2m.Server.GroupMember groupMemberByCharName = character.Group.GetGroupMemberByCharName(characterLightData.Name);
             if (groupMemberByCharName != null && groupMemberByCharName.UserId == -1)
             {
-                groupMemberByCharName.UserId = key;
-                GameGlobals.GroupHandler.DispatchOnGroupMemberJoinLevel(groupMemberByCharName.UserId, value.Name);
+                groupMemberByCharName.UserId = userId;
+                GameGlobals.GroupHandler.DispatchOnGroupMemberJoinLevel(groupMemberByCharName.UserId, characterLightData.Name);
             }
         }
     }
@@ -1053,55 +1053,55 @@ public class RoomManager : UnityEngine.MonoBehaviour
     {
         if (this._avatars.ContainsKey(userId))
         {
-            AvatarController component = this._avatars[userId].GetComponent<AvatarController>();
-            SlaveController component2 = this._avatars[userId].GetComponent<SlaveController>();
+            AvatarController avatarController = this._avatars[userId].GetComponent<AvatarController>();
+            SlaveController slaveController = this._avatars[userId].GetComponent<SlaveController>();
             if (sc != null)
             {
-                sc = component2;
+                sc = slaveController;
             }
-            if (component != null && component2 != null)
+            if (avatarController != null && slaveController != null)
             {
-                CustomAvatarController component3 = component2.GetVisual().GetComponent<CustomAvatarController>();
+                CustomAvatarController customAvatarController = slaveController.GetVisual().GetComponent<CustomAvatarController>();
                 A2m.Server.CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
-                if (component3 != null && character != null)
+                if (customAvatarController != null && character != null)
                 {
-                    UnityEngine.Color white = UnityEngine.Color.white;
-                    if (component.CharacterName == character.Name)
+                    UnityEngine.Color tagColor = UnityEngine.Color.white;
+                    if (avatarController.CharacterName == character.Name)
                     {
-                        white = UnityEngine.Color.yellow;
+                        tagColor = UnityEngine.Color.yellow;
                     }
                     bool showLeaderIcon = false;
-                    if (character.Group != null && character.Group.GetGroupMemberByCharName(component.CharacterName) != null)
+                    if (character.Group != null && character.Group.GetGroupMemberByCharName(avatarController.CharacterName) != null)
                     {
-                        UIPartyMember uIPartyMember = null;
+                        UIPartyMember partyMember = null;
                         for (int i = 0; i < GameFlow.HUDWindow.GroupParty.PartyMembers.Length; i++)
                         {
-                            UIPartyMember uIPartyMember2 = GameFlow.HUDWindow.GroupParty.PartyMembers[i];
-                            if (uIPartyMember2.Name == component.CharacterName)
+                            UIPartyMember candidate = GameFlow.HUDWindow.GroupParty.PartyMembers[i];
+                            if (candidate.Name == avatarController.CharacterName)
                             {
-                                uIPartyMember = uIPartyMember2;
+                                partyMember = candidate;
                                 break;
                             }
                         }
-                        white = GameFlow.HUDWindow.GroupColor[uIPartyMember.MemberNumber - 1];
-                        showLeaderIcon = uIPartyMember.Name.Equals(character.Group.GetLeaderCharName());
+                        tagColor = GameFlow.HUDWindow.GroupColor[partyMember.MemberNumber - 1];
+                        showLeaderIcon = partyMember.Name.Equals(character.Group.GetLeaderCharName());
                     }
                     else
                     {
-                        if (character.FriendList.IsFriend(component.CharacterName))
+                        if (character.FriendList.IsFriend(avatarController.CharacterName))
                         {
-                            white = GameFlow.HUDWindow.FriendColor;
+                            tagColor = GameFlow.HUDWindow.FriendColor;
                         }
                     }
                     UnityEngine.Texture2D statusIcon = null;
-                    component2.isDoNotDisturb = false;
+                    slaveController.isDoNotDisturb = false;
                     if (this._players[userId].IsInteractionActive(A2m.Server.CharacterLightData.InteractionStatus.DO_NO_MORPH))
                     {
-                        component2.isDoNotMorph = true;
+                        slaveController.isDoNotMorph = true;
                     }
                     else
                     {
-                        component2.isDoNotMorph = false;
+                        slaveController.isDoNotMorph = false;
                     }
                     if (showLeaderIcon)
                     {
@@ -1112,7 +1112,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
                         if (this._players[userId].IsInteractionActive(A2m.Server.CharacterLightData.InteractionStatus.DO_NOT_DISTURB))
                         {
                             statusIcon = GameFlow.IconBankManager.GetItemIcon("STATUS_DoNotDisturb");
-                            component2.isDoNotDisturb = true;
+                            slaveController.isDoNotDisturb = true;
                         }
                         else
                         {
@@ -1132,8 +1132,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
                     {
                         tribeIcon = GameFlow.IconBankManager.GetItemIcon("STATUS_Tribe_" + this._players[userId].Allegiance);
                     }
-                    CharactersHelper.AddNameTagMeshDebug(component3.gameObject, this.NameTagMaterial, this.GetTagText(this._players[userId], component.LastPerformance), white, 1, CharactersHelper.DefaultNameTagOffset, premiumIcon, statusIcon, tribeIcon);
-                    component2.ResetNameTag(false);
+                    CharactersHelper.AddNameTagMeshDebug(customAvatarController.gameObject, this.NameTagMaterial, this.GetTagText(this._players[userId], avatarController.LastPerformance), tagColor, 1, CharactersHelper.DefaultNameTagOffset, premiumIcon, statusIcon, tribeIcon);
+                    slaveController.ResetNameTag(false);
                 }
                 return;
             }
@@ -1161,56 +1161,56 @@ public class RoomManager : UnityEngine.MonoBehaviour
         {
             return;
         }
-        AvatarController component = this._avatars[userId].GetComponent<AvatarController>();
-        SlaveController component2 = this._avatars[userId].GetComponent<SlaveController>();
+        AvatarController avatarController = this._avatars[userId].GetComponent<AvatarController>();
+        SlaveController slaveController = this._avatars[userId].GetComponent<SlaveController>();
         if (sc != null)
         {
-            sc = component2;
+            sc = slaveController;
         }
-        if (component != null && component2 != null)
+        if (avatarController != null && slaveController != null)
         {
-            CustomAvatarController component3 = component2.GetVisual().GetComponent<CustomAvatarController>();
+            CustomAvatarController customAvatarController = slaveController.GetVisual().GetComponent<CustomAvatarController>();
             A2m.Server.CharacterData character = GameGlobals.CharacterInfos.PlayerInfos.Character;
-            if (component3 != null && character != null)
+            if (customAvatarController != null && character != null)
             {
-                UnityEngine.Color white = UnityEngine.Color.white;
-                if (component.CharacterName == character.Name)
+                UnityEngine.Color tagColor = UnityEngine.Color.white;
+                if (avatarController.CharacterName == character.Name)
                 {
-                    white = UnityEngine.Color.yellow;
+                    tagColor = UnityEngine.Color.yellow;
                 }
                 bool showLeaderIcon = false;
-                if (character.Group != null && character.Group.GetGroupMemberByCharName(component.CharacterName) != null)
+                if (character.Group != null && character.Group.GetGroupMemberByCharName(avatarController.CharacterName) != null)
                 {
-                    UIPartyMember uIPartyMember = null;
+                    UIPartyMember partyMember = null;
                     for (int i = 0; i < GameFlow.HUDWindow.GroupParty.PartyMembers.Length; i++)
                     {
-                        UIPartyMember uIPartyMember2 = GameFlow.HUDWindow.GroupParty.PartyMembers[i];
-                        if (uIPartyMember2.Name == component.CharacterName)
+                        UIPartyMember candidate = GameFlow.HUDWindow.GroupParty.PartyMembers[i];
+                        if (candidate.Name == avatarController.CharacterName)
                         {
-                            uIPartyMember = uIPartyMember2;
+                            partyMember = candidate;
                                 break;
                         }
                     }
                     // MemberNumber is 1-based, so member 1 uses GroupColor[0].
-                    white = GameFlow.HUDWindow.GroupColor[uIPartyMember.MemberNumber - 1];
-                    showLeaderIcon = uIPartyMember.Name.Equals(character.Group.GetLeaderCharName());
+                    tagColor = GameFlow.HUDWindow.GroupColor[partyMember.MemberNumber - 1];
+                    showLeaderIcon = partyMember.Name.Equals(character.Group.GetLeaderCharName());
                 }
                 else
                 {
-                    if (character.FriendList.IsFriend(component.CharacterName))
+                    if (character.FriendList.IsFriend(avatarController.CharacterName))
                     {
-                        white = GameFlow.HUDWindow.FriendColor;
+                        tagColor = GameFlow.HUDWindow.FriendColor;
                     }
                 }
                 UnityEngine.Texture2D statusIcon = null;
-                component2.isDoNotDisturb = false;
+                slaveController.isDoNotDisturb = false;
                 if (this._players[userId].IsInteractionActive(A2m.Server.CharacterLightData.InteractionStatus.DO_NO_MORPH))
                 {
-                    component2.isDoNotMorph = true;
+                    slaveController.isDoNotMorph = true;
                 }
                 else
                 {
-                    component2.isDoNotMorph = false;
+                    slaveController.isDoNotMorph = false;
                 }
                 // Only one status icon is shown: leader first, then do not disturb, then looking
                 // for group.
@@ -1223,7 +1223,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
                     if (this._players[userId].IsInteractionActive(A2m.Server.CharacterLightData.InteractionStatus.DO_NOT_DISTURB))
                     {
                         statusIcon = GameFlow.IconBankManager.GetItemIcon("STATUS_DoNotDisturb");
-                        component2.isDoNotDisturb = true;
+                        slaveController.isDoNotDisturb = true;
                     }
                     else
                     {
@@ -1245,7 +1245,7 @@ public class RoomManager : UnityEngine.MonoBehaviour
                 {
                     tribeIcon = GameFlow.IconBankManager.GetItemIcon("STATUS_Tribe_" + this._players[userId].Allegiance);
                 }
-                CharactersHelper.AddNameTagMeshDebug(component3.gameObject, this.NameTagMaterial, this.GetTagText(this._players[userId], string.Empty), white, 1, CharactersHelper.DefaultNameTagOffset, premiumIcon, statusIcon, tribeIcon);
+                CharactersHelper.AddNameTagMeshDebug(customAvatarController.gameObject, this.NameTagMaterial, this.GetTagText(this._players[userId], string.Empty), tagColor, 1, CharactersHelper.DefaultNameTagOffset, premiumIcon, statusIcon, tribeIcon);
             }
         }
     }
@@ -1255,28 +1255,28 @@ public class RoomManager : UnityEngine.MonoBehaviour
     /// </summary>
     public void UpdateTeamNameTags()
     {
-        foreach (UIPartyMember current in GameFlow.HUDWindow.GroupParty.PartyMembers)
+        foreach (UIPartyMember partyMember in GameFlow.HUDWindow.GroupParty.PartyMembers)
         {
-            if (current.UserId != GameGlobals.CharacterInfos.PlayerInfos.User.GetId())
+            if (partyMember.UserId != GameGlobals.CharacterInfos.PlayerInfos.User.GetId())
             {
-                this.UpdateNameTag(current.UserId);
+                this.UpdateNameTag(partyMember.UserId);
             }
         }
     }
 
     public void DestroyTeamNameTags()
     {
-        foreach (UIPartyMember current in GameFlow.HUDWindow.GroupParty.PartyMembers)
+        foreach (UIPartyMember partyMember in GameFlow.HUDWindow.GroupParty.PartyMembers)
         {
-            if (this._avatars.ContainsKey(current.UserId))
+            if (this._avatars.ContainsKey(partyMember.UserId))
             {
-                SlaveController component = this._avatars[current.UserId].GetComponent<SlaveController>();
-                if (component != null)
+                SlaveController slaveController = this._avatars[partyMember.UserId].GetComponent<SlaveController>();
+                if (slaveController != null)
                 {
-                    CustomAvatarController component2 = component.GetVisual().GetComponent<CustomAvatarController>();
-                    if (component2 != null)
+                    CustomAvatarController customAvatarController = slaveController.GetVisual().GetComponent<CustomAvatarController>();
+                    if (customAvatarController != null)
                     {
-                        CharactersHelper.DestroyNameTag(component2.gameObject);
+                        CharactersHelper.DestroyNameTag(customAvatarController.gameObject);
                     }
                 }
             }
@@ -1288,11 +1288,11 @@ public class RoomManager : UnityEngine.MonoBehaviour
     /// </summary>
     public void UpdateTeamNameTags(int userId)
     {
-        foreach (UIPartyMember current in GameFlow.HUDWindow.GroupParty.PartyMembers)
+        foreach (UIPartyMember partyMember in GameFlow.HUDWindow.GroupParty.PartyMembers)
         {
-            if (current.UserId != GameGlobals.CharacterInfos.PlayerInfos.User.GetId() && current.UserId == userId)
+            if (partyMember.UserId != GameGlobals.CharacterInfos.PlayerInfos.User.GetId() && partyMember.UserId == userId)
             {
-                this.UpdateNameTag(current.UserId);
+                this.UpdateNameTag(partyMember.UserId);
             }
         }
     }
@@ -1398,25 +1398,25 @@ public class RoomManager : UnityEngine.MonoBehaviour
                                                      string name,
                                                      bool isMaster)
     {
-        UnityEngine.GameObject gameObject = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(avatarPrefab);
-        gameObject.transform.parent = RoomManager.GetMonkeysFolder().transform;
+        UnityEngine.GameObject avatar = (UnityEngine.GameObject)UnityEngine.Object.Instantiate(avatarPrefab);
+        avatar.transform.parent = RoomManager.GetMonkeysFolder().transform;
         if (isMaster)
         {
-            gameObject.name = "MA#" + name;
+            avatar.name = "MA#" + name;
         }
         else
         {
-            gameObject.name = name;
+            avatar.name = name;
         }
-        if (!GameFlow.SceneObjects.ContainsKey(gameObject.name))
+        if (!GameFlow.SceneObjects.ContainsKey(avatar.name))
         {
-            GameFlow.SceneObjects.Add(gameObject.name, gameObject);
+            GameFlow.SceneObjects.Add(avatar.name, avatar);
         }
         UnityEngine.Transform loginInfoTransform = GameFlow.HUDWindow.transform.FindChild("9_loginInfoTemp");
-        UnityEngine.GameObject gameObject2 = loginInfoTransform != null ? loginInfoTransform.gameObject : null;
-        if (gameObject2 != null && GameGlobals.Connection.ClientState.Player != null)
+        UnityEngine.GameObject loginInfo = loginInfoTransform != null ? loginInfoTransform.gameObject : null;
+        if (loginInfo != null && GameGlobals.Connection.ClientState.Player != null)
         {
-            this._uiLoginInfo = gameObject2.GetComponent<UILabel>();
+            this._uiLoginInfo = loginInfo.GetComponent<UILabel>();
             this._uiLoginInfo.SetText("User \"" + GameGlobals.Connection.ClientState.Player.Character.Name
                                      + "\" in \"" + this._roomInstance
                                      + "\" on server \"" + GameGlobals.LoginHostPort + "\"");
@@ -1425,8 +1425,8 @@ public class RoomManager : UnityEngine.MonoBehaviour
         {
             GameFlow.LogWarning("Could not find GameObject '9_loginInfoTemp'");
         }
-        GameFlow.SceneBuilder.AddPrefabDependenciesLoading(gameObject);
-        return gameObject;
+        GameFlow.SceneBuilder.AddPrefabDependenciesLoading(avatar);
+        return avatar;
     }
 
     /// <summary>
@@ -1446,15 +1446,15 @@ public class RoomManager : UnityEngine.MonoBehaviour
     {
         if (obj != null)
         {
-            PlayerController component = obj.GetComponent<PlayerController>();
-            if (component != null)
+            PlayerController playerController = obj.GetComponent<PlayerController>();
+            if (playerController != null)
             {
-                return component.CharacterName;
+                return playerController.CharacterName;
             }
-            SlaveController component2 = obj.GetComponent<SlaveController>();
-            if (component2 != null)
+            SlaveController slaveController = obj.GetComponent<SlaveController>();
+            if (slaveController != null)
             {
-                return component2.CharacterName;
+                return slaveController.CharacterName;
             }
         }
         return null;
