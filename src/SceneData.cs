@@ -1276,9 +1276,9 @@ public class SceneData : MonoBehaviour
             LevelXMLBundle levelXMLBundle = go.GetComponent<LevelXMLBundle>();
             if (levelXMLBundle != null)
             {
-                List<string> list = GameFlow.EventPrefabsXML.Resolve(levelXMLBundle.UsedPrefabs);
+                List<string> resolvedPrefabs = GameFlow.EventPrefabsXML.Resolve(levelXMLBundle.UsedPrefabs);
 
-                BackgroundAssetBundleDownloadManager.StartDownloadOfTheseBundles(OnBackgroundLoaded, null, list, false);
+                BackgroundAssetBundleDownloadManager.StartDownloadOfTheseBundles(OnBackgroundLoaded, null, resolvedPrefabs, false);
             }
             else
             {
