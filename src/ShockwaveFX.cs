@@ -54,9 +54,9 @@ public class ShockwaveFX : MonoBehaviour
 			RayFX rayFX = new RayFX();
 			rayFX.innerRadius = 0f;
 			rayFX.outerRadius = 2f;
-			rayFX.theta1 = 0f + (float)(i + 1) * 30f;
-			rayFX.theta2 = -1f + (float)(i + 1) * 30f;
-			rayFX.theta3 = 1f + (float)(i + 1) * 30f;
+			rayFX.theta1 = 0f + (i + 1) * 30f;
+			rayFX.theta2 = -1f + (i + 1) * 30f;
+			rayFX.theta3 = 1f + (i + 1) * 30f;
 			whiteRay.Add(rayFX);
 		}
 		// Uneven inner radii make the ray tips start at different distances from the centre.
@@ -111,102 +111,102 @@ public class ShockwaveFX : MonoBehaviour
 		}
 		// The centre sits distanceZ along the line from this camera toward the player's visual, so
 		// the burst frames the player.
-		Vector3 vector = GameFlow.PlayerController.GetVisual().transform.position - base.transform.position;
-		Vector3 vector2 = vector.normalized * distanceZ + base.transform.position;
+		Vector3 toPlayer = GameFlow.PlayerController.GetVisual().transform.position - base.transform.position;
+		Vector3 center = toPlayer.normalized * distanceZ + base.transform.position;
 		// Mode 7 is quads: the first four frame the inside square with a yellow-to-clear gradient,
 		// the rest fill outward to 100 units so everything beyond the outer square is tinted.
-		GL.Begin(7);
+		GL.Begin(GL.QUADS);
 		Color color = new Color(1f, 1f, 0f, _alphaTarget);
-		Color c = new Color(1f, 1f, 0f, 0f);
+		Color clearColor = new Color(1f, 1f, 0f, 0f);
 		GL.Color(color);
-		GL.Vertex3(vector2.x - outsideRadius, vector2.y - outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + outsideRadius, vector2.y - outsideRadius, vector2.z);
-		GL.Color(c);
-		GL.Vertex3(vector2.x + insideRadius, vector2.y - insideRadius, vector2.z);
-		GL.Vertex3(vector2.x - insideRadius, vector2.y - insideRadius, vector2.z);
+		GL.Vertex3(center.x - outsideRadius, center.y - outsideRadius, center.z);
+		GL.Vertex3(center.x + outsideRadius, center.y - outsideRadius, center.z);
+		GL.Color(clearColor);
+		GL.Vertex3(center.x + insideRadius, center.y - insideRadius, center.z);
+		GL.Vertex3(center.x - insideRadius, center.y - insideRadius, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x - outsideRadius, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x - outsideRadius, vector2.y - outsideRadius, vector2.z);
-		GL.Color(c);
-		GL.Vertex3(vector2.x - insideRadius, vector2.y - insideRadius, vector2.z);
-		GL.Vertex3(vector2.x - insideRadius, vector2.y + insideRadius, vector2.z);
+		GL.Vertex3(center.x - outsideRadius, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x - outsideRadius, center.y - outsideRadius, center.z);
+		GL.Color(clearColor);
+		GL.Vertex3(center.x - insideRadius, center.y - insideRadius, center.z);
+		GL.Vertex3(center.x - insideRadius, center.y + insideRadius, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x - outsideRadius, vector2.y + outsideRadius, vector2.z);
-		GL.Color(c);
-		GL.Vertex3(vector2.x - insideRadius, vector2.y + insideRadius, vector2.z);
-		GL.Vertex3(vector2.x + insideRadius, vector2.y + insideRadius, vector2.z);
+		GL.Vertex3(center.x - outsideRadius, center.y + outsideRadius, center.z);
+		GL.Color(clearColor);
+		GL.Vertex3(center.x - insideRadius, center.y + insideRadius, center.z);
+		GL.Vertex3(center.x + insideRadius, center.y + insideRadius, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x + outsideRadius, vector2.y + outsideRadius, vector2.z);
-		GL.Color(c);
-		GL.Vertex3(vector2.x + insideRadius, vector2.y + insideRadius, vector2.z);
-		GL.Vertex3(vector2.x + insideRadius, vector2.y - insideRadius, vector2.z);
+		GL.Vertex3(center.x + outsideRadius, center.y + outsideRadius, center.z);
+		GL.Color(clearColor);
+		GL.Vertex3(center.x + insideRadius, center.y + insideRadius, center.z);
+		GL.Vertex3(center.x + insideRadius, center.y - insideRadius, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x + outsideRadius, vector2.y - outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + outsideRadius, vector2.y + outsideRadius, vector2.z);
+		GL.Vertex3(center.x + outsideRadius, center.y - outsideRadius, center.z);
+		GL.Vertex3(center.x + outsideRadius, center.y + outsideRadius, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x - 100f, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + 100f, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + 100f, vector2.y + 100f, vector2.z);
-		GL.Vertex3(vector2.x - 100f, vector2.y + 100f, vector2.z);
+		GL.Vertex3(center.x - 100f, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x + 100f, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x + 100f, center.y + 100f, center.z);
+		GL.Vertex3(center.x - 100f, center.y + 100f, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x - 100f, vector2.y - outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + 100f, vector2.y - outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + 100f, vector2.y - 100f, vector2.z);
-		GL.Vertex3(vector2.x - 100f, vector2.y - 100f, vector2.z);
+		GL.Vertex3(center.x - 100f, center.y - outsideRadius, center.z);
+		GL.Vertex3(center.x + 100f, center.y - outsideRadius, center.z);
+		GL.Vertex3(center.x + 100f, center.y - 100f, center.z);
+		GL.Vertex3(center.x - 100f, center.y - 100f, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x - outsideRadius, vector2.y - outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x - outsideRadius, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x - 100f, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x - 100f, vector2.y - outsideRadius, vector2.z);
+		GL.Vertex3(center.x - outsideRadius, center.y - outsideRadius, center.z);
+		GL.Vertex3(center.x - outsideRadius, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x - 100f, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x - 100f, center.y - outsideRadius, center.z);
 		GL.Color(color);
-		GL.Vertex3(vector2.x + outsideRadius, vector2.y - outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + outsideRadius, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + 100f, vector2.y + outsideRadius, vector2.z);
-		GL.Vertex3(vector2.x + 100f, vector2.y - outsideRadius, vector2.z);
+		GL.Vertex3(center.x + outsideRadius, center.y - outsideRadius, center.z);
+		GL.Vertex3(center.x + outsideRadius, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x + 100f, center.y + outsideRadius, center.z);
+		GL.Vertex3(center.x + 100f, center.y - outsideRadius, center.z);
 		GL.End();
 		// Rays need the list built in Start; before that only the yellow frame is drawn.
 		if (!_initialized)
 		{
 			return;
 		}
-		Color color2 = new Color(1f, 1f, 1f, _alphaTarget);
+		Color rayColor = new Color(1f, 1f, 1f, _alphaTarget);
 		// Ray bases are drawn at one fifth of the tip alpha so each ray fades toward the centre.
-		Color color3 = new Color(1f, 1f, 1f, _alphaTarget * 0.2f);
-		foreach (RayFX item in whiteRay)
+		Color rayBaseColor = new Color(1f, 1f, 1f, _alphaTarget * 0.2f);
+		foreach (RayFX ray in whiteRay)
 		{
-			Vector3[] array = new Vector3[5];
-			array[0].x = item.innerRadius * Mathf.Cos((item.theta1 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[0].y = item.innerRadius * Mathf.Sin((item.theta1 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[0].z = 0f;
-			array[1].x = item.outerRadius * Mathf.Cos((item.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[1].y = item.outerRadius * Mathf.Sin((item.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[1].z = 0f;
-			array[2].x = item.outerRadius * Mathf.Cos((item.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[2].y = item.outerRadius * Mathf.Sin((item.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[2].z = 0f;
-			array[3].x = 100f * Mathf.Cos((item.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[3].y = 100f * Mathf.Sin((item.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[3].z = 0f;
-			array[4].x = 100f * Mathf.Cos((item.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[4].y = 100f * Mathf.Sin((item.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
-			array[4].z = 0f;
+			Vector3[] points = new Vector3[5];
+			points[0].x = ray.innerRadius * Mathf.Cos((ray.theta1 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[0].y = ray.innerRadius * Mathf.Sin((ray.theta1 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[0].z = 0f;
+			points[1].x = ray.outerRadius * Mathf.Cos((ray.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[1].y = ray.outerRadius * Mathf.Sin((ray.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[1].z = 0f;
+			points[2].x = ray.outerRadius * Mathf.Cos((ray.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[2].y = ray.outerRadius * Mathf.Sin((ray.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[2].z = 0f;
+			points[3].x = 100f * Mathf.Cos((ray.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[3].y = 100f * Mathf.Sin((ray.theta2 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[3].z = 0f;
+			points[4].x = 100f * Mathf.Cos((ray.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[4].y = 100f * Mathf.Sin((ray.theta3 + _thetaOffset) * ((float)Math.PI / 180f));
+			points[4].z = 0f;
 			// Mode 4 is triangles: the tapered part from the inner point to the two outer-radius
 			// edges.
-			GL.Begin(4);
-			GL.Color(color3);
-			GL.Vertex3(vector2.x + array[0].x, vector2.y + array[0].y, vector2.z + array[0].z);
-			GL.Color(color2);
-			GL.Vertex3(vector2.x + array[1].x, vector2.y + array[1].y, vector2.z + array[1].z);
-			GL.Vertex3(vector2.x + array[2].x, vector2.y + array[2].y, vector2.z + array[2].z);
+			GL.Begin(GL.TRIANGLES);
+			GL.Color(rayBaseColor);
+			GL.Vertex3(center.x + points[0].x, center.y + points[0].y, center.z + points[0].z);
+			GL.Color(rayColor);
+			GL.Vertex3(center.x + points[1].x, center.y + points[1].y, center.z + points[1].z);
+			GL.Vertex3(center.x + points[2].x, center.y + points[2].y, center.z + points[2].z);
 			GL.End();
 			// Then a quad stretches the ray from its outer radius out to 100 units along the same
 			// two edges.
-			GL.Begin(7);
-			GL.Color(color2);
-			GL.Vertex3(vector2.x + array[1].x, vector2.y + array[1].y, vector2.z + array[1].z);
-			GL.Vertex3(vector2.x + array[2].x, vector2.y + array[2].y, vector2.z + array[2].z);
-			GL.Vertex3(vector2.x + array[4].x, vector2.y + array[4].y, vector2.z + array[4].z);
-			GL.Vertex3(vector2.x + array[3].x, vector2.y + array[3].y, vector2.z + array[3].z);
+			GL.Begin(GL.QUADS);
+			GL.Color(rayColor);
+			GL.Vertex3(center.x + points[1].x, center.y + points[1].y, center.z + points[1].z);
+			GL.Vertex3(center.x + points[2].x, center.y + points[2].y, center.z + points[2].z);
+			GL.Vertex3(center.x + points[4].x, center.y + points[4].y, center.z + points[4].z);
+			GL.Vertex3(center.x + points[3].x, center.y + points[3].y, center.z + points[3].z);
 			GL.End();
 		}
 	}
