@@ -1374,10 +1374,10 @@ public class SlaveController : AvatarController, IFlashableObject
             }
         }
 
-        GameObject obj2 = GameFlow.GetSceneObject(syncEvent.PrefabFrom);
-        if (obj2 != null)
+        GameObject sourceObject = GameFlow.GetSceneObject(syncEvent.PrefabFrom);
+        if (sourceObject != null)
         {
-            obj2.SendMessage("OnAffectedSlaveWithStatusEffect", syncEvent, SendMessageOptions.DontRequireReceiver);
+            sourceObject.SendMessage("OnAffectedSlaveWithStatusEffect", syncEvent, SendMessageOptions.DontRequireReceiver);
         }
         _statusEffectsManager.ApplyStatusEffect(syncEvent);
     }
