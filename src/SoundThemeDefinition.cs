@@ -63,12 +63,12 @@ public class SoundThemeDefinition : MonoBehaviour
 		{
 			// Throws if MusicAmbient is null; empty slots in the array keep their position as
 			// empty strings.
-			string[] array = new string[this.MusicAmbient.Length];
+			string[] names = new string[this.MusicAmbient.Length];
 			for (int i = 0; i < this.MusicAmbient.Length; i++)
 			{
-				array[i] = ((!(this.MusicAmbient[i] != null)) ? string.Empty : this.MusicAmbient[i].name);
+				names[i] = ((!(this.MusicAmbient[i] != null)) ? string.Empty : this.MusicAmbient[i].name);
 			}
-			return array;
+			return names;
 		}
 	}
 
