@@ -263,15 +263,15 @@ public class SpiderBossController : AIStateMachine, IFlashableObject
 
     protected override AIState GetActiveState()
     {
-        foreach (KeyValuePair<string, AIState> current in _states)
+        foreach (KeyValuePair<string, AIState> stateEntry in _states)
         {
             // Returns the first activated state that is not a phase or base wrapper. The
             // dictionary order decides which one wins if several are active.
-            if (current.Value.StateActivated && current.Value.GetType() != typeof(AIStateSpiderBase) && current.Value.GetType() != typeof(AIStateSpiderPhase1)
-                && current.Value.GetType() != typeof(AIStateSpiderPhase2) && current.Value.GetType() != typeof(AIStateSpiderPhase3)
-                && current.Value.GetType() != typeof(AIStateSpiderPhaseTeaser))
+            if (stateEntry.Value.StateActivated && stateEntry.Value.GetType() != typeof(AIStateSpiderBase) && stateEntry.Value.GetType() != typeof(AIStateSpiderPhase1)
+                && stateEntry.Value.GetType() != typeof(AIStateSpiderPhase2) && stateEntry.Value.GetType() != typeof(AIStateSpiderPhase3)
+                && stateEntry.Value.GetType() != typeof(AIStateSpiderPhaseTeaser))
             {
-                return current.Value;
+                return stateEntry.Value;
             }
         }
         return null;
