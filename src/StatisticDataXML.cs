@@ -39,9 +39,9 @@ public class StatisticDataXML : BundledXML
 		{
 			if (xmlNode.Name == "statistics")
 			{
-				foreach (XmlNode xmlNode2 in xmlNode.ChildNodes)
+				foreach (XmlNode rowNode in xmlNode.ChildNodes)
 				{
-					if (xmlNode2.Name == "stats")
+					if (rowNode.Name == "stats")
 					{
 						try
 						{
@@ -49,7 +49,7 @@ public class StatisticDataXML : BundledXML
 							// are still stored under the COUNT key.
 							ItemEffectType itemEffectType = ItemEffectType.COUNT;
 							WorldStatisticsGroup worldStatisticsGroup = WorldStatisticsGroup.COUNT;
-							foreach (XmlAttribute xmlAttribute in xmlNode2.Attributes)
+							foreach (XmlAttribute xmlAttribute in rowNode.Attributes)
 							{
 								string name = xmlAttribute.Name;
 								if (name != null)
@@ -63,7 +63,7 @@ public class StatisticDataXML : BundledXML
 											// ignore case.
 											if (Enum.IsDefined(typeof(WorldStatisticsGroup), xmlAttribute.Value.Replace(" ", string.Empty)))
 											{
-												worldStatisticsGroup = (WorldStatisticsGroup)((int)Enum.Parse(typeof(WorldStatisticsGroup), xmlAttribute.Value.Replace(" ", string.Empty), true));
+												worldStatisticsGroup = (WorldStatisticsGroup)Enum.Parse(typeof(WorldStatisticsGroup), xmlAttribute.Value.Replace(" ", string.Empty), true);
 												// ITEM rows are stored under WEAPON, so lookups by
 												// ITEM never find data.
 												worldStatisticsGroup = ((worldStatisticsGroup != WorldStatisticsGroup.ITEM) ? worldStatisticsGroup : WorldStatisticsGroup.WEAPON);
@@ -72,27 +72,27 @@ public class StatisticDataXML : BundledXML
 									}
 									else if (Enum.IsDefined(typeof(ItemEffectType), xmlAttribute.Value.Replace(" ", string.Empty)))
 									{
-										itemEffectType = (ItemEffectType)((int)Enum.Parse(typeof(ItemEffectType), xmlAttribute.Value.Replace(" ", string.Empty), true));
+										itemEffectType = (ItemEffectType)Enum.Parse(typeof(ItemEffectType), xmlAttribute.Value.Replace(" ", string.Empty), true);
 									}
 								}
 							}
-							foreach (XmlNode xmlNode3 in xmlNode2.ChildNodes)
+							foreach (XmlNode entryNode in rowNode.ChildNodes)
 							{
-								if (xmlNode3.Name == "st")
+								if (entryNode.Name == "st")
 								{
 									// A missing level or value attribute defaults to 0; a repeated
 									// level overwrites the earlier value.
-									int num = 0;
-									int num2 = 0;
-									foreach (XmlAttribute xmlAttribute2 in xmlNode3.Attributes)
+									int level = 0;
+									int value = 0;
+									foreach (XmlAttribute xmlAttribute in entryNode.Attributes)
 									{
-										if (xmlAttribute2.Name == "level")
+										if (xmlAttribute.Name == "level")
 										{
-											num = BundledXML.ParseInt(xmlAttribute2.Value);
+											level = BundledXML.ParseInt(xmlAttribute.Value);
 										}
-										else if (xmlAttribute2.Name == "value")
+										else if (xmlAttribute.Name == "value")
 										{
-											num2 = BundledXML.ParseInt(xmlAttribute2.Value);
+											value = BundledXML.ParseInt(xmlAttribute.Value);
 										}
 									}
 									if (!this._statisticStructure.ContainsKey(itemEffectType))
@@ -103,90 +103,90 @@ public class StatisticDataXML : BundledXML
 									{
 										this._statisticStructure[itemEffectType][worldStatisticsGroup] = new Dictionary<int, int>();
 									}
-									this._statisticStructure[itemEffectType][worldStatisticsGroup][num] = num2;
+									this._statisticStructure[itemEffectType][worldStatisticsGroup][level] = value;
 								}
 							}
 						}
 						catch (Exception ex)
 						{
 							// A failing stats row is logged and skipped; other rows still load.
-							Debug.LogError(string.Concat(new object[] { "An error happened during parsing the row <", xmlNode2, "> : ", ex.ToString() }));
+							Debug.LogError(string.Concat(new object[] { "An error happened during parsing the row <", rowNode, "> : ", ex.ToString() }));
 						}
 					}
-					else if (xmlNode2.Name == "GLOBAL_ATTRIBUTE")
+					else if (rowNode.Name == "GLOBAL_ATTRIBUTE")
 					{
-						string text = string.Empty;
-						float num3 = 0f;
-						foreach (XmlAttribute xmlAttribute3 in xmlNode2.Attributes)
+						string globalName = string.Empty;
+						float globalValue = 0f;
+						foreach (XmlAttribute xmlAttribute in rowNode.Attributes)
 						{
-							string name2 = xmlAttribute3.Name;
-							if (name2 != null)
+							string name = xmlAttribute.Name;
+							if (name != null)
 							{
-								if (!(name2 == "name"))
+								if (!(name == "name"))
 								{
-									if (name2 == "value")
+									if (name == "value")
 									{
-										num3 = BundledXML.ParseFloat(xmlAttribute3.Value);
+										globalValue = BundledXML.ParseFloat(xmlAttribute.Value);
 									}
 								}
 								else
 								{
-									text = xmlAttribute3.Value;
+									globalName = xmlAttribute.Value;
 								}
 							}
 						}
 						// "Max Speed (x)" becomes "MaxSpeedx" before enum matching; unknown names
 						// all share the COUNT slot, the last one winning.
-						text = text.Replace(" ", string.Empty);
-						text = text.Replace("(", string.Empty);
-						text = text.Replace(")", string.Empty);
+						globalName = globalName.Replace(" ", string.Empty);
+						globalName = globalName.Replace("(", string.Empty);
+						globalName = globalName.Replace(")", string.Empty);
 						Globals globals = Globals.COUNT;
-						if (Enum.IsDefined(typeof(Globals), text))
+						if (Enum.IsDefined(typeof(Globals), globalName))
 						{
-							globals = (Globals)Enum.Parse(typeof(Globals), text);
+							globals = (Globals)Enum.Parse(typeof(Globals), globalName);
 						}
-						this._globalAttribute[globals] = num3;
+						this._globalAttribute[globals] = globalValue;
 					}
-					else if (xmlNode2.Name == "VULNERABILITY_RULE")
+					else if (rowNode.Name == "VULNERABILITY_RULE")
 					{
-						ItemEffectType itemEffectType2 = ItemEffectType.COUNT;
-						ItemEffectType itemEffectType3 = ItemEffectType.COUNT;
-						int num4 = 0;
-						foreach (XmlAttribute xmlAttribute4 in xmlNode2.Attributes)
+						ItemEffectType attackType = ItemEffectType.COUNT;
+						ItemEffectType defenseType = ItemEffectType.COUNT;
+						int ratio = 0;
+						foreach (XmlAttribute xmlAttribute in rowNode.Attributes)
 						{
-							string name3 = xmlAttribute4.Name;
-							if (name3 != null)
+							string name = xmlAttribute.Name;
+							if (name != null)
 							{
-								if (!(name3 == "attack_type"))
+								if (!(name == "attack_type"))
 								{
-									if (!(name3 == "defense_type"))
+									if (!(name == "defense_type"))
 									{
-										if (name3 == "ratio")
+										if (name == "ratio")
 										{
-											num4 = BundledXML.ParseInt(xmlAttribute4.Value);
+											ratio = BundledXML.ParseInt(xmlAttribute.Value);
 										}
 									}
 									else
 									{
 										// Attack and defense types are numeric enum values here,
 										// not names as in stats rows.
-										itemEffectType3 = (ItemEffectType)BundledXML.ParseInt(xmlAttribute4.Value);
+										defenseType = (ItemEffectType)BundledXML.ParseInt(xmlAttribute.Value);
 									}
 								}
 								else
 								{
-									itemEffectType2 = (ItemEffectType)BundledXML.ParseInt(xmlAttribute4.Value);
+									attackType = (ItemEffectType)BundledXML.ParseInt(xmlAttribute.Value);
 								}
 							}
 						}
 						// Rules missing either type are dropped; a missing ratio stores 0.
-						if (itemEffectType2 != ItemEffectType.COUNT && itemEffectType3 != ItemEffectType.COUNT)
+						if (attackType != ItemEffectType.COUNT && defenseType != ItemEffectType.COUNT)
 						{
-							if (!this._vulnerabilityTable.ContainsKey(itemEffectType2))
+							if (!this._vulnerabilityTable.ContainsKey(attackType))
 							{
-								this._vulnerabilityTable[itemEffectType2] = new Dictionary<ItemEffectType, int>();
+								this._vulnerabilityTable[attackType] = new Dictionary<ItemEffectType, int>();
 							}
-							this._vulnerabilityTable[itemEffectType2][itemEffectType3] = num4;
+							this._vulnerabilityTable[attackType][defenseType] = ratio;
 						}
 					}
 				}
@@ -244,11 +244,11 @@ public class StatisticDataXML : BundledXML
 	/// </summary>
 	public int GetReputationForNextLevel(int reputation)
 	{
-		foreach (int num in this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL].Keys)
+		foreach (int level in this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL].Keys)
 		{
-			if (num <= 64 && this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL][num] > reputation)
+			if (level <= 64 && this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL][level] > reputation)
 			{
-				return this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL][num];
+				return this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL][level];
 			}
 		}
 		return this._statisticStructure[ItemEffectType.REPUTATION][WorldStatisticsGroup.LEVEL][64];
