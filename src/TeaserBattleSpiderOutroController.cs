@@ -94,11 +94,11 @@ public class TeaserBattleSpiderOutroController : MonoBehaviour
 		else if (magnitude > 0f && this._curSequence != null)
 		{
 			Vector3 position = this._curSequence.transform.position;
-			Vector3 vector = this.driftXYZ;
-			position += vector;
-			// Subtracting the whole vector zeroes the drift, so the move happens in a single
+			Vector3 drift = this.driftXYZ;
+			position += drift;
+			// Subtracting the whole drift zeroes the drift, so the move happens in a single
 			// frame, not gradually.
-			this.driftXYZ -= vector;
+			this.driftXYZ -= drift;
 			this._curSequence.transform.position = position;
 		}
 		else
@@ -225,7 +225,7 @@ public class TeaserBattleSpiderOutroController : MonoBehaviour
 		GameObject sceneObject = GameFlow.GetSceneObject(id);
 		if (sceneObject != null)
 		{
-			NPCMysterious component = sceneObject.GetComponent<NPCMysterious>();
+			NPCMysterious npcMysterious = sceneObject.GetComponent<NPCMysterious>();
 		}
 	}
 	private void EndCutscene()
@@ -241,8 +241,8 @@ public class TeaserBattleSpiderOutroController : MonoBehaviour
 		GameObject sceneObject = GameFlow.GetSceneObject(this._spiderController.NPCId);
 		if (sceneObject != null)
 		{
-			NPCMysterious component = sceneObject.GetComponent<NPCMysterious>();
-			component.SpiderFightOver(null);
+			NPCMysterious npcMysterious = sceneObject.GetComponent<NPCMysterious>();
+			npcMysterious.SpiderFightOver(null);
 		}
 	}
 	private void FadeOver(bool fadeIn)
@@ -251,15 +251,15 @@ public class TeaserBattleSpiderOutroController : MonoBehaviour
 		{
 			GameFlow.HUDWindow.ShowHUD(false);
 			GameFlow.MusicController.StopMusic(MusicDefines.MusicChannelType.Contextual);
-			AvatarSyncEventGenerator component = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
-			Vector3 position = component.transform.position;
+			AvatarSyncEventGenerator syncEventGenerator = GameFlow.Player.GetComponent<AvatarSyncEventGenerator>();
+			Vector3 position = syncEventGenerator.transform.position;
 			GameObject sceneObject = GameFlow.GetSceneObject(this.StartSpawnPointID.ToString());
 			if (sceneObject != null)
 			{
 				position = sceneObject.transform.position;
 			}
 			// The third argument is true only when this object lies more than 10 units along z.
-			component.TeleportToPosition(position.x, position.y, base.transform.position.z > 10f, false);
+			syncEventGenerator.TeleportToPosition(position.x, position.y, base.transform.position.z > 10f, false);
 			// Makes the player face positive X for the cutscene.
 			GameFlow.PlayerController.ForceDirectionX = 1;
 			GameFlow.CameraManager.PlayCamFade(false, this, 0.5f);
