@@ -39,10 +39,10 @@ public class ThemeLibrary : GameObjectsBundle
 			List<string> list = new List<string>();
 			foreach (GameObject gameObject in this.GameObjectList)
 			{
-				PrefabThemeDefinition component = gameObject.GetComponent<PrefabThemeDefinition>();
-				if (component != null)
+				PrefabThemeDefinition themeDefinition = gameObject.GetComponent<PrefabThemeDefinition>();
+				if (themeDefinition != null)
 				{
-					list.Add(component.ThemeName);
+					list.Add(themeDefinition.ThemeName);
 				}
 			}
 			return list;
@@ -56,11 +56,11 @@ public class ThemeLibrary : GameObjectsBundle
 			Dictionary<string, PrefabThemeInfo> dictionary = new Dictionary<string, PrefabThemeInfo>();
 			foreach (GameObject gameObject in this.GameObjectList)
 			{
-				PrefabThemeDefinition component = gameObject.GetComponent<PrefabThemeDefinition>();
-				if (component != null)
+				PrefabThemeDefinition themeDefinition = gameObject.GetComponent<PrefabThemeDefinition>();
+				if (themeDefinition != null)
 				{
 					// Duplicate theme names keep the last prefab.
-					dictionary[component.ThemeName] = new PrefabThemeInfo(component);
+					dictionary[themeDefinition.ThemeName] = new PrefabThemeInfo(themeDefinition);
 				}
 			}
 			return dictionary;
@@ -97,14 +97,14 @@ public class ThemeLibrary : GameObjectsBundle
 	{
 		foreach (GameObject gameObject in this.GameObjectList)
 		{
-			PrefabThemeDefinition component = gameObject.GetComponent<PrefabThemeDefinition>();
-			if (component != null)
+			PrefabThemeDefinition themeDefinition = gameObject.GetComponent<PrefabThemeDefinition>();
+			if (themeDefinition != null)
 			{
 				// Case-insensitive substring match, so the first name containing "default"
 				// anywhere wins, in list order.
-				if (component.ThemeName.ToLower().Contains("default"))
+				if (themeDefinition.ThemeName.ToLower().Contains("default"))
 				{
-					return component;
+					return themeDefinition;
 				}
 			}
 		}
@@ -115,13 +115,13 @@ public class ThemeLibrary : GameObjectsBundle
 	{
 		foreach (GameObject gameObject in this.GameObjectList)
 		{
-			PrefabThemeDefinition component = gameObject.GetComponent<PrefabThemeDefinition>();
-			if (component != null)
+			PrefabThemeDefinition themeDefinition = gameObject.GetComponent<PrefabThemeDefinition>();
+			if (themeDefinition != null)
 			{
 				// Exact, case-sensitive match on ThemeName.
-				if (component.ThemeName == name)
+				if (themeDefinition.ThemeName == name)
 				{
-					return component;
+					return themeDefinition;
 				}
 			}
 		}
@@ -189,11 +189,11 @@ public class ThemeLibrary : GameObjectsBundle
 		GameObject themeGO = this.GetThemeGO(themeName);
 		if (themeGO != null)
 		{
-			PrefabThemeDefinition component = themeGO.GetComponent<PrefabThemeDefinition>();
-			if (component != null)
+			PrefabThemeDefinition themeDefinition = themeGO.GetComponent<PrefabThemeDefinition>();
+			if (themeDefinition != null)
 			{
 				// Fog always uses linear mode with the theme's near and far distances.
-				SetFog.Apply(component.ThemeFogColor, component.ThemeFogNearDistance, component.ThemeFogFarDistance, FogMode.Linear);
+				SetFog.Apply(themeDefinition.ThemeFogColor, themeDefinition.ThemeFogNearDistance, themeDefinition.ThemeFogFarDistance, FogMode.Linear);
 				return;
 			}
 			Debug.LogError("PrefabThemeDefinition not found");
