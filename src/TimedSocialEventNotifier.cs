@@ -23,9 +23,9 @@ public class TimedSocialEventNotifier : MonoBehaviour
 		if (this._partyNotificationRegisterDictionary == null)
 		{
 			this._partyNotificationRegisterDictionary = new Dictionary<int, TimedSocialEventNotifier.PartyNotificationRegister>();
-			foreach (int num in this._timedSocialEventAssetNames.Keys)
+			foreach (int timedEventId in this._timedSocialEventAssetNames.Keys)
 			{
-				this._partyNotificationRegisterDictionary[num] = new TimedSocialEventNotifier.PartyNotificationRegister();
+				this._partyNotificationRegisterDictionary[timedEventId] = new TimedSocialEventNotifier.PartyNotificationRegister();
 			}
 		}
 		// Stops any running poll loop so restarting never leaves two loops alive.
@@ -94,7 +94,7 @@ public class TimedSocialEventNotifier : MonoBehaviour
 		// Only time of day is compared, so windows repeat daily and a window crossing midnight
 		// never matches.
 		TimeSpan t = nowTime.TimeOfDay;
-		double num = 0.0;
+		double secondsUntilStart = 0.0;
 		for (int i = 0; i < timeWindows.Count; i++)
 		{
 			TimeWindow timeWindow = timeWindows[i];
@@ -114,9 +114,9 @@ public class TimedSocialEventNotifier : MonoBehaviour
 				partyStartAndEndTime.StartTime = startDateTime.TimeOfDay;
 			}
 			// The first future window in list order is taken, not the nearest one.
-			if (startDateTime.TimeOfDay.TotalSeconds - t.TotalSeconds > num)
+			if (startDateTime.TimeOfDay.TotalSeconds - t.TotalSeconds > secondsUntilStart)
 			{
-				num = startDateTime.TimeOfDay.TotalSeconds - t.TotalSeconds;
+				secondsUntilStart = startDateTime.TimeOfDay.TotalSeconds - t.TotalSeconds;
 				partyStartAndEndTime.StartTime = startDateTime.TimeOfDay;
 				break;
 			}
@@ -126,13 +126,13 @@ public class TimedSocialEventNotifier : MonoBehaviour
 
 	private void ChangePortalSetDressing(int timedEventId, bool isEventActive)
 	{
-		string a = timedEventId.ToString();
-		PortalController[] array = UnityEngine.Object.FindObjectsOfType(typeof(PortalController)) as PortalController[];
+		string eventIdText = timedEventId.ToString();
+		PortalController[] portals = UnityEngine.Object.FindObjectsOfType(typeof(PortalController)) as PortalController[];
 		// Records the event id for every change, whether on or off, before portals are updated.
-		PortalController.receivedTimeEvents.Add(a);
-		foreach (PortalController portalController in array)
+		PortalController.receivedTimeEvents.Add(eventIdText);
+		foreach (PortalController portalController in portals)
 		{
-			if (!string.IsNullOrEmpty(portalController.timedEventId) && portalController.timedEventId.Equals(a))
+			if (!string.IsNullOrEmpty(portalController.timedEventId) && portalController.timedEventId.Equals(eventIdText))
 			{
 				if (isEventActive)
 				{
