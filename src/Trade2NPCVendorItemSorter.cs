@@ -8,73 +8,72 @@ using A2m.Server;
 /// </summary>
 public class Trade2NPCVendorItemSorter : IComparer<ItemDescription> {
 	public virtual int Compare(ItemDescription a, ItemDescription b) {
-		int num = 0;
+		int result = 0;
 
 		// Handle delay use duration comparison
 		if (a.HasDelayUseDuration() && b.HasDelayUseDuration()) {
 			DateTime now = GameGlobals.Now;
 			if (a.IsDelayUseTimerExpired(now) && b.IsDelayUseTimerExpired(now)) {
-				num = a.DelayUseDuration.CompareTo (b.DelayUseDuration);
+				result = a.DelayUseDuration.CompareTo (b.DelayUseDuration);
 			} else if (a.IsDelayUseTimerExpired(now) ^ b.IsDelayUseTimerExpired(now)) {
-				num = a.IsDelayUseTimerExpired(now) ? -1 : 1;
+				result = a.IsDelayUseTimerExpired(now) ? -1 : 1;
 			} else if (a.IsDelayUseTimerStarted() && b.IsDelayUseTimerStarted()) {
-				num = a.DelayUseExpiry.CompareTo(b.DelayUseExpiry);
+				result = a.DelayUseExpiry.CompareTo(b.DelayUseExpiry);
 			} else if (a.IsDelayUseTimerStarted() ^ b.IsDelayUseTimerStarted()) {
-				num = a.IsDelayUseTimerStarted() ? -1 : 1;
+				result = a.IsDelayUseTimerStarted() ? -1 : 1;
 			} else {
-				num = a.DelayUseDuration.CompareTo(b.DelayUseDuration);
+				result = a.DelayUseDuration.CompareTo(b.DelayUseDuration);
 			}
 		} else if (a.HasDelayUseDuration() ^ b.HasDelayUseDuration()) {
-			num = a.HasDelayUseDuration() ? -1 : 1;
+			result = a.HasDelayUseDuration() ? -1 : 1;
 		}
 
 		// A decision on delay stands; pets, tribe and level are only checked on a tie.
-		if (num != 0) {
-			return num;
+		if (result != 0) {
+			return result;
 		}
 
 		// Handle pet and subcategory comparison
 		if (a.IsPet() ^ b.IsPet()) {
-			num = a.IsPet() ? -1 : 1;
+			result = a.IsPet() ? -1 : 1;
 		} else if (a.SubCategoryId == ItemSubCategory.HIGG_TRIBE_ADVENTURE && b.SubCategoryId == ItemSubCategory.HIGG_TRIBE_ADVENTURE) {
-			num = a.Tribe.CompareTo (b.Tribe);
-			if (num == 0) {
-				string itemNameFrom = NamingConventionManager.GetItemNameFrom (NamingConventionManager.NameFrom.Key, a.PrefabName);
-				string itemNameFrom2 = NamingConventionManager.GetItemNameFrom (NamingConventionManager.NameFrom.Key, b.PrefabName);
+			result = a.Tribe.CompareTo (b.Tribe);
+			if (result == 0) {
+				string aLevelKey = NamingConventionManager.GetItemNameFrom (NamingConventionManager.NameFrom.Key, a.PrefabName);
+				string bLevelKey = NamingConventionManager.GetItemNameFrom (NamingConventionManager.NameFrom.Key, b.PrefabName);
 				// Difficulty comes from the world graph level named by the prefab key, so each
 				// call looks up both items.
-				int difficulty = GameFlow.WorldGraph.GetInfoLevel (itemNameFrom).Difficulty;
-				int difficulty2 = GameFlow.WorldGraph.GetInfoLevel (itemNameFrom2).Difficulty;
-				num = difficulty.CompareTo (difficulty2);
+				int aDifficulty = GameFlow.WorldGraph.GetInfoLevel (aLevelKey).Difficulty;
+				int bDifficulty = GameFlow.WorldGraph.GetInfoLevel (bLevelKey).Difficulty;
+				result = aDifficulty.CompareTo (bDifficulty);
 			}
 		} else {
 			// Non-pet items outside the tribe adventure pair, and two pets, are ordered by level
 			// required.
-			num = a.LevelRequired.CompareTo (b.LevelRequired);
+			result = a.LevelRequired.CompareTo (b.LevelRequired);
 		}
 
-		if (num == 0) {
-			num = a.ItemName.CompareTo (b.ItemName);
+		if (result == 0) {
+			result = a.ItemName.CompareTo (b.ItemName);
 		}
 
-		return num;
+		return result;
 	}
 }
 
 public class Trade2NPCVendorItemSorterByAlpha : IComparer<ItemDescription> {
 	public int Compare (ItemDescription a, ItemDescription b) {
-		int num = a.ItemName.CompareTo (b.ItemName);
-		return num;
+		return a.ItemName.CompareTo (b.ItemName);
 	}
 }
 
 public class Trade2NPCVendorItemSorterByLevel : IComparer<ItemDescription> {
 	public int Compare (ItemDescription a, ItemDescription b) {
-		int num = a.LevelRequired.CompareTo (b.LevelRequired);
-		if (num == 0) {
-			num = a.ItemName.CompareTo (b.ItemName);
+		int result = a.LevelRequired.CompareTo (b.LevelRequired);
+		if (result == 0) {
+			result = a.ItemName.CompareTo (b.ItemName);
 		}
-		return num;
+		return result;
 	}
 }
 
@@ -92,11 +91,11 @@ public class Trade2NPCVendorItemSorterByPriceLow : IComparer<ItemDescription> {
 		if(!b.DiscountPrice.Equals(-1)) {
 			bRegularPrice = b.DiscountPrice;
 		}
-		int num = aRegularPrice.CompareTo (bRegularPrice);
-		if (num == 0) {
-			num = a.ItemName.CompareTo (b.ItemName);
+		int result = aRegularPrice.CompareTo (bRegularPrice);
+		if (result == 0) {
+			result = a.ItemName.CompareTo (b.ItemName);
 		}
-		return num;
+		return result;
 	}
 }
 
@@ -111,11 +110,11 @@ public class Trade2NPCVendorItemSorterByPriceHigh : IComparer<ItemDescription> {
 			bRegularPrice = b.DiscountPrice;
 		}
 		// Arguments are swapped for descending price, but the name tiebreak stays ascending.
-		int num = bRegularPrice.CompareTo (aRegularPrice);
-		if (num == 0) {
-			num = a.ItemName.CompareTo (b.ItemName);
+		int result = bRegularPrice.CompareTo (aRegularPrice);
+		if (result == 0) {
+			result = a.ItemName.CompareTo (b.ItemName);
 		}
-		return num;
+		return result;
 	}
 }
 
@@ -124,7 +123,6 @@ public class Trade2NPCVendorItemSorterByPriceHigh : IComparer<ItemDescription> {
 /// </summary>
 public class Trade2NPCVendorItemSorterByTribe : IComparer<ItemDescription> {
 	public int Compare (ItemDescription a, ItemDescription b) {
-		int num = a.Tribe.CompareTo (b.Tribe);
-		return num;
+		return a.Tribe.CompareTo (b.Tribe);
 	}
 }
