@@ -69,9 +69,9 @@ public class TriggerCheckPoint : TriggerCoopController
         // The first three plays use FXPrefabs[0] and the next three use FXPrefabs[1].
         if ((_playFXCounter / 3) != 0)
             index = 1;
-        GameObject obj = (GameObject)Instantiate(FXPrefabs[index], Vector3.zero, Quaternion.identity);
-        obj.transform.parent = transform;
-        _particleScripts[_playFXCounter] = obj.GetComponent<ParticleScript>();
+        GameObject fxObject = (GameObject)Instantiate(FXPrefabs[index], Vector3.zero, Quaternion.identity);
+        fxObject.transform.parent = transform;
+        _particleScripts[_playFXCounter] = fxObject.GetComponent<ParticleScript>();
         ++_playFXCounter;
         if (_playFXCounter >= 6)
             _playFXCounter = 0;
