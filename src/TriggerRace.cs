@@ -345,7 +345,7 @@ public class TriggerRace : TriggerStatue
                 // Base progress is the fraction of checkpoints passed, by index over the highest
                 // registered index. With indices 1..10 and checkpoint 4 reached, progress starts
                 // at 0.4 before the partial leg is added.
-                data.Value.Progress = ((float)data.Value.CurrentWaypoint.RaceWaypointIndex / (float)_lastWaypoint);
+                data.Value.Progress = ((float)data.Value.CurrentWaypoint.RaceWaypointIndex / _lastWaypoint);
             }
 
             // Get distance to next checkpoint
@@ -393,15 +393,15 @@ public class TriggerRace : TriggerStatue
 					// still inside that checkpoint from reading past its start.
 					totalDistance += Mathf.Max(size.x, size.y);
                 }
-				Vector3 size1 = nextWaypoint.collider.bounds.size;
+				Vector3 nextSize = nextWaypoint.collider.bounds.size;
 				// The target's size, times 0.9, is taken off the leg, so a racer reaching the edge
 				// of the next collider already counts as nearly through the whole leg.
-				totalDistance -= Mathf.Max(size1.x, size1.y) * 0.9f;
+				totalDistance -= Mathf.Max(nextSize.x, nextSize.y) * 0.9f;
             }
 
             // If the racer is farther from the target than the leg length, this goes negative. The
             // clamp below stops total progress from dropping under 0.
-            float extraProgress = (float)(totalDistance - distance) / (float)totalDistance;
+            float extraProgress = (totalDistance - distance) / totalDistance;
 
 			int currentIndex = 0;
 			if(data.Value.CurrentWaypoint != null)
@@ -411,7 +411,7 @@ public class TriggerRace : TriggerStatue
 
 			// The leg's share of the track is the index gap over the highest index. With current
 			// 4, next 6 and a highest index of 10, a full leg adds 0.2.
-			float currentPercentage = (float)(nextWaypoint.RaceWaypointIndex - currentIndex) / (float)_lastWaypoint;
+			float currentPercentage = (float)(nextWaypoint.RaceWaypointIndex - currentIndex) / _lastWaypoint;
 			extraProgress *= currentPercentage;
 
             data.Value.Progress += extraProgress;
@@ -533,7 +533,7 @@ public class TriggerRace : TriggerStatue
 
         data.Monkey = Monkey;
 		data.TakenIDs.Add(torchID);
-		data.Progress = (float)(data.TakenIDs.Count) / (float)(_torches.Count);
+		data.Progress = (float)(data.TakenIDs.Count) / _torches.Count;
 		data.Time = Clock.time - _startRaceTime;
 
         UpdatePositions();
@@ -892,9 +892,9 @@ public class TriggerRace : TriggerStatue
 
 		_tallyScreen.Restart();
 
-		GameObject rewardCameraZoneObject1 = transform.FindChild("ArenaAltarCZ_Reward").gameObject;
-		CameraZone rewardCameraZone1 = rewardCameraZoneObject1.GetComponent<CameraZone>();
-		rewardCameraZone1.StopCameraZone();
+		GameObject rewardCameraZoneObject = transform.FindChild("ArenaAltarCZ_Reward").gameObject;
+		CameraZone rewardCameraZone = rewardCameraZoneObject.GetComponent<CameraZone>();
+		rewardCameraZone.StopCameraZone();
 		GameFlow.HUDWindow.BlockHud(this, false);
 
 		// Clearing this flag means a later tally screen setup in Update will not show the "game in
