@@ -57,27 +57,27 @@ public class UICanChat : MonoBehaviour
 
 	public void UpdateMonkeyWhisper()
 	{
-		string str = string.Empty;
-		string str2 = string.Empty;
+		string sentenceText = string.Empty;
+		string whisperPrefix = string.Empty;
 		this.Init();
 		if (this._chat.GetCurrentChannel() == CannedChatChannel.WHISPER)
 		{
-			str2 = str2 + GameFlow.ChatManager.ReplyMonkey + Environment.NewLine;
+			whisperPrefix = whisperPrefix + GameFlow.ChatManager.ReplyMonkey + Environment.NewLine;
 		}
 		if (GameGlobals.ChatHandler.GetCannedChatDic.ContainsKey(this._indexSelectedByTab[0]) && GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences.ContainsKey(this._indexSelectedByTab[1]))
 		{
-			str += GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Text;
+			sentenceText += GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Text;
 			if (GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Specifics.ContainsKey(this._indexSelectedByTab[2]))
 			{
-				str = str + " " + GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Specifics[this._indexSelectedByTab[2]].Text;
+				sentenceText = sentenceText + " " + GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Specifics[this._indexSelectedByTab[2]].Text;
 			}
 		}
 		else if (ChatHandler.GetFavorites() != null && ChatHandler.GetFavorites().Count > 0 && ChatHandler.GetFavorites().ContainsKey(this._indexSelectedByTab[4]))
 		{
-			str += ChatHandler.GetFavorites()[this._indexSelectedByTab[4]].Text;
+			sentenceText += ChatHandler.GetFavorites()[this._indexSelectedByTab[4]].Text;
 		}
 		this._sentence.SetDisplay(true);
-		this._sentence.Content.text = str2 + str;
+		this._sentence.Content.text = whisperPrefix + sentenceText;
 		this._sentence.Style.normal.textColor = Color.white;
 		this._timerRed = 0f;
 	}
@@ -327,48 +327,48 @@ public class UICanChat : MonoBehaviour
 		// CannedChatItemPrefab is indexed by tab (0 to 2), so the array must hold a prefab for
 		// each tab used.
 		GameObject gameObject = UnityEngine.Object.Instantiate(this.CannedChatItemPrefab[tab]) as GameObject;
-		UIButton component = gameObject.GetComponent<UIButton>();
-		component.SoundOnClick = "OnScroll";
-		component.Content.text = text;
-		component.RenderWindow.WindowParams.y = posY;
-		component.RenderWindow.WindowParams.x = posX;
+		UIButton button = gameObject.GetComponent<UIButton>();
+		button.SoundOnClick = "OnScroll";
+		button.Content.text = text;
+		button.RenderWindow.WindowParams.y = posY;
+		button.RenderWindow.WindowParams.x = posX;
 		if (tab == 0)
 		{
 			if (addArrow)
 			{
-				component.MessageOnClick = msgOnClick;
+				button.MessageOnClick = msgOnClick;
 			}
 			else
 			{
-				component.MessageOnClick = string.Empty;
+				button.MessageOnClick = string.Empty;
 			}
 		}
 		else
 		{
-			component.MessageOnClick = msgOnClick;
+			button.MessageOnClick = msgOnClick;
 		}
-		component.MessageDataOnClick = key;
+		button.MessageDataOnClick = key;
 		// The "CChatWord" name prefix is how Update matches the hovered tooltip object back to a
 		// list row.
-		component.name = "CChatWord" + key;
-		component.Style.normal.background = null;
-		component.Style.onNormal.background = null;
-		component.Style.onFocused.background = this.SelectedBackground;
-		component.transform.parent = this._canChatContainer.transform;
-		component.SetConsiderParentsOnMouseOver(true);
+		button.name = "CChatWord" + key;
+		button.Style.normal.background = null;
+		button.Style.onNormal.background = null;
+		button.Style.onFocused.background = this.SelectedBackground;
+		button.transform.parent = this._canChatContainer.transform;
+		button.SetConsiderParentsOnMouseOver(true);
 		if (addArrow)
 		{
-			GameObject gameObject2 = UnityEngine.Object.Instantiate(this.Arrow) as GameObject;
-			gameObject2.name = "NextArrow";
-			UILabel component2 = gameObject2.GetComponent<UILabel>();
+			GameObject arrowObject = UnityEngine.Object.Instantiate(this.Arrow) as GameObject;
+			arrowObject.name = "NextArrow";
+			UILabel arrowLabel = arrowObject.GetComponent<UILabel>();
 			// Places the arrow 26 units in from the button's right edge and 3 down, as a separate
 			// child of the container. DeleteOldButton finds it by the name "NextArrow".
-			component2.RenderWindow.WindowParams.x = posX + component.RenderWindow.WindowParams.width - 26f;
-			component2.RenderWindow.WindowParams.y = posY + 3f;
-			component2.transform.parent = this._canChatContainer.transform;
+			arrowLabel.RenderWindow.WindowParams.x = posX + button.RenderWindow.WindowParams.width - 26f;
+			arrowLabel.RenderWindow.WindowParams.y = posY + 3f;
+			arrowLabel.transform.parent = this._canChatContainer.transform;
 		}
 		posY += this._heightButton;
-		this._listButton.Add(component);
+		this._listButton.Add(button);
 	}
 
 	public void ShowFavorite()
@@ -378,16 +378,16 @@ public class UICanChat : MonoBehaviour
 		this.DeleteOldButton();
 		float posY = 10f;
 		float posX = 10f;
-		int num = 0;
+		int row = 0;
 		foreach (KeyValuePair<int, Chat.Sentence> keyValuePair in ChatHandler.GetFavorites())
 		{
 			this.CreateButtonList(ref posY, posX, keyValuePair.Key.ToString(), keyValuePair.Value.Text, "SelectFavorite", 0, false);
-			this._listButton[num].Style.normal.background = null;
-			this._listButton[num].Style.onNormal.background = null;
-			this._listButton[num].Style.onFocused.background = this.SelectedBackground;
-			this._listButton[num].MessageOnClick = "SelectFavorite";
-			this._listButton[num].MessageDataOnClick = keyValuePair.Key.ToString();
-			num++;
+			this._listButton[row].Style.normal.background = null;
+			this._listButton[row].Style.onNormal.background = null;
+			this._listButton[row].Style.onFocused.background = this.SelectedBackground;
+			this._listButton[row].MessageOnClick = "SelectFavorite";
+			this._listButton[row].MessageDataOnClick = keyValuePair.Key.ToString();
+			row++;
 		}
 		this._canChatContainer.RenderWindow.WindowParams.height = posY + 10f;
 		if (indexTab > this._indexTab)
@@ -419,40 +419,40 @@ public class UICanChat : MonoBehaviour
 			this._listButton.Remove(this._listButton[i]);
 			UnityEngine.Object.DestroyImmediate(gameObject);
 		}
-		Component[] componentsInChildren = this._canChatContainer.transform.GetComponentsInChildren<UILabel>();
-		for (int j = 0; j < componentsInChildren.Length; j++)
+		Component[] labels = this._canChatContainer.transform.GetComponentsInChildren<UILabel>();
+		for (int j = 0; j < labels.Length; j++)
 		{
-			if (componentsInChildren[j].name == "NextArrow")
+			if (labels[j].name == "NextArrow")
 			{
-				UnityEngine.Object.DestroyImmediate(componentsInChildren[j].gameObject);
+				UnityEngine.Object.DestroyImmediate(labels[j].gameObject);
 			}
 		}
 	}
 
 	public void SelectFavorite(string favId)
 	{
-		int num = int.Parse(favId, CultureInfo.InvariantCulture);
-		this.SelectWord(4, num, ChatHandler.GetFavorites()[num].Text);
+		int favoriteKey = int.Parse(favId, CultureInfo.InvariantCulture);
+		this.SelectWord(4, favoriteKey, ChatHandler.GetFavorites()[favoriteKey].Text);
 	}
 
 	public void SelectCategory(string catId)
 	{
-		int num = int.Parse(catId, CultureInfo.InvariantCulture);
-		this.SelectWord(0, num, GameGlobals.ChatHandler.GetCannedChatDic[num].Text);
+		int categoryKey = int.Parse(catId, CultureInfo.InvariantCulture);
+		this.SelectWord(0, categoryKey, GameGlobals.ChatHandler.GetCannedChatDic[categoryKey].Text);
 		this.ChangeSelection(0);
 	}
 
 	public void SelectSentence(string sentenceId)
 	{
-		int num = int.Parse(sentenceId, CultureInfo.InvariantCulture);
-		this.SelectWord(1, num, GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[num].Text);
+		int sentenceKey = int.Parse(sentenceId, CultureInfo.InvariantCulture);
+		this.SelectWord(1, sentenceKey, GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[sentenceKey].Text);
 		this.ChangeSelection(0);
 	}
 
 	public void SelectSpecific(string specificId)
 	{
-		int num = int.Parse(specificId, CultureInfo.InvariantCulture);
-		this.SelectWord(2, num, GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Specifics[num].Text);
+		int specificKey = int.Parse(specificId, CultureInfo.InvariantCulture);
+		this.SelectWord(2, specificKey, GameGlobals.ChatHandler.GetCannedChatDic[this._indexSelectedByTab[0]].Sentences[this._indexSelectedByTab[1]].Specifics[specificKey].Text);
 	}
 
 	private void EndConstructMessageButton(bool normalEnd)
@@ -562,18 +562,18 @@ public class UICanChat : MonoBehaviour
 		else
 		{
 			string text = ChatHandler.GetFavorites()[this._indexSelectedByTab[4]].Text;
-			int num = -1;
+			int favoriteKey = -1;
 			foreach (KeyValuePair<int, Chat.Sentence> keyValuePair in ChatHandler.GetFavorites())
 			{
 				if (keyValuePair.Value.Text == text)
 				{
-					num = keyValuePair.Key;
+					favoriteKey = keyValuePair.Key;
 					break;
 				}
 			}
-			if (num != -1)
+			if (favoriteKey != -1)
 			{
-				this.DeleteFavorite(num.ToString());
+				this.DeleteFavorite(favoriteKey.ToString());
 			}
 		}
 	}
@@ -584,10 +584,10 @@ public class UICanChat : MonoBehaviour
 		// does nothing.
 		if (this._readyToSend)
 		{
-			int index2 = int.Parse(index, CultureInfo.InvariantCulture);
+			int favoriteKey = int.Parse(index, CultureInfo.InvariantCulture);
 			this._readyToSend = false;
 			this._halfReady = false;
-			GameFlow.ChatManager.DeleteFavorite(index2);
+			GameFlow.ChatManager.DeleteFavorite(favoriteKey);
 			// With no favourites left, the panel goes back to the category list. Otherwise the
 			// favourites list is rebuilt from scratch.
 			if (ChatHandler.GetFavorites().Count <= 0)
@@ -809,19 +809,19 @@ public class UICanChat : MonoBehaviour
 
 	private void ChangeTab(string index)
 	{
-		int num = int.Parse(index, CultureInfo.InvariantCulture);
+		int newTab = int.Parse(index, CultureInfo.InvariantCulture);
 		// Only real moves to another tab are handled. A lower number goes back and resets the
 		// deeper selections, and a higher one goes forward using the highlighted row's key.
-		if (num != this._indexTab && num >= 0)
+		if (newTab != this._indexTab && newTab >= 0)
 		{
 			this._cannedChatSentenceMask.SetDisplay(false);
-			if (num < this._indexTab)
+			if (newTab < this._indexTab)
 			{
 				if (this._readyToSend)
 				{
 					this.RedoConstructMessage();
 				}
-				switch (num)
+				switch (newTab)
 				{
 				case 0:
 					this._indexSelectedByTab[0] = 0;
@@ -852,7 +852,7 @@ public class UICanChat : MonoBehaviour
 			}
 			else
 			{
-				switch (num)
+				switch (newTab)
 				{
 				case 1:
 					this.SelectCategory(this._listButton[this._indexSelectedByTab[0]].MessageDataOnClick);
