@@ -93,23 +93,22 @@ public class UIGiftingWrapSelection : MonoBehaviour
 		// the wrap instance is spawned at a matching height.
 		_wrapCameraBackground.transform.position = new Vector3(-7.4f, 9999.9f, 0f);
 		_wrapCameraBackground.transform.localScale = new Vector3(2.5f, 2.5f, 2.5f);
-		MeshRenderer componentInChildren = _wrapCameraBackground.GetComponentInChildren<MeshRenderer>();
-		componentInChildren.materials[0].mainTexture = WrapCameraBackgroundTexture;
+		_wrapCameraBackground.GetComponentInChildren<MeshRenderer>().materials[0].mainTexture = WrapCameraBackgroundTexture;
 		_wrapTextureDisplay = base.transform.FindChild("WrappingWindow").GetComponent<UITexture>();
 		_wrapTextureDisplay.Texture = WrapCameraTexture;
-		UIContainer component = base.transform.FindChild("Price").GetComponent<UIContainer>();
-		_uiPriceBanana = component.transform.FindChild("PriceBanana").GetComponent<UILabel>();
-		_uiPriceNick = component.transform.FindChild("PriceNick").GetComponent<UILabel>();
-		UIContainer component2 = base.transform.FindChild("Wrapping").GetComponent<UIContainer>();
-		_uiWrapButton[0] = component2.transform.FindChild("WrapButton01").GetComponent<UIButton>();
-		_uiWrapIcons[0] = component2.transform.FindChild("WrapButton01_Wrap").GetComponent<UILabel>();
-		_uiWrapBackground[0] = component2.transform.FindChild("WrapButton01_Background").GetComponent<UILabel>();
-		_uiWrapButton[1] = component2.transform.FindChild("WrapButton02").GetComponent<UIButton>();
-		_uiWrapIcons[1] = component2.transform.FindChild("WrapButton02_Wrap").GetComponent<UILabel>();
-		_uiWrapBackground[1] = component2.transform.FindChild("WrapButton02_Background").GetComponent<UILabel>();
-		_uiWrapButton[2] = component2.transform.FindChild("WrapButton03").GetComponent<UIButton>();
-		_uiWrapIcons[2] = component2.transform.FindChild("WrapButton03_Wrap").GetComponent<UILabel>();
-		_uiWrapBackground[2] = component2.transform.FindChild("WrapButton03_Background").GetComponent<UILabel>();
+		UIContainer priceContainer = base.transform.FindChild("Price").GetComponent<UIContainer>();
+		_uiPriceBanana = priceContainer.transform.FindChild("PriceBanana").GetComponent<UILabel>();
+		_uiPriceNick = priceContainer.transform.FindChild("PriceNick").GetComponent<UILabel>();
+		UIContainer wrappingContainer = base.transform.FindChild("Wrapping").GetComponent<UIContainer>();
+		_uiWrapButton[0] = wrappingContainer.transform.FindChild("WrapButton01").GetComponent<UIButton>();
+		_uiWrapIcons[0] = wrappingContainer.transform.FindChild("WrapButton01_Wrap").GetComponent<UILabel>();
+		_uiWrapBackground[0] = wrappingContainer.transform.FindChild("WrapButton01_Background").GetComponent<UILabel>();
+		_uiWrapButton[1] = wrappingContainer.transform.FindChild("WrapButton02").GetComponent<UIButton>();
+		_uiWrapIcons[1] = wrappingContainer.transform.FindChild("WrapButton02_Wrap").GetComponent<UILabel>();
+		_uiWrapBackground[1] = wrappingContainer.transform.FindChild("WrapButton02_Background").GetComponent<UILabel>();
+		_uiWrapButton[2] = wrappingContainer.transform.FindChild("WrapButton03").GetComponent<UIButton>();
+		_uiWrapIcons[2] = wrappingContainer.transform.FindChild("WrapButton03_Wrap").GetComponent<UILabel>();
+		_uiWrapBackground[2] = wrappingContainer.transform.FindChild("WrapButton03_Background").GetComponent<UILabel>();
 		_uiNextButton = base.transform.FindChild("NextButton").GetComponent<UIButton>();
 	}
 
@@ -122,8 +121,7 @@ public class UIGiftingWrapSelection : MonoBehaviour
 			// is assigned at zero price in both currencies.
 			if (GameFlow.HUDWindow.Inventory.Menu != null)
 			{
-				UIGiftingCard component = GameFlow.HUDWindow.GiftCardMenu.Menu.GetComponent<UIGiftingCard>();
-				component.SetGiftWrap(GameGlobals.ItemHandler.GetItemFromPrefabName("Gifting_Box_Premium01").ItemId, null, 0, 0);
+				GameFlow.HUDWindow.GiftCardMenu.Menu.GetComponent<UIGiftingCard>().SetGiftWrap(GameGlobals.ItemHandler.GetItemFromPrefabName("Gifting_Box_Premium01").ItemId, null, 0, 0);
 			}
 			else
 			{
@@ -154,12 +152,12 @@ public class UIGiftingWrapSelection : MonoBehaviour
 			// This index is computed but never read; only the name, hidden price and total are
 			// applied.
 			int iD = 0;
-			bool flag = GameGlobals.CharacterInfos.HasLevelNeeded(_giftItem);
+			bool hasLevelNeeded = GameGlobals.CharacterInfos.HasLevelNeeded(_giftItem);
 			if (_giftItem.Currency == CurrencyType.NC)
 			{
 				iD += 2;
 			}
-			if (!flag)
+			if (!hasLevelNeeded)
 			{
 				iD++;
 			}
@@ -251,10 +249,10 @@ public class UIGiftingWrapSelection : MonoBehaviour
 			else if (action.Contains("Selection"))
 			{
 				action = action.Replace("Selection", string.Empty);
-				int num = int.Parse(action);
+				int selectionNumber = int.Parse(action);
 				// Selection buttons are numbered 1 to 3 relative to the first visible wrap, e.g.
 				// "Selection2" with _firstWrap 4 picks wrap 5.
-				_currentWrap = _firstWrap + num - 1;
+				_currentWrap = _firstWrap + selectionNumber - 1;
 			}
 			_currentWrap = Mathf.Clamp(_currentWrap, 0, _giftWraps.Count - 1);
 			for (int i = 0; i < _uiWrapButton.Length; i++)
@@ -327,13 +325,13 @@ public class UIGiftingWrapSelection : MonoBehaviour
 		_mainContainer.SetDisplay(true);
 		_uiNextButton.SetDisplay(true);
 		GameObject gameObject = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(name);
-		GiftingWrapSettings component = gameObject.GetComponent<GiftingWrapSettings>();
-		for (int i = 0; i < component.WrapsSettings.Count; i++)
+		GiftingWrapSettings wrapSettings = gameObject.GetComponent<GiftingWrapSettings>();
+		for (int i = 0; i < wrapSettings.WrapsSettings.Count; i++)
 		{
-			if (component.WrapsSettings[i].CanBeGiftedByPlayers)
+			if (wrapSettings.WrapsSettings[i].CanBeGiftedByPlayers)
 			{
-				_giftWraps.Add(component.WrapsSettings[i].WrapObject);
-				_giftWrapsTextures.Add(component.WrapsSettings[i].WrapTextures);
+				_giftWraps.Add(wrapSettings.WrapsSettings[i].WrapObject);
+				_giftWrapsTextures.Add(wrapSettings.WrapsSettings[i].WrapTextures);
 			}
 		}
 		for (int j = 0; j < _uiWrapButton.Length; j++)
