@@ -64,8 +64,8 @@ public class UIHint : MonoBehaviour
 		_mainContainer.Display = (_displayType == DisplayTypes.DisplayNothing) ? false : true;
 		
 		int counter = 1;
-		GameObject obj = (GameObject)Instantiate(HintItemPrefab);
-		UIContainer container = obj.GetComponent<UIContainer>();
+		GameObject hintItem = (GameObject)Instantiate(HintItemPrefab);
+		UIContainer container = hintItem.GetComponent<UIContainer>();
 		container.name = "HintHelperArrow_" + counter;
 		container.RenderWindow.WindowParams.width = Screen.width;
 		container.RenderWindow.WindowParams.height = Screen.height;
