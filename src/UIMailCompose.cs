@@ -39,10 +39,10 @@ public class UIMailCompose : MonoBehaviour
 		_mouseBtnHandlerArray = new UIMouseEventsHandler[30];
 		for (int i = 0; i < 3; i++)
 		{
-			GameObject gameObject = base.transform.FindChild("SendItem" + (i + 1)).gameObject;
-			_sendItemButton[i] = gameObject.GetComponent<UIButton>();
+			GameObject sendItemObject = base.transform.FindChild("SendItem" + (i + 1)).gameObject;
+			_sendItemButton[i] = sendItemObject.GetComponent<UIButton>();
 			_itemToSend[i] = null;
-			_mouseBtnHandlerArray[i] = gameObject.GetComponent<UIMouseEventsHandler>();
+			_mouseBtnHandlerArray[i] = sendItemObject.GetComponent<UIMouseEventsHandler>();
 			_mouseBtnHandlerArray[i].Drag = false;
 		}
 	}
@@ -140,14 +140,14 @@ public class UIMailCompose : MonoBehaviour
 	public void OnItemDoubleClick(string itemSlot)
 	{
 		// itemSlot is a zero-based slot index, 0 to 2.
-		int num = int.Parse(itemSlot, CultureInfo.InvariantCulture);
-		if (_itemToSend[num] != null)
+		int slotNo = int.Parse(itemSlot, CultureInfo.InvariantCulture);
+		if (_itemToSend[slotNo] != null)
 		{
-			_inventory.AddItemToInventory(_itemToSend[num], null);
-			_itemToSend[num] = null;
-			_sendItemButton[num].Content.image = null;
-			_sendItemButton[num].Content.text = string.Empty;
-			_mouseBtnHandlerArray[num].Drag = false;
+			_inventory.AddItemToInventory(_itemToSend[slotNo], null);
+			_itemToSend[slotNo] = null;
+			_sendItemButton[slotNo].Content.image = null;
+			_sendItemButton[slotNo].Content.text = string.Empty;
+			_mouseBtnHandlerArray[slotNo].Drag = false;
 		}
 		if (GameFlow.HUDWindow.Inventory.Menu != null)
 		{
