@@ -198,7 +198,7 @@ public class UIMailInbox : MonoBehaviour
 	private void UpdateInboxUI()
 	{
 		// Example: 21 messages at 10 per page gives 3 pages; an empty inbox still shows one page.
-		_maxPage = Convert.ToInt32(Math.Ceiling((double)_nbMessages / (double)_mailControl.MsgByInboxPage));
+		_maxPage = Convert.ToInt32(Math.Ceiling((double)_nbMessages / _mailControl.MsgByInboxPage));
 		if (_maxPage == 0)
 		{
 			_maxPage = 1;
@@ -225,20 +225,20 @@ public class UIMailInbox : MonoBehaviour
 		}
 		_header.SetText("INBOX (" + _nbNewMsgs + ")");
 		_pageCount.SetText(_currentPage + " / " + _maxPage);
-		int num = 0;
+		int buttonIndex = 0;
 		foreach (EmailHeader msgHeader in _msgHeaderList)
 		{
-			_msgSelectBtn[num].Content.text = msgHeader.From + " - " + msgHeader.Subject;
+			_msgSelectBtn[buttonIndex].Content.text = msgHeader.From + " - " + msgHeader.Subject;
 			// Entries over 25 characters are cut to 22 plus "...", keeping 25 in all.
-			if (_msgSelectBtn[num].Content.text.Length > 25)
+			if (_msgSelectBtn[buttonIndex].Content.text.Length > 25)
 			{
-				_msgSelectBtn[num].Content.text = _msgSelectBtn[num].Content.text.Substring(0, 22) + "...";
+				_msgSelectBtn[buttonIndex].Content.text = _msgSelectBtn[buttonIndex].Content.text.Substring(0, 22) + "...";
 			}
-			_msgSelectBtn[num].Content.image = ((msgHeader.Status != EmailHeader.EmailStatus.Unread) ? ReadIcon : UnReadIcon);
-			_msgSelectBtn[num].SetDisplay(true);
-			num++;
+			_msgSelectBtn[buttonIndex].Content.image = ((msgHeader.Status != EmailHeader.EmailStatus.Unread) ? ReadIcon : UnReadIcon);
+			_msgSelectBtn[buttonIndex].SetDisplay(true);
+			buttonIndex++;
 		}
-		for (int i = num; i < _mailControl.MsgByInboxPage; i++)
+		for (int i = buttonIndex; i < _mailControl.MsgByInboxPage; i++)
 		{
 			_msgSelectBtn[i].SetDisplay(false);
 		}
