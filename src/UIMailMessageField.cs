@@ -6,8 +6,8 @@ public class UIMailMessageField : UITextField
 	protected override void OnTextChange(string oldText)
 	{
 		GUIContent content = new GUIContent(Text);
-		float num = Style.CalcHeight(content, RenderWindow.WindowParams.width);
-		if (num > RenderWindow.WindowParams.height)
+		float textHeight = Style.CalcHeight(content, RenderWindow.WindowParams.width);
+		if (textHeight > RenderWindow.WindowParams.height)
 		{
 			// Restoring the old text undoes the keystroke that overflowed.
 			Text = oldText;
