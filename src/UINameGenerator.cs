@@ -400,22 +400,22 @@ public class UINameGenerator : MonoBehaviour {
 		
 		// The array is sized to match SYLLABLE_COUNT; the loop below fills every slot from start
 		// onward.
-		GUIContent[] array = new GUIContent[8];
-			int name = _indexSyllable[syllableIndex];
+		GUIContent[] syllableContents = new GUIContent[SYLLABLE_COUNT];
+			int wordIndex = _indexSyllable[syllableIndex];
 			
 			if (updateStartIndex)
-				SyllableMenuStarts[syllableIndex] = Mathf.Clamp(name - (SYLLABLE_COUNT-1), 0, syllables.Count-1);
+				SyllableMenuStarts[syllableIndex] = Mathf.Clamp(wordIndex - (SYLLABLE_COUNT-1), 0, syllables.Count-1);
 			
 			int start = SyllableMenuStarts[syllableIndex];
 			// Row to highlight in the grid; it is clamped so a word scrolled off the page still
 			// highlights the first or last row instead of an out-of-range row.
-			int selectedIndex = Mathf.Clamp(name - start, 0, SYLLABLE_COUNT-1);
+			int selectedIndex = Mathf.Clamp(wordIndex - start, 0, SYLLABLE_COUNT-1);
 			for (int i=0; i< SYLLABLE_COUNT; ++i)
 			{
-				array[i] = new GUIContent(syllables[start + i]);
+				syllableContents[i] = new GUIContent(syllables[start + i]);
 			}
 		if (Debug.isDebugBuild) Debug.Log("Doen updating syllable contents");
-		selectionGrid.Content = array;
+		selectionGrid.Content = syllableContents;
 		selectionGrid.SetIndex(selectedIndex);
 	}
 	
