@@ -28,10 +28,10 @@ public struct NPCQuestInformation
 		// compares whole meters.
 		_NPCDistanceFromPlayer = (int)UnityEngine.Vector3.Distance(playerPosition, _NPCPosition);
 
-		var vector = _NPCPosition - playerPosition;
+		var toNpc = _NPCPosition - playerPosition;
 		// Angle in radians from the player to the NPC in the x/y plane only; depth is kept
 		// separately in _NPCZDistanceFromPlayer.
-		_NPCAngle = (float)Math.Atan2(vector.y, vector.x);
+		_NPCAngle = (float)Math.Atan2(toNpc.y, toNpc.x);
 
 		_NPCZDistanceFromPlayer = _NPCPosition.z - playerPosition.z;
 	}
