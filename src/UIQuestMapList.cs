@@ -93,11 +93,11 @@ public class UIQuestMapList : MonoBehaviour, IInspectable
 				// The first objective that is not completed, or cannot be marked completed, is
 				// shown as the current one; if all are done nothing is described and the icon is
 				// not changed.
-				foreach(QuestObjective obj in objectives)
+				foreach(QuestObjective objective in objectives)
 				{
-					if(!obj.Status.Completed || !obj.Infos.CanBeSetAsCompleted())
+					if(!objective.Status.Completed || !objective.Infos.CanBeSetAsCompleted())
 					{
-						currentObjective = obj;
+						currentObjective = objective;
 						break;
 					}
 				}
