@@ -37,10 +37,10 @@ public class UISpecialDisplayBase : MonoBehaviour
 
 	private void Start()
 	{
-		UIContainer component = base.transform.GetComponent<UIContainer>();
+		UIContainer container = base.transform.GetComponent<UIContainer>();
 		// Expects UIContainer.Data to hold an ItemDescription; any other type throws an
 		// InvalidCastException here.
-		ItemDescription itemToDisplay = (ItemDescription)component.Data;
+		ItemDescription itemToDisplay = (ItemDescription)container.Data;
 		this.SetItemToDisplay(itemToDisplay);
 	}
 
@@ -48,13 +48,13 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			int num = (int)itemToDisplay.Tribe;
+			UILabel label = transfo.GetComponent<UILabel>();
+			int tribeIndex = (int)itemToDisplay.Tribe;
 			// Tribe values outside the array keep the label's existing background instead of
 			// throwing.
-			if (component != null && num >= 0 && num < this.TribeBackground.Length)
+			if (label != null && tribeIndex >= 0 && tribeIndex < this.TribeBackground.Length)
 			{
-				component.ChangeNormalBackground(this.TribeBackground[num]);
+				label.ChangeNormalBackground(this.TribeBackground[tribeIndex]);
 			}
 		}
 	}
@@ -63,8 +63,8 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = transfo.GetComponent<UILabel>();
+			if (label != null)
 			{
 				// Prefers a dedicated "<prefab>_SpecialDisplay" icon and falls back to the
 				// ordinary inventory icon.
@@ -73,7 +73,7 @@ public class UISpecialDisplayBase : MonoBehaviour
 				{
 					itemIcon = GameFlow.IconBankManager.GetItemIcon(itemToDisplay.PrefabName);
 				}
-				component.ChangeNormalBackground(itemIcon);
+				label.ChangeNormalBackground(itemIcon);
 			}
 		}
 	}
@@ -82,10 +82,10 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = transfo.GetComponent<UILabel>();
+			if (label != null)
 			{
-				component.SetText(itemToDisplay.ItemName);
+				label.SetText(itemToDisplay.ItemName);
 			}
 		}
 	}
@@ -94,10 +94,10 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = transfo.GetComponent<UILabel>();
+			if (label != null)
 			{
-				component.SetText(itemToDisplay.DescriptionText);
+				label.SetText(itemToDisplay.DescriptionText);
 			}
 		}
 	}
@@ -106,13 +106,13 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = transfo.GetComponent<UILabel>();
+			if (label != null)
 			{
 				string str = "Cooldown";
 				GameGlobals.LocalizationHandler.GetUIText(str, out str);
 				// Items with no cooldown show an empty line rather than a bare "Cooldown" label.
-				component.SetText((itemToDisplay.CooldownTime <= 0f) ? string.Empty : (str + ItemProcessor.GetInstance().CoolDown(itemToDisplay)));
+				label.SetText((itemToDisplay.CooldownTime <= 0f) ? string.Empty : (str + ItemProcessor.GetInstance().CoolDown(itemToDisplay)));
 			}
 		}
 	}
@@ -125,41 +125,41 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null && GameFlow.Slave != null)
 		{
-			UIText component = transfo.GetComponent<UIText>();
-			if (component != null)
+			UIText uiText = transfo.GetComponent<UIText>();
+			if (uiText != null)
 			{
 				string text = string.Empty;
-				List<ItemEffect> list = ProgressionScalingHandler.ComputeEffects(itemToDisplay);
+				List<ItemEffect> effects = ProgressionScalingHandler.ComputeEffects(itemToDisplay);
 				// Sorting by effect type keeps icon order stable between items.
-				list.Sort(new Comparison<ItemEffect>((ItemEffect effect1, ItemEffect effect2) => effect1.Type.CompareTo(effect2.Type)));
-				int num = 0;
-				foreach (ItemEffect current in list)
+				effects.Sort(new Comparison<ItemEffect>((ItemEffect effect1, ItemEffect effect2) => effect1.Type.CompareTo(effect2.Type)));
+				int iconsOnLine = 0;
+				foreach (ItemEffect effect in effects)
 				{
-					if (current.Value > 0)
+					if (effect.Value > 0)
 					{
-						num++;
+						iconsOnLine++;
 						// The HUD index is one-based here, so zero or unknown types become
 						// negative and are skipped.
-						int index = GameFlow.HUDWindow.ConvertEffectTypeToIconIndex(current.Type) - 1;
+						int index = GameFlow.HUDWindow.ConvertEffectTypeToIconIndex(effect.Type) - 1;
 						if (index < GameFlow.HUDWindow.EffectIconList.Count && index >= 0)
 						{
-							component.IconTextures.Add(GameFlow.HUDWindow.EffectIconList[index]);
+							uiText.IconTextures.Add(GameFlow.HUDWindow.EffectIconList[index]);
 							// The counter resets to 1, not 0, because the icon that triggered the
 							// break starts the new line.
-							if (num > maxIconPerLine)
+							if (iconsOnLine > maxIconPerLine)
 							{
 								text += TextProcessor.NEW_LINE_SEPERATOR;
-								num = 1;
+								iconsOnLine = 1;
 							}
 							// Icon indices are zero-padded to two digits, e.g. the third icon
 							// yields "<icon index = 03 size = 030X030>: ".
-							text = text + "<icon index = " + component.IconTextures.Count.ToString().PadLeft(2, '0') + " size = 030X030>: ";
-							text += current.Value;
+							text = text + "<icon index = " + uiText.IconTextures.Count.ToString().PadLeft(2, '0') + " size = 030X030>: ";
+							text += effect.Value;
 						}
 					}
 				}
-				component.SetText(text);
-				component.NormalFont = GameFlow.TextProcessor.Fonts[2];
+				uiText.SetText(text);
+				uiText.NormalFont = GameFlow.TextProcessor.Fonts[2];
 			}
 		}
 	}
@@ -168,12 +168,12 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = transfo.GetComponent<UILabel>();
+			if (label != null)
 			{
 				// Unlike SetBackgroundImage, the tribe value is not range-checked against
 				// TribeIcon.
-				component.ChangeNormalBackground(GameFlow.HUDWindow.TribeIcon[(int)itemToDisplay.Tribe]);
+				label.ChangeNormalBackground(GameFlow.HUDWindow.TribeIcon[(int)itemToDisplay.Tribe]);
 			}
 		}
 	}
@@ -182,12 +182,12 @@ public class UISpecialDisplayBase : MonoBehaviour
 	{
 		if (transfo != null && itemToDisplay != null)
 		{
-			UILabel component = transfo.GetComponent<UILabel>();
-			if (component != null)
+			UILabel label = transfo.GetComponent<UILabel>();
+			if (label != null)
 			{
 				string text = itemToDisplay.Tribe.ToString();
 				GameGlobals.LocalizationHandler.GetUIText(text, out text);
-				component.SetText(text);
+				label.SetText(text);
 			}
 		}
 	}
@@ -198,20 +198,19 @@ public class UISpecialDisplayBase : MonoBehaviour
 		{
 			Debug.Log("OpenSpecialItem");
 		}
-		int itemId2 = int.Parse(itemId);
-		ItemDescription itemInfoFromInventoryByID = GameFlow.InventoryManager.GetItemInfoFromInventoryByID(itemId2);
-		if (itemInfoFromInventoryByID != null)
+		ItemDescription item = GameFlow.InventoryManager.GetItemInfoFromInventoryByID(int.Parse(itemId));
+		if (item != null)
 		{
-			GameGlobals.InventoryHandlerInfo.UseItem(itemInfoFromInventoryByID);
-			GameFlow.PlayerStatus.ItemUsed(itemInfoFromInventoryByID);
+			GameGlobals.InventoryHandlerInfo.UseItem(item);
+			GameFlow.PlayerStatus.ItemUsed(item);
 		}
 		GameFlow.HUDWindow.CloseAllMenus();
-		if (itemInfoFromInventoryByID != null)
+		if (item != null)
 		{
 			// Removing before adding keeps a single subscription if this runs more than once.
 			GameFlow.HUDWindow.MenuInstantiateDone -= new HUDWindow.MenuInstantiateEventHandler(this.OnWelcomePackMenuOpen);
 			GameFlow.HUDWindow.MenuInstantiateDone += new HUDWindow.MenuInstantiateEventHandler(this.OnWelcomePackMenuOpen);
-			GameFlow.HUDWindow.QueueMenuToOpen(GameFlow.HUDWindow.WelcomePackMenu, itemInfoFromInventoryByID);
+			GameFlow.HUDWindow.QueueMenuToOpen(GameFlow.HUDWindow.WelcomePackMenu, item);
 		}
 	}
 
