@@ -63,8 +63,8 @@ public class UISpecialItemDisplay : MonoBehaviour
 		this._itemToDisplay = itemDescription;
 		this._itemIconTexture = GameFlow.IconBankManager.GetItemIcon(itemDescription.PrefabName);
 		AssetInfo assetInfo = null;
-		bool flag = GameFlow.SceneData.PrefabLibrary.AssetObjects.TryGetValue(prefabToDownload, out assetInfo);
-		if (this._itemIconTexture != null && flag && assetInfo != null)
+		bool isKnownAsset = GameFlow.SceneData.PrefabLibrary.AssetObjects.TryGetValue(prefabToDownload, out assetInfo);
+		if (this._itemIconTexture != null && isKnownAsset && assetInfo != null)
 		{
 			this._prefabToDownload = prefabToDownload;
 		}
@@ -85,7 +85,7 @@ public class UISpecialItemDisplay : MonoBehaviour
 			GameFlow.MusicController.PlayEventMusic("MU_Reward", MusicDefines.PlayingPriority.Lowest);
 		}
 		GameFlow.Player.GetComponent<AvatarSyncEventGenerator>().GenerateFXEvent(this.Fx, GameFlow.Player.transform.position.x, GameFlow.Player.transform.position.y, true);
-		this._itemGlowLabel.StartFlashing(2147483647, Color.white, new Color(1f, 1f, 1f, 0f), 0.25f, false, false, null);
+		this._itemGlowLabel.StartFlashing(int.MaxValue, Color.white, new Color(1f, 1f, 1f, 0f), 0.25f, false, false, null);
 	}
 
 	private void Update()
@@ -187,11 +187,10 @@ public class UISpecialItemDisplay : MonoBehaviour
 		{
 			PrefabInfo prefabByName = GameFlow.SceneData.LevelData.PrefabLibs.GetPrefabByName(assetName);
 			// The prefab's own name, not assetName, is the key used to read the main asset.
-			AssetBundleDownload assetBundleDownload2 = GameFlow.SceneData.AssetBundleObjects[prefabByName.Name];
-			GameObject gameObject = (GameObject)assetBundleDownload2.GetMainAsset();
-			if (gameObject != null)
+			GameObject displayPrefab = (GameObject)GameFlow.SceneData.AssetBundleObjects[prefabByName.Name].GetMainAsset();
+			if (displayPrefab != null)
 			{
-				this._downloadedSpecialDisplayContent = gameObject;
+				this._downloadedSpecialDisplayContent = displayPrefab;
 				GameFlow.HUDWindow.MenuInstantiateDone -= new HUDWindow.MenuInstantiateEventHandler(this.SpecialItemDisplayMenuOpened);
 				GameFlow.HUDWindow.MenuInstantiateDone += new HUDWindow.MenuInstantiateEventHandler(this.SpecialItemDisplayMenuOpened);
 				GameFlow.HUDWindow.OpenMenu(GameFlow.HUDWindow.SpecialItemDisplay, this._close);
@@ -211,19 +210,19 @@ public class UISpecialItemDisplay : MonoBehaviour
 		this._downloadedSpecialDisplayContent = (GameObject)UnityEngine.Object.Instantiate(this._downloadedSpecialDisplayContent);
 		if (this._downloadedSpecialDisplayContent != null)
 		{
-			UIExitButton component = this._downloadedSpecialDisplayContent.transform.FindChild("ExitButton").GetComponent<UIExitButton>();
-			component.WindowToClose = GameFlow.HUDWindow.SpecialItemDisplay.Menu;
+			UIExitButton exitButton = this._downloadedSpecialDisplayContent.transform.FindChild("ExitButton").GetComponent<UIExitButton>();
+			exitButton.WindowToClose = GameFlow.HUDWindow.SpecialItemDisplay.Menu;
 			this._downloadedSpecialDisplayContent.transform.parent = GameFlow.HUDWindow.SpecialItemDisplay.Menu.transform;
 			this._downloadedSpecialDisplayContent.GetComponent<UISpecialDisplayBase>().SetItemToDisplay(this._itemToDisplay);
 			this._downloadedSpecialDisplayContent.GetComponent<UISpecialDisplayBase>().SetCloseAction(this._close);
-			UIContainer component2 = GameFlow.HUDWindow.SpecialItemDisplay.Menu.GetComponent<UIContainer>();
-			component2.SetDisplay(true);
-			UIContainer component3 = this._downloadedSpecialDisplayContent.GetComponent<UIContainer>();
-			component3.enabled = true;
+			UIContainer menuContainer = GameFlow.HUDWindow.SpecialItemDisplay.Menu.GetComponent<UIContainer>();
+			menuContainer.SetDisplay(true);
+			UIContainer contentContainer = this._downloadedSpecialDisplayContent.GetComponent<UIContainer>();
+			contentContainer.enabled = true;
 			// The child is enabled and the parent refreshed before display so the new panel is
 			// laid out with the menu.
-			component2.UpdateChilds();
-			component3.SetDisplay(true);
+			menuContainer.UpdateChilds();
+			contentContainer.SetDisplay(true);
 			this._downloadedSpecialDisplayContent = null;
 		}
 	}
