@@ -60,22 +60,22 @@ public class UIStatusEffectZone : MonoBehaviour
 		}
 		for (int i = 0; i < this._uiStatusEffectList.Count; i++)
 		{
-			float num = 0f;
+			float meterFraction = 0f;
 			if (this._uiStatusEffectList[i].TickTotal > 0)
 			{
 				// Tick mode, e.g. 10 total with 3 done gives 0.7.
-				num = (float)(this._uiStatusEffectList[i].TickTotal - this._uiStatusEffectList[i].TickCount) / (float)this._uiStatusEffectList[i].TickTotal;
+				meterFraction = (float)(this._uiStatusEffectList[i].TickTotal - this._uiStatusEffectList[i].TickCount) / this._uiStatusEffectList[i].TickTotal;
 			}
 			else
 			{
 				// Time mode uses the fraction elapsed; a zero-length window divides by zero, and
 				// Clamp does not turn a NaN into a number.
-				num = (Clock.time - this._uiStatusEffectList[i].ShrinkStart) / (this._uiStatusEffectList[i].ShrinkEnd - this._uiStatusEffectList[i].ShrinkStart);
+				meterFraction = (Clock.time - this._uiStatusEffectList[i].ShrinkStart) / (this._uiStatusEffectList[i].ShrinkEnd - this._uiStatusEffectList[i].ShrinkStart);
 			}
-			num = Mathf.Clamp(num, 0f, 1f);
+			meterFraction = Mathf.Clamp(meterFraction, 0f, 1f);
 			// Negative width, less a 4 px border; with a 40 px back bar and 0.5 the meter width is
 			// -18.
-			this._uiStatusEffectList[i].StatusEffectMeter.RenderWindow.WindowParams.width = num * -1f * (this._uiStatusEffectList[i].UIInitialWidth - 4f);
+			this._uiStatusEffectList[i].StatusEffectMeter.RenderWindow.WindowParams.width = meterFraction * -1f * (this._uiStatusEffectList[i].UIInitialWidth - 4f);
 		}
 	}
 
@@ -86,18 +86,18 @@ public class UIStatusEffectZone : MonoBehaviour
 			this._refresh = false;
 			for (int i = 0; i < this._uiStatusEffectList.Count; i++)
 			{
-				int num = i;
+				int slot = i;
 				// Only the last four effects are shown; with six, indices 0 and 1 are hidden and
 				// index 2 sits in slot 0.
 				if (this._uiStatusEffectList.Count > 4)
 				{
-					num = i - (this._uiStatusEffectList.Count - 4);
+					slot = i - (this._uiStatusEffectList.Count - 4);
 				}
-				if (num >= 0)
+				if (slot >= 0)
 				{
 					// The x position depends on the column and the y position on the row.
-					this._uiStatusEffectList[i].StatusEffectContainer.RenderWindow.WindowParams.x = (float)(num % this.XCount) * this.SpaceXBetweenSEUI;
-					this._uiStatusEffectList[i].StatusEffectContainer.RenderWindow.WindowParams.y = (float)(num / this.XCount) * this.SpaceYBetweenSEUI;
+					this._uiStatusEffectList[i].StatusEffectContainer.RenderWindow.WindowParams.x = (float)(slot % this.XCount) * this.SpaceXBetweenSEUI;
+					this._uiStatusEffectList[i].StatusEffectContainer.RenderWindow.WindowParams.y = (float)(slot / this.XCount) * this.SpaceYBetweenSEUI;
 					this._uiStatusEffectList[i].StatusEffectContainer.SetDisplay(true);
 				}
 				else
@@ -120,43 +120,43 @@ public class UIStatusEffectZone : MonoBehaviour
 
 	public void StartStatusEffect(ItemEffectType hbEventType, int hbEventDuration, float startTime, int tickTotal, int tickCount, bool positiveEffect, Texture2D effectTexture)
 	{
-		GameObject gameObject = this.UIPositiveStatusEffectPrefab;
-		foreach (UIStatusEffectZone.UIStatusEffect current in this._uiStatusEffectList)
+		GameObject prefab = this.UIPositiveStatusEffectPrefab;
+		foreach (UIStatusEffectZone.UIStatusEffect existingEffect in this._uiStatusEffectList)
 		{
 			// Effects are keyed by icon texture here, so an effect reusing an existing icon is
 			// ignored.
-			if (current.EffectIcon == effectTexture)
+			if (existingEffect.EffectIcon == effectTexture)
 			{
 				return;
 			}
 		}
 		if (!positiveEffect)
 		{
-			gameObject = this.UINegativeStatusEffectPrefab;
+			prefab = this.UINegativeStatusEffectPrefab;
 		}
-		GameObject gameObject2 = (GameObject)UnityEngine.Object.Instantiate(gameObject, base.transform.position, Quaternion.identity);
-		gameObject2.transform.parent = base.transform;
-		GameObject gameObject3 = gameObject2.transform.FindChild("3_StatusEffectMeterFront").gameObject;
-		GameObject gameObject4 = gameObject2.transform.FindChild("2_StatusEffectMeterBack").gameObject;
-		gameObject3.name = gameObject3.name + "#" + hbEventType.ToString();
+		GameObject statusEffectObject = (GameObject)UnityEngine.Object.Instantiate(prefab, base.transform.position, Quaternion.identity);
+		statusEffectObject.transform.parent = base.transform;
+		GameObject meterFront = statusEffectObject.transform.FindChild("3_StatusEffectMeterFront").gameObject;
+		GameObject meterBack = statusEffectObject.transform.FindChild("2_StatusEffectMeterBack").gameObject;
+		meterFront.name = meterFront.name + "#" + hbEventType.ToString();
 		// Searches the whole scene rather than the new instance; renaming with the effect type
 		// keeps the next search from finding this one again.
-		GameObject gameObject5 = GameObject.Find("1_StatusEffectType");
-		gameObject5.name = gameObject5.name + "#" + hbEventType.ToString();
-		UILabel component = gameObject5.GetComponent<UILabel>();
-		UILabel component2 = gameObject4.GetComponent<UILabel>();
-		component.Style.normal.background = effectTexture;
-		UIStatusEffectZone.UIStatusEffect uIStatusEffect = new UIStatusEffectZone.UIStatusEffect();
-		uIStatusEffect.EffectType = hbEventType;
-		uIStatusEffect.ShrinkStart = startTime;
-		uIStatusEffect.ShrinkEnd = startTime + (float)hbEventDuration;
-		uIStatusEffect.TickTotal = tickTotal;
-		uIStatusEffect.TickCount = tickCount;
-		uIStatusEffect.StatusEffectContainer = gameObject2.GetComponent<UIContainer>();
-		uIStatusEffect.StatusEffectMeter = gameObject3.GetComponent<UILabel>();
-		uIStatusEffect.EffectIcon = effectTexture;
-		uIStatusEffect.UIInitialWidth = component2.RenderWindow.WindowParams.width;
-		this._uiStatusEffectList.Add(uIStatusEffect);
+		GameObject effectTypeObject = GameObject.Find("1_StatusEffectType");
+		effectTypeObject.name = effectTypeObject.name + "#" + hbEventType.ToString();
+		UILabel effectTypeLabel = effectTypeObject.GetComponent<UILabel>();
+		UILabel meterBackLabel = meterBack.GetComponent<UILabel>();
+		effectTypeLabel.Style.normal.background = effectTexture;
+		UIStatusEffectZone.UIStatusEffect newEffect = new UIStatusEffectZone.UIStatusEffect();
+		newEffect.EffectType = hbEventType;
+		newEffect.ShrinkStart = startTime;
+		newEffect.ShrinkEnd = startTime + hbEventDuration;
+		newEffect.TickTotal = tickTotal;
+		newEffect.TickCount = tickCount;
+		newEffect.StatusEffectContainer = statusEffectObject.GetComponent<UIContainer>();
+		newEffect.StatusEffectMeter = meterFront.GetComponent<UILabel>();
+		newEffect.EffectIcon = effectTexture;
+		newEffect.UIInitialWidth = meterBackLabel.RenderWindow.WindowParams.width;
+		this._uiStatusEffectList.Add(newEffect);
 		this._refresh = true;
 		this._uiParentContainer.UpdateChilds();
 	}
@@ -169,7 +169,7 @@ public class UIStatusEffectZone : MonoBehaviour
 			{
 				this._uiStatusEffectList[i].TickCount = tick;
 				this._uiStatusEffectList[i].ShrinkStart = start;
-				this._uiStatusEffectList[i].ShrinkEnd = start + (float)duration;
+				this._uiStatusEffectList[i].ShrinkEnd = start + duration;
 			}
 		}
 	}
