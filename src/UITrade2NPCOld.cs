@@ -1445,8 +1445,8 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
 
             ++itemIndexDisplay;
 
-            TradeItemObjectForTrackingOld obj = TradeItemObjectForTrackingOld.packageItemTracking(itemDescription);
-            tradeObjects.Add(obj);
+            TradeItemObjectForTrackingOld trackingObject = TradeItemObjectForTrackingOld.packageItemTracking(itemDescription);
+            tradeObjects.Add(trackingObject);
         }
 
         // Refreshes triggered by cash updates skip the viewProducts event, so the event is logged
@@ -1464,7 +1464,7 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
         {
             // The page label shows at least "1 of 1", even when the list is empty. Example: 13
             // items at 6 per page gives ceil(13/6) = 3 pages.
-            int pageCount = Math.Max((int)Math.Ceiling((float)_listItems[aItemListTypeAsInt].Count / (float)_displayedPerPage[aItemListTypeAsInt]), 1);
+            int pageCount = Math.Max((int)Math.Ceiling((float)_listItems[aItemListTypeAsInt].Count / _displayedPerPage[aItemListTypeAsInt]), 1);
             _pageCountLabel[aItemListTypeAsInt].SetText(string.Format(_pageCount, _currentPage[aItemListTypeAsInt] + 1, pageCount));
         }
     }
@@ -1571,8 +1571,8 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
         }
 
         _listItems[aItemListTypeAsInt].Remove(remove);
-        TradeItemObjectForTrackingOld obj = TradeItemObjectForTrackingOld.packageItemTracking(remove);
-        Omniture.LogOmniture("MQStats.removeProduct", JsonMapper.ToJson(obj));
+        TradeItemObjectForTrackingOld trackingObject = TradeItemObjectForTrackingOld.packageItemTracking(remove);
+        Omniture.LogOmniture("MQStats.removeProduct", JsonMapper.ToJson(trackingObject));
 
         // After removing an item, steps back one page if the current page is now empty, and never
         // goes below page 0.
@@ -1640,8 +1640,8 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                 _listItems[shoppingCartIndex].Add(item);
 
                 //ANALYTICS (DO NOT REMOVE PLEASE)
-                TradeItemObjectForTrackingOld obj = TradeItemObjectForTrackingOld.packageItemTracking(item);
-                Omniture.LogOmniture("MQStats.addProduct", JsonMapper.ToJson(obj));
+                TradeItemObjectForTrackingOld trackingObject = TradeItemObjectForTrackingOld.packageItemTracking(item);
+                Omniture.LogOmniture("MQStats.addProduct", JsonMapper.ToJson(trackingObject));
             }
 
             TutorialContextChange("ItemInCart");
@@ -1988,8 +1988,8 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                             }
 
                             //ANALYTICS (DO NOT REMOVE PLEASE)
-                            TradeItemObjectForTrackingOld obj = TradeItemObjectForTrackingOld.packageItemTracking(_listItems[aItemListTypeAsInt][i]);
-                            tradeObjects.Add(obj);
+                            TradeItemObjectForTrackingOld trackingObject = TradeItemObjectForTrackingOld.packageItemTracking(_listItems[aItemListTypeAsInt][i]);
+                            tradeObjects.Add(trackingObject);
 
                             // NC pets counted here are compared in CloseMenu to show the pet
                             // tutorial after a player's first NC pet purchase.
@@ -2399,14 +2399,14 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                 {
                     // Wrapping back from page 0 goes to the last page. An empty list gives
                     // ceil(0)-1 = -1, so the draw loop then starts at a negative index.
-                    _currentPage[(int)ItemListType.BackstoreItem] = (int)(Math.Ceiling((float)_listItems[(int)ItemListType.BackstoreItem].Count / (float)_displayedPerPage[(int)ItemListType.BackstoreItem]) - 1);
+                    _currentPage[(int)ItemListType.BackstoreItem] = (int)(Math.Ceiling((float)_listItems[(int)ItemListType.BackstoreItem].Count / _displayedPerPage[(int)ItemListType.BackstoreItem]) - 1);
                 }
                 DrawVendorItems(ItemListType.BackstoreItem);
                 break;
 
             case "NextBS": // kItemTypeBackstore
                 _currentPage[(int)ItemListType.BackstoreItem]++;
-                if (_currentPage[(int)ItemListType.BackstoreItem] >= Math.Ceiling((float)_listItems[(int)ItemListType.BackstoreItem].Count / (float)_displayedPerPage[(int)ItemListType.BackstoreItem]))
+                if (_currentPage[(int)ItemListType.BackstoreItem] >= Math.Ceiling((float)_listItems[(int)ItemListType.BackstoreItem].Count / _displayedPerPage[(int)ItemListType.BackstoreItem]))
                 {
                     _currentPage[(int)ItemListType.BackstoreItem] = 0;
                 }
@@ -2418,14 +2418,14 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                 _currentPage[(int)ItemListType.SpecialItems]--;
                 if (_currentPage[(int)ItemListType.SpecialItems] < 0)
                 {
-                    _currentPage[(int)ItemListType.SpecialItems] = (int)(Math.Ceiling((float)_listItems[(int)ItemListType.SpecialItems].Count / (float)_displayedPerPage[(int)ItemListType.SpecialItems]) - 1);
+                    _currentPage[(int)ItemListType.SpecialItems] = (int)(Math.Ceiling((float)_listItems[(int)ItemListType.SpecialItems].Count / _displayedPerPage[(int)ItemListType.SpecialItems]) - 1);
                 }
                 DrawVendorItems(ItemListType.SpecialItems);
                 break;
 
             case "NextSpecial": // kSpecialItems
                 _currentPage[(int)ItemListType.SpecialItems]++;
-                if (_currentPage[(int)ItemListType.SpecialItems] >= Math.Ceiling((float)_listItems[(int)ItemListType.SpecialItems].Count / (float)_displayedPerPage[(int)ItemListType.SpecialItems]))
+                if (_currentPage[(int)ItemListType.SpecialItems] >= Math.Ceiling((float)_listItems[(int)ItemListType.SpecialItems].Count / _displayedPerPage[(int)ItemListType.SpecialItems]))
                 {
                     _currentPage[(int)ItemListType.SpecialItems] = 0;
                 }
@@ -2436,14 +2436,14 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                 _currentPage[(int)ItemListType.VendorItems]--;
                 if (_currentPage[(int)ItemListType.VendorItems] < 0)
                 {
-                    _currentPage[(int)ItemListType.VendorItems] = (int)(Math.Ceiling((float)_listItems[(int)ItemListType.VendorItems].Count / (float)_displayedPerPage[(int)ItemListType.VendorItems]) - 1);
+                    _currentPage[(int)ItemListType.VendorItems] = (int)(Math.Ceiling((float)_listItems[(int)ItemListType.VendorItems].Count / _displayedPerPage[(int)ItemListType.VendorItems]) - 1);
                 }
                 DrawVendorItems(ItemListType.VendorItems);
                 break;
 
             case "NextNormal": // kItemType
                 _currentPage[(int)ItemListType.VendorItems]++;
-                if (_currentPage[(int)ItemListType.VendorItems] >= Math.Ceiling((float)_listItems[(int)ItemListType.VendorItems].Count / (float)_displayedPerPage[(int)ItemListType.VendorItems]))
+                if (_currentPage[(int)ItemListType.VendorItems] >= Math.Ceiling((float)_listItems[(int)ItemListType.VendorItems].Count / _displayedPerPage[(int)ItemListType.VendorItems]))
                 {
                     _currentPage[(int)ItemListType.VendorItems] = 0;
                 }
@@ -2457,7 +2457,7 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                     // The cart count is padded by one, so wrapping back lands on a page one past
                     // the last item when the cart exactly fills pages. With 8 items, ceil(9/8)-1 =
                     // 1, which is an empty page 1.
-                    _currentPage[(int)ItemListType.ShoppingItems] = (int)(Math.Ceiling((float)(_listItems[(int)ItemListType.ShoppingItems].Count + 1) / (float)_displayedPerPage[(int)ItemListType.ShoppingItems]) - 1);
+                    _currentPage[(int)ItemListType.ShoppingItems] = (int)(Math.Ceiling((float)(_listItems[(int)ItemListType.ShoppingItems].Count + 1) / _displayedPerPage[(int)ItemListType.ShoppingItems]) - 1);
                 }
                 DrawShoppingCartItems();
                 break;
@@ -2466,7 +2466,7 @@ public class UITrade2NPCOld : TutorialElement, IInspectable
                 _currentPage[(int)ItemListType.ShoppingItems]++;
                 // Uses the same +1 padding as PrevSC. With 8 items there are two pages, 0 and 1,
                 // and the page wraps to 0 after 1.
-                if (_currentPage[(int)ItemListType.ShoppingItems] >= Math.Ceiling((float)(_listItems[(int)ItemListType.ShoppingItems].Count + 1) / (float)_displayedPerPage[(int)ItemListType.ShoppingItems]))
+                if (_currentPage[(int)ItemListType.ShoppingItems] >= Math.Ceiling((float)(_listItems[(int)ItemListType.ShoppingItems].Count + 1) / _displayedPerPage[(int)ItemListType.ShoppingItems]))
                 {
                     _currentPage[(int)ItemListType.ShoppingItems] = 0;
                 }
