@@ -60,39 +60,39 @@ public class WeatherFX : MonoBehaviour
 		{
 			return;
 		}
-		GameObject gameObject = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(prefabName);
-		if (gameObject != null)
+		GameObject prefab = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(prefabName);
+		if (prefab != null)
 		{
-			GameObject gameObject2 = (GameObject)Object.Instantiate(gameObject, Vector3.zero, Quaternion.identity);
-			ParticleScript component = gameObject2.GetComponent<ParticleScript>();
-			if (component != null)
+			GameObject weatherObject = (GameObject)Object.Instantiate(prefab, Vector3.zero, Quaternion.identity);
+			ParticleScript particleScript = weatherObject.GetComponent<ParticleScript>();
+			if (particleScript != null)
 			{
 				// Every level gets instantiated and registered, but only the current level's
 				// emitter starts on.
 				if (CurrentWeatherLevel == (int)data)
 				{
-					component.EnableEmitter(true);
+					particleScript.EnableEmitter(true);
 				}
 				else
 				{
-					component.EnableEmitter(false);
+					particleScript.EnableEmitter(false);
 				}
-				GameFlow.WeatherManager.RegisterWeatherNode(gameObject2, (int)data);
+				GameFlow.WeatherManager.RegisterWeatherNode(weatherObject, (int)data);
 			}
 			// Non-zero mode keeps snow around the follow camera; zero leaves it fixed at this
 			// object.
 			if (AtmosphericMode != 0)
 			{
-				gameObject2.transform.parent = GameFlow.FollowCamObject.transform;
+				weatherObject.transform.parent = GameFlow.FollowCamObject.transform;
 			}
 			else
 			{
-				gameObject2.transform.parent = base.transform;
+				weatherObject.transform.parent = base.transform;
 			}
-			gameObject2.transform.localPosition = Vector3.zero;
-			gameObject2.transform.localRotation = new Quaternion(0f, 180f, 0f, 0f);
+			weatherObject.transform.localPosition = Vector3.zero;
+			weatherObject.transform.localRotation = new Quaternion(0f, 180f, 0f, 0f);
 			// Add throws if the same prefab name arrives twice.
-			_weatherFXs.Add(prefabName, gameObject2);
+			_weatherFXs.Add(prefabName, weatherObject);
 		}
 	}
 
