@@ -2002,7 +2002,7 @@ public class TextProcessor : MonoBehaviour
                             }
                             // The badge bonus as a percentage of ability power. For example, 15 of
                             // 60 gives 25.
-                            specialisationratio = (int)(((float)specialisationBonus / (float)player.AbilityPower) * 100);
+                            specialisationratio = (int)(((float)specialisationBonus / player.AbilityPower) * 100);
 
                             text = text.Replace(specialCommand, specialisationratio.ToString());
                         }
@@ -2457,8 +2457,8 @@ public class TextProcessor : MonoBehaviour
                             // is discounted.
                             foreach (int i in ids)
                             {
-                                ItemDescription item2 = GameGlobals.ItemHandler.GetItemFromId(i);
-                                if (prefabItem != item2.PrefabName)
+                                ItemDescription packItem = GameGlobals.ItemHandler.GetItemFromId(i);
+                                if (prefabItem != packItem.PrefabName)
                                 {
                                     Pack = false;
                                     break;
@@ -3041,7 +3041,7 @@ public class TextProcessor : MonoBehaviour
 
         // The top category must account for more than half of the counted items. For example, 3 of
         // 5 gives Body, while 2 of 4 or no counted items gives Activable.
-        return (((float)max / (float)total) > 0.5f) ? packType : ItemFilterCategory.Activable;
+        return (((float)max / total) > 0.5f) ? packType : ItemFilterCategory.Activable;
     }
     #endregion
 }
