@@ -1,72 +1,61 @@
 using System;
-using UnityEngine;
-
-using EnemyAbilityDefines;
+using System.Text;
 
 /// <summary>
-/// 
-/// class EnemyBehaviorAbilityResource &&
-/// class EnemyBehaviorProjectileResource
-/// 
+/// Names a behaviour type and its prefab, stored as text in the form "type-prefab-".
 /// </summary>
+public class EnemyBehaviorResource
+{
+    protected const char DELIMITER = '-';
 
-class EnemyBehaviorAbilityResource : EnemyBehaviorResource {
-	private int _idx;
-	private AIDefines.VisualControllers _visualControllers;
+    public EnemyBehaviorResource( string typeName, string prefabName )
+    {
+        _typeName = typeName;
 
-	/// <summary>
-	/// The download starts in the constructor, so clips appear under index-prefixed names only once
-	/// it finishes.
-	/// </summary>
-	public EnemyBehaviorAbilityResource( string prefabName, int abidx, AIDefines.VisualControllers visualControllers ) : base( "EABIL", prefabName ) {
-		_idx = abidx;
-		_visualControllers = visualControllers;
-		GameFlow.SceneData.AssetBundleDownloadManager.StartDownloadOfThisBundle( OnResourceDownloaded, null, prefabName, false );
-	}
+        _prefabName = prefabName;
+    }
 
-	protected void OnResourceDownloaded( string name, object data ) {
-		GameObject go = (GameObject) GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset( name );
-		EnemyAbilityController aa = go.GetComponent<EnemyAbilityController>();
+    /// <summary>
+    /// Parses the form written by ToString. A name containing '-' splits into extra parts and
+    /// shifts the prefab name; fewer than two parts throws IndexOutOfRangeException.
+    /// </summary>
+    public EnemyBehaviorResource( string str )
+    {
+        string[] parts = str.Split( EnemyBehaviorResource.DELIMITER );
 
-		foreach( ActionsInfos ai in aa.Actions ) {
-			string mangledClipName = ICallbackInterpreter.MangleName( _idx, ai.Name );
-			if( ai.Anim != null ) {
-				_visualControllers.Animation.AddClip( ai.Anim, mangledClipName );
-				_visualControllers.Animation.SetWrapMode( mangledClipName, ai.Wrapping );
-			}
-			
-			// Only effects and sounds whose type matches this enemy's type are registered.
-			foreach( TypeAsset ta in ai.FXs ) {
-				if( ta.TypeName == _visualControllers.Type ) {
-					_visualControllers.Fx.AddInterpretedFx( mangledClipName, ta.Asset );
-				}
-			}
-			
-			foreach( TypeAsset ta in ai.SFXs ) {
-				if( ta.TypeName == _visualControllers.Type ) {
-					_visualControllers.Sounds.AddInterpretedFx( mangledClipName, ta.Asset );
-				}
-			}
-			
-		}
-	}
-}
+        int i = 0;
 
-/// <summary>
-/// getResource returns null until the projectile download has finished.
-/// </summary>
-class EnemyBehaviorProjectileResource : EnemyBehaviorResource {
-	private GameObject _projectilePrefab;
+        _typeName = parts[i++];
 
-	public EnemyBehaviorProjectileResource( string prefabName ) : base( "projectile", prefabName ) {
-		GameFlow.SceneData.AssetBundleDownloadManager.StartDownloadOfThisBundle( OnProjectileDownloaded, null, prefabName, false );
-	}
+        _prefabName = parts[i++];
+    }
 
-	protected void OnProjectileDownloaded( string name, object data ) {
-		_projectilePrefab = (GameObject) GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset( name );
-	}
+    public string getTypeName()
+    {
+        return _typeName;
+    }
 
-	public override object getResource() {
-		return _projectilePrefab;
-	}
+    public string getPrefabName()
+    {
+        return _prefabName;
+    }
+    
+    public override string ToString()
+    {        
+        // Ends with a trailing delimiter, so splitting gives a third, empty part that the parser
+        // ignores. Example: "Patrol-Guard-".
+        return new StringBuilder().Append( _typeName ).Append( DELIMITER ).Append( _prefabName ).Append( DELIMITER ).ToString();
+    }
+
+    /// <summary>
+    /// The base returns null; derived resources return the loaded object.
+    /// </summary>
+    public virtual object getResource()
+    {
+        return null;
+    }
+
+    private string _typeName;
+
+    private string _prefabName;
 }
