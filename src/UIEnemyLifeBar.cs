@@ -1,165 +1,203 @@
 using UnityEngine;
-using System.Collections.Generic;
-
-[System.Serializable]
-public class ShardTextures
-{
-	public List<Texture2D> Textures = new List<Texture2D>(); 
-}
 
 [AddComponentMenu("UI/HUD/Windows/Others/UIEnemyLifeBar")]
-public class UIBossLifeBar : UIEnemyLifeBar
+public class UIEnemyLifeBar : MonoBehaviour 
 {
-	public List<ShardTextures> ShardTextures = new List<ShardTextures>(); 
+	public Texture2D[] LifeBarBackgrounds;
+	public UILabel DamageMeterOff;
+	public UILabel Level;
 	
-	private const float SHARD_SPACING = 24f;
+	public Vector2 Offset = new Vector2(55f, 100f);
 	
-	private UILabel _damageMeterOff;
-	private UILabel _lifebarBlink;
-	private UILabel _shardStatus;
-	private UILabel _shardBlink;
-	private UITransitionHandler _damageMeterOffTransitionHandler;
-	private UITransitionHandler _lifebarBlinkTransition;
-	private UITransitionHandler _shardBlinkTransition;
+	#region private attributes
+	protected UIContainer _damageZone;
+	protected UITransitionHandler _healthMeterTransitionHandler;
+	protected UITransitionHandler _transitionHandler;
 	
-	private float _lifebarWidth;
+	protected float _initialeRatio;
+	protected float _finalRatio;
+	protected float _fullWidth = 68f;
+	protected float _increaseSpeed = 50f;
 	
-	private bool _healthInitialized = false;
-	private bool _shardInitialized = false;
+	protected bool fade = false;
+	protected float _transitionTriggerTime = 0f;
 	
-	private List<string> _healingShard = new List<string>();
+	protected int _oldHealth = -1;
 	
-	private float _shardBlinkStartPosition;
-
-	protected override void Awake() 
+	protected Transform _enemyTransform;
+	
+	protected bool _backgroundChosen = false;
+	#endregion
+	
+	#region constructors
+	protected virtual void Awake()
 	{
-		// Pixels per second for the damage meter animation; it divides the width change to give
-		// the duration.
-		_increaseSpeed = 150f;
 		_damageZone = GetComponent<UIContainer>();
 		_transitionHandler = GetComponent<UITransitionHandler>();
-		_damageMeterOff = transform.FindChild("1_DamageMeterOff").GetComponent<UILabel>();
-		_lifebarWidth = Mathf.Abs(_damageMeterOff.RenderWindow.WindowParams.width);
-		_damageMeterOffTransitionHandler = _damageMeterOff.GetComponent<UITransitionHandler>();
-		_lifebarBlink = transform.FindChild("4_LifebarBlink").GetComponent<UILabel>();
-		_lifebarBlinkTransition = _lifebarBlink.GetComponent<UITransitionHandler>();
+		_healthMeterTransitionHandler = DamageMeterOff.GetComponent<UITransitionHandler>();
 		
-		_shardStatus = transform.FindChild("6_ShardStatus").GetComponent<UILabel>();
-		_shardBlink = transform.FindChild("7_ShardBlink").GetComponent<UILabel>();
-		_shardBlinkTransition = _shardBlink.GetComponent<UITransitionHandler>();
-		_shardBlinkStartPosition = _shardBlink.RenderWindow.WindowParams.x;
+		_damageZone.SetDisplay(false);
 	}
+	#endregion
 	
-	protected override void Update() 
+	#region public methods
+	protected virtual void Update()
 	{
-		// The bar is shown only after both health and shards were set, in either order; both flags
-		// are then cleared so it shows once.
-		if(_healthInitialized && _shardInitialized)
+		if(_enemyTransform == null)
 		{
-			_healthInitialized = false;
-			_shardInitialized = false;
-			_damageZone.SetDisplay(true);
+			this._damageZone.SetDisplay(false);
+		}
+		
+		if(this._damageZone.GetDisplay())
+		{
+			PositionLifeBar();
+		}
+		
+		// Fade starts once, after the trigger time. The bar is hidden only when a fade is not
+		// pending and alpha has reached zero.
+		if(fade && Time.time > _transitionTriggerTime)
+		{
+			fade = false;
 			_transitionHandler.ResetTransition();
-			_transitionHandler.SetTransition(true);
+			_transitionHandler.SetTransition(false);
+		}
+		else if(_damageZone.GetAlpha() <= 0)
+		{
+			this._damageZone.SetDisplay(false);
 		}
 	}
 	
-	public override void SetDamageZone(Texture2D damagedObjectIcon, Texture2D resistanceIcon, int previousHealth, int currentHealth, int maxHealth, int genericLevel, int stars, int resistance, int resisted)
+	public virtual void SetEnemyTransform(Transform enemyTransform)
 	{
-		if( maxHealth != 0 )
+		_enemyTransform = enemyTransform;
+	}
+	
+	public virtual void HideLifeBar()
+	{
+		this._damageZone.SetDisplay(false);
+	}
+	
+	public virtual void SetDamageZone(Texture2D damagedObjectIcon, Texture2D resistanceIcon, int previousHealth, int currentHealth, int maxHealth, int genericLevel, int stars, int resistance, int resisted)
+	{     
+		// The background is picked only once, so a later change of player level does not recolour
+		// it.
+		if(!_backgroundChosen)
 		{
-			_initialeRatio = -1f + (float)previousHealth / (float)maxHealth;			
-			_finalRatio = -1f + (float)currentHealth / (float)maxHealth;			
+			ChooseBackground(genericLevel, stars);
 		}
+			
+		// With zero max health the ratios keep their previous values rather than dividing by zero.
+		if(maxHealth != 0)
+		{
+			// Ratios run from -1 (empty) to 0 (full), so the meter width is the missing part of
+			// the bar as a negative width. Example: 30 of 120 health gives -0.75, or -51 pixels of
+			// the 68-pixel bar.
+			_initialeRatio = -1f + (float)previousHealth/(float)maxHealth;
+			_finalRatio = -1f + (float)currentHealth/(float)maxHealth;
+		}
+
+		if(!_damageZone.GetDisplay())
+		{
+			this._damageZone.SetDisplay(true);
+		}
+
+		PositionLifeBar();
+		this._damageZone.SetAlpha(1);
 		
-		if( _damageZone.GetDisplay() == true)
+		_transitionHandler.StopTransition();
+		
+		DamageMeterOff.RenderWindow.WindowParams.width = _fullWidth * _initialeRatio;
+		// The animation time is the width change divided by _increaseSpeed pixels per second.
+		// Example: going from -0.25 to -0.75 on 68 pixels is 34 pixels, which takes 0.68 seconds.
+		_healthMeterTransitionHandler.Duration = Mathf.Abs((_fullWidth * _finalRatio - _fullWidth * _initialeRatio) / _increaseSpeed);
+		_healthMeterTransitionHandler.SetScaleXTransition(_fullWidth, _initialeRatio, _finalRatio);
+		
+		fade = true;
+		
+		// The bar fades out as soon as the animation ends when the enemy reaches zero or health
+		// went up since the last hit. Otherwise it stays visible for 10 more seconds.
+		if(currentHealth == 0f || (_oldHealth != -1 && _oldHealth < currentHealth))
 		{
-			_lifebarBlink.SetDisplay(true);
-			_lifebarBlinkTransition.ResetTransition();
-			_lifebarBlinkTransition.SetTransition(false);
+			_transitionTriggerTime = Time.time + _healthMeterTransitionHandler.Duration;
 		}
-		_damageMeterOff.RenderWindow.WindowParams.width = _lifebarWidth * _initialeRatio;
-		_damageMeterOffTransitionHandler.Duration = Mathf.Abs(_lifebarWidth * (_finalRatio - _initialeRatio) / _increaseSpeed);
-		_damageMeterOffTransitionHandler.SetScaleXTransition(_lifebarWidth, _initialeRatio, _finalRatio);
+		else
+		{
+			_transitionTriggerTime = Time.time + _healthMeterTransitionHandler.Duration + 10f;
+		}
 		
 		_oldHealth = currentHealth;
-		// Half of the condition Update waits on before showing the bar.
-		_healthInitialized = true;
-	}	
-
-	public void SetShardCount(List<string> healingShards)
+	}
+	
+	public virtual void ChooseBackground(int enemyLevel, int stars)
 	{
-		_healingShard.AddRange(healingShards.ToArray());
+		BackgroundColor backgroundColor = BackgroundColor.Easiest;
 		
-		// The texture set is picked by the initial shard count, so ShardTextures needs an entry
-		// for every count from 1 up, and an empty shard list would index -1.
-		LifeBarBackgrounds = new Texture2D[ShardTextures[_healingShard.Count-1].Textures.Count];
-		LifeBarBackgrounds = ShardTextures[_healingShard.Count-1].Textures.ToArray();
+		this.Level.SetText(enemyLevel.ToString());
 		
-		foreach(string healingShard in healingShards )
+		// The checks are ordered from the largest level gap to the smallest. A player more than 6
+		// levels below the enemy gets Toughest before the 3-level test is reached.
+		if(((A2m.Server.CharacterLightData)GameGlobals.CharacterInfos.PlayerInfos.Character).GlobalLevel < enemyLevel - 6)
 		{
-			GameObject decorElement = GameFlow.GetSceneObject(healingShard);
-			if( decorElement != null)
-			{
-				BreakableObjStatus breakable = decorElement.GetComponent<BreakableObjStatus>();
-				if(breakable == null || breakable.IsDead )
-				{
-					// Removes the first matching id; a duplicate id in the input leaves one copy
-					// counted.
-					_healingShard.Remove(healingShard); 
-				}
-			}
+			backgroundColor = BackgroundColor.Toughest;
+		}
+		else if(((A2m.Server.CharacterLightData)GameGlobals.CharacterInfos.PlayerInfos.Character).GlobalLevel < enemyLevel - 3)
+		{
+			backgroundColor = BackgroundColor.VeryTought;
+		}
+		else if(((A2m.Server.CharacterLightData)GameGlobals.CharacterInfos.PlayerInfos.Character).GlobalLevel > enemyLevel + 6)
+		{
+			backgroundColor = BackgroundColor.Easiest;
+		}
+		else if(((A2m.Server.CharacterLightData)GameGlobals.CharacterInfos.PlayerInfos.Character).GlobalLevel > enemyLevel + 4)
+		{
+			backgroundColor = BackgroundColor.VeryEasy;
+		}
+		else if(((A2m.Server.CharacterLightData)GameGlobals.CharacterInfos.PlayerInfos.Character).GlobalLevel > enemyLevel + 2)
+		{
+			backgroundColor = BackgroundColor.Easy;
+		}
+		else
+		{
+			backgroundColor = BackgroundColor.Tought;
 		}
 		
-		// Each set is indexed by shards still alive, so it needs at least count+1 textures: 3
-		// shards with 1 dead picks texture 2.
-		_shardStatus.Content.image = LifeBarBackgrounds[_healingShard.Count];
-		_shardInitialized = true;
-	}
-	
-	public void Hide()
-	{
-		_transitionHandler.ResetTransition();
-		_transitionHandler.SetTransition(false);
-	}
-	
-	public void UpdateShard(string shardId)
-	{
-		// Unknown or already removed ids are ignored, so repeated reports for one shard play the
-		// blink once.
-		if(_healingShard.Contains(shardId))
+		// There are five star variants for each colour. The enum values are array slots, not a
+		// difficulty order, so they must match the texture layout. If the index is out of range,
+		// nothing is set and the next hit tries again.
+		int index = (int)backgroundColor*5 + stars;
+		if(LifeBarBackgrounds.Length > index)
 		{
-			_healingShard.Remove(shardId);
-			int count = _healingShard.Count;
-			
-			// The blink sits on the slot just emptied: with start x 100 and 2 shards left it goes
-			// to 100 + 2 * 24 = 148.
-			float blinkPosition = _shardBlinkStartPosition + (count * SHARD_SPACING);
-			
-			// Guards the texture lookup; the blink still plays if the index is out of range.
-			if( _healingShard.Count < LifeBarBackgrounds.Length)
-			{
-				_shardStatus.Content.image = LifeBarBackgrounds[count];
-			}
-			_shardBlink.RenderWindow.WindowParams.x = blinkPosition;
-			_shardBlink.SetDisplay(true);
-			_shardBlinkTransition.ResetTransition();
-			_shardBlinkTransition.SetTransition(false);
+			this._damageZone.Style.normal.background = LifeBarBackgrounds[index];
+			_backgroundChosen = true;
 		}
 	}
-
-	public override void ChooseBackground(int enemyLevel, int stars)
-	{
-
-	}
+	#endregion
 	
-	public override void SetEnemyTransform(Transform enemyTransform)
+	#region private methods
+	
+	protected virtual void PositionLifeBar()
 	{
-
+		if(_enemyTransform != null)
+		{
+			// The bar is anchored 0.75 world units above the enemy's origin.
+			Vector3 screenPos = GameFlow.SceneCamera.WorldToScreenPoint(new Vector3(_enemyTransform.position.x, _enemyTransform.position.y + 0.75f, _enemyTransform.position.z));
+			// Screen coordinates are rescaled to the 800x600 virtual UI space. The y axis is
+			// flipped because screen y grows upward and GUI y grows downward.
+			screenPos.x *= 800f / Screen.width;
+			screenPos.y *= 600f / Screen.height;
+			this._damageZone.RenderWindow.WindowParams.x = screenPos.x - Offset.x;
+			this._damageZone.RenderWindow.WindowParams.y = 600 - screenPos.y - Offset.y;
+		}
 	}
+	#endregion
 
-	protected override void PositionLifeBar()
+	private enum BackgroundColor
 	{
-
+		Easiest		= 0,
+		Easy		= 1, 
+		Tought		= 2, 
+		Toughest	= 3, 
+		VeryEasy	= 4, 
+		VeryTought	= 5, 
 	}
 }
