@@ -282,7 +282,7 @@ public class AvatarController : DataComponentAccessor
         if(go == null)
             return;
 
-        _customAvatarController = (CustomAvatarController) _visual.GetComponent<CustomAvatarController>();
+        _customAvatarController = _visual.GetComponent<CustomAvatarController>();
 
         // A custom avatar visual replaces the previous rig. This turns off the old monkey node and
         // skinned mesh before they are looked up again on the new visual below.
