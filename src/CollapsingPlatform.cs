@@ -95,7 +95,7 @@ public class CollapsingPlatform : EventController {
 				_state = CollapsingPlatformState.Shake;
 				_animationController.CrossFade("shake", 0.1f);
 				// The event's timer is narrowed to float to compare with Clock.time.
-				_nextTimer = (float)syncEvent.Timer;
+				_nextTimer = syncEvent.Timer;
 			}
 			else
 			{
