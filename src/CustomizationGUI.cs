@@ -271,7 +271,7 @@ public class CustomizationGUI : MonoBehaviour
 		LogFacade.debug(LogFacade.Context.CustomizationGUI, "ISD: PlayGame");
 		GameFlow.LoadingScreen.InitSequenceDone = true;
 		
-		for (int iPlayerInfo = 0; iPlayerInfo < (int)GameFlow.Manager.PlayersSelection.Count; iPlayerInfo++)
+		for (int iPlayerInfo = 0; iPlayerInfo < GameFlow.Manager.PlayersSelection.Count; iPlayerInfo++)
 		{
 			if (GameFlow.Manager.PlayersSelection[iPlayerInfo].Name == monkeyName)
 			{				
@@ -295,7 +295,7 @@ public class CustomizationGUI : MonoBehaviour
 	/// </summary>
 	private void DeleteAvatarConfirmed(string monkeyName)
 	{
-		for (int iPlayerInfo = 0; iPlayerInfo < (int)GameFlow.Manager.PlayersSelection.Count; iPlayerInfo++)
+		for (int iPlayerInfo = 0; iPlayerInfo < GameFlow.Manager.PlayersSelection.Count; iPlayerInfo++)
 		{
 			if (GameFlow.Manager.PlayersSelection[iPlayerInfo].Name == monkeyName)
 			{
