@@ -96,7 +96,7 @@ public class DownloaderGUI : MonoBehaviour
 		Rect t_UpdatedProgress = m_FilesProgress.pixelInset;
 		// Bar width scales linearly to 105 pixels; e.g. 3 of 12 files gives 26.25. Zero total
 		// yields an empty bar instead of dividing by zero.
-		t_UpdatedProgress.width = (ai_TotalFiles > 0) ? (FULL_PROGRESS_BAR_WIDTH * ((float)ai_NumFiles/(float)ai_TotalFiles)) : 0;
+		t_UpdatedProgress.width = (ai_TotalFiles > 0) ? (FULL_PROGRESS_BAR_WIDTH * ((float)ai_NumFiles/ai_TotalFiles)) : 0;
 		m_FilesProgress.pixelInset = t_UpdatedProgress;
 	}
 	
@@ -110,7 +110,7 @@ public class DownloaderGUI : MonoBehaviour
 		}
 		
 		Rect t_UpdatedProgress = m_BytesProgress.pixelInset;
-		t_UpdatedProgress.width = (ai_TotalBytes > 0) ? (FULL_PROGRESS_BAR_WIDTH * ((float)ai_NumBytes/(float)ai_TotalBytes)): 0;
+		t_UpdatedProgress.width = (ai_TotalBytes > 0) ? (FULL_PROGRESS_BAR_WIDTH * ((float)ai_NumBytes/ai_TotalBytes)): 0;
 		m_BytesProgress.pixelInset = t_UpdatedProgress;
 	}
 	
