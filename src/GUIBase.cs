@@ -156,7 +156,7 @@ public class GUIBase : MonoBehaviour, IRectangular
 		Rect my = Rectangle;
 		// Maps the rectangle to 0..1 with y inverted. For example, a point at the rectangle's
 		// top-left gives (0,1). A zero width or height divides by zero.
-		return new Vector2((float)(GUIPoint.x - my.x)/(float)my.width, 1 - (float)(GUIPoint.y - my.y)/(float) my.height);	
+		return new Vector2((GUIPoint.x - my.x)/my.width, 1 - (GUIPoint.y - my.y)/my.height);	
 	}
 
 	public virtual void OnGUI()
