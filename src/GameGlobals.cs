@@ -542,7 +542,7 @@ public static class GameGlobals
     public static void SetInspectedObjectFromRayCast(GameObject inspected)
     {
         if (_inspectorData.InspectedObject == null ||
-            _inspectorData.InspectedObject == (GameObject) inspected ||
+            _inspectorData.InspectedObject == inspected ||
             _inspectorData.Technique == InspectorDefines.TriggeredTechnique.KeyPressed)
         {
             SetInspectedObject(inspected, InspectorDefines.PositioningStrategy.ObjectPosition, InspectorDefines.TriggeredTechnique.MousePosition);
