@@ -166,7 +166,7 @@ public class HousingInputController : MonoBehaviour
 			HousingManager.Instance.PlaceItem();
 			Vector2 pos = new Vector2(Input.mousePosition.x, Input.mousePosition.y);
 			// Calculate the ratio of our 800x600 UI to the actual screen width
-			float invFactor = 800f/((float)Screen.width);
+			float invFactor = 800f/Screen.width;
 			// if it's within the inventory area
 			if (pos.y<75f)
 			{
@@ -174,7 +174,7 @@ public class HousingInputController : MonoBehaviour
 				
 				// To get character width, take width of number (1024) and subtract two margins (40f)
 				// then divide by number (11). For debugging purposes glyph width should be 64
-				float iconSize = ((float)Screen.width-64f)/11f;
+				float iconSize = (Screen.width-64f)/11f;
 				// Slots are 64 UI units wide after a 40 unit margin, e.g. 500 gives (500-40)/64 =
 				// slot 7; a click left of the margin gives a negative index.
 				int index = (int) ((rPosX-40f)/64f);
