@@ -130,11 +130,11 @@ public class LevelMemoryIndicator : UIBox
 	
 	public float DownloadRatio { 
 		// Example: 2048 Kb of 4096 max gives 0.5; a zero max yields infinity or NaN.
-		get { return (float)DownloadKb / (float)DownloadKbMax; }
+		get { return (float)DownloadKb / DownloadKbMax; }
 	}
 	
 	public float InstanceRatio { 
-		get { return (float)NumInstances / (float)InstancesMax; } 
+		get { return (float)NumInstances / InstancesMax; } 
 	}
 	
 	public int InstancePercent { 
