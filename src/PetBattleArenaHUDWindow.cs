@@ -242,13 +242,13 @@ public class PetBattleArenaHUDWindow : MonoBehaviour
         PetBattlePetsXML.PetBattlePet itemDesc = GameFlow.PetBattlePetsXML.PetBattlePetsDictionary[GameGlobals.PetBattleArena.PetInformation[index].ItemId];
         // Bar width is the health fraction times the full width captured in Awake; e.g. 30 of 120
         // health with a 200-wide bar gives 30/120*200 = 50.
-        _battleHUDPetHUDHealthBar[index].RenderWindow.WindowParams.width = (float)amount / (float)itemDesc.health * healthBarWidth;
+        _battleHUDPetHUDHealthBar[index].RenderWindow.WindowParams.width = (float)amount / itemDesc.health * healthBarWidth;
         _battleHUDPetHUDHealthBarText[index].SetText(amount.ToString());
         UIPetBattleHealthBarDisplay display = _battleHUDPetHUDContainers[index].GetComponent<UIPetBattleHealthBarDisplay>();
 
         // Blinks only while alive and at or below HEALTH_BLINK_THRESHOLD; with the default 0.25,
         // 30 of 120 blinks and 31 does not.
-        if (amount > 0 && (float)amount / (float)itemDesc.health <= HEALTH_BLINK_THRESHOLD)
+        if (amount > 0 && (float)amount / itemDesc.health <= HEALTH_BLINK_THRESHOLD)
         {
             _battleHUDPetHUDHealthBarBlink[index].SetDisplay(true);
             // A start time of 0 means "not blinking", so repeated hits while already low keep the
