@@ -471,7 +471,7 @@ public class StateGrapplingHook : State
                     && _usingHook != null && _usingHook.CanClimbUp && _usingHook.CanHookOn(playerBody, false) == true)
             {                
 				// UpMove is negated and passed as the climb target offset.
-				GameFlow.PlayerController.StateClimbUp.SetDestination(_usingHook.HookCollider, 1, -1.0f*(float)_usingHook.UpMove);
+				GameFlow.PlayerController.StateClimbUp.SetDestination(_usingHook.HookCollider, 1, -1.0f*_usingHook.UpMove);
                 return true;
             }
         }
