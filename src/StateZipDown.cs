@@ -179,7 +179,7 @@ public class StateZipDown : State {
 		{
 			climbing = true;
 			_isDown = false;
-			float speedModifier = _isIce ? ((float)ICE_CLIMBING_SPEED_MODIFIER) : 1;
+			float speedModifier = _isIce ? ICE_CLIMBING_SPEED_MODIFIER : 1;
 			// Climb speed is negative, meaning uphill: -5, or -1.5 on ice with the 0.3 modifier.
 			_currentZipDownVelocity = _maxZipClimbVelocity * -speedModifier;
 			acceleration = 0;
