@@ -339,7 +339,7 @@ public class TriggerArena : TriggerStatue
         uiContainer.UpdateChilds();
         
         // Start timer
-        _arenaHandler = (UIArenaHandler)_uiArenaTimer.GetComponent<UIArenaHandler>();
+        _arenaHandler = _uiArenaTimer.GetComponent<UIArenaHandler>();
         // The background shows only breakable spawners, which means the total minus the bosses.
         _arenaHandler.SetBackground(0, _spawnerCount-_bossSpawnerCount);
         _arenaHandler.StartTimer(_arenaStartTime, ActiveDuration);
@@ -370,7 +370,7 @@ public class TriggerArena : TriggerStatue
             
             // Hurt level is the dead share, for example 3 of 4 gives 0.75; zero spawners cannot
             // reach here because the list would be empty.
-            UpdateHurtLevel((float)_spawnerDeadCount / (float)_spawnerCount);
+            UpdateHurtLevel((float)_spawnerDeadCount / _spawnerCount);
         }
     }
 
