@@ -423,7 +423,7 @@ public class TriggerProtectionArena : TriggerStatue
 
             // Hurt level is the fraction of all spawners that are dead. Example: 3 of 4 gives
             // 0.75.
-            UpdateHurtLevel((float)_spawnerDeadCount / (float)_spawnerCount);
+            UpdateHurtLevel((float)_spawnerDeadCount / _spawnerCount);
         }
     }
 
