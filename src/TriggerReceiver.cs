@@ -119,7 +119,7 @@ public class TriggerReceiver: DataComponentAccessor
         _activation = (state == 1);
 
         // Special case for spawner
-        if((BaseSpawnerController)GetComponent<BaseSpawnerController>() != null)
+        if(GetComponent<BaseSpawnerController>() != null)
         {
             // if the spawn is condition on x event to be complete to spawn it will need to be activated when the level start to be able to spawn
             if(NbActivationsNeeded == 0 || ActiveByDefault == true || GetComponent<BaseSpawnerController>().SpawnOnDetection == true)
