@@ -600,7 +600,7 @@ public class TriggerStatue : TriggerCoopController
 		{
 			TriggerUpdate_SyncEvent triggerUpdateEvent = new TriggerUpdate_SyncEvent(receivedEvent); 
 			// Progress is the share of players who have interacted: 2 of 4 avatars gives 0.5.
-			_activationRatio = (float)triggerUpdateEvent.NbInteractions / (float)GameFlow.RoomManager.Avatars.Count; 
+			_activationRatio = (float)triggerUpdateEvent.NbInteractions / GameFlow.RoomManager.Avatars.Count; 
 
 			int HurtLevel = (int)Mathf.Floor(_activationRatio * 3); 
 			// Shifted so the first third of progress shows no effect: ratio 0.5 gives index 0, and
