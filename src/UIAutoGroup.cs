@@ -165,12 +165,12 @@ public class UIAutoGroup
     /// </summary>
     public string GetEstimatedTimeRemainingText()
     {
-        string minText = ((int)_secondsleft / 60 ).ToString();
+        string minText = (_secondsleft / 60 ).ToString();
         if (minText.Length < 2)
         {
             minText = "0" + minText;
         }
-        string secText = ((int)_secondsleft % 60 ).ToString();
+        string secText = (_secondsleft % 60 ).ToString();
         if (secText.Length < 2)
         {
             secText = "0" + secText;
