@@ -46,8 +46,8 @@ public class UIBaseBossLifeBar : UIEnemyLifeBar
 		{
 			// Ratios run from -1 (full health) to 0 (no health): 30 of 120 gives -1 + 0.25 =
 			// -0.75. With maxHealth 0 the previous ratios stay as they were.
-			_initialeRatio = -1f + (float)previousHealth / (float)maxHealth;			
-			_finalRatio = -1f + (float)currentHealth / (float)maxHealth;			
+			_initialeRatio = -1f + (float)previousHealth / maxHealth;			
+			_finalRatio = -1f + (float)currentHealth / maxHealth;			
 		}
 		
 		// The blink only plays while the bar is already shown, so the first hit before display
