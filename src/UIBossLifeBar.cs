@@ -68,8 +68,8 @@ public class UIBossLifeBar : UIEnemyLifeBar
 	{
 		if( maxHealth != 0 )
 		{
-			_initialeRatio = -1f + (float)previousHealth / (float)maxHealth;			
-			_finalRatio = -1f + (float)currentHealth / (float)maxHealth;			
+			_initialeRatio = -1f + (float)previousHealth / maxHealth;			
+			_finalRatio = -1f + (float)currentHealth / maxHealth;			
 		}
 		
 		if( _damageZone.GetDisplay() == true)
