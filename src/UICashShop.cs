@@ -696,7 +696,7 @@ public class UICashShop : UITrade2NPC
         {
             return CashShopFilterType.Clothes;
         }
-        return (((float)most / (float)itemCount) >= .5f) ? packType : CashShopFilterType.Supplies;
+        return (((float)most / itemCount) >= .5f) ? packType : CashShopFilterType.Supplies;
     }
 
     /// <summary>
@@ -741,7 +741,7 @@ public class UICashShop : UITrade2NPC
             }
             itemCount += contents[key];
         }
-        return (((float)most / (float)itemCount) > .5f) ? packType : CashShopFilterType.SurvivalPacks;
+        return (((float)most / itemCount) > .5f) ? packType : CashShopFilterType.SurvivalPacks;
     }
 
     /// <summary>
