@@ -400,7 +400,7 @@ public class UICashShopOld : UITrade2NPCOld
 
 		// For an empty or unknown pack this is 0/0, which gives NaN. The test against 0.5 then
 		// fails, so the pack falls back to Consumable.
-		float highestRatio = (float)highestCatalogCount / (float)totalItemCount;
+		float highestRatio = (float)highestCatalogCount / totalItemCount;
 		return (highestRatio > 0.5f) ? type : CashShopFilterType.Consumable;
 	}
 
