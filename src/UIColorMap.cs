@@ -38,8 +38,8 @@ public class UIColorMap : MonoBehaviour
         // Input has a bottom-left origin, so Y is flipped, then the point is scaled to the 800x600
         // virtual GUI space the window params use.
         Vector2 guiPosition = GUIUtility.ScreenToGUIPoint(new Vector2(Input.mousePosition.x, Screen.height - Input.mousePosition.y));
-        guiPosition.x = guiPosition.x * (800f / (float)Screen.width);
-        guiPosition.y = guiPosition.y * (600f / (float)Screen.height);
+        guiPosition.x = guiPosition.x * (800f / Screen.width);
+        guiPosition.y = guiPosition.y * (600f / Screen.height);
 
         // If the mouse is in one of the button
         if (_associatedUIComponent.MouseInsideUI)
