@@ -97,7 +97,7 @@ public class UICooldownTimerOverlay : UIContainer
             return 1.0f;
         }
 
-        return Mathf.Clamp01((float)this.GetElapsedDuration() / (float)duration);
+        return Mathf.Clamp01((float)this.GetElapsedDuration() / duration);
     }
     
     public int GetRemainingDuration()
