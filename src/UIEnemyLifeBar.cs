@@ -92,8 +92,8 @@ public class UIEnemyLifeBar : MonoBehaviour
 			// Ratios run from -1 (empty) to 0 (full), so the meter width is the missing part of
 			// the bar as a negative width. Example: 30 of 120 health gives -0.75, or -51 pixels of
 			// the 68-pixel bar.
-			_initialeRatio = -1f + (float)previousHealth/(float)maxHealth;
-			_finalRatio = -1f + (float)currentHealth/(float)maxHealth;
+			_initialeRatio = -1f + (float)previousHealth/maxHealth;
+			_finalRatio = -1f + (float)currentHealth/maxHealth;
 		}
 
 		if(!_damageZone.GetDisplay())
