@@ -92,8 +92,8 @@ public class UIHealthLabel : UILabel
 			{
 				// Ratios lie in [-1, 0], where 0 means full health and -1 means empty. This one is
 				// based on the old health but the new maximum.
-				_initialeRatio = -1f + (float)_currentHealth / (float)maxHealth;
-				_finalRatio = -1f + (float)health / (float)maxHealth;
+				_initialeRatio = -1f + (float)_currentHealth / maxHealth;
+				_finalRatio = -1f + (float)health / maxHealth;
 			}
 			
 			_currentHealth = health;
