@@ -43,8 +43,8 @@ public class UIIceTrollBossLifeBar : UIBaseBossLifeBar
 		// Zero max armor keeps the previous ratios.
 		if(maxArmorHealth != 0)
 		{
-			_armorInitialeRatio = -1f + (float)previousArmorHealth/(float)maxArmorHealth;
-			_armorFinalRatio = -1f + (float)currentArmorHealth/(float)maxArmorHealth;
+			_armorInitialeRatio = -1f + (float)previousArmorHealth/maxArmorHealth;
+			_armorFinalRatio = -1f + (float)currentArmorHealth/maxArmorHealth;
 		}
 		
 		// The blink only plays while the boss bar is visible. The meter width is updated either
