@@ -564,7 +564,7 @@ public class UIInventory : UIBaseInventory, IInspectable
             int maximumHealth = GameGlobals.CharacterInfos.PetMaximumEnergy;
             // A maximum energy of 0 gives an infinite or NaN ratio, so the bar scale depends on a
             // positive maximum. Example: 30 / 120 = 0.25 of the initial width.
-            float petPercentage = (float)currentPetHealth / (float)maximumHealth;
+            float petPercentage = (float)currentPetHealth / maximumHealth;
 
             _petEnergyBg.SetDisplay(display);
             _petEnergyBar.SetDisplay(display);
