@@ -271,7 +271,7 @@ public class UILevelUpMenu : MonoBehaviour, IInspectable
             List<BadgeCompletedPopup.BadgeCompletedPopupData> popupDatas = new List<BadgeCompletedPopup.BadgeCompletedPopupData>();
             popupDatas.Add(_badgeCompletedPopupData);
             _badgeCompletedPopupData = null;
-            ((BadgeCompletedPopup)GameFlow.HUDWindow.BadgeCompletedPopup.Menu.GetComponent<BadgeCompletedPopup>()).SetPopupData(popupDatas);
+            GameFlow.HUDWindow.BadgeCompletedPopup.Menu.GetComponent<BadgeCompletedPopup>().SetPopupData(popupDatas);
         }
     }
 
