@@ -779,7 +779,7 @@ public class UILoading : MonoBehaviour
 				if ( texture != null )
 				{
 					// The ad and its container are sized to the ad texture's pixel size.
-					Vector2 size = new Vector2( (float)texture.width, (float) texture.height );
+					Vector2 size = new Vector2( texture.width, texture.height );
 					asLabel.SetScale( size );
 					_adsMessageContainer.SetScale( size );
 				}
