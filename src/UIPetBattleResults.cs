@@ -439,7 +439,7 @@ public class UIPetBattleResults : MonoBehaviour
 			// fraction is dropped.
 			if (_medalSet)
 			{
-				float percentage = (float)achievement.TotalProgress / (float)achievement.TotalForCompletion;
+				float percentage = (float)achievement.TotalProgress / achievement.TotalForCompletion;
 				if (percentage <= _medalPercentage)
 				{
 					return;
@@ -448,7 +448,7 @@ public class UIPetBattleResults : MonoBehaviour
 
 			_medalSet = true;
 			_medalName = achievement.Title + " " + achievement.TotalProgress + "/" + achievement.TotalForCompletion;
-			_medalPercentage = (float)achievement.TotalProgress / (float)achievement.TotalForCompletion;
+			_medalPercentage = (float)achievement.TotalProgress / achievement.TotalForCompletion;
 
 			// If the screen is already open, the medal bubble is placed now; if not,
 			// InitPetResultsUI shows it from the stored fields.
