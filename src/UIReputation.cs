@@ -221,7 +221,7 @@ public class UIReputation : MonoBehaviour
 		int xpForNextLevel = reputationForNextLevel - reputationForCurrentLevel;
 		// Share of the current level already earned: 150 at a 100 to 300 level is 0.25. A
 		// zero-width level counts as full.
-		float durationPercent = xpForNextLevel == 0 ? 1.0f : (((float)reputation - (float)reputationForCurrentLevel) / ((float)reputationForNextLevel - (float)reputationForCurrentLevel));
+		float durationPercent = xpForNextLevel == 0 ? 1.0f : (((float)reputation - reputationForCurrentLevel) / ((float)reputationForNextLevel - reputationForCurrentLevel));
 		_repBarSize = durationPercent * _maxBarSize;
 		
 		// save bar state for level up blink
