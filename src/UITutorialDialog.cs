@@ -152,7 +152,7 @@ public class UITutorialDialog : MonoBehaviour
             _arrow.RenderWindow.WindowParams.x = Mathf.Clamp(_arrow.RenderWindow.WindowParams.x, 0, 800 - _arrow.RenderWindow.WindowParams.width);
             _arrow.RenderWindow.WindowParams.y = area.y;
 
-            _hintWindowContainer.RenderWindow.WindowParams.x = _arrow.RenderWindow.WindowParams.x + (float)_arrow.RenderWindow.WindowParams.width / 2f - _backgroundMiddle.RenderWindow.WindowParams.width / 2;
+            _hintWindowContainer.RenderWindow.WindowParams.x = _arrow.RenderWindow.WindowParams.x + _arrow.RenderWindow.WindowParams.width / 2f - _backgroundMiddle.RenderWindow.WindowParams.width / 2;
             // Centers the bubble on the arrow using the middle slice width, and clamps it to the
             // same 800-wide screen.
             _hintWindowContainer.RenderWindow.WindowParams.x = Mathf.Clamp(_hintWindowContainer.RenderWindow.WindowParams.x, 0, 800 - _backgroundMiddle.RenderWindow.WindowParams.width);
