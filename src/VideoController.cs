@@ -179,7 +179,7 @@ public class VideoController : MonoBehaviour
             renderer.enabled = true;
             // The quad is stretched to the screen. For example, a 1280x720 screen with a 640x360
             // movie gives a scale of (2, 1, 2).
-            Vector3 lScale = new Vector3((float)Screen.width / (float)movie.width, 1, (float)Screen.height / (float)movie.height);
+            Vector3 lScale = new Vector3((float)Screen.width / movie.width, 1, (float)Screen.height / movie.height);
             gameObject.active = true;
             gameObject.transform.localScale = lScale;
 
