@@ -276,7 +276,7 @@ public class LauncherController : DataComponentAccessor {
         }
         else
         {
-            // fix bug #22999 (80) (launcher angle is not reset for other players)
+            // the launcher angle is not reset for other players otherwise
             if (_currentAngle != 0)
             {
                 float currentSign = Mathf.Sign(-_currentAngle);

@@ -222,7 +222,7 @@ public class LocalAnimationPlayer : DataComponentAccessor
                                                                    GameFlow.PlayerController.transform.position.y, 
                                                                    GameFlow.PlayerController.transform.position.z);
 
-        // HACK for bug 4086 - because the player is moved it may land on its own marker
+        // HACK - because the player is moved it may land on its own marker
         GameFlow.PlayerController.GetComponent<MovingPlatformClient>().ResetOnPlatform();
 
         if (InteractionStart != null)

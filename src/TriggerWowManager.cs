@@ -280,7 +280,7 @@ public class TriggerWowManager : DataComponentAccessor
             GameFlow.MusicController.PlayBattleEndMusic(true, MusicDefines.MusicPlayMode.Once, MusicDefines.PlayingPriority.Medium);
         }
         // The spider's box collider becomes a trigger so it no longer blocks movement.
-        _spider.GetComponent<BoxCollider>().isTrigger = true; // Required at Bug #33418
+        _spider.GetComponent<BoxCollider>().isTrigger = true;
         Destroy(_door);
         OpenDoor();
     }

@@ -313,7 +313,7 @@ public class UIGiftingCard : MonoBehaviour
 		}
 		else if(GameFlow.HUDWindow.Inventory.Menu != null)
 		{
-				// JIRA78694 - show the normal message for ingredient 
+				// show the normal message for ingredient 
 				message = string.Format(_msgGiftGuestPassConfirmation, _recipient);
 		}
 		else
