@@ -32,12 +32,12 @@ public class CollidableFxInteractionObject : MonoBehaviour
     {
         // Ground pieces keep their own AudioSource. Other interactables use the parent's, so the
         // parent must exist and is given a source if it lacks one.
-        var gameObject = (this is GroundController) ? this.gameObject : this.transform.parent.gameObject;
-        _audioSource = gameObject.GetComponent<AudioSource>();
+        var audioObject = (this is GroundController) ? this.gameObject : this.transform.parent.gameObject;
+        _audioSource = audioObject.GetComponent<AudioSource>();
 
         if (_audioSource == null)
         {
-            _audioSource = (AudioSource) gameObject.AddComponent(typeof (AudioSource));
+            _audioSource = (AudioSource) audioObject.AddComponent(typeof (AudioSource));
         }
 
         SetupVfx();
