@@ -163,10 +163,10 @@ public class CompanionTriggerController : DataComponentAccessor
         {
             if (_cameraZone == null && CameraShotId != -1)
             {
-                GameObject gameObject = GameFlow.GetSceneObject(CameraShotId.ToString());
-                if (gameObject != null)
+                GameObject cameraZoneObject = GameFlow.GetSceneObject(CameraShotId.ToString());
+                if (cameraZoneObject != null)
                 {
-                    _cameraZone = gameObject.GetComponent<CameraZone>();
+                    _cameraZone = cameraZoneObject.GetComponent<CameraZone>();
                 }
             }
             return _cameraZone;
@@ -180,10 +180,10 @@ public class CompanionTriggerController : DataComponentAccessor
             // Same lazy lookup as CameraZone; -1 means no music change.
             if (_musicController == null && MusicChangeId != -1)
             {
-                GameObject gameObject = GameFlow.GetSceneObject(MusicChangeId.ToString());
-                if (gameObject != null)
+                GameObject musicObject = GameFlow.GetSceneObject(MusicChangeId.ToString());
+                if (musicObject != null)
                 {
-                    _musicController = gameObject.GetComponent<MusicController>();
+                    _musicController = musicObject.GetComponent<MusicController>();
                 }
             }
             return _musicController;
