@@ -67,8 +67,8 @@ public class HazardCollider : CollidableFxInteractionObject
     /// </summary>
     public void OnTriggerExit(Collider monkey)
     {
-        var gameObject = monkey.gameObject;
-        var monkeyManager = gameObject.GetComponent<MonkeyManager>();
+        var monkeyObject = monkey.gameObject;
+        var monkeyManager = monkeyObject.GetComponent<MonkeyManager>();
         if (monkeyManager != null)
         {
             monkeyManager.ForcePreventMonkeyToMoveOnZ();
