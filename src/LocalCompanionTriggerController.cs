@@ -36,11 +36,11 @@ public class LocalCompanionTriggerController : DataComponentAccessor
             if (GameFlow.Player.GetComponent<StateMachine>().GetCurrentState().GetType() == typeof(StateIdle))
             {
                 // The target must have a LocalAnimationPlayer, otherwise PlayStart throws on null.
-                GameObject gameObject = GameFlow.GetSceneObject(NotifyObjectId.ToString());
+                GameObject notifyObject = GameFlow.GetSceneObject(NotifyObjectId.ToString());
 
-                if (gameObject != null)
+                if (notifyObject != null)
                 {
-                    LocalAnimationPlayer localAnimationPlayer = gameObject.GetComponent<LocalAnimationPlayer>();
+                    LocalAnimationPlayer localAnimationPlayer = notifyObject.GetComponent<LocalAnimationPlayer>();
 
                     localAnimationPlayer.PlayStart();
 
