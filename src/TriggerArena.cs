@@ -308,16 +308,16 @@ public class TriggerArena : TriggerStatue
 
         foreach (string objectId in _objectIds)
         {
-            GameObject gameObject = GameFlow.GetSceneObject(objectId);
-            if (gameObject != null && gameObject.GetComponent<BaseSpawnerController>() != null)
+            GameObject sceneObject = GameFlow.GetSceneObject(objectId);
+            if (sceneObject != null && sceneObject.GetComponent<BaseSpawnerController>() != null)
             {
                 GameObject orb = (GameObject)Instantiate(ActivationEnergyOrb, transform.position, Quaternion.identity);
-                orb.SendMessage("LaunchItem", gameObject, SendMessageOptions.DontRequireReceiver);
+                orb.SendMessage("LaunchItem", sceneObject, SendMessageOptions.DontRequireReceiver);
 
-                BaseSpawnerController spawner = gameObject.GetComponent<BaseSpawnerController>();
+                BaseSpawnerController spawner = sceneObject.GetComponent<BaseSpawnerController>();
                 if (spawner != null)
                 {
-                    if (gameObject.GetComponent<BreakableObjStatus>() == null)
+                    if (sceneObject.GetComponent<BreakableObjStatus>() == null)
                     {
                         _bossSpawnerCount++;
                     }
