@@ -80,10 +80,10 @@ public class TutorialObjectInteraction : UIBaseTurorialInteraction
     {
         foreach (int id in ObjectId)
         {
-            GameObject gameObject	= GameFlow.GetSceneObject(id.ToString());
+            GameObject tutorialObject	= GameFlow.GetSceneObject(id.ToString());
 
-            if (gameObject != null && !_tutorialObjects.Contains(gameObject))
-                _tutorialObjects.Add(gameObject);
+            if (tutorialObject != null && !_tutorialObjects.Contains(tutorialObject))
+                _tutorialObjects.Add(tutorialObject);
         }
     }
 
