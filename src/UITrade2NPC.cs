@@ -777,20 +777,20 @@ public class UITrade2NPC : TutorialElement, IUIDropdownMenu, IInspectable
                 _currentWeaponObject = (GameObject)Instantiate(itemObject, Vector3.zero, Quaternion.identity);
             }
             CustomAvatarController customAvatarController = _paperMonkey.GetComponent<CustomAvatarController>();
-            GameObject gameObject = null;
+            GameObject weaponObject = null;
             if (_currentWeaponObject != null)
             {
-                gameObject = _currentWeaponObject;
+                weaponObject = _currentWeaponObject;
             }
             else // In the case of the weapon being the fan we need the instatiated object to work, but keep it hidden.
             {
-                gameObject = itemObject;
+                weaponObject = itemObject;
             }
             if (paperdollAnimation != null)
             {
-                WeaponController weapon = gameObject.GetComponent<WeaponController>();
-                ExplodableController explodable = gameObject.GetComponent<ExplodableController>();
-                MeleeWeaponController meleeWeapon = gameObject.GetComponent<MeleeWeaponController>();
+                WeaponController weapon = weaponObject.GetComponent<WeaponController>();
+                ExplodableController explodable = weaponObject.GetComponent<ExplodableController>();
+                MeleeWeaponController meleeWeapon = weaponObject.GetComponent<MeleeWeaponController>();
 
                 if (meleeWeapon != null)
                 {
