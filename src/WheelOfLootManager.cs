@@ -55,14 +55,14 @@ public class WheelOfLootManager : MonoBehaviour {
 
     public void OnWheelOfLootDisplay(List<Item> itemsLooted, List<ItemDescription> lootableItems, string gameObjectID, bool isDebug) {
 
-        GameObject gameObject = GameFlow.GetSceneObject(gameObjectID);
-        BreakableObjStatus breakableObjStatus = gameObject == null ? null : gameObject.GetComponent<BreakableObjStatus>();
-        BaseChestController chestController = gameObject == null ? null : gameObject.GetComponent<BaseChestController>();
+        GameObject sceneObject = GameFlow.GetSceneObject(gameObjectID);
+        BreakableObjStatus breakableObjStatus = sceneObject == null ? null : sceneObject.GetComponent<BreakableObjStatus>();
+        BaseChestController chestController = sceneObject == null ? null : sceneObject.GetComponent<BaseChestController>();
         OnWheelOfLootDone    doneCB = null;
         if (chestController != null && chestController.IsLoyaltyChest) {
             doneCB = new OnWheelOfLootDone(chestController.WheelOfLootDoneCB);
         }
-        Vector3 positionWheel = gameObject == null ? GameFlow.Player.transform.position : gameObject.transform.position;
+        Vector3 positionWheel = sceneObject == null ? GameFlow.Player.transform.position : sceneObject.transform.position;
 
         OnWheelOfLootDisplay(itemsLooted, lootableItems, positionWheel, breakableObjStatus == null ? "VictoryLoot" : string.Empty, doneCB, isDebug);
     }
