@@ -23,11 +23,11 @@ public class KitsuneBossController : BossController
 		base.SetPhaseSync(syncEvent);
 		if (this._runeSlave == null)
 		{
-			GameObject gameObject = GameObject.Find("RuneSlaveAIComponent_50");
-			if (gameObject)
+			GameObject runeSlaveObject = GameObject.Find("RuneSlaveAIComponent_50");
+			if (runeSlaveObject)
 			{
-				this._runeSlave = gameObject.GetComponent<InterObjStatus>();
-				this._runeSlaveRenderer = gameObject.transform.GetComponentInChildren<MeshRenderer>();
+				this._runeSlave = runeSlaveObject.GetComponent<InterObjStatus>();
+				this._runeSlaveRenderer = runeSlaveObject.transform.GetComponentInChildren<MeshRenderer>();
 			}
 		}
 		switch (this._currentAttack)
