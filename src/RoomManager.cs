@@ -1348,14 +1348,14 @@ public class RoomManager : UnityEngine.MonoBehaviour
     {
         if (this._avatars.ContainsKey(userId))
         {
-            UnityEngine.GameObject gameObject = this._avatars[userId];
-            if (GameFlow.SceneObjects.ContainsKey(gameObject.name))
+            UnityEngine.GameObject avatar = this._avatars[userId];
+            if (GameFlow.SceneObjects.ContainsKey(avatar.name))
             {
-                GameFlow.SceneObjects.Remove(gameObject.name);
+                GameFlow.SceneObjects.Remove(avatar.name);
             }
-            gameObject.SendMessage("OnDisable");
-            UnityEngine.Object.Destroy(gameObject.gameObject);
-            int characterIDFromGameObject = this.GetCharacterIDFromGameObject(gameObject);
+            avatar.SendMessage("OnDisable");
+            UnityEngine.Object.Destroy(avatar.gameObject);
+            int characterIDFromGameObject = this.GetCharacterIDFromGameObject(avatar);
             string characterNameFromCharacterID = this.GetCharacterNameFromCharacterID(characterIDFromGameObject);
             this._characterNameToID.Remove(characterNameFromCharacterID);
             this._characterIDToUserID.Remove(characterIDFromGameObject);
