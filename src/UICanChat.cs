@@ -326,8 +326,8 @@ public class UICanChat : MonoBehaviour
 	{
 		// CannedChatItemPrefab is indexed by tab (0 to 2), so the array must hold a prefab for
 		// each tab used.
-		GameObject gameObject = UnityEngine.Object.Instantiate(this.CannedChatItemPrefab[tab]) as GameObject;
-		UIButton button = gameObject.GetComponent<UIButton>();
+		GameObject itemObject = UnityEngine.Object.Instantiate(this.CannedChatItemPrefab[tab]) as GameObject;
+		UIButton button = itemObject.GetComponent<UIButton>();
 		button.SoundOnClick = "OnScroll";
 		button.Content.text = text;
 		button.RenderWindow.WindowParams.y = posY;
@@ -415,9 +415,9 @@ public class UICanChat : MonoBehaviour
 		// frame.
 		for (int i = this._listButton.Count - 1; i >= 0; i--)
 		{
-			GameObject gameObject = this._listButton[i].gameObject;
+			GameObject buttonObject = this._listButton[i].gameObject;
 			this._listButton.Remove(this._listButton[i]);
-			UnityEngine.Object.DestroyImmediate(gameObject);
+			UnityEngine.Object.DestroyImmediate(buttonObject);
 		}
 		Component[] labels = this._canChatContainer.transform.GetComponentsInChildren<UILabel>();
 		for (int j = 0; j < labels.Length; j++)
