@@ -9,10 +9,10 @@ public class UIColorSliders : MonoBehaviour
     public void Start()
 	{
         // The swatch child is optional. Without it, color changes are still sent upward.
-        Transform transform = this.transform.FindChild("2_ColorDisplay");
-        if (transform != null)
+        Transform colorDisplay = this.transform.FindChild("2_ColorDisplay");
+        if (colorDisplay != null)
         {
-            _uiDisplayLabel = transform.GetComponent<UILabel>();
+            _uiDisplayLabel = colorDisplay.GetComponent<UILabel>();
             _uiDisplayLabel.SetColor(_color);
         }
 	}
