@@ -324,8 +324,8 @@ public class UIGiftingWrapSelection : MonoBehaviour
 	{
 		_mainContainer.SetDisplay(true);
 		_uiNextButton.SetDisplay(true);
-		GameObject gameObject = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(name);
-		GiftingWrapSettings wrapSettings = gameObject.GetComponent<GiftingWrapSettings>();
+		GameObject wrapsAsset = (GameObject)GameFlow.SceneData.AssetBundleDownloadManager.GetMainAsset(name);
+		GiftingWrapSettings wrapSettings = wrapsAsset.GetComponent<GiftingWrapSettings>();
 		for (int i = 0; i < wrapSettings.WrapsSettings.Count; i++)
 		{
 			if (wrapSettings.WrapsSettings[i].CanBeGiftedByPlayers)
