@@ -1,21 +1,22 @@
 using System;
 
 /// <summary>
-/// Carries one AI action: position, speed factor, behaviour, target position, direction, an
-/// awareness flag and an ability index.
+/// Carries one AI action: position, speed factor, behaviour id and arguments, target position,
+/// direction, an awareness flag and an ability index.
 /// </summary>
 public class AIDo_SyncEvent : SyncEvent
 {
 	public AIDo_SyncEvent(string targetID, float triggerTime, float posX, float posY
-		, float speedFactor, string behavior, float targetPosX, float targetPosY
+		, float speedFactor, int behaviorId, string behaviorArgs, float targetPosX, float targetPosY
 		, int dir, bool awareMode, int abilityIdx)
 		: base(targetID, SyncEvent.EventType.AIDo, triggerTime)
 	{
-		// Nine slots in a fixed order, and each getter unboxes by index.
+		// Ten slots in a fixed order, and each getter unboxes by index.
 		_eventDataList.Add(posX);
 		_eventDataList.Add(posY);
 		_eventDataList.Add(speedFactor);
-		_eventDataList.Add(behavior);
+		_eventDataList.Add(behaviorId);
+		_eventDataList.Add(behaviorArgs);
 		_eventDataList.Add(targetPosX);
 		_eventDataList.Add(targetPosY);
 		_eventDataList.Add(dir);

@@ -101,6 +101,19 @@ namespace Game.Tests
             }
         }
 
+        // an enemy's action built from its fields reads back, after its way over the wire, the behaviour, target, direction and
+        // awareness that AIController takes from it
+        [Fact]
+        public void AIDoEventBuiltFromItsFieldsReadsBackAfterTheWire()
+        {
+            var sent = new AIDo_SyncEvent("ENM_1", 2f, 1f, 2f, 1.5f, 3, "Death", 7f, 8f, -1, true, 0);
+            string[] fields = sent.EncodeData().Split('&');
+            var wire = new SyncEvent(fields[0], SyncEvent.EventType.AIDo, 2f);
+            wire.DecodeData(fields);
+            var got = new AIDo_SyncEvent(wire);
+            Assert.Equal("3 Death 7 8 -1 True", got.Sync_BehaviorId + " " + got.Sync_BehaviorArgs + " " + got.Sync_TargetPosX + " " + got.Sync_TargetPosY + " " + got.SyncInit_Dir + " " + got.Sync_AwareMode);
+        }
+
         // a player entering the room later counts the same room time as the one already in it, so that the events that
         // each stamps on its clock are played by the other as they come (EventController holds an event until its time)
         [Fact]
