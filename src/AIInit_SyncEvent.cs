@@ -7,8 +7,8 @@ using System;
 public class AIInit_SyncEvent : SyncEvent
 {
 	public AIInit_SyncEvent(string targetID, float triggerTime
-		, float posX, float posY, float posZ
-		, float spawnPosX, float spawnPosY
+		, float posX, float posY
+		, float spawnPosX, float spawnPosY, float spawnPosZ
 		, float progressRatio, int health, int maxHealth
 		, float healthModifier, float scaleModifier, float resistanceModifier
 		, int stars, int level
@@ -20,9 +20,9 @@ public class AIInit_SyncEvent : SyncEvent
 		// strings.
 		_eventDataList.Add(posX);
 		_eventDataList.Add(posY);
-		_eventDataList.Add(posZ);
 		_eventDataList.Add(spawnPosX);
 		_eventDataList.Add(spawnPosY);
+		_eventDataList.Add(spawnPosZ);
 		_eventDataList.Add(progressRatio);
 		_eventDataList.Add(health);
 		_eventDataList.Add(maxHealth);
