@@ -1489,6 +1489,9 @@ public static class GameFlow
         // The target must exist in GameFlowScenes for the active flow, or the indexer throws
         // KeyNotFoundException.
         LevelType nextLevel = GetNextLevel(Manager.CurrentLevel);
+        // The flow's last scene has no next level to load.
+        if (nextLevel == Manager.CurrentLevel)
+            return;
 
         // "Requested" is one of the conditions, so the load starts only if every other condition
         // of that level is already true.
@@ -1646,9 +1649,9 @@ public static class GameFlow
         {
             if (iterator.Current.Key == currentLevel)
             {
-                iterator.MoveNext();
-
-                result = iterator.Current.Key;
+                // The last scene has no next and returns itself.
+                if (iterator.MoveNext())
+                    result = iterator.Current.Key;
                 break;
             }
         }
@@ -2111,8 +2114,10 @@ public static class GameFlow
             }
             else
             {
-                // The best-result handler stays subscribed while the queue drains. It is removed
-                // only once the queue is empty.
+                // The best-result handler stays subscribed while the queue drains, and is added here
+                // after a Monkey Blast request; it is removed only once the queue is empty.
+                GameGlobals.MinigameHandler.OnBestResultForLevel -= OnBestResultForLevel;
+                GameGlobals.MinigameHandler.OnBestResultForLevel += OnBestResultForLevel;
                 GameGlobals.MinigameHandler.SendGetBestResultForLevel(levelName);
             }
         }

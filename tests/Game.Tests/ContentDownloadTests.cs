@@ -52,6 +52,24 @@ namespace Game.Tests
             }
         }
 
+        // The downloader's flow holds its one scene, whose next is itself (the flow's last scene has no other), not a level
+        // outside the flow that LoadNextLevel cannot find.
+        [Fact]
+        public void TheDownloadersOnlySceneIsItsOwnNext()
+        {
+            var before = GameFlow.GameFlowScenes.ToList();
+            try
+            {
+                GameFlow.SetGameFlow(GameFlow.GameFlowType.Downloader);
+                Assert.Equal(GameFlow.LevelType.Init, GameFlow.GetNextLevel(GameFlow.LevelType.Init));
+            }
+            finally
+            {
+                GameFlow.GameFlowScenes.Clear();
+                foreach (var scene in before) GameFlow.GameFlowScenes.Add(scene.Key, scene.Value);
+            }
+        }
+
         // A loading hint's title and text are ids of its dictionary: read before it, the hints stay empty.
         [Fact]
         public void LoadingHintsAreReadOnlyAfterTheirDictionary()

@@ -259,6 +259,38 @@ namespace Game.Tests
             }
         }
 
+        // A minigame's best time asked while the Monkey Blast distance is in flight is answered after it, and the next ask
+        // is sent, not queued for ever.
+        [Fact]
+        public void ABestTimeAskedBehindTheMonkeyBlastDistanceIsAnsweredAndTheNextIsSent()
+        {
+            var graph = new UnityEngine.GameObject("WorldGraph").AddComponent<WorldGraphXML>();
+            graph.ReadDescriptionXml("<levels><level id='5' name='MonkeyBlaster' level_type='MonkeyBlast'/><level id='7' name='Race' level_type='MAP_MINIGAME'/></levels>");
+            WorldGraphXML graphBefore = GameFlow.WorldGraph;
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                Enter(server);
+                int answers = 0;
+                MinigameHandler.OnBestResultForLevelDelegate onBest = time => Interlocked.Increment(ref answers);
+                GameGlobals.MinigameHandler.OnBestResultForLevel += onBest;
+                try
+                {
+                    GameFlow.WorldGraph = graph;
+                    GameFlow.QueueBestTimeRequest("MonkeyBlaster", null);
+                    GameFlow.QueueBestTimeRequest("Race", null);   // queued behind the distance
+                    Assert.True(WaitFor(() => answers == 1));
+                    GameFlow.QueueBestTimeRequest("Race", null);
+                    Assert.True(WaitFor(() => answers == 2));
+                }
+                finally
+                {
+                    GameGlobals.MinigameHandler.OnBestResultForLevel -= onBest;
+                    GameFlow.WorldGraph = graphBefore;
+                    UnityEngine.Object.DestroyImmediate(graph.gameObject);
+                }
+            }
+        }
+
         [Fact]
         public void BoughtMonkeyBlastPlaysAreTheMaxForAThousandBananasWhenNoneAreLeft()
         {
