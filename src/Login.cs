@@ -177,6 +177,7 @@ public class Login : MonoBehaviour
 			else
 			{
 				httpFailure = true;
+				ret = false;
 			}
 		}
 		catch (System.Threading.ThreadAbortException tae)
@@ -276,8 +277,8 @@ public class Login : MonoBehaviour
 		StringBuilder json = new StringBuilder();
         byte[] buffer = new byte[8192];
 		ASCIIEncoding encoding = new ASCIIEncoding();
-		string parms = "username=" + username;
-		parms += "&password="+ password;
+		string parms = "username=" + Uri.EscapeDataString(username);
+		parms += "&password="+ Uri.EscapeDataString(password);
 		byte[] data = encoding.GetBytes(parms);
 
 		HttpWebRequest myReq = (HttpWebRequest)WebRequest.Create(url);
@@ -348,7 +349,7 @@ public class Login : MonoBehaviour
         byte[] buffer = new byte[8192];
 		ASCIIEncoding encoding = new ASCIIEncoding();
 
-		string parms = "username=" + username;
+		string parms = "username=" + Uri.EscapeDataString(username);
 		parms += "&uuid=" + uuid;
 		parms += "&authToken=" + authtoken;
 

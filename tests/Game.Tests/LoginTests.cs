@@ -30,6 +30,31 @@ namespace Game.Tests
             }
         }
 
+        // The web login (Login.StartDLCLogin) admits a password holding the form's own characters and reports a wrong one.
+        [Fact]
+        public void WebLoginAdmitsAPasswordWithFormCharactersAndReportsAWrongOne()
+        {
+            using (var server = new ServerFixture("tester", "tester1"))
+            {
+                var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                free.Start();
+                int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
+                free.Stop();
+                lock (server.World.Lock) server.World.FindAccount("tester")["password"] = "te&st+1";
+                using (var site = new GameServer.WebSite(System.IO.Path.Combine(System.AppContext.BaseDirectory, "www"), port, server.World, server.Port))
+                {
+                    site.Start();
+                    var login = new UnityEngine.GameObject("Login").AddComponent<Login>();
+                    try
+                    {
+                        Assert.True(login.StartDLCLogin("127.0.0.1:" + port, "tester", "te&st+1"));
+                        Assert.False(login.StartDLCLogin("127.0.0.1:" + port, "tester", "wrong"));
+                    }
+                    finally { UnityEngine.Object.DestroyImmediate(login.gameObject); }
+                }
+            }
+        }
+
         // The launcher starts the game with the name "." and a one-use login key (login.sid).
         [Fact]
         public void LoginWithALauncherKeyLogsIn()
