@@ -1258,6 +1258,7 @@ public class HousingManager : MonoBehaviour
                     PlacedItems[cs] = PlacedItems[cn];
                     PlacedItem p = PlacedItems[cs];
                     p.gridSlot = tmp;
+                    PlacedItems[cs] = p;
                     stack++;
                 }
                 // In PlacedItemFootprints only the top key is removed. Lower entries there still

@@ -408,6 +408,29 @@ namespace Game.Tests
             }
         }
 
+        // Taking the middle item of a stack of three (HousingManager.PickupItem) moves the one above it down: it takes the
+        // slot's name too, so the house saves it where it now stands and puts it back there.
+        [Fact]
+        public void AnItemMovedDownAStackTakesItsNewSlotsName()
+        {
+            var house = new UnityEngine.GameObject("House");
+            house.SetActive(false);   // its Awake and Start build the rooms
+            try
+            {
+                HousingManager manager = house.AddComponent<HousingManager>();
+                for (int i = 1; i <= 3; i++)
+                {
+                    manager.PlacedItems.Add("RM1_3.2_" + i, new HousingManager.PlacedItem { gridSlot = "RM1_3.2_" + i, itemName = "Chair_" + i });
+                }
+                typeof(HousingManager).GetMethod("RemovePlacedItem", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(manager, new object[] { "RM1_3.2", 2 });
+                Assert.Equal("RM1_3.2_1=Chair_1, RM1_3.2_2=Chair_3", string.Join(", ", manager.PlacedItems.Values.Select(p => p.gridSlot + "=" + p.itemName)));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(house);
+            }
+        }
+
         // The local player stays the object the game holds across a level's character data, and takes that data: it spawns
         // at the entered level's spawn point (the character data of the login had none).
         [Fact]
