@@ -126,8 +126,8 @@ public class SpiderBossController : AIStateMachine, IFlashableObject
         // Runs once. If the boss is already at zero health (for example when joining after the
         // kill), it is made visible and sent straight into its death.
         if (_enemy != null && !_initCheck) {
+            _initCheck = true;
             if (_interObjStatus.Health == 0) {
-                _initCheck = true;
                 _renderer.enabled = true;
                 GetComponent<AIStateSpiderRetreat>().Die();
             }

@@ -173,6 +173,49 @@ namespace Game.Tests
             }
         }
 
+        // The spider boss's first update sends a boss already at zero health (joined after the kill) into its death; a boss
+        // seen alive then and killed in play dies by its retreat state alone, not a second time from that check.
+        [Fact]
+        public void SpiderBossKilledInPlayIsNotSentIntoItsDeathAgain()
+        {
+            var boss = new GameObject("Boss");
+            boss.SetActive(false);   // its Start needs the boss's model; the test sets what Update reads
+            var body = new GameObject("Body");
+            var rope = new GameObject("Rope");
+            try
+            {
+                System.Reflection.BindingFlags field = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                boss.AddComponent<BoxCollider>();
+                AnimationController animation = boss.AddComponent<AnimationController>();
+                InterObjStatus status = boss.AddComponent<InterObjStatus>();
+                AIStateSpiderRetreat retreat = boss.AddComponent<AIStateSpiderRetreat>();
+                SpiderBossController spider = boss.AddComponent<SpiderBossController>();
+                SkinnedMeshRenderer renderer = body.AddComponent<SkinnedMeshRenderer>();
+                renderer.enabled = false;
+                typeof(SpiderBossController).GetField("_enemy", field).SetValue(spider, boss.AddComponent<EnemyController>());
+                typeof(SpiderBossController).GetField("_interObjStatus", field).SetValue(spider, status);
+                typeof(SpiderBossController).GetField("_renderer", field).SetValue(spider, renderer);
+                typeof(SpiderBossController).GetField("_flashableObject", field).SetValue(spider, new FlashableObject());
+                MeshRenderer ropeRenderer = rope.AddComponent<MeshRenderer>();
+                ropeRenderer.material = new Material((Shader)null);
+                typeof(SpiderBossController).GetField("_ropeRenderer", field).SetValue(spider, ropeRenderer);
+                typeof(SpiderBossController).GetField("_ropeTransform", field).SetValue(spider, rope.transform);
+                typeof(AIStateSpiderRetreat).GetField("_spiderController", field).SetValue(retreat, spider);
+                typeof(AIState).GetField("_animationController", field).SetValue(retreat, animation);
+
+                status.Health = 5;
+                spider.Update();   // joined alive
+                status.Health = 0;
+                spider.Update();   // killed in play
+                Assert.False(renderer.enabled);
+                Assert.Equal(0f, boss.transform.position.z);   // not scooted to its death place
+            }
+            finally
+            {
+                foreach (var go in new[] { boss, body, rope }) UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
+
         [Fact]
         public void CollectibleIsTakenOnceAndChestGivesItsItem()
         {
