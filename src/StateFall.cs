@@ -171,15 +171,15 @@ public class StateFall : State
 			{			
 				GlideActivated = true;
 				
-				// The broadcast name is the opposite prefab from the one looked up in the
-				// inventory. Remote clients receive this name.
+				// The broadcast name is the prefab looked up in the inventory. Remote clients
+				// receive this name.
 				if (GameFlow.Subscribe)
 				{
-					_gadgetPrefabName = NON_MEMBER_GLIDER_PREFAB_NAME;
+					_gadgetPrefabName = GLIDER_PREFAB_NAME;
 				}
 				else
 				{
-					_gadgetPrefabName = GLIDER_PREFAB_NAME;
+					_gadgetPrefabName = NON_MEMBER_GLIDER_PREFAB_NAME;
 				}
 				
 				_avatarController.AvatarPhys.ForceMaxFallSpeed = _glideMaxFallSpeed;
