@@ -374,13 +374,6 @@ public class TriggerReceiver: DataComponentAccessor
             ParticleScript particleScript = ActivationFx.GetComponent<ParticleScript>();           
 
             // if particle is not referenced skip
-            if(particleScript == null)
-            {
-                // Leaving here skips the deactivation message, unlocking state and camera stop
-                // below for effects without a ParticleScript.
-                return;
-            }
-
             if(particleScript != null && particleScript.OneShot == false)
             {
                 _particlesController.StopParticles(ActivationFx.name, transform);

@@ -82,5 +82,31 @@ namespace Game.Tests
                 Object.DestroyImmediate(player);
             }
         }
+
+        // A receiver hidden until triggered (TriggerReceiver.DisabledUntilTriggered) hides its meshes at start, also when
+        // its activation effect, played by the object's ParticlesController, has no ParticleScript.
+        [Fact]
+        public void ReceiverHiddenUntilTriggeredHidesWithAPlainEffect()
+        {
+            var receiver = new GameObject("TRG_Door");
+            var mesh = new GameObject("Mesh");
+            mesh.transform.parent = receiver.transform;
+            Renderer renderer = mesh.AddComponent<MeshRenderer>();
+            var fx = new GameObject("FX_Door");
+            receiver.AddComponent<ParticlesController>();
+            TriggerReceiver trigger = receiver.AddComponent<TriggerReceiver>();
+            trigger.ActivationFx = fx;
+            trigger.DisabledUntilTriggered = true;
+            try
+            {
+                Player.Step();
+                Assert.False(renderer.enabled);
+            }
+            finally
+            {
+                Object.DestroyImmediate(receiver);
+                Object.DestroyImmediate(fx);
+            }
+        }
     }
 }
