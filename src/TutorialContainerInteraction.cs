@@ -30,8 +30,8 @@ public class TutorialContainerInteraction : TutorialButtonInteraction
             UIContainer container	= (UIContainer)UIItem;
             List<UIBaseComponent> childs	= container.GetChilds();
 
-            // When ChildName is set, position is ignored. If no child has that name, childObject
-            // stays null and the lookup below would get a null reference.
+            // When ChildName is set, position is ignored. If no child has that name, UIItem is left
+            // unchanged.
             if (childs.Count > 0)
             {
                 UIBaseComponent childObject	= null;
@@ -62,7 +62,7 @@ public class TutorialContainerInteraction : TutorialButtonInteraction
                 // associate our tutorial UI button to the child button
                 if (childObject is UIButton)
                     UIItem = (UIButton)childObject;
-                else
+                else if (childObject != null)
                     UIItem = childObject.GetComponentInChildren<UIButton>();
             }
         }

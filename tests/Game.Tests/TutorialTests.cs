@@ -107,5 +107,34 @@ namespace Game.Tests
             }
             finally { UnityEngine.Object.DestroyImmediate(manager.gameObject); }
         }
+
+        // a container step (TutorialContainerInteraction) whose ChildName names no child of its container keeps the
+        // container as its item, as a container without children does
+        [Fact]
+        public void AContainerStepWithoutItsNamedChildKeepsTheContainer()
+        {
+            var messages = new GameObject("TutorialMessages").AddComponent<TutorialMessageXML>();
+            var container = new GameObject("Container");
+            var child = new GameObject("OkButton");
+            child.transform.parent = container.transform;
+            ConfirmationWindowTests.Widget<UIButton>(child);
+            UIContainer ui = ConfirmationWindowTests.Widget<UIContainer>(container);
+            ui.UpdateChilds();
+            var step = new GameObject("Step").AddComponent<TutorialContainerInteraction>();
+            step.UIItem = ui;
+            step.ChildName = "CancelButton";
+            step.ConditionType = UIBaseTurorialInteraction.UIValidation.Wait;
+            step.Description = "Welcome01";
+            try
+            {
+                step.SetFocus();
+                Assert.Same(ui, step.UIItem);
+            }
+            finally
+            {
+                TutorialData.ResetTutorial();   // the step's focus ends with the test
+                foreach (GameObject go in new[] { messages.gameObject, container, step.gameObject }) UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
     }
 }
