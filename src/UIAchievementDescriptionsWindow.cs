@@ -192,12 +192,13 @@ public class UIAchievementDescriptionsWindow : MonoBehaviour
             totalNumberOfBatches = _achievementValueObjects.Count / TOTAL_DESC_TO_LOAD_IN_ONE_BATCH;
         }
 
-        // With 3 batches at 50%, currentBatch is 3 * 50 / 100 + 1 = 2. Loading happens only when
-        // this exceeds the highest batch already reached, so scrolling back up never reloads.
+        // With 3 batches at 50%, currentBatch is 3 * 50 / 100 + 1 = 2. One batch is loaded for
+        // each step this exceeds the highest batch already reached, so a jump of several steps
+        // loads them all and scrolling back up never reloads.
         int currentBatch = totalNumberOfBatches * roundedValue / 100 + 1;
-        if (_scrollBarScrollValue < currentBatch)
+        while (_scrollBarScrollValue < currentBatch)
         {
-            _scrollBarScrollValue = currentBatch;
+            _scrollBarScrollValue++;
             if(_isDisplayingAllAchievements && _totalNumberOfDescriptionsLoaded <= GameFlow.AchievementStaticJson.GetAllStaticData().Count)
             {      
                 if (Debug.isDebugBuild)

@@ -194,11 +194,11 @@ public class UIAchievementShowCaseGrid : MonoBehaviour
 		int totalNumberOfBatches = GameFlow.AchievementStaticJson.GetAllStaticData().Count / ALL_ACH_TOTAL_TO_LOAD_PER_BATCH;
 		int currentBatch = ((totalNumberOfBatches* val) / 100) + 1;
 
-		// Loads only when scrolling reaches a batch beyond any already loaded, so scrolling back
-		// up never reloads.
-		if (currentBatch > _scrollBarScrollValue)
+		// Loads one batch for each step scrolling reaches beyond any already loaded, so a jump of
+		// several steps loads them all and scrolling back up never reloads.
+		while (currentBatch > _scrollBarScrollValue)
 		{
-			_scrollBarScrollValue = currentBatch;
+			_scrollBarScrollValue++;
 
 			if (_totalAchievementsLoaded <= GameFlow.AchievementStaticJson.GetAllStaticData().Count)
 			{
