@@ -700,14 +700,15 @@ public class UIAnimation : MonoBehaviour
     public void PlayAnimation(bool play)
     {
         // Init with ResetWindowParamsOnPlay takes the window's current rect as the new rest state.
-        _isPlaying = play;
-
         if (ResetWindowParamsOnPlay)
             Init();
 
-        // playing is already set, so the switch below sees no change and does not act.
+        // The switch runs before playing is set, so it sees the change: it places the window at
+        // rest on play and resets it on stop.
         if (Bounce)
             SwitchBoucingIsPlaying(play);
+
+        _isPlaying = play;
     }
 
     /// <summary>

@@ -44,6 +44,25 @@ namespace Game.Tests
 			Object.DestroyImmediate(avatar);
 		}
 
+		// a widget's bounce (UIAnimation) stopped mid-bounce puts the widget back at its rest place
+		[Fact]
+		public void StoppedBounceReturnsToItsRestPlace()
+		{
+			GameObject arrow = new GameObject("HintArrow");
+			UILabel label = ConfirmationWindowTests.Widget<UILabel>(arrow);
+			label.RenderWindow.WindowParams = new Rect(100, 200, 20, 20);
+			label.SetDisplay(false);   // no frame moves it
+			UIAnimation animation = arrow.AddComponent<UIAnimation>();
+			animation.BounceFromStart = true;
+			UnityEngine.StandIn.Player.Step();   // Start: the bounce plays from y 200
+
+			label.RenderWindow.WindowParams.y = 190;   // mid-bounce
+			animation.PlayAnimation(false);
+
+			Assert.Equal(200f, label.RenderWindow.WindowParams.y);
+			Object.DestroyImmediate(arrow);
+		}
+
 		[Fact]
 		public void EnemyParticleCallbackBeforeItsInitIsPassedOn()
 		{
