@@ -142,13 +142,13 @@ public class UIIdolTribeItem : MonoBehaviour
 
     private void ShowDropDownList(bool show)
     {
-        _trailsList.SetDisplay(show);
         // A press on an already selected button collapses the list, so the button acts as a
         // toggle.
         if(TribeButton.IsSelected() && show)
         {
             show = false;
         }
+        _trailsList.SetDisplay(show);
         if(show)
         {
             _container.RenderWindow.WindowParams.height = _openedContainerHeight;

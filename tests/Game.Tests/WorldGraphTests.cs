@@ -35,6 +35,38 @@ namespace Game.Tests
             Object.DestroyImmediate(graph.gameObject);
         }
 
+        // A tribe's row of the idols window: a second press on its selected button (asking to show it again) closes it, its
+        // trail list hidden with the collapsed row, arrow and selection.
+        [Fact]
+        public void ASecondPressOnATribeRowHidesItsTrails()
+        {
+            var root = new GameObject("Tribe");
+            root.SetActive(false);
+            try
+            {
+                ConfirmationWindowTests.Widget<UIContainer>(root);
+                GameObject Child(string name, string parent) { var go = new GameObject(name); go.transform.parent = parent == null ? root.transform : root.transform.Find(parent); return go; }
+                Child("0_TribeTitleBackground", null);
+                foreach (string label in new[] { "1_TB_Name", "2_TB_Idols", "3_TB_Arrow" })
+                    ConfirmationWindowTests.Widget<UILabel>(Child(label, "0_TribeTitleBackground"));
+                UIContainer list = ConfirmationWindowTests.Widget<UIContainer>(Child("1_TrailsList", null));
+                GameObject trails = Child("Trails", "1_TrailsList");
+                ConfirmationWindowTests.Widget<UIScrollViewContainer>(trails);
+                UIButton button = ConfirmationWindowTests.Widget<UIButton>(Child("Button", "0_TribeTitleBackground"));
+                UIIdolTribeItem item = root.AddComponent<UIIdolTribeItem>();
+                item.IdolTrailScrollView = trails;
+                item.TribeButton = button;
+                root.SetActive(true);   // awake, not started: the trail rows are not what is looked at
+
+                root.SendMessage("ShowDropDownList", true);
+                Assert.True(list.GetDisplay() && button.IsSelected());
+                root.SendMessage("ShowDropDownList", true);
+                Assert.False(button.IsSelected());
+                Assert.False(list.GetDisplay());
+            }
+            finally { Object.DestroyImmediate(root); }
+        }
+
         // The shipped world graph's Crossroads levels stand under the tribe that the map's Crossroads tab has (the code reads
         // "Crossroads" as GuardianKnight, a tab that the map's lock leaves enabled), and a nonmember enters them without the
         // members-only window.
