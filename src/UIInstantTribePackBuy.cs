@@ -19,8 +19,8 @@ public class UIInstantTribePackBuy : UIInstantPassBuy {
 	private string _priceOfStarterPack = "InstantTribePackBuy_Price";
 
 	/// <summary>
-	/// Unlike the base, this runs on every SetKey and sets no count, description or level labels,
-	/// so SetKey must stay on the overrides here.
+	/// Unlike the base, this sets no count, description or level labels, so SetKey must stay on the
+	/// overrides here.
 	/// </summary>
 	protected override void Initialize() {
 		_init = true;
@@ -47,7 +47,8 @@ public class UIInstantTribePackBuy : UIInstantPassBuy {
 
 	public override void SetKey(PortalInfos portalInfos) {
 
-		Initialize();
+		if(!_init)
+			Initialize();
 
 		_specialItemInfos = GameGlobals.ItemHandler.GetItemFromId(SpecialItemId);
 		_keys = new List<ItemDescription>() { _specialItemInfos };
