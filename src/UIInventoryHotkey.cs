@@ -19,8 +19,9 @@ public class UIInventoryHotkey : MonoBehaviour
 	
 	void Awake()
 	{
-		// Subscribes in Awake, before Start fetches the components the handler uses, so an update
-		// arriving in between would hit a null inspector.
+		// Fetches the inspector the handler uses before subscribing, so an update arriving before
+		// Start finds it.
+		_inspector = GetComponent<UIItemInspector>() ;
 		AddDelegateListener() ;
 	}
 	
@@ -28,7 +29,6 @@ public class UIInventoryHotkey : MonoBehaviour
 	void Start () 
 	{
 		_uiButton = GetComponent<UIButton>() ;
-		_inspector = GetComponent<UIItemInspector>() ;
 		OnHotbarUpdate(GameGlobals.CharacterInfos.PlayerInfos.Character.Hotbar) ; //Init at game start
 	}
 	

@@ -111,6 +111,30 @@ namespace Game.Tests
             }
         }
 
+        // An inventory quick slot (UIInventoryHotkey) hears the hotbar handler from its Awake on: an update that comes before
+        // its Start (an empty slot here) shows the default icon.
+        [Fact]
+        public void AHotbarUpdateBeforeTheInventorySlotStartsShowsTheDefaultIcon()
+        {
+            var slot = new UnityEngine.GameObject("InventoryHotkey");
+            slot.SetActive(false);
+            try
+            {
+                UIItemInspector inspector = slot.AddComponent<UIItemInspector>();
+                UIInventoryHotkey hotkey = slot.AddComponent<UIInventoryHotkey>();
+                hotkey.DefaultInspectorIcon = new UnityEngine.Texture2D(1, 1);
+                slot.SetActive(true);   // awake (subscribed), not started
+
+                GameGlobals.HotbarHandler.OnHotbarUpdate(new HotbarController());
+                Assert.Same(hotkey.DefaultInspectorIcon, inspector.ItemIcon);
+            }
+            finally
+            {
+                slot.SendMessage("OnApplicationQuit");   // its unsubscription
+                UnityEngine.Object.DestroyImmediate(slot);
+            }
+        }
+
         // A pet egg whose delay ran out (the seed's) hatches as it is used: the egg is used up and its pet is the character's.
         [Fact]
         public void AReadyPetEggHatchesIntoItsPet()
