@@ -130,16 +130,16 @@ public class UITutorialCategory : MonoBehaviour
     }
 
     /// <summary>
-    /// The list's display follows the requested state, but the height, arrow and selection collapse
-    /// when the button is already selected. A second click closes the category.
+    /// The list, height, arrow and selection follow the requested state, but collapse when the
+    /// button is already selected. A second click closes the category.
     /// </summary>
     private void ShowDropDownList(bool show)
     {
-        _tutorialsList.SetDisplay(show);
-
         //If clicked again, close the drop down.
         if (_categoryButton.IsSelected() && show)
             show = false;
+
+        _tutorialsList.SetDisplay(show);
 
         if (show)
         {

@@ -94,6 +94,36 @@ namespace Game.Tests
             }
         }
 
+        // a second click on an open category (the navigator asks to show it again) closes it: its tutorial list is hidden
+        // with the collapsed row, arrow and selection
+        [Fact]
+        public void ASecondClickOnACategoryHidesItsList()
+        {
+            var root = new GameObject("TutorialCategory");
+            root.SetActive(false);
+            try
+            {
+                ConfirmationWindowTests.Widget<UIContainer>(root);
+                GameObject Child(string name, string parent) { var go = new GameObject(name); go.transform.parent = parent == null ? root.transform : root.transform.Find(parent); return go; }
+                Child("TutorialCategoryBackground", null);
+                ConfirmationWindowTests.Widget<UILabel>(Child("TC_Name", "TutorialCategoryBackground"));
+                ConfirmationWindowTests.Widget<UILabel>(Child("TC_Arrow", "TutorialCategoryBackground"));
+                UIButton button = ConfirmationWindowTests.Widget<UIButton>(Child("TC_Button", "TutorialCategoryBackground"));
+                UIContainer list = ConfirmationWindowTests.Widget<UIContainer>(Child("TutorialList", null));
+                GameObject tutorials = Child("Tutorials", "TutorialList");
+                ConfirmationWindowTests.Widget<UIScrollViewContainer>(tutorials);
+                root.AddComponent<UITutorialCategory>().ElementsScrollView = tutorials;
+                root.SetActive(true);   // awake, not started: the rows are not what is looked at
+
+                root.SendMessage("ShowDropDownList", true);
+                Assert.True(list.GetDisplay() && button.IsSelected());
+                root.SendMessage("ShowDropDownList", true);
+                Assert.False(button.IsSelected());
+                Assert.False(list.GetDisplay());
+            }
+            finally { UnityEngine.Object.DestroyImmediate(root); }
+        }
+
         // the Welcome tutorial's validator answers its companion trigger's zone, not the tutorial check that a pet's daily boost makes
         [Fact]
         public void TheWelcomeValidatorAnswersItsZoneOnly()
