@@ -10,7 +10,7 @@ class XMLExtractor : MonoBehaviour
 	
 	public string BundlePath = "file:///Z:/Work/qadb/livefix/FromLive/ItemCatalog.1770.unity3d";
 
-	public string DestPath = "Z:/Work/qadb/livefix/FromLive/ItemCatalog.1770.xml";
+	public string DestPath = "Z:/Work/qadb/livefix/FromLive";
 	
 	private string _status = "status:";
 
