@@ -877,7 +877,7 @@ public class TextProcessor : MonoBehaviour
                         int atkIndex = GameFlow.HUDWindow.Inspector.AddIconToDescription(GameFlow.HUDWindow.EffectIconList[resistIconIndex]) + 1;
                         resistText = "<icon index = " + atkIndex.ToString().PadLeft(2, '0') + " size = 030X030>";
                         resistText += " " + resist;
-                        text = text.Replace(specialCommand, string.Empty);
+                        text = text.Replace(specialCommand, resistText);
                         break;
                         #endregion
                         #region Item's Token
