@@ -25,6 +25,13 @@ public class AttributeEnum : AttributeBase<System.Enum>
         typeAttribute.Value = "System.Enum";
         entityElement.Attributes.Append(typeAttribute);
 
+        // A value that loaded as null (a member renamed since) is saved with no specificType,
+        // which FromXmlNode reads back as no value.
+        if (_value == null)
+        {
+            return entityElement;
+        }
+
         // setting the specifict type Name
         XmlAttribute specificTypeAttribute = doc.CreateAttribute("specificType");
         specificTypeAttribute.Value = _value.GetType().ToString();

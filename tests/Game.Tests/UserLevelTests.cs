@@ -27,6 +27,21 @@ namespace Game.Tests
             Assert.Equal(EnemyScalingType.EnemyTypeScaling, loaded.Data);
         }
 
+        // a saved enum attribute whose member was renamed since loads as no value, and the level saves again with it
+        [Fact]
+        public void EnumAttributeOfARenamedMemberSavesAgainAsNoValue()
+        {
+            var saved = new XmlDocument();
+            saved.LoadXml("<item name=\"EnemyScalingType\" type=\"System.Enum\" specificType=\"EnemyScalingType\">EnemyOldScaling</item>");
+            var loaded = new AttributeEnum("EnemyScalingType");
+            loaded.FromXmlNode(saved.DocumentElement);
+            Assert.Null(loaded.Data);
+
+            var again = new AttributeEnum("EnemyScalingType");
+            again.FromXmlNode(loaded.ToXmlNode(new XmlDocument(), null));
+            Assert.Null(again.Data);
+        }
+
         // the attributes panel keeps each of a placed enemy's attributes as typed text, its Color and enum as its vectors (ObjectAttributesEditor.ComponentEditor, every pass)
         [Fact]
         public void EveryAttributeOfAnEnemyIsEditedAsText()
