@@ -120,11 +120,11 @@ public class BadgeRewardsXML : BundledXML {
 	}    
 
     /// <summary>
-    /// Returns null for an unknown badge, but a tribe with no inner dictionary throws.
+    /// Returns null for an unknown badge, as for a tribe that the file lists no badge for.
     /// </summary>
     public BadgeRewardInfo GetBadgeRewardInfo(TribeType tribeType, int badgeNumber)
     {
-        return (_badgeRewardsXMLDict[tribeType].ContainsKey(badgeNumber)) ? 
+        return (_badgeRewardsXMLDict.ContainsKey(tribeType) && _badgeRewardsXMLDict[tribeType].ContainsKey(badgeNumber)) ? 
             _badgeRewardsXMLDict[tribeType][badgeNumber] : null;
     }	
 }

@@ -99,6 +99,19 @@ namespace Game.Tests
             UnityEngine.Object.DestroyImmediate(badges.gameObject);
         }
 
+        // A tribe that the file lists no badge for has no badge title either (the power jewel menu asks for its tribe's).
+        [Fact]
+        public void TribeWithoutBadgesHasNoBadgeTitle()
+        {
+            var badges = new GameObject("BadgeRewards").AddComponent<BadgeRewardsXML>();
+            badges.ReadLocalizationXml(Shipped("BadgeRewardsDict_en-US"));
+
+            badges.ReadDescriptionXml(Shipped("BadgeRewards"));
+
+            Assert.Null(badges.GetBadgeRewardInfo(A2m.Server.TribeType.Brightvale, 1));
+            UnityEngine.Object.DestroyImmediate(badges.gameObject);
+        }
+
         // A comment between a conversation's lines is no line: the dialogs are read as without it.
         [Fact]
         public void CommentInAConversationIsNoLine()
