@@ -16,8 +16,8 @@ public static class CharactersHelper
     private static float _textureToMeshScale = 0.005f;
     public static Vector3 DefaultNameTagOffset = new Vector3(0f, 1.8f, -0.5f);
     /// <summary>
-    /// Shared by every tag that AddNameTagMeshDebug creates; it is built from the first texture's
-    /// size and never rebuilt.
+    /// Shared by the tags that AddNameTagMeshDebug creates; it is built from a tag texture's size
+    /// and built again for a texture of another size.
     /// </summary>
     private static Mesh _tagMesh = null;
     /// <summary>
@@ -178,7 +178,7 @@ public static class CharactersHelper
 
 
     /// <summary>
-    /// Differs from AddNameTagMesh: the quad mesh is shared through _tagMesh.
+    /// Differs from AddNameTagMesh: the quad mesh is shared through _tagMesh by tags of one size.
     /// </summary>
     public static GameObject AddNameTagMeshDebug(GameObject gameObject, Material nameTagMaterial, string name, Color fontColor,
         int fontSizeIndex, Vector3 nameTagOffset, Texture2D firstIcon, Texture2D secondIcon, Texture2D thirdIcon)
@@ -243,7 +243,7 @@ public static class CharactersHelper
         }
         nameTagTexture.Apply();
         
-        if (_tagMesh == null)
+        if (_tagMesh == null || _tagMesh.vertices[3] != new Vector3((nameTagTexture.width << 1) * _textureToMeshScale, (nameTagTexture.height << 1) * _textureToMeshScale, 0f))
         {
 			// scale 
 	        float spriteScale = (nameTagTexture.width << 1) * _textureToMeshScale;

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Threading;
 using A2m.Server;
 using Xunit;
@@ -43,6 +44,35 @@ namespace Game.Tests
                     levels.OnPlayLevel -= onPlay;
                     GameGlobals.ConnectionManager.OnJoinRoom -= onJoin;
                 }
+            }
+        }
+
+        // The avatars of the room get their name tags (RoomManager.UpdateNameTag): each tag's quad is as wide as its
+        // own name's texture, a longer name's too after a shorter one's.
+        [Fact]
+        public void EachNameTagIsAsWideAsItsName()
+        {
+            var texts = new UnityEngine.GameObject("TextProcessor");
+            texts.SetActive(false);
+            TextProcessor previous = GameFlow.TextProcessor;
+            GameFlow.TextProcessor = texts.AddComponent<TextProcessor>();
+            GameFlow.TextProcessor.Fonts = Enumerable.Range(0, 5).Select(i => new UnityEngine.Font { material = new UnityEngine.Material((UnityEngine.Shader)null) }).ToList();
+            try
+            {
+                foreach (string name in new[] { "Bo", "Bartholomew" })
+                {
+                    var avatar = new UnityEngine.GameObject("MA#" + name);
+                    CharactersHelper.AddNameTagMeshDebug(avatar, new UnityEngine.Material((UnityEngine.Shader)null), name, UnityEngine.Color.white, 1, CharactersHelper.DefaultNameTagOffset, null, null, null);
+                    UnityEngine.Transform tag = avatar.transform.FindChild(CharactersHelper.GetNameTagObjectName());
+                    int width = tag.GetComponent<UnityEngine.MeshRenderer>().material.mainTexture.width;
+                    Assert.Equal(width * 0.01f, tag.GetComponent<UnityEngine.MeshFilter>().sharedMesh.bounds.extents.x, 4);
+                    UnityEngine.Object.DestroyImmediate(avatar);
+                }
+            }
+            finally
+            {
+                GameFlow.TextProcessor = previous;
+                UnityEngine.Object.DestroyImmediate(texts);
             }
         }
     }
