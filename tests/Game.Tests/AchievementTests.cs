@@ -19,7 +19,7 @@ namespace Game.Tests
     [Collection("Engine")]
     public class AchievementTests
     {
-        static int FreePort()
+        internal static int FreePort()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();

@@ -36,10 +36,7 @@ namespace Game.Tests
         {
             using (var server = new ServerFixture("tester", "tester1"))
             {
-                var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-                free.Start();
-                int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-                free.Stop();
+                int port = AchievementTests.FreePort();
                 lock (server.World.Lock) server.World.FindAccount("tester")["password"] = "te&st+1";
                 using (var site = new GameServer.WebSite(System.IO.Path.Combine(System.AppContext.BaseDirectory, "www"), port, server.World, server.Port))
                 {
