@@ -117,6 +117,7 @@ public class HousingManager : MonoBehaviour
     private List<GameObject> _houseFurnishings = new List<GameObject>();                            // all current furnishing components 
     private List<GameObject> _houseComponents = new List<GameObject>();                             // all current structural components 
     private List<GameObject> _neighborList = new List<GameObject>();
+    private List<GameObject> _hiddenWalls = new List<GameObject>();                                 // the walls HideWalls deactivated, which Find no longer returns
     public Vector3 SelectedItemSize = new Vector3(1f, 0.1f, 1.0f);                                  // the size of the currently selected object
     private int SelectedItemIndex = -1;                                                             // current index to the main furnishings buttons
     private int SelectedRomComponentIndex = -1;                                                     // current index to the main structure mod buttons
@@ -559,7 +560,7 @@ public class HousingManager : MonoBehaviour
                     break;
                 default:
                     {
-                        ang = angles.y;
+                        ang = angles.z;
                     }
                     break;
             }
@@ -757,6 +758,7 @@ public class HousingManager : MonoBehaviour
                 if (go != null)
                 {
                     go.gameObject.active = false;
+                    _hiddenWalls.Add(go);
                 }
             }
         }
@@ -767,14 +769,15 @@ public class HousingManager : MonoBehaviour
         GameObject room = GameObject.Find("HS_OUT_House01");
         if (room != null)
         {
-            for (int cnt = 0; cnt < hideList.Length; cnt++)
+            for (int cnt = 0; cnt < _hiddenWalls.Count; cnt++)
             {
-                GameObject go = GameObject.Find(hideList[cnt]);
+                GameObject go = _hiddenWalls[cnt];
                 if (go != null)
                 {
                     go.gameObject.active = true;
                 }
             }
+            _hiddenWalls.Clear();
         }
     }
 
@@ -880,8 +883,8 @@ public class HousingManager : MonoBehaviour
         Vector3 pos = cell.transform.position;
         pos.y += offset;
 
-        // Wall and interactive items turn about z, while floor, ceiling and other items turn about
-        // y. GetRotation and RotateObject use the same axes.
+        // Floor and ceiling items turn about y, while wall, interactive and other items turn about
+        // z. GetRotation and RotateObject use the same axes.
         Quaternion qt = item.transform.localRotation;
         Vector3 angs = qt.eulerAngles;
         HouseObject ho = item.GetComponent<HouseObject>();
@@ -903,7 +906,7 @@ public class HousingManager : MonoBehaviour
                     break;
                 default:
                     {
-                        angs.y = rot;
+                        angs.z = rot;
                     }
                     break;
             }
@@ -930,17 +933,18 @@ public class HousingManager : MonoBehaviour
             return;
         }
         // This is the fallback key built from the keyboard cube position. It is replaced by the
-        // block name whenever a block is under the cursor.
+        // block name whenever a block is under the cursor; with none, the location is invalid and
+        // nothing is placed.
         string key = cubeSelected.x + "." + cubeSelected.y + "." + cubeSelected.z + "_";
         float offset = 0;
 
         bool valid = IsLocationValid(item, SelectedItemSize, out offset, false);
+        if (!valid)
+        {
+            return;     
+        }
         if (SelectedBlock != null)
         {
-            if (!valid)
-            {
-                return;     
-            }
             key = SelectedBlock.name;
         }
 
@@ -955,7 +959,7 @@ public class HousingManager : MonoBehaviour
         int next = GetNextStackPosition(item,key);
         // Clearing the target slot first keeps AddItemToRoom from throwing on a duplicate key.
         RemovePlacedItem(key, next);
-        AddItemToRoom(CurrentRoomName, item, key + "_" + next.ToString(),next,pos.y,0);
+        AddItemToRoom(CurrentRoomName, item, key + "_" + next.ToString(),next,pos.y - SelectedBlock.transform.position.y,0);
         DeSelectItem();
     }
 
@@ -1937,9 +1941,14 @@ public class HousingManager : MonoBehaviour
                     string o = cnt + "." + jnt;
                     bool cellAvailable = true;
                     m = "RM" + CurrentRoomID + "_" + o;
-                    // The indexer throws KeyNotFoundException when the footprint reaches past the
-                    // room edge or the band, because no block exists with that name.
-                    LogicalGridBlock no = GridBlocks[m];
+                    // No block exists with that name when the footprint reaches past the room edge
+                    // or past either end of the column's bands, so the location is invalid.
+                    LogicalGridBlock no;
+                    if (!GridBlocks.TryGetValue(m, out no))
+                    {
+                        valid = false;
+                        continue;
+                    }
                     GameObject neighbor = no.block;
                     _neighborList.Add(neighbor);
                     float fset = 0;

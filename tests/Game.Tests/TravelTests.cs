@@ -431,6 +431,92 @@ namespace Game.Tests
             }
         }
 
+        // The house editor's click (HousingManager.PlaceItem) places nothing where the held item cannot go, and keeps it in hand:
+        // with no grid cell under the mouse (a click on the item bar), or a three-cell item over the room's first column,
+        // whose footprint reaches past the room's edge.
+        [Fact]
+        public void AnItemHeldWhereItCannotGoStaysInHand()
+        {
+            var house = new UnityEngine.GameObject("House");
+            house.SetActive(false);   // its Awake and Start build the rooms
+            var sofa = new UnityEngine.GameObject("Sofa");
+            sofa.AddComponent<HouseObject>().LocationType = HouseObject.HouseObjectLocationType.Floor;
+            var cell = new UnityEngine.GameObject("RM1_0.0");
+            try
+            {
+                HousingManager manager = house.AddComponent<HousingManager>();
+                manager.CurrentRoomID = 1;
+                manager.GridBlocks.Add(cell.name, new HousingManager.LogicalGridBlock(cell.name, cell, HousingManager.LogicalGridBlock.BlockType.BlockType_Floor, 0f));
+                manager.SelectedItem = sofa;
+                manager.PlaceItem();
+                manager.SelectedBlock = manager.HilitedBlock = cell;
+                manager.SelectedItemSize = new UnityEngine.Vector3(3f, 1f, 1f);
+                manager.PlaceItem();
+                Assert.Same(sofa, manager.SelectedItem);
+                Assert.Empty(manager.PlacedItems);
+            }
+            finally
+            {
+                foreach (var go in new[] { house, sofa, cell }) UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
+
+        // A wall piece turned and placed on a cell above the ground (HousingManager.PlaceItem) is put back from what the house
+        // saves of it (StageItem, as the next visit does) at the height and the turn it was placed with.
+        [Fact]
+        public void APlacedItemIsPutBackAtItsHeightAndTurn()
+        {
+            var house = new UnityEngine.GameObject("House");
+            house.SetActive(false);   // its Awake and Start build the rooms
+            var piece = new UnityEngine.GameObject("WallLeft");
+            var again = new UnityEngine.GameObject("WallLeftAgain");
+            foreach (var go in new[] { piece, again }) go.AddComponent<HouseObject>().LocationType = HouseObject.HouseObjectLocationType.LeftWall;
+            piece.GetComponent<HouseObject>().RotationIncrement = 90f;
+            var cell = new UnityEngine.GameObject("RM1_0.8");
+            cell.transform.position = new UnityEngine.Vector3(0.5f, 9.3f, 8.5f);
+            try
+            {
+                HousingManager manager = house.AddComponent<HousingManager>();
+                manager.CurrentRoomID = 1;
+                manager.GridBlocks.Add(cell.name, new HousingManager.LogicalGridBlock(cell.name, cell, HousingManager.LogicalGridBlock.BlockType.BlockType_Floor, 0f));
+                manager.GridCursors.Add("0.8", cell);
+                manager.SelectedItem = piece;
+                manager.SelectedBlock = manager.HilitedBlock = cell;
+                manager.RotateObject(1f);
+                manager.PlaceItem();
+                HousingManager.PlacedItem placed = manager.PlacedItems["RM1_0.8_1"];
+                manager.StageItem(again, placed.gridSlot, placed.offset, placed.rotAngle);
+                Assert.Equal(piece.transform.position, again.transform.position);
+                Assert.Equal(90f, again.transform.localRotation.eulerAngles.z, 3);
+            }
+            finally
+            {
+                foreach (var go in new[] { house, piece, again, cell }) UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
+
+        // The house's walls that HideWalls took away (the editor's rooms) come back with ShowWalls, though Find sees no hidden object.
+        [Fact]
+        public void HiddenHouseWallsAreShownAgain()
+        {
+            var house = new UnityEngine.GameObject("House");
+            house.SetActive(false);   // its Awake and Start build the rooms
+            var rooms = new[] { new UnityEngine.GameObject("HS_PRO_House01"), new UnityEngine.GameObject("HS_OUT_House01") };
+            var wall = new UnityEngine.GameObject("W05");
+            try
+            {
+                HousingManager manager = house.AddComponent<HousingManager>();
+                manager.HideWalls();
+                Assert.False(wall.activeSelf);
+                manager.ShowWalls();
+                Assert.True(wall.activeSelf);
+            }
+            finally
+            {
+                foreach (var go in rooms.Concat(new[] { house, wall })) UnityEngine.Object.DestroyImmediate(go);
+            }
+        }
+
         // The local player stays the object the game holds across a level's character data, and takes that data: it spawns
         // at the entered level's spawn point (the character data of the login had none).
         [Fact]
