@@ -1143,19 +1143,19 @@ public class TextProcessor : MonoBehaviour
                             string craftEquipEnd = "</TOKEN_CRAFT_EQUIP>";
                             int craftEquipTag = recipeBuilder.IndexOf(craftEquipStart);
                             int craftEquipEndTag = recipeBuilder.IndexOf(craftEquipEnd);
-                            // The parent description must contain a <TOKEN_CRAFT_EQUIP> block. The
-                            // slot name is filled in only for equipment, and the block is removed
-                            // otherwise.
-                            string craftEquipString = recipeBuilder.Substring(craftEquipTag, craftEquipEndTag - craftEquipTag + craftEquipEnd.Length);
+                            // A <TOKEN_CRAFT_EQUIP> block gets the slot name only for equipment,
+                            // and is removed otherwise. Without one (an empty parent description
+                            // among others) there is nothing to fill or remove.
+                            string craftEquipString = craftEquipTag == -1 || craftEquipEndTag == -1 ? null : recipeBuilder.Substring(craftEquipTag, craftEquipEndTag - craftEquipTag + craftEquipEnd.Length);
 
-                            if (parentItem.CategoryId == ItemCategory.Equipment)
+                            if (craftEquipString != null && parentItem.CategoryId == ItemCategory.Equipment)
                             {
                                 string slotSubCategoryLocalization = GetSlotSubcategoryLocalization(parentItem.SubCategoryId);
                                 string itemCraftAndSlotName = craftEquipString.Replace("<TOKEN_CRAFT_SLOT>", slotSubCategoryLocalization)
                                     .Replace(craftEquipStart, string.Empty).Replace(craftEquipEnd, string.Empty);
                                 recipeBuilder = recipeBuilder.Replace(craftEquipString, itemCraftAndSlotName);
                             }
-                            else
+                            else if (craftEquipString != null)
                             {
                                 recipeBuilder = recipeBuilder.Replace(craftEquipString, string.Empty);
                             }
@@ -1591,11 +1591,11 @@ public class TextProcessor : MonoBehaviour
                         {
                             // ABILITY_TYPE is indexed by position, so its order has to stay the
                             // same as the localized list.
-                            abilityType = ABILITY_TYPE[0];
+                            abilityType = ABILITY_TYPE[1];
                         }
                         else if (inspectedObject.ItemDescription.ItemActionType == ItemActionType.MeleeWithEffects)
                         {
-                            abilityType = ABILITY_TYPE[1];
+                            abilityType = ABILITY_TYPE[0];
                         }
                         else
                         {
@@ -2207,11 +2207,11 @@ public class TextProcessor : MonoBehaviour
         // The name is everything before the first |NAME|. The description is the remaining text
         // once that prefix and the separator are removed.
         inspectedObject.InspectedName = text.Substring(0, text.IndexOf(NAME_SEPERATOR));
+        inspectedObject.Description  = text.Replace(inspectedObject.InspectedName + NAME_SEPERATOR, string.Empty);
 
-        // The name loses any <SPECIAL_ABILITY> block. That block is only meant for the pet and
+        // The name then loses any <SPECIAL_ABILITY> block. That block is only meant for the pet and
         // item ability tokens.
         GetTextFromTag(ref inspectedObject.InspectedName, "<SPECIAL_ABILITY>", true);
-        inspectedObject.Description  = text.Replace(inspectedObject.InspectedName + NAME_SEPERATOR, string.Empty);
         RemoveUnusedTags(ref inspectedObject.Description);
     }
 
@@ -2617,7 +2617,7 @@ public class TextProcessor : MonoBehaviour
         else if (inspectedObject.Description != null && inspectedObject.Description.Contains("<TEMPLATE_"))
         {
             string template = GetTemplate(inspectedObject.Description);
-            inspectedObject.Description.Replace(template, string.Empty);
+            inspectedObject.Description = inspectedObject.Description.Replace(template, string.Empty);
             text = template;
         }
 

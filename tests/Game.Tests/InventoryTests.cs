@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Inventory, quick slots, crafting and player-to-player trade against the server stand-in, through the handlers that
+    // Inventory, quick slots, crafting, the items' inspection and player-to-player trade against the server stand-in, through the handlers that
     // GameGlobals wires up (a second client of its own plays the other trader).
     [Collection("Engine")]
     public class InventoryTests
@@ -211,6 +211,65 @@ namespace Game.Tests
                     GameGlobals.InventoryHandlerInfo.OnInventoryUpdate -= onUpdate;
                 }
             }
+        }
+
+        // An item inspected as the inventory's inspector does (TextProcessor.PreProcessText), the item's template given its text; a
+        // tribe-less item leaves the inspector's frame as it is.
+        static InspectorDefines.InspectedObjectInfos Inspect(ItemDescription item, string name, string templateKey, string template)
+        {
+            var texts = new UnityEngine.GameObject("TextProcessor");
+            var hud = new UnityEngine.GameObject("HUD");
+            var slot = new UnityEngine.GameObject("Slot");
+            texts.SetActive(false);
+            hud.SetActive(false);
+            HUDWindow previous = GameFlow.HUDWindow, window = hud.AddComponent<HUDWindow>();
+            try
+            {
+                TextProcessor processor = texts.AddComponent<TextProcessor>();
+                if (templateKey != null)
+                    ((Dictionary<string, string>)typeof(TextProcessor).GetField("_templates", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(processor)).Add(templateKey, template);
+                GameFlow.HUDWindow = window;
+                window.Inspector = hud.AddComponent<UIScreenObjectInfos>();
+                item.Tribe = TribeType.Non_Tribe;
+                slot.AddComponent<UIItemInspector>().GameItem = item;
+                var infos = new InspectorDefines.InspectedObjectInfos { InspectedName = name, Description = item.DescriptionText, ItemDescription = item,
+                    Type = InspectorDefines.InspectedObjectType.InventoryItem, InspectedObject = slot };
+                processor.PreProcessText(ref infos);
+                return infos;
+            }
+            finally
+            {
+                ConfirmationWindowTests.Unsubscribe(window.ToasterEventsProxy);
+                GameFlow.HUDWindow = previous;
+                UnityEngine.Object.DestroyImmediate(slot);
+                UnityEngine.Object.DestroyImmediate(hud);
+                UnityEngine.Object.DestroyImmediate(texts);
+            }
+        }
+
+        // A ranged ability's type is the list's second (Melee, Range, Special).
+        [Fact]
+        public void ARangedAbilityIsInspectedAsRange()
+        {
+            var bow = new ItemDescription { InventoryCategoryID = ItemFilterCategory.Ability, ItemActionType = ItemActionType.Ranged };
+            Assert.Equal("INSP_Range", Inspect(bow, "Bow", "<TEMPLATE_ITEM_ABILITY>", "<TOKEN_ITEM_ABILITY_TYPE>").Description);
+        }
+
+        // A recipe whose item (the Chicken Zapper) has no description shows the item's name.
+        [Fact]
+        public void ARecipeOfAnItemWithoutDescriptionShowsTheItemsName()
+        {
+            var recipe = new ItemDescription { CategoryId = ItemCategory.ItemCategory_Recipe, RecipeParentItemID = Zapper };
+            Assert.StartsWith("Crafts Chicken Zapper<br>", Inspect(recipe, "Recipe", "<TEMPLATE_ITEM_RECIPE>",
+                "<TOKEN_RECIPE_CRAFT_DESCRIPTION>Crafts <TOKEN_ITEM_CRAFT_NAME></TOKEN_RECIPE_CRAFT_DESCRIPTION>").Description);
+        }
+
+        // A name's special ability block leaves the name; the description is the text after the name.
+        [Fact]
+        public void ANameWithASpecialAbilityKeepsItOutOfTheDescription()
+        {
+            InspectorDefines.InspectedObjectInfos infos = Inspect(new ItemDescription { DescriptionText = "Shocks" }, "Zapper<SPECIAL_ABILITY>Zap</SPECIAL_ABILITY>", null, null);
+            Assert.Equal("Zapper/Shocks", infos.InspectedName + "/" + infos.Description);
         }
 
         // Both traders hear the trade open with the other's character, each puts something in, both deal: the items and bananas change hands.
