@@ -270,12 +270,12 @@ public class UIAchievementDescriptionsWindow : MonoBehaviour
     }
 
     /// <summary>
-    /// Assumes at least one row is loaded, since row 0 is read for sizes. With an empty achievement
-    /// list this indexes out of range.
+    /// Sizes are read from row 0, or from the row template while no row is loaded (an empty
+    /// achievement list).
     /// </summary>
     void UpdateAchievementDescriptionWindowScrollbar(float conditionsScale)
     {
-        UIContainer firstCell = _achievementDescriptionList[0].transform.GetComponent<UIContainer>();
+        UIContainer firstCell = (_achievementDescriptionList.Count > 0 ? _achievementDescriptionList[0].gameObject : _achievementDescriptionGameObject).GetComponent<UIContainer>();
         float widthSize = firstCell.GetScale().x;
         float height = (firstCell.GetScale().y + SPACING_BETWEEN_DESCRIPTIONS) * _achievementDescriptionList.Count;
 

@@ -73,6 +73,35 @@ namespace Game.Tests
             }
         }
 
+        // A category without achievements sets up an empty list (UIAchievementDescriptionsWindow): no row, and the
+        // scrollbar hidden, instead of the setup stopping on a missing first row.
+        [Fact]
+        public void EmptyCategoryListsNoRows()
+        {
+            var window = new GameObject("AchievementDescriptionsWindow");
+            window.SetActive(false);
+            try
+            {
+                var list = window.AddComponent<UIAchievementDescriptionsWindow>();
+                foreach (string part in new[] { "ScrollViewList", "VerticalScrollBar", "AchievementDescriptionTemplate" })
+                    new GameObject(part).transform.parent = window.transform;
+                var view = ConfirmationWindowTests.Widget<UIScrollBarsViewedContainer>(window.transform.FindChild("ScrollViewList").gameObject);
+                view.RenderWindow.WindowParams = new Rect(0, 0, 420, 420);
+                ConfirmationWindowTests.Widget<UIScrollbar>(window.transform.FindChild("VerticalScrollBar").gameObject);
+                window.transform.FindChild("VerticalScrollBar").gameObject.AddComponent<UITransitionHandler>();
+                ConfirmationWindowTests.Widget<UIContainer>(window.transform.FindChild("AchievementDescriptionTemplate").gameObject).RenderWindow.WindowParams = new Rect(0, 0, 415, 90);
+                window.SetActive(true);
+                Player.Step();
+                list.SetupAndSortAchievementDescriptions(new List<AchievementValueObject>(), Achievement.Sorter.SortTypes.PROGRESS);
+                Assert.Equal(0, view.transform.childCount);
+                Assert.False(window.transform.FindChild("VerticalScrollBar").GetComponent<UIScrollbar>().GetDisplay());
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(window);
+            }
+        }
+
         // A medal completed while another's banner shows (UIAchievementCompleteNotification) gets its own banner once that
         // one's time is up, instead of the first banner shown again.
         [Fact]
