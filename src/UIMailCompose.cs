@@ -96,7 +96,7 @@ public class UIMailCompose : MonoBehaviour
 		// is lost.
 		if (_itemToSend[slotNo] != null)
 		{
-			_inventory.AddItemToInventory(_itemToSend[slotNo], null);
+			_inventory.AddItemToInventory(_itemToSend[slotNo], 1);
 		}
 		_itemToSend[slotNo] = itemInfoFromInventory;
 		_inventory.RemoveItemFromInventory(prefabName);
@@ -124,7 +124,7 @@ public class UIMailCompose : MonoBehaviour
 		{
 			if (_itemToSend[i] != null)
 			{
-				_inventory.AddItemToInventory(_itemToSend[i], null);
+				_inventory.AddItemToInventory(_itemToSend[i], 1);
 				_itemToSend[i] = null;
 				_sendItemButton[i].Content.image = null;
 				_sendItemButton[i].Content.text = string.Empty;
@@ -143,7 +143,7 @@ public class UIMailCompose : MonoBehaviour
 		int slotNo = int.Parse(itemSlot, CultureInfo.InvariantCulture);
 		if (_itemToSend[slotNo] != null)
 		{
-			_inventory.AddItemToInventory(_itemToSend[slotNo], null);
+			_inventory.AddItemToInventory(_itemToSend[slotNo], 1);
 			_itemToSend[slotNo] = null;
 			_sendItemButton[slotNo].Content.image = null;
 			_sendItemButton[slotNo].Content.text = string.Empty;
