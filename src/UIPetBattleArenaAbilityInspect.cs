@@ -229,8 +229,8 @@ public class UIPetBattleArenaAbilityInspect : MonoBehaviour
 			{
 				AdjustAbilityInfoPosition(false);
 	            _mainAbilityIcon.ChangeNormalBackground(_largeStunTexture);
-				// Stun types show cooldown rounds here, not duration.
-				_mainAbilityCooldown.SetText(ability.cooldownRounds.ToString());
+				// Stun types show duration rounds here, as the other timed abilities do.
+				_mainAbilityCooldown.SetText(ability.durationRounds.ToString());
                 _mainAbilityAmount.SetDisplay(false);
 				_secondaryAbilityTypeIcon.SetDisplay(false);
                 _secondaryAbilityAmountText.SetDisplay(false);
