@@ -185,9 +185,9 @@ public class PetBattlePetAICardWeight
                     ++abilityWeigth;
                 }
             }
-            // Adds a point if this hit would finish the target, judged against the target's base
-            // health.
-            if (petInfoState.shielded <= 0 && appliedOnPet.health - abilityUsed.damageValue <= 0)
+            // Adds a point if this hit would finish the target, judged against the target's health
+            // in the battle.
+            if (petInfoState.shielded <= 0 && appliedOnPetInfoState.health - abilityUsed.damageValue <= 0)
             {
                 //defeat
                 ++abilityWeigth;

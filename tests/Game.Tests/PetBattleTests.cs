@@ -133,6 +133,16 @@ namespace Game.Tests
             Assert.Equal(3, PetBattlePetAICardWeight.CalculateAbilityWeightForRoundInArena(pet, pet, heal, state, state));
         }
 
+        // A hit of 30 on an enemy of 100 down to 20 finishes it: 1 for the damage and 1 for the knockout.
+        [Fact]
+        public void TheAiWeighsAFinishingBlowByTheTargetsHealthInTheBattle()
+        {
+            var pet = new PetBattlePetsXML.PetBattlePet { health = 100 };
+            var attack = new PetBattlePetsXML.PetBattlePetAbility { abilityTypeId = PetBattlePetAIConstants.DIRECT_ATTACK, abilityTargetId = PetBattlePetAIConstants.SINGLE_ENEMY_PET, damageValue = 30 };
+
+            Assert.Equal(2, PetBattlePetAICardWeight.CalculateAbilityWeightForRoundInArena(pet, pet, attack, new PetInfoState(null, 100, 0), new PetInfoState(null, 20, 3)));
+        }
+
         [Fact]
         public void BattleAgainstTheAiRunsToItsWinner()
         {
