@@ -38,6 +38,7 @@ public class UIItemListContainer : UIContainer
         }
 
         _listItems.Clear();
+        _childCount = 0;
         // The clear runs before any pending add in the same Update, so ClearItemList followed by
         // UpdateItemList gives just the new items.
         _clearList = true;      
@@ -160,7 +161,6 @@ public class UIItemListContainer : UIContainer
             }
 
             todelete.Clear();
-            _childCount = 0;
             _clearList = false;
         }
 

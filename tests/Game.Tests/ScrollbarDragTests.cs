@@ -5,7 +5,7 @@ using Xunit;
 namespace Game.Tests
 {
     // A list's scroll bar (UIScrollbar in its window's group, as the achievements list holds it): a drag that holds the bar
-    // follows the mouse past the bar's end, outside the group's clip, and stops at the bar's end.
+    // follows the mouse past the bar's end, outside the group's clip, and stops at the bar's end; and the list's rows.
     [Collection("Engine")]
     public class ScrollbarDragTests
     {
@@ -51,6 +51,29 @@ namespace Game.Tests
                 Object.DestroyImmediate(draw.gameObject);
                 Object.DestroyImmediate(window);
                 Player.Step();
+            }
+        }
+
+        // A list filled again right after it is cleared (UIItemListContainer's immediate overload) starts its rows at the top.
+        [Fact]
+        public void AListFilledRightAfterItsClearStartsAtTheTop()
+        {
+            var item = new GameObject("Row");
+            var list = new GameObject("List");
+            try
+            {
+                ConfirmationWindowTests.Widget<UIButton>(item).RenderWindow.WindowParams = new Rect(0, 0, 100, 20);
+                UIItemListContainer container = ConfirmationWindowTests.Widget<UIItemListContainer>(list);
+                container.ListItem = item;
+                container.UpdateItemList(new[] { "a", "b" }, "OnRow", "", "");
+                container.ClearItemList();
+                container.UpdateItemList(new[] { "c", "d" }, "OnRow", "", "");
+                Assert.Equal(new[] { 0f, 20f }, container.GetItemsList().ConvertAll(go => go.GetComponent<UIBaseComponent>().RenderWindow.WindowParams.y));
+            }
+            finally
+            {
+                Object.DestroyImmediate(list);
+                Object.DestroyImmediate(item);
             }
         }
     }
