@@ -176,21 +176,21 @@ public class CutsceneAction {
 	}
 	
 	/// <summary>
-	/// The step fraction is fixed from the first frame's Time.deltaTime: with a 2 s keyframe at 60
-	/// fps it is 2 * (d/2) * (1/60) / d = 1/60, so each frame moves 1/60 of the remaining gap, an
-	/// ease-out that need not reach the target before time runs out.
+	/// Each frame moves the share of the remaining gap that the frame takes of the remaining time,
+	/// so the actor moves at an even speed and reaches the target as the keyframe ends.
 	/// </summary>
 	IEnumerator TranslateActor(float deltaTime, Vector3 newPosition) {		
 		Transform actorTransform = _actorGameObj.transform;
 		Vector3 lerpedTranslation = actorTransform.position;
 		float journeyLength = Vector3.Distance(lerpedTranslation, newPosition);
-		// A zero duration or zero distance gives a division by zero here; a zero distance uses the
-		// frame's deltaTime as its fraction.
+		// A zero duration or zero distance gives a division by zero here, in a first fraction that the
+		// loop replaces each frame.
 		float speed = journeyLength/deltaTime;
 		float startTime = Time.time + deltaTime;
 		float distCovered = deltaTime * speed * Time.deltaTime;
 		float fracJourney = journeyLength > 0.0f ? distCovered/journeyLength : Time.deltaTime;
 		while (deltaTime > 0.0f) {
+			fracJourney = 1.0f - (startTime - Time.time)/deltaTime;
 			deltaTime = startTime - Time.time;
 			// Rounding to three decimals each frame keeps the repeated lerp from drifting on float
 			// noise.
@@ -214,6 +214,7 @@ public class CutsceneAction {
 		float distCovered = deltaTime * speed * Time.deltaTime;
 		float fracJourney = Mathf.Round((journeyLength > 0.0f ? distCovered/journeyLength : Time.deltaTime) * 1000.0f)/1000.0f;
 		while (deltaTime > 0.0f) {
+			fracJourney = 1.0f - (startTime - Time.time)/deltaTime;
 			deltaTime = startTime - Time.time;
 			Vector3 roundedCurrentRotation = new Vector3(Mathf.Round(lerpedRotation.x * 1000.0f)/1000.0f, Mathf.Round(lerpedRotation.y * 1000.0f)/1000.0f, Mathf.Round(lerpedRotation.z * 1000.0f)/1000.0f);
 			lerpedRotation = Vector3.Lerp(roundedCurrentRotation, newRotation.eulerAngles, fracJourney);
@@ -241,8 +242,8 @@ public class CutsceneAction {
 		
 		Vector3 lerpedTranslation = actorTransform.position;
 		
-		// Each quantity uses the same per-frame fraction scheme as TranslateActor; a zero gap
-		// uses the frame's deltaTime as its fraction.
+		// Each quantity moves by the same share of its remaining gap each frame as TranslateActor
+		// does; of the first fractions, the distance's is still the follow cam's blend time.
 		float journeyDistance = Mathf.Abs(lerpedDistance - newDistance);
 		float journeyPitch = Mathf.Abs(lerpedPitch - newPitch);
 		float journeyYaw = Mathf.Abs(lerpedYaw - newYaw);
@@ -261,15 +262,16 @@ public class CutsceneAction {
 		float fracJourneyYaw = Mathf.Round((journeyYaw > 0.0f ? coveredYaw/journeyYaw : Time.deltaTime) * 1000.0f)/1000.0f;
 		float fracJourneyTranslation = Mathf.Round((journeyTranslation > 0.0f ? coveredTranslation/journeyTranslation : Time.deltaTime) * 1000.0f)/1000.0f;
 		while (deltaTime > 0.0f) {
+			float fracFrame = 1.0f - (startTime - Time.time)/deltaTime;
 			deltaTime = startTime - Time.time;
 			float currentDistance = lerpedDistance;
 			float currentPitch = lerpedPitch;
 			float currentYaw = lerpedYaw;
 			Vector3 roundedCurrentTranslation = new Vector3(Mathf.Round(lerpedTranslation.x * 1000.0f)/1000.0f, Mathf.Round(lerpedTranslation.y * 1000.0f)/1000.0f, Mathf.Round(lerpedTranslation.z * 1000.0f)/1000.0f);
-			lerpedDistance = Mathf.Lerp(currentDistance, newDistance, fracJourneyDistance);
-			lerpedPitch = Mathf.Lerp(currentPitch, newPitch, fracJourneyPitch);
-			lerpedYaw = Mathf.Lerp(currentYaw, newYaw, fracJourneyYaw);
-			lerpedTranslation = Vector3.Lerp(roundedCurrentTranslation, newTranslation, fracJourneyTranslation);
+			lerpedDistance = Mathf.Lerp(currentDistance, newDistance, fracFrame);
+			lerpedPitch = Mathf.Lerp(currentPitch, newPitch, fracFrame);
+			lerpedYaw = Mathf.Lerp(currentYaw, newYaw, fracFrame);
+			lerpedTranslation = Vector3.Lerp(roundedCurrentTranslation, newTranslation, fracFrame);
 			actorTransform.position = lerpedTranslation;
 			GameFlow.CameraManager.GetFollowCam().SetCustomZoneCamSettings(FollowCamDefines.FollowCamPriority.Highest, actorTransform, lerpedDistance, GameFlow.CameraManager.GetFollowCam().GetDefaultCamSetting().Settings.WidthOffset, GameFlow.CameraManager.GetFollowCam().GetDefaultCamSetting().Settings.HeightOffset, GameFlow.CameraManager.GetFollowCam().GetDefaultCamSetting().Settings.MaxOffsetX, GameFlow.CameraManager.GetFollowCam().GetDefaultCamSetting().Settings.MaxOffsetY, lerpedPitch, lerpedYaw, fracJourneyDistance, cameraOwner);
 			yield return null;

@@ -83,6 +83,29 @@ namespace Game.Tests
             }
         }
 
+        // A cutscene's translate action, played over its keyframe's duration, brings the actor to its position as the
+        // keyframe ends.
+        [Fact]
+        public void CutsceneTranslateReachesItsPositionAsTheKeyframeEnds()
+        {
+            var actor = new GameObject("Actor");
+            actor.AddComponent<Cutscene>();   // the behaviour that runs the action's coroutine
+            GameFlow.SceneObjects["Actor"] = actor;
+            var action = new CutsceneAction("Actor", CutsceneActionTypes.ActionTypes.ActionTypeEnum.Translate) { Translate = new Translation(10f, 0f, 0f) };
+            try
+            {
+                Player.Step();   // a frame has run, as before any cutscene
+                action.PlayAction(1f, null);
+                for (int i = 0; i < 40; i++) Player.Step();   // the keyframe's second and a few frames
+                Assert.Equal(10f, actor.transform.position.x, 3);
+            }
+            finally
+            {
+                GameFlow.SceneObjects.Remove("Actor");
+                Object.DestroyImmediate(actor);
+            }
+        }
+
         // A receiver hidden until triggered (TriggerReceiver.DisabledUntilTriggered) hides its meshes at start, also when
         // its activation effect, played by the object's ParticlesController, has no ParticleScript.
         [Fact]
