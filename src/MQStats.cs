@@ -278,9 +278,9 @@ public class MQStats
     {
         var props = new Dictionary<string, object>{};
         props["channel"] = "Application";
-        PutHier(ref props, "applicationStart");
+        PutHier(ref props, "applicationClose");
         PutProp(ref props, 27, "DLC");
-        TrackOmniture(ref props, "/applicationStart");
+        TrackOmniture(ref props, "/applicationClose");
     }
     
     public void avatarSelectStart(
@@ -443,7 +443,7 @@ public class MQStats
     {
         var props = new Dictionary<string, object>{};
         props["channel"] = region;
-        PutHier(ref props, userCountry + "/" + userGender + "/" + userAge + "/" + userAccountAge + "/xiting Arena " + arena + "/" + region + "/" + area);
+        PutHier(ref props, userCountry + "/" + userGender + "/" + userAge + "/" + userAccountAge + "/Exiting Arena " + arena + "/" + region + "/" + area);
         PutUserStats(ref props);
         TrackOmniture(ref props, "/Exiting Arena " + arena + "/" + region + "/" + area);
     }
