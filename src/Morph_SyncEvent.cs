@@ -22,16 +22,19 @@ public class Morph_SyncEvent : SyncEvent
     }
 
     /// <summary>
-    /// Index 0 holds a float duration, so this int cast throws on events built by this class.
+    /// Index 0 holds the float duration.
     /// </summary>
-    public int CharacterId
+    public float CharacterId
     {
-        get { return (int)_eventDataList[0]; }
+        get { return (float)_eventDataList[0]; }
     }
 
-    public int ProfileId
+    /// <summary>
+    /// Index 1 holds the morph name.
+    /// </summary>
+    public string ProfileId
     {
-        get { return (int)_eventDataList[1]; }
+        get { return (string)_eventDataList[1]; }
     }
 
     public string SyncParams
